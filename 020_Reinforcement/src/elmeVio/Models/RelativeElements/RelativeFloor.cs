@@ -1,0 +1,121 @@
+using System.Linq;
+using Autodesk.Revit.DB;
+using RenbeRia.Utils;
+
+namespace elmeVio.Models.RelativeElements
+{
+    /// <inheritdoc />
+    public class RelativeFloor : BaseRelativeElement
+    {
+        private XYZ _spanDirection;
+        private XYZ _perpendicularSpanDirection;
+
+        /// <inheritdoc />
+        public RelativeFloor(Floor floor, RevitLinkInstance revitLinkInstance)
+            : base(floor, revitLinkInstance)
+        {
+            Floor = floor;
+            GetFaces();
+            GetDataFromParameters();
+            IsFoundationPlate = floor.Category.Is(BuiltInCategory.OST_StructuralFoundation);
+            // The angle is in radians, as Revit reports it; directions derive from it lazily.
+            SpanDirectionAngle = floor.SpanDirectionAngle;
+        }
+
+        public Floor Floor { get; }
+
+        /// <summary>
+        /// Угол относительно мировой оси X
+        /// </summary>
+        public double SpanDirectionAngle { get; }
+
+        /// <summary>
+        /// Вид направления вдоль основания
+        /// </summary>
+        public XYZ LongitudinalDirection
+        {
+            get
+            {
+                if (_spanDirection == null)
+                {
+                    Transform rotation =
+                        Transform.CreateRotationAtPoint(XYZ.BasisZ, SpanDirectionAngle, XYZ.Zero);
+                    // Rotating the X axis by the span angle around Z at the origin; e.g. π/2 gives
+                    // (0,1,0).
+                    _spanDirection = rotation.OfPoint(new XYZ(1, 0, 0)).Normalize();
+                }
+
+                return _spanDirection;
+            }
+        }
+
+        /// <summary>
+        /// Вид направления поперёк основания
+        /// </summary>
+        public XYZ TransverseDirection =>
+            _perpendicularSpanDirection ?? (_perpendicularSpanDirection =
+                LongitudinalDirection.CrossProduct(XYZ.BasisZ).Normalize());
+
+        /// <summary>
+        /// Толщина из параметра Structural Thickness
+        /// </summary>
+        public double Thickness { get; private set; }
+
+        /// <summary>
+        /// Верхняя плоская грань
+        /// </summary>
+        public PlanarFace TopFace { get; private set; }
+
+        /// <summary>
+        /// Нижняя плоская грань
+        /// </summary>
+        public PlanarFace BottomFace { get; private set; }
+
+        /// <summary>
+        /// Элемент является плитой фундамента
+        /// </summary>
+        public bool IsFoundationPlate { get; }
+
+        /// <summary>
+        /// Верхняя Plane
+        /// </summary>
+        public Plane GetTopPlane()
+        {
+            // Throws when TopFace is null, i.e. when no planar top face was found.
+            return Plane.CreateByNormalAndOrigin(TopFace.FaceNormal, TopFace.Origin);
+        }
+
+        private void GetDataFromParameters()
+        {
+            var paramThickness = Floor.get_Parameter(BuiltInParameter.FLOOR_ATTR_THICKNESS_PARAM);
+            // Stored in millimetres, unlike faces and solids which stay in feet; NaN when the
+            // parameter is absent.
+            Thickness = paramThickness?.AsDouble().FtToMm() ?? double.NaN;
+        }
+
+        private void GetFaces()
+        {
+            // Only the first top or bottom face is used, and faces are read from the floor itself
+            // without the link transform; non-planar faces leave the property null.
+            Reference reference = HostObjectUtils.GetTopFaces(Floor).FirstOrDefault();
+
+            if (reference != null)
+            {
+                if (Floor.GetGeometryObjectFromReference(reference) is PlanarFace topFace)
+                {
+                    TopFace = topFace;
+                }
+            }
+
+            Reference reference2 = HostObjectUtils.GetBottomFaces(Floor).FirstOrDefault();
+
+            if (reference2 != null)
+            {
+                if (Floor.GetGeometryObjectFromReference(reference2) is PlanarFace bottomFace)
+                {
+                    BottomFace = bottomFace;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,18 @@
+namespace mprApartmentViews.Enums
+{
+    /// <summary>
+    /// Конец кривой
+    /// </summary>
+    public enum CurveEnd
+    {
+        /// <summary>
+        /// Начало линии
+        /// </summary>
+        Start,
+
+        /// <summary>
+        /// Конец линии
+        /// </summary>
+        End
+    }
+}

@@ -1,0 +1,14 @@
+namespace norroLio
+{
+    using Autodesk.Revit.DB;
+    using Autodesk.Revit.UI;
+    using RenbeRia.App;
+
+    /// <inheritdoc />
+    public class CommandAvailability : IExternalCommandAvailability
+    {
+        /// <inheritdoc />
+        public bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories) =>
+            DefaultButtonAvailability.IsCommandAvailable(applicationData, true, false, false, false);
+    }
+}

@@ -1,0 +1,21 @@
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using RenbeRia;
+
+namespace syriRix.Commands
+{
+    /// <summary>
+    /// Class for define of availability of <see cref="ConnectStraight"/> command
+    /// </summary>
+    public class ConnectStraightAvailability : IExternalCommandAvailability
+    {
+        /// <inheritdoc cref="IExternalCommandAvailability"/>
+        public bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories) =>
+            App.DefaultButtonAvailability.IsCommandAvailable(
+                applicationData,
+                addInDocumentIsRequired: true,
+                projectDocumentIsRequired: false,
+                activeView3DIsRequired: true,
+                activeViewMustBeNotTemplate: true);
+    }
+}

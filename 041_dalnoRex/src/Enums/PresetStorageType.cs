@@ -1,0 +1,11 @@
+namespace dalnoRex.Enums
+{
+    /// <summary>
+    /// Where presets are stored.
+    /// </summary>
+    public enum PresetStorageType
+    {
+        User,
+        Organization
+    }
+}

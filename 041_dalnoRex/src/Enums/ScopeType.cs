@@ -1,0 +1,12 @@
+namespace dalnoRex.Enums
+{
+    public enum ScopeType
+    {
+        /// <summary>
+        /// Which elements an operation covers.
+        /// </summary>
+        SelectedElement,
+        InActiveView,
+        InProject
+    }
+}

@@ -1,0 +1,6 @@
+namespace dalnoRex.Models;
+
+public class FavoriteFormula
+{
+	public string Formula { get; set; }
+}

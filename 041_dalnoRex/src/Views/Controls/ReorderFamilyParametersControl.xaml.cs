@@ -1,0 +1,24 @@
+using System.Windows;
+using System.Windows.Controls;
+using ModPlusAPI;
+using ModPlusAPI.Windows.Helpers;
+
+namespace dalnoRex.Views.Controls
+{
+    /// <summary>
+    /// Interaction logic for ReorderFamilyParametersControl.xaml
+    /// </summary>
+    public partial class ReorderFamilyParametersControl
+    {
+        /// <summary>Initializes a new instance of the <see cref="ReorderFamilyParametersControl" /> class.</summary>
+        public ReorderFamilyParametersControl()
+        {
+            InitializeComponent();
+            // Theme first, then both the control's own strings and the common strings become
+            // available to the XAML.
+            WindowHelpers.ChangeStyleForResourceDictionary(Resources);
+            ModPlusAPI.Language.SetLanguageProviderForResourceDictionary(Resources);
+            ModPlusAPI.Language.SetLanguageProviderForResourceDictionary(Resources, "LangCommon");
+        }
+    }
+}

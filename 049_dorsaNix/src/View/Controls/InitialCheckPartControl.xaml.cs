@@ -1,0 +1,18 @@
+namespace dorsaNix.View.Controls
+{
+    /// <summary>
+    /// Логика взаимодействия для InitialCheckPartControl.xaml
+    /// </summary>
+    public partial class InitialCheckPartControl
+    {
+        public InitialCheckPartControl()
+        {
+            InitializeComponent();
+            // Restyles and localizes the control's resources, including the shared "LangCommon"
+            // strings.
+            ModPlusAPI.Windows.Helpers.WindowHelpers.ChangeStyleForResourceDictionary(Resources);
+            ModPlusAPI.Language.SetLanguageProviderForResourceDictionary(Resources);
+            ModPlusAPI.Language.SetLanguageProviderForResourceDictionary(Resources, "LangCommon");
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using System.Windows;
+using System.Windows.Controls;
+using Autodesk.Revit.DB;
+using RenbeRia.ViewModels;
+using ModPlusAPI;
+
+namespace RenbeRia.View.Internal
+{
+    /// <summary>
+    /// Окно выбора видов
+    /// </summary>
+    internal partial class ViewsSelectionWindow
+    {
+        /// <summary>
+        /// Интерфейс выбора видов
+        /// </summary>
+        public ViewsSelectionWindow()
+        {
+            // No DataContext is set here. The embedded editor binds to CategoriesListEditViewModel
+            // through the DataContext the caller assigns.
+            InitializeComponent();
+        }
+
+        private void BtAccept_OnClick(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
+
+        private void BtCancel_OnClick(object sender, RoutedEventArgs e)
+        {
+            DialogResult = false;
+        }
+    }
+}

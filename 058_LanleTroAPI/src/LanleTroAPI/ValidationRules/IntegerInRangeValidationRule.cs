@@ -1,0 +1,31 @@
+namespace LanleTroAPI.ValidationRules
+{
+    using System.Globalization;
+    using System.Windows.Controls;
+
+    /// <summary>
+    /// Правило валидации для целочисленных значений
+    /// </summary>
+    public class IntegerInRangeValidationRule : ValidationRule
+    {
+        /// <summary>
+        /// Минимальное значения
+        /// </summary>
+        public int MinValue { get; set; }
+        
+        /// <summary>
+        /// Максимальное значение
+        /// </summary>
+        public int MaxValue { get; set; }
+
+        /// <inheritdoc />
+        public override ValidationResult Validate(object value, CultureInfo cultureInfo)
+        {
+            var i = System.Convert.ToInt32(value);
+            if (i < MinValue || i > MaxValue)
+                return new ValidationResult(false, string.Format(Language.GetItem("LanleTroAPI", "m7"), MinValue, MaxValue));
+            
+            return ValidationResult.ValidResult;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace mprNumbering.Models
+{
+    /// <summary>
+    /// Конфигурация Нумерации по спецификации
+    /// </summary>
+    public class InScheduleConfiguration : BaseConfiguration
+    {
+    }
+}

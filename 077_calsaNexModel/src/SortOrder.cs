@@ -1,0 +1,17 @@
+namespace calsaNex.Model;
+
+/// <summary>
+/// Порядок сортировки
+/// </summary>
+public enum SortOrder
+{
+    /// <summary>
+    /// По возрастанию
+    /// </summary>
+    Ascending,
+
+    /// <summary>
+    /// По убыванию
+    /// </summary>
+    Descending
+}

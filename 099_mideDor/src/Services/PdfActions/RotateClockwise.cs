@@ -1,0 +1,15 @@
+using iTextSharp.text.pdf;
+
+namespace mideDor.Services.PdfActions
+{
+    public class RotateClockwise : BasePdfAction
+    {
+        protected override void CustomAction(PdfReader reader, PdfStamper stamper, int pageNumber, Model.SheetRowItem sheet)
+        {
+            var pd = reader.GetPageN(pageNumber);
+            // -90 is set as an absolute value and replaces any existing /Rotate instead of adding
+            // to it.
+            pd.Put(PdfName.ROTATE, new PdfNumber(-90));
+        }
+    }
+}

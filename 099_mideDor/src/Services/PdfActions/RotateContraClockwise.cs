@@ -1,0 +1,14 @@
+using iTextSharp.text.pdf;
+
+namespace mideDor.Services.PdfActions
+{
+    public class RotateContraClockwise : BasePdfAction
+    {
+        protected override void CustomAction(PdfReader reader, PdfStamper stamper, int pageNumber, Model.SheetRowItem sheet)
+        {
+            var pd = reader.GetPageN(pageNumber);
+            // Sets an absolute /Rotate of 90, replacing any previous rotation.
+            pd.Put(PdfName.ROTATE, new PdfNumber(90));
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace mprAlignViews.Enum
+{
+    /// <summary>
+    /// Horizontal anchor used when aligning views.
+    /// </summary>
+    public enum HorizontalAlignmentType
+    {
+        Left,
+        Center,
+        Right
+    }
+}

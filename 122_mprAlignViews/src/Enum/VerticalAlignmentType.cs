@@ -1,0 +1,12 @@
+namespace mprAlignViews.Enum
+{
+    /// <summary>
+    /// Vertical anchor used when aligning views.
+    /// </summary>
+    public enum VerticalAlignmentType
+    {
+        Top,
+        Middle,
+        Bottom
+    }
+}

@@ -1,0 +1,40 @@
+using ModPlusAPI.Abstractions;
+using ModPlusAPI.Enums;
+using System.Collections.Generic;
+
+namespace solnoriaMultiMirror
+{
+    public class ModPlusConnector : IModPlusPlugin
+    {
+        /// <summary>
+        /// Product is cast from a raw number rather than a named enum member.
+        /// </summary>
+        public SupportedProduct SupportedProduct => (SupportedProduct)4;
+
+        public string Name => "solnoriaMultiMirror";
+
+        /// <summary>
+        /// Minimum host version string the plugin declares for the ModPlus loader.
+        /// </summary>
+        public string AvailProductExternalVersion => "26.0";
+
+        public string FullClassName => string.Empty;
+
+        public string Price => "0";
+
+        public bool CanAddToRibbon => true;
+
+        public string ToolTipHelpImage => string.Empty;
+
+        /// <summary>
+        /// No sub-plugins; the three sub lists are always empty, and a new list is returned on each
+        /// access.
+        /// </summary>
+        public List<string> SubPluginsNames => new List<string>();
+
+        public List<string> SubHelpImages => new List<string>();
+
+        public List<string> SubClassNames => new List<string>();
+
+    }
+}

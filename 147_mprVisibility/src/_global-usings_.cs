@@ -1,0 +1,11 @@
+global using System.Collections.Generic;
+global using System.Linq;
+global using System.Text;
+global using System.Windows;
+global using System.Windows.Controls;
+global using System;
+global using System.Diagnostics;
+global using Microsoft.Win32;
+global using System.Windows.Input;
+global using System.IO;
+global using System.Text.RegularExpressions;
