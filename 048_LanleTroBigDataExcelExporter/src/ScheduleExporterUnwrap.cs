@@ -20,6 +20,7 @@ namespace LanleTro.BigDataExcelExporter
         /// </summary>
         public ScheduleExporterUnwrap()
         {
+#if NETFRAMEWORK
             Assembly assembly = typeof(ScheduleExporter).Assembly;
             Evidence evidence = new Evidence();
             // MyComputer zone evidence gives the new domain local-machine permissions.
@@ -34,6 +35,10 @@ namespace LanleTro.BigDataExcelExporter
             // Returns a proxy; arguments passed through it are serialized into the other domain.
             _exporter = (IExtension)tempDomain
                 .CreateInstanceFromAndUnwrap(assembly.Location, typeof(ScheduleExporter).FullName);
+#else
+            // .NET has one application domain only: the exporter runs in this one.
+            _exporter = new ScheduleExporter();
+#endif
         }
 
         public void Run(ScheduleExportInfo schedule)

@@ -1,0 +1,10 @@
+namespace CyraVel.Dto.Enums
+{
+    /// <summary>
+    /// Тип компонента
+    /// </summary>
+    public enum ComponentType
+    {
+        DwgBase
+    }
+}
