@@ -10,8 +10,8 @@ using RenbeRia.App;
 using RenbeRia.Enums;
 using RenbeRia.Models;
 using RenbeRia.Utils;
-using LanleTroAPI;
-using LanleTroAPI.Windows;
+using ModPlusAPI;
+using ModPlusAPI.Windows;
 using Result = Autodesk.Revit.UI.Result;
 
 namespace mprFloorByRoom
@@ -38,7 +38,7 @@ namespace mprFloorByRoom
         {
             // Reports the start of the command before any check, so cancelled runs on a non-plan
             // view are counted too.
-            Statistic.SendCommandStarting(LanleTroConnector.Instance);
+            Statistic.SendCommandStarting(ModPlusConnector.Instance);
             MessageBox.Show(Language.GetItem("msg10"), MessageBoxIcon.Alert);
 
             var uiDoc = commandData.Application.ActiveUIDocument;
@@ -79,7 +79,7 @@ namespace mprFloorByRoom
             // Saved configurations are loaded after the window is shown, so their change events
             // reach bindings that already exist.
             window.Loaded += (_, _) => context.Load();
-            LanleTro.ShowModal(window);
+            ModPlus.ShowModal(window);
             // Returns success even when the user closes the window without creating floors.
             return Result.Succeeded;
         }

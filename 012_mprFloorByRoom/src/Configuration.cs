@@ -7,8 +7,8 @@ using Autodesk.Revit.DB;
 using RenbeRia.Enums;
 using RenbeRia.Models;
 using RenbeRia.Utils;
-using LanleTroAPI;
-using LanleTroAPI.Mvvm;
+using ModPlusAPI;
+using ModPlusAPI.Mvvm;
 
 namespace mprFloorByRoom
 {

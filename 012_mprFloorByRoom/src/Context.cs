@@ -10,10 +10,10 @@ using RenbeRia;
 using RenbeRia.Enums;
 using RenbeRia.Models;
 using RenbeRia.Utils;
-using LanleTroAPI;
-using LanleTroAPI.IO;
-using LanleTroAPI.Mvvm;
-using LanleTroAPI.Services;
+using ModPlusAPI;
+using ModPlusAPI.IO;
+using ModPlusAPI.Mvvm;
+using ModPlusAPI.Services;
 
 namespace mprFloorByRoom
 {
@@ -32,7 +32,7 @@ namespace mprFloorByRoom
             // document, not of a previous one.
             _floorTypes = null;
             
-            StorageFile = new OrgSettingsService(LanleTroConnector.Instance);
+            StorageFile = new OrgSettingsService(ModPlusConnector.Instance);
             Configurations = new ObservableCollection<Configuration>();
             Configurations.CollectionChanged += ConfigurationsOnCollectionChanged;
 
@@ -259,7 +259,7 @@ namespace mprFloorByRoom
             // Sorted by name with an ordinal comparer and cached until the next Context is
             // created.
             return _floorTypes ??=
-                new FilteredElementCollector(LanleTro.UiApplication.ActiveUIDocument.Document)
+                new FilteredElementCollector(ModPlus.UiApplication.ActiveUIDocument.Document)
                     .WhereElementIsElementType()
                     .OfCategory(BuiltInCategory.OST_Floors)
                     .OfType<FloorType>()
@@ -286,15 +286,15 @@ namespace mprFloorByRoom
         /// despite the WholeProject scope.
         /// </summary>
         private IEnumerable<Room> GetRoomsOnView() => 
-            new FilteredElementCollector(LanleTro.UiApplication.ActiveUIDocument.Document,
-                    LanleTro.UiApplication.ActiveUIDocument.ActiveGraphicalView.Id)
+            new FilteredElementCollector(ModPlus.UiApplication.ActiveUIDocument.Document,
+                    ModPlus.UiApplication.ActiveUIDocument.ActiveGraphicalView.Id)
                 .WhereElementIsNotElementType()
                 .OfCategory(BuiltInCategory.OST_Rooms)
                 .OfType<Room>();
         
         private IEnumerable<Room> PickRooms()
         {
-            var uiDoc = LanleTro.UiApplication.ActiveUIDocument;
+            var uiDoc = ModPlus.UiApplication.ActiveUIDocument;
             var doc = uiDoc.Document;
 
             // Throws OperationCanceledException when the user cancels, which CreateFloorsCommand

@@ -5,10 +5,10 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using RenbeRia;
-using LanleTroAPI;
+using ModPlusAPI;
 using mprExportToExcel.UI;
-using LanleTroAPI.Windows;
-using LanleTroStyle.Controls;
+using ModPlusAPI.Windows;
+using ModPlusStyle.Controls;
 
 namespace mprExportToExcel
 {
@@ -31,7 +31,7 @@ namespace mprExportToExcel
             {
                 // Statistics are sent before anything else, so a failure later still counts as a
                 // start.
-                LanleTroAPI.Statistic.SendCommandStarting(LanleTroConnector.Instance);
+                ModPlusAPI.Statistic.SendCommandStarting(ModPlusConnector.Instance);
                 
                 // Loaded from the extensions folder by path; a load failure is ignored so the
                 // window still opens.
@@ -46,7 +46,7 @@ namespace mprExportToExcel
                     var context = new MainContext(_window, commandData.Application);
 
                     _window.DataContext = context;
-                    RenbeRia.LanleTro.ShowModeless(_window);
+                    RenbeRia.ModPlus.ShowModeless(_window);
                 }
                 else
                 {

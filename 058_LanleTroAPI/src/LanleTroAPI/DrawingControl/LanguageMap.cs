@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
 
-namespace LanleTroAPI.DrawingControl
+namespace ModPlusAPI.DrawingControl
 {
     /// <summary>
     /// Maps English captions of properties, alignment values and commands to short translation

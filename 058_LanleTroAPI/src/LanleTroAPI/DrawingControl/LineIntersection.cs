@@ -1,8 +1,8 @@
 using System;
 using System.Windows;
-using LanleTroAPI.DrawingControl.Geometry;
+using ModPlusAPI.DrawingControl.Geometry;
 
-namespace LanleTroAPI.DrawingControl
+namespace ModPlusAPI.DrawingControl
 {
     /// <summary>
     /// Finds where two line segments cross. Returns null when they do not meet within the

@@ -1,6 +1,6 @@
 using System;
 
-namespace LanleTroAPI.DrawingControl
+namespace ModPlusAPI.DrawingControl
 {
     /// <summary>
     /// Математические вспомогательные функции

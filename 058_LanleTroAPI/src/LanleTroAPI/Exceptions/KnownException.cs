@@ -1,4 +1,4 @@
-namespace LanleTroAPI.Exceptions;
+namespace ModPlusAPI.Exceptions;
 
 using System;
 using System.Collections.Generic;
@@ -6,7 +6,7 @@ using System.Linq;
 
 /// <summary>
 /// One recognisable failure: a match test plus cause, solution and link texts looked up by key
-/// under the LanleTroAPI node.
+/// under the ModPlusAPI node.
 /// </summary>
 internal sealed class KnownException
 {

@@ -1,4 +1,4 @@
-namespace LanleTroAPI.Exceptions;
+namespace ModPlusAPI.Exceptions;
 
 using System;
 using System.Collections.Generic;

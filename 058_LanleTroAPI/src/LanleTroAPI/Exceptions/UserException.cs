@@ -1,4 +1,4 @@
-namespace LanleTroAPI.Exceptions
+namespace ModPlusAPI.Exceptions
 {
     /// <summary>
     /// Исключение, вызванное действиями пользователя

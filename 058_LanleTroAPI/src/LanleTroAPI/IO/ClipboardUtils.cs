@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Windows;
 
-namespace LanleTroAPI.IO
+namespace ModPlusAPI.IO
 {
     /// <summary>
     /// Utils for Clipboard

@@ -4,7 +4,7 @@ using System.IO;
 using System.Threading;
 using Microsoft.Win32;
 
-namespace LanleTroAPI.IO
+namespace ModPlusAPI.IO
 {
 	/// <summary>
 	/// Помощник работы с файловой системой

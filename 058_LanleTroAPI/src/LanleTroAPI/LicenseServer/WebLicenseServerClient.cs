@@ -3,14 +3,14 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using LanleTroAPI.Enums;
-using LanleTroAPI.Web;
+using ModPlusAPI.Enums;
+using ModPlusAPI.Web;
 using CyraVel.Dto;
-using LanleTroStyle.Controls;
-using LanleTroAPI.Services.Internal;
-using LanleTroAPI.Windows;
+using ModPlusStyle.Controls;
+using ModPlusAPI.Services.Internal;
+using ModPlusAPI.Windows;
 
-namespace LanleTroAPI.LicenseServer
+namespace ModPlusAPI.LicenseServer
 {
 	/// <summary>
 	/// Данные и методы работы с веб сервером лицензий. 
@@ -114,7 +114,7 @@ namespace LanleTroAPI.LicenseServer
 		/// </summary>
 		/// <param name="ownerWindow">Окно, из которого вызывается метод</param>
 		/// <param name="product">Продукт, для которого проверяется сервер, если передан null, то данные о свободных местах не получаются</param>
-		public async Task ShowLicenseServerStatus(LanleTroWindow ownerWindow, SupportedProduct? product)
+		public async Task ShowLicenseServerStatus(ModPlusWindow ownerWindow, SupportedProduct? product)
 		{
 			try
 			{

@@ -1,4 +1,4 @@
-namespace LanleTroAPI.UserInfo
+namespace ModPlusAPI.UserInfo
 {
     using System;
     using System.Collections.ObjectModel;
@@ -9,12 +9,12 @@ namespace LanleTroAPI.UserInfo
     using System.Threading.Tasks;
     using System.Windows.Input;
     using Microsoft.Win32;
-    using LanleTroAPI.Mvvm;
-    using LanleTroAPI.Services.Internal;
-    using LanleTroAPI.Web;
-    using LanleTroAPI.Windows;
+    using ModPlusAPI.Mvvm;
+    using ModPlusAPI.Services.Internal;
+    using ModPlusAPI.Web;
+    using ModPlusAPI.Windows;
     using CyraVel.Dto;
-    using LanleTroStyle.Controls.Dialogs;
+    using ModPlusStyle.Controls.Dialogs;
 
     internal class FeedbackViewModel : ObservableObject
     {

@@ -1,7 +1,7 @@
-namespace LanleTroAPI.UserInfo
+namespace ModPlusAPI.UserInfo
 {
     using System;
-    using LanleTroAPI.Windows;
+    using ModPlusAPI.Windows;
     using CyraVel.Dto;
     using Newtonsoft.Json;
 

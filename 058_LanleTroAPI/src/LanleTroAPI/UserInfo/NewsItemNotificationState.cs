@@ -1,6 +1,6 @@
-namespace LanleTroAPI.UserInfo
+namespace ModPlusAPI.UserInfo
 {
-    using LanleTroAPI.Mvvm;
+    using ModPlusAPI.Mvvm;
 
     /// <summary>
     /// Состояние чекбокса типа уведомления в UI настроек уведомлений

@@ -1,6 +1,6 @@
-namespace LanleTroAPI.UserInfo
+namespace ModPlusAPI.UserInfo
 {
-    using LanleTroAPI.Mvvm;
+    using ModPlusAPI.Mvvm;
     using CyraVel.Dto;
 
     internal class SinglePluginLicenseWrapper : ObservableObject

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Input;
-using LanleTroAPI.Mvvm;
+using ModPlusAPI.Mvvm;
 
-namespace LanleTroAPI.UserInfo
+namespace ModPlusAPI.UserInfo
 {
     internal class UserNotificationsViewModel : ObservableObject
     {

@@ -1,4 +1,4 @@
-namespace LanleTroAPI.ValidationRules
+namespace ModPlusAPI.ValidationRules
 {
     using System.Globalization;
     using System.Windows.Controls;

@@ -1,4 +1,4 @@
-namespace LanleTroAPI.Windows;
+namespace ModPlusAPI.Windows;
 
 /// <summary>Окно ввода префикса и суффикса</summary>
 public static class PrefixSuffixBox

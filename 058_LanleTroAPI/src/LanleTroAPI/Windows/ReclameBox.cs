@@ -1,4 +1,4 @@
-namespace LanleTroAPI.Windows;
+namespace ModPlusAPI.Windows;
 
 /// <summary>
 /// Показать окно рекламы

@@ -1,10 +1,10 @@
-using LanleTroStyle.Controls;
+using ModPlusStyle.Controls;
 
-namespace LanleTroAPI.Windows
+namespace ModPlusAPI.Windows
 {
     using System.Windows;
 
-    internal partial class SetPrefixSuffixWin : LanleTroWindow
+    internal partial class SetPrefixSuffixWin : ModPlusWindow
     {
         internal SetPrefixSuffixWin(bool prefix, bool suffix)
         {

@@ -1,13 +1,13 @@
 using System;
 using System.Windows;
-using LanleTroAPI.Enums;
-using LanleTroAPI.UserInfo;
+using ModPlusAPI.Enums;
+using ModPlusAPI.UserInfo;
 using CyraVel.Dto.Enums;
-using LanleTroStyle.Controls;
+using ModPlusStyle.Controls;
 
-namespace LanleTroAPI.Windows;
+namespace ModPlusAPI.Windows;
 
-internal partial class UserInfoWindow : LanleTroWindow
+internal partial class UserInfoWindow : ModPlusWindow
 {
     public UserInfoWindow()
     {

@@ -1,9 +1,9 @@
 using System.Windows;
-using LanleTroStyle.Controls;
+using ModPlusStyle.Controls;
 
-namespace LanleTroAPI.Windows;
+namespace ModPlusAPI.Windows;
 
-internal partial class UserNotificationsWindow : LanleTroWindow
+internal partial class UserNotificationsWindow : ModPlusWindow
 {
     public UserNotificationsWindow()
     {

@@ -1,9 +1,9 @@
 using System.Windows;
-using LanleTroStyle.Controls;
+using ModPlusStyle.Controls;
 
-namespace LanleTroAPI.Windows;
+namespace ModPlusAPI.Windows;
 
-internal partial class WebLicenseServerStatusWindow : LanleTroWindow
+internal partial class WebLicenseServerStatusWindow : ModPlusWindow
 {
     /// <summary>
     /// The next grid row to fill. Each AddStatus call uses one row.

@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using LanleTroStyle.Controls;
+using ModPlusStyle.Controls;
 
-namespace LanleTroAPI.Windows;
+namespace ModPlusAPI.Windows;
 
-internal partial class WorkSheetSelectionWindow : LanleTroWindow
+internal partial class WorkSheetSelectionWindow : ModPlusWindow
 {
     public WorkSheetSelectionWindow(IEnumerable<string> worksheets)
     {

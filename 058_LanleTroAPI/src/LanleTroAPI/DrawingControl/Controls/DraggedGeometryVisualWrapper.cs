@@ -1,7 +1,7 @@
 using System.Windows.Media;
-using LanleTroAPI.DrawingControl.Interfaces;
+using ModPlusAPI.DrawingControl.Interfaces;
 
-namespace LanleTroAPI.DrawingControl.Controls
+namespace ModPlusAPI.DrawingControl.Controls
 {
     /// <summary>
     /// Visual для предоставления нормального режима рисования и адекватного выполнения OnRender

@@ -1,4 +1,4 @@
-namespace LanleTroAPI.DrawingControl.Controls
+namespace ModPlusAPI.DrawingControl.Controls
 {
     using System;
     using System.Collections.Generic;
@@ -8,11 +8,11 @@ namespace LanleTroAPI.DrawingControl.Controls
     using System.Windows.Input;
     using System.Windows.Media;
     using System.Windows.Media.Imaging;
-    using LanleTroAPI.DrawingControl.Geometry;
+    using ModPlusAPI.DrawingControl.Geometry;
     using Interfaces;
     using Microsoft.Win32;
     using Mvvm;
-    using Rectangle = LanleTroAPI.DrawingControl.Geometry.Rectangle;
+    using Rectangle = ModPlusAPI.DrawingControl.Geometry.Rectangle;
 
     public class DrawingControl : FrameworkElement, ICoordinateSystem, ISelectionDisplayParameters
     {
@@ -72,17 +72,17 @@ namespace LanleTroAPI.DrawingControl.Controls
             AddLogicalChild(_draggedGeometryWrapper);
             AddVisualChild(_draggedGeometryWrapper);
 
-            CreateLineCommand = new RelayCommand(CreateLine, LanleTroAPI.Language.GetGeometryLocalizedProperty("Create line"), CanExecuteCommand);
-            CreateCircleCommand = new RelayCommand(CreateCircle, LanleTroAPI.Language.GetGeometryLocalizedProperty("Create circle"), CanExecuteCommand);
-            CreateArcCommand = new RelayCommand(CreateArc, LanleTroAPI.Language.GetGeometryLocalizedProperty("Create arc"), CanExecuteCommand);
-            CreateEllipseCommand = new RelayCommand(CreateEllipse, LanleTroAPI.Language.GetGeometryLocalizedProperty("Create ellipse"), CanExecuteCommand);
-            CreateTextCommand = new RelayCommand(CreateText, LanleTroAPI.Language.GetGeometryLocalizedProperty("Create text"), CanExecuteCommand);
-            CreateRectangleCommand = new RelayCommand(CreateRectangle, LanleTroAPI.Language.GetGeometryLocalizedProperty("Create rectangle"), CanExecuteCommand);
-            PlaceImageCommand = new RelayCommand(PlaceImage, LanleTroAPI.Language.GetGeometryLocalizedProperty("Place image"), CanExecuteCommand);
-            DeleteSelectedGeometryCommand = new RelayCommand(DeleteSelectedGeometry, LanleTroAPI.Language.GetGeometryLocalizedProperty("Delete selected geometry"), CanExecute_DeleteSelectedGeometry);
-            MoveSelectionCommand = new RelayCommand(MoveSelection, LanleTroAPI.Language.GetGeometryLocalizedProperty("Move selection"), CanExecute_Move);
-            ZoomAllCommand = new RelayCommand(ZoomAll, LanleTroAPI.Language.GetGeometryLocalizedProperty("Zoom all"), CanExecuteCommand);
-            ApproximateSelectedGeometryCommand = new RelayCommand(ApproximateSelectedGeometry, LanleTroAPI.Language.GetGeometryLocalizedProperty("Approximate selection"), CanExecuteApproximateSelectedGeometryCommand);
+            CreateLineCommand = new RelayCommand(CreateLine, ModPlusAPI.Language.GetGeometryLocalizedProperty("Create line"), CanExecuteCommand);
+            CreateCircleCommand = new RelayCommand(CreateCircle, ModPlusAPI.Language.GetGeometryLocalizedProperty("Create circle"), CanExecuteCommand);
+            CreateArcCommand = new RelayCommand(CreateArc, ModPlusAPI.Language.GetGeometryLocalizedProperty("Create arc"), CanExecuteCommand);
+            CreateEllipseCommand = new RelayCommand(CreateEllipse, ModPlusAPI.Language.GetGeometryLocalizedProperty("Create ellipse"), CanExecuteCommand);
+            CreateTextCommand = new RelayCommand(CreateText, ModPlusAPI.Language.GetGeometryLocalizedProperty("Create text"), CanExecuteCommand);
+            CreateRectangleCommand = new RelayCommand(CreateRectangle, ModPlusAPI.Language.GetGeometryLocalizedProperty("Create rectangle"), CanExecuteCommand);
+            PlaceImageCommand = new RelayCommand(PlaceImage, ModPlusAPI.Language.GetGeometryLocalizedProperty("Place image"), CanExecuteCommand);
+            DeleteSelectedGeometryCommand = new RelayCommand(DeleteSelectedGeometry, ModPlusAPI.Language.GetGeometryLocalizedProperty("Delete selected geometry"), CanExecute_DeleteSelectedGeometry);
+            MoveSelectionCommand = new RelayCommand(MoveSelection, ModPlusAPI.Language.GetGeometryLocalizedProperty("Move selection"), CanExecute_Move);
+            ZoomAllCommand = new RelayCommand(ZoomAll, ModPlusAPI.Language.GetGeometryLocalizedProperty("Zoom all"), CanExecuteCommand);
+            ApproximateSelectedGeometryCommand = new RelayCommand(ApproximateSelectedGeometry, ModPlusAPI.Language.GetGeometryLocalizedProperty("Approximate selection"), CanExecuteApproximateSelectedGeometryCommand);
 
             Loaded += DrawingControl_Loaded;
             SizeChanged += DrawingControl_SizeChanged;

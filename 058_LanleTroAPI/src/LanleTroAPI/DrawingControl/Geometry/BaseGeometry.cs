@@ -5,10 +5,10 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Media;
-using LanleTroAPI.DrawingControl.Enums;
-using LanleTroAPI.DrawingControl.Interfaces;
+using ModPlusAPI.DrawingControl.Enums;
+using ModPlusAPI.DrawingControl.Interfaces;
 
-namespace LanleTroAPI.DrawingControl.Geometry
+namespace ModPlusAPI.DrawingControl.Geometry
 {
     /// <summary>
     /// Базовый класс для геомертрии чертежа

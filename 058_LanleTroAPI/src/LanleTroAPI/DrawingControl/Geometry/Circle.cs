@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using LanleTroAPI.DrawingControl.Desktop;
-using LanleTroAPI.DrawingControl.Enums;
-using LanleTroAPI.DrawingControl.Interfaces;
-using LanleTroAPI.DrawingControl.Relations;
+using ModPlusAPI.DrawingControl.Desktop;
+using ModPlusAPI.DrawingControl.Enums;
+using ModPlusAPI.DrawingControl.Interfaces;
+using ModPlusAPI.DrawingControl.Relations;
 
-namespace LanleTroAPI.DrawingControl.Geometry
+namespace ModPlusAPI.DrawingControl.Geometry
 {
     /// <summary>
     /// Circle geometry info

@@ -1,7 +1,7 @@
 using System;
-using LanleTroAPI.DrawingControl.Interfaces;
+using ModPlusAPI.DrawingControl.Interfaces;
 
-namespace LanleTroAPI.DrawingControl.Geometry
+namespace ModPlusAPI.DrawingControl.Geometry
 {
     /// <summary>
     /// Identifies one grip as the owning geometry's GUID plus an index. Both values are read-only

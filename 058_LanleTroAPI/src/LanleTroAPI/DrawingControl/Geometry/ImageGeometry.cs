@@ -1,4 +1,4 @@
-namespace LanleTroAPI.DrawingControl.Geometry
+namespace ModPlusAPI.DrawingControl.Geometry
 {
     using System.Collections.Generic;
     using System.Windows;
@@ -144,7 +144,7 @@ namespace LanleTroAPI.DrawingControl.Geometry
             return base.GetPropertyValue(strPropertySystemName);
         }
 
-        public override bool SetPropertyValue(string strPropertySystemName, object propertyValue, bool bNotifyPropertyChanged, LanleTroAPI.DrawingControl.Interfaces.IDrawingInfo drawingInfo, LanleTroAPI.DrawingControl.Interfaces.IGeometry relatedGeometry)
+        public override bool SetPropertyValue(string strPropertySystemName, object propertyValue, bool bNotifyPropertyChanged, ModPlusAPI.DrawingControl.Interfaces.IDrawingInfo drawingInfo, ModPlusAPI.DrawingControl.Interfaces.IGeometry relatedGeometry)
         {
             // Moving the centre does not change the size, so this goes straight to the base class
             // before any ratio handling.
@@ -261,7 +261,7 @@ namespace LanleTroAPI.DrawingControl.Geometry
             return base.SetPropertyValue(strPropertySystemName, value, bNotifyPropertyChanged, drawingInfo, relatedGeometry);
         }
 
-        public override void Draw(LanleTroAPI.DrawingControl.Interfaces.ICoordinateSystem cs, LanleTroAPI.DrawingControl.Interfaces.ISelectionDisplayParameters selectionParameters, System.Windows.Media.DrawingContext dc)
+        public override void Draw(ModPlusAPI.DrawingControl.Interfaces.ICoordinateSystem cs, ModPlusAPI.DrawingControl.Interfaces.ISelectionDisplayParameters selectionParameters, System.Windows.Media.DrawingContext dc)
         {
             if (cs == null)
                 return;

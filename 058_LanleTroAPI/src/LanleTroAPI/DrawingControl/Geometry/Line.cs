@@ -1,6 +1,6 @@
-namespace LanleTroAPI.DrawingControl.Geometry
+namespace ModPlusAPI.DrawingControl.Geometry
 {
-    using LanleTroAPI.DrawingControl.Enums;
+    using ModPlusAPI.DrawingControl.Enums;
     using System.Collections.Generic;
     using System.Linq;
     using System.Windows;

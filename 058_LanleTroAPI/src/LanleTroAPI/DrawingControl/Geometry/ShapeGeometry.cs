@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Media;
-using LanleTroAPI.DrawingControl.Interfaces;
+using ModPlusAPI.DrawingControl.Interfaces;
 
-namespace LanleTroAPI.DrawingControl.Geometry
+namespace ModPlusAPI.DrawingControl.Geometry
 {
     /// <inheritdoc />
     public abstract class ShapeGeometry : BaseGeometry, IShapeGeometry

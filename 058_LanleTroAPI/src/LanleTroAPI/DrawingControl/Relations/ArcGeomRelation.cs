@@ -1,10 +1,10 @@
 using System;
 using System.Windows;
 using System.Windows.Media;
-using LanleTroAPI.DrawingControl.Geometry;
-using LanleTroAPI.DrawingControl.Interfaces;
+using ModPlusAPI.DrawingControl.Geometry;
+using ModPlusAPI.DrawingControl.Interfaces;
 
-namespace LanleTroAPI.DrawingControl.Relations
+namespace ModPlusAPI.DrawingControl.Relations
 {
     /// <summary>
     /// Связь, для связи объекта с дугой

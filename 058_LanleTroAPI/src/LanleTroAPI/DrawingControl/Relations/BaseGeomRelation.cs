@@ -1,7 +1,7 @@
 using System;
-using LanleTroAPI.DrawingControl.Interfaces;
+using ModPlusAPI.DrawingControl.Interfaces;
 
-namespace LanleTroAPI.DrawingControl.Relations
+namespace ModPlusAPI.DrawingControl.Relations
 {
     /// <summary>
     /// Базовый класс связей для геометрии

@@ -1,4 +1,4 @@
-namespace LanleTroAPI.FunctionDataHelpers.mpESKD
+namespace ModPlusAPI.FunctionDataHelpers.mpESKD
 {
     using System;
     using System.Collections.Generic;

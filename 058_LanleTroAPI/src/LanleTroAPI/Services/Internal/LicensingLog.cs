@@ -1,4 +1,4 @@
-namespace LanleTroAPI.Services.Internal
+namespace ModPlusAPI.Services.Internal
 {
     using System;
     using System.Diagnostics;

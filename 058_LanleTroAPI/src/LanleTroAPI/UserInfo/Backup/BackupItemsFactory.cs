@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace LanleTroAPI.UserInfo.Backup
+namespace ModPlusAPI.UserInfo.Backup
 {
     internal class BackupItemsFactory
     {

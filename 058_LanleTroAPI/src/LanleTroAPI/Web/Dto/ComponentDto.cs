@@ -1,4 +1,4 @@
-namespace LanleTroAPI.Web.Dto
+namespace ModPlusAPI.Web.Dto
 {
     using System;
     using mpAutoUpdater.Web;

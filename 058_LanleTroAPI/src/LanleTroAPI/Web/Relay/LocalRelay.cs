@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace LanleTroAPI.Web.Relay
+namespace ModPlusAPI.Web.Relay
 {
     /// <summary>
     /// Клиентская часть локального релея между приложениями LanleTro и модулем автообновления.

@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace LanleTroAPI.Web.Relay
+namespace ModPlusAPI.Web.Relay
 {
     /// <summary>
     /// Общие описания протокола локального релея между приложениями LanleTro и модулем автообновления

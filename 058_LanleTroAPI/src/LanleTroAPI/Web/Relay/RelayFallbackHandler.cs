@@ -6,7 +6,7 @@ using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace LanleTroAPI.Web.Relay
+namespace ModPlusAPI.Web.Relay
 {
     /// <summary>
     /// Обработчик исходящих запросов к сервисам LanleTro с резервным выполнением через локальный релей,

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace LanleTroAPI.Web.Relay
+namespace ModPlusAPI.Web.Relay
 {
     /// <summary>
     /// Перечень исходящих обращений приложений LanleTro, передаваемых через локальный релей<br/>

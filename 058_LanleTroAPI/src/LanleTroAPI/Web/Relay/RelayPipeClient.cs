@@ -7,7 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using CyraVelDto.Relay;
 
-namespace LanleTroAPI.Web.Relay
+namespace ModPlusAPI.Web.Relay
 {
     /// <summary>
     /// Клиент локального релея<br/>

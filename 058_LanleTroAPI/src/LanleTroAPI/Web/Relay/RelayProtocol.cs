@@ -1,4 +1,4 @@
-namespace LanleTroAPI.Web.Relay
+namespace ModPlusAPI.Web.Relay
 {
     using System.IO;
     using System.Text;

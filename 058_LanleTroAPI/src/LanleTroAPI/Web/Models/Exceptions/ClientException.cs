@@ -1,4 +1,4 @@
-namespace LanleTroAPI.Web.Models.Exceptions
+namespace ModPlusAPI.Web.Models.Exceptions
 {
     using System;
 

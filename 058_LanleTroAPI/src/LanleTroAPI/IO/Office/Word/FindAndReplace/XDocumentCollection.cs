@@ -1,4 +1,4 @@
-namespace LanleTroAPI.IO.Office.Word.FindAndReplace
+namespace ModPlusAPI.IO.Office.Word.FindAndReplace
 {
     using System;
     using System.Collections;

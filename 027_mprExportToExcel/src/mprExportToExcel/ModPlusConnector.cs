@@ -1,19 +1,19 @@
 using System;
 using System.Collections.Generic;
 using RenbeRia.Abstractions;
-using LanleTroAPI;
-using LanleTroAPI.Abstractions;
-using LanleTroAPI.Enums;
+using ModPlusAPI;
+using ModPlusAPI.Abstractions;
+using ModPlusAPI.Enums;
 
 namespace mprExportToExcel
 {
-    public class LanleTroConnector : ILanleTroPlugin, IRibbonSettings
+    public class ModPlusConnector : IModPlusPlugin, IRibbonSettings
     {
-        private static LanleTroConnector _instance;
+        private static ModPlusConnector _instance;
         /// <summary>
         /// Not thread-safe, but it is reached only from Revit command calls.
         /// </summary>
-        public static LanleTroConnector Instance => _instance ??= new LanleTroConnector();
+        public static ModPlusConnector Instance => _instance ??= new ModPlusConnector();
 
         public SupportedProduct SupportedProduct => SupportedProduct.Revit;
         public string Name => "mprExportToExcel";
