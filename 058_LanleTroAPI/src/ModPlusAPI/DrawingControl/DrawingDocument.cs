@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Windows;
-using ModPlusAPI.DrawingControl.Dimensions;
 using ModPlusAPI.DrawingControl.Enums;
 using ModPlusAPI.DrawingControl.Geometry;
 using ModPlusAPI.DrawingControl.Interfaces;
@@ -353,7 +352,7 @@ namespace ModPlusAPI.DrawingControl
         }
 
         /// <summary>Добавляет новую геометрию в чертеж</summary>
-        public bool AddNewGeometry(IGeometry newGeom, bool bSelectNewGeom)
+        public bool AddNewGeometry(IGeometry newGeom, bool bSelectNewGeom = false)
         {
             if (newGeom == null)
                 return false;

@@ -495,7 +495,7 @@ namespace ModPlusAPI.DrawingControl.Geometry
         /// <param name="iGripIndex">Индекс ручки</param>
         /// <param name="relation">Геометрический объект</param>
         /// <param name="bClearOldRelation">bClearOldRelation</param>
-        protected void SetRelation(int iGripIndex, IGeometryRelation relation, bool bClearOldRelation)
+        protected void SetRelation(int iGripIndex, IGeometryRelation relation, bool bClearOldRelation = true)
         {
             // After this line the grip index always maps to a non-null list. The code below relies
             // on that when indexing Dependencies directly.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using ModPlusAPI.DrawingControl.Desktop;
 using ModPlusAPI.DrawingControl.Enums;
 using ModPlusAPI.DrawingControl.Interfaces;
 using ModPlusAPI.DrawingControl.Relations;
