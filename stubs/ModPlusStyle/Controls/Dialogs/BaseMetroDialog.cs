@@ -1,0 +1,34 @@
+// Stand-in of ModPlusStyle: a dialog shown over a window; here its content is shown in a plain owned window.
+namespace ModPlusStyle.Controls.Dialogs
+{
+    using System.Windows;
+    using System.Windows.Controls;
+
+    /// <summary>
+    /// Базовый класс диалога
+    /// </summary>
+    public abstract class BaseMetroDialog : ContentControl
+    {
+        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register(
+            nameof(Title), typeof(string), typeof(BaseMetroDialog), new PropertyMetadata(default(string)));
+
+        /// <summary>
+        /// Заголовок
+        /// </summary>
+        public string Title
+        {
+            get => (string)GetValue(TitleProperty);
+            set => SetValue(TitleProperty, value);
+        }
+
+        /// <summary>
+        /// Настройки диалога
+        /// </summary>
+        public MetroDialogSettings DialogSettings { get; internal set; } = new MetroDialogSettings();
+
+        /// <summary>
+        /// The window that shows this dialog while it is open
+        /// </summary>
+        internal Window Host { get; set; }
+    }
+}
