@@ -1,4 +1,4 @@
-// Stand-in of ModPlusStyle: the density of a control, kept as an attached value (1 is the compact step).
+// Stand-in of ModPlusStyle: the density of a control (how tight its margins are), kept as an attached value.
 namespace ModPlusStyle.Controls
 {
     using System.Windows;

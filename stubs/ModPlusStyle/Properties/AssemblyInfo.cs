@@ -1,4 +1,4 @@
-// Stand-in of ModPlusStyle: the XAML namespace that the add-ins' windows map to the controls.
+// Stand-in of ModPlusStyle: the XAML namespaces that the add-ins' windows map to the controls.
 using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("https://modplus.org/winfx/xaml/controls", "ModPlusStyle")]
@@ -6,3 +6,5 @@ using System.Windows.Markup;
 [assembly: XmlnsDefinition("https://modplus.org/winfx/xaml/controls", "ModPlusStyle.Controls.Dialogs")]
 [assembly: XmlnsDefinition("https://modplus.org/winfx/xaml/controls", "ModPlusStyle.Services")]
 [assembly: XmlnsPrefix("https://modplus.org/winfx/xaml/controls", "mps")]
+[assembly: XmlnsDefinition("https://modplus.org/winfx/pres/styles", "ModPlusStyle.Controls")]
+[assembly: XmlnsPrefix("https://modplus.org/winfx/pres/styles", "mps")]

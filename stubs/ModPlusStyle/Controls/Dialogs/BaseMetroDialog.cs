@@ -9,6 +9,16 @@ namespace ModPlusStyle.Controls.Dialogs
     /// </summary>
     public abstract class BaseMetroDialog : ContentControl
     {
+        protected BaseMetroDialog()
+        {
+        }
+
+        /// <param name="owningWindow">Окно, в котором показывается диалог</param>
+        protected BaseMetroDialog(ModPlusWindow owningWindow)
+        {
+            OwningWindow = owningWindow;
+        }
+
         public static readonly DependencyProperty TitleProperty = DependencyProperty.Register(
             nameof(Title), typeof(string), typeof(BaseMetroDialog), new PropertyMetadata(default(string)));
 
@@ -20,6 +30,11 @@ namespace ModPlusStyle.Controls.Dialogs
             get => (string)GetValue(TitleProperty);
             set => SetValue(TitleProperty, value);
         }
+
+        /// <summary>
+        /// Окно, в котором показывается диалог
+        /// </summary>
+        public ModPlusWindow OwningWindow { get; internal set; }
 
         /// <summary>
         /// Настройки диалога

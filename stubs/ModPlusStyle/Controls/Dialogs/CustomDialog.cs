@@ -6,5 +6,14 @@ namespace ModPlusStyle.Controls.Dialogs
     /// </summary>
     public class CustomDialog : BaseMetroDialog
     {
+        public CustomDialog()
+        {
+        }
+
+        /// <param name="owningWindow">Окно, в котором показывается диалог</param>
+        public CustomDialog(ModPlusWindow owningWindow)
+            : base(owningWindow)
+        {
+        }
     }
 }
