@@ -11,14 +11,17 @@ namespace ModPlusStyle.Controls.Dialogs
     public class ProgressDialogController
     {
         private readonly Window _host;
+        private readonly TextBlock _title;
         private readonly TextBlock _message;
         private readonly ProgressBar _progressBar;
 
-        internal ProgressDialogController(Window host, TextBlock message, ProgressBar progressBar)
+        internal ProgressDialogController(Window host, TextBlock title, TextBlock message, ProgressBar progressBar)
         {
             _host = host;
+            _title = title;
             _message = message;
             _progressBar = progressBar;
+            _host.Closed += (_, _) => IsOpen = false;
         }
 
         /// <summary>
@@ -47,7 +50,11 @@ namespace ModPlusStyle.Controls.Dialogs
         /// <summary>
         /// Установить заголовок
         /// </summary>
-        public void SetTitle(string title) => _host.Title = title;
+        public void SetTitle(string title)
+        {
+            _host.Title = title;
+            _title.Text = title;
+        }
 
         /// <summary>
         /// Установить сообщение
@@ -74,10 +81,7 @@ namespace ModPlusStyle.Controls.Dialogs
         public Task CloseAsync()
         {
             if (IsOpen)
-            {
-                IsOpen = false;
                 _host.Close();
-            }
 
             return Task.CompletedTask;
         }
