@@ -6,6 +6,7 @@ namespace ModPlusStyle.Controls
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Controls.Primitives;
+    using System.Windows.Input;
     using System.Windows.Media;
     using System.Windows.Threading;
 
@@ -17,6 +18,9 @@ namespace ModPlusStyle.Controls
         public static readonly DependencyProperty UseNativeWindowButtonsStyleProperty = DependencyProperty.Register(
             nameof(UseNativeWindowButtonsStyle), typeof(bool), typeof(ModPlusWindow), new PropertyMetadata(false));
 
+        public static readonly DependencyProperty CloseByEscapeProperty = DependencyProperty.Register(
+            nameof(CloseByEscape), typeof(bool), typeof(ModPlusWindow), new PropertyMetadata(true));
+
         public static readonly DependencyProperty WindowMinWidthProperty = DependencyProperty.Register(
             nameof(WindowMinWidth), typeof(double), typeof(ModPlusWindow),
             new PropertyMetadata(0.0, (d, e) => ((Window)d).MinWidth = (double)e.NewValue));
@@ -24,6 +28,27 @@ namespace ModPlusStyle.Controls
         public static readonly DependencyProperty WindowMinHeightProperty = DependencyProperty.Register(
             nameof(WindowMinHeight), typeof(double), typeof(ModPlusWindow),
             new PropertyMetadata(0.0, (d, e) => ((Window)d).MinHeight = (double)e.NewValue));
+
+        public ModPlusWindow()
+        {
+            KeyDown += (_, e) =>
+            {
+                if (e.Key == Key.Escape && CloseByEscape && !e.Handled)
+                {
+                    e.Handled = true;
+                    Close();
+                }
+            };
+        }
+
+        /// <summary>
+        /// Закрывать окно клавишей Escape
+        /// </summary>
+        public bool CloseByEscape
+        {
+            get => (bool)GetValue(CloseByEscapeProperty);
+            set => SetValue(CloseByEscapeProperty, value);
+        }
 
         /// <summary>
         /// Кнопки заголовка в стиле системы
