@@ -5,6 +5,7 @@ using System.Windows.Markup;
 [assembly: XmlnsDefinition("https://modplus.org/winfx/xaml/controls", "ModPlusStyle.Controls")]
 [assembly: XmlnsDefinition("https://modplus.org/winfx/xaml/controls", "ModPlusStyle.Controls.Dialogs")]
 [assembly: XmlnsDefinition("https://modplus.org/winfx/xaml/controls", "ModPlusStyle.Services")]
+[assembly: XmlnsDefinition("https://modplus.org/winfx/xaml/controls", "ModPlusStyle.Helpers")]
 [assembly: XmlnsPrefix("https://modplus.org/winfx/xaml/controls", "mps")]
 [assembly: XmlnsDefinition("https://modplus.org/winfx/pres/styles", "ModPlusStyle.Controls")]
 [assembly: XmlnsPrefix("https://modplus.org/winfx/pres/styles", "mps")]

@@ -1,5 +1,5 @@
 // Stand-in of ModPlusStyle: a window flag that keeps a maximized borderless window within the screen's work area.
-namespace ModPlusStyle.Controls
+namespace ModPlusStyle.Helpers
 {
     using System.Windows;
 
