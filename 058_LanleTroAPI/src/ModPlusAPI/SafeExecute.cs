@@ -41,7 +41,7 @@ namespace ModPlusAPI
         /// <param name="catchAction">Выполняется в случае возникновения исключения</param>
         /// <param name="finallyAction">Выполняется всегда</param>
         /// <param name="exceptionAdditionalMessage">Дополнительное сообщение для показа при возникновения исключения</param>
-        public static bool Execute(Action action, Action catchAction, Action finallyAction, string exceptionAdditionalMessage = null)
+        public static bool Execute(Action action, Action catchAction, Action finallyAction = null, string exceptionAdditionalMessage = null)
         {
             try
             {

@@ -178,17 +178,17 @@ namespace ModPlusAPI.Services
                 // re-encoded. Fonts, forms and content streams are skipped.
                 var dict = (PdfDictionary)PdfReader.GetPdfObject(obj);
                 var subtype = (PdfName)PdfReader.GetPdfObject(
-                    dict.Get(PdfName.SUBTYPE));
+                    dict.Get(PdfName.Subtype));
 
                 // check if the xobject is an image
-                if (!PdfName.IMAGE.Equals(subtype))
+                if (!PdfName.Image.Equals(subtype))
                     continue;
 
-                var stream = (PRStream)obj;
+                var stream = (PrStream)obj;
                 try
                 {
                     var image = new PdfImageObject(stream);
-                    var filter = (PdfName)image.Get(PdfName.FILTER);
+                    var filter = (PdfName)image.Get(PdfName.Filter);
 
                     // reducing the resolution by re-encoding the image as JPEG:
                     var img = image.GetDrawingImage();
@@ -220,17 +220,17 @@ namespace ModPlusAPI.Services
                             // The stored bytes are already JPEG data, so they are written without
                             // Flate. The dictionary entries below describe that JPEG data: 8-bit
                             // RGB at the bitmap's size.
-                            stream.SetData(imageBytes.ToArray(), false, PRStream.BEST_COMPRESSION);
-                            stream.Put(PdfName.TYPE, PdfName.XOBJECT);
-                            stream.Put(PdfName.SUBTYPE, PdfName.IMAGE);
+                            stream.SetData(imageBytes.ToArray(), false, PrStream.BEST_COMPRESSION);
+                            stream.Put(PdfName.TYPE, PdfName.Xobject);
+                            stream.Put(PdfName.Subtype, PdfName.Image);
 
                             // set filter to DCT - otherwise, iText will write FlateDecode...
-                            stream.Put(PdfName.FILTER, filter);
-                            stream.Put(PdfName.FILTER, PdfName.DCTDECODE);
-                            stream.Put(PdfName.WIDTH, new PdfNumber(width));
-                            stream.Put(PdfName.HEIGHT, new PdfNumber(height));
-                            stream.Put(PdfName.BITSPERCOMPONENT, new PdfNumber(8));
-                            stream.Put(PdfName.COLORSPACE, PdfName.DEVICERGB);
+                            stream.Put(PdfName.Filter, filter);
+                            stream.Put(PdfName.Filter, PdfName.Dctdecode);
+                            stream.Put(PdfName.Width, new PdfNumber(width));
+                            stream.Put(PdfName.Height, new PdfNumber(height));
+                            stream.Put(PdfName.Bitspercomponent, new PdfNumber(8));
+                            stream.Put(PdfName.Colorspace, PdfName.Devicergb);
                         }
                     }
                 }

@@ -14,7 +14,7 @@ namespace ModPlusAPI.Windows.Controls.Internal
             InitializeComponent();
             // Смена стиля
             WindowHelpers.ChangeStyleForResourceDictionary(Resources);
-            Language.SetLanguageProviderForResourceDictionary(Resources, "LangCommon");
+            ModPlusAPI.Language.SetLanguageProviderForResourceDictionary(Resources, "LangCommon");
         }
     }
 }

@@ -1,0 +1,17 @@
+namespace ModPlusAPI.Enums
+{
+    /// <summary>
+    /// Время жизни лог файла
+    /// </summary>
+    public enum LogFileLifetime
+    {
+        /// <summary>В течение сеанса: файл очищается при создании сервиса</summary>
+        Session,
+
+        /// <summary>Дневной файл: хранится заданное количество дней</summary>
+        Daily,
+
+        /// <summary>Файл не удаляется по времени</summary>
+        Forever
+    }
+}

@@ -1,0 +1,23 @@
+namespace ModPlusAPI.Enums
+{
+    /// <summary>
+    /// Тип записи результата работы (лог, список результатов)
+    /// </summary>
+    public enum ResultItemType
+    {
+        /// <summary>Тип не указан</summary>
+        None,
+
+        /// <summary>Информация</summary>
+        Info,
+
+        /// <summary>Успешная операция</summary>
+        Success,
+
+        /// <summary>Предупреждение</summary>
+        Warning,
+
+        /// <summary>Ошибка</summary>
+        Error
+    }
+}
