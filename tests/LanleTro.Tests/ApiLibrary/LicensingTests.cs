@@ -54,7 +54,7 @@ namespace LanleTro.Tests.ApiLibrary
                 var finished = await Task.WhenAny(answered.Task, Task.Delay(TimeSpan.FromSeconds(20)));
 
                 Assert.Same(answered.Task, finished);
-                Assert.False(answered.Task.Result);
+                Assert.False(await answered.Task);
                 Assert.False(Registration.IsFunctionBought(new TestPlugin("mpServed")));
                 Assert.Contains(_fixture.WebServices.Requests, r => r.Contains("IsLicenseIssued") && r.Contains(serverGuid.ToString()) && r.Contains("Revit"));
             }

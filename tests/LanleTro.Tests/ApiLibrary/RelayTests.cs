@@ -19,7 +19,7 @@ namespace LanleTro.Tests.ApiLibrary
             var body = Enumerable.Range(0, 150 * 1024).Select(i => (byte)i).ToArray();
             using (var stream = new MemoryStream())
             {
-                await RelayProtocol.WriteHeaderAsync(stream, new CyraVelDto.Relay.RelayRequestHeader { Version = 2, Operation = "Api:POST userinfo/GetInfo", HasBody = true }, CancellationToken.None);
+                await RelayProtocol.WriteHeaderAsync(stream, new global::CyraVelDto.Relay.RelayRequestHeader { Version = 2, Operation = "Api:POST userinfo/GetInfo", HasBody = true }, CancellationToken.None);
                 await RelayProtocol.WriteBodyAsync(stream, new MemoryStream(body), CancellationToken.None);
 
                 // header length, header, then chunks of at most 64 KB and a zero length at the end
@@ -30,7 +30,7 @@ namespace LanleTro.Tests.ApiLibrary
                 Assert.Equal(0, System.BitConverter.ToInt32(bytes, bytes.Length - 4));
 
                 stream.Position = 0;
-                var header = await RelayProtocol.ReadHeaderAsync<CyraVelDto.Relay.RelayRequestHeader>(stream, CancellationToken.None);
+                var header = await RelayProtocol.ReadHeaderAsync<global::CyraVelDto.Relay.RelayRequestHeader>(stream, CancellationToken.None);
                 Assert.Equal("Api:POST userinfo/GetInfo", header.Operation);
                 Assert.True(header.HasBody);
                 Assert.Equal(body, await RelayProtocol.ReadBodyAsync(stream, CancellationToken.None));
@@ -38,7 +38,7 @@ namespace LanleTro.Tests.ApiLibrary
 
             using (var cut = new MemoryStream(new byte[] { 10, 0, 0, 0, (byte)'{' }))
             {
-                await Assert.ThrowsAsync<EndOfStreamException>(() => RelayProtocol.ReadHeaderAsync<CyraVelDto.Relay.RelayRequestHeader>(cut, CancellationToken.None));
+                await Assert.ThrowsAsync<EndOfStreamException>(() => RelayProtocol.ReadHeaderAsync<global::CyraVelDto.Relay.RelayRequestHeader>(cut, CancellationToken.None));
             }
         }
 
@@ -51,9 +51,9 @@ namespace LanleTro.Tests.ApiLibrary
                 var relay = Task.Run(async () =>
                 {
                     await server.WaitForConnectionAsync();
-                    var header = await RelayProtocol.ReadHeaderAsync<CyraVelDto.Relay.RelayRequestHeader>(server, CancellationToken.None);
+                    var header = await RelayProtocol.ReadHeaderAsync<global::CyraVelDto.Relay.RelayRequestHeader>(server, CancellationToken.None);
                     var requestBody = await RelayProtocol.ReadBodyAsync(server, CancellationToken.None);
-                    await RelayProtocol.WriteHeaderAsync(server, new CyraVelDto.Relay.RelayResponseHeader
+                    await RelayProtocol.WriteHeaderAsync(server, new global::CyraVelDto.Relay.RelayResponseHeader
                     {
                         Version = LocalRelayContract.ProtocolVersion,
                         StatusCode = 201,
