@@ -59,7 +59,7 @@ namespace ModPlusAPI
             ModPlusStyle.Services.LocalizationExtension.GetItem ??= FindItem;
         }
 
-        private static void SetProvider(ResourceDictionary resourceDictionary, string dataProviderKey, Assembly callingAssembly)
+        internal static void SetProvider(ResourceDictionary resourceDictionary, string dataProviderKey, Assembly callingAssembly)
         {
             AttachToMarkup();
             var nodeName = dataProviderKey switch

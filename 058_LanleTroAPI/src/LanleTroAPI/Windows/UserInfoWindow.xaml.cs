@@ -12,7 +12,7 @@ internal partial class UserInfoWindow : ModPlusWindow
     public UserInfoWindow()
     {
         InitializeComponent();
-        Title = ModPlusAPI.Language.GetItem("LanleTroAPI", "u39");
+        Title = Language.GetItem("LanleTroAPI", "u39");
         // Product settings are applied only when DataContext changes, so it must be assigned after
         // construction to reach both settings controls.
         DataContextChanged += OnDataContextChanged;

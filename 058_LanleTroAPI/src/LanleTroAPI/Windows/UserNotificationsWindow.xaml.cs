@@ -9,6 +9,6 @@ internal partial class UserNotificationsWindow : ModPlusWindow
     {
         InitializeComponent();
         // The title is looked up in the localization table under key h55.
-        Title = ModPlusAPI.Language.GetItem("LanleTroAPI", "h55");
+        Title = Language.GetItem("LanleTroAPI", "h55");
     }
 }

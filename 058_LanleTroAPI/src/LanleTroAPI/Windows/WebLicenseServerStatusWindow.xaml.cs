@@ -12,7 +12,7 @@ internal partial class WebLicenseServerStatusWindow : ModPlusWindow
     public WebLicenseServerStatusWindow()
     {
         InitializeComponent();
-        Title = ModPlusAPI.Language.GetItem("LanleTroAPI", "h36");
+        Title = Language.GetItem("LanleTroAPI", "h36");
     }
 
     /// <summary>

@@ -43,8 +43,8 @@ namespace ModPlusAPI.Windows.Controls
             // Style and language providers are set on Resources before Loaded, so the first layout
             // pass already gets the themed, localized resources.
             WindowHelpers.ChangeStyleForResourceDictionary(Resources);
-            ModPlusAPI.Language.SetLanguageProviderForResourceDictionary(Resources);
-            ModPlusAPI.Language.SetLanguageProviderForResourceDictionary(Resources, "LangCommon");
+            Language.SetLanguageProviderForResourceDictionary(Resources);
+            Language.SetLanguageProviderForResourceDictionary(Resources, "LangCommon");
             // Loaded and Unloaded can both fire more than once if the control is re-hosted, so
             // OnLoaded and OnUnloaded run on every open and close of the page.
             Loaded += OnLoaded;
@@ -148,10 +148,10 @@ namespace ModPlusAPI.Windows.Controls
                 (ModPlusWindow)Window.GetWindow(this),
                 ClientStarter.IsLicenseServerAvailable()
                     // Соединение по IP и порту установлено
-                    ? ModPlusAPI.Language.GetItem("ModPlusAPI", "h21")
+                    ? Language.GetItem("ModPlusAPI", "h21")
                     // Соединение по IP и порту не установлено
-                    : ModPlusAPI.Language.GetItem("ModPlusAPI", "h20"),
-                $"{ModPlusAPI.Language.GetItem("ModPlusAPI", "h22")} {LocalLicenseServerIpAddress}:{LocalLicenseServerPort}");
+                    : Language.GetItem("ModPlusAPI", "h20"),
+                $"{Language.GetItem("ModPlusAPI", "h22")} {LocalLicenseServerIpAddress}:{LocalLicenseServerPort}");
         }));
 
         // ReSharper disable once MemberCanBePrivate.Global

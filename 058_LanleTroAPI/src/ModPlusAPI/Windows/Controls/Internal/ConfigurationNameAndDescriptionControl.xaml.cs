@@ -14,7 +14,7 @@ namespace ModPlusAPI.Windows.Controls.Internal
             InitializeComponent();
             // Смена стиля
             WindowHelpers.ChangeStyleForResourceDictionary(Resources);
-            ModPlusAPI.Language.SetLanguageProviderForResourceDictionary(Resources, "LangCommon");
+            Language.SetLanguageProviderForResourceDictionary(Resources, "LangCommon");
         }
     }
 }
