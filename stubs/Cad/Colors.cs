@@ -60,6 +60,8 @@ namespace Autodesk.AutoCAD.Colors
 
         public bool HasBookName => !string.IsNullOrEmpty(BookName);
 
+        public bool HasColorName => !string.IsNullOrEmpty(ColorName);
+
         public System.Drawing.Color ColorValue => System.Drawing.Color.FromArgb(Red, Green, Blue);
 
         public EntityColor EntityColor => new EntityColor(ColorMethod, ColorIndex, Red, Green, Blue);

@@ -65,7 +65,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public bool IsTransactionResident => _openMode != null;
 
-        public bool IsPersistent => _database != null;
+        public override bool IsPersistent => _database != null;
+
+        /// <summary>True when the object's erase status changed while it was open (not tracked here: false).</summary>
+        public bool IsEraseStatusToggled => false;
+
+        public bool HasSaveVersionOverride { get; set; }
 
         /// <summary>Extended data: groups of (code, value) under registered application names (code 1001).</summary>
         public ResultBuffer XData

@@ -525,6 +525,18 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
+    /// <summary>Helpers about the symbols of a drawing.</summary>
+    public static class SymbolUtilityServices
+    {
+        public static ObjectId GetBlockModelSpaceId(Database db) => db.ModelSpaceId;
+
+        public static ObjectId GetBlockPaperSpaceId(Database db) => db.PaperSpaceId;
+
+        public static bool IsBlockModelSpaceName(string name) => string.Equals(name, BlockTableRecord.ModelSpace, StringComparison.OrdinalIgnoreCase);
+
+        public static bool IsBlockPaperSpaceName(string name) => string.Equals(name, BlockTableRecord.PaperSpace, StringComparison.OrdinalIgnoreCase);
+    }
+
     /// <summary>The working database of the host (the active drawing's).</summary>
     public static class HostApplicationServices
     {

@@ -453,13 +453,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public int MaxLeaderSegmentsPoints { get; set; } = 2;
 
-        public double FirstSegmentAngleConstraint { get; set; }
+        public AngleConstraint FirstSegmentAngleConstraint { get; set; }
 
-        public double SecondSegmentAngleConstraint { get; set; }
-
-        public AngleConstraint FirstSegmentAngleConstraintValue { get; set; }
-
-        public AngleConstraint SecondSegmentAngleConstraintValue { get; set; }
+        public AngleConstraint SecondSegmentAngleConstraint { get; set; }
 
         public ObjectId TextStyleId { get; set; }
 
@@ -471,7 +467,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public TextAlignmentType TextAlignmentType { get; set; } = TextAlignmentType.LeftAlignment;
 
-        public TextAttachmentDirection TextAttachmentDirection { get; set; } = TextAttachmentDirection.AttachmentHorizontal;
+        public TextAttachmentDirection TextAttachmentDirection { get; set; } = TextAttachmentDirection.TextAttachmentDirectionHorizontal;
 
         public TextAttachmentType TextAttachmentType { get; set; } = TextAttachmentType.AttachmentMiddle;
 
@@ -479,7 +475,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public MText DefaultMText { get; set; }
 
-        public bool AlwaysAlignTextLeft { get; set; }
+        public bool TextAlignAlwaysLeft { get; set; }
 
         public ObjectId BlockId { get; set; }
 
@@ -533,7 +529,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public enum AngleConstraint
     {
-        DegreesAny = 0,
+        None = 0,
         Degrees015 = 1,
         Degrees030 = 2,
         Degrees045 = 3,
@@ -558,8 +554,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public enum TextAttachmentDirection
     {
-        AttachmentHorizontal = 0,
-        AttachmentVertical = 1,
+        TextAttachmentDirectionHorizontal = 0,
+        TextAttachmentDirectionVertical = 1,
     }
 
     public enum TextAttachmentType
@@ -641,6 +637,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Vector3d ViewDirection { get; set; } = Vector3d.ZAxis;
 
         public double ViewTwist { get; set; }
+
+        public bool IsPaperspaceView { get; set; }
+
+        public AnnotationScale AnnotationScale { get; set; } = new AnnotationScale("1:1", 1, 1);
 
         public void Dispose()
         {

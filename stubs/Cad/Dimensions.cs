@@ -114,8 +114,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public AttachmentPoint TextAttachment { get; set; } = AttachmentPoint.MiddleCenter;
 
-        public bool HasSaveVersionOverride { get; set; }
-
         public ObjectId DimBlockId => ObjectId.Null;
 
         public Point3d DimBlockPosition => Point3d.Origin;
@@ -660,6 +658,123 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         internal override IEnumerable<Point3d> GripPoints() => new[] { CenterPoint, XLine1Point, XLine2Point, ArcPoint };
+    }
+
+    /// <summary>A radius dimension: from the center to the chord point.</summary>
+    public class RadialDimension : Dimension
+    {
+        public RadialDimension()
+        {
+        }
+
+        public RadialDimension(Point3d center, Point3d chordPoint, double leaderLength, string dimensionText, ObjectId dimensionStyle)
+        {
+            Center = center;
+            ChordPoint = chordPoint;
+            LeaderLength = leaderLength;
+            DimensionText = dimensionText;
+            DimensionStyle = dimensionStyle;
+        }
+
+        public Point3d Center { get; set; }
+
+        public Point3d ChordPoint { get; set; }
+
+        public double LeaderLength { get; set; }
+
+        public override double Measurement => Center.DistanceTo(ChordPoint);
+
+        internal override Point3d DefaultTextPosition => ChordPoint + (ChordPoint - Center).GetNormal() * LeaderLength;
+
+        internal override IEnumerable<Seg> Lines()
+        {
+            yield return new LineSeg(Center, ChordPoint);
+        }
+
+        internal override void TransformPoints(Matrix3d transform)
+        {
+            Center = Center.TransformBy(transform);
+            ChordPoint = ChordPoint.TransformBy(transform);
+        }
+    }
+
+    /// <summary>A diameter dimension: between two opposite chord points.</summary>
+    public class DiametricDimension : Dimension
+    {
+        public DiametricDimension()
+        {
+        }
+
+        public DiametricDimension(Point3d chordPoint, Point3d farChordPoint, double leaderLength, string dimensionText, ObjectId dimensionStyle)
+        {
+            ChordPoint = chordPoint;
+            FarChordPoint = farChordPoint;
+            LeaderLength = leaderLength;
+            DimensionText = dimensionText;
+            DimensionStyle = dimensionStyle;
+        }
+
+        public Point3d ChordPoint { get; set; }
+
+        public Point3d FarChordPoint { get; set; }
+
+        public double LeaderLength { get; set; }
+
+        public override double Measurement => ChordPoint.DistanceTo(FarChordPoint);
+
+        internal override Point3d DefaultTextPosition => ChordPoint + (ChordPoint - FarChordPoint).GetNormal() * LeaderLength;
+
+        internal override IEnumerable<Seg> Lines()
+        {
+            yield return new LineSeg(FarChordPoint, ChordPoint);
+        }
+
+        internal override void TransformPoints(Matrix3d transform)
+        {
+            ChordPoint = ChordPoint.TransformBy(transform);
+            FarChordPoint = FarChordPoint.TransformBy(transform);
+        }
+    }
+
+    /// <summary>An ordinate dimension: the X (or Y) distance of the defining point from the origin.</summary>
+    public class OrdinateDimension : Dimension
+    {
+        public OrdinateDimension()
+        {
+        }
+
+        public OrdinateDimension(bool useXAxis, Point3d definingPoint, Point3d leaderEndPoint, string dimensionText, ObjectId dimensionStyle)
+        {
+            UsingXAxis = useXAxis;
+            DefiningPoint = definingPoint;
+            LeaderEndPoint = leaderEndPoint;
+            DimensionText = dimensionText;
+            DimensionStyle = dimensionStyle;
+        }
+
+        public bool UsingXAxis { get; set; }
+
+        public Point3d Origin { get; set; }
+
+        public Point3d DefiningPoint { get; set; }
+
+        public Point3d LeaderEndPoint { get; set; }
+
+        public override double Measurement => Math.Abs(UsingXAxis ? DefiningPoint.X - Origin.X : DefiningPoint.Y - Origin.Y);
+
+        internal override Point3d DefaultTextPosition => LeaderEndPoint;
+
+        internal override IEnumerable<Seg> Lines()
+        {
+            yield return new LineSeg(DefiningPoint, LeaderEndPoint);
+        }
+
+        internal override void TransformPoints(Matrix3d transform)
+        {
+            Origin = Origin.TransformBy(transform);
+            DefiningPoint = DefiningPoint.TransformBy(transform);
+            LeaderEndPoint = LeaderEndPoint.TransformBy(transform);
+        }
     }
 
     public enum HatchPatternType

@@ -1212,7 +1212,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     }
 
     /// <summary>A 2D polyline whose vertices are objects of their own; enumerating it gives their ids.</summary>
-    public class Polyline2d : Curve, IEnumerable
+    public class Polyline2d : Curve, IEnumerable<ObjectId>
     {
         private readonly List<ObjectId> _vertexIds = new List<ObjectId>();
         private readonly List<Vertex2d> _pending = new List<Vertex2d>();
@@ -1295,7 +1295,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return id;
         }
 
-        public IEnumerator GetEnumerator() => _vertexIds.Where(v => !v.IsErased).ToList().GetEnumerator();
+        public IEnumerator<ObjectId> GetEnumerator() => _vertexIds.Where(v => !v.IsErased).ToList().GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         internal override double DistAtParam(double param)
         {
@@ -1737,6 +1739,32 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
+    /// <summary>A mesh of faces through vertices (its outline is its edges in vertex order).</summary>
+    public class PolyFaceMesh : Entity
+    {
+        internal readonly List<Point3d> Vertices = new List<Point3d>();
+
+        internal override IEnumerable<Seg> Outline()
+        {
+            for (var i = 0; i + 1 < Vertices.Count; i++)
+                yield return new LineSeg(Vertices[i], Vertices[i + 1]);
+        }
+
+        public override void TransformBy(Matrix3d transform)
+        {
+            for (var i = 0; i < Vertices.Count; i++)
+                Vertices[i] = Vertices[i].TransformBy(transform);
+        }
+    }
+
+    /// <summary>A mesh of M by N vertices.</summary>
+    public class PolygonMesh : PolyFaceMesh
+    {
+        public int MSize { get; set; }
+
+        public int NSize { get; set; }
+    }
+
     /// <summary>A viewport of a layout.</summary>
     public class Viewport : Entity
     {
@@ -1763,6 +1791,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         public int Number { get; set; }
+
+        public AnnotationScale AnnotationScale { get; set; } = new AnnotationScale("1:1", 1, 1);
 
         public bool On { get; set; } = true;
 

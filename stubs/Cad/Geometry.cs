@@ -47,6 +47,8 @@ namespace Autodesk.AutoCAD.Geometry
 
         public double DistanceTo(Point2d p) => GetVectorTo(p).Length;
 
+        public double GetDistanceTo(Point2d p) => DistanceTo(p);
+
         public Vector2d GetVectorTo(Point2d p) => new Vector2d(p.X - X, p.Y - Y);
 
         public Point2d Add(Vector2d v) => this + v;

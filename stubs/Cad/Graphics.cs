@@ -50,6 +50,10 @@ namespace Autodesk.AutoCAD.GraphicsInterface
 
         public virtual bool IsPersistent => false;
 
+        public bool WorldDraw(WorldDraw wd) => SubWorldDraw(wd);
+
+        public void ViewportDraw(ViewportDraw vd) => SubViewportDraw(vd);
+
         protected virtual int SubSetAttributes(DrawableTraits traits) => 0;
 
         protected virtual bool SubWorldDraw(WorldDraw wd) => true;

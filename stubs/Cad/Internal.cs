@@ -1,8 +1,15 @@
-// Stand-in of the AutoCAD .NET API: helpers of the Autodesk.AutoCAD.Internal namespace (focus, undo marks, annotation scales).
-#if !NANOCAD
+// Stand-in of the CAD .NET API (AutoCAD and nanoCAD): internal helpers (focus, undo marks, annotation scales).
+#if NANOCAD
+namespace HostMgd.Internal
+#else
 namespace Autodesk.AutoCAD.Internal
+#endif
 {
+#if NANOCAD
+    using Teigha.DatabaseServices;
+#else
     using Autodesk.AutoCAD.DatabaseServices;
+#endif
 
     public static class Utils
     {
@@ -24,7 +31,12 @@ namespace Autodesk.AutoCAD.Internal
     }
 }
 
+#if !NANOCAD
 namespace Autodesk.AutoCAD.GraphicsSystem
 {
+    /// <summary>The graphics system's view of a viewport (nothing is shown here).</summary>
+    public class View
+    {
+    }
 }
 #endif

@@ -1,6 +1,10 @@
-// Stand-in of the CAD .NET API (AutoCAD and nanoCAD): namespaces that the add-ins name but take nothing from.
+// Stand-in of the nanoCAD .NET API: the namespace Teigha.DatabaseServices.Filters, which an add-in names but takes nothing from.
 #if NANOCAD
 namespace Teigha.DatabaseServices.Filters
 {
+    /// <summary>A filter of the objects of a block (none is applied here).</summary>
+    public abstract class Filter
+    {
+    }
 }
 #endif

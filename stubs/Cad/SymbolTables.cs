@@ -21,7 +21,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     using Exception = Runtime.Exception;
 
     /// <summary>A table of named records; enumerating it gives the ids of its records that are not erased.</summary>
-    public abstract class SymbolTable : DBObject, IEnumerable
+    public abstract class SymbolTable : DBObject, IEnumerable<ObjectId>
     {
         private readonly List<ObjectId> _records = new List<ObjectId>();
 
@@ -47,7 +47,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return id;
         }
 
-        public IEnumerator GetEnumerator() => _records.Where(r => !r.IsErased).ToList().GetEnumerator();
+        public IEnumerator<ObjectId> GetEnumerator() => _records.Where(r => !r.IsErased).ToList().GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         internal IEnumerable<ObjectId> RecordIds => _records.Where(r => !r.IsErased);
 
@@ -91,7 +93,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     }
 
     /// <summary>A block definition, or model or paper space: an ordered list of entities.</summary>
-    public class BlockTableRecord : SymbolTableRecord, IEnumerable
+    public class BlockTableRecord : SymbolTableRecord, IEnumerable<ObjectId>
     {
         public const string ModelSpace = "*Model_Space";
         public const string PaperSpace = "*Paper_Space";
@@ -168,7 +170,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return id;
         }
 
-        public IEnumerator GetEnumerator() => _entities.Where(e => !e.IsErased).ToList().GetEnumerator();
+        public IEnumerator<ObjectId> GetEnumerator() => _entities.Where(e => !e.IsErased).ToList().GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         /// <summary>Block references that show this block (in all blocks of the drawing).</summary>
         public ObjectIdCollection GetBlockReferenceIds(bool directOnly, bool forceValidity)
@@ -401,11 +405,23 @@ namespace Autodesk.AutoCAD.DatabaseServices
             set => _priorSize = value;
         }
 
+        public PaperOrientationStates PaperOrientation { get; private set; } = PaperOrientationStates.False;
+
+        public void SetPaperOrientation(bool isPaperOrientation) =>
+            PaperOrientation = isPaperOrientation ? PaperOrientationStates.True : PaperOrientationStates.False;
+
         public byte FlagBits
         {
             get => _flagBits;
             set => _flagBits = value;
         }
+    }
+
+    public enum PaperOrientationStates
+    {
+        False = 0,
+        True = 1,
+        NotApplicable = 2,
     }
 
     public struct FontDescriptor

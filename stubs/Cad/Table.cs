@@ -34,13 +34,19 @@ namespace Autodesk.AutoCAD.DatabaseServices
         BottomRight = 9,
     }
 
+    /// <summary>What a hit test found; a miss is None in AutoCAD and Invalid in nanoCAD (the default value in both).</summary>
     public enum TableHitTestType
     {
+#if NANOCAD
+        Invalid = 0,
+        None = 4,
+#else
         None = 0,
+        Invalid = 4,
+#endif
         Cell = 1,
         RowSeparator = 2,
         ColumnSeparator = 3,
-        Invalid = 4,
     }
 
     public enum FormatOption
@@ -269,7 +275,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             var (x, y) = Local(point);
             if (x < 0 || y < 0 || x > Width || y > Height)
-                return new TableHitTestInfo(TableHitTestType.None, -1, -1);
+                return new TableHitTestInfo(default, -1, -1);
             var column = Find(_columns.Select(c => c.Width).ToList(), x);
             var row = Find(_rows.Select(r => r.Height).ToList(), y);
             var m = MergeAt(row, column);
@@ -673,6 +679,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         public CellBorders Borders => new CellBorders(this);
+
+        /// <summary>The top-left cell of the range.</summary>
+        public Cell TopLeft => new Cell(Table, TopRow, LeftColumn);
+
+        public Cell BottomRight => new Cell(Table, BottomRow, RightColumn);
 
         public bool IsMerged => TopRow == BottomRow && LeftColumn == RightColumn
             ? Table.MergeRangeOf(TopRow, LeftColumn) != null

@@ -540,6 +540,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
         }
 
+        /// <summary>Takes the text height of the text style (when it has one).</summary>
+        public void SetFromStyle()
+        {
+            if (_textStyleId.Object is TextStyleTableRecord r && r.TextSize > 0)
+                _textHeight = r.TextSize;
+        }
+
         public void SetAttachmentMovingLocation(AttachmentPoint value)
         {
             var corner = Corner;
@@ -745,7 +752,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     }
 
     /// <summary>The attributes of a block reference; enumerating it gives their ids.</summary>
-    public class AttributeCollection : IEnumerable
+    public class AttributeCollection : IEnumerable<ObjectId>
     {
         private readonly BlockReference _owner;
 
@@ -760,7 +767,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public ObjectId AppendAttribute(AttributeReference attributeReference) => _owner.AppendAttribute(attributeReference);
 
-        public IEnumerator GetEnumerator() => _owner.AttributeIds.Where(a => !a.IsErased).ToList().GetEnumerator();
+        public IEnumerator<ObjectId> GetEnumerator() => _owner.AttributeIds.Where(a => !a.IsErased).ToList().GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     /// <summary>A block shown at a point, turned and scaled, with its own attributes.</summary>

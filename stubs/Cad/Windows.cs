@@ -52,4 +52,72 @@ namespace Autodesk.AutoCAD.Windows
         /// <summary>Chooses the item.</summary>
         public void PerformClick() => Click?.Invoke(this, EventArgs.Empty);
     }
+
+    /// <summary>The host's colour dialog. No dialog can be shown here: it answers Cancel and keeps its colour.</summary>
+    public class ColorDialog
+    {
+#if NANOCAD
+        public Teigha.Colors.Color Color { get; set; }
+#else
+        public Autodesk.AutoCAD.Colors.Color Color { get; set; }
+#endif
+
+        public bool IncludeByBlockByLayer { get; set; }
+
+        public System.Windows.Forms.DialogResult ShowDialog() => System.Windows.Forms.DialogResult.Cancel;
+    }
+
+    /// <summary>The host's line type dialog. No dialog can be shown here: it answers Cancel and keeps its line type.</summary>
+    public class LinetypeDialog
+    {
+#if NANOCAD
+        public Teigha.DatabaseServices.ObjectId Linetype { get; set; }
+#else
+        public Autodesk.AutoCAD.DatabaseServices.ObjectId Linetype { get; set; }
+#endif
+
+        public bool IncludeByBlockByLayer { get; set; }
+
+        public System.Windows.Forms.DialogResult ShowDialog() => System.Windows.Forms.DialogResult.Cancel;
+    }
+
+    /// <summary>The host's line weight dialog. No dialog can be shown here: it answers Cancel and keeps its line weight.</summary>
+    public class LineWeightDialog
+    {
+#if NANOCAD
+        public Teigha.DatabaseServices.LineWeight LineWeight { get; set; }
+#else
+        public Autodesk.AutoCAD.DatabaseServices.LineWeight LineWeight { get; set; }
+#endif
+
+        public bool IncludeByBlockByLayer { get; set; }
+
+        public System.Windows.Forms.DialogResult ShowDialog() => System.Windows.Forms.DialogResult.Cancel;
+    }
+
+    /// <summary>The host's file open dialog. No dialog can be shown here: it answers Cancel.</summary>
+    public class OpenFileDialog
+    {
+        [System.Flags]
+        public enum OpenFileDialogFlags
+        {
+            None = 0,
+            DefaultIsFolder = 1,
+            ForceDefaultFolder = 2,
+            AllowMultiple = 4,
+            NoUrls = 8,
+        }
+
+        public OpenFileDialog(string title, string defaultName, string extension, string dialogName, OpenFileDialogFlags flags)
+        {
+            Title = title;
+            Filename = defaultName ?? string.Empty;
+        }
+
+        public string Title { get; }
+
+        public string Filename { get; private set; }
+
+        public System.Windows.Forms.DialogResult ShowDialog() => System.Windows.Forms.DialogResult.Cancel;
+    }
 }
