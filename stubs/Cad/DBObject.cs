@@ -245,7 +245,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         internal void OpenedAs(OpenMode mode) => _openMode = mode;
 
-        internal void Closed()
+        internal void EndOpen()
         {
             _openMode = null;
             _isNewObject = false;
@@ -347,7 +347,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             else
             {
                 foreach (var o in _opened)
-                    o.Closed();
+                    o.EndOpen();
             }
 
             TransactionManager.RaiseEnded(this, true);
@@ -368,7 +368,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
 
             foreach (var o in _opened)
-                o.Closed();
+                o.EndOpen();
             TransactionManager.RaiseEnded(this, false);
         }
 
