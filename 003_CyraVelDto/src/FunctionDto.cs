@@ -44,6 +44,11 @@ namespace CyraVel.Dto
         public bool CanAddToRibbon { get; set; }
 
         /// <summary>
+        /// Адреса видео о функции
+        /// </summary>
+        public List<string> VideoUrls { get; set; }
+
+        /// <summary>
         /// Использовать настройки организации
         /// </summary>
         public bool UseOrgSettings { get; set; }

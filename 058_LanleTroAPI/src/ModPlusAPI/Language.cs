@@ -232,7 +232,7 @@ namespace ModPlusAPI
         /// <summary>
         /// Язык, для которого есть файл
         /// </summary>
-        public class LangItem
+        public class LangItem : Mvvm.ObservableObject
         {
             /// <summary>
             /// Создает элемент языка
@@ -241,12 +241,29 @@ namespace ModPlusAPI
             public LangItem(string name)
             {
                 Name = name;
+                UpdateDisplayName();
             }
 
             /// <summary>
             /// Имя языка (например, "ru-RU")
             /// </summary>
             public string Name { get; }
+
+            /// <summary>
+            /// Название языка на текущем языке: элемент узла API с ключом - именем языка. Если его нет -
+            /// имя языка
+            /// </summary>
+            public string DisplayName { get; private set; }
+
+            /// <summary>
+            /// Перечитать название языка после смены текущего языка
+            /// </summary>
+            public void UpdateDisplayName()
+            {
+                var item = FindItem(ApiNodeName, Name);
+                DisplayName = string.IsNullOrEmpty(item) ? Name : item;
+                OnPropertyChanged(nameof(DisplayName));
+            }
 
             /// <inheritdoc />
             public override string ToString() => Name;

@@ -110,6 +110,44 @@ namespace ModPlusAPI.LicenseServer
 		}
 
 		/// <summary>
+		/// Существует ли веб сервер лицензий из настроек и включен ли он
+		/// </summary>
+		public async Task<bool> CheckConnection()
+		{
+			var status = await GetStatusOrNull();
+			return status != null && status.ServerExists && status.ServerIsOnline;
+		}
+
+		/// <summary>
+		/// Есть ли у пользователя из настроек (по email) доступ к веб серверу лицензий
+		/// </summary>
+		public async Task<bool> CheckIsValidForUser()
+		{
+			var status = await GetStatusOrNull();
+			return status != null && status.ServerExists && status.IsValidForUser;
+		}
+
+		/// <summary>
+		/// No answer counts as no server, so a check never throws.
+		/// </summary>
+		private async Task<LicenseServerStatus> GetStatusOrNull()
+		{
+			try
+			{
+				using (var client = await LsmApiClient.CreateClientAsync())
+				{
+					return await client.GetLicenseServerStatus(
+						_licenseServerGuid.ToString(), _licenseServerUserEmail, "Null", "Detected by Request", _userName);
+				}
+			}
+			catch (Exception exception)
+			{
+				LicensingLog.Exception(exception, "Ошибка при проверке веб сервера лицензий", ResultItemType.Error, nameof(GetStatusOrNull));
+				return null;
+			}
+		}
+
+		/// <summary>
 		/// Проверка статуса веб сервера лицензий
 		/// </summary>
 		/// <param name="ownerWindow">Окно, из которого вызывается метод</param>

@@ -3,9 +3,13 @@ namespace ModPlusAPI.UserInfo
     using System;
     using System.Net.NetworkInformation;
     using System.Linq;
+    using System.Reflection;
+    using System.Runtime.CompilerServices;
     using System.Threading.Tasks;
     using CyraVel.Dto;
+    using CyraVel.Dto.Enums;
     using Web;
+    using Windows;
 
     /// <summary>
     /// Сведения о пользователе и его лицензиях, полученные с сервера LanleTro
@@ -57,6 +61,57 @@ namespace ModPlusAPI.UserInfo
         public static bool IsUserBlocked(UserInfoResponseDto userInfo)
         {
             return userInfo.IsBlockedByAdmin || (userInfo.IsBlockedByToken && !userInfo.IgnoreBlockByToken);
+        }
+
+        /// <summary>
+        /// Куплен ли плагин по сведениям о пользователе: лицензия на плагин для этой версии продукта
+        /// или действующая подписка. Только для показа (кнопка "Купить"); лицензию при запуске
+        /// плагина проверяет <see cref="Registration.IsFunctionBought"/>
+        /// </summary>
+        /// <param name="name">Имя плагина</param>
+        /// <param name="productVersion">Версия продукта (пустая для Renga)</param>
+        /// <param name="userInfo">Сведения о пользователе</param>
+        public static bool IsFunctionBought(string name, string productVersion, UserInfoResponseDto userInfo)
+        {
+            if (userInfo == null || IsUserBlocked(userInfo))
+                return false;
+            var nowDate = Registration.GetNowDate();
+            if ((userInfo.SubscribeLicenses ?? Enumerable.Empty<SubscribeLicenseInfoDto>())
+                .Where(s => !s.IsForWebLicenseServer)
+                .Select(s => SubscribeLicenseInfoDto.GetSubscribeStatus(s, nowDate))
+                .Any(status => status == SubscribeStatus.Active || status == SubscribeStatus.Expires))
+                return true;
+            return (userInfo.SingleFunctionLicenses ?? Enumerable.Empty<SingleFunctionLicenseInfoDto>())
+                .Any(l => l.FunctionName == name && (l.ProductVersion ?? string.Empty) == (productVersion ?? string.Empty));
+        }
+
+        /// <summary>
+        /// Показать окно сведений о пользователе (вход, выход, лицензии)
+        /// </summary>
+        /// <returns>True - пользователь вошел, вышел или сменился</returns>
+        public static bool ShowUserInfo()
+        {
+            var userId = Variables.UserId;
+            var token = Variables.UserAuthToken;
+            new UserInfoWindow { DataContext = new UserInfoViewModel(null) }.ShowDialog();
+            return userId != Variables.UserId || token != Variables.UserAuthToken;
+        }
+
+        /// <summary>
+        /// Показать окно настройки уведомлений о новостях
+        /// </summary>
+        public static void ShowUserNotificationSettings()
+        {
+            new UserNotificationsWindow { DataContext = new UserNotificationsViewModel() }.ShowDialog();
+        }
+
+        /// <summary>
+        /// Показать окно обратной связи от имени вызывающей программы
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void ShowFeedback()
+        {
+            new FeedbackWindow(Assembly.GetCallingAssembly().GetName().Name).ShowDialog();
         }
 
         private static string GetMacAddress()

@@ -1,6 +1,7 @@
 namespace ModPlusAPI.Web
 {
     using System;
+    using System.IO;
     using System.Net.Http;
     using System.Text;
     using System.Threading.Tasks;
@@ -53,6 +54,27 @@ namespace ModPlusAPI.Web
             using (var response = await _httpClient.GetAsync(relativeUrl).ConfigureAwait(false))
             {
                 return await ReadAsync<T>(response).ConfigureAwait(false);
+            }
+        }
+
+        /// <summary>
+        /// HTTP клиент сервиса (для загрузок, которые читают ответ по частям)
+        /// </summary>
+        internal HttpClient HttpClient => _httpClient;
+
+        /// <summary>
+        /// Файл с сервиса, прочитанный в память, или null, если сервис его не отдал
+        /// </summary>
+        private protected async Task<Stream> GetStreamAsync(string relativeUrl)
+        {
+            using (var response = await _httpClient.GetAsync(relativeUrl).ConfigureAwait(false))
+            {
+                if (!response.IsSuccessStatusCode)
+                    return null;
+                var stream = new MemoryStream();
+                await response.Content.CopyToAsync(stream).ConfigureAwait(false);
+                stream.Position = 0;
+                return stream;
             }
         }
 

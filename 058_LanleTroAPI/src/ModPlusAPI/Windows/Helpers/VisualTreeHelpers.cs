@@ -31,7 +31,7 @@ namespace ModPlusAPI.Windows.Helpers
         /// Все дочерние элементы заданного типа на любой глубине
         /// </summary>
         /// <param name="parent">Элемент, в котором ищутся дочерние</param>
-        public static IEnumerable<T> FindChildren<T>(DependencyObject parent)
+        public static IEnumerable<T> FindChildren<T>(this DependencyObject parent)
             where T : DependencyObject
         {
             if (parent == null)
