@@ -100,6 +100,23 @@ namespace ModPlusAPI.Web
             return proxy;
         }
 
+        /// <summary>Идет ли соединение с сайтом через прокси сервер: настроенный пользователем или системный</summary>
+        public static bool IsConnectingThroughProxy()
+        {
+            if (GetWebProxy() != null)
+                return true;
+            try
+            {
+                var site = new Uri(Relay.RelayOperations.GetBaseUrl(Relay.RelayOperations.Target.Site));
+                var proxyUri = WebRequest.GetSystemWebProxy()?.GetProxy(site);
+                return proxyUri != null && proxyUri != site;
+            }
+            catch (PlatformNotSupportedException)
+            {
+                return false;
+            }
+        }
+
         /// <summary>Установка прокси сервера для <see cref="HttpClientHandler"/>.
         /// Свойство <see cref="WebProxy.BypassProxyOnLocal"/> не задается.</summary>
         public static void SetProxy(HttpClientHandler httpClientHandler)

@@ -1,0 +1,15 @@
+namespace mpConfig.Views
+{
+    using System.Windows.Controls;
+
+    /// <summary>
+    /// Продукты и их подключение, список плагинов
+    /// </summary>
+    public partial class Configuration : UserControl
+    {
+        public Configuration()
+        {
+            InitializeComponent();
+        }
+    }
+}
