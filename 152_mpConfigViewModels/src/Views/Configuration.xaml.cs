@@ -10,6 +10,7 @@ namespace mpConfig.Views
         public Configuration()
         {
             InitializeComponent();
+            ModPlusAPI.Language.SetLanguageProviderForResourceDictionary(Resources);
         }
     }
 }

@@ -10,6 +10,7 @@ namespace mpConfig.Views
         public Customize()
         {
             InitializeComponent();
+            ModPlusAPI.Language.SetLanguageProviderForResourceDictionary(Resources);
         }
     }
 }

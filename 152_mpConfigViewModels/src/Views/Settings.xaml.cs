@@ -12,6 +12,7 @@ namespace mpConfig.Views
         public Settings()
         {
             InitializeComponent();
+            ModPlusAPI.Language.SetLanguageProviderForResourceDictionary(Resources);
         }
 
         // the password box has no bindable password: it is saved with the other proxy settings on change
