@@ -42,6 +42,8 @@ namespace LanleTro.Tests.Configurator
             finally
             {
                 Language.SetCurrentLanguage(Language.DefaultLanguageName);
+                File.Delete(Path.Combine(Constants.LanguagesDirectory, "en-US.xml"));
+                File.Delete(Path.Combine(Constants.LanguagesDirectory, "ru-RU.xml"));
             }
         }
 
@@ -64,6 +66,8 @@ namespace LanleTro.Tests.Configurator
             finally
             {
                 Language.SetCurrentLanguage(Language.DefaultLanguageName);
+                File.Delete(Path.Combine(Constants.LanguagesDirectory, "de-DE.xml"));
+                File.Delete(Path.Combine(Constants.LanguagesDirectory, "fr-FR.xml"));
             }
         }
     }
