@@ -1,8 +1,12 @@
 namespace mpConfig
 {
+    using System;
+    using System.Linq;
     using System.Threading.Tasks;
     using System.Windows;
     using System.Windows.Controls;
+    using ModPlusAPI;
+    using ModPlusAPI.Enums;
     using ModPlusStyle.Controls;
     using ViewModels;
 
@@ -19,6 +23,17 @@ namespace mpConfig
             Title = ModPlusAPI.Language.GetItem("Configurator", "title1");
             _mainViewModel = new MainViewModel(this);
             DataContext = _mainViewModel;
+            _mainViewModel.PropertyChanged += (_, e) =>
+            {
+                // the menu of the product chosen last time is shown once the plug-ins it names are loaded
+                if (e.PropertyName != nameof(MainViewModel.FunctionsLoaded) || !_mainViewModel.FunctionsLoaded)
+                    return;
+                var products = _mainViewModel.AutodeskProductsForMenu;
+                _mainViewModel.AutodeskProductForMenu =
+                    Enum.TryParse<SupportedProduct>(RegistryUtils.GetValue("AutodeskProductForMenu"), out var product) && products.Contains(product)
+                        ? product
+                        : products.Cast<SupportedProduct?>().FirstOrDefault();
+            };
             Closing += (_, e) => e.Cancel = _mainViewModel.OnClosing();
             Closed += (_, _) =>
             {
