@@ -7,6 +7,8 @@ using ModPlusAPI;
 using ModPlusAPI.Contexts;
 using ModPlusAPI.IO;
 using ModPlusAPI.Models;
+using ModPlusAPI.Abstractions;
+using ModPlusStyle.Controls;
 using mpSlope.Enum;
 using mpSlope.Utils;
 
@@ -18,6 +20,19 @@ namespace mpSlope.Settings
     /// </summary>
     public class SettingsViewModel : ConfigurationsContext<PatternSettings>
     {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="SettingsViewModel"/> class: the layer names
+        /// of the drawing are read, and the selected configuration is followed.
+        /// </summary>
+        public SettingsViewModel(IModPlusPluginGeneral connector, ModPlusWindow parentWindow)
+            : base(connector, parentWindow)
+        {
+            LayerNames = new List<string>();
+            SetLoadableData();
+            PropertyChanged += ConfigurationChanged;
+            OnConfigurationPropertyChanged += SettingsViewModel_OnConfigurationPropertyChanged;
+        }
+
         public List<string> LayerNames { get; set; }
 
         /// <summary>
@@ -43,7 +58,7 @@ namespace mpSlope.Settings
             : Configuration.SecondaryLineColor.WindowColor;
 
         /// <summary>
-        /// Only the two patterns mixing main and secondary marks use the short mark length; a null
+        /// Only the patterns mixing main and secondary marks use the short mark length; a null
         /// configuration falls to false.
         /// </summary>
         public bool IsModeWithShortLines
@@ -52,8 +67,9 @@ namespace mpSlope.Settings
             {
                 return Configuration switch
                 {
-                    { PatternType: PatternType.OneMainFromFourSecondary } => true,
-                    { PatternType: PatternType.OneMainFromEightSecondary } => true,
+                    { PatternType: PatternType.Standard } => true,
+                    { PatternType: PatternType.Mining } => true,
+                    { PatternType: PatternType.Reinforced } => true,
                     _ => false
                 };
             }

@@ -1,5 +1,6 @@
 namespace ModPlusAPI.Models
 {
+    using System;
     using Interfaces;
     using Mvvm;
 
@@ -10,6 +11,11 @@ namespace ModPlusAPI.Models
     {
         private string _name;
         private string _description;
+
+        /// <summary>
+        /// Идентификатор конфигурации (копия конфигурации сохраняет его)
+        /// </summary>
+        public Guid Id { get; set; } = Guid.NewGuid();
 
         /// <summary>
         /// Имя конфигурации
