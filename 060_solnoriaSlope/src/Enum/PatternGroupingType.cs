@@ -1,0 +1,14 @@
+namespace solnoriaSlope.Enum
+{
+    /// <summary>
+    /// Группировка штрихов созданной штриховки
+    /// </summary>
+    public enum PatternGroupingType
+    {
+        /// <summary>Без группировки</summary>
+        None,
+
+        /// <summary>Штрихи (и маска) объединяются в анонимную группу</summary>
+        Group
+    }
+}
