@@ -8,6 +8,15 @@ namespace ModPlusAPI.Windows
     public static class MessageBox
     {
         /// <summary>
+        /// Показать сообщение. Сигнатура без типов WPF: вызывающий метод компилируется и там, где WPF нет
+        /// </summary>
+        /// <param name="message">Текст сообщения</param>
+        public static void Show(string message)
+        {
+            Show(message, MessageBoxIcon.Alert);
+        }
+
+        /// <summary>
         /// Показать сообщение
         /// </summary>
         /// <param name="message">Текст сообщения</param>
