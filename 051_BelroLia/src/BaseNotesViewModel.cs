@@ -1,11 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.IO;
 using System.Linq;
 using System.Windows.Input;
 using BelroLia.Models;
-using ModPlusAPI;
 using ModPlusAPI.Mvvm;
 using ModPlusAPI.Windows;
 using ModPlusStyle.Controls;
@@ -13,21 +10,13 @@ using ModPlusStyle.Controls;
 namespace BelroLia
 {
     /// <summary>
-    /// Базовая модель представления окна заметок: стандартные и пользовательские заметки по разделам,
-    /// поиск, добавление, изменение, удаление и хранение пользовательских заметок. Работу с текстом
-    /// документа выполняет модель представления плагина
+    /// Базовая модель представления окна заметок плагинов заметок. Заметки ведет <see cref="NotesService"/>,
+    /// работу с текстом документа - модель представления плагина
     /// </summary>
     public abstract class BaseNotesViewModel : ObservableObject
     {
-        /// <summary>
-        /// Раздел и имя настройки пути к файлу пользовательских заметок. Путь общий для плагинов заметок
-        /// всех программ
-        /// </summary>
-        internal const string UserNotesFileSettingsSection = "mpNotes";
-        internal const string UserNotesFileSettingName = "path";
-
         private readonly ModPlusWindow _parentWindow;
-        private string _searchText;
+        private readonly NotesService _notes = new NotesService();
 
         /// <summary>
         /// Инициализирует новый экземпляр класса <see cref="BaseNotesViewModel"/>
@@ -41,12 +30,12 @@ namespace BelroLia
         /// <summary>
         /// Разделы стандартных заметок
         /// </summary>
-        public ObservableCollection<Section> BaseSections { get; } = new ObservableCollection<Section>();
+        public ObservableCollection<Section> BaseSections => _notes.BaseSections;
 
         /// <summary>
         /// Разделы пользовательских заметок
         /// </summary>
-        public ObservableCollection<Section> UserSections { get; } = new ObservableCollection<Section>();
+        public ObservableCollection<Section> UserSections => _notes.UserSections;
 
         /// <summary>
         /// Показывать кнопку "Вставить в качестве нового текста"
@@ -64,39 +53,31 @@ namespace BelroLia
         public bool ShowReplaceInExistButton { get; set; }
 
         /// <summary>
-        /// Файл стандартных заметок: папка Notes в папке ModPlus, файл по имени текущего языка
-        /// </summary>
-        public string BaseNotesFile =>
-            Path.Combine(Constants.CurrentDirectory, "Notes", Language.CurrentLanguageName + ".xml");
-
-        /// <summary>
         /// Файл пользовательских заметок. При смене файла пользовательские заметки читаются из нового файла
         /// </summary>
         public string UserNotesFile
         {
-            get => UserConfigFile.GetValue(UserNotesFileSettingsSection, UserNotesFileSettingName);
+            get => _notes.UserNotesFile;
             set
             {
-                UserConfigFile.SetValue(UserNotesFileSettingsSection, UserNotesFileSettingName, value, true);
+                _notes.UserNotesFile = value;
                 OnPropertyChanged();
                 LoadUserNotes();
             }
         }
 
         /// <summary>
-        /// Строка поиска: видны заметки, содержащие ее, и разделы, в имени которых она есть (со всеми
-        /// заметками) или в которых есть видимые заметки
+        /// Строка поиска заметок
         /// </summary>
         public string SearchText
         {
-            get => _searchText;
+            get => _notes.SearchText;
             set
             {
-                if (_searchText == value)
+                if (_notes.SearchText == value)
                     return;
-                _searchText = value;
+                _notes.SearchText = value;
                 OnPropertyChanged();
-                ApplySearch();
             }
         }
 
@@ -113,18 +94,7 @@ namespace BelroLia
         /// <summary>
         /// Добавить пользовательскую заметку
         /// </summary>
-        public ICommand AddNewUserNoteCommand => new RelayCommand(() =>
-        {
-            try
-            {
-                if (EnsureUserNotesFile() && ShowNoteWindow(null, string.Empty, out var sectionName, out var content))
-                    AddUserNote(sectionName, content);
-            }
-            catch (Exception exception)
-            {
-                ExceptionBox.Show(exception);
-            }
-        });
+        public ICommand AddNewUserNoteCommand => new RelayCommand(() => AddNewUserNote(string.Empty));
 
         /// <summary>
         /// Добавить пользовательскую заметку из текста, выбранного в документе
@@ -139,12 +109,9 @@ namespace BelroLia
         {
             try
             {
-                var note = GetSelectedNotes(UserSections).FirstOrDefault();
-                if (note == null)
-                    return;
-
-                if (ShowNoteWindow(note, note.Content, out var sectionName, out var content))
-                    EditUserNote(note, sectionName, content);
+                var note = _notes.GetSelectedNotes(UserSections).FirstOrDefault();
+                if (note != null && ShowNoteWindow(note, note.Content, out var sectionName, out var content))
+                    _notes.EditUserNote(note, sectionName, content);
             }
             catch (Exception exception)
             {
@@ -159,7 +126,7 @@ namespace BelroLia
         {
             try
             {
-                DeleteSelectedUserNotes();
+                _notes.DeleteSelectedUserNotes();
             }
             catch (Exception exception)
             {
@@ -194,8 +161,7 @@ namespace BelroLia
         {
             try
             {
-                BaseSections.Clear();
-                NotesFile.Load(BaseNotesFile, BaseSections);
+                _notes.LoadBaseNotes();
             }
             catch (Exception exception)
             {
@@ -206,36 +172,20 @@ namespace BelroLia
         }
 
         /// <summary>
-        /// Добавить пользовательскую заметку с указанным текстом: открывается окно заметки, в котором
-        /// выбирается раздел и может быть изменен текст
+        /// Добавить пользовательскую заметку с указанным текстом: в окне заметки выбирается раздел и может
+        /// быть изменен текст
         /// </summary>
         /// <param name="text">Текст заметки</param>
         public void AddNewUserNoteFromExistText(string text)
         {
-            if (string.IsNullOrWhiteSpace(text))
-                return;
-
-            try
-            {
-                if (EnsureUserNotesFile() && ShowNoteWindow(null, text, out var sectionName, out var content))
-                    AddUserNote(sectionName, content);
-            }
-            catch (Exception exception)
-            {
-                ExceptionBox.Show(exception);
-            }
+            if (!string.IsNullOrWhiteSpace(text))
+                AddNewUserNote(text);
         }
 
         /// <summary>
-        /// Текст выбранных видимых заметок (сначала стандартных, затем пользовательских) в порядке
-        /// разделов, каждая заметка с новой строки
+        /// Текст выбранных заметок, каждая заметка с новой строки
         /// </summary>
-        public string GetSelectedNotesContent()
-        {
-            return string.Join(
-                Environment.NewLine,
-                GetSelectedNotes(BaseSections).Concat(GetSelectedNotes(UserSections)).Select(n => n.Content));
-        }
+        public string GetSelectedNotesContent() => _notes.GetSelectedNotesContent();
 
         /// <summary>
         /// Получить текст заметки из текстового объекта документа. Пустая строка - текст не получен
@@ -260,82 +210,31 @@ namespace BelroLia
         /// <param name="note">Текст заметки</param>
         public abstract void ReplaceInExistText(string note);
 
-        /// <summary>
-        /// Добавить пользовательскую заметку в раздел (раздел создается, если его нет) и сохранить файл.
-        /// Пустая заметка не добавляется
-        /// </summary>
-        /// <param name="sectionName">Имя раздела</param>
-        /// <param name="content">Текст заметки</param>
-        internal void AddUserNote(string sectionName, string content)
+        private void AddNewUserNote(string text)
         {
-            if (string.IsNullOrWhiteSpace(content))
-                return;
-
-            NotesFile.GetOrAddSection(UserSections, sectionName)
-                .Notes.AddSorted(new Note { Content = content }, new NoteComparer());
-            SaveUserNotes();
-        }
-
-        /// <summary>
-        /// Изменить текст пользовательской заметки и ее раздел и сохранить файл. Пустой раздел удаляется
-        /// </summary>
-        /// <param name="note">Заметка</param>
-        /// <param name="sectionName">Имя раздела</param>
-        /// <param name="content">Новый текст заметки</param>
-        internal void EditUserNote(Note note, string sectionName, string content)
-        {
-            if (string.IsNullOrWhiteSpace(content))
-                return;
-
-            // The note is taken out and put back, so it keeps the order of its (maybe new) section.
-            RemoveUserNote(note);
-            note.Content = content;
-            NotesFile.GetOrAddSection(UserSections, sectionName).Notes.AddSorted(note, new NoteComparer());
-            SaveUserNotes();
-        }
-
-        /// <summary>
-        /// Удалить выбранные видимые пользовательские заметки и сохранить файл. Пустые разделы удаляются
-        /// </summary>
-        internal void DeleteSelectedUserNotes()
-        {
-            var notes = GetSelectedNotes(UserSections).ToList();
-            if (notes.Count == 0)
-                return;
-
-            foreach (var note in notes)
-                RemoveUserNote(note);
-            SaveUserNotes();
+            try
+            {
+                // A note is stored at once, so the user names the file first if none is chosen yet.
+                if ((!string.IsNullOrEmpty(UserNotesFile) || BrowseUserNotesFile()) &&
+                    ShowNoteWindow(null, text, out var sectionName, out var content))
+                    _notes.AddUserNote(sectionName, content);
+            }
+            catch (Exception exception)
+            {
+                ExceptionBox.Show(exception);
+            }
         }
 
         private void LoadUserNotes()
         {
             try
             {
-                UserSections.Clear();
-                NotesFile.Load(UserNotesFile, UserSections);
+                _notes.LoadUserNotes();
             }
             catch (Exception exception)
             {
                 ExceptionBox.Show(exception);
             }
-
-            ApplySearch();
-        }
-
-        private void SaveUserNotes()
-        {
-            ApplySearch();
-            if (!string.IsNullOrEmpty(UserNotesFile))
-                NotesFile.Save(UserNotesFile, UserSections);
-        }
-
-        /// <summary>
-        /// Файл пользовательских заметок задан; если нет - пользователю предлагается выбрать его
-        /// </summary>
-        private bool EnsureUserNotesFile()
-        {
-            return !string.IsNullOrEmpty(UserNotesFile) || BrowseUserNotesFile();
         }
 
         /// <summary>
@@ -348,10 +247,9 @@ namespace BelroLia
             {
                 Filter = "XML|*.xml",
                 DefaultExt = ".xml",
-                OverwritePrompt = false
+                OverwritePrompt = false,
+                FileName = UserNotesFile
             };
-            if (!string.IsNullOrEmpty(UserNotesFile))
-                dialog.FileName = UserNotesFile;
             if (dialog.ShowDialog(_parentWindow) != true)
                 return false;
 
@@ -368,7 +266,7 @@ namespace BelroLia
             content = null;
             var selectedSection = existNote != null
                 ? UserSections.FirstOrDefault(s => s.Notes.Contains(existNote))
-                : UserSections.FirstOrDefault(s => s.Notes.Any(n => n.IsSelected && n.IsVisible));
+                : UserSections.FirstOrDefault(s => _notes.GetSelectedNotes(new[] { s }).Any());
             var window = new AddOrEditNoteWindow(UserSections, selectedSection, existNote)
             {
                 Owner = _parentWindow
@@ -382,39 +280,6 @@ namespace BelroLia
                 : ((Section)window.CbSection.SelectedItem).Name;
             content = window.TbNewNote.Text;
             return true;
-        }
-
-        private void RemoveUserNote(Note note)
-        {
-            var section = UserSections.FirstOrDefault(s => s.Notes.Contains(note));
-            if (section == null)
-                return;
-
-            section.Notes.Remove(note);
-            if (section.Notes.Count == 0)
-                UserSections.Remove(section);
-        }
-
-        private void ApplySearch()
-        {
-            foreach (var section in BaseSections.Concat(UserSections))
-            {
-                var sectionMatches = Contains(section.Name);
-                foreach (var note in section.Notes)
-                    note.IsVisible = sectionMatches || Contains(note.Content);
-                section.IsVisible = section.Notes.Any(n => n.IsVisible);
-            }
-        }
-
-        private bool Contains(string text)
-        {
-            return string.IsNullOrEmpty(SearchText) ||
-                   (text ?? string.Empty).IndexOf(SearchText, StringComparison.OrdinalIgnoreCase) >= 0;
-        }
-
-        private static IEnumerable<Note> GetSelectedNotes(IEnumerable<Section> sections)
-        {
-            return sections.Where(s => s.IsVisible).SelectMany(s => s.Notes).Where(n => n.IsSelected && n.IsVisible);
         }
     }
 }
