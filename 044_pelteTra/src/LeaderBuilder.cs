@@ -14,7 +14,7 @@ namespace pelteTra
     /// <summary>
     /// Построение мультивыноски
     /// </summary>
-    public static class LeaderBuilder
+    public static partial class LeaderBuilder
     {
         /// <summary>
         /// Установка длин полок мультивыноски.
