@@ -201,6 +201,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return copy;
         }
 
+        /// <summary>Takes the state of another object of its kind, keeping its own identity and owner.</summary>
+        public void CopyFrom(RXObject source) => StateCopy.Overwrite(this, (DBObject)source);
+
         /// <summary>Clears ids of owned sub-objects in a fresh copy (they stay with the original).</summary>
         internal virtual void ClearOwnedIds()
         {

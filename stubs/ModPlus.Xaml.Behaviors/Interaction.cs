@@ -1,4 +1,5 @@
-// Stand-in of ModPlus.Xaml.Behaviors: the attached behaviors of an element (Interaction.Behaviors in XAML).
+// Stand-in of ModPlus.Xaml.Behaviors: the attached behaviors and triggers of an element (Interaction.Behaviors
+// and Interaction.Triggers in XAML).
 namespace ModPlus.Xaml.Behaviors
 {
     using System.Windows;
@@ -24,6 +25,24 @@ namespace ModPlus.Xaml.Behaviors
             }
 
             return behaviors;
+        }
+
+        private static readonly DependencyProperty TriggersProperty = DependencyProperty.RegisterAttached(
+            "ShadowTriggers", typeof(TriggerCollection), typeof(Interaction), new PropertyMetadata(null));
+
+        /// <summary>
+        /// The triggers of an element, made when first asked for
+        /// </summary>
+        public static TriggerCollection GetTriggers(DependencyObject obj)
+        {
+            var triggers = (TriggerCollection)obj.GetValue(TriggersProperty);
+            if (triggers == null)
+            {
+                triggers = new TriggerCollection(obj);
+                obj.SetValue(TriggersProperty, triggers);
+            }
+
+            return triggers;
         }
     }
 }
