@@ -1094,7 +1094,7 @@ namespace peldeNia
         /// grouped under localized headers, one name per line. Returns an empty string when none
         /// do. For example, two dimension styles A and B give "&lt;cb5&gt;:\nA\nB\n".
         /// </summary>
-        private static string GetLinkedStyles(string textStyleName)
+        private string GetLinkedStyles(string textStyleName)
         {
             var res = string.Empty;
 

@@ -34,6 +34,9 @@ namespace Autodesk.AutoCAD.ApplicationServices
             ["AUTOSNAP"] = 0,
             ["ORTHOMODE"] = 0,
             ["DIMBLK"] = string.Empty,
+            ["DIMBLK1"] = string.Empty,
+            ["DIMBLK2"] = string.Empty,
+            ["DIMLDRBLK"] = string.Empty,
             ["PICKFIRST"] = 1,
         };
 
@@ -83,6 +86,9 @@ namespace Autodesk.AutoCAD.ApplicationServices
                     doc.Database.Clayer = layers[(string)value];
                     return;
                 case "DIMBLK":
+                case "DIMBLK1":
+                case "DIMBLK2":
+                case "DIMLDRBLK":
                     var blockName = value as string ?? string.Empty;
                     if (doc != null && blockName.Length > 0 && blockName != ".")
                         ArrowBlocks.Ensure(doc.Database, blockName);

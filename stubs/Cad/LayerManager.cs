@@ -39,7 +39,7 @@ namespace Autodesk.AutoCAD.LayerManager
 
         public string FilterExpression { get; set; } = string.Empty;
 
-        public LayerFilterCollection NestedFilters { get; } = new LayerFilterCollection();
+        public LayerFilterCollection NestedFilters { get; private set; } = new LayerFilterCollection();
 
         public LayerFilter Parent { get; internal set; }
 
@@ -50,7 +50,7 @@ namespace Autodesk.AutoCAD.LayerManager
         internal virtual LayerFilter Copy()
         {
             var c = (LayerFilter)MemberwiseClone();
-            c.NestedFilters.Clear();
+            c.NestedFilters = new LayerFilterCollection();
             foreach (var n in NestedFilters)
                 c.NestedFilters.Add(n.Copy());
             return c;

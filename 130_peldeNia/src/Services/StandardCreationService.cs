@@ -10,6 +10,7 @@ namespace peldeNia.Services
     using Teigha.DatabaseServices;
     using Teigha.LayerManager;
     using Teigha.Runtime;
+    using Exception = System.Exception;
 
     /// <summary>
     /// Сервис создания и обновления стандартов
