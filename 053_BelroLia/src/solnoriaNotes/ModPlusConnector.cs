@@ -16,7 +16,7 @@ namespace solnoriaNotes
         /// </summary>
         public static ModPlusConnector Instance => _instance ??= new ModPlusConnector();
         /// <inheritdoc />
-        public SupportedProduct SupportedProduct => SupportedProduct.NanoCad;
+        public SupportedProduct SupportedProduct => SupportedProduct.nanoCAD;
 
         /// <inheritdoc />
         public string Name => "solnoriaNotes";
