@@ -2,7 +2,7 @@ namespace mpTableSort
 {
     using Autodesk.AutoCAD.DatabaseServices;
     using Autodesk.AutoCAD.Runtime;
-    using ContextMenu;
+    using static ContextMenu;
     using Handlers;
     using ModPlusAPI;
     using Services;

@@ -240,8 +240,9 @@ namespace mpTableSort.Handlers
                 var sourceGroup = SelectionExtractor.GetFullColumnsAsSnapshots(table, columns);
                 var widths = SelectionExtractor.GetColumnWidths(table, columns);
                 // Row bounds are shifted down by one because the full-column data is indexed one
-                // row less than the table rows; the key row is searched within that shifted range.
-                var keyRow = KeyIndexFinder.FindKeyRowIndex(sourceGroup, snapshot => snapshot.TextString, columns.TopRow - 1, columns.BottomRow - 1);
+                // row less than the table rows; the key row is searched within that shifted range
+                // (a selection from row 0 starts it at the first data row).
+                var keyRow = KeyIndexFinder.FindKeyRowIndex(sourceGroup, snapshot => snapshot.TextString, System.Math.Max(columns.TopRow - 1, 0), columns.BottomRow - 1);
                 var sortedGroupCells = TableSortingService.SortLinesByKeyIndex(sourceGroup, ascending, keyRow, widths);
                 // true reorders whole columns, and the widths go with them.
                 TableModifier.ChangeColumnsWithSnapshots(table, sortedGroupCells, true, widths);
@@ -250,7 +251,7 @@ namespace mpTableSort.Handlers
             {
                 var sourceGroup = SelectionExtractor.GetFullColumnsAsStrings(table, columns);
                 var widths = SelectionExtractor.GetColumnWidths(table, columns);
-                var keyRow = KeyIndexFinder.FindKeyRowIndex(sourceGroup, item => item, columns.TopRow - 1, columns.BottomRow - 1);
+                var keyRow = KeyIndexFinder.FindKeyRowIndex(sourceGroup, item => item, System.Math.Max(columns.TopRow - 1, 0), columns.BottomRow - 1);
                 var sortedGroupCells = TableSortingService.SortLinesByKeyIndex(sourceGroup, ascending, keyRow, widths);
                 TableModifier.ChangeColumns(table, sortedGroupCells, true, widths);
             }

@@ -8,6 +8,19 @@ namespace ModPlusAPI.Windows
     public static class MessageBox
     {
         /// <summary>
+        /// Показать сообщение над активным окном программы
+        /// </summary>
+        /// <param name="message">Текст сообщения</param>
+        public static void Show(string message) => ShowWindow(message, GetTitle(MessageBoxIcon.Alert), MessageBoxIcon.Alert, false);
+
+        /// <summary>
+        /// Показать сообщение со значком над активным окном программы
+        /// </summary>
+        /// <param name="message">Текст сообщения</param>
+        /// <param name="icon">Значок</param>
+        public static void Show(string message, MessageBoxIcon icon) => ShowWindow(message, GetTitle(icon), icon, false);
+
+        /// <summary>
         /// Показать сообщение
         /// </summary>
         /// <param name="message">Текст сообщения</param>
@@ -31,6 +44,14 @@ namespace ModPlusAPI.Windows
             SetOwner(window, owner);
             window.ShowDialog();
         }
+
+        /// <summary>
+        /// Задать вопрос с ответами "Да" и "Нет" над активным окном программы
+        /// </summary>
+        /// <param name="message">Текст вопроса</param>
+        /// <param name="icon">Значок</param>
+        /// <returns>True - ответ "Да"</returns>
+        public static bool ShowYesNo(string message, MessageBoxIcon icon) => ShowWindow(message, GetTitle(icon), icon, true);
 
         /// <summary>
         /// Задать вопрос с ответами "Да" и "Нет"
@@ -60,6 +81,17 @@ namespace ModPlusAPI.Windows
             var result = window.ShowDialog() == true;
             isChecked = window.IsChecked;
             return result;
+        }
+
+        /// <summary>
+        /// The overloads without an owner window reach the window only here, so that calling them
+        /// needs no WPF type until a message is really shown.
+        /// </summary>
+        private static bool ShowWindow(string message, string title, MessageBoxIcon icon, bool yesNo)
+        {
+            var window = new MessageWindow(title, message, icon, yesNo);
+            SetOwner(window, null);
+            return window.ShowDialog() == true;
         }
 
         private static string GetTitle(MessageBoxIcon icon)
