@@ -164,7 +164,7 @@ namespace mpNumbering
 
 		public bool IsCustomAlphabetMode => NumberingMethod == NumberingMethod.AlphabetCustom;
 
-		public bool IsRangeBasedFiltering => SearchMethod is SearchMethod.WindowPick or SearchMethod.PointPick;
+		public bool IsRangeBasedFiltering => SearchMethod is SearchMethod.ByDistanceFromPoint or SearchMethod.ByClosestPointToCurveDistance;
 
 		public bool IsTableMode => SearchMethod == SearchMethod.TableSearch;
 

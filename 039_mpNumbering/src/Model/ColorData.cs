@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Media;
 using Autodesk.AutoCAD.Colors;
+using Color = Autodesk.AutoCAD.Colors.Color;
 using ModPlusAPI.Abstractions;
 using ModPlusAPI.Mvvm;
 

@@ -19,7 +19,7 @@ namespace solnoriaNumbering
             _instance ?? (_instance = new ModPlusConnector());
  
         /// <inheritdoc />
-        public SupportedProduct SupportedProduct => SupportedProduct.NanoCAD;
+        public SupportedProduct SupportedProduct => SupportedProduct.nanoCAD;
 
         /// <inheritdoc />
         public string Name => "solnoriaNumbering";

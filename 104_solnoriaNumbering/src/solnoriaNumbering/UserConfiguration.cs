@@ -243,11 +243,11 @@ public class UserConfiguration : ObservableObject, ICloneable<UserConfiguration>
     {
         get
         {
-            // Only range and table search use the interval filter.
+            // Only the two search methods by distance use the interval filter (FilterDistance).
             switch (SearchMethod)
             {
-                case SearchMethod.ByRange:
-                case SearchMethod.TableSearch:
+                case SearchMethod.ByDistanceFromPoint:
+                case SearchMethod.ByClosestPointToCurveDistance:
                     return true;
                 default:
                     return false;

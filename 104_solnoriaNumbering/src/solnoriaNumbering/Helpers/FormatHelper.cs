@@ -25,7 +25,7 @@ public class FormatHelper
         string result = text;
         if (settings.IsLeadingZerosNeeded)
         {
-            if (settings.NumberingMethod == NumberingMethod.Numbers
+            if (settings.NumberingMethod == NumberingMethod.Number
                 && AlphabetHelper.TryParseToDoubleWithCommaChange(result, out var number))
             {
                 result = AddLeadingZerosToNumber(number, text, settings.LeadingZerosRank);
@@ -39,7 +39,7 @@ public class FormatHelper
         // Trailing zeros are only trimmed when a separator is present, so "100" stays as is while
         // "1.500" becomes "1.5" and "2.0" becomes "2".
         if (settings.IsTailingZeroSupressionNeeded
-            && settings.NumberingMethod == NumberingMethod.Numbers
+            && settings.NumberingMethod == NumberingMethod.Number
             && AlphabetHelper.TryParseToDoubleWithCommaChange(result, out _)
             && (result.Contains('.') || result.Contains(',')))
         {
@@ -171,7 +171,7 @@ public class FormatHelper
     {
         var settings = SettingsWindowViewModel.Instance.CurrentConfiguration;
 
-        if (settings.NumberingMethod != NumberingMethod.Numbers ||
+        if (settings.NumberingMethod != NumberingMethod.Number ||
             !AlphabetHelper.TryParseToDoubleWithCommaChange(value, out _)
             || (!value.Contains(".") && !value.Contains(",")))
             return -1;
@@ -197,7 +197,7 @@ public class FormatHelper
         string strNumber = number.ToString("0." + new string('#', 18));
         var settings = SettingsWindowViewModel.Instance.CurrentConfiguration;
 
-        if (settings.NumberingMethod != NumberingMethod.Numbers ||
+        if (settings.NumberingMethod != NumberingMethod.Number ||
             !AlphabetHelper.TryParseToDoubleWithCommaChange(strNumber, out _)
             || (!strNumber.Contains(".") && !strNumber.Contains(",")))
             return -1;

@@ -1,5 +1,7 @@
 namespace solnoriaNumbering.Helpers;
 
+using System.Collections.Generic;
+using System.Linq;
 using Teigha.DatabaseServices;
 using solnoriaNumbering.Enum;
 
