@@ -12,7 +12,7 @@ namespace mpSheetNumbers
         /// <summary>
         /// Поддерживаемый продукт
         /// </summary>
-        public SupportedProduct SupportedProduct => SupportedProduct.Autocad;
+        public SupportedProduct SupportedProduct => SupportedProduct.AutoCAD;
 
         /// <summary>
         /// Имя плагина

@@ -9,7 +9,7 @@ namespace solnoriaSheetNumbers
     /// </summary>
     public class ModPlusConnector : IModPlusPlugin, IModPlusPluginGeneral
     {
-        public SupportedProduct SupportedProduct => SupportedProduct.IntelliCAD;
+        public SupportedProduct SupportedProduct => SupportedProduct.nanoCAD;
 
         public string Name => "solnoriaSheetNumbers";
 
