@@ -64,9 +64,6 @@ namespace solnoriaDimBreak
                     | UserInputControls.NoZeroResponseAccepted
             };
             var pKeyRes = prompts.AcquirePoint(options);
-            // This value is overwritten at 72 when the cursor has moved, so the PointMonitor point
-            // drives the preview, not the acquired point.
-            _prevPoint = pKeyRes.Value;
 
             if (pKeyRes.Status != PromptStatus.OK)
                 return SamplerStatus.Cancel;
@@ -601,6 +598,8 @@ namespace solnoriaDimBreak
                     return IsDimRight(d);
                 case RotatedDimension d:
                     return IsDimRight(d);
+                case AlignedDimension d:
+                    return !d.XLine1Point.Equals(d.XLine2Point);
             }
 
             return false;

@@ -6,10 +6,7 @@ namespace solnoriaMultiMirror
 {
     public class ModPlusConnector : IModPlusPlugin
     {
-        /// <summary>
-        /// Product is cast from a raw number rather than a named enum member.
-        /// </summary>
-        public SupportedProduct SupportedProduct => (SupportedProduct)4;
+        public SupportedProduct SupportedProduct => SupportedProduct.nanoCAD;
 
         public string Name => "solnoriaMultiMirror";
 

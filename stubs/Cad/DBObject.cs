@@ -70,6 +70,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
         /// <summary>True when the object's erase status changed while it was open (not tracked here: false).</summary>
         public bool IsEraseStatusToggled => false;
 
+        /// <summary>The object's automation (COM) object, called late-bound.</summary>
+        public object AcadObject => new AutomationObject(this);
+
         public bool HasSaveVersionOverride { get; set; }
 
         /// <summary>Extended data: groups of (code, value) under registered application names (code 1001).</summary>

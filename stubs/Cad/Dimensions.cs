@@ -340,6 +340,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         internal override IEnumerable<Point3d> GripPoints() => new[] { XLine1Point, XLine2Point, DimLinePoint, TextPosition };
 
+        /// <summary>The two measured points, then the ends of the dimension line at the first and the second extension line.</summary>
+        internal override IEnumerable<Point3d> StretchPoints() => new[] { XLine1Point, XLine2Point, Foot(XLine1Point), Foot(XLine2Point) };
+
         internal override void MoveStretchPoint(int index, Vector3d offset)
         {
             switch (index)
@@ -350,11 +353,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 case 1:
                     XLine2Point += offset;
                     break;
-                case 2:
-                    DimLinePoint += offset;
-                    break;
                 default:
-                    TextPosition += offset;
+                    DimLinePoint += offset;
                     break;
             }
         }
@@ -417,6 +417,25 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         internal override IEnumerable<Point3d> GripPoints() => new[] { XLine1Point, XLine2Point, DimLinePoint, TextPosition };
+
+        /// <summary>The two measured points, then the ends of the dimension line at the first and the second extension line.</summary>
+        internal override IEnumerable<Point3d> StretchPoints() => new[] { XLine1Point, XLine2Point, Foot(XLine1Point), Foot(XLine2Point) };
+
+        internal override void MoveStretchPoint(int index, Vector3d offset)
+        {
+            switch (index)
+            {
+                case 0:
+                    XLine1Point += offset;
+                    break;
+                case 1:
+                    XLine2Point += offset;
+                    break;
+                default:
+                    DimLinePoint += offset;
+                    break;
+            }
+        }
     }
 
     /// <summary>An arc length dimension: the arc about the center from the first to the second point that passes the arc point's side.</summary>
@@ -592,6 +611,34 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         internal override IEnumerable<Point3d> GripPoints() => new[] { XLine1Start, XLine1End, XLine2Start, XLine2End, ArcPoint };
+
+        /// <summary>The ends of the two lines, the text position, then the point on the arc.</summary>
+        internal override IEnumerable<Point3d> StretchPoints() => new[] { XLine1Start, XLine1End, XLine2Start, XLine2End, TextPosition, ArcPoint };
+
+        internal override void MoveStretchPoint(int index, Vector3d offset)
+        {
+            switch (index)
+            {
+                case 0:
+                    XLine1Start += offset;
+                    break;
+                case 1:
+                    XLine1End += offset;
+                    break;
+                case 2:
+                    XLine2Start += offset;
+                    break;
+                case 3:
+                    XLine2End += offset;
+                    break;
+                case 4:
+                    TextPosition += offset;
+                    break;
+                default:
+                    ArcPoint += offset;
+                    break;
+            }
+        }
     }
 
     /// <summary>An angular dimension by a center and two points, measured on the arc point's side.</summary>
@@ -658,6 +705,31 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         internal override IEnumerable<Point3d> GripPoints() => new[] { CenterPoint, XLine1Point, XLine2Point, ArcPoint };
+
+        /// <summary>The points on the two lines, the vertex, the point on the arc, then the text position.</summary>
+        internal override IEnumerable<Point3d> StretchPoints() => new[] { XLine1Point, XLine2Point, CenterPoint, ArcPoint, TextPosition };
+
+        internal override void MoveStretchPoint(int index, Vector3d offset)
+        {
+            switch (index)
+            {
+                case 0:
+                    XLine1Point += offset;
+                    break;
+                case 1:
+                    XLine2Point += offset;
+                    break;
+                case 2:
+                    CenterPoint += offset;
+                    break;
+                case 3:
+                    ArcPoint += offset;
+                    break;
+                default:
+                    TextPosition += offset;
+                    break;
+            }
+        }
     }
 
     /// <summary>A radius dimension: from the center to the chord point.</summary>

@@ -258,7 +258,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         /// <summary>Points that stretching moves (the ends and vertices).</summary>
         public virtual void GetStretchPoints(Point3dCollection stretchPoints)
         {
-            foreach (var p in GripPoints())
+            foreach (var p in StretchPoints())
                 stretchPoints.Add(p);
         }
 
@@ -283,6 +283,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
             foreach (var s in segs)
                 yield return s.End;
         }
+
+        /// <summary>The points of GetStretchPoints, in the order MoveStretchPointsAt takes them (the grip points unless told).</summary>
+        internal virtual IEnumerable<Point3d> StretchPoints() => GripPoints();
 
         internal virtual void MoveStretchPoint(int index, Vector3d offset) => TransformBy(Matrix3d.Displacement(offset));
 
@@ -1802,5 +1805,40 @@ namespace Autodesk.AutoCAD.DatabaseServices
             Box(CenterPoint - new Vector3d(Width / 2, Height / 2, 0), Vector3d.XAxis, Vector3d.YAxis, Width, Height);
 
         public override void TransformBy(Matrix3d transform) => CenterPoint = CenterPoint.TransformBy(transform);
+    }
+
+    /// <summary>The automation object of a drawing object: the late-bound calls the add-ins make on it.</summary>
+    public class AutomationObject
+    {
+        private readonly DBObject _object;
+
+        internal AutomationObject(DBObject obj)
+        {
+            _object = obj;
+        }
+
+        /// <summary>
+        /// Adds to the entity's block a copy of it mirrored about the line through the two points (arrays x, y, z),
+        /// seen along Z, and answers the copy's automation object.
+        /// </summary>
+        public object Mirror(object point1, object point2)
+        {
+            var a = ToPoint(point1);
+            var b = ToPoint(point2);
+            var entity = (Entity)_object;
+            var normal = a.GetVectorTo(b).CrossProduct(Vector3d.ZAxis);
+            if (normal.IsZeroLength())
+                throw new Exception(ErrorStatus.InvalidInput, "the mirror line has no length");
+            var copy = entity.GetTransformedCopy(Matrix3d.Mirroring(new Plane(a, normal.GetNormal())));
+            ((BlockTableRecord)entity.OwnerId.Object).AppendEntity(copy);
+            entity.Database.TransactionManager.TopTransaction?.AddNewlyCreatedDBObject(copy, true);
+            return new AutomationObject(copy);
+        }
+
+        private static Point3d ToPoint(object point)
+        {
+            var c = (double[])point;
+            return new Point3d(c[0], c[1], c.Length > 2 ? c[2] : 0);
+        }
     }
 }
