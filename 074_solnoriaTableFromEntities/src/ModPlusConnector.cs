@@ -15,7 +15,7 @@ namespace solnoriaTableFromEntities
         /// </summary>
         public static ModPlusConnector Instance => _instance ?? (_instance = new ModPlusConnector());
 
-        public SupportedProduct SupportedProduct => SupportedProduct.NanoCAD;
+        public SupportedProduct SupportedProduct => SupportedProduct.nanoCAD;
 
         public string Name => "solnoriaTableFromEntities";
 

@@ -28,13 +28,16 @@ namespace Autodesk.AutoCAD.DatabaseServices
         ExtendBoth = 3,
     }
 
-    /// <summary>An axis-aligned box.</summary>
+    /// <summary>An axis-aligned box; a new empty box (made without points) takes the first point added as both corners.</summary>
     public struct Extents3d : IEquatable<Extents3d>
     {
+        private bool _hasPoints;
+
         public Extents3d(Point3d min, Point3d max)
         {
             MinPoint = new Point3d(Math.Min(min.X, max.X), Math.Min(min.Y, max.Y), Math.Min(min.Z, max.Z));
             MaxPoint = new Point3d(Math.Max(min.X, max.X), Math.Max(min.Y, max.Y), Math.Max(min.Z, max.Z));
+            _hasPoints = true;
         }
 
         public Point3d MinPoint { get; private set; }
@@ -43,11 +46,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public void AddPoint(Point3d p)
         {
-            var min = MinPoint;
-            var max = MaxPoint;
+            var min = _hasPoints ? MinPoint : p;
+            var max = _hasPoints ? MaxPoint : p;
             Seg.Grow(ref min, ref max, p);
             MinPoint = min;
             MaxPoint = max;
+            _hasPoints = true;
         }
 
         public void AddExtents(Extents3d e)
@@ -69,6 +73,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             MinPoint = min;
             MaxPoint = max;
+            _hasPoints = true;
         }
 
         public bool IsEqualTo(Extents3d other) => MinPoint.IsEqualTo(other.MinPoint) && MaxPoint.IsEqualTo(other.MaxPoint);

@@ -11,6 +11,7 @@ using ModPlusAPI.Windows;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 namespace mpTableFromEntities.Utils
 {

@@ -245,7 +245,7 @@ namespace solnoriaTableFromEntities.Utils
                     var testResult = table.HitTest(point, Vector3d.ZAxis);
                     // A hit type equal to the enum default counts as no cell hit, so the next
                     // point is tried.
-                    if (testResult.Type != default(TableHitType))
+                    if (testResult.Type != default(TableHitTestType))
                     {
                         info = testResult;
                         return true;
