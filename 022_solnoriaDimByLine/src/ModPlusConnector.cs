@@ -19,7 +19,7 @@ namespace solnoriaDimByLine
         public static ModPlusConnector Instance => _instance ?? (_instance = new ModPlusConnector());
 
         /// <inheritdoc/>
-        public SupportedProduct SupportedProduct => SupportedProduct.NanoCad;
+        public SupportedProduct SupportedProduct => SupportedProduct.nanoCAD;
 
         /// <inheritdoc/>
         public string Name => "solnoriaDimByLine";

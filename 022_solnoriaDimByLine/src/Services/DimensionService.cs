@@ -111,10 +111,10 @@ namespace solnoriaDimByLine.Services
                 {
                     if (entity is Dimension dimension)
                     {
-                        // Only for non-annotative styles: the annotative flag is copied from the
+                        // Only for annotative styles: the annotative flag is copied from the
                         // style and the current annotation scale is added. A failure to add the
                         // scale is ignored so the remaining dimensions are still inserted.
-                        if (dimension.DimensionStyle.GetObject(OpenMode.ForRead) is DimStyleTableRecord dimStyleTableRecord && dimStyleTableRecord.Annotative == AnnotativeStates.False)
+                        if (dimension.DimensionStyle.GetObject(OpenMode.ForRead) is DimStyleTableRecord dimStyleTableRecord && dimStyleTableRecord.Annotative == AnnotativeStates.True)
                         {
                             dimension.Annotative = dimStyleTableRecord.Annotative;
                             

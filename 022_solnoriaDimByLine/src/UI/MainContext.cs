@@ -14,7 +14,7 @@ namespace solnoriaDimByLine.UI
     /// View model of the settings window; holds the search texts and the bulk actions on filter
     /// lists.
     /// </summary>
-    public class MainContext : ConfigurationsContextWithoutOrgSettings<Configuration>
+    public partial class MainContext : ConfigurationsContextWithoutOrgSettings<Configuration>
     {
         private string _layerSearchString;
         private string _entityTypeSearchString;
