@@ -1,11 +1,10 @@
-// The suite's CAD library: extension methods of points and numbers.
+// The suite's CAD library: extension methods of points.
 #if NANOCAD
 namespace ModPlus_nanoCAD.Extensions
 #else
 namespace ModPlus.Extensions
 #endif
 {
-    using System;
 #if NANOCAD
     using Teigha.Geometry;
 #else
@@ -22,17 +21,5 @@ namespace ModPlus.Extensions
         /// </summary>
         /// <param name="point">Point</param>
         public static Point2d ConvertTo2d(this Point3d point) => new Point2d(point.X, point.Y);
-    }
-
-    /// <summary>
-    /// Extension methods of numbers
-    /// </summary>
-    public static class DoubleExtensions
-    {
-        /// <summary>
-        /// An angle in degrees, in radians
-        /// </summary>
-        /// <param name="degrees">Angle in degrees</param>
-        public static double DegreesToRadians(this double degrees) => degrees * Math.PI / 180.0;
     }
 }
