@@ -313,7 +313,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             var w = Width;
             var h = Height;
-            return w == 0 && h == 0 ? Enumerable.Empty<Seg>() : Box(Position - Down * h, _direction, Down.Negate(), w, h);
+            return w == 0 && h == 0 ? Enumerable.Empty<Seg>() : Box(Position + Down * h, _direction, Down.Negate(), w, h);
         }
 
         public override void TransformBy(Matrix3d transform)
