@@ -28,13 +28,16 @@ namespace Autodesk.AutoCAD.DatabaseServices
         ExtendBoth = 3,
     }
 
-    /// <summary>An axis-aligned box.</summary>
+    /// <summary>An axis-aligned box; a new empty box (made without points) takes the first point added as both corners.</summary>
     public struct Extents3d : IEquatable<Extents3d>
     {
+        private bool _hasPoints;
+
         public Extents3d(Point3d min, Point3d max)
         {
             MinPoint = new Point3d(Math.Min(min.X, max.X), Math.Min(min.Y, max.Y), Math.Min(min.Z, max.Z));
             MaxPoint = new Point3d(Math.Max(min.X, max.X), Math.Max(min.Y, max.Y), Math.Max(min.Z, max.Z));
+            _hasPoints = true;
         }
 
         public Point3d MinPoint { get; private set; }
@@ -43,11 +46,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public void AddPoint(Point3d p)
         {
-            var min = MinPoint;
-            var max = MaxPoint;
+            var min = _hasPoints ? MinPoint : p;
+            var max = _hasPoints ? MaxPoint : p;
             Seg.Grow(ref min, ref max, p);
             MinPoint = min;
             MaxPoint = max;
+            _hasPoints = true;
         }
 
         public void AddExtents(Extents3d e)
@@ -69,6 +73,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             MinPoint = min;
             MaxPoint = max;
+            _hasPoints = true;
         }
 
         public bool IsEqualTo(Extents3d other) => MinPoint.IsEqualTo(other.MinPoint) && MaxPoint.IsEqualTo(other.MaxPoint);
@@ -258,7 +263,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         /// <summary>Points that stretching moves (the ends and vertices).</summary>
         public virtual void GetStretchPoints(Point3dCollection stretchPoints)
         {
-            foreach (var p in GripPoints())
+            foreach (var p in StretchPoints())
                 stretchPoints.Add(p);
         }
 
@@ -283,6 +288,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
             foreach (var s in segs)
                 yield return s.End;
         }
+
+        /// <summary>The points of GetStretchPoints, in the order MoveStretchPointsAt takes them (the grip points unless told).</summary>
+        internal virtual IEnumerable<Point3d> StretchPoints() => GripPoints();
 
         internal virtual void MoveStretchPoint(int index, Vector3d offset) => TransformBy(Matrix3d.Displacement(offset));
 
@@ -1802,5 +1810,40 @@ namespace Autodesk.AutoCAD.DatabaseServices
             Box(CenterPoint - new Vector3d(Width / 2, Height / 2, 0), Vector3d.XAxis, Vector3d.YAxis, Width, Height);
 
         public override void TransformBy(Matrix3d transform) => CenterPoint = CenterPoint.TransformBy(transform);
+    }
+
+    /// <summary>The automation object of a drawing object: the late-bound calls the add-ins make on it.</summary>
+    public class AutomationObject
+    {
+        private readonly DBObject _object;
+
+        internal AutomationObject(DBObject obj)
+        {
+            _object = obj;
+        }
+
+        /// <summary>
+        /// Adds to the entity's block a copy of it mirrored about the line through the two points (arrays x, y, z),
+        /// seen along Z, and answers the copy's automation object.
+        /// </summary>
+        public object Mirror(object point1, object point2)
+        {
+            var a = ToPoint(point1);
+            var b = ToPoint(point2);
+            var entity = (Entity)_object;
+            var normal = a.GetVectorTo(b).CrossProduct(Vector3d.ZAxis);
+            if (normal.IsZeroLength())
+                throw new Exception(ErrorStatus.InvalidInput, "the mirror line has no length");
+            var copy = entity.GetTransformedCopy(Matrix3d.Mirroring(new Plane(a, normal.GetNormal())));
+            ((BlockTableRecord)entity.OwnerId.Object).AppendEntity(copy);
+            entity.Database.TransactionManager.TopTransaction?.AddNewlyCreatedDBObject(copy, true);
+            return new AutomationObject(copy);
+        }
+
+        private static Point3d ToPoint(object point)
+        {
+            var c = (double[])point;
+            return new Point3d(c[0], c[1], c.Length > 2 ? c[2] : 0);
+        }
     }
 }
