@@ -6,12 +6,13 @@ namespace ModPlus
     using System.Windows;
     using System.Windows.Input;
     using ModPlusAPI;
-    using ModPlusAPI.Language;
+    using static ModPlusAPI.Language;
     using ModPlusAPI.Mvvm;
     using ModPlusAPI.UserInfo;
     using ModPlusAPI.Windows;
     using ModPlusStyle;
     using Services;
+    using Services.Internal;
 
     /// <summary>
     /// View model for the settings window. Most setters write straight to the registry or user

@@ -29,7 +29,7 @@ namespace ModPlus.Controls
         /// </summary>
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
-            var window = GetWindow(this);
+            var window = Window.GetWindow(this);
             if (window is not null 
                 && DataContext is TypesListEditContext dataContext)
             {

@@ -11,6 +11,9 @@ namespace ModPlusAPI.Enums
         /// <summary>Дневной файл: хранится заданное количество дней</summary>
         Daily,
 
+        /// <summary>Дневной файл (то же, что <see cref="Daily"/>)</summary>
+        OneDay = Daily,
+
         /// <summary>Файл не удаляется по времени</summary>
         Forever
     }

@@ -18,6 +18,9 @@ namespace ModPlusAPI.Enums
         Warning,
 
         /// <summary>Ошибка</summary>
-        Error
+        Error,
+
+        /// <summary>Сообщение (то же, что <see cref="Info"/>)</summary>
+        Message = Info
     }
 }

@@ -4,6 +4,7 @@ namespace ModPlusAPI.IO
     using System.Diagnostics;
     using System.Globalization;
     using System.IO;
+    using System.Text.RegularExpressions;
 
     /// <summary>
     /// Работа со строками
@@ -22,6 +23,19 @@ namespace ModPlusAPI.IO
             if (string.IsNullOrWhiteSpace(str))
                 return false;
             return double.TryParse(str.Trim().Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out value);
+        }
+
+        /// <summary>
+        /// Прочитать первое число в строке: текст до и после него пропускается ("abc-1,5 м" - -1.5),
+        /// дробная часть отделена точкой или запятой
+        /// </summary>
+        /// <param name="str">Строка</param>
+        /// <param name="value">Число</param>
+        public static bool TryGetNumericValue(this string str, out double value)
+        {
+            value = 0;
+            var match = string.IsNullOrEmpty(str) ? null : Regex.Match(str, @"-?\d+(?:[.,]\d+)?");
+            return match is { Success: true } && match.Value.TryToDouble(out value);
         }
 
         /// <summary>

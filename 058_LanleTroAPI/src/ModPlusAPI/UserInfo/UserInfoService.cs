@@ -59,6 +59,14 @@ namespace ModPlusAPI.UserInfo
             return userInfo.IsBlockedByAdmin || (userInfo.IsBlockedByToken && !userInfo.IgnoreBlockByToken);
         }
 
+        /// <summary>
+        /// Показать окно настроек уведомлений о новостях
+        /// </summary>
+        public static void ShowUserNotificationSettings()
+        {
+            new Windows.UserNotificationsWindow { DataContext = new UserNotificationsViewModel() }.ShowDialog();
+        }
+
         private static string GetMacAddress()
         {
             try

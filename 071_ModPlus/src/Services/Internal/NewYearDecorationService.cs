@@ -3,9 +3,9 @@ using ModPlusAPI;
 
 namespace ModPlus.Services.Internal
 {
-    internal class NewYearDecorationService
+    internal static class NewYearDecorationService
     {
-        public NewYearDecorationService()
+        static NewYearDecorationService()
         {
             // The value is written only when it has never been stored, so a saved "false" is kept
             // while a fresh install gets "true".
@@ -18,7 +18,7 @@ namespace ModPlus.Services.Internal
         /// <summary>
         /// Отображать декор
         /// </summary>
-        internal void Enable()
+        internal static void Enable()
         {
             RegistryUtils.SetValue("NewYearDecoration", "true");
         }
@@ -26,7 +26,7 @@ namespace ModPlus.Services.Internal
         /// <summary>
         /// Не отображать декор
         /// </summary>
-        internal void Disable()
+        internal static void Disable()
         {
             RegistryUtils.SetValue("NewYearDecoration", "false");
         }
@@ -34,7 +34,7 @@ namespace ModPlus.Services.Internal
         /// <summary>
         /// True from midnight on 25 December through all of 7 January.
         /// </summary>
-        internal bool IsInDate()
+        internal static bool IsInDate()
         {
             var date = DateTime.Now;
             var year = date.Year;
