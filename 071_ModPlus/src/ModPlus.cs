@@ -147,7 +147,8 @@ namespace ModPlus
             }
 
             menu.AddSeparator();
-            menu.AddAction(CreateAction(Language.GetItem("RengaDlls", "h1"), null, () => new SettingsWindow().ShowDialog()));
+            var settings = Language.GetCommonItem("settings");
+            menu.AddAction(CreateAction(string.IsNullOrEmpty(settings) ? "Settings" : settings, null, () => new SettingsWindow().ShowDialog()));
 
             var panelExtension = ui.CreateUIPanelExtension();
             panelExtension.AddDropDownButton(menu);

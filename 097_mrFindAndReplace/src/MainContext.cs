@@ -34,6 +34,34 @@ namespace mrFindAndReplace
         private readonly Renga.Application _application;
 
         /// <summary>
+        /// Initializes a new instance of the <see cref="MainContext"/> class.
+        /// </summary>
+        /// <param name="connector">Описание плагина</param>
+        /// <param name="parentWindow">Окно плагина</param>
+        public MainContext(ModPlusConnector connector, MainWindow parentWindow)
+            : base(connector, parentWindow)
+        {
+            _application = new ApplicationClass();
+            SearchResults = new ObservableCollection<SearchResultItem>();
+            PropertyChanged += SubscribeChangedConfiguration;
+            OnConfigurationChanging += UnsubscribeChangingConfiguration;
+            OnConfigurationPropertyChanged += OnConfigurationPropertyChangedHandler;
+
+            if (!Registration.IsFunctionBought(connector))
+            {
+                if (Registration.TestPeriodIsOn(connector, out var daysLeft))
+                {
+                    TrialPeriodDaysLeft = daysLeft;
+                    IsVisibleTrialVersionMessage = true;
+                }
+                else
+                {
+                    IsVisibleNoLicenseMessage = true;
+                }
+            }
+        }
+
+        /// <summary>
         /// Возвращает результаты поиска
         /// </summary>
         public ObservableCollection<SearchResultItem> SearchResults { get; }

@@ -15,6 +15,9 @@ namespace ModPlusAPI.Enums
         Renga,
 
         /// <summary>nanoCAD</summary>
-        nanoCAD
+        nanoCAD,
+
+        /// <summary>Renga любой версии (то же, что <see cref="Renga"/>)</summary>
+        RengaAny = Renga
     }
 }
