@@ -9,7 +9,6 @@ namespace ModPlus
     using ModPlusAPI;
     using ModPlusAPI.Enums;
     using ModPlusAPI.LicenseServer;
-    using ModPlusAPI.Windows;
     using Renga;
     using Services;
     using Services.Internal;
@@ -155,6 +154,9 @@ namespace ModPlus
             ui.AddExtensionToPrimaryPanel(panelExtension);
         }
 
+        /// <summary>
+        /// Команда меню. Ошибка при ее выполнении показывается в окне сообщения Renga
+        /// </summary>
         private IAction CreateAction(string displayName, string toolTip, Action execute)
         {
             var action = RengaApplication.UI.CreateAction();
@@ -169,7 +171,7 @@ namespace ModPlus
                 }
                 catch (Exception exception)
                 {
-                    ExceptionBox.ShowInExceptionBox(exception);
+                    RengaApplication.UI.ShowMessageBox(MessageIcon.MessageIcon_Error, "ModPlus", $"{displayName}: {exception.Message}");
                 }
             };
             _actionEventSources.Add(actionEventSource);
@@ -181,7 +183,7 @@ namespace ModPlus
         /// </summary>
         private static void StartFunction(LoadedPlugin plugin)
         {
-            var functionType = plugin.PluginAssembly.GetTypes()
+            var functionType = LoadPluginsHelper.GetLoadableTypes(plugin.PluginAssembly)
                 .First(t => t.IsClass && !t.IsAbstract && typeof(IRengaFunction).IsAssignableFrom(t));
             ((IRengaFunction)Activator.CreateInstance(functionType)).Start();
         }

@@ -55,7 +55,7 @@ namespace ModPlus.Helpers.Internal
         /// </summary>
         /// <param name="assembly"></param>
         /// <returns></returns>
-        private static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
+        internal static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
         {
             // Throws for a null assembly instead of returning an empty list.
             if (assembly == null) throw new ArgumentNullException(nameof(assembly));
