@@ -121,7 +121,15 @@ namespace mrFindAndReplace
         /// </summary>
         protected string GetNewValue(string toReplace, SearchSettings searchSettings)
         {
-            var settings = OriginalSearchPair != null ? searchSettings.Clone(OriginalSearchPair.ToFind) : searchSettings;
+            var settings = OriginalSearchPair == null
+                ? searchSettings
+                : new SearchSettings
+                {
+                    CurrentSearchValue = OriginalSearchPair.ToFind,
+                    CaseSensitive = searchSettings.CaseSensitive,
+                    WholeWord = searchSettings.WholeWord,
+                    ComparisonMode = searchSettings.ComparisonMode
+                };
             var strategy = FindAndReplacementStrategyFactory.CreateStrategy(settings);
             return strategy.ApplyReplacement(SearchResultValue, CounterExpander.Expand(toReplace, CounterIndex), settings);
         }

@@ -1,0 +1,75 @@
+namespace LanleTro.Tests.RengaPlugins
+{
+    using System;
+    using System.Linq;
+    using LanleTro.Tests.ApiLibrary;
+    using ModPlus.Controls;
+    using ModPlus.Enums;
+    using Renga;
+    using Xunit;
+
+    /// <summary>
+    /// The model object filter of the launcher (071), as the add-ins use it to pick the objects they work on.
+    /// </summary>
+    [Collection(ApiLibraryCollection.Name)]
+    public sealed class ModelObjectFilterTests : IDisposable
+    {
+        private const string Model = @"{ ""Objects"": [
+            { ""Id"": 1, ""Type"": ""Level"", ""Name"": ""Level 1"", ""Parameters"": [ { ""Name"": ""Mark"", ""Type"": ""String"", ""Value"": ""W-1"" } ] },
+            { ""Id"": 2, ""Type"": ""Wall"", ""Name"": ""Wall A"",
+              ""Parameters"": [ { ""Name"": ""Mark"", ""Type"": ""String"", ""Value"": ""W-1"" },
+                                { ""Name"": ""Level"", ""Type"": ""Int"", ""ParameterType"": ""ModelObjectReference"", ""Value"": 1 } ],
+              ""Properties"": [ { ""Name"": ""Thickness"", ""Type"": ""Length"", ""Value"": 200 } ],
+              ""Quantities"": [ { ""Name"": ""Volume"", ""Type"": ""Volume"", ""Value"": 1.2 } ] },
+            { ""Id"": 3, ""Type"": ""Wall"", ""Name"": ""Wall B"",
+              ""Parameters"": [ { ""Name"": ""Mark"", ""Type"": ""String"", ""Value"": ""W-2"" },
+                                { ""Name"": ""Level"", ""Type"": ""Int"", ""ParameterType"": ""ModelObjectReference"", ""Value"": 1 } ],
+              ""Properties"": [ { ""Name"": ""Thickness"", ""Type"": ""Length"", ""Value"": 150 } ],
+              ""Quantities"": [ { ""Name"": ""Volume"", ""Type"": ""Volume"", ""Value"": 2.5 } ] },
+            { ""Id"": 4, ""Type"": ""Wall"", ""Name"": ""Wall C"",
+              ""Properties"": [ { ""Name"": ""Thickness"", ""Type"": ""Length"", ""Value"": 250 } ] } ] }";
+
+        public ModelObjectFilterTests() => TestModel.UseLanguage();
+
+        public void Dispose() => TestModel.ResetLanguage();
+
+        [Fact]
+        public void ConditionsReadFromTheirTextCompareValuesOfTheirTypeInTheGivenUnitAndReferencesByName()
+        {
+            var project = TestModel.Open(Model);
+            var filter = new ModelObjectFilter { AndOr = AndOr.And };
+            filter.Types.Add(new RengaEntityType(EntityTypes.Wall));
+            const string conditions = "Mark=W-1|W-2 AND Thickness>=0.16 m AND Level=Level 1";
+
+            filter.SetEqualityAttributesFromStringRepresentation(conditions, out var errors);
+
+            Assert.Empty(errors);
+            Assert.Equal(conditions, filter.EqualityAttributesString);
+            Assert.Equal(
+                new[] { ParameterEqualityType.Equal, ParameterEqualityType.MoreOrEqual, ParameterEqualityType.Equal },
+                filter.EqualityAttributes.Select(a => a.EqualityType));
+            Assert.Equal(new[] { 2 }, Matching(project, filter));
+        }
+
+        [Fact]
+        public void AnyOfTheConditionsOrGroupsMatchesAndAbsenceNeedsTheAttributeMissing()
+        {
+            var project = TestModel.Open(Model);
+            var filter = new ModelObjectFilter { AndOr = AndOr.Or };
+
+            filter.SetEqualityAttributesFromStringRepresentation("[Mark~W- AND Thickness<180] OR Volume<1.5 m3 OR !Mark", out var errors);
+
+            Assert.Empty(errors);
+            Assert.Equal(AllAny.Any, filter.EqualityAttributesMatchType);
+            Assert.Equal(new[] { 2, 3, 4 }, Matching(project, filter));
+
+            // in Or a type alone matches; an empty filter matches nothing
+            filter.Types.Add(new RengaEntityType(EntityTypes.Level));
+            Assert.Equal(new[] { 1, 2, 3, 4 }, Matching(project, filter));
+            Assert.Empty(Matching(project, new ModelObjectFilter()));
+        }
+
+        private static int[] Matching(Renga.Host.Project project, ModelObjectFilter filter) =>
+            project.Model.Objects.Where(filter.IsMatch).Select(o => o.Id).ToArray();
+    }
+}
