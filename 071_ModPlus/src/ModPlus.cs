@@ -5,6 +5,7 @@ namespace ModPlus
     using System.IO;
     using System.Linq;
     using System.Reflection;
+    using Helpers;
     using Helpers.Internal;
     using ModPlusAPI;
     using ModPlusAPI.Enums;
@@ -32,6 +33,12 @@ namespace ModPlus
         /// Приложение Renga
         /// </summary>
         public static Renga.Application RengaApplication { get; private set; }
+
+        /// <summary>
+        /// Показать окно плагина немодально
+        /// </summary>
+        /// <param name="window">Окно</param>
+        public static void ShowModeless(System.Windows.Window window) => window.ShowModeless();
 
         /// <summary>
         /// Папка плагинов Renga
