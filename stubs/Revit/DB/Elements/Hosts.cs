@@ -1,0 +1,436 @@
+// Stand-in of the Revit API for running the add-ins here: host elements (walls, floors, ceilings, roofs,
+// toposolids) and their types, with the Create methods that add them to a document.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Autodesk.Revit.DB
+{
+    public class HostObject : Element
+    {
+        /// <summary>The openings, doors and windows the host holds.</summary>
+        public IList<ElementId> FindInserts(bool addRectOpenings, bool includeShadows, bool includeEmbeddedWalls, bool includeSharedEmbeddedInserts) =>
+            Document.AllElements()
+                .Where(e => (e is FamilyInstance fi && fi.HostId == Id) || (addRectOpenings && e is Opening o && o.HostId == Id) ||
+                            (includeEmbeddedWalls && e is Wall w && w.HostWallId == Id))
+                .Select(e => e.Id).ToList();
+
+        public ElementId SketchId { get; set; } = ElementId.InvalidElementId;
+    }
+
+    public class HostObjAttributes : ElementType
+    {
+        private CompoundStructure _structure;
+
+        public CompoundStructure GetCompoundStructure() => _structure == null ? null : new CompoundStructure(_structure);
+
+        public void SetCompoundStructure(CompoundStructure structure) => _structure = structure == null ? null : new CompoundStructure(structure);
+
+        /// <summary>The width of the type's layers.</summary>
+        internal double LayersWidth => _structure?.GetWidth() ?? 0;
+    }
+
+    public class CompoundStructure : IOwnedState
+    {
+        internal List<CompoundStructureLayer> Layers = new List<CompoundStructureLayer>();
+
+        public CompoundStructure()
+        {
+        }
+
+        internal CompoundStructure(CompoundStructure other)
+        {
+            Layers = other.Layers.Select(l => new CompoundStructureLayer(l.Width, l.Function, l.MaterialId) { LayerId = l.LayerId }).ToList();
+            VariableLayerIndex = other.VariableLayerIndex;
+        }
+
+        public static CompoundStructure CreateSimpleCompoundStructure(IList<CompoundStructureLayer> layers)
+        {
+            var cs = new CompoundStructure();
+            cs.SetLayers(layers);
+            return cs;
+        }
+
+        public int LayerCount => Layers.Count;
+
+        public int VariableLayerIndex { get; set; } = -1;
+
+        public IList<CompoundStructureLayer> GetLayers() => Layers.ToList();
+
+        public void SetLayers(IList<CompoundStructureLayer> layers)
+        {
+            Layers = layers.ToList();
+            for (var i = 0; i < Layers.Count; i++)
+                Layers[i].LayerId = i;
+        }
+
+        public double GetWidth() => Layers.Sum(l => l.Width);
+
+        public double GetLayerWidth(int layerIdx) => Layers[layerIdx].Width;
+
+        public MaterialFunctionAssignment GetLayerFunction(int layerIdx) => Layers[layerIdx].Function;
+
+        public ElementId GetMaterialId(int layerIdx) => Layers[layerIdx].MaterialId;
+
+        public void SetMaterialId(int layerIdx, ElementId materialId) => Layers[layerIdx].MaterialId = materialId;
+
+        public int GetFirstCoreLayerIndex() => Math.Max(0, Layers.FindIndex(l => l.Function == MaterialFunctionAssignment.Structure));
+
+        public int GetLastCoreLayerIndex() => Math.Max(0, Layers.FindLastIndex(l => l.Function == MaterialFunctionAssignment.Structure));
+    }
+
+    public class CompoundStructureLayer
+    {
+        public CompoundStructureLayer()
+        {
+        }
+
+        public CompoundStructureLayer(double width, MaterialFunctionAssignment function, ElementId materialId)
+        {
+            Width = width;
+            Function = function;
+            MaterialId = materialId;
+        }
+
+        public double Width { get; set; }
+
+        public MaterialFunctionAssignment Function { get; set; }
+
+        public ElementId MaterialId { get; set; } = ElementId.InvalidElementId;
+
+        public int LayerId { get; internal set; }
+
+        public bool IsCore => Function == MaterialFunctionAssignment.Structure;
+    }
+
+    public class WallType : HostObjAttributes
+    {
+        private double _width;
+
+        public WallKind Kind { get; set; } = WallKind.Basic;
+
+        /// <summary>The width of the layers, or the width set by the model.</summary>
+        public double Width
+        {
+            get => LayersWidth > 0 ? LayersWidth : _width;
+            set => _width = value;
+        }
+
+        internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_Walls;
+    }
+
+    public class Wall : HostObject
+    {
+        private bool _flipped;
+
+        internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_Walls;
+
+        public WallType WallType
+        {
+            get => Document?.GetElement(GetTypeId()) as WallType;
+            set => ChangeTypeId(value.Id);
+        }
+
+        public double Width => WallType?.Width ?? 0;
+
+        public bool Flipped => _flipped;
+
+        public void Flip() => _flipped = !_flipped;
+
+        /// <summary>The exterior side: to the right of the location line, or to the left when flipped.</summary>
+        public XYZ Orientation
+        {
+            get
+            {
+                var curve = (Location as LocationCurve)?.Curve;
+                if (curve == null)
+                    return XYZ.BasisY;
+                var tangent = curve is Line l ? l.Direction : curve.ComputeDerivatives(0.5, true).BasisX.Normalize();
+                var right = tangent.CrossProduct(XYZ.BasisZ).Normalize();
+                return _flipped ? right.Negate() : right;
+            }
+        }
+
+        public CurtainGrid CurtainGrid => WallType?.Kind == WallKind.Curtain ? CurtainGridOf ??= new CurtainGrid() : null;
+
+        internal CurtainGrid CurtainGridOf;
+
+        public ElementId StackedWallOwnerId { get; set; } = ElementId.InvalidElementId;
+
+        public bool IsStackedWall => WallType?.Kind == WallKind.Stacked;
+
+        public bool IsStackedWallMember => StackedWallOwnerId != ElementId.InvalidElementId;
+
+        public ElementId HostWallId { get; set; } = ElementId.InvalidElementId;
+
+        public bool CanHaveProfileSketch() => SketchId == ElementId.InvalidElementId;
+
+        public Sketch CreateProfileSketch()
+        {
+            var sketch = Document.AddElement(new Sketch { OwnerId = Id });
+            SketchId = sketch.Id;
+            return sketch;
+        }
+
+        public void RemoveProfileSketch() => SketchId = ElementId.InvalidElementId;
+
+        public IList<Reference> GetSideFaceFromWall(ShellLayerType shellLayerType) => HostObjectUtils.GetSideFaces(this, shellLayerType);
+
+        /// <summary>A wall along the curve on the level, with the default wall type and a height of 10 feet.</summary>
+        public static Wall Create(Document document, Curve curve, ElementId levelId, bool structural)
+        {
+            var typeId = document.GetDefaultElementTypeId(ElementTypeGroup.WallType);
+            if (typeId == ElementId.InvalidElementId)
+                typeId = document.AllElements().OfType<WallType>().FirstOrDefault()?.Id ?? ElementId.InvalidElementId;
+            return Create(document, curve, typeId, levelId, 10, 0, false, structural);
+        }
+
+        public static Wall Create(Document document, Curve curve, ElementId wallTypeId, ElementId levelId, double height, double offset, bool flip, bool structural)
+        {
+            var wall = new Wall { LevelId = levelId };
+            wall.Location = new LocationCurve(curve) { Owner = wall };
+            wall.ChangeTypeId(wallTypeId);
+            wall._flipped = flip;
+            wall.AddParameter(BuiltInParameter.WALL_USER_HEIGHT_PARAM, StorageType.Double, height, SpecTypeId.Length);
+            wall.AddParameter(BuiltInParameter.WALL_BASE_OFFSET, StorageType.Double, offset, SpecTypeId.Length);
+            wall.AddParameter(BuiltInParameter.WALL_BASE_CONSTRAINT, StorageType.ElementId, levelId);
+            wall.AddParameter(BuiltInParameter.WALL_STRUCTURAL_SIGNIFICANT, StorageType.Integer, structural ? 1 : 0, SpecTypeId.Boolean.YesNo);
+            return document.AddElement(wall);
+        }
+
+        public static Wall Create(Document document, IList<Curve> profile, ElementId wallTypeId, ElementId levelId, bool structural)
+        {
+            var bottom = profile.OrderBy(c => Math.Min(c.GetEndPoint(0).Z, c.GetEndPoint(1).Z)).First();
+            var height = profile.SelectMany(c => new[] { c.GetEndPoint(0).Z, c.GetEndPoint(1).Z }).Max() -
+                         profile.SelectMany(c => new[] { c.GetEndPoint(0).Z, c.GetEndPoint(1).Z }).Min();
+            return Create(document, bottom, wallTypeId, levelId, height, 0, false, structural);
+        }
+    }
+
+    public class CurtainGrid
+    {
+        internal List<ElementId> Mullions = new List<ElementId>();
+        internal List<ElementId> Panels = new List<ElementId>();
+        internal List<ElementId> ULines = new List<ElementId>();
+        internal List<ElementId> VLines = new List<ElementId>();
+
+        public ICollection<ElementId> GetMullionIds() => Mullions.ToList();
+
+        public ICollection<ElementId> GetPanelIds() => Panels.ToList();
+
+        public ICollection<ElementId> GetUGridLineIds() => ULines.ToList();
+
+        public ICollection<ElementId> GetVGridLineIds() => VLines.ToList();
+
+        public int NumULines => ULines.Count;
+
+        public int NumVLines => VLines.Count;
+
+        public CurtainCell GetCell(ElementId uGridLineId, ElementId vGridLineId) => new CurtainCell();
+    }
+
+    public class CurtainCell
+    {
+        public CurveArrArray CurveLoops { get; internal set; } = new CurveArrArray();
+
+        public CurveArrArray PlanarizedCurveLoops => CurveLoops;
+    }
+
+    public class CurtainGridLine : Element
+    {
+        public bool IsUGridLine { get; set; }
+
+        public Curve FullCurve { get; set; }
+    }
+
+    public abstract class CeilingAndFloor : HostObject
+    {
+    }
+
+    public class FloorType : HostObjAttributes
+    {
+        public bool IsFoundationSlab { get; set; }
+
+        internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_Floors;
+    }
+
+    public class Floor : CeilingAndFloor
+    {
+        internal List<CurveLoop> Profile = new List<CurveLoop>();
+
+        internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_Floors;
+
+        public FloorType FloorType
+        {
+            get => Document?.GetElement(GetTypeId()) as FloorType;
+            set => ChangeTypeId(value.Id);
+        }
+
+        public double SpanDirectionAngle { get; set; }
+
+        public SlabShapeEditor GetSlabShapeEditor() => SlabShapeEditor ??= new SlabShapeEditor();
+
+        internal SlabShapeEditor SlabShapeEditor;
+
+        /// <summary>The loops of the floor's outline.</summary>
+        public IList<CurveLoop> GetProfile() => Profile.Select(CurveLoop.CreateViaCopy).ToList();
+
+        public static Floor Create(Document document, IList<CurveLoop> profile, ElementId floorTypeId, ElementId levelId) =>
+            Create(document, profile, floorTypeId, levelId, false, null, 0);
+
+        /// <summary>A floor of the loops on the level; its sketch holds the loops, its solid their extrusion down by the
+        /// type's thickness.</summary>
+        public static Floor Create(Document document, IList<CurveLoop> profile, ElementId floorTypeId, ElementId levelId, bool isStructural, Line slopeArrow, double slope)
+        {
+            if (profile == null || profile.Count == 0 || profile.Any(l => l.IsOpen()))
+                throw new Autodesk.Revit.Exceptions.ArgumentException("The profile must be closed loops.");
+            var floor = new Floor { LevelId = levelId, Profile = profile.Select(CurveLoop.CreateViaCopy).ToList() };
+            floor.ChangeTypeId(floorTypeId);
+            var type = document.GetElement(floorTypeId) as FloorType;
+            var thickness = type?.LayersWidth > 0 ? type.LayersWidth : type?.get_Parameter(BuiltInParameter.FLOOR_ATTR_DEFAULT_THICKNESS_PARAM)?.AsDouble() ?? 0;
+            floor.AddParameter(BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM, StorageType.Double, 0.0, SpecTypeId.Length);
+            floor.AddParameter(BuiltInParameter.FLOOR_PARAM_IS_STRUCTURAL, StorageType.Integer, isStructural ? 1 : 0, SpecTypeId.Boolean.YesNo);
+            floor.AddParameter(BuiltInParameter.FLOOR_ATTR_THICKNESS_PARAM, StorageType.Double, thickness, SpecTypeId.Length, true);
+            document.AddElement(floor);
+            var sketch = document.AddElement(new Sketch { OwnerId = floor.Id });
+            foreach (var loop in profile)
+            {
+                var arr = new CurveArray();
+                foreach (var c in loop)
+                    arr.Append(c);
+                sketch.Loops.Add(arr);
+            }
+
+            floor.SketchId = sketch.Id;
+            if (thickness > 0)
+            {
+                var solid = GeometryCreationUtilities.CreateExtrusionGeometry(profile, XYZ.BasisZ.Negate(), thickness);
+                floor.GeometryObjects.Add(solid);
+            }
+
+            return floor;
+        }
+
+        public static ElementId GetDefaultFloorType(Document document, bool isFoundation) =>
+            document.AllElements().OfType<FloorType>().FirstOrDefault(t => t.IsFoundationSlab == isFoundation)?.Id ?? ElementId.InvalidElementId;
+    }
+
+    public class SlabShapeEditor
+    {
+        internal List<XYZ> Points = new List<XYZ>();
+
+        public bool IsEnabled => Points.Count > 0;
+
+        public void Enable()
+        {
+        }
+
+        public void ResetSlabShape() => Points.Clear();
+
+        public SlabShapeVertex DrawPoint(XYZ location)
+        {
+            Points.Add(location);
+            return new SlabShapeVertex(location);
+        }
+    }
+
+    public class SlabShapeVertex
+    {
+        internal SlabShapeVertex(XYZ position) => Position = position;
+
+        public XYZ Position { get; }
+    }
+
+    public class CeilingType : HostObjAttributes
+    {
+        internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_Ceilings;
+    }
+
+    public class Ceiling : CeilingAndFloor
+    {
+        internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_Ceilings;
+
+        public static Ceiling Create(Document document, IList<CurveLoop> profile, ElementId ceilingTypeId, ElementId levelId)
+        {
+            var ceiling = new Ceiling { LevelId = levelId };
+            ceiling.ChangeTypeId(ceilingTypeId);
+            ceiling.AddParameter(BuiltInParameter.CEILING_HEIGHTABOVELEVEL_PARAM, StorageType.Double, 0.0, SpecTypeId.Length);
+            return document.AddElement(ceiling);
+        }
+    }
+
+    public class RoofBase : HostObject
+    {
+        internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_Roofs;
+    }
+
+    public class Toposolid : HostObject
+    {
+        internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_Toposolid;
+
+        public ElementId HostTopoId { get; set; } = ElementId.InvalidElementId;
+
+        internal SlabShapeEditor SlabShapeEditor;
+
+        public SlabShapeEditor GetSlabShapeEditor() => SlabShapeEditor ??= new SlabShapeEditor();
+
+        public static Toposolid Create(Document document, IList<CurveLoop> profileLoops, ElementId topoTypeId, ElementId levelId)
+        {
+            var topo = new Toposolid { LevelId = levelId };
+            topo.ChangeTypeId(topoTypeId);
+            topo.AddParameter(BuiltInParameter.TOPOSOLID_HEIGHTABOVELEVEL_PARAM, StorageType.Double, 0.0, SpecTypeId.Length);
+            document.AddElement(topo);
+            var sketch = document.AddElement(new Sketch { OwnerId = topo.Id });
+            foreach (var loop in profileLoops)
+            {
+                var arr = new CurveArray();
+                foreach (var c in loop)
+                    arr.Append(c);
+                sketch.Loops.Add(arr);
+            }
+
+            topo.SketchId = sketch.Id;
+            return topo;
+        }
+    }
+
+    public class ToposolidType : HostObjAttributes
+    {
+    }
+
+    public static class WallUtils
+    {
+        public static void DisallowWallJoinAtEnd(Wall wall, int end) => wall.Param(JoinParameter(end), StorageType.Integer).Store(0);
+
+        public static void AllowWallJoinAtEnd(Wall wall, int end) => wall.Param(JoinParameter(end), StorageType.Integer).Store(1);
+
+        public static bool IsWallJoinAllowedAtEnd(Wall wall, int end) => wall.Param(JoinParameter(end), StorageType.Integer).AsInteger() != 0 || !wall.Param(JoinParameter(end), StorageType.Integer).HasValue;
+
+        private static string JoinParameter(int end) => end == 0 ? "Join at start" : "Join at end";
+
+        private static Parameter Param(this Wall wall, string name, StorageType storageType) =>
+            wall.LookupParameter(name) ?? wall.AddParameter(name, storageType, null, null, true);
+    }
+
+    public static class HostObjectUtils
+    {
+        /// <summary>The references to the host's side faces whose normals point to the exterior (or interior) side.</summary>
+        public static IList<Reference> GetSideFaces(HostObject hostObject, ShellLayerType shellLayerType)
+        {
+            var wanted = hostObject is Wall w ? (shellLayerType == ShellLayerType.Exterior ? w.Orientation : w.Orientation.Negate()) : XYZ.BasisX;
+            return Faces(hostObject, f => f.FaceNormal.IsAlmostEqualTo(wanted, 1e-6));
+        }
+
+        public static IList<Reference> GetTopFaces(HostObject hostObject) => Faces(hostObject, f => f.FaceNormal.Z > 1e-6);
+
+        public static IList<Reference> GetBottomFaces(HostObject hostObject) => Faces(hostObject, f => f.FaceNormal.Z < -1e-6);
+
+        private static IList<Reference> Faces(HostObject hostObject, Func<PlanarFace, bool> wanted)
+        {
+            var geometry = hostObject.get_Geometry(new Options { ComputeReferences = true });
+            if (geometry == null)
+                return new List<Reference>();
+            return geometry.OfType<Solid>().SelectMany(s => s.FaceList).Where(wanted).Select(f => f.Reference).Where(r => r != null).ToList();
+        }
+    }
+}

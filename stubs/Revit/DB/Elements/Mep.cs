@@ -1,0 +1,488 @@
+// Stand-in of the Revit API for running the add-ins here: MEP curves (ducts, pipes, cable trays, conduits,
+// wires), their types, connectors and systems, and insulation.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB.Mechanical;
+using Autodesk.Revit.DB.Plumbing;
+
+namespace Autodesk.Revit.DB
+{
+    /// <summary>A connector of an MEP curve or fitting; connecting two joins their AllRefs.</summary>
+    public class Connector : IConnector, IOwnedState
+    {
+        internal List<Connector> Refs = new List<Connector>();
+
+        public Connector(Element owner, int id, XYZ origin)
+        {
+            Owner = owner;
+            Id = id;
+            Origin = origin;
+            CoordinateSystem = Transform.CreateTranslation(origin);
+        }
+
+        public Element Owner { get; }
+
+        public int Id { get; }
+
+        public XYZ Origin { get; set; }
+
+        public Transform CoordinateSystem { get; set; }
+
+        public ConnectorType ConnectorType { get; set; } = ConnectorType.End;
+
+        public ConnectorProfileType Shape { get; set; } = ConnectorProfileType.Round;
+
+        public Domain Domain { get; set; } = Domain.DomainHvac;
+
+        public double Radius { get; set; }
+
+        public double Width { get; set; }
+
+        public double Height { get; set; }
+
+        public double Angle { get; set; }
+
+        public bool IsValidObject => Owner?.IsValidObject ?? true;
+
+        public MEPSystem MEPSystem { get; set; }
+
+        public ConnectorManager ConnectorManager => (Owner as MEPCurve)?.ConnectorManager ?? (Owner as FamilyInstance)?.MEPModel?.ConnectorManager;
+
+        public bool IsConnected => Refs.Count > 0;
+
+        public ConnectorSet AllRefs => new ConnectorSet(Refs);
+
+        public bool IsConnectedTo(Connector connector) => Refs.Contains(connector);
+
+        public void ConnectTo(Connector connector)
+        {
+            if (connector == this || Refs.Contains(connector))
+                return;
+            Refs.Add(connector);
+            connector.Refs.Add(this);
+        }
+
+        public void DisconnectFrom(Connector connector)
+        {
+            Refs.Remove(connector);
+            connector.Refs.Remove(this);
+        }
+
+        public MEPFamilyConnectorInfo GetMEPConnectorInfo() => null;
+
+        /// <summary>The width and height of this connector turned to the other's directions.</summary>
+        public (double, double) GetSizeValuesAlignedTo(Connector other)
+        {
+            var sameX = Math.Abs(CoordinateSystem.BasisX.DotProduct(other.CoordinateSystem.BasisX)) > 0.5;
+            return sameX ? (Width, Height) : (Height, Width);
+        }
+    }
+
+    public interface IConnector
+    {
+        XYZ Origin { get; }
+    }
+
+    public class MEPFamilyConnectorInfo
+    {
+    }
+
+    public class ConnectorSet : IEnumerable
+    {
+        private readonly List<Connector> _items;
+
+        public ConnectorSet() => _items = new List<Connector>();
+
+        internal ConnectorSet(IEnumerable<Connector> items) => _items = items.ToList();
+
+        public int Size => _items.Count;
+
+        public bool IsEmpty => _items.Count == 0;
+
+        public bool Contains(Connector item) => _items.Contains(item);
+
+        public bool Insert(Connector item)
+        {
+            if (_items.Contains(item))
+                return false;
+            _items.Add(item);
+            return true;
+        }
+
+        public int Erase(Connector item) => _items.Remove(item) ? 1 : 0;
+
+        public IEnumerator GetEnumerator() => _items.GetEnumerator();
+    }
+
+    public class ConnectorManager : IOwnedState
+    {
+        internal List<Connector> Items = new List<Connector>();
+
+        internal ConnectorManager(Element owner) => Owner = owner;
+
+        public Element Owner { get; }
+
+        public ConnectorSet Connectors => new ConnectorSet(Items);
+
+        public ConnectorSet UnusedConnectors => new ConnectorSet(Items.Where(c => !c.IsConnected));
+
+        public Connector Lookup(int index) => Items.FirstOrDefault(c => c.Id == index);
+
+        /// <summary>Adds a connector (the model is built with it).</summary>
+        public Connector Add(XYZ origin, ConnectorType connectorType = ConnectorType.End)
+        {
+            var c = new Connector(Owner, Items.Count, origin) { ConnectorType = connectorType };
+            Items.Add(c);
+            return c;
+        }
+    }
+
+    /// <summary>The MEP part of a family instance (a fitting, accessory or equipment).</summary>
+    public abstract class MEPModel
+    {
+        private ConnectorManager _connectorManager;
+
+        public ConnectorManager ConnectorManager => _connectorManager;
+
+        internal void Attach(Element owner) => _connectorManager ??= new ConnectorManager(owner);
+
+        public ElementSet GetElectricalSystems() => new ElementSet();
+    }
+
+    public class MechanicalFitting : MEPModel
+    {
+        public PartType PartType { get; set; } = PartType.Undefined;
+    }
+
+    public abstract class MEPCurve : HostObject
+    {
+        private ConnectorManager _connectorManager;
+
+        public ConnectorManager ConnectorManager => _connectorManager ??= MakeConnectors();
+
+        private ConnectorManager MakeConnectors()
+        {
+            var cm = new ConnectorManager(this);
+            if (Location is LocationCurve lc && lc.Curve.IsBound)
+            {
+                var dir = (lc.Curve.GetEndPoint(1) - lc.Curve.GetEndPoint(0)).Normalize();
+                foreach (var (end, z) in new[] { (0, dir.Negate()), (1, dir) })
+                {
+                    var c = cm.Add(lc.Curve.GetEndPoint(end));
+                    var t = Transform.Identity;
+                    t.Origin = c.Origin;
+                    t.BasisZ = z;
+                    t.BasisX = Math.Abs(z.Z) > 0.999 ? XYZ.BasisX : XYZ.BasisZ.CrossProduct(z).Normalize();
+                    t.BasisY = z.CrossProduct(t.BasisX);
+                    c.CoordinateSystem = t;
+                    c.Radius = Diameter / 2;
+                    c.Width = Width;
+                    c.Height = Height;
+                    c.Domain = ConnectorDomain;
+                }
+            }
+
+            return cm;
+        }
+
+        internal virtual Domain ConnectorDomain => Domain.DomainHvac;
+
+        public double Diameter
+        {
+            get => Size(BuiltInParameter.RBS_CURVE_DIAMETER_PARAM);
+            set => Param(BuiltInParameter.RBS_CURVE_DIAMETER_PARAM, StorageType.Double, SpecTypeId.Length).Store(value);
+        }
+
+        public double Width
+        {
+            get => Size(BuiltInParameter.RBS_CURVE_WIDTH_PARAM);
+            set => Param(BuiltInParameter.RBS_CURVE_WIDTH_PARAM, StorageType.Double, SpecTypeId.Length).Store(value);
+        }
+
+        public double Height
+        {
+            get => Size(BuiltInParameter.RBS_CURVE_HEIGHT_PARAM);
+            set => Param(BuiltInParameter.RBS_CURVE_HEIGHT_PARAM, StorageType.Double, SpecTypeId.Length).Store(value);
+        }
+
+        private double Size(BuiltInParameter bip) => get_Parameter(bip)?.AsDouble() ?? 0;
+
+        public Level ReferenceLevel
+        {
+            get => Document?.GetElement(LevelId) as Level;
+            set => LevelId = value?.Id ?? ElementId.InvalidElementId;
+        }
+
+        public ElementId MEPSystemId { get; set; } = ElementId.InvalidElementId;
+
+        public MEPSystem MEPSystem => Document?.GetElement(MEPSystemId) as MEPSystem;
+
+        public bool IsPlaceholder { get; set; }
+
+        public Connector GetNearestConnector(XYZ point) =>
+            ConnectorManager.Items.OrderBy(c => c.Origin.DistanceTo(point)).FirstOrDefault();
+
+        internal override IEnumerable<BuiltInParameter> LiveParameters() =>
+            base.LiveParameters().Concat(new[] { BuiltInParameter.RBS_CURVE_LENGTH_PARAM });
+
+        internal override Parameter LiveParameter(BuiltInParameter bip) =>
+            bip == BuiltInParameter.RBS_CURVE_LENGTH_PARAM && Location is LocationCurve lc
+                ? Parameter.Live(this, bip, StorageType.Double, () => lc.Curve.Length, null)
+                : base.LiveParameter(bip);
+    }
+
+    public class MEPCurveType : ElementType
+    {
+        public ConnectorProfileType Shape { get; set; } = ConnectorProfileType.Round;
+
+        public JunctionType PreferredJunctionType { get; set; }
+
+        public RoutingPreferenceManager RoutingPreferenceManager { get; } = new RoutingPreferenceManager();
+    }
+
+    public enum JunctionType
+    {
+        Tee,
+        Tap,
+    }
+
+    public class RoutingPreferenceManager
+    {
+        internal Dictionary<RoutingPreferenceRuleGroupType, List<RoutingPreferenceRule>> Rules =
+            new Dictionary<RoutingPreferenceRuleGroupType, List<RoutingPreferenceRule>>();
+
+        public int GetNumberOfRules(RoutingPreferenceRuleGroupType groupType) => Rules.TryGetValue(groupType, out var l) ? l.Count : 0;
+
+        public RoutingPreferenceRule GetRule(RoutingPreferenceRuleGroupType groupType, int index) => Rules[groupType][index];
+
+        public void AddRule(RoutingPreferenceRuleGroupType groupType, RoutingPreferenceRule rule)
+        {
+            if (!Rules.TryGetValue(groupType, out var l))
+                Rules[groupType] = l = new List<RoutingPreferenceRule>();
+            l.Add(rule);
+        }
+
+        public void RemoveRule(RoutingPreferenceRuleGroupType groupType, int index) => Rules[groupType].RemoveAt(index);
+
+        public PreferredJunctionType PreferredJunctionType { get; set; }
+    }
+
+    public enum PreferredJunctionType
+    {
+        Tee,
+        Tap,
+    }
+
+    public class RoutingPreferenceRule
+    {
+        public RoutingPreferenceRule(ElementId mepPartId, string description)
+        {
+            MEPPartId = mepPartId;
+            Description = description;
+        }
+
+        public ElementId MEPPartId { get; set; }
+
+        public string Description { get; set; }
+    }
+
+    public class MEPSystem : Element
+    {
+        public ElementSet Elements => new ElementSet();
+
+        public bool IsSystemDividable() => false;
+    }
+
+    public class MEPSystemType : ElementType
+    {
+    }
+
+    public class InsulationLiningBase : Element
+    {
+        public ElementId HostElementId { get; set; } = ElementId.InvalidElementId;
+
+        public double Thickness { get; set; }
+
+        public static ICollection<ElementId> GetInsulationIds(Document document, ElementId elementId) =>
+            document.AllElements().OfType<InsulationLiningBase>().Where(i => i.HostElementId == elementId && (i is DuctInsulation || i is PipeInsulation))
+                .Select(i => i.Id).ToList();
+
+        public static ICollection<ElementId> GetLiningIds(Document document, ElementId elementId) =>
+            document.AllElements().OfType<DuctLining>().Where(i => i.HostElementId == elementId).Select(i => i.Id).ToList();
+    }
+}
+
+namespace Autodesk.Revit.DB.Mechanical
+{
+    public class Duct : MEPCurve
+    {
+        internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_DuctCurves;
+
+        public DuctType DuctType => Document?.GetElement(GetTypeId()) as DuctType;
+
+        public static Duct Create(Document document, ElementId systemTypeId, ElementId ductTypeId, ElementId levelId, XYZ startPoint, XYZ endPoint)
+        {
+            var duct = new Duct { LevelId = levelId };
+            duct.Location = new LocationCurve(Line.CreateBound(startPoint, endPoint)) { Owner = duct };
+            duct.ChangeTypeId(ductTypeId);
+            duct.AddParameter(BuiltInParameter.RBS_DUCT_SYSTEM_TYPE_PARAM, StorageType.ElementId, systemTypeId);
+            return document.AddElement(duct);
+        }
+    }
+
+    public class DuctType : MEPCurveType
+    {
+    }
+
+    public class FlexDuct : MEPCurve
+    {
+        internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_FlexDuctCurves;
+
+        public FlexDuctType FlexDuctType => Document?.GetElement(GetTypeId()) as FlexDuctType;
+
+        public IList<XYZ> Points { get; set; } = new List<XYZ>();
+    }
+
+    public class FlexDuctType : MEPCurveType
+    {
+    }
+
+    public class DuctInsulation : InsulationLiningBase
+    {
+        internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_DuctInsulations;
+    }
+
+    public class DuctLining : InsulationLiningBase
+    {
+        internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_DuctLinings;
+    }
+
+    public class DuctInsulationType : ElementType
+    {
+    }
+
+    public class DuctLiningType : ElementType
+    {
+    }
+
+    public class MechanicalSystem : MEPSystem
+    {
+    }
+
+    public class Space : SpatialElement
+    {
+        internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_MEPSpaces;
+
+        public GeometryElement ClosedShell =>
+            SpatialElementGeometryCalculator.CanCalculateGeometry(this)
+                ? new GeometryElement(new[] { new SpatialElementGeometryCalculator(Document).CalculateSpatialElementGeometry(this).GetGeometry() })
+                : null;
+
+        public bool IsPointInSpace(XYZ point) => ContainsPoint(point);
+    }
+
+    public class SpaceTag : SpatialElementTag
+    {
+        public ElementId SpaceId { get; set; } = ElementId.InvalidElementId;
+
+        public Space Space => Document.GetElement(SpaceId) as Space;
+    }
+
+    public static class MechanicalUtils
+    {
+    }
+}
+
+namespace Autodesk.Revit.DB.Plumbing
+{
+    public class Pipe : MEPCurve
+    {
+        internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_PipeCurves;
+
+        internal override Domain ConnectorDomain => Domain.DomainPiping;
+
+        public PipeType PipeType => Document?.GetElement(GetTypeId()) as PipeType;
+
+        public static Pipe Create(Document document, ElementId systemTypeId, ElementId pipeTypeId, ElementId levelId, XYZ startPoint, XYZ endPoint)
+        {
+            var pipe = new Pipe { LevelId = levelId };
+            pipe.Location = new LocationCurve(Line.CreateBound(startPoint, endPoint)) { Owner = pipe };
+            pipe.ChangeTypeId(pipeTypeId);
+            pipe.AddParameter(BuiltInParameter.RBS_PIPING_SYSTEM_TYPE_PARAM, StorageType.ElementId, systemTypeId);
+            return document.AddElement(pipe);
+        }
+    }
+
+    public class PipeType : MEPCurveType
+    {
+    }
+
+    public class FlexPipe : MEPCurve
+    {
+        internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_FlexPipeCurves;
+
+        internal override Domain ConnectorDomain => Domain.DomainPiping;
+    }
+
+    public class PipeInsulation : InsulationLiningBase
+    {
+        internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_PipeInsulations;
+    }
+
+    public class PipeInsulationType : ElementType
+    {
+    }
+
+    public class PipingSystem : MEPSystem
+    {
+        public PipeSystemType SystemType { get; set; }
+    }
+
+    public static class PlumbingUtils
+    {
+    }
+}
+
+namespace Autodesk.Revit.DB.Electrical
+{
+    public class CableTray : MEPCurve
+    {
+        internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_CableTray;
+
+        internal override Domain ConnectorDomain => Domain.DomainCableTrayConduit;
+    }
+
+    public class Conduit : MEPCurve
+    {
+        internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_Conduit;
+
+        internal override Domain ConnectorDomain => Domain.DomainCableTrayConduit;
+    }
+
+    public class Wire : MEPCurve
+    {
+        internal override Domain ConnectorDomain => Domain.DomainElectrical;
+    }
+
+    public class ElectricalSystem : MEPSystem
+    {
+        internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_ElectricalCircuit;
+    }
+
+    public class ElectricalEquipment : MEPModel
+    {
+        private CircuitNaming _naming = CircuitNaming.ProjectSetting;
+
+        public ElementId CircuitNamingSchemeId { get; set; } = ElementId.InvalidElementId;
+
+        public CircuitNaming GetCircuitNamingSchemeType() => _naming;
+
+        public void SetCircuitNamingSchemeType(CircuitNaming circuitNaming) => _naming = circuitNaming;
+    }
+
+    public class CircuitNamingScheme : Element
+    {
+    }
+}

@@ -1,0 +1,214 @@
+// Stand-in of the Revit API for running the add-ins here: moving, rotating, mirroring and copying elements,
+// joining geometry, and the options of element geometry.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Autodesk.Revit.DB
+{
+    public static class ElementTransformUtils
+    {
+        public static void MoveElement(Document document, ElementId elementToMove, XYZ translation) =>
+            MoveElements(document, new List<ElementId> { elementToMove }, translation);
+
+        public static void MoveElements(Document document, ICollection<ElementId> elementsToMove, XYZ translation) =>
+            Apply(document, elementsToMove, Transform.CreateTranslation(translation));
+
+        public static void RotateElement(Document document, ElementId elementToRotate, Line axis, double angle) =>
+            RotateElements(document, new List<ElementId> { elementToRotate }, axis, angle);
+
+        public static void RotateElements(Document document, ICollection<ElementId> elementsToRotate, Line axis, double angle) =>
+            Apply(document, elementsToRotate, Transform.CreateRotationAtPoint(axis.Direction, angle, axis.IsBound ? axis.GetEndPoint(0) : axis.Origin));
+
+        public static void MirrorElement(Document document, ElementId elementToMirror, Plane plane) =>
+            MirrorElements(document, new List<ElementId> { elementToMirror }, plane, true);
+
+        public static IList<ElementId> MirrorElements(Document document, ICollection<ElementId> elementToMirror, Plane plane, bool mirrorCopies)
+        {
+            var ids = mirrorCopies ? CopyElements(document, elementToMirror, XYZ.Zero).ToList() : elementToMirror.ToList();
+            Apply(document, ids, Transform.CreateReflection(plane));
+            foreach (var fi in ids.Select(document.GetElement).OfType<FamilyInstance>())
+                fi.Mirrored = !fi.Mirrored;
+            return mirrorCopies ? ids : new List<ElementId>();
+        }
+
+        public static bool CanMirrorElement(Document document, ElementId elemId) => document.GetElement(elemId) != null;
+
+        public static ICollection<ElementId> CopyElement(Document document, ElementId elementToCopy, XYZ translation) =>
+            CopyElements(document, new List<ElementId> { elementToCopy }, translation);
+
+        public static ICollection<ElementId> CopyElements(Document document, ICollection<ElementId> elementsToCopy, XYZ translation)
+        {
+            var copies = elementsToCopy.Select(document.GetElement).Where(e => e != null).Select(e => document.CopyOf(e)).ToList();
+            var ids = copies.Select(c => c.Id).ToList();
+            Apply(document, ids, Transform.CreateTranslation(translation));
+            return ids;
+        }
+
+        /// <summary>Copies elements between documents (or views); types they use that the target lacks are copied too,
+        /// or, for a type of the same name, taken from the target where the options say so.</summary>
+        public static ICollection<ElementId> CopyElements(Document sourceDocument, ICollection<ElementId> elementsToCopy, Document destinationDocument, Transform transform, CopyPasteOptions options)
+        {
+            var map = new Dictionary<long, ElementId>();
+            var result = new List<ElementId>();
+            foreach (var source in elementsToCopy.Select(sourceDocument.GetElement).Where(e => e != null))
+            {
+                var copy = CopyInto(sourceDocument, source, destinationDocument, options, map);
+                result.Add(copy.Id);
+            }
+
+            if (transform != null && !transform.IsIdentity)
+                Apply(destinationDocument, result, transform);
+            return result;
+        }
+
+        public static ICollection<ElementId> CopyElements(View sourceView, ICollection<ElementId> elementsToCopy, View destinationView, Transform additionalTransform, CopyPasteOptions options)
+        {
+            var ids = CopyElements(sourceView.Document, elementsToCopy, destinationView.Document, additionalTransform, options);
+            foreach (var e in ids.Select(destinationView.Document.GetElement).Where(e => e.OwnerViewId != ElementId.InvalidElementId))
+                e.OwnerViewId = destinationView.Id;
+            return ids;
+        }
+
+        private static Element CopyInto(Document from, Element source, Document to, CopyPasteOptions options, Dictionary<long, ElementId> map)
+        {
+            if (map.TryGetValue(source.Id.Value, out var done))
+                return to.GetElement(done);
+            var typeId = source.GetTypeId();
+            ElementId newTypeId = typeId;
+            if (from != to && from.GetElement(typeId) is ElementType type)
+            {
+                var same = to.AllElements().OfType<ElementType>().FirstOrDefault(t => t.GetType() == type.GetType() && t.Name == type.Name);
+                if (same != null && options?.Handler != null &&
+                    options.Handler.OnDuplicateTypeNamesFound(new DuplicateTypeNamesHandlerArgs(new[] { same.Id })) == DuplicateTypeAction.Abort)
+                    throw new Autodesk.Revit.Exceptions.OperationCanceledException("The copy was aborted on a type of the same name.");
+                newTypeId = same?.Id ?? CopyInto(from, type, to, options, map).Id;
+            }
+
+            var copy = to.CopyOf(source, to);
+            map[source.Id.Value] = copy.Id;
+            if (newTypeId != typeId)
+                copy.ChangeTypeId(newTypeId);
+            return copy;
+        }
+
+        internal static void Apply(Document document, IEnumerable<ElementId> ids, Transform transform)
+        {
+            foreach (var e in ids.Select(document.GetElement).Where(e => e != null))
+                Apply(e, transform);
+        }
+
+        internal static void Apply(Element e, Transform transform)
+        {
+            e.Location?.Apply(transform);
+            for (var i = 0; i < e.GeometryObjects.Count; i++)
+                e.GeometryObjects[i] = GeometryTransform.Of(e.GeometryObjects[i], transform);
+            switch (e)
+            {
+                case TextElement t:
+                    t.Coord = transform.OfPoint(t.Coord);
+                    break;
+                case DatumPlane d when d.Curve != null:
+                    d.Curve = d.Curve.CreateTransformed(transform);
+                    break;
+                case ImportInstance ii:
+                    ii.Transform = transform.Multiply(ii.Transform);
+                    break;
+                case RevitLinkInstance li:
+                    li.Transform = transform.Multiply(li.Transform);
+                    break;
+                case Viewport vp:
+                    vp.SetBoxCenter(transform.OfPoint(vp.GetBoxCenter()));
+                    break;
+                case IndependentTag tag:
+                    tag.TagHeadPosition = transform.OfPoint(tag.TagHeadPosition);
+                    break;
+                case Dimension dim when dim.Curve != null:
+                    dim.Curve = dim.Curve.CreateTransformed(transform);
+                    break;
+                case SpatialElement se:
+                    se.Boundary = se.Boundary.Select(l => l.Select(s => new Architecture.BoundarySegment(s.GetCurve().CreateTransformed(transform), s.ElementId)).ToList()).ToList();
+                    break;
+                case FilledRegion fr:
+                    fr.Boundaries = fr.Boundaries.Select(l => CurveLoop.CreateViaTransform(l, transform)).ToList();
+                    break;
+            }
+
+            if (e.ModelBoundingBox != null)
+            {
+                var box = BoundingBoxXYZ.Of(e.ModelBoundingBox.Corners().Select(transform.OfPoint));
+                e.ModelBoundingBox = box;
+            }
+        }
+    }
+
+    public class CopyPasteOptions
+    {
+        internal IDuplicateTypeNamesHandler Handler { get; private set; }
+
+        public void SetDuplicateTypeNamesHandler(IDuplicateTypeNamesHandler handler) => Handler = handler;
+    }
+
+    public interface IDuplicateTypeNamesHandler
+    {
+        DuplicateTypeAction OnDuplicateTypeNamesFound(DuplicateTypeNamesHandlerArgs args);
+    }
+
+    public class DuplicateTypeNamesHandlerArgs
+    {
+        private readonly List<ElementId> _ids;
+
+        internal DuplicateTypeNamesHandlerArgs(IEnumerable<ElementId> ids) => _ids = ids.ToList();
+
+        public ICollection<ElementId> GetTypeIds() => _ids.ToList();
+    }
+
+    /// <summary>Joins are kept by the document as pairs of element ids.</summary>
+    public static class JoinGeometryUtils
+    {
+        public static void JoinGeometry(Document document, Element firstElement, Element secondElement)
+        {
+            if (AreElementsJoined(document, firstElement, secondElement))
+                throw new Autodesk.Revit.Exceptions.ArgumentException("The elements are already joined.");
+            document.Joins.Add((firstElement.Id.Value, secondElement.Id.Value));
+        }
+
+        public static void UnjoinGeometry(Document document, Element firstElement, Element secondElement)
+        {
+            if (!document.Joins.Remove((firstElement.Id.Value, secondElement.Id.Value)) &&
+                !document.Joins.Remove((secondElement.Id.Value, firstElement.Id.Value)))
+                throw new Autodesk.Revit.Exceptions.ArgumentException("The elements are not joined.");
+        }
+
+        public static bool AreElementsJoined(Document document, Element firstElement, Element secondElement) =>
+            document.Joins.Contains((firstElement.Id.Value, secondElement.Id.Value)) ||
+            document.Joins.Contains((secondElement.Id.Value, firstElement.Id.Value));
+
+        public static ICollection<ElementId> GetJoinedElements(Document document, Element element) =>
+            document.Joins.Where(j => j.Item1 == element.Id.Value || j.Item2 == element.Id.Value)
+                .Select(j => new ElementId(j.Item1 == element.Id.Value ? j.Item2 : j.Item1))
+                .Where(id => document.GetElement(id) != null).ToList();
+
+        public static bool IsCuttingElementInJoin(Document document, Element firstElement, Element secondElement) =>
+            document.Joins.Contains((firstElement.Id.Value, secondElement.Id.Value));
+
+        public static void SwitchJoinOrder(Document document, Element firstElement, Element secondElement)
+        {
+            if (document.Joins.Remove((firstElement.Id.Value, secondElement.Id.Value)))
+                document.Joins.Add((secondElement.Id.Value, firstElement.Id.Value));
+            else if (document.Joins.Remove((secondElement.Id.Value, firstElement.Id.Value)))
+                document.Joins.Add((firstElement.Id.Value, secondElement.Id.Value));
+        }
+    }
+
+    public class Options
+    {
+        public bool ComputeReferences { get; set; }
+
+        public bool IncludeNonVisibleObjects { get; set; }
+
+        public ViewDetailLevel DetailLevel { get; set; } = ViewDetailLevel.Undefined;
+
+        public View View { get; set; }
+    }
+}
