@@ -37,6 +37,9 @@ namespace Autodesk.Revit.ApplicationServices
 
         public bool IsValidObject => true;
 
+        /// <summary>The shortest curve length that makes a curve (in feet).</summary>
+        public double ShortCurveTolerance => 1.0 / 256;
+
         public Autodesk.Revit.Creation.Application Create => _create ??= new Autodesk.Revit.Creation.Application();
 
         /// <summary>Reads a model file into a document (set by the one that runs the add-ins).</summary>
@@ -114,6 +117,12 @@ namespace Autodesk.Revit.ApplicationServices
 
         public event EventHandler<DocumentSavedEventArgs> DocumentSaved;
 
+        public event EventHandler<DocumentSavingEventArgs> DocumentSaving;
+
+        public event EventHandler<DocumentSavingAsEventArgs> DocumentSavingAs;
+
+        public event EventHandler<DocumentSavedAsEventArgs> DocumentSavedAs;
+
         public event EventHandler<DocumentSynchronizingWithCentralEventArgs> DocumentSynchronizingWithCentral;
 
         public event EventHandler<DocumentSynchronizedWithCentralEventArgs> DocumentSynchronizedWithCentral;
@@ -136,7 +145,17 @@ namespace Autodesk.Revit.ApplicationServices
         internal void RaiseDocumentClosed(Document document) =>
             DocumentClosed?.Invoke(this, new DocumentClosedEventArgs(document.GetHashCode(), RevitAPIEventStatus.Succeeded));
 
-        internal void RaiseDocumentSaved(Document document) => DocumentSaved?.Invoke(this, new DocumentSavedEventArgs(document));
+        internal void RaiseDocumentSaved(Document document)
+        {
+            DocumentSaving?.Invoke(this, new DocumentSavingEventArgs(document));
+            DocumentSaved?.Invoke(this, new DocumentSavedEventArgs(document));
+        }
+
+        internal void RaiseDocumentSavedAs(Document document, string pathName)
+        {
+            DocumentSavingAs?.Invoke(this, new DocumentSavingAsEventArgs(document, pathName));
+            DocumentSavedAs?.Invoke(this, new DocumentSavedAsEventArgs(document, pathName));
+        }
 
         internal void RaiseDocumentChanged(Document document, string transactionName, (List<ElementId> Added, List<ElementId> Modified, List<ElementId> Deleted) changes) =>
             DocumentChanged?.Invoke(this, new DocumentChangedEventArgs(document, transactionName, changes.Added, changes.Modified, changes.Deleted));
@@ -235,7 +254,10 @@ namespace Autodesk.Revit.ApplicationServices
     {
         Unknown,
         English_USA,
+        German,
+        Spanish,
         Russian,
+        Chinese_Simplified,
     }
 }
 

@@ -223,7 +223,7 @@ namespace Autodesk.Revit.Creation
         {
             var point = connector.Origin;
             var fitting = Fitting(PartType.TapAdjustable, connector);
-            var c = fitting.MEPModel.ConnectorManager.Add(curve.GetNearestConnector(point)?.Origin ?? point);
+            var c = fitting.MEPModel.ConnectorManager.Add(point);
             c.ConnectTo(curve.ConnectorManager.Add(point, ConnectorType.Curve));
             return fitting;
         }

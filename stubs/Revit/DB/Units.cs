@@ -174,6 +174,8 @@ namespace Autodesk.Revit.DB
 
         public static string GetLabelFor(ForgeTypeId typeId) => typeId?.Label() ?? string.Empty;
 
+        public static string GetLabelFor(ParameterType parameterType) => WordsOf(parameterType.ToString());
+
         public static string GetLabelForSpec(ForgeTypeId specTypeId) => specTypeId?.Label() ?? string.Empty;
 
         public static string GetLabelForUnit(ForgeTypeId unitTypeId) => unitTypeId?.Label() ?? string.Empty;

@@ -112,8 +112,6 @@ namespace Autodesk.Revit.UI
 
         public event EventHandler<ApplicationClosingEventArgs> ApplicationClosing;
 
-        public event EventHandler<SelectionChangedEventArgs> SelectionChanged;
-
         /// <summary>Raises Idling (and so runs what waits for idle time).</summary>
         public void RaiseIdling() => Idling?.Invoke(this, new IdlingEventArgs());
 
@@ -136,9 +134,6 @@ namespace Autodesk.Revit.UI
         public void RaiseThemeChanged() => ThemeChanged?.Invoke(this, new ThemeChangedEventArgs());
 
         public void RaiseApplicationClosing() => ApplicationClosing?.Invoke(this, new ApplicationClosingEventArgs());
-
-        internal void RaiseSelectionChanged(Document document, ICollection<ElementId> ids) =>
-            SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(document, ids));
 
         #endregion
     }
@@ -205,12 +200,6 @@ namespace Autodesk.Revit.UI
         {
             add => _uiApplication.ApplicationClosing += value;
             remove => _uiApplication.ApplicationClosing -= value;
-        }
-
-        public event EventHandler<SelectionChangedEventArgs> SelectionChanged
-        {
-            add => _uiApplication.SelectionChanged += value;
-            remove => _uiApplication.SelectionChanged -= value;
         }
     }
 

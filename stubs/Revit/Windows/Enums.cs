@@ -9,9 +9,4 @@ namespace Autodesk.Windows
         Standard
     }
 
-    public enum UITheme
-    {
-        Dark,
-        Light
-    }
 }

@@ -18,7 +18,8 @@ namespace Autodesk.Windows
 
         public static ICommand CommandHandler { get; set; }
 
-        public static UIThemeManager UIThemeManager { get; } = new UIThemeManager();
+        /// <summary>The theme of the ribbon (the same as the user interface's).</summary>
+        public static RibbonThemeManager UIThemeManager { get; } = new RibbonThemeManager();
 
         public static event EventHandler<RibbonItemExecutedEventArgs> ItemExecuted;
 
@@ -31,9 +32,13 @@ namespace Autodesk.Windows
         }
     }
 
-    public class UIThemeManager
+    public class RibbonThemeManager
     {
-        public UITheme CurrentTheme { get; set; } = UITheme.Light;
+        public Autodesk.Revit.UI.UITheme CurrentTheme
+        {
+            get => Autodesk.Revit.UI.UIThemeManager.CurrentTheme;
+            set => Autodesk.Revit.UI.UIThemeManager.CurrentTheme = value;
+        }
     }
 
     public class RibbonControl
@@ -97,6 +102,8 @@ namespace Autodesk.Windows
         public string Text { get; set; } = string.Empty;
 
         public string Description { get; set; } = string.Empty;
+
+        public string KeyTip { get; set; } = string.Empty;
 
         public object ToolTip { get; set; }
 

@@ -354,6 +354,13 @@ namespace Autodesk.Revit.DB
 
         public string TagText => string.Empty;
 
+        internal Dictionary<LinkElementId, XYZ> LeaderEnds = new Dictionary<LinkElementId, XYZ>();
+
+        public void SetLeaderEnd(Reference referenceTagged, XYZ pnt) => LeaderEnds[new LinkElementId(referenceTagged.ElementId)] = pnt;
+
+        public XYZ GetLeaderEnd(Reference referenceTagged) =>
+            LeaderEnds.TryGetValue(new LinkElementId(referenceTagged.ElementId), out var p) ? p : TagHeadPosition;
+
         public ISet<ElementId> GetTaggedLocalElementIds() =>
             new HashSet<ElementId>(Tagged.Where(t => t.LinkInstanceId == ElementId.InvalidElementId).Select(t => t.HostElementId));
 
@@ -837,6 +844,12 @@ namespace Autodesk.Revit.DB
         public double Width { get; set; } = 1;
 
         public double Height { get; set; } = 1;
+
+        public bool LockProportions { get; set; } = true;
+
+        public double WidthScale { get; set; } = 1;
+
+        public double HeightScale { get; set; } = 1;
 
         public static ImageInstance Create(Document document, View view, ElementId typeId, ImagePlacementOptions placementOptions)
         {

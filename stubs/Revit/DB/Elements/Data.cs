@@ -270,11 +270,82 @@ namespace Autodesk.Revit.DB
         public string OrganizationName { get; set; } = string.Empty;
     }
 
+    public class ProjectPosition
+    {
+        public ProjectPosition(double eastWest, double northSouth, double elevation, double angle)
+        {
+            EastWest = eastWest;
+            NorthSouth = northSouth;
+            Elevation = elevation;
+            Angle = angle;
+        }
+
+        public double EastWest { get; set; }
+
+        public double NorthSouth { get; set; }
+
+        public double Elevation { get; set; }
+
+        public double Angle { get; set; }
+    }
+
+    /// <summary>The project base point (its position set by the model).</summary>
+    public class BasePoint : Element
+    {
+        public XYZ Position { get; set; } = XYZ.Zero;
+
+        public XYZ SharedPosition => Position;
+
+        public bool IsShared { get; set; }
+
+        public static BasePoint GetProjectBasePoint(Document document) =>
+            document.AllElements().OfType<BasePoint>().FirstOrDefault(b => !b.IsShared) ?? document.AddElement(new BasePoint());
+
+        public static BasePoint GetSurveyPoint(Document document) =>
+            document.AllElements().OfType<BasePoint>().FirstOrDefault(b => b.IsShared) ?? document.AddElement(new BasePoint { IsShared = true });
+    }
+
+    /// <summary>The area and volume settings of a document.</summary>
+    public class AreaVolumeSettings : Element
+    {
+        internal Dictionary<SpatialElementType, SpatialElementBoundaryLocation> Locations = new Dictionary<SpatialElementType, SpatialElementBoundaryLocation>();
+
+        public SpatialElementBoundaryLocation GetSpatialElementBoundaryLocation(SpatialElementType spatialElementType) =>
+            Locations.TryGetValue(spatialElementType, out var l) ? l : SpatialElementBoundaryLocation.Finish;
+
+        public void SetSpatialElementBoundaryLocation(SpatialElementBoundaryLocation location, SpatialElementType spatialElementType) =>
+            Locations[spatialElementType] = location;
+
+        public static AreaVolumeSettings GetAreaVolumeSettings(Document document) =>
+            document.AllElements().OfType<AreaVolumeSettings>().FirstOrDefault() ?? document.AddElement(new AreaVolumeSettings());
+    }
+
+    public class ProjectLocationSet : IEnumerable
+    {
+        private readonly List<ProjectLocation> _items;
+
+        internal ProjectLocationSet(IEnumerable<ProjectLocation> items) => _items = items.ToList();
+
+        public int Size => _items.Count;
+
+        public bool IsEmpty => _items.Count == 0;
+
+        public IEnumerator GetEnumerator() => _items.GetEnumerator();
+    }
+
     public class ProjectLocation : Element
     {
         public Transform Transform { get; set; } = Transform.Identity;
 
         public Transform GetTransform() => Transform;
+
+        /// <summary>Where the point of the project lies in shared coordinates (east, north, elevation).</summary>
+        public ProjectPosition GetProjectPosition(XYZ point)
+        {
+            var p = Transform.OfPoint(point);
+            var x = Transform.BasisX;
+            return new ProjectPosition(p.X, p.Y, p.Z, Math.Atan2(x.Y, x.X));
+        }
     }
 
     #region Worksets
@@ -694,6 +765,8 @@ namespace Autodesk.Revit.DB
                 ParameterElement.Create(_document, key.Name, key.GetDataType());
             return true;
         }
+
+        public bool Insert(Definition key, Binding item, BuiltInParameterGroup parameterGroup) => Insert(key, item);
 
         public bool ReInsert(Definition key, Binding item)
         {

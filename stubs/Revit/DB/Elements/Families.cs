@@ -126,6 +126,21 @@ namespace Autodesk.Revit.DB
 
         public bool IsSlantedColumn { get; set; }
 
+        /// <summary>Splits a curve-driven instance at the normalized parameter: this one keeps the first part, a copy
+        /// the rest; returns the copy's id.</summary>
+        public ElementId Split(double param)
+        {
+            if (!(Location is LocationCurve lc) || param <= 0 || param >= 1)
+                throw new Autodesk.Revit.Exceptions.ArgumentException("The instance can't be split there.");
+            var at = lc.Curve.Evaluate(param, true);
+            var start = lc.Curve.GetEndPoint(0);
+            var end = lc.Curve.GetEndPoint(1);
+            var copy = (FamilyInstance)Document.CopyOf(this);
+            lc.Curve = Line.CreateBound(start, at);
+            copy.Location = new LocationCurve(Line.CreateBound(at, end)) { Owner = copy };
+            return copy.Id;
+        }
+
         public bool flipFacing()
         {
             if (!CanFlipFacing)
@@ -309,6 +324,37 @@ namespace Autodesk.Revit.DB
             return parameter;
         }
 
+        internal Dictionary<long, ElementId> Associations = new Dictionary<long, ElementId>();
+
+        /// <summary>The family parameter the element parameter is associated with.</summary>
+        public FamilyParameter GetAssociatedFamilyParameter(Parameter elementParameter) =>
+            elementParameter != null && Associations.TryGetValue(elementParameter.Id.Value, out var id) ? ParameterList.FirstOrDefault(p => p.Id == id) : null;
+
+        public void AssociateElementParameterToFamilyParameter(Parameter elementParameter, FamilyParameter familyParameter)
+        {
+            if (familyParameter == null)
+                Associations.Remove(elementParameter.Id.Value);
+            else
+                Associations[elementParameter.Id.Value] = familyParameter.Id;
+        }
+
+        public bool IsParameterLocked(FamilyParameter familyParameter) => familyParameter.IsLocked;
+
+        public void SetParameterLocked(FamilyParameter familyParameter, bool locked) => familyParameter.IsLocked = locked;
+
+        public void SetDescription(FamilyParameter familyParameter, string description) => familyParameter.Description = description;
+
+        public void MakeReporting(FamilyParameter familyParameter) => familyParameter.IsReporting = true;
+
+        public void MakeNonReporting(FamilyParameter familyParameter) => familyParameter.IsReporting = false;
+
+        public void ReorderParameters(IList<FamilyParameter> parameters)
+        {
+            if (parameters.Count != ParameterList.Count || parameters.Any(p => !ParameterList.Contains(p)))
+                throw new Autodesk.Revit.Exceptions.ArgumentException("The parameters must be the family's parameters.");
+            ParameterList = parameters.ToList();
+        }
+
         public void MakeInstance(FamilyParameter familyParameter) => familyParameter.IsInstance = true;
 
         public void MakeType(FamilyParameter familyParameter) => familyParameter.IsInstance = false;
@@ -365,6 +411,12 @@ namespace Autodesk.Revit.DB
         public ElementId Id { get; }
 
         public bool IsInstance { get; internal set; }
+
+        public bool IsLocked { get; internal set; }
+
+        public bool IsReporting { get; internal set; }
+
+        public string Description { get; internal set; } = string.Empty;
 
         public bool IsShared => GUID != Guid.Empty;
 
@@ -512,13 +564,5 @@ namespace Autodesk.Revit.DB
     public interface IFamilyLoadOptions
     {
         bool OnFamilyFound(bool familyInUse, out bool overwriteParameterValues);
-
-        bool OnSharedFamilyFound(Family sharedFamily, bool familyInUse, out FamilySource source, out bool overwriteParameterValues);
-    }
-
-    public enum FamilySource
-    {
-        Family,
-        Project,
     }
 }

@@ -151,7 +151,7 @@ namespace Autodesk.Revit.DB
             }
         }
 
-        public CurtainGrid CurtainGrid => WallType?.Kind == WallKind.Curtain ? CurtainGridOf ??= new CurtainGrid() : null;
+        public CurtainGrid CurtainGrid => WallType?.Kind == WallKind.Curtain ? CurtainGridOf ??= new CurtainGrid { Owner = this } : null;
 
         internal CurtainGrid CurtainGridOf;
 
@@ -173,8 +173,6 @@ namespace Autodesk.Revit.DB
         }
 
         public void RemoveProfileSketch() => SketchId = ElementId.InvalidElementId;
-
-        public IList<Reference> GetSideFaceFromWall(ShellLayerType shellLayerType) => HostObjectUtils.GetSideFaces(this, shellLayerType);
 
         /// <summary>A wall along the curve on the level, with the default wall type and a height of 10 feet.</summary>
         public static Wall Create(Document document, Curve curve, ElementId levelId, bool structural)
@@ -226,7 +224,51 @@ namespace Autodesk.Revit.DB
 
         public int NumVLines => VLines.Count;
 
-        public CurtainCell GetCell(ElementId uGridLineId, ElementId vGridLineId) => new CurtainCell();
+        /// <summary>The cells of the grid (set by the model), by their u and v grid lines.</summary>
+        internal List<(ElementId U, ElementId V, CurtainCell Cell, ElementId Panel)> Cells = new List<(ElementId, ElementId, CurtainCell, ElementId)>();
+
+        public CurtainCell GetCell(ElementId uGridLineId, ElementId vGridLineId) =>
+            Cells.FirstOrDefault(c => c.U == uGridLineId && c.V == vGridLineId).Cell;
+
+        public ICollection<CurtainCell> GetCurtainCells() => Cells.Select(c => c.Cell).ToList();
+
+        public Panel GetPanel(ElementId uGridLineId, ElementId vGridLineId)
+        {
+            var panel = Cells.FirstOrDefault(c => c.U == uGridLineId && c.V == vGridLineId).Panel;
+            return panel == null ? null : Owner?.Document.GetElement(panel) as Panel;
+        }
+
+        internal Element Owner { get; set; }
+    }
+
+    public class CurtainGridSet : System.Collections.IEnumerable
+    {
+        private readonly List<CurtainGrid> _items;
+
+        internal CurtainGridSet(IEnumerable<CurtainGrid> items) => _items = items.ToList();
+
+        public int Size => _items.Count;
+
+        public bool IsEmpty => _items.Count == 0;
+
+        public System.Collections.IEnumerator GetEnumerator() => _items.GetEnumerator();
+    }
+
+    /// <summary>A panel of a curtain grid.</summary>
+    public class Panel : FamilyInstance
+    {
+        internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_CurtainWallPanels;
+
+        public PanelType PanelType => Document?.GetElement(GetTypeId()) as PanelType;
+
+        /// <summary>The panel this one is embedded in (a panel hosting a wall), if any.</summary>
+        public ElementId HostPanelId { get; set; } = ElementId.InvalidElementId;
+
+        public ElementId FindHostPanel() => HostPanelId;
+    }
+
+    public class PanelType : FamilySymbol
+    {
     }
 
     public class CurtainCell
@@ -236,11 +278,24 @@ namespace Autodesk.Revit.DB
         public CurveArrArray PlanarizedCurveLoops => CurveLoops;
     }
 
+    public class Mullion : FamilyInstance
+    {
+        internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_CurtainWallMullions;
+
+        public MullionType MullionType => Document?.GetElement(GetTypeId()) as MullionType;
+    }
+
+    public class MullionType : FamilySymbol
+    {
+    }
+
     public class CurtainGridLine : Element
     {
         public bool IsUGridLine { get; set; }
 
         public Curve FullCurve { get; set; }
+
+        public CurveArray ExistingSegmentCurves { get; set; } = new CurveArray();
     }
 
     public abstract class CeilingAndFloor : HostObject
@@ -319,6 +374,8 @@ namespace Autodesk.Revit.DB
     {
         internal List<XYZ> Points = new List<XYZ>();
 
+        public SlabShapeVertexArray SlabShapeVertices => new SlabShapeVertexArray(Points.Select(p => new SlabShapeVertex(p)));
+
         public bool IsEnabled => Points.Count > 0;
 
         public void Enable()
@@ -332,6 +389,21 @@ namespace Autodesk.Revit.DB
             Points.Add(location);
             return new SlabShapeVertex(location);
         }
+    }
+
+    public class SlabShapeVertexArray : System.Collections.IEnumerable
+    {
+        private readonly List<SlabShapeVertex> _items;
+
+        internal SlabShapeVertexArray(IEnumerable<SlabShapeVertex> items) => _items = items.ToList();
+
+        public int Size => _items.Count;
+
+        public bool IsEmpty => _items.Count == 0;
+
+        public SlabShapeVertex get_Item(int index) => _items[index];
+
+        public System.Collections.IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
 
     public class SlabShapeVertex

@@ -81,6 +81,8 @@ namespace Autodesk.Revit.DB
 
         public bool IsNestedLink => false;
 
+        public bool LocallyUnloaded { get; set; }
+
         public static bool IsLoaded(Document document, ElementId typeId) =>
             (document.GetElement(typeId) as RevitLinkType)?.LinkDocument != null;
 
@@ -100,6 +102,12 @@ namespace Autodesk.Revit.DB
         }
 
         public void Unload(ISaveSharedCoordinatesCallback callback) => LinkDocument = null;
+
+        public void UnloadLocally(ISaveSharedCoordinatesCallback callback)
+        {
+            LinkDocument = null;
+            LocallyUnloaded = true;
+        }
 
         public static LinkLoadResult Create(Document document, ModelPath path, RevitLinkOptions options)
         {
@@ -132,8 +140,10 @@ namespace Autodesk.Revit.DB
         SaveModifiedLinksOptions GetSaveModifiedLinksOption(RevitLinkType link);
     }
 
-    public class SaveModifiedLinksOptions
+    public enum SaveModifiedLinksOptions
     {
+        SaveLinks,
+        DoNotSaveLinks,
     }
 
     public class RevitLinkOptions
@@ -154,6 +164,9 @@ namespace Autodesk.Revit.DB
         public Transform Transform { get; set; } = Transform.Identity;
 
         public override Transform GetTransform() => Transform;
+
+        /// <summary>Moves the link so that its base point meets the host's (the base points being at the origins here).</summary>
+        public void MoveBasePointToHostBasePoint(bool resetToTheEastWestNorthSouth) => Transform = Transform.Identity;
 
         public Document GetLinkDocument() => (Document?.GetElement(GetTypeId()) as RevitLinkType)?.LinkDocument;
 

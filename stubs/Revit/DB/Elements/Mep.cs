@@ -149,6 +149,12 @@ namespace Autodesk.Revit.DB
         internal void Attach(Element owner) => _connectorManager ??= new ConnectorManager(owner);
 
         public ElementSet GetElectricalSystems() => new ElementSet();
+
+        /// <summary>The electrical systems the model assigned to the equipment.</summary>
+        public IList<ElementId> AssignedSystems { get; } = new List<ElementId>();
+
+        public ISet<Electrical.ElectricalSystem> GetAssignedElectricalSystems() =>
+            new HashSet<Electrical.ElectricalSystem>(AssignedSystems.Select(id => ConnectorManager?.Owner?.Document.GetElement(id)).OfType<Electrical.ElectricalSystem>());
     }
 
     public class MechanicalFitting : MEPModel
@@ -221,9 +227,6 @@ namespace Autodesk.Revit.DB
 
         public bool IsPlaceholder { get; set; }
 
-        public Connector GetNearestConnector(XYZ point) =>
-            ConnectorManager.Items.OrderBy(c => c.Origin.DistanceTo(point)).FirstOrDefault();
-
         internal override IEnumerable<BuiltInParameter> LiveParameters() =>
             base.LiveParameters().Concat(new[] { BuiltInParameter.RBS_CURVE_LENGTH_PARAM });
 
@@ -240,6 +243,24 @@ namespace Autodesk.Revit.DB
         public JunctionType PreferredJunctionType { get; set; }
 
         public RoutingPreferenceManager RoutingPreferenceManager { get; } = new RoutingPreferenceManager();
+    }
+
+    internal static class MepBreak
+    {
+        public static ElementId Break(Document document, ElementId curveId, XYZ point)
+        {
+            var curve = document.GetElement(curveId) as MEPCurve ?? throw new Autodesk.Revit.Exceptions.ArgumentException("The id is not an MEP curve.");
+            var lc = (LocationCurve)curve.Location;
+            var start = lc.Curve.GetEndPoint(0);
+            var end = lc.Curve.GetEndPoint(1);
+            var at = lc.Curve.Project(point).XYZPoint;
+            if (at.IsAlmostEqualTo(start, 1e-6) || at.IsAlmostEqualTo(end, 1e-6))
+                throw new Autodesk.Revit.Exceptions.ArgumentException("The point is at an end of the curve.");
+            var copy = (MEPCurve)document.CopyOf(curve);
+            lc.Curve = Line.CreateBound(start, at);
+            copy.Location = new LocationCurve(Line.CreateBound(at, end)) { Owner = copy };
+            return copy.Id;
+        }
     }
 
     public enum JunctionType
@@ -392,6 +413,8 @@ namespace Autodesk.Revit.DB.Mechanical
 
     public static class MechanicalUtils
     {
+        /// <summary>Splits the duct at the point: the duct ends there and a copy runs on; returns the copy's id.</summary>
+        public static ElementId BreakCurve(Document document, ElementId ductId, XYZ ptBreak) => MepBreak.Break(document, ductId, ptBreak);
     }
 }
 
@@ -442,6 +465,7 @@ namespace Autodesk.Revit.DB.Plumbing
 
     public static class PlumbingUtils
     {
+        public static ElementId BreakCurve(Document document, ElementId pipeId, XYZ ptBreak) => MepBreak.Break(document, pipeId, ptBreak);
     }
 }
 

@@ -42,7 +42,9 @@ namespace Autodesk.Revit.DB
 
         public bool IsTitleblockRevisionSchedule { get; set; }
 
-        public ElementId KeyScheduleParameterId { get; set; } = ElementId.InvalidElementId;
+        public string KeyScheduleParameterName { get; set; } = string.Empty;
+
+        public bool IsValidSectionType(SectionType sectionType) => sectionType == SectionType.Header || sectionType == SectionType.Body;
 
         public TableData GetTableData() => Table ??= new TableData(this);
 
@@ -135,6 +137,8 @@ namespace Autodesk.Revit.DB
         public bool ShowGridLines { get; set; } = true;
 
         public bool ShowGrandTotal { get; set; }
+
+        public bool ShowGrandTotalTitle { get; set; } = true;
 
         public string GrandTotalTitle { get; set; } = "Grand total";
 
@@ -242,6 +246,14 @@ namespace Autodesk.Revit.DB
         internal string Name { get; set; }
 
         public string GetName(Document document) => Name;
+
+        public override bool Equals(object obj) => obj is SchedulableField f && f.FieldType == FieldType && f.ParameterId == ParameterId;
+
+        public override int GetHashCode() => HashCode.Combine(FieldType, ParameterId.Value);
+
+        public static bool operator ==(SchedulableField a, SchedulableField b) => a is null ? b is null : a.Equals(b);
+
+        public static bool operator !=(SchedulableField a, SchedulableField b) => !(a == b);
     }
 
     public class ScheduleFieldId : IEquatable<ScheduleFieldId>
@@ -285,6 +297,7 @@ namespace Autodesk.Revit.DB
 
         public ScheduleFieldType FieldType { get; }
 
+
         public ElementId ParameterId { get; }
 
         public ViewSchedule Schedule => Definition.Schedule;
@@ -298,6 +311,8 @@ namespace Autodesk.Revit.DB
         public bool IsCalculatedField => false;
 
         public string GetName() => ColumnHeading;
+
+        public SchedulableField GetSchedulableField() => new SchedulableField(FieldType, ParameterId) { Name = ColumnHeading };
 
         /// <summary>The value of the field for an element: its (or its type's) parameter as displayed.</summary>
         internal Parameter ParameterOf(Element element)
@@ -535,6 +550,10 @@ namespace Autodesk.Revit.DB
         public void InsertRow(int index) => _extraRows++;
 
         public void InsertColumn(int index) => _extraColumns++;
+
+        public bool CanRemoveRow(int index) => _extraRows > 0 && index >= NumberOfRows - _extraRows;
+
+        public bool CanRemoveColumn(int index) => _extraColumns > 0 && index >= NumberOfColumns - _extraColumns;
 
         public void RemoveRow(int index) => _extraRows = Math.Max(0, _extraRows - 1);
 

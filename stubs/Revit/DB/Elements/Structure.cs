@@ -366,7 +366,38 @@ namespace Autodesk.Revit.DB.Structure
 
     public class AreaReinforcement : ReinforcementSystem
     {
+        internal List<Curve> Boundary = new List<Curve>();
+
         internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_AreaRein;
+
+        public IList<ElementId> GetBoundaryCurveIds() => new List<ElementId>();
+
+        /// <summary>Area reinforcement of the host inside the curves, its major direction given.</summary>
+        public static AreaReinforcement Create(Document document, Element hostElement, IList<Curve> curveArray, XYZ majorDirection,
+            ElementId areaReinforcementTypeId, ElementId rebarBarTypeId, ElementId rebarHookTypeId)
+        {
+            var area = new AreaReinforcement { HostId = hostElement.Id, Direction = majorDirection, Boundary = curveArray.ToList() };
+            area.ChangeTypeId(areaReinforcementTypeId);
+            foreach (var bip in new[]
+                     {
+                         BuiltInParameter.REBAR_SYSTEM_ACTIVE_TOP_DIR_1, BuiltInParameter.REBAR_SYSTEM_ACTIVE_TOP_DIR_2,
+                         BuiltInParameter.REBAR_SYSTEM_ACTIVE_BOTTOM_DIR_1, BuiltInParameter.REBAR_SYSTEM_ACTIVE_BOTTOM_DIR_2,
+                     })
+                area.AddParameter(bip, StorageType.Integer, 1, SpecTypeId.Boolean.YesNo);
+            foreach (var bip in new[]
+                     {
+                         BuiltInParameter.REBAR_SYSTEM_BAR_TYPE_TOP_DIR_1, BuiltInParameter.REBAR_SYSTEM_BAR_TYPE_TOP_DIR_2,
+                         BuiltInParameter.REBAR_SYSTEM_BAR_TYPE_BOTTOM_DIR_1, BuiltInParameter.REBAR_SYSTEM_BAR_TYPE_BOTTOM_DIR_2,
+                     })
+                area.AddParameter(bip, StorageType.ElementId, rebarBarTypeId);
+            foreach (var bip in new[]
+                     {
+                         BuiltInParameter.REBAR_SYSTEM_SPACING_TOP_DIR_1, BuiltInParameter.REBAR_SYSTEM_SPACING_TOP_DIR_2,
+                         BuiltInParameter.REBAR_SYSTEM_SPACING_BOTTOM_DIR_1, BuiltInParameter.REBAR_SYSTEM_SPACING_BOTTOM_DIR_2,
+                     })
+                area.AddParameter(bip, StorageType.Double, 200 / 304.8, SpecTypeId.ReinforcementSpacing);
+            return document.AddElement(area);
+        }
 
         public AreaReinforcementLayering Layering { get; set; } = AreaReinforcementLayering.ByDirections;
 
@@ -375,6 +406,19 @@ namespace Autodesk.Revit.DB.Structure
 
     public class AreaReinforcementType : ElementType
     {
+        public static ElementId CreateDefaultAreaReinforcementType(Document document) =>
+            document.AddElement(new AreaReinforcementType { Name = "Area Reinforcement " + (document.AllElements().OfType<AreaReinforcementType>().Count() + 1) }).Id;
+    }
+
+    /// <summary>The reinforcement settings of a document.</summary>
+    public class ReinforcementSettings : Element
+    {
+        public bool RebarShapeDefinesHooks { get; set; }
+
+        public bool HostStructuralRebar { get; set; } = true;
+
+        public static ReinforcementSettings GetReinforcementSettings(Document document) =>
+            document.AllElements().OfType<ReinforcementSettings>().FirstOrDefault() ?? document.AddElement(new ReinforcementSettings());
     }
 
     public class PathReinforcement : ReinforcementSystem

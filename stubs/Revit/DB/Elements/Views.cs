@@ -82,6 +82,8 @@ namespace Autodesk.Revit.DB
 
         public ElementId AssociatedAssemblyInstanceId { get; set; } = ElementId.InvalidElementId;
 
+        public bool IsAssemblyView => AssociatedAssemblyInstanceId != ElementId.InvalidElementId;
+
         public TemporaryViewModes TemporaryViewModes => new TemporaryViewModes(this);
 
         public bool CanModifyDisplayStyle() => !(this is ViewSchedule) && !(this is ViewSheet);
@@ -356,6 +358,12 @@ namespace Autodesk.Revit.DB
 
         public ViewCropRegionShapeManager GetCropRegionShapeManager() => new ViewCropRegionShapeManager(this);
 
+        internal PointCloudOverrides PointClouds = new PointCloudOverrides();
+
+        public PointCloudOverrides GetPointCloudOverrides() => PointClouds;
+
+        public bool IsViewValidForTemplateCreation() => !IsTemplate && !(this is ViewSheet) && !(this is ViewSchedule);
+
         internal override IEnumerable<BuiltInParameter> LiveParameters()
         {
             yield return BuiltInParameter.VIEW_NAME;
@@ -392,6 +400,32 @@ namespace Autodesk.Revit.DB
         }
     }
 
+    /// <summary>The visibility of point cloud scans and regions in a view.</summary>
+    public class PointCloudOverrides : IOwnedState
+    {
+        internal Dictionary<string, PointCloudOverrideSettings> Settings = new Dictionary<string, PointCloudOverrideSettings>();
+
+        public PointCloudOverrideSettings GetPointCloudScanOverrideSettings(ElementId elementId, string scanTag, Document document) => Get("scan", elementId, scanTag);
+
+        public void SetPointCloudScanOverrideSettings(ElementId elementId, PointCloudOverrideSettings settings, string scanTag, Document document) =>
+            Settings[Key("scan", elementId, scanTag)] = new PointCloudOverrideSettings { Visible = settings.Visible };
+
+        public PointCloudOverrideSettings GetPointCloudRegionOverrideSettings(ElementId elementId, string regionTag, Document document) => Get("region", elementId, regionTag);
+
+        public void SetPointCloudRegionOverrideSettings(ElementId elementId, PointCloudOverrideSettings settings, string regionTag, Document document) =>
+            Settings[Key("region", elementId, regionTag)] = new PointCloudOverrideSettings { Visible = settings.Visible };
+
+        private PointCloudOverrideSettings Get(string kind, ElementId id, string tag) =>
+            Settings.TryGetValue(Key(kind, id, tag), out var s) ? new PointCloudOverrideSettings { Visible = s.Visible } : new PointCloudOverrideSettings();
+
+        private static string Key(string kind, ElementId id, string tag) => $"{kind}|{id}|{tag}";
+    }
+
+    public class PointCloudOverrideSettings
+    {
+        public bool Visible { get; set; } = true;
+    }
+
     public class TemporaryViewModes
     {
         private readonly View _view;
@@ -414,6 +448,16 @@ namespace Autodesk.Revit.DB
         internal ViewCropRegionShapeManager(View view) => _view = view;
 
         public bool CanHaveShape => _view is ViewPlan || _view is ViewSection;
+
+        public bool CanHaveAnnotationCrop => !(_view is View3D) && !(_view is ViewSheet) && !(_view is ViewSchedule);
+
+        public double TopAnnotationCropOffset { get; set; }
+
+        public double BottomAnnotationCropOffset { get; set; }
+
+        public double LeftAnnotationCropOffset { get; set; }
+
+        public double RightAnnotationCropOffset { get; set; }
 
         public bool ShapeSet { get; private set; }
 
@@ -803,6 +847,8 @@ namespace Autodesk.Revit.DB
 
         public bool IsTitleblockRevisionSchedule { get; set; }
 
+        public int SegmentIndex { get; set; } = -1;
+
         public static ScheduleSheetInstance Create(Document document, ElementId viewSheetId, ElementId scheduleId, XYZ origin) =>
             document.AddElement(new ScheduleSheetInstance { OwnerViewId = viewSheetId, ScheduleId = scheduleId, Point = origin });
     }
@@ -830,7 +876,7 @@ namespace Autodesk.Revit.DB
         public System.Collections.IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
 
-    public class ViewSheetSet : Element
+    public class ViewSheetSet : Element, IViewSheetSet
     {
         public ViewSet Views { get; set; } = new ViewSet();
 
@@ -1056,8 +1102,12 @@ namespace Autodesk.Revit.DB
         Descending,
     }
 
-    public class FolderItemInfo
+    public class FolderItemInfo : IDisposable
     {
+        public void Dispose()
+        {
+        }
+
         public FolderItemInfo(ElementId elementId, string name)
         {
             ElementId = elementId;

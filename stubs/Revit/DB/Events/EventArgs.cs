@@ -68,6 +68,41 @@ namespace Autodesk.Revit.DB.Events
         public Document Document { get; }
     }
 
+    public class DocumentSavingEventArgs : RevitAPIEventArgs
+    {
+        internal DocumentSavingEventArgs(Document document) => Document = document;
+
+        public Document Document { get; }
+    }
+
+    public class DocumentSavingAsEventArgs : RevitAPIEventArgs
+    {
+        internal DocumentSavingAsEventArgs(Document document, string pathName)
+        {
+            Document = document;
+            PathName = pathName;
+        }
+
+        public Document Document { get; }
+
+        public string PathName { get; }
+    }
+
+    public class DocumentSavedAsEventArgs : RevitAPIEventArgs
+    {
+        internal DocumentSavedAsEventArgs(Document document, string originalPath)
+        {
+            Document = document;
+            OriginalPath = originalPath;
+        }
+
+        public Document Document { get; }
+
+        public string OriginalPath { get; }
+
+        public RevitAPIEventStatus Status => RevitAPIEventStatus.Succeeded;
+    }
+
     public class DocumentChangedEventArgs : RevitAPIEventArgs
     {
         private readonly Document _document;

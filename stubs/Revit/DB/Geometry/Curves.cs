@@ -424,6 +424,25 @@ namespace Autodesk.Revit.DB
 
         public int Degree => 3;
 
+        /// <summary>The knots of the polyline: the run lengths at the points, from 0 to 1.</summary>
+        public DoubleArray Knots
+        {
+            get
+            {
+                var total = ComputeLength();
+                var run = 0.0;
+                var knots = new DoubleArray();
+                for (var i = 0; i < _points.Count; i++)
+                {
+                    if (i > 0)
+                        run += _points[i].DistanceTo(_points[i - 1]);
+                    knots.Append(total < 1e-12 ? 0 : run / total);
+                }
+
+                return knots;
+            }
+        }
+
         public static NurbSpline CreateCurve(IList<XYZ> controlPoints, IList<double> weights) => new NurbSpline(controlPoints);
 
         protected override double ComputeLength()
@@ -832,6 +851,21 @@ namespace Autodesk.Revit.DB
         public IEnumerator<Curve> GetEnumerator() => _curves.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class DoubleArray : IEnumerable
+    {
+        private readonly List<double> _items = new List<double>();
+
+        public int Size => _items.Count;
+
+        public bool IsEmpty => _items.Count == 0;
+
+        public double get_Item(int index) => _items[index];
+
+        public void Append(double item) => _items.Add(item);
+
+        public IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
 
     public class CurveArray : IEnumerable

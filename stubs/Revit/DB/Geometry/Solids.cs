@@ -662,6 +662,8 @@ namespace Autodesk.Revit.DB
 
         public XYZ Coord { get; }
 
+        public Reference Reference { get; internal set; }
+
         public static Point Create(XYZ coord) => new Point(coord);
     }
 
@@ -706,9 +708,18 @@ namespace Autodesk.Revit.DB
 
         public GeometryElement GetInstanceGeometry(Transform transform) => GetSymbolGeometry().GetTransformed(transform.Multiply(Transform));
 
-        public ElementId GetSymbolGeometryId() => _symbol?.Id ?? ElementId.InvalidElementId;
+        public SymbolGeometryId GetSymbolGeometryId() => new SymbolGeometryId(_symbol?.Id ?? ElementId.InvalidElementId);
 
         public Document GetDocument() => _symbol?.Document;
+    }
+
+    public class SymbolGeometryId
+    {
+        internal SymbolGeometryId(ElementId symbolId) => SymbolId = symbolId;
+
+        public ElementId SymbolId { get; }
+
+        public string AsUniqueIdentifier() => SymbolId.ToString();
     }
 
     internal static class GeometryTransform
@@ -736,8 +747,12 @@ namespace Autodesk.Revit.DB
         public SolidCurveIntersectionMode ResultType { get; set; } = SolidCurveIntersectionMode.CurveSegmentsInside;
     }
 
-    public class SolidCurveIntersection : IDisposable
+    public class SolidCurveIntersection : IEnumerable<Curve>, IDisposable
     {
+        public IEnumerator<Curve> GetEnumerator() => Segments.GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
         internal List<Curve> Segments { get; } = new List<Curve>();
 
         public int SegmentCount => Segments.Count;

@@ -252,9 +252,10 @@ namespace Autodesk.Revit.DB
         public IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
 
-    public class Settings : IOwnedState
+    /// <summary>The settings of a document (its categories).</summary>
+    public class DocumentSettings : IOwnedState
     {
-        internal Settings(Document document) => Categories = new Categories(document);
+        internal DocumentSettings(Document document) => Categories = new Categories(document);
 
         public Categories Categories { get; }
     }

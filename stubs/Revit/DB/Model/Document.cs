@@ -40,7 +40,7 @@ namespace Autodesk.Revit.DB
         public Document(Application application)
         {
             Application = application ?? new Application();
-            Settings = new Settings(this);
+            Settings = new DocumentSettings(this);
             ParameterBindings = new BindingMap(this);
             WorksetTable = new WorksetTable(this);
             FamilyManager = new FamilyManager(this);
@@ -80,7 +80,7 @@ namespace Autodesk.Revit.DB
             set => _activeView = value;
         }
 
-        public Settings Settings { get; }
+        public DocumentSettings Settings { get; }
 
         public BindingMap ParameterBindings { get; }
 
@@ -92,6 +92,8 @@ namespace Autodesk.Revit.DB
         public Family OwnerFamily { get; set; }
 
         public ProjectInfo ProjectInformation => AllElements().OfType<ProjectInfo>().FirstOrDefault();
+
+        public ProjectLocationSet ProjectLocations => new ProjectLocationSet(AllElements().OfType<ProjectLocation>());
 
         public ProjectLocation ActiveProjectLocation => AllElements().OfType<ProjectLocation>().FirstOrDefault() ?? AddElement(new ProjectLocation());
 
@@ -217,6 +219,9 @@ namespace Autodesk.Revit.DB
         public ModelPath GetWorksharingCentralModelPath() =>
             IsWorkshared ? ModelPathUtils.ConvertUserVisiblePathToModelPath(CentralPath ?? PathName) : null;
 
+        /// <summary>The path of a model stored in the cloud (none here).</summary>
+        public ModelPath GetCloudModelPath() => null;
+
         /// <summary>The path of the central model of a workshared document.</summary>
         public string CentralPath { get; set; }
 
@@ -262,6 +267,7 @@ namespace Autodesk.Revit.DB
         /// (a touch file here, so that callers that look for it find it).</summary>
         public void SaveAs(string filepath, SaveAsOptions options)
         {
+            var original = PathName;
             PathName = filepath;
             Title = Path.GetFileNameWithoutExtension(filepath);
             if (Application.DocumentSaver != null)
@@ -269,6 +275,7 @@ namespace Autodesk.Revit.DB
             else if (!File.Exists(filepath))
                 File.WriteAllText(filepath, string.Empty);
             IsModified = false;
+            Application.RaiseDocumentSavedAs(this, original);
         }
 
         public void SaveAs(ModelPath path, SaveAsOptions options) => SaveAs(ModelPathUtils.ConvertModelPathToUserVisiblePath(path), options);

@@ -445,7 +445,49 @@ namespace Autodesk.Revit.DB
 
         public IList<ElementId> GetAllParameters() => Element.AllParameters().Select(p => p.Id).ToList();
 
-        public Parameter GetParameterValue(ElementId parameterId) => Element.ParameterById(parameterId);
+        public string UniqueId => Element.UniqueId;
+
+        public Category Category => Element.Category;
+
+        public GeometryObject GetGeometryObject(View view) => Element.get_Geometry(new Options { View = view });
+
+        public ParameterValue GetParameterValue(ElementId parameterId)
+        {
+            var p = Element.ParameterById(parameterId);
+            if (p == null || !p.HasValue)
+                return new NullParameterValue();
+            return p.StorageType switch
+            {
+                StorageType.String => new StringParameterValue(p.AsString()),
+                StorageType.Double => new DoubleParameterValue(p.AsDouble()),
+                StorageType.Integer => new IntegerParameterValue(p.AsInteger()),
+                StorageType.ElementId => new ElementIdParameterValue(p.AsElementId()),
+                _ => new NullParameterValue(),
+            };
+        }
+
+        public void SetParameterValue(ElementId parameterId, ParameterValue value)
+        {
+            var p = Element.ParameterById(parameterId) ?? throw new Autodesk.Revit.Exceptions.ArgumentException("The subelement has no such parameter.");
+            switch (value)
+            {
+                case StringParameterValue s:
+                    p.Set(s.Value);
+                    break;
+                case DoubleParameterValue d:
+                    p.Set(d.Value);
+                    break;
+                case IntegerParameterValue i:
+                    p.Set(i.Value);
+                    break;
+                case ElementIdParameterValue e:
+                    p.Set(e.Value);
+                    break;
+                default:
+                    p.ClearValue();
+                    break;
+            }
+        }
 
         public bool IsValidObject => Element.IsValidObject;
     }

@@ -43,6 +43,12 @@ namespace Autodesk.Revit.DB
         public ExportPaperFormat PaperFormat { get; set; } = ExportPaperFormat.ISO_A4;
 
         public bool ExportObjectData { get; set; } = true;
+
+        public bool ExportTexture { get; set; } = true;
+
+        public bool ExportingAreas { get; set; }
+
+        public bool StopOnError { get; set; }
     }
 
     public class DWFXExportOptions : DWFExportOptions
@@ -168,6 +174,24 @@ namespace Autodesk.Revit.DB
     }
 
     /// <summary>Prints views to files: a file per view (or one combined file) naming what was printed.</summary>
+    public interface IViewSheetSet
+    {
+        ViewSet Views { get; set; }
+    }
+
+    public class InSessionViewSheetSet : IViewSheetSet
+    {
+        public ViewSet Views { get; set; } = new ViewSet();
+    }
+
+    /// <summary>The views that a print takes.</summary>
+    public class ViewSheetSetting
+    {
+        public IViewSheetSet CurrentViewSheetSet { get; set; } = new InSessionViewSheetSet();
+
+        public InSessionViewSheetSet InSession { get; } = new InSessionViewSheetSet();
+    }
+
     public class PrintManager
     {
         private readonly Document _document;
@@ -189,6 +213,8 @@ namespace Autodesk.Revit.DB
         public string PrinterName { get; private set; } = "PDF";
 
         public PrintSetup PrintSetup { get; }
+
+        public ViewSheetSetting ViewSheetSetting { get; } = new ViewSheetSetting();
 
         public PaperSizeSet PaperSizes => new PaperSizeSet(new[] { "A4", "A3", "A2", "A1", "A0" }.Select(n => new PaperSize(n)));
 

@@ -362,12 +362,12 @@ namespace Autodesk.Revit.DB
         public IEnumerator GetEnumerator() => _items.Select(p => p.Value).GetEnumerator();
     }
 
-    public static class ParameterUtils
+    internal static class ParameterUtils
     {
-        public static ForgeTypeId GetParameterTypeId(BuiltInParameter builtInParameter) =>
+        internal static ForgeTypeId GetParameterTypeId(BuiltInParameter builtInParameter) =>
             new ForgeTypeId("parameter:" + builtInParameter.ToString().ToLowerInvariant());
 
-        public static BuiltInParameter GetBuiltInParameter(ForgeTypeId parameterTypeId)
+        internal static BuiltInParameter GetBuiltInParameter(ForgeTypeId parameterTypeId)
         {
             var id = parameterTypeId?.TypeId ?? string.Empty;
             return id.StartsWith("parameter:") && Enum.TryParse<BuiltInParameter>(id.Substring(10), true, out var bip)
@@ -375,7 +375,7 @@ namespace Autodesk.Revit.DB
                 : BuiltInParameter.INVALID;
         }
 
-        public static bool IsBuiltInParameter(ForgeTypeId parameterTypeId) =>
+        internal static bool IsBuiltInParameter(ForgeTypeId parameterTypeId) =>
             GetBuiltInParameter(parameterTypeId) != BuiltInParameter.INVALID;
     }
 }

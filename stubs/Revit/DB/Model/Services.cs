@@ -129,6 +129,9 @@ namespace Autodesk.Revit.DB
 
     public class CurtainSystem : HostObject
     {
+        internal List<CurtainGrid> Grids = new List<CurtainGrid>();
+
+        public CurtainGridSet CurtainGrids => Grids.Count == 0 ? null : new CurtainGridSet(Grids);
     }
 
     public class WorksetDefaultVisibilitySettings : Element

@@ -93,19 +93,4 @@ namespace Autodesk.Revit.UI.Events
     {
     }
 
-    public class SelectionChangedEventArgs : EventArgs
-    {
-        private readonly Document _document;
-        private readonly List<ElementId> _ids;
-
-        internal SelectionChangedEventArgs(Document document, ICollection<ElementId> ids)
-        {
-            _document = document;
-            _ids = ids.ToList();
-        }
-
-        public Document GetDocument() => _document;
-
-        public ISet<ElementId> GetSelectedElements() => new HashSet<ElementId>(_ids);
-    }
 }

@@ -26,7 +26,6 @@ namespace Autodesk.Revit.UI.Selection
         public void SetElementIds(ICollection<ElementId> elementIds)
         {
             _uiDocument.State.Selected = elementIds.ToList();
-            _uiDocument.Application?.RaiseSelectionChanged(Document, elementIds);
         }
 
         public IList<Reference> GetReferences() => GetElementIds().Select(id => new Reference(Document.GetElement(id))).ToList();
