@@ -283,6 +283,8 @@ namespace Autodesk.Revit.DB
         internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_CurtainWallMullions;
 
         public MullionType MullionType => Document?.GetElement(GetTypeId()) as MullionType;
+
+        public Curve LocationCurve => (Location as LocationCurve)?.Curve;
     }
 
     public class MullionType : FamilySymbol
