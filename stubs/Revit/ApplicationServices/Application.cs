@@ -25,8 +25,6 @@ namespace Autodesk.Revit.ApplicationServices
 
         public string VersionName => "Revit " + VersionNumber;
 
-        public string SubVersionNumber => VersionNumber + ".0";
-
         public string VersionBuild { get; set; } = "0";
 
         public LanguageType Language { get; set; } = LanguageType.English_USA;
@@ -66,14 +64,6 @@ namespace Autodesk.Revit.ApplicationServices
         public Document NewProjectDocument(string templateFileName)
         {
             var doc = new Document(this);
-            RaiseDocumentCreated(doc);
-            return doc;
-        }
-
-        public Document NewFamilyDocument(string templateFileName)
-        {
-            var doc = new Document(this) { IsFamilyDocument = true, Title = "Family1" };
-            doc.OwnerFamily = new Family { Name = "Family1" };
             RaiseDocumentCreated(doc);
             return doc;
         }

@@ -22,8 +22,6 @@ namespace Autodesk.Revit.Attributes
     [AttributeUsage(AttributeTargets.Class)]
     public class JournalingAttribute : Attribute
     {
-        public JournalingAttribute(JournalingMode mode) => Mode = mode;
-
         public JournalingMode Mode { get; }
     }
 

@@ -24,14 +24,6 @@ namespace Autodesk.Revit.Creation
             return Document.AddElement(curve);
         }
 
-        public DetailCurveArray NewDetailCurveArray(View view, CurveArray geometryCurveArray)
-        {
-            var result = new DetailCurveArray();
-            foreach (Curve c in geometryCurveArray)
-                result.Append(NewDetailCurve(view, c));
-            return result;
-        }
-
         public ModelCurve NewModelCurve(Curve geometryCurve, SketchPlane sketchPlane)
         {
             var curve = geometryCurve is Arc ? (ModelCurve)new ModelArc() : new ModelLine();
@@ -67,14 +59,6 @@ namespace Autodesk.Revit.Creation
                 Normal = (freeEnd - bubbleEnd).CrossProduct(cutVec).Normalize(),
                 OwnerViewId = ElementId.InvalidElementId,
             });
-
-        public Group NewGroup(ICollection<ElementId> elementIds)
-        {
-            var type = Document.AddElement(new GroupType { Name = "Group " + (Document.AllElements().OfType<GroupType>().Count() + 1) });
-            var group = new Group { Members = elementIds.ToList() };
-            group.ChangeTypeId(type.Id);
-            return Document.AddElement(group);
-        }
     }
 
     public class DetailCurveArray : System.Collections.IEnumerable
@@ -263,21 +247,5 @@ namespace Autodesk.Revit.Creation
     public class Application
     {
         public Options NewGeometryOptions() => new Options();
-
-        public CurveArray NewCurveArray() => new CurveArray();
-
-        public CurveArrArray NewCurveArrArray() => new CurveArrArray();
-
-        public ReferenceArray NewReferenceArray() => new ReferenceArray();
-
-        public CategorySet NewCategorySet() => new CategorySet();
-
-        public ElementSet NewElementSet() => new ElementSet();
-
-        public XYZ NewXYZ(double x, double y, double z) => new XYZ(x, y, z);
-
-        public InstanceBinding NewInstanceBinding(CategorySet categorySet) => new InstanceBinding(categorySet);
-
-        public TypeBinding NewTypeBinding(CategorySet categorySet) => new TypeBinding(categorySet);
     }
 }

@@ -82,8 +82,6 @@ namespace Autodesk.Revit.DB
         public static double ConvertFromInternalUnits(double value, ForgeTypeId unitTypeId) => value * Factor(unitTypeId);
 
         public static double ConvertToInternalUnits(double value, ForgeTypeId unitTypeId) => value / Factor(unitTypeId);
-
-        public static bool IsUnit(ForgeTypeId unitTypeId) => unitTypeId != null && Factors.ContainsKey(unitTypeId);
     }
 
     public class FormatOptions
@@ -95,8 +93,6 @@ namespace Autodesk.Revit.DB
         public double Accuracy { get; set; } = 0.01;
 
         public ForgeTypeId GetUnitTypeId() => UnitTypeId;
-
-        public void SetUnitTypeId(ForgeTypeId unitTypeId) => UnitTypeId = unitTypeId;
     }
 
     /// <summary>The display units of a document: a format per spec.</summary>
@@ -177,8 +173,6 @@ namespace Autodesk.Revit.DB
         public static string GetLabelFor(ParameterType parameterType) => WordsOf(parameterType.ToString());
 
         public static string GetLabelForSpec(ForgeTypeId specTypeId) => specTypeId?.Label() ?? string.Empty;
-
-        public static string GetLabelForUnit(ForgeTypeId unitTypeId) => unitTypeId?.Label() ?? string.Empty;
 
         public static string GetLabelForGroup(ForgeTypeId groupTypeId) => groupTypeId?.Label() ?? string.Empty;
 

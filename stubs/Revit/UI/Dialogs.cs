@@ -30,29 +30,11 @@ namespace Autodesk.Revit.UI
 
         public string ExpandedContent { get; set; }
 
-        public string FooterText { get; set; }
-
-        public string VerificationText { get; set; }
-
-        public bool TitleAutoPrefix { get; set; } = true;
-
-        public bool AllowCancellation { get; set; } = true;
-
         public TaskDialogCommonButtons CommonButtons { get; set; } = TaskDialogCommonButtons.Close;
 
         public TaskDialogResult DefaultButton { get; set; } = TaskDialogResult.None;
 
-        public TaskDialogIcon MainIcon { get; set; }
-
         public TaskDialogResult Result { get; private set; } = TaskDialogResult.None;
-
-        public IList<string> CommandLinks => _links.Select(l => l.Text).ToList();
-
-        public void AddCommandLink(TaskDialogCommandLinkId id, string mainContent) => _links.Add((id, mainContent));
-
-        public void AddCommandLink(TaskDialogCommandLinkId id, string mainContent, string supportingContent) => _links.Add((id, mainContent));
-
-        public bool WasVerificationChecked() => false;
 
         public TaskDialogResult Show()
         {
@@ -122,8 +104,6 @@ namespace Autodesk.Revit.UI
         public string ToolTip { get; set; }
 
         public string LongDescription { get; set; }
-
-        public System.Windows.Media.ImageSource ToolTipImage { get; set; }
 
         internal ContextualHelp ContextualHelp { get; private set; }
 
@@ -232,13 +212,6 @@ namespace Autodesk.Revit.UI
         {
         }
 
-        public PushButton AddPushButton(PushButtonData buttonData)
-        {
-            var button = new PushButton(buttonData);
-            Buttons.Add(button);
-            return button;
-        }
-
         public IList<PushButton> GetItems() => Buttons.ToList();
     }
 
@@ -247,8 +220,6 @@ namespace Autodesk.Revit.UI
         internal SplitButton(SplitButtonData data) : base(data)
         {
         }
-
-        public PushButton CurrentButton => Buttons.FirstOrDefault();
     }
 
     /// <summary>A panel of the ribbon, holding the buttons added to it.</summary>
@@ -291,14 +262,6 @@ namespace Autodesk.Revit.UI
 
         public IList<RibbonItem> AddStackedItems(RibbonItemData item1, RibbonItemData item2, RibbonItemData item3) =>
             new List<RibbonItem> { AddItem(item1), AddItem(item2), AddItem(item3) };
-
-        public void AddSeparator()
-        {
-        }
-
-        public void AddSlideOut()
-        {
-        }
 
         public IList<RibbonItem> GetItems() => _items.ToList();
     }
@@ -374,10 +337,6 @@ namespace Autodesk.Revit.UI
         public DockPosition DockPosition { get; set; } = DockPosition.Tabbed;
 
         public int MinimumWidth { get; set; }
-
-        public int MinimumHeight { get; set; }
-
-        public DockablePaneId TabBehind { get; set; }
     }
 
     /// <summary>A registered pane: shown or hidden by the add-in.</summary>
@@ -408,8 +367,6 @@ namespace Autodesk.Revit.UI
         public void Hide() => _shown = false;
 
         public static bool PaneIsRegistered(DockablePaneId id) => UIApplication.Current?.DockablePanes.ContainsKey(id.Guid) == true;
-
-        public static bool PaneExists(DockablePaneId id) => PaneIsRegistered(id);
     }
 
     public class RevitCommandId
@@ -436,8 +393,6 @@ namespace Autodesk.Revit.UI
     public static class UIThemeManager
     {
         public static UITheme CurrentTheme { get; set; } = UITheme.Light;
-
-        public static UITheme CurrentCanvasTheme { get; set; } = UITheme.Light;
     }
 
     /// <summary>The color dialog: it answers from a queue of colors set beforehand (a color: confirmed), else cancels.</summary>

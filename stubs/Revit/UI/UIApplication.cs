@@ -33,8 +33,6 @@ namespace Autodesk.Revit.UI
 
         public IntPtr MainWindowHandle { get; set; } = IntPtr.Zero;
 
-        public AddInId ActiveAddInId { get; set; }
-
         /// <summary>The commands posted, in order (they run when the one that runs the add-ins takes them).</summary>
         public IList<RevitCommandId> PostedCommands { get; } = new List<RevitCommandId>();
 
@@ -63,24 +61,6 @@ namespace Autodesk.Revit.UI
         public bool CanPostCommand(RevitCommandId commandId) => commandId != null;
 
         public void PostCommand(RevitCommandId commandId) => PostedCommands.Add(commandId);
-
-        public RibbonPanel CreateRibbonPanel(string panelName) => CreateRibbonPanel(string.Empty, panelName);
-
-        public RibbonPanel CreateRibbonPanel(string tabName, string panelName)
-        {
-            if (RibbonPanels.Any(p => p.TabName == tabName && p.Name == panelName))
-                throw new Autodesk.Revit.Exceptions.ArgumentException("The panel already exists.");
-            var panel = new RibbonPanel(tabName, panelName);
-            RibbonPanels.Add(panel);
-            return panel;
-        }
-
-        public void CreateRibbonTab(string tabName)
-        {
-            if (RibbonTabs.Contains(tabName))
-                throw new Autodesk.Revit.Exceptions.ArgumentException("The tab already exists.");
-            RibbonTabs.Add(tabName);
-        }
 
         public List<RibbonPanel> GetRibbonPanels() => RibbonPanels.Where(p => p.TabName == string.Empty).ToList();
 
@@ -152,16 +132,6 @@ namespace Autodesk.Revit.UI
         public ControlledApplication ControlledApplication { get; }
 
         public IntPtr MainWindowHandle => _uiApplication.MainWindowHandle;
-
-        public AddInId ActiveAddInId => _uiApplication.ActiveAddInId;
-
-        public bool IsViewerModeActive => false;
-
-        public RibbonPanel CreateRibbonPanel(string panelName) => _uiApplication.CreateRibbonPanel(panelName);
-
-        public RibbonPanel CreateRibbonPanel(string tabName, string panelName) => _uiApplication.CreateRibbonPanel(tabName, panelName);
-
-        public void CreateRibbonTab(string tabName) => _uiApplication.CreateRibbonTab(tabName);
 
         public List<RibbonPanel> GetRibbonPanels() => _uiApplication.GetRibbonPanels();
 
@@ -254,17 +224,11 @@ namespace Autodesk.Revit.UI
 
         public void ShowElements(ICollection<ElementId> elementIds) => State.ShownElements.Add(elementIds.ToList());
 
-        public void RefreshActiveView()
-        {
-        }
-
         public bool SaveAndClose()
         {
             Document.Save();
             return Document.Close(false);
         }
-
-        public void PromptForFamilyInstancePlacement(FamilySymbol familySymbol) => State.PlacementPrompts.Add(familySymbol.Id);
     }
 
     internal sealed class UIDocumentState
@@ -319,8 +283,6 @@ namespace Autodesk.Revit.UI
         public UIApplication Application { get; }
 
         public View View => Application.ActiveUIDocument?.ActiveView;
-
-        public IDictionary<string, string> JournalData { get; set; } = new Dictionary<string, string>();
     }
 
     public interface IExternalCommand
@@ -353,8 +315,6 @@ namespace Autodesk.Revit.UI
         private readonly IExternalEventHandler _handler;
 
         private ExternalEvent(IExternalEventHandler handler) => _handler = handler;
-
-        public bool IsPending => false;
 
         public static ExternalEvent Create(IExternalEventHandler handler) => new ExternalEvent(handler);
 

@@ -46,10 +46,6 @@ namespace Autodesk.Windows
         public ObservableCollection<RibbonTab> Tabs { get; } = new ObservableCollection<RibbonTab>();
 
         public bool IsEnabled { get; set; } = true;
-
-        public RibbonTab ActiveTab { get; set; }
-
-        public RibbonTab FindTab(string id) => Tabs.FirstOrDefault(t => t.Id == id);
     }
 
     public class RibbonTab
@@ -167,8 +163,6 @@ namespace Autodesk.Windows
         public bool IsHelpEnabled { get; set; } = true;
 
         public ImageSource Image { get; set; }
-
-        public ImageSource ExpandedImage { get; set; }
     }
 
     public class RibbonItemExecutedEventArgs : EventArgs

@@ -89,8 +89,6 @@ namespace Autodesk.Revit.DB
         public VerticalTextAlignment VerticalAlignment { get; set; } = VerticalTextAlignment.Top;
 
         public double Rotation { get; set; }
-
-        public bool KeepRotatedTextReadable { get; set; }
     }
 
     public abstract class TextElementType : LineAndTextAttrSymbol
@@ -143,17 +141,9 @@ namespace Autodesk.Revit.DB
 
         public void SetUnderlineStatus(TextRange range, bool isUnderlined) => _formats.Add((range, "underline:" + isUnderlined));
 
-        public void SetAllCapsStatus(TextRange range, bool isAllCaps) => _formats.Add((range, "caps:" + isAllCaps));
-
         public void SetSuperscriptStatus(TextRange range, bool isSuperscript) => _formats.Add((range, "superscript:" + isSuperscript));
 
         public void SetSubscriptStatus(TextRange range, bool isSubscript) => _formats.Add((range, "subscript:" + isSubscript));
-
-        public FormatStatus GetBoldStatus(TextRange range) => Status(range, "bold");
-
-        public FormatStatus GetItalicStatus(TextRange range) => Status(range, "italic");
-
-        public FormatStatus GetUnderlineStatus(TextRange range) => Status(range, "underline");
 
         private FormatStatus Status(TextRange range, string what)
         {
@@ -209,8 +199,6 @@ namespace Autodesk.Revit.DB
 
         public XYZ TextPosition { get; set; } = XYZ.Zero;
 
-        public XYZ LeaderEndPosition { get; set; } = XYZ.Zero;
-
         public int NumberOfSegments => Math.Max(0, References.Size - 1) is var n && n > 1 ? n : 0;
 
         public DimensionSegmentArray Segments => new DimensionSegmentArray(this);
@@ -257,8 +245,6 @@ namespace Autodesk.Revit.DB
             return (element.Location as LocationPoint)?.Point;
         }
 
-        public string ValueString => Value.HasValue ? Math.Round(Value.Value * 304.8).ToString() : string.Empty;
-
         public string ValueOverride { get; set; }
 
         public string Above { get; set; }
@@ -270,8 +256,6 @@ namespace Autodesk.Revit.DB
         public string Suffix { get; set; }
 
         public DimensionType DimensionType => Document.GetElement(GetTypeId()) as DimensionType;
-
-        public bool AreSegmentsEqual { get; set; }
     }
 
     public class DimensionSegment
@@ -286,8 +270,6 @@ namespace Autodesk.Revit.DB
         }
 
         public double? Value => _dimension.Measure(_index, _index + 1);
-
-        public string ValueString => Value.HasValue ? Math.Round(Value.Value * 304.8).ToString() : string.Empty;
 
         public XYZ TextPosition { get; set; }
 
@@ -350,24 +332,17 @@ namespace Autodesk.Revit.DB
 
         public LeaderEndCondition LeaderEndCondition { get; set; } = LeaderEndCondition.Free;
 
-        public bool IsOrphaned => GetTaggedLocalElementIds().All(id => Document.GetElement(id) == null);
-
         public string TagText => string.Empty;
 
         internal Dictionary<LinkElementId, XYZ> LeaderEnds = new Dictionary<LinkElementId, XYZ>();
 
         public void SetLeaderEnd(Reference referenceTagged, XYZ pnt) => LeaderEnds[new LinkElementId(referenceTagged.ElementId)] = pnt;
 
-        public XYZ GetLeaderEnd(Reference referenceTagged) =>
-            LeaderEnds.TryGetValue(new LinkElementId(referenceTagged.ElementId), out var p) ? p : TagHeadPosition;
-
         public ISet<ElementId> GetTaggedLocalElementIds() =>
             new HashSet<ElementId>(Tagged.Where(t => t.LinkInstanceId == ElementId.InvalidElementId).Select(t => t.HostElementId));
 
         public ICollection<Element> GetTaggedLocalElements() =>
             GetTaggedLocalElementIds().Select(Document.GetElement).Where(e => e != null).ToList();
-
-        public ISet<LinkElementId> GetTaggedElementIds() => new HashSet<LinkElementId>(Tagged);
 
         public static IndependentTag Create(Document document, ElementId typeId, ElementId ownerViewId, Reference referenceToTag, bool addLeader, TagOrientation tagOrientation, XYZ point)
         {
@@ -490,8 +465,6 @@ namespace Autodesk.Revit.DB
 
         internal ElementId LineStyleId { get; set; } = ElementId.InvalidElementId;
 
-        public bool IsReferenceLine { get; set; }
-
         public ICollection<ElementId> GetLineStyleIds() =>
             Document.AllElements().OfType<GraphicsStyle>().Where(s => s.GraphicsStyleCategory?.Parent?.BuiltInCategory == BuiltInCategory.OST_Lines)
                 .Select(s => s.Id).ToList();
@@ -535,8 +508,6 @@ namespace Autodesk.Revit.DB
 
         public IList<CurveLoop> GetBoundaries() => Boundaries.Select(CurveLoop.CreateViaCopy).ToList();
 
-        public bool IsMasking { get; set; }
-
         public static FilledRegion Create(Document document, ElementId typeId, ElementId viewId, IList<CurveLoop> boundaries)
         {
             var region = new FilledRegion { OwnerViewId = viewId, Boundaries = boundaries.Select(CurveLoop.CreateViaCopy).ToList() };
@@ -547,15 +518,6 @@ namespace Autodesk.Revit.DB
 
     public class FilledRegionType : ElementType
     {
-        public ElementId ForegroundPatternId { get; set; } = ElementId.InvalidElementId;
-
-        public Color ForegroundPatternColor { get; set; } = new Color(0, 0, 0);
-
-        public ElementId BackgroundPatternId { get; set; } = ElementId.InvalidElementId;
-
-        public Color BackgroundPatternColor { get; set; } = new Color(255, 255, 255);
-
-        public bool IsMasking { get; set; }
     }
 
     public class Group : Element
@@ -623,12 +585,6 @@ namespace Autodesk.Revit.DB
         public ElementId NamingCategoryId { get; set; } = ElementId.InvalidElementId;
 
         public ICollection<ElementId> GetMemberIds() => Members.ToList();
-
-        public void SetMemberIds(ICollection<ElementId> memberIds) => Members = memberIds.ToList();
-
-        public void AddMemberIds(ICollection<ElementId> memberIds) => Members.AddRange(memberIds.Where(i => !Members.Contains(i)));
-
-        public void RemoveMemberIds(ICollection<ElementId> memberIds) => Members.RemoveAll(memberIds.Contains);
 
         public static bool IsValidNamingCategory(Document document, ElementId namingCategory, ICollection<ElementId> assemblyMemberIds) =>
             assemblyMemberIds.Select(document.GetElement).Any(e => e?.Category?.Id == namingCategory);
@@ -729,24 +685,13 @@ namespace Autodesk.Revit.DB
 
         public double ProjectElevation => Elevation;
 
-        public Reference GetPlaneReference() => new Reference(this);
-
         public static Level Create(Document document, double elevation) =>
             document.AddElement(new Level { Elevation = elevation, Name = "Level " + (document.AllElements().OfType<Level>().Count() + 1) });
-
-        public static ElementId GetNearestLevelId(Document document, double elevation, out double offset)
-        {
-            var level = document.AllElements().OfType<Level>().OrderBy(l => Math.Abs(l.Elevation - elevation)).FirstOrDefault();
-            offset = level == null ? 0 : elevation - level.Elevation;
-            return level?.Id ?? ElementId.InvalidElementId;
-        }
     }
 
     public class Grid : DatumPlane
     {
         internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_Grids;
-
-        public bool IsCurved => Curve is Arc;
 
         public static Grid Create(Document document, Line line) =>
             document.AddElement(new Grid { Curve = line, Name = (document.AllElements().OfType<Grid>().Count() + 1).ToString() });
@@ -782,8 +727,6 @@ namespace Autodesk.Revit.DB
 
         public bool IsRectBoundary { get; set; }
 
-        public bool IsTransparentInElevation { get; set; }
-
         /// <summary>The two corners of a rectangular opening.</summary>
         public IList<XYZ> BoundaryRect { get; set; } = new List<XYZ>();
 
@@ -804,8 +747,6 @@ namespace Autodesk.Revit.DB
         public bool UseRelativePath { get; set; }
 
         public ImageTypeSource SourceType { get; set; }
-
-        public int PageNumber { get; set; } = 1;
 
         public double Resolution { get; set; } = 72;
     }
@@ -865,8 +806,6 @@ namespace Autodesk.Revit.DB
 
         public bool HasLeader { get; set; }
 
-        public bool IsOrphaned => false;
-
         public bool IsTaggingLink { get; set; }
     }
 
@@ -884,13 +823,10 @@ namespace Autodesk.Revit.DB
         public AreaScheme AreaScheme => Document.GetElement(AreaSchemeId) as AreaScheme;
 
         public ElementId AreaSchemeId { get; set; } = ElementId.InvalidElementId;
-
-        public bool IsGrossInterior => AreaScheme?.IsGrossBuildingArea == true;
     }
 
     public class AreaScheme : Element
     {
-        public bool IsGrossBuildingArea { get; set; }
     }
 
     public class GraphicsStyle : Element

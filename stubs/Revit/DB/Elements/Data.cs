@@ -47,21 +47,11 @@ namespace Autodesk.Revit.DB
 
         public int Transparency { get; set; }
 
-        public int Shininess { get; set; }
-
-        public int Smoothness { get; set; }
-
         public string MaterialClass { get; set; } = string.Empty;
-
-        public string MaterialCategory { get; set; } = string.Empty;
 
         public bool UseRenderAppearanceForShading { get; set; }
 
         public ElementId AppearanceAssetId { get; set; } = ElementId.InvalidElementId;
-
-        public ElementId StructuralAssetId { get; set; } = ElementId.InvalidElementId;
-
-        public ElementId ThermalAssetId { get; set; } = ElementId.InvalidElementId;
 
         public ElementId SurfaceForegroundPatternId { get; set; } = ElementId.InvalidElementId;
 
@@ -122,15 +112,7 @@ namespace Autodesk.Revit.DB
 
         public bool IsSolidFill { get; }
 
-        public int GridCount => _grids.Count;
-
         public IList<FillGrid> GetFillGrids() => _grids.ToList();
-
-        public void SetFillGrids(IList<FillGrid> fillGrids)
-        {
-            _grids.Clear();
-            _grids.AddRange(fillGrids);
-        }
 
         public bool IsEqual(FillPattern other) =>
             other != null && other.Target == Target && other.IsSolidFill == IsSolidFill && other._grids.Count == _grids.Count &&
@@ -162,13 +144,8 @@ namespace Autodesk.Revit.DB
 
         public FillPattern GetFillPattern() => _pattern;
 
-        public void SetFillPattern(FillPattern fillPattern) => _pattern = fillPattern;
-
         public static FillPatternElement Create(Document document, FillPattern fillPattern) =>
             document.AddElement(new FillPatternElement { Name = fillPattern.Name, _pattern = fillPattern });
-
-        public static FillPatternElement GetFillPatternElementByName(Document document, FillPatternTarget target, string name) =>
-            document.AllElements().OfType<FillPatternElement>().FirstOrDefault(e => e.Name == name && e._pattern.Target == target);
     }
 
     public class LinePattern
@@ -180,22 +157,10 @@ namespace Autodesk.Revit.DB
         public string Name { get; set; }
 
         public IList<LinePatternSegment> GetSegments() => _segments.ToList();
-
-        public void SetSegments(IList<LinePatternSegment> segments)
-        {
-            _segments.Clear();
-            _segments.AddRange(segments);
-        }
     }
 
     public class LinePatternSegment
     {
-        public LinePatternSegment(LinePatternSegmentType type, double length)
-        {
-            Type = type;
-            Length = length;
-        }
-
         public LinePatternSegmentType Type { get; set; }
 
         public double Length { get; set; }
@@ -207,15 +172,8 @@ namespace Autodesk.Revit.DB
 
         public LinePattern GetLinePattern() => _pattern ?? new LinePattern(Name);
 
-        public void SetLinePattern(LinePattern linePattern) => _pattern = linePattern;
-
         public static LinePatternElement Create(Document document, LinePattern linePattern) =>
             document.AddElement(new LinePatternElement { Name = linePattern.Name, _pattern = linePattern });
-
-        public static ElementId GetSolidPatternId() => new ElementId(-3000010L);
-
-        public static LinePatternElement GetLinePatternElementByName(Document document, string name) =>
-            document.AllElements().OfType<LinePatternElement>().FirstOrDefault(e => e.Name == name);
     }
 
     public class Phase : Element
@@ -240,8 +198,6 @@ namespace Autodesk.Revit.DB
 
     public class DesignOption : Element
     {
-        public bool IsPrimary { get; set; }
-
         /// <summary>The active design option of the document, set by the model.</summary>
         public static ElementId GetActiveDesignOptionId(Document document) =>
             document.AllElements().OfType<DesignOption>().FirstOrDefault(o => o.IsActive)?.Id ?? ElementId.InvalidElementId;
@@ -257,17 +213,9 @@ namespace Autodesk.Revit.DB
 
         public string Address { get; set; } = string.Empty;
 
-        public string ClientName { get; set; } = string.Empty;
-
         public string Status { get; set; } = string.Empty;
 
-        public string IssueDate { get; set; } = string.Empty;
-
         public string Author { get; set; } = string.Empty;
-
-        public string BuildingName { get; set; } = string.Empty;
-
-        public string OrganizationName { get; set; } = string.Empty;
     }
 
     public class ProjectPosition
@@ -294,15 +242,10 @@ namespace Autodesk.Revit.DB
     {
         public XYZ Position { get; set; } = XYZ.Zero;
 
-        public XYZ SharedPosition => Position;
-
         public bool IsShared { get; set; }
 
         public static BasePoint GetProjectBasePoint(Document document) =>
             document.AllElements().OfType<BasePoint>().FirstOrDefault(b => !b.IsShared) ?? document.AddElement(new BasePoint());
-
-        public static BasePoint GetSurveyPoint(Document document) =>
-            document.AllElements().OfType<BasePoint>().FirstOrDefault(b => b.IsShared) ?? document.AddElement(new BasePoint { IsShared = true });
     }
 
     /// <summary>The area and volume settings of a document.</summary>
@@ -312,9 +255,6 @@ namespace Autodesk.Revit.DB
 
         public SpatialElementBoundaryLocation GetSpatialElementBoundaryLocation(SpatialElementType spatialElementType) =>
             Locations.TryGetValue(spatialElementType, out var l) ? l : SpatialElementBoundaryLocation.Finish;
-
-        public void SetSpatialElementBoundaryLocation(SpatialElementBoundaryLocation location, SpatialElementType spatialElementType) =>
-            Locations[spatialElementType] = location;
 
         public static AreaVolumeSettings GetAreaVolumeSettings(Document document) =>
             document.AllElements().OfType<AreaVolumeSettings>().FirstOrDefault() ?? document.AddElement(new AreaVolumeSettings());
@@ -432,8 +372,6 @@ namespace Autodesk.Revit.DB
 
         public WorksetId GetActiveWorksetId() => new WorksetId(_activeId);
 
-        public void SetActiveWorksetId(WorksetId worksetId) => _activeId = worksetId.IntegerValue;
-
         public static bool IsWorksetNameUnique(Document document, string name) => document.WorksetTable.Worksets.All(w => w.Name != name);
 
         public static void RenameWorkset(Document document, WorksetId worksetId, string name) =>
@@ -453,9 +391,6 @@ namespace Autodesk.Revit.DB
 
             table.Worksets.RemoveAll(w => w.Id == worksetId);
         }
-
-        public static bool CanDeleteWorkset(Document document, WorksetId worksetId, DeleteWorksetSettings deleteSettings) =>
-            document.WorksetTable.GetWorkset(worksetId)?.Kind == WorksetKind.UserWorkset;
     }
 
     public class DeleteWorksetSettings
@@ -495,10 +430,6 @@ namespace Autodesk.Revit.DB
         }
 
         public IList<Workset> ToWorksets() => this.ToList();
-
-        public ICollection<WorksetId> ToWorksetIds() => this.Select(w => w.Id).ToList();
-
-        public Workset FirstWorkset() => this.FirstOrDefault();
 
         public IEnumerator<Workset> GetEnumerator() =>
             _document.WorksetTable.Worksets.Where(w => _filters.All(f => f(w))).ToList().GetEnumerator();
@@ -551,8 +482,6 @@ namespace Autodesk.Revit.DB
         }
 
         public static IList<WorksetPreview> GetUserWorksetInfo(ModelPath path) => new List<WorksetPreview>();
-
-        public static ICollection<ElementId> CheckoutElements(Document document, ICollection<ElementId> elementsToCheckout) => elementsToCheckout;
     }
 
     #endregion
@@ -592,8 +521,6 @@ namespace Autodesk.Revit.DB
                 GuidValue = definition.GUID,
                 Definition = new InternalDefinition(definition.Name, definition.GetDataType()) { SharedGuid = definition.GUID },
             });
-
-        public ExternalDefinition GetExternalDefinition() => new ExternalDefinition(Name, Definition?.GetDataType(), GuidValue);
     }
 
     public class GlobalParameter : ParameterElement
@@ -606,22 +533,12 @@ namespace Autodesk.Revit.DB
 
         public bool IsReporting { get; set; }
 
-        public string GetFormula() => string.Empty;
-
         public static GlobalParameter Create(Document document, string name, ForgeTypeId specTypeId) =>
             document.AddElement(new GlobalParameter { Name = name, Definition = new InternalDefinition(name, specTypeId) });
-
-        public static bool IsUniqueName(Document document, string name) =>
-            document.AllElements().OfType<GlobalParameter>().All(g => g.Name != name);
     }
 
     public static class GlobalParametersManager
     {
-        public static bool AreGlobalParametersAllowed(Document document) => !document.IsFamilyDocument;
-
-        public static IList<ElementId> GetAllGlobalParameters(Document document) =>
-            document.AllElements().OfType<GlobalParameter>().Select(g => g.Id).ToList();
-
         public static ElementId FindByName(Document document, string name) =>
             document.AllElements().OfType<GlobalParameter>().FirstOrDefault(g => g.Name == name)?.Id ?? ElementId.InvalidElementId;
     }
@@ -1005,8 +922,6 @@ namespace Autodesk.Revit.DB
 
         public Visual.Asset GetRenderingAsset() => Asset;
 
-        public void SetRenderingAsset(Visual.Asset asset) => Asset = asset;
-
         public AppearanceAssetElement Duplicate(string name)
         {
             var copy = (AppearanceAssetElement)Document.CopyOf(this);
@@ -1017,9 +932,6 @@ namespace Autodesk.Revit.DB
 
         public static AppearanceAssetElement Create(Document document, string name, Visual.Asset asset) =>
             document.AddElement(new AppearanceAssetElement { Name = name, Asset = asset });
-
-        public static AppearanceAssetElement GetAppearanceAssetElementByName(Document document, string name) =>
-            document.AllElements().OfType<AppearanceAssetElement>().FirstOrDefault(a => a.Name == name);
     }
 }
 
@@ -1065,8 +977,6 @@ namespace Autodesk.Revit.DB.Visual
         public AssetProperty Get(int index) => Properties[index];
 
         public AssetProperty FindByName(string name) => Properties.FirstOrDefault(p => p.Name == name);
-
-        public void AddProperty(AssetProperty property) => Properties.Add(property);
 
         internal Asset Copy() => new Asset(Name) { Properties = Properties.Select(p => p.Copy()).ToList() };
     }

@@ -13,8 +13,6 @@ namespace Autodesk.Revit.DB
     {
         public Category FamilyCategory { get; set; }
 
-        public ElementId FamilyCategoryId => FamilyCategory?.Id ?? ElementId.InvalidElementId;
-
         public bool IsEditable { get; set; } = true;
 
         public bool IsInPlace { get; set; }
@@ -102,8 +100,6 @@ namespace Autodesk.Revit.DB
 
         public Reference HostFace { get; set; }
 
-        public double HostParameter { get; set; }
-
         public StructuralType StructuralType { get; set; } = StructuralType.NonStructural;
 
         public XYZ FacingOrientation => GetTransform().OfVector(_facingFlipped ? XYZ.BasisY.Negate() : XYZ.BasisY);
@@ -119,8 +115,6 @@ namespace Autodesk.Revit.DB
         public bool CanFlipHand { get; set; } = true;
 
         public bool Mirrored { get; set; }
-
-        public bool CanRotate => true;
 
         public bool CanSplit { get; set; }
 
@@ -202,8 +196,6 @@ namespace Autodesk.Revit.DB
             NamedReferences.TryGetValue(referenceType, out var list) ? list.ToList() : new List<Reference>();
 
         public ElementId GetSpecialId() => Id;
-
-        public XYZ GetSpatialElementFromToCalculationPoints() => SpatialPoint();
     }
 
     public class SweptProfile
@@ -330,14 +322,6 @@ namespace Autodesk.Revit.DB
         public FamilyParameter GetAssociatedFamilyParameter(Parameter elementParameter) =>
             elementParameter != null && Associations.TryGetValue(elementParameter.Id.Value, out var id) ? ParameterList.FirstOrDefault(p => p.Id == id) : null;
 
-        public void AssociateElementParameterToFamilyParameter(Parameter elementParameter, FamilyParameter familyParameter)
-        {
-            if (familyParameter == null)
-                Associations.Remove(elementParameter.Id.Value);
-            else
-                Associations[elementParameter.Id.Value] = familyParameter.Id;
-        }
-
         public bool IsParameterLocked(FamilyParameter familyParameter) => familyParameter.IsLocked;
 
         public void SetParameterLocked(FamilyParameter familyParameter, bool locked) => familyParameter.IsLocked = locked;
@@ -345,8 +329,6 @@ namespace Autodesk.Revit.DB
         public void SetDescription(FamilyParameter familyParameter, string description) => familyParameter.Description = description;
 
         public void MakeReporting(FamilyParameter familyParameter) => familyParameter.IsReporting = true;
-
-        public void MakeNonReporting(FamilyParameter familyParameter) => familyParameter.IsReporting = false;
 
         public void ReorderParameters(IList<FamilyParameter> parameters)
         {
@@ -448,8 +430,6 @@ namespace Autodesk.Revit.DB
         }
 
         public ForgeTypeId GetUnitTypeId() => new Units(UnitSystem.Metric).GetFormatOptions(Definition.GetDataType()).GetUnitTypeId();
-
-        public ParameterSet AssociatedParameters => new ParameterSet();
     }
 
     public class FamilyParameterSet : IEnumerable
@@ -511,11 +491,7 @@ namespace Autodesk.Revit.DB
 
         private static readonly Dictionary<Document, FamilySizeTableManager> Managers = new Dictionary<Document, FamilySizeTableManager>();
 
-        public int NumberOfSizeTables => _tables.Count;
-
         public IList<string> GetAllSizeTableNames() => _tables.Keys.ToList();
-
-        public bool HasSizeTable(string name) => _tables.ContainsKey(name);
 
         public bool ExportSizeTable(string tableName, string filePath)
         {
@@ -537,8 +513,6 @@ namespace Autodesk.Revit.DB
             return true;
         }
 
-        public bool RemoveSizeTable(string name) => _tables.Remove(name);
-
         public static FamilySizeTableManager GetFamilySizeTableManager(Document document, ElementId familyId) =>
             Managers.TryGetValue(document, out var m) ? m : null;
 
@@ -555,8 +529,6 @@ namespace Autodesk.Revit.DB
         public FamilySizeTableErrorType FamilySizeTableErrorType { get; internal set; } = FamilySizeTableErrorType.InvalidUnknown;
 
         public int InvalidColumnIndex { get; internal set; } = -1;
-
-        public int InvalidRowIndex { get; internal set; } = -1;
 
         public string FilePath { get; internal set; }
     }

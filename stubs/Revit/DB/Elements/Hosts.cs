@@ -24,8 +24,6 @@ namespace Autodesk.Revit.DB
 
         public CompoundStructure GetCompoundStructure() => _structure == null ? null : new CompoundStructure(_structure);
 
-        public void SetCompoundStructure(CompoundStructure structure) => _structure = structure == null ? null : new CompoundStructure(structure);
-
         /// <summary>The width of the type's layers.</summary>
         internal double LayersWidth => _structure?.GetWidth() ?? 0;
     }
@@ -44,13 +42,6 @@ namespace Autodesk.Revit.DB
             VariableLayerIndex = other.VariableLayerIndex;
         }
 
-        public static CompoundStructure CreateSimpleCompoundStructure(IList<CompoundStructureLayer> layers)
-        {
-            var cs = new CompoundStructure();
-            cs.SetLayers(layers);
-            return cs;
-        }
-
         public int LayerCount => Layers.Count;
 
         public int VariableLayerIndex { get; set; } = -1;
@@ -66,17 +57,7 @@ namespace Autodesk.Revit.DB
 
         public double GetWidth() => Layers.Sum(l => l.Width);
 
-        public double GetLayerWidth(int layerIdx) => Layers[layerIdx].Width;
-
-        public MaterialFunctionAssignment GetLayerFunction(int layerIdx) => Layers[layerIdx].Function;
-
         public ElementId GetMaterialId(int layerIdx) => Layers[layerIdx].MaterialId;
-
-        public void SetMaterialId(int layerIdx, ElementId materialId) => Layers[layerIdx].MaterialId = materialId;
-
-        public int GetFirstCoreLayerIndex() => Math.Max(0, Layers.FindIndex(l => l.Function == MaterialFunctionAssignment.Structure));
-
-        public int GetLastCoreLayerIndex() => Math.Max(0, Layers.FindLastIndex(l => l.Function == MaterialFunctionAssignment.Structure));
     }
 
     public class CompoundStructureLayer
@@ -99,8 +80,6 @@ namespace Autodesk.Revit.DB
         public ElementId MaterialId { get; set; } = ElementId.InvalidElementId;
 
         public int LayerId { get; internal set; }
-
-        public bool IsCore => Function == MaterialFunctionAssignment.Structure;
     }
 
     public class WallType : HostObjAttributes
@@ -163,8 +142,6 @@ namespace Autodesk.Revit.DB
 
         public ElementId HostWallId { get; set; } = ElementId.InvalidElementId;
 
-        public bool CanHaveProfileSketch() => SketchId == ElementId.InvalidElementId;
-
         public Sketch CreateProfileSketch()
         {
             var sketch = Document.AddElement(new Sketch { OwnerId = Id });
@@ -220,15 +197,8 @@ namespace Autodesk.Revit.DB
 
         public ICollection<ElementId> GetVGridLineIds() => VLines.ToList();
 
-        public int NumULines => ULines.Count;
-
-        public int NumVLines => VLines.Count;
-
         /// <summary>The cells of the grid (set by the model), by their u and v grid lines.</summary>
         internal List<(ElementId U, ElementId V, CurtainCell Cell, ElementId Panel)> Cells = new List<(ElementId, ElementId, CurtainCell, ElementId)>();
-
-        public CurtainCell GetCell(ElementId uGridLineId, ElementId vGridLineId) =>
-            Cells.FirstOrDefault(c => c.U == uGridLineId && c.V == vGridLineId).Cell;
 
         public ICollection<CurtainCell> GetCurtainCells() => Cells.Select(c => c.Cell).ToList();
 
@@ -274,8 +244,6 @@ namespace Autodesk.Revit.DB
     public class CurtainCell
     {
         public CurveArrArray CurveLoops { get; internal set; } = new CurveArrArray();
-
-        public CurveArrArray PlanarizedCurveLoops => CurveLoops;
     }
 
     public class Mullion : FamilyInstance
@@ -293,8 +261,6 @@ namespace Autodesk.Revit.DB
 
     public class CurtainGridLine : Element
     {
-        public bool IsUGridLine { get; set; }
-
         public Curve FullCurve { get; set; }
 
         public CurveArray ExistingSegmentCurves { get; set; } = new CurveArray();
@@ -306,8 +272,6 @@ namespace Autodesk.Revit.DB
 
     public class FloorType : HostObjAttributes
     {
-        public bool IsFoundationSlab { get; set; }
-
         internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_Floors;
     }
 
@@ -367,9 +331,6 @@ namespace Autodesk.Revit.DB
 
             return floor;
         }
-
-        public static ElementId GetDefaultFloorType(Document document, bool isFoundation) =>
-            document.AllElements().OfType<FloorType>().FirstOrDefault(t => t.IsFoundationSlab == isFoundation)?.Id ?? ElementId.InvalidElementId;
     }
 
     public class SlabShapeEditor
@@ -383,8 +344,6 @@ namespace Autodesk.Revit.DB
         public void Enable()
         {
         }
-
-        public void ResetSlabShape() => Points.Clear();
 
         public SlabShapeVertex DrawPoint(XYZ location)
         {
@@ -475,10 +434,6 @@ namespace Autodesk.Revit.DB
     public static class WallUtils
     {
         public static void DisallowWallJoinAtEnd(Wall wall, int end) => wall.Param(JoinParameter(end), StorageType.Integer).Store(0);
-
-        public static void AllowWallJoinAtEnd(Wall wall, int end) => wall.Param(JoinParameter(end), StorageType.Integer).Store(1);
-
-        public static bool IsWallJoinAllowedAtEnd(Wall wall, int end) => wall.Param(JoinParameter(end), StorageType.Integer).AsInteger() != 0 || !wall.Param(JoinParameter(end), StorageType.Integer).HasValue;
 
         private static string JoinParameter(int end) => end == 0 ? "Join at start" : "Join at end";
 

@@ -15,10 +15,6 @@ namespace Autodesk.Revit.DB
 
         public bool Empty => Path.Length == 0;
 
-        public bool ServerPath => Path.StartsWith("RSN://", StringComparison.OrdinalIgnoreCase);
-
-        public string CentralServerPath => ServerPath ? Path.Substring(6).Split('/')[0] : string.Empty;
-
         public override string ToString() => Path;
     }
 
@@ -34,8 +30,6 @@ namespace Autodesk.Revit.DB
         public static ModelPath ConvertUserVisiblePathToModelPath(string strPath) => new ModelPath(strPath);
 
         public static string ConvertModelPathToUserVisiblePath(ModelPath path) => path?.Path ?? string.Empty;
-
-        public static bool IsValidUserVisibleFullServerPath(string strPath) => strPath?.StartsWith("RSN://", StringComparison.OrdinalIgnoreCase) == true;
     }
 
     public class ExternalFileReference
@@ -56,8 +50,6 @@ namespace Autodesk.Revit.DB
         public ModelPath GetAbsolutePath() => Path;
 
         public ModelPath GetPath() => Path;
-
-        public PathType PathType { get; set; } = PathType.Absolute;
     }
 
     public enum ExternalFileReferenceType
@@ -125,8 +117,6 @@ namespace Autodesk.Revit.DB
         public LinkLoadResultType LoadResult { get; }
 
         public ElementId ElementId { get; internal set; } = ElementId.InvalidElementId;
-
-        public static bool IsCodeSuccess(LinkLoadResultType type) => type == LinkLoadResultType.LinkLoaded;
     }
 
     public enum LinkLoadResultType
@@ -222,12 +212,6 @@ namespace Autodesk.Revit.DB
         public ImportUnit Unit { get; set; } = ImportUnit.Default;
 
         public ImportColorMode ColorMode { get; set; }
-
-        public bool OrientToView { get; set; } = true;
-
-        public bool AutoCorrectAlmostVHLines { get; set; } = true;
-
-        public ElementId ReferencePoint { get; set; }
     }
 
     public class Part : Element
@@ -258,10 +242,6 @@ namespace Autodesk.Revit.DB
 
     public class DirectShape : Element
     {
-        public string ApplicationId { get; set; } = string.Empty;
-
-        public string ApplicationDataId { get; set; } = string.Empty;
-
         public void SetShape(IList<GeometryObject> shape)
         {
             GeometryObjects.Clear();

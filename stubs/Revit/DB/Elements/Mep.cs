@@ -70,8 +70,6 @@ namespace Autodesk.Revit.DB
             connector.Refs.Remove(this);
         }
 
-        public MEPFamilyConnectorInfo GetMEPConnectorInfo() => null;
-
         /// <summary>The width and height of this connector turned to the other's directions.</summary>
         public (double, double) GetSizeValuesAlignedTo(Connector other)
         {
@@ -298,12 +296,6 @@ namespace Autodesk.Revit.DB
 
     public class RoutingPreferenceRule
     {
-        public RoutingPreferenceRule(ElementId mepPartId, string description)
-        {
-            MEPPartId = mepPartId;
-            Description = description;
-        }
-
         public ElementId MEPPartId { get; set; }
 
         public string Description { get; set; }

@@ -36,8 +36,6 @@ namespace Autodesk.Revit.DB
         public Color GetStripedRowsColor(StripedRowPattern pattern) =>
             StripedColors.TryGetValue(pattern, out var c) ? c : new Color(255, 255, 255);
 
-        public void SetStripedRowsColor(StripedRowPattern pattern, Color color) => StripedColors[pattern] = color;
-
         public bool IsInternalKeynoteSchedule { get; set; }
 
         public bool IsTitleblockRevisionSchedule { get; set; }
@@ -78,13 +76,6 @@ namespace Autodesk.Revit.DB
             var schedule = new ViewSchedule { Name = unique };
             schedule.Definition.CategoryId = categoryId;
             return document.AddElement(schedule);
-        }
-
-        public static ViewSchedule CreateKeySchedule(Document document, ElementId categoryId)
-        {
-            var schedule = CreateSchedule(document, categoryId);
-            schedule.Definition.IsKeySchedule = true;
-            return schedule;
         }
 
         internal override void OnAdded()
@@ -148,16 +139,9 @@ namespace Autodesk.Revit.DB
 
         public IList<ScheduleFieldId> GetFieldOrder() => Fields.Select(f => f.FieldId).ToList();
 
-        public void SetFieldOrder(IList<ScheduleFieldId> fieldIds) =>
-            Fields = fieldIds.Select(id => Fields.First(f => f.FieldId == id)).ToList();
-
         public ScheduleField GetField(int index) => Fields[index];
 
         public ScheduleField GetField(ScheduleFieldId fieldId) => Fields.FirstOrDefault(f => f.FieldId == fieldId);
-
-        public ScheduleFieldId GetFieldId(int index) => Fields[index].FieldId;
-
-        public int GetFieldIndex(ScheduleFieldId fieldId) => Fields.FindIndex(f => f.FieldId == fieldId);
 
         public IList<SchedulableField> GetSchedulableFields()
         {
@@ -200,17 +184,11 @@ namespace Autodesk.Revit.DB
 
         public IList<ScheduleFilter> GetFilters() => Filters.Select(f => new ScheduleFilter(f)).ToList();
 
-        public int GetFilterCount() => Filters.Count;
-
         public ScheduleFilter GetFilter(int index) => new ScheduleFilter(Filters[index]);
-
-        public void SetFilters(IList<ScheduleFilter> filters) => Filters = filters.Select(f => Bound(new ScheduleFilter(f))).ToList();
 
         public void SetFilter(int index, ScheduleFilter filter) => Filters[index] = Bound(new ScheduleFilter(filter));
 
         public void AddFilter(ScheduleFilter filter) => Filters.Add(Bound(new ScheduleFilter(filter)));
-
-        public void InsertFilter(ScheduleFilter filter, int index) => Filters.Insert(index, Bound(new ScheduleFilter(filter)));
 
         public void RemoveFilter(int index) => Filters.RemoveAt(index);
 
@@ -223,12 +201,6 @@ namespace Autodesk.Revit.DB
         }
 
         public IList<ScheduleSortGroupField> GetSortGroupFields() => SortGroupFields.ToList();
-
-        public int GetSortGroupFieldCount() => SortGroupFields.Count;
-
-        public void AddSortGroupField(ScheduleSortGroupField field) => SortGroupFields.Add(field);
-
-        public void ClearSortGroupFields() => SortGroupFields.Clear();
     }
 
     public class SchedulableField
@@ -297,8 +269,7 @@ namespace Autodesk.Revit.DB
 
         public ScheduleFieldType FieldType { get; }
 
-
-        public ElementId ParameterId { get; }
+public ElementId ParameterId { get; }
 
         public ViewSchedule Schedule => Definition.Schedule;
 
@@ -307,8 +278,6 @@ namespace Autodesk.Revit.DB
         public double GridColumnWidth { get; set; } = 1.0 / 12;
 
         public bool IsHidden { get; set; }
-
-        public bool IsCalculatedField => false;
 
         public string GetName() => ColumnHeading;
 
@@ -326,21 +295,9 @@ namespace Autodesk.Revit.DB
 
     public class ScheduleSortGroupField
     {
-        public ScheduleSortGroupField(ScheduleFieldId fieldId) => FieldId = fieldId;
-
-        public ScheduleSortGroupField(ScheduleFieldId fieldId, ScheduleSortOrder sortOrder)
-        {
-            FieldId = fieldId;
-            SortOrder = sortOrder;
-        }
-
         public ScheduleFieldId FieldId { get; set; }
 
         public ScheduleSortOrder SortOrder { get; set; }
-
-        public bool ShowHeader { get; set; }
-
-        public bool ShowFooter { get; set; }
     }
 
     public enum ScheduleSortOrder
@@ -393,8 +350,6 @@ namespace Autodesk.Revit.DB
 
         public bool IsElementIdValue => _value is ElementId;
 
-        public bool IsNullValue => _value == null;
-
         public string GetStringValue() => _value as string;
 
         public double GetDoubleValue() => _value is double d ? d : 0;
@@ -410,8 +365,6 @@ namespace Autodesk.Revit.DB
         public void SetValue(int value) => _value = value;
 
         public void SetValue(ElementId value) => _value = value;
-
-        public void SetNullValue() => _value = null;
 
         /// <summary>Whether the element's value of the field meets the filter.</summary>
         internal bool Passes(Element element)
@@ -478,8 +431,6 @@ namespace Autodesk.Revit.DB
             _body = new TableSectionData(schedule, SectionType.Body);
         }
 
-        public int NumberOfSections => 2;
-
         public TableSectionData GetSectionData(SectionType sectionType) => sectionType == SectionType.Header ? _header : _body;
 
         public TableSectionData GetSectionData(int section) => section == 0 ? _header : _body;
@@ -520,8 +471,6 @@ namespace Autodesk.Revit.DB
 
         public int LastColumnNumber => NumberOfColumns - 1;
 
-        public bool HideSection { get; set; }
-
         public string GetCellText(int row, int column)
         {
             if (_texts.TryGetValue((row, column), out var text))
@@ -559,11 +508,7 @@ namespace Autodesk.Revit.DB
 
         public void RemoveColumn(int index) => _extraColumns = Math.Max(0, _extraColumns - 1);
 
-        public double GetColumnWidth(int column) => _columnWidths.TryGetValue(column, out var w) ? w : 1.0 / 12;
-
         public void SetColumnWidth(int column, double width) => _columnWidths[column] = width;
-
-        public double GetRowHeight(int row) => _rowHeights.TryGetValue(row, out var h) ? h : 1.0 / 48;
 
         public void SetRowHeight(int row, double height) => _rowHeights[row] = height;
 
@@ -648,8 +593,6 @@ namespace Autodesk.Revit.DB
 
         public bool IsFontUnderline { get; set; }
 
-        public int TextOrientation { get; set; }
-
         public HorizontalAlignmentStyle FontHorizontalAlignment { get; set; } = HorizontalAlignmentStyle.Left;
 
         public VerticalAlignmentStyle FontVerticalAlignment { get; set; } = VerticalAlignmentStyle.Middle;
@@ -679,8 +622,6 @@ namespace Autodesk.Revit.DB
 
         public bool BorderBottomLineStyle { get; set; }
 
-        public bool BorderLineStyle { get; set; }
-
         public bool BackgroundColor { get; set; }
 
         public bool FontColor { get; set; }
@@ -698,9 +639,5 @@ namespace Autodesk.Revit.DB
         public bool HorizontalAlignment { get; set; }
 
         public bool VerticalAlignment { get; set; }
-
-        public bool TextOrientation { get; set; }
-
-        public bool SheetOrientation { get; set; }
     }
 }

@@ -177,12 +177,6 @@ namespace Autodesk.Revit.DB
         public Face SpatialElementFace { get; }
 
         public LinkElementId SpatialBoundaryElement { get; }
-
-        public SubfaceType SubfaceType => SubfaceType.Side;
-
-        public Face GetSubface() => SpatialElementFace;
-
-        public Face GetBoundingElementFace() => SpatialElementFace;
     }
 
     public enum SubfaceType
@@ -202,8 +196,6 @@ namespace Autodesk.Revit.DB.Architecture
         public double UnboundedHeight => LimitOffset;
 
         public double Volume => Area * UnboundedHeight;
-
-        public ElementId UpperLimitId { get; set; } = ElementId.InvalidElementId;
 
         /// <summary>The room's solid, or null where it has no boundary.</summary>
         public GeometryElement ClosedShell =>
@@ -236,8 +228,6 @@ namespace Autodesk.Revit.DB.Architecture
         public ElementId TaggedLocalRoomId { get; set; } = ElementId.InvalidElementId;
 
         public Room Room => Document.GetElement(TaggedLocalRoomId) as Room;
-
-        public LinkElementId TaggedRoomId => new LinkElementId(TaggedLocalRoomId);
     }
 
     public class Stairs : Element

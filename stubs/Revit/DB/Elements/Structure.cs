@@ -43,11 +43,7 @@ namespace Autodesk.Revit.DB.Structure
 
         public bool BarsOnNormalSide { get; set; } = true;
 
-        public double TotalLength => Curves.Sum(c => c.Length) * Quantity;
-
         public ElementId GetHostId() => HostId;
-
-        public void SetHostId(Document document, ElementId hostId) => HostId = hostId;
 
         public ElementId GetShapeId() => ShapeId;
 
@@ -56,8 +52,6 @@ namespace Autodesk.Revit.DB.Structure
         public void SetHookTypeId(int end, ElementId hookTypeId) => HookTypes[end] = hookTypeId;
 
         public RebarHookOrientation GetHookOrientation(int end) => HookOrientations[end];
-
-        public void SetHookOrientation(int end, RebarHookOrientation orientation) => HookOrientations[end] = orientation;
 
         public double GetHookRotationAngle(int end) => HookRotations[end];
 
@@ -88,9 +82,6 @@ namespace Autodesk.Revit.DB.Structure
             var t = Transform.CreateTranslation(shift);
             return Curves.Select(c => c.CreateTransformed(t)).ToList();
         }
-
-        public bool IsBarIncluded(int barPositionIndex) =>
-            (barPositionIndex != 0 || IncludeFirstBar) && (barPositionIndex != Quantity - 1 || IncludeLastBar);
 
         public bool HasPresentationOverrides(View view) => PresentationModes.ContainsKey(view.Id.Value);
 
@@ -166,7 +157,6 @@ namespace Autodesk.Revit.DB.Structure
             rebar.AddParameter(BuiltInParameter.REBAR_BAR_DIAMETER, StorageType.Double, barType.BarModelDiameter, SpecTypeId.BarDiameter, true);
             return document.AddElement(rebar);
         }
-
     }
 
     public enum RebarPresentationMode
@@ -240,11 +230,7 @@ namespace Autodesk.Revit.DB.Structure
 
         public double StandardBendDiameter { get; set; } = 40 / 304.8;
 
-        public double StandardHookBendDiameter { get; set; } = 40 / 304.8;
-
         public double StirrupTieBendDiameter { get; set; } = 20 / 304.8;
-
-        public double MaximumBendRadius { get; set; } = 1;
 
         public static RebarBarType Create(Document document) =>
             document.AddElement(new RebarBarType { Name = "Bar " + (document.AllElements().OfType<RebarBarType>().Count() + 1) });
@@ -333,17 +319,11 @@ namespace Autodesk.Revit.DB.Structure
 
         public static RebarHostData GetRebarHostData(Element host) => host == null ? null : new RebarHostData(host);
 
-        public static bool IsValidHost(Element element) => element is Floor || element is Wall || element is FamilyInstance;
-
-        public bool IsValidHost() => IsValidHost(_host);
-
         public IList<Rebar> GetRebarsInHost() =>
             _host.Document.AllElements().OfType<Rebar>().Where(r => r.HostId == _host.Id).ToList();
 
         public IList<AreaReinforcement> GetAreaReinforcementsInHost() =>
             _host.Document.AllElements().OfType<AreaReinforcement>().Where(r => r.HostId == _host.Id).ToList();
-
-        public ElementId GetCoverTypeId(Reference face) => ElementId.InvalidElementId;
     }
 
     public static class RebarUtils
@@ -369,8 +349,6 @@ namespace Autodesk.Revit.DB.Structure
         internal List<Curve> Boundary = new List<Curve>();
 
         internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_AreaRein;
-
-        public IList<ElementId> GetBoundaryCurveIds() => new List<ElementId>();
 
         /// <summary>Area reinforcement of the host inside the curves, its major direction given.</summary>
         public static AreaReinforcement Create(Document document, Element hostElement, IList<Curve> curveArray, XYZ majorDirection,
@@ -399,8 +377,6 @@ namespace Autodesk.Revit.DB.Structure
             return document.AddElement(area);
         }
 
-        public AreaReinforcementLayering Layering { get; set; } = AreaReinforcementLayering.ByDirections;
-
         public XYZ Direction { get; set; } = XYZ.BasisX;
     }
 
@@ -414,8 +390,6 @@ namespace Autodesk.Revit.DB.Structure
     public class ReinforcementSettings : Element
     {
         public bool RebarShapeDefinesHooks { get; set; }
-
-        public bool HostStructuralRebar { get; set; } = true;
 
         public static ReinforcementSettings GetReinforcementSettings(Document document) =>
             document.AllElements().OfType<ReinforcementSettings>().FirstOrDefault() ?? document.AddElement(new ReinforcementSettings());
@@ -490,8 +464,6 @@ namespace Autodesk.Revit.DB.Structure
         public static RebarReinforcementData Create(ElementId rebarId, int end) => new RebarReinforcementData(rebarId, end);
 
         public ElementId GetId() => RebarId;
-
-        public int GetEnd() => End;
     }
 
     public class FabricArea : Element

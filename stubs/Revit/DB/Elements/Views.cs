@@ -41,8 +41,6 @@ namespace Autodesk.Revit.DB
 
         public virtual string Title => $"{ViewType}: {Name}";
 
-        public bool CanBePrinted => !IsTemplate;
-
         public XYZ Origin { get; set; } = XYZ.Zero;
 
         public XYZ ViewDirection { get; set; } = XYZ.BasisZ;
@@ -64,8 +62,6 @@ namespace Autodesk.Revit.DB
         public DisplayStyle DisplayStyle { get; set; } = DisplayStyle.ShadingWithEdges;
 
         public bool AreAnnotationCategoriesHidden { get; set; }
-
-        public bool AreModelCategoriesHidden { get; set; }
 
         public Level GenLevel => Document?.GetElement(GenLevelId) as Level;
 
@@ -152,13 +148,6 @@ namespace Autodesk.Revit.DB
             TemporaryModes.Add(TemporaryViewMode.TemporaryHideIsolate);
         }
 
-        public void HideElementsTemporary(ICollection<ElementId> elementIds)
-        {
-            var shown = Document.AllElements().Where(Shows).Select(e => e.Id.Value).Except(elementIds.Select(i => i.Value));
-            TemporaryIsolated = new HashSet<long>(shown);
-            TemporaryModes.Add(TemporaryViewMode.TemporaryHideIsolate);
-        }
-
         public bool IsInTemporaryViewMode(TemporaryViewMode mode) => TemporaryModes.Contains(mode);
 
         public void DisableTemporaryViewMode(TemporaryViewMode mode)
@@ -178,16 +167,6 @@ namespace Autodesk.Revit.DB
 
         public bool GetCategoryHidden(ElementId categoryId) => HiddenCategories.Contains(categoryId.Value);
 
-        public void SetCategoryHidden(ElementId categoryId, bool hide)
-        {
-            if (hide)
-                HiddenCategories.Add(categoryId.Value);
-            else
-                HiddenCategories.Remove(categoryId.Value);
-        }
-
-        public bool CanCategoryBeHidden(ElementId categoryId) => true;
-
         #endregion
 
         #region Overrides and filters
@@ -200,9 +179,6 @@ namespace Autodesk.Revit.DB
 
         public OverrideGraphicSettings GetCategoryOverrides(ElementId categoryId) =>
             CategoryOverrides.TryGetValue(categoryId.Value, out var o) ? new OverrideGraphicSettings(o) : new OverrideGraphicSettings();
-
-        public void SetCategoryOverrides(ElementId categoryId, OverrideGraphicSettings overrideGraphicSettings) =>
-            CategoryOverrides[categoryId.Value] = new OverrideGraphicSettings(overrideGraphicSettings);
 
         public ICollection<ElementId> GetFilters() => FilterIds.ToList();
 
@@ -219,8 +195,6 @@ namespace Autodesk.Revit.DB
             FilterVisibility.Remove(filterElementId.Value);
             FilterEnabled.Remove(filterElementId.Value);
         }
-
-        public bool IsFilterApplied(ElementId filterElementId) => FilterIds.Contains(filterElementId);
 
         public OverrideGraphicSettings GetFilterOverrides(ElementId filterElementId) =>
             FilterOverrides.TryGetValue(filterElementId.Value, out var o) ? new OverrideGraphicSettings(o) : new OverrideGraphicSettings();
@@ -253,8 +227,6 @@ namespace Autodesk.Revit.DB
             WorksetVisibilities.TryGetValue(worksetId.IntegerValue, out var v) ? v : WorksetVisibility.UseGlobalSetting;
 
         public void SetWorksetVisibility(WorksetId worksetId, WorksetVisibility visible) => WorksetVisibilities[worksetId.IntegerValue] = visible;
-
-        public bool IsWorksetVisible(WorksetId worksetId) => GetWorksetVisibility(worksetId) != WorksetVisibility.Hidden;
 
         public ElementId GetColorFillSchemeId(ElementId categoryId) =>
             ColorFillSchemes.TryGetValue(categoryId.Value, out var id) ? id : ElementId.InvalidElementId;
@@ -300,8 +272,6 @@ namespace Autodesk.Revit.DB
 
         public void SetNonControlledTemplateParameterIds(ICollection<ElementId> newSet) =>
             NonControlledTemplateParameters = new HashSet<long>(newSet.Select(i => i.Value));
-
-        public bool IsValidViewTemplate(ElementId templateId) => Document.GetElement(templateId) is View { IsTemplate: true };
 
         /// <summary>Copies the template's controlled settings to this view.</summary>
         public void ApplyViewTemplateParameters(View otherView)
@@ -437,8 +407,6 @@ namespace Autodesk.Revit.DB
             foreach (var mode in _view.TemporaryModes.ToList())
                 _view.DisableTemporaryViewMode(mode);
         }
-
-        public bool IsModeActive(TemporaryViewMode mode) => _view.TemporaryModes.Contains(mode);
     }
 
     public class ViewCropRegionShapeManager
@@ -534,12 +502,6 @@ namespace Autodesk.Revit.DB
 
         public static ElementId Current => new ElementId(-2L);
 
-        public static ElementId LevelAbove => new ElementId(-3L);
-
-        public static ElementId LevelBelow => new ElementId(-4L);
-
-        public static ElementId Unlimited => new ElementId(-5L);
-
         public double GetOffset(PlanViewPlane planViewPlane) => Offsets.TryGetValue(planViewPlane, out var o) ? o : 0;
 
         public void SetOffset(PlanViewPlane planViewPlane, double offset) => Offsets[planViewPlane] = offset;
@@ -571,8 +533,6 @@ namespace Autodesk.Revit.DB
                     _sectionBox ??= CropBox;
             }
         }
-
-        public bool IsPerspective { get; set; }
 
         public bool IsLocked { get; set; }
 
@@ -662,19 +622,11 @@ namespace Autodesk.Revit.DB
     public class ViewFamilyType : ElementType
     {
         public ViewFamily ViewFamily { get; set; }
-
-        public ElementId DefaultTemplateId { get; set; } = ElementId.InvalidElementId;
     }
 
     public class ElevationMarker : Element
     {
         private readonly ElementId[] _views = new ElementId[4];
-
-        public int MaximumViewCount => 4;
-
-        public int CurrentViewCount => _views.Count(v => v != null);
-
-        public ElementId GetViewId(int index) => _views[index] ?? ElementId.InvalidElementId;
 
         public bool IsAvailableIndex(int index) => _views[index] == null;
 
@@ -797,8 +749,6 @@ namespace Autodesk.Revit.DB
             return new Outline(new XYZ(_center.X - w, _center.Y - h, 0), new XYZ(_center.X + w, _center.Y + h, 0));
         }
 
-        public Outline GetLabelOutline() => GetBoxOutline();
-
         public Transform GetProjectionToSheetTransform()
         {
             var view = Document.GetElement(ViewId) as View;
@@ -879,8 +829,6 @@ namespace Autodesk.Revit.DB
     public class ViewSheetSet : Element, IViewSheetSet
     {
         public ViewSet Views { get; set; } = new ViewSet();
-
-        public IList<ElementId> OrderedViewList => Views.OfType<View>().Select(v => v.Id).ToList();
     }
 
     public class OverrideGraphicSettings
@@ -937,8 +885,6 @@ namespace Autodesk.Revit.DB
 
         public ViewDetailLevel DetailLevel { get; private set; } = ViewDetailLevel.Undefined;
 
-        public OverrideGraphicSettings SetProjectionLineWeight(int lineWeight) => With(() => ProjectionLineWeight = lineWeight);
-
         public OverrideGraphicSettings SetProjectionLineColor(Color color) => With(() => ProjectionLineColor = color);
 
         public OverrideGraphicSettings SetProjectionLinePatternId(ElementId linePatternId) => With(() => ProjectionLinePatternId = linePatternId);
@@ -957,8 +903,6 @@ namespace Autodesk.Revit.DB
 
         public OverrideGraphicSettings SetSurfaceTransparency(int transparency) => With(() => Transparency = transparency);
 
-        public OverrideGraphicSettings SetCutLineWeight(int lineWeight) => With(() => CutLineWeight = lineWeight);
-
         public OverrideGraphicSettings SetCutLineColor(Color color) => With(() => CutLineColor = color);
 
         public OverrideGraphicSettings SetCutLinePatternId(ElementId linePatternId) => With(() => CutLinePatternId = linePatternId);
@@ -974,10 +918,6 @@ namespace Autodesk.Revit.DB
         public OverrideGraphicSettings SetCutBackgroundPatternId(ElementId fillPatternId) => With(() => CutBackgroundPatternId = fillPatternId);
 
         public OverrideGraphicSettings SetCutBackgroundPatternColor(Color color) => With(() => CutBackgroundPatternColor = color);
-
-        public OverrideGraphicSettings SetHalftone(bool halftone) => With(() => Halftone = halftone);
-
-        public OverrideGraphicSettings SetDetailLevel(ViewDetailLevel detailLevel) => With(() => DetailLevel = detailLevel);
 
         private OverrideGraphicSettings With(Action set)
         {
@@ -1037,8 +977,6 @@ namespace Autodesk.Revit.DB
 
         public void SetElementIds(ICollection<ElementId> ids) => _ids = new HashSet<long>(ids.Select(i => i.Value));
 
-        public void AddSet(ICollection<ElementId> ids) => _ids.UnionWith(ids.Select(i => i.Value));
-
         public bool Contains(ElementId id) => _ids.Contains(id.Value);
 
         public static SelectionFilterElement Create(Document document, string name) =>
@@ -1051,8 +989,6 @@ namespace Autodesk.Revit.DB
 
         public PhaseStatusPresentation GetPhaseStatusPresentation(ElementOnPhaseStatus status) =>
             Presentations.TryGetValue(status, out var p) ? p : PhaseStatusPresentation.ShowByCategory;
-
-        public void SetPhaseStatusPresentation(ElementOnPhaseStatus status, PhaseStatusPresentation presentation) => Presentations[status] = presentation;
     }
 
     public class BrowserOrganization : Element
@@ -1063,8 +999,6 @@ namespace Autodesk.Revit.DB
 
         /// <summary>The browser parameters by which views are sorted into folders (built-in or project parameter ids).</summary>
         public IList<ElementId> FolderParameterIds { get; } = new List<ElementId>();
-
-        public ElementId SortingParameterId { get; set; } = new ElementId(BuiltInParameter.VIEW_NAME);
 
         public SortingOrder SortingOrder { get; set; } = SortingOrder.Ascending;
 

@@ -7,9 +7,6 @@ namespace Autodesk.Revit.DB.Events
 {
     public class RevitAPIEventArgs : EventArgs
     {
-        public bool Cancellable => false;
-
-        public bool IsCancelled() => false;
     }
 
     public class DocumentOpeningEventArgs : RevitAPIEventArgs
@@ -128,8 +125,6 @@ namespace Autodesk.Revit.DB.Events
 
         public ICollection<ElementId> GetDeletedElementIds() => _deleted.ToList();
 
-        public IList<string> GetTransactionNames() => new List<string> { _transactionName };
-
         public UndoOperation Operation => UndoOperation.TransactionCommitted;
     }
 
@@ -194,8 +189,6 @@ namespace Autodesk.Revit.DB.Events
         internal FailureProcessingResult ProcessingResult { get; private set; } = FailureProcessingResult.Continue;
 
         public FailuresAccessor GetFailuresAccessor() => _accessor;
-
-        public FailureProcessingResult GetProcessingResult() => ProcessingResult;
 
         public void SetProcessingResult(FailureProcessingResult result) => ProcessingResult = result;
     }

@@ -36,15 +36,11 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 
         public bool ReadAccessGranted() => true;
 
-        public bool WriteAccessGranted() => true;
-
         public IList<Field> ListFields() => _fields.ToList();
 
         public Field GetField(string fieldName) => _fields.FirstOrDefault(f => f.FieldName == fieldName);
 
         public static Schema Lookup(Guid guid) => Registered.TryGetValue(guid, out var s) ? s : null;
-
-        public static IList<Schema> ListSchemas() => Registered.Values.ToList();
 
         internal static Schema Register(Schema schema)
         {
@@ -107,26 +103,12 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             return new FieldBuilder();
         }
 
-        public FieldBuilder AddArrayField(string fieldName, Type fieldType)
-        {
-            Fields.Add((fieldName, typeof(IList<>).MakeGenericType(fieldType)));
-            return new FieldBuilder();
-        }
-
-        public FieldBuilder AddMapField(string fieldName, Type keyType, Type valueType)
-        {
-            Fields.Add((fieldName, typeof(IDictionary<,>).MakeGenericType(keyType, valueType)));
-            return new FieldBuilder();
-        }
-
         public Schema Finish() => Schema.Lookup(Guid) ?? Schema.Register(new Schema(this));
     }
 
     public class FieldBuilder
     {
         public FieldBuilder SetDocumentation(string documentation) => this;
-
-        public FieldBuilder SetSpec(ForgeTypeId specTypeId) => this;
     }
 
     public class Field
@@ -159,15 +141,11 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 
         public Schema Schema { get; }
 
-        public Guid SchemaGUID => Schema?.GUID ?? Guid.Empty;
-
         public bool IsValid() => Schema != null;
 
         public T Get<T>(string fieldName) => _values.TryGetValue(fieldName, out var v) && v is T t ? t : default;
 
         public T Get<T>(Field field) => Get<T>(field.FieldName);
-
-        public T Get<T>(string fieldName, ForgeTypeId unitTypeId) => Get<T>(fieldName);
 
         public void Set<T>(string fieldName, T value)
         {

@@ -350,9 +350,6 @@ namespace Autodesk.Revit.DB
 
         public XYZ Normal { get; }
 
-        public static Ellipse CreateCurve(XYZ center, double xRadius, double yRadius, XYZ xAxis, XYZ yAxis, double startParameter, double endParameter) =>
-            new Ellipse(center, xRadius, yRadius, xAxis, yAxis, startParameter, endParameter);
-
         protected override double ComputeLength()
         {
             var pts = Tessellate();
@@ -442,8 +439,6 @@ namespace Autodesk.Revit.DB
                 return knots;
             }
         }
-
-        public static NurbSpline CreateCurve(IList<XYZ> controlPoints, IList<double> weights) => new NurbSpline(controlPoints);
 
         protected override double ComputeLength()
         {
@@ -536,8 +531,6 @@ namespace Autodesk.Revit.DB
         public double Distance { get; internal set; }
 
         public Edge EdgeObject { get; internal set; }
-
-        public double EdgeParameter { get; internal set; }
     }
 
     public class IntersectionResultArray : IEnumerable
@@ -698,8 +691,6 @@ namespace Autodesk.Revit.DB
         {
         }
 
-        public int NumberOfCurves() => _curves.Count;
-
         public static CurveLoop Create(IList<Curve> curves)
         {
             var loop = new CurveLoop();
@@ -766,8 +757,6 @@ namespace Autodesk.Revit.DB
 
         public double GetExactLength() => _curves.Sum(c => c.Length);
 
-        public bool HasPlane() => GetPlaneOrNull() != null;
-
         public Plane GetPlane() =>
             GetPlaneOrNull() ?? throw new Autodesk.Revit.Exceptions.InvalidOperationException("The curve loop is not planar.");
 
@@ -803,15 +792,6 @@ namespace Autodesk.Revit.DB
                 return null;
             var x = _curves.Count > 0 && _curves[0] is Line l ? l.Direction : (points[1] - points[0]).Normalize();
             return Plane.CreateByOriginAndBasis(points[0], x, normal.CrossProduct(x));
-        }
-
-        public bool IsCounterclockwise(XYZ normal)
-        {
-            var points = _curves.SelectMany(c => c.Tessellate()).ToList();
-            var sum = XYZ.Zero;
-            for (var i = 0; i < points.Count; i++)
-                sum += points[i].CrossProduct(points[(i + 1) % points.Count]);
-            return sum.DotProduct(normal) > 0;
         }
 
         public bool IsRectangular(Plane plane)

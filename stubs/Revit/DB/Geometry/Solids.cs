@@ -214,15 +214,9 @@ namespace Autodesk.Revit.DB
     {
         public Reference Reference { get; internal set; }
 
-        public ElementId MaterialElementId { get; internal set; } = ElementId.InvalidElementId;
-
         public abstract double Area { get; }
 
         public abstract EdgeArrayArray EdgeLoops { get; }
-
-        public bool OrientationMatchesSurfaceOrientation => true;
-
-        public bool IsTwoSided => false;
 
         public abstract XYZ Evaluate(UV params0);
 
@@ -541,13 +535,9 @@ namespace Autodesk.Revit.DB
 
         public Curve AsCurve() => Line.CreateBound(Start, End);
 
-        public Curve AsCurveFollowingFace(Face faceForDir) => AsCurve();
-
         public XYZ Evaluate(double param) => Start + (End - Start) * param;
 
         public IList<XYZ> Tessellate() => new List<XYZ> { Start, End };
-
-        public Face GetFace(int index) => index < Faces.Count ? Faces[index] : null;
     }
 
     public class EdgeArray : IEnumerable
@@ -593,8 +583,6 @@ namespace Autodesk.Revit.DB
     public class FaceArray : IEnumerable
     {
         private readonly List<Face> _items;
-
-        public FaceArray() => _items = new List<Face>();
 
         internal FaceArray(IEnumerable<Face> items) => _items = items.ToList();
 
@@ -649,11 +637,7 @@ namespace Autodesk.Revit.DB
 
         public static PolyLine Create(IList<XYZ> coordinates) => new PolyLine(coordinates);
 
-        public int NumberOfCoordinates => _points.Count;
-
         public IList<XYZ> GetCoordinates() => _points.ToList();
-
-        public XYZ GetCoordinate(int index) => _points[index];
     }
 
     public class Point : GeometryObject
@@ -718,8 +702,6 @@ namespace Autodesk.Revit.DB
         internal SymbolGeometryId(ElementId symbolId) => SymbolId = symbolId;
 
         public ElementId SymbolId { get; }
-
-        public string AsUniqueIdentifier() => SymbolId.ToString();
     }
 
     internal static class GeometryTransform
@@ -758,9 +740,6 @@ namespace Autodesk.Revit.DB
         public int SegmentCount => Segments.Count;
 
         public Curve GetCurveSegment(int index) => Segments[index];
-
-        public CurveExtents GetCurveSegmentExtents(int index) =>
-            new CurveExtents(Segments[index].GetEndParameter(0), Segments[index].GetEndParameter(1));
 
         public void Dispose()
         {
@@ -929,7 +908,5 @@ namespace Autodesk.Revit.DB
 
             return groups.Select(g => new Solid(g.Select(f => new PlanarFace(f.Loops)))).ToList();
         }
-
-        public static bool IsValidForTessellation(Solid solid) => solid.FaceList.Count > 0;
     }
 }

@@ -38,17 +38,9 @@ namespace Autodesk.Revit.DB
 
         public CategoryType CategoryType => Parent?.CategoryType ?? TypeOf(BuiltInCategory);
 
-        public bool IsCuttable { get; set; } = true;
-
         public bool AllowsBoundParameters => CategoryType == CategoryType.Model || CategoryType == CategoryType.Annotation;
 
         public bool IsVisibleInUI => CategoryType != CategoryType.Internal;
-
-        public bool IsTagCategory => Name.EndsWith(" Tags");
-
-        public bool HasMaterialQuantities => CategoryType == CategoryType.Model;
-
-        public bool CanAddSubcategory => Parent == null && CategoryType != CategoryType.Internal;
 
         public Material Material { get; set; }
 
@@ -90,9 +82,6 @@ namespace Autodesk.Revit.DB
         }
 
         public static ForgeTypeId GetBuiltInCategoryTypeId(BuiltInCategory categoryId) => new ForgeTypeId("category:" + categoryId);
-
-        public static bool IsBuiltInCategoryValid(BuiltInCategory categoryId) =>
-            categoryId != BuiltInCategory.INVALID && Enum.IsDefined(typeof(BuiltInCategory), categoryId);
 
         /// <summary>"OST_GenericModel" gives "Generic Model".</summary>
         internal static string NameOf(BuiltInCategory category)

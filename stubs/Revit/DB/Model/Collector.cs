@@ -51,12 +51,7 @@ namespace Autodesk.Revit.DB
 
         public FilteredElementCollector WhereElementIsViewIndependent() => Add(e => !e.ViewSpecific);
 
-        public FilteredElementCollector WhereElementIsCurveDriven() => Add(e => e.Location is LocationCurve);
-
         public FilteredElementCollector OwnedByView(ElementId viewId) => Add(e => e.OwnerViewId == viewId);
-
-        public FilteredElementCollector ContainedInDesignOption(ElementId designOptionId) =>
-            Add(e => (e.DesignOption?.Id ?? ElementId.InvalidElementId) == designOptionId);
 
         public FilteredElementCollector WherePasses(ElementFilter filter) => Add(filter.PassesFilter);
 
@@ -94,10 +89,6 @@ namespace Autodesk.Revit.DB
         public Element FirstElement() => this.FirstOrDefault();
 
         public ElementId FirstElementId() => FirstElement()?.Id ?? ElementId.InvalidElementId;
-
-        public int GetElementCount() => this.Count();
-
-        public FilteredElementIterator GetElementIterator() => new FilteredElementIterator(this.ToList());
 
         public IEnumerator<Element> GetEnumerator() =>
             _source().Where(e => _filters.All(f => f(e))).ToList().GetEnumerator();
@@ -476,8 +467,6 @@ namespace Autodesk.Revit.DB
         protected ElementLogicalFilter(IList<ElementFilter> filters, bool inverted) : base(inverted) => _filters = filters.ToList();
 
         public IList<ElementFilter> GetFilters() => _filters.ToList();
-
-        public void SetFilters(IList<ElementFilter> filters) => _filters = filters.ToList();
 
         internal IReadOnlyList<ElementFilter> Filters => _filters;
     }

@@ -72,8 +72,6 @@ namespace Autodesk.Revit.DB
 
         public bool IsModifiable => OpenScopes.Any(s => s.Kind != TransactionScopeKind.Group);
 
-        public bool IsReadOnlyFile => IsReadOnly;
-
         public View ActiveView
         {
             get => _activeView != null && Contains(_activeView) ? _activeView : null;
@@ -90,8 +88,6 @@ namespace Autodesk.Revit.DB
 
         /// <summary>The family that a family document edits.</summary>
         public Family OwnerFamily { get; set; }
-
-        public ProjectInfo ProjectInformation => AllElements().OfType<ProjectInfo>().FirstOrDefault();
 
         public ProjectLocationSet ProjectLocations => new ProjectLocationSet(AllElements().OfType<ProjectLocation>());
 
@@ -196,10 +192,6 @@ namespace Autodesk.Revit.DB
         {
         }
 
-        public void AutoJoinElements()
-        {
-        }
-
         #endregion
 
         #region Units, types, phases, worksets
@@ -208,9 +200,6 @@ namespace Autodesk.Revit.DB
             _defaultTypes.TryGetValue(defaultTypeId, out var id) ? id : ElementId.InvalidElementId;
 
         public void SetDefaultElementTypeId(ElementTypeGroup defaultTypeId, ElementId typeId) => _defaultTypes[defaultTypeId] = typeId;
-
-        public ElementId GetDefaultFamilyTypeId(ElementId familyCategoryId) =>
-            AllElements().OfType<FamilySymbol>().FirstOrDefault(s => s.Category?.Id == familyCategoryId)?.Id ?? ElementId.InvalidElementId;
 
         public PhaseArray Phases => new PhaseArray(AllElements().OfType<Phase>());
 
@@ -311,17 +300,6 @@ namespace Autodesk.Revit.DB
             return true;
         }
 
-        public bool LoadFamilySymbol(string filename, string name) => LoadFamilySymbol(filename, name, out _);
-
-        public bool LoadFamilySymbol(string filename, string name, out FamilySymbol symbol)
-        {
-            symbol = null;
-            if (!LoadFamily(filename, out var family))
-                return false;
-            symbol = family.GetFamilySymbolIds().Select(GetElement).OfType<FamilySymbol>().FirstOrDefault(s => s.Name == name);
-            return symbol != null;
-        }
-
         public Document EditFamily(Family loadedFamily)
         {
             var doc = new Document(Application) { IsFamilyDocument = true, Title = loadedFamily.Name };
@@ -406,24 +384,13 @@ namespace Autodesk.Revit.DB
 
     public class SaveOptions
     {
-        public bool Compact { get; set; }
     }
 
     public class SaveAsOptions
     {
-        public bool OverwriteExistingFile { get; set; }
-
-        public int MaximumBackups { get; set; }
-
-        public bool Compact { get; set; }
-
-        public WorksharingSaveAsOptions WorksharingOptions { get; private set; }
-
-        public void SetWorksharingOptions(WorksharingSaveAsOptions options) => WorksharingOptions = options;
     }
 
     public class WorksharingSaveAsOptions
     {
-        public bool SaveAsCentral { get; set; }
     }
 }

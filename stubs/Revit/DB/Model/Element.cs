@@ -29,8 +29,6 @@ namespace Autodesk.Revit.DB
 
         public string UniqueId => Document == null ? string.Empty : $"{Document.DocumentGuid}-{Id.Value:x8}";
 
-        public Guid VersionGuid { get; } = Guid.NewGuid();
-
         public virtual string Name
         {
             get => _name;
@@ -75,8 +73,6 @@ namespace Autodesk.Revit.DB
         public bool Pinned { get; set; }
 
         public bool IsValidObject => Document != null && Document.Contains(this);
-
-        public virtual bool CanBeHidden(View view) => true;
 
         public bool IsHidden(View view) => view != null && HiddenInViews.Contains(view.Id.Value);
 
@@ -357,11 +353,6 @@ namespace Autodesk.Revit.DB
         public ICollection<ElementId> GetMaterialIds(bool returnPaintMaterials) =>
             returnPaintMaterials ? new List<ElementId>() : Materials.Keys.ToList();
 
-        public double GetMaterialArea(ElementId materialId, bool usePaintMaterial) =>
-            Materials.TryGetValue(materialId, out var m) ? m.Area : 0;
-
-        public double GetMaterialVolume(ElementId materialId) => Materials.TryGetValue(materialId, out var m) ? m.Volume : 0;
-
         #endregion
 
         #region Dependents and storage
@@ -380,8 +371,6 @@ namespace Autodesk.Revit.DB
                 Entities[entity.Schema.GUID] = entity.Copy();
         }
 
-        public bool DeleteEntity(Schema schema) => schema != null && Entities.Remove(schema.GUID);
-
         public IList<Guid> GetEntitySchemaGuids() => Entities.Keys.ToList();
 
         public ExternalFileReference ExternalFileReference { get; set; }
@@ -391,16 +380,9 @@ namespace Autodesk.Revit.DB
         public ExternalFileReference GetExternalFileReference() => ExternalFileReference;
 
         #endregion
-
         #region Change types for updaters
 
-        public static ChangeType GetChangeTypeAny() => new ChangeType("Any");
-
         public static ChangeType GetChangeTypeElementAddition() => new ChangeType("Addition");
-
-        public static ChangeType GetChangeTypeElementDeletion() => new ChangeType("Deletion");
-
-        public static ChangeType GetChangeTypeGeometry() => new ChangeType("Geometry");
 
         public static ChangeType GetChangeTypeParameter(ElementId parameterId) => new ChangeType("Parameter:" + parameterId);
 
@@ -503,17 +485,9 @@ namespace Autodesk.Revit.DB
             set => _familyName = value;
         }
 
-        public bool CanBeDeleted => true;
-
-        public bool CanBeCopied => true;
-
-        public bool CanBeRenamed => true;
-
         public ICollection<ElementId> GetSimilarTypes() =>
             Document.AllElements().OfType<ElementType>().Where(t => t.GetType() == GetType() && t.Category?.Id == Category?.Id)
                 .Select(t => t.Id).ToList();
-
-        public bool IsSimilarType(ElementId typeId) => GetSimilarTypes().Contains(typeId);
 
         /// <summary>A copy of the type under a new name.</summary>
         public virtual ElementType Duplicate(string name)

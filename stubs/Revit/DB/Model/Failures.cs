@@ -57,20 +57,6 @@ namespace Autodesk.Revit.DB
 
         internal IReadOnlyList<ElementId> Additional => _additional;
 
-        public FailureMessage SetFailingElements(ICollection<ElementId> ids)
-        {
-            _failing.Clear();
-            _failing.AddRange(ids);
-            return this;
-        }
-
-        public FailureMessage SetAdditionalElements(ICollection<ElementId> ids)
-        {
-            _additional.Clear();
-            _additional.AddRange(ids);
-            return this;
-        }
-
         /// <summary>Sets what the failure is (the model builds failures with it).</summary>
         public FailureMessage Describe(FailureSeverity severity, string description, params FailureResolutionType[] resolutions)
         {
@@ -157,12 +143,6 @@ namespace Autodesk.Revit.DB
 
             _messages.Remove(failure);
         }
-
-        public void ResolveFailures(IList<FailureMessageAccessor> failures)
-        {
-            foreach (var f in failures.ToList())
-                ResolveFailure(f);
-        }
     }
 
     public interface IFailuresPreprocessor
@@ -186,8 +166,6 @@ namespace Autodesk.Revit.DB
             return this;
         }
 
-        public IFailuresPreprocessor GetFailuresPreprocessor() => Preprocessor;
-
         public FailureHandlingOptions SetClearAfterRollback(bool clearAfterRollback)
         {
             ClearAfterRollback = clearAfterRollback;
@@ -197,12 +175,6 @@ namespace Autodesk.Revit.DB
         public FailureHandlingOptions SetForcedModalHandling(bool forcedModalHandling)
         {
             ForcedModalHandling = forcedModalHandling;
-            return this;
-        }
-
-        public FailureHandlingOptions SetDelayedMiniWarnings(bool delayedMiniWarnings)
-        {
-            DelayedMiniWarnings = delayedMiniWarnings;
             return this;
         }
     }
@@ -274,8 +246,6 @@ namespace Autodesk.Revit.DB
 
         public Guid Guid { get; }
 
-        public Guid GetGUID() => Guid;
-
         public bool Equals(UpdaterId other) => other is not null && other.Guid == Guid;
 
         public override bool Equals(object obj) => Equals(obj as UpdaterId);
@@ -288,10 +258,6 @@ namespace Autodesk.Revit.DB
         public AddInId(Guid guid) => Guid = guid;
 
         public Guid Guid { get; }
-
-        public Guid GetGUID() => Guid;
-
-        public string GetAddInName() => string.Empty;
     }
 
     public class UpdaterData
@@ -316,8 +282,6 @@ namespace Autodesk.Revit.DB
         public ICollection<ElementId> GetModifiedElementIds() => _modified.ToList();
 
         public ICollection<ElementId> GetDeletedElementIds() => _deleted.ToList();
-
-        public bool IsChangeTriggered(ElementId id, ChangeType type) => _added.Contains(id) || _modified.Contains(id);
     }
 
     /// <summary>Registered updaters with their triggers; they run when a transaction commits, on the elements that
@@ -340,26 +304,10 @@ namespace Autodesk.Revit.DB
 
         public static void RegisterUpdater(IUpdater updater, Document document, bool isOptional) => RegisterUpdater(updater, isOptional);
 
-        public static void UnregisterUpdater(UpdaterId id) => Updaters.RemoveAll(u => u.Updater.GetUpdaterId().Equals(id));
-
         public static void AddTrigger(UpdaterId id, ElementFilter filter, ChangeType change) =>
             Updaters.First(u => u.Updater.GetUpdaterId().Equals(id)).Triggers.Add((filter, change));
 
         public static void AddTrigger(UpdaterId id, Document document, ElementFilter filter, ChangeType change) => AddTrigger(id, filter, change);
-
-        public static void RemoveAllTriggers(UpdaterId id)
-        {
-            foreach (var u in Updaters.Where(u => u.Updater.GetUpdaterId().Equals(id)))
-                u.Triggers.Clear();
-        }
-
-        public static void EnableUpdater(UpdaterId id)
-        {
-        }
-
-        public static void DisableUpdater(UpdaterId id)
-        {
-        }
 
         internal static void Run(Document document)
         {

@@ -22,12 +22,6 @@ namespace Autodesk.Revit.DB
 
         public virtual ElementId GetRuleParameter() => ElementId.InvalidElementId;
 
-        public bool ElementPasses(Element element, out bool dummy)
-        {
-            dummy = false;
-            return ElementPasses(element);
-        }
-
         public void Dispose()
         {
         }
@@ -354,29 +348,5 @@ namespace Autodesk.Revit.DB
 
         public static FilterRule CreateNotContainsRule(ElementId parameter, string value, bool caseSensitive) =>
             new FilterInverseRule(CreateContainsRule(parameter, value, caseSensitive));
-
-        public static FilterRule CreateBeginsWithRule(ElementId parameter, string value) => CreateBeginsWithRule(parameter, value, false);
-
-        public static FilterRule CreateBeginsWithRule(ElementId parameter, string value, bool caseSensitive) =>
-            new FilterStringRule(P(parameter), new FilterStringBeginsWith(), value, caseSensitive);
-
-        public static FilterRule CreateNotBeginsWithRule(ElementId parameter, string value) => CreateNotBeginsWithRule(parameter, value, false);
-
-        public static FilterRule CreateNotBeginsWithRule(ElementId parameter, string value, bool caseSensitive) =>
-            new FilterInverseRule(CreateBeginsWithRule(parameter, value, caseSensitive));
-
-        public static FilterRule CreateEndsWithRule(ElementId parameter, string value) => CreateEndsWithRule(parameter, value, false);
-
-        public static FilterRule CreateEndsWithRule(ElementId parameter, string value, bool caseSensitive) =>
-            new FilterStringRule(P(parameter), new FilterStringEndsWith(), value, caseSensitive);
-
-        public static FilterRule CreateNotEndsWithRule(ElementId parameter, string value) => CreateNotEndsWithRule(parameter, value, false);
-
-        public static FilterRule CreateNotEndsWithRule(ElementId parameter, string value, bool caseSensitive) =>
-            new FilterInverseRule(CreateEndsWithRule(parameter, value, caseSensitive));
-
-        public static FilterRule CreateHasValueParameterRule(ElementId parameter) => new HasValueFilterRule(parameter);
-
-        public static FilterRule CreateHasNoValueParameterRule(ElementId parameter) => new HasNoValueFilterRule(parameter);
     }
 }

@@ -96,8 +96,6 @@ namespace Autodesk.Revit.DB
 
             return result;
         }
-
-        public bool get_JoinType(int end) => true;
     }
 
     public enum ElementReferenceType

@@ -40,8 +40,6 @@ namespace Autodesk.Revit.DB
 
         public DWFImageQuality ImageQuality { get; set; } = DWFImageQuality.Medium;
 
-        public ExportPaperFormat PaperFormat { get; set; } = ExportPaperFormat.ISO_A4;
-
         public bool ExportObjectData { get; set; } = true;
 
         public bool ExportTexture { get; set; } = true;
@@ -244,13 +242,7 @@ namespace Autodesk.Revit.DB
 
         public DetachFromCentralOption DetachFromCentralOption { get; set; } = DetachFromCentralOption.DoNotDetach;
 
-        public bool Audit { get; set; }
-
-        public bool AllowOpeningLocalByWrongUser { get; set; }
-
         public void SetOpenWorksetsConfiguration(WorksetConfiguration config) => WorksetConfiguration = config;
-
-        public WorksetConfiguration GetOpenWorksetsConfiguration() => WorksetConfiguration;
     }
 
     public enum DetachFromCentralOption

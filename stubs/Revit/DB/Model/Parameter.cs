@@ -168,8 +168,6 @@ namespace Autodesk.Revit.DB
 
         public bool CanBeAssociatedWithGlobalParameters() => StorageType != StorageType.None && !IsReadOnly;
 
-        public bool CanBeAssociatedWithGlobalParameter(ElementId globalParameterId) => CanBeAssociatedWithGlobalParameters();
-
         private bool Assign(object value)
         {
             if (IsReadOnly)
@@ -299,8 +297,6 @@ namespace Autodesk.Revit.DB
     public class ParameterSet : IEnumerable
     {
         private readonly List<Parameter> _items;
-
-        public ParameterSet() => _items = new List<Parameter>();
 
         internal ParameterSet(IEnumerable<Parameter> items) => _items = items.ToList();
 

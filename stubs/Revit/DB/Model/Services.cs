@@ -41,12 +41,6 @@ namespace Autodesk.Revit.DB.ExternalService
         public IList<Guid> GetRegisteredServerIds() => Servers.Select(s => s.GetServerId()).ToList();
 
         public IExternalServer GetServer(Guid serverId) => Servers.FirstOrDefault(s => s.GetServerId() == serverId);
-
-        public void AddServer(IExternalServer server)
-        {
-            if (GetServer(server.GetServerId()) == null)
-                Servers.Add(server);
-        }
     }
 
     public class MultiServerService : ExternalService
@@ -102,10 +96,6 @@ namespace Autodesk.Revit.DB
 
         public bool IsWorkshared { get; set; }
 
-        public bool IsCentral { get; set; }
-
-        public bool IsLocal { get; set; }
-
         public string CentralPath { get; set; } = string.Empty;
 
         public string Username { get; set; } = string.Empty;
@@ -121,10 +111,6 @@ namespace Autodesk.Revit.DB
     public abstract class BaseArray : Element
     {
         internal List<ElementId> Members = new List<ElementId>();
-
-        public ICollection<ElementId> GetOriginalMemberIds() => Members.ToList();
-
-        public int NumMembers { get; set; }
     }
 
     public class CurtainSystem : HostObject
@@ -138,13 +124,7 @@ namespace Autodesk.Revit.DB
     {
         internal Dictionary<int, bool> Visibility = new Dictionary<int, bool>();
 
-        public bool IsWorksetVisible(WorksetId worksetId) => !Visibility.TryGetValue(worksetId.IntegerValue, out var v) || v;
-
         public void SetWorksetVisibility(WorksetId worksetId, bool visible) => Visibility[worksetId.IntegerValue] = visible;
-
-        public static WorksetDefaultVisibilitySettings GetWorksetDefaultVisibilitySettings(Document document) =>
-            document.AllElements().OfType<WorksetDefaultVisibilitySettings>().FirstOrDefault() ??
-            document.AddElement(new WorksetDefaultVisibilitySettings());
     }
 
     public class FaceWall : HostObject

@@ -50,8 +50,6 @@ namespace Autodesk.Revit.DB
 
         public bool HasStarted() => Status != TransactionStatus.Uninitialized;
 
-        public bool HasEnded() => Status == TransactionStatus.Committed || Status == TransactionStatus.RolledBack;
-
         private protected TransactionStatus Begin()
         {
             if (Status == TransactionStatus.Started)
@@ -170,8 +168,6 @@ namespace Autodesk.Revit.DB
         public TransactionGroup(Document document, string name) : base(document, name, TransactionScopeKind.Group)
         {
         }
-
-        public bool IsFailureHandlingForcedModal { get; set; }
 
         public string GetName() => Name;
 

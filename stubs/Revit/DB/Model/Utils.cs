@@ -20,20 +20,6 @@ namespace Autodesk.Revit.DB
         public static void RotateElements(Document document, ICollection<ElementId> elementsToRotate, Line axis, double angle) =>
             Apply(document, elementsToRotate, Transform.CreateRotationAtPoint(axis.Direction, angle, axis.IsBound ? axis.GetEndPoint(0) : axis.Origin));
 
-        public static void MirrorElement(Document document, ElementId elementToMirror, Plane plane) =>
-            MirrorElements(document, new List<ElementId> { elementToMirror }, plane, true);
-
-        public static IList<ElementId> MirrorElements(Document document, ICollection<ElementId> elementToMirror, Plane plane, bool mirrorCopies)
-        {
-            var ids = mirrorCopies ? CopyElements(document, elementToMirror, XYZ.Zero).ToList() : elementToMirror.ToList();
-            Apply(document, ids, Transform.CreateReflection(plane));
-            foreach (var fi in ids.Select(document.GetElement).OfType<FamilyInstance>())
-                fi.Mirrored = !fi.Mirrored;
-            return mirrorCopies ? ids : new List<ElementId>();
-        }
-
-        public static bool CanMirrorElement(Document document, ElementId elemId) => document.GetElement(elemId) != null;
-
         public static ICollection<ElementId> CopyElement(Document document, ElementId elementToCopy, XYZ translation) =>
             CopyElements(document, new List<ElementId> { elementToCopy }, translation);
 
@@ -173,13 +159,6 @@ namespace Autodesk.Revit.DB
             document.Joins.Add((firstElement.Id.Value, secondElement.Id.Value));
         }
 
-        public static void UnjoinGeometry(Document document, Element firstElement, Element secondElement)
-        {
-            if (!document.Joins.Remove((firstElement.Id.Value, secondElement.Id.Value)) &&
-                !document.Joins.Remove((secondElement.Id.Value, firstElement.Id.Value)))
-                throw new Autodesk.Revit.Exceptions.ArgumentException("The elements are not joined.");
-        }
-
         public static bool AreElementsJoined(Document document, Element firstElement, Element secondElement) =>
             document.Joins.Contains((firstElement.Id.Value, secondElement.Id.Value)) ||
             document.Joins.Contains((secondElement.Id.Value, firstElement.Id.Value));
@@ -188,17 +167,6 @@ namespace Autodesk.Revit.DB
             document.Joins.Where(j => j.Item1 == element.Id.Value || j.Item2 == element.Id.Value)
                 .Select(j => new ElementId(j.Item1 == element.Id.Value ? j.Item2 : j.Item1))
                 .Where(id => document.GetElement(id) != null).ToList();
-
-        public static bool IsCuttingElementInJoin(Document document, Element firstElement, Element secondElement) =>
-            document.Joins.Contains((firstElement.Id.Value, secondElement.Id.Value));
-
-        public static void SwitchJoinOrder(Document document, Element firstElement, Element secondElement)
-        {
-            if (document.Joins.Remove((firstElement.Id.Value, secondElement.Id.Value)))
-                document.Joins.Add((secondElement.Id.Value, firstElement.Id.Value));
-            else if (document.Joins.Remove((secondElement.Id.Value, firstElement.Id.Value)))
-                document.Joins.Add((firstElement.Id.Value, secondElement.Id.Value));
-        }
     }
 
     public class Options

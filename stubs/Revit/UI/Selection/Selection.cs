@@ -78,11 +78,6 @@ namespace Autodesk.Revit.UI.Selection
         public XYZ PickPoint(ObjectSnapTypes snapSettings, string statusPrompt) =>
             Next() as XYZ ?? throw new Autodesk.Revit.Exceptions.InvalidOperationException("The next pick is not a point.");
 
-        public PickedBox PickBox(PickBoxStyle style) => PickBox(style, null);
-
-        public PickedBox PickBox(PickBoxStyle style, string statusPrompt) =>
-            Next() as PickedBox ?? throw new Autodesk.Revit.Exceptions.InvalidOperationException("The next pick is not a box.");
-
         private object Next()
         {
             if (Picks.Count == 0)
