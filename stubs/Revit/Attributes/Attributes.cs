@@ -18,16 +18,4 @@ namespace Autodesk.Revit.Attributes
 
         public RegenerationOption Option { get; }
     }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public class JournalingAttribute : Attribute
-    {
-        public JournalingMode Mode { get; }
-    }
-
-    public enum JournalingMode
-    {
-        UsingCommandData,
-        NoCommandData,
-    }
 }

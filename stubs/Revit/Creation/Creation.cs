@@ -61,17 +61,6 @@ namespace Autodesk.Revit.Creation
             });
     }
 
-    public class DetailCurveArray : System.Collections.IEnumerable
-    {
-        private readonly List<DetailCurve> _items = new List<DetailCurve>();
-
-        public int Size => _items.Count;
-
-        public void Append(DetailCurve item) => _items.Add(item);
-
-        public System.Collections.IEnumerator GetEnumerator() => _items.GetEnumerator();
-    }
-
     public class Document : ItemFactoryBase
     {
         internal Document(DB.Document document) : base(document)

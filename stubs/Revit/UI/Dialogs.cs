@@ -80,15 +80,6 @@ namespace Autodesk.Revit.UI
         CommandLink4,
     }
 
-    public enum TaskDialogIcon
-    {
-        TaskDialogIconNone,
-        TaskDialogIconWarning,
-        TaskDialogIconError,
-        TaskDialogIconInformation,
-        TaskDialogIconShield,
-    }
-
     public abstract class RibbonItemData
     {
         protected RibbonItemData(string name, string text)

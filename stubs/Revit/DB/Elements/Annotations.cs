@@ -496,10 +496,6 @@ namespace Autodesk.Revit.DB
     {
     }
 
-    public class CurveByPoints : CurveElement
-    {
-    }
-
     public class FilledRegion : Element
     {
         internal List<CurveLoop> Boundaries = new List<CurveLoop>();
@@ -514,10 +510,6 @@ namespace Autodesk.Revit.DB
             region.ChangeTypeId(typeId);
             return document.AddElement(region);
         }
-    }
-
-    public class FilledRegionType : ElementType
-    {
     }
 
     public class Group : Element

@@ -537,12 +537,6 @@ namespace Autodesk.Revit.DB
             document.AddElement(new GlobalParameter { Name = name, Definition = new InternalDefinition(name, specTypeId) });
     }
 
-    public static class GlobalParametersManager
-    {
-        public static ElementId FindByName(Document document, string name) =>
-            document.AllElements().OfType<GlobalParameter>().FirstOrDefault(g => g.Name == name)?.Id ?? ElementId.InvalidElementId;
-    }
-
     public abstract class ParameterValue
     {
         internal abstract object Boxed { get; }

@@ -427,10 +427,6 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class ToposolidType : HostObjAttributes
-    {
-    }
-
     public static class WallUtils
     {
         public static void DisallowWallJoinAtEnd(Wall wall, int end) => wall.Param(JoinParameter(end), StorageType.Integer).Store(0);

@@ -58,12 +58,6 @@ namespace Autodesk.Revit.DB
         CADLink,
     }
 
-    public enum PathType
-    {
-        Relative,
-        Absolute,
-    }
-
     /// <summary>A linked model: its type holds the path, its instance the link document and the placement.</summary>
     public class RevitLinkType : ElementType
     {

@@ -83,10 +83,6 @@ namespace Autodesk.Revit.DB
         XYZ Origin { get; }
     }
 
-    public class MEPFamilyConnectorInfo
-    {
-    }
-
     public class ConnectorSet : IEnumerable
     {
         private readonly List<Connector> _items;

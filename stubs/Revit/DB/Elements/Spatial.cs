@@ -178,13 +178,6 @@ namespace Autodesk.Revit.DB
 
         public LinkElementId SpatialBoundaryElement { get; }
     }
-
-    public enum SubfaceType
-    {
-        Top,
-        Bottom,
-        Side,
-    }
 }
 
 namespace Autodesk.Revit.DB.Architecture

@@ -746,19 +746,6 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class CurveExtents
-    {
-        internal CurveExtents(double start, double end)
-        {
-            StartParameter = start;
-            EndParameter = end;
-        }
-
-        public double StartParameter { get; }
-
-        public double EndParameter { get; }
-    }
-
     public enum FaceIntersectionFaceResult
     {
         NonIntersecting,

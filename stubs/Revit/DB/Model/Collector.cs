@@ -100,26 +100,6 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class FilteredElementIterator : IEnumerator<Element>
-    {
-        private readonly IList<Element> _items;
-        private int _index = -1;
-
-        internal FilteredElementIterator(IList<Element> items) => _items = items;
-
-        public Element Current => _items[_index];
-
-        object IEnumerator.Current => Current;
-
-        public bool MoveNext() => ++_index < _items.Count;
-
-        public void Reset() => _index = -1;
-
-        public void Dispose()
-        {
-        }
-    }
-
     public abstract class ElementFilter : IDisposable
     {
         protected ElementFilter(bool inverted) => Inverted = inverted;

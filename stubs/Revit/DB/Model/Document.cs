@@ -389,8 +389,4 @@ namespace Autodesk.Revit.DB
     public class SaveAsOptions
     {
     }
-
-    public class WorksharingSaveAsOptions
-    {
-    }
 }

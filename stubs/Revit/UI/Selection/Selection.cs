@@ -134,11 +134,4 @@ namespace Autodesk.Revit.UI.Selection
 
         public XYZ Max { get; }
     }
-
-    public enum PickBoxStyle
-    {
-        Crossing,
-        Enclosing,
-        Directional,
-    }
 }
