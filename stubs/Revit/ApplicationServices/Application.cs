@@ -253,7 +253,7 @@ namespace Autodesk.Revit.ApplicationServices
 
 namespace Autodesk.Revit.DB
 {
-    public class DocumentSet : IEnumerable
+    public class DocumentSet : System.Collections.Generic.IEnumerable<Document>
     {
         private readonly List<Document> _items = new List<Document>();
 
@@ -273,6 +273,8 @@ namespace Autodesk.Revit.DB
 
         public int Erase(Document document) => _items.Remove(document) ? 1 : 0;
 
-        public IEnumerator GetEnumerator() => _items.ToList().GetEnumerator();
+        public System.Collections.Generic.IEnumerator<Document> GetEnumerator() => _items.ToList().GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }

@@ -284,7 +284,7 @@ namespace Autodesk.Revit.DB
         public string Below { get; set; }
     }
 
-    public class DimensionSegmentArray : IEnumerable
+    public class DimensionSegmentArray : System.Collections.Generic.IEnumerable<DimensionSegment>
     {
         private readonly List<DimensionSegment> _items;
 
@@ -297,7 +297,9 @@ namespace Autodesk.Revit.DB
 
         public DimensionSegment get_Item(int index) => _items[index];
 
-        public IEnumerator GetEnumerator() => _items.GetEnumerator();
+        public System.Collections.Generic.IEnumerator<DimensionSegment> GetEnumerator() => _items.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class DimensionType : ElementType
@@ -543,7 +545,7 @@ namespace Autodesk.Revit.DB
         public GroupSet Groups => new GroupSet(Document.AllElements().OfType<Group>().Where(g => g.GetTypeId() == Id));
     }
 
-    public class GroupSet : IEnumerable
+    public class GroupSet : System.Collections.Generic.IEnumerable<Group>
     {
         private readonly List<Group> _items;
 
@@ -553,7 +555,9 @@ namespace Autodesk.Revit.DB
 
         public bool IsEmpty => _items.Count == 0;
 
-        public IEnumerator GetEnumerator() => _items.GetEnumerator();
+        public System.Collections.Generic.IEnumerator<Group> GetEnumerator() => _items.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class AssemblyInstance : Element

@@ -181,7 +181,7 @@ namespace Autodesk.Revit.DB
         internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_Phases;
     }
 
-    public class PhaseArray : IEnumerable
+    public class PhaseArray : System.Collections.Generic.IEnumerable<Phase>
     {
         private readonly List<Phase> _items;
 
@@ -193,7 +193,9 @@ namespace Autodesk.Revit.DB
 
         public Phase get_Item(int index) => _items[index];
 
-        public IEnumerator GetEnumerator() => _items.GetEnumerator();
+        public System.Collections.Generic.IEnumerator<Phase> GetEnumerator() => _items.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class DesignOption : Element
@@ -260,7 +262,7 @@ namespace Autodesk.Revit.DB
             document.AllElements().OfType<AreaVolumeSettings>().FirstOrDefault() ?? document.AddElement(new AreaVolumeSettings());
     }
 
-    public class ProjectLocationSet : IEnumerable
+    public class ProjectLocationSet : System.Collections.Generic.IEnumerable<ProjectLocation>
     {
         private readonly List<ProjectLocation> _items;
 
@@ -270,7 +272,9 @@ namespace Autodesk.Revit.DB
 
         public bool IsEmpty => _items.Count == 0;
 
-        public IEnumerator GetEnumerator() => _items.GetEnumerator();
+        public System.Collections.Generic.IEnumerator<ProjectLocation> GetEnumerator() => _items.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class ProjectLocation : Element

@@ -195,7 +195,6 @@ namespace Autodesk.Revit.DB
         public IList<Reference> GetReferences(FamilyInstanceReferenceType referenceType) =>
             NamedReferences.TryGetValue(referenceType, out var list) ? list.ToList() : new List<Reference>();
 
-        public ElementId GetSpecialId() => Id;
     }
 
     public class SweptProfile
@@ -432,7 +431,7 @@ namespace Autodesk.Revit.DB
         public ForgeTypeId GetUnitTypeId() => new Units(UnitSystem.Metric).GetFormatOptions(Definition.GetDataType()).GetUnitTypeId();
     }
 
-    public class FamilyParameterSet : IEnumerable
+    public class FamilyParameterSet : System.Collections.Generic.IEnumerable<FamilyParameter>
     {
         private readonly List<FamilyParameter> _items;
 
@@ -442,7 +441,9 @@ namespace Autodesk.Revit.DB
 
         public bool IsEmpty => _items.Count == 0;
 
-        public IEnumerator GetEnumerator() => _items.GetEnumerator();
+        public System.Collections.Generic.IEnumerator<FamilyParameter> GetEnumerator() => _items.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class FamilyType : IOwnedState
@@ -472,7 +473,7 @@ namespace Autodesk.Revit.DB
                 : null;
     }
 
-    public class FamilyTypeSet : IEnumerable
+    public class FamilyTypeSet : System.Collections.Generic.IEnumerable<FamilyType>
     {
         private readonly List<FamilyType> _items;
 
@@ -482,7 +483,9 @@ namespace Autodesk.Revit.DB
 
         public bool IsEmpty => _items.Count == 0;
 
-        public IEnumerator GetEnumerator() => _items.GetEnumerator();
+        public System.Collections.Generic.IEnumerator<FamilyType> GetEnumerator() => _items.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class FamilySizeTableManager

@@ -211,7 +211,7 @@ namespace Autodesk.Revit.DB
         internal Element Owner { get; set; }
     }
 
-    public class CurtainGridSet : System.Collections.IEnumerable
+    public class CurtainGridSet : System.Collections.Generic.IEnumerable<CurtainGrid>
     {
         private readonly List<CurtainGrid> _items;
 
@@ -221,7 +221,9 @@ namespace Autodesk.Revit.DB
 
         public bool IsEmpty => _items.Count == 0;
 
-        public System.Collections.IEnumerator GetEnumerator() => _items.GetEnumerator();
+        public System.Collections.Generic.IEnumerator<CurtainGrid> GetEnumerator() => _items.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     /// <summary>A panel of a curtain grid.</summary>
@@ -352,7 +354,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class SlabShapeVertexArray : System.Collections.IEnumerable
+    public class SlabShapeVertexArray : System.Collections.Generic.IEnumerable<SlabShapeVertex>
     {
         private readonly List<SlabShapeVertex> _items;
 
@@ -364,7 +366,9 @@ namespace Autodesk.Revit.DB
 
         public SlabShapeVertex get_Item(int index) => _items[index];
 
-        public System.Collections.IEnumerator GetEnumerator() => _items.GetEnumerator();
+        public System.Collections.Generic.IEnumerator<SlabShapeVertex> GetEnumerator() => _items.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class SlabShapeVertex

@@ -83,7 +83,7 @@ namespace Autodesk.Revit.DB
         XYZ Origin { get; }
     }
 
-    public class ConnectorSet : IEnumerable
+    public class ConnectorSet : System.Collections.Generic.IEnumerable<Connector>
     {
         private readonly List<Connector> _items;
 
@@ -107,7 +107,9 @@ namespace Autodesk.Revit.DB
 
         public int Erase(Connector item) => _items.Remove(item) ? 1 : 0;
 
-        public IEnumerator GetEnumerator() => _items.GetEnumerator();
+        public System.Collections.Generic.IEnumerator<Connector> GetEnumerator() => _items.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class ConnectorManager : IOwnedState

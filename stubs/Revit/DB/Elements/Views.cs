@@ -803,7 +803,7 @@ namespace Autodesk.Revit.DB
             document.AddElement(new ScheduleSheetInstance { OwnerViewId = viewSheetId, ScheduleId = scheduleId, Point = origin });
     }
 
-    public class ViewSet : System.Collections.IEnumerable
+    public class ViewSet : System.Collections.Generic.IEnumerable<View>
     {
         private readonly List<View> _items = new List<View>();
 
@@ -823,7 +823,9 @@ namespace Autodesk.Revit.DB
 
         public void Clear() => _items.Clear();
 
-        public System.Collections.IEnumerator GetEnumerator() => _items.GetEnumerator();
+        public System.Collections.Generic.IEnumerator<View> GetEnumerator() => _items.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class ViewSheetSet : Element, IViewSheetSet

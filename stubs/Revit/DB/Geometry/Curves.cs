@@ -533,7 +533,7 @@ namespace Autodesk.Revit.DB
         public Edge EdgeObject { get; internal set; }
     }
 
-    public class IntersectionResultArray : IEnumerable
+    public class IntersectionResultArray : System.Collections.Generic.IEnumerable<IntersectionResult>
     {
         private readonly List<IntersectionResult> _items = new List<IntersectionResult>();
 
@@ -548,7 +548,9 @@ namespace Autodesk.Revit.DB
 
         public void Append(IntersectionResult item) => _items.Add(item);
 
-        public IEnumerator GetEnumerator() => _items.GetEnumerator();
+        public System.Collections.Generic.IEnumerator<IntersectionResult> GetEnumerator() => _items.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     internal static class CurveIntersections
@@ -833,7 +835,7 @@ namespace Autodesk.Revit.DB
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class DoubleArray : IEnumerable
+    public class DoubleArray : System.Collections.Generic.IEnumerable<double>
     {
         private readonly List<double> _items = new List<double>();
 
@@ -845,10 +847,12 @@ namespace Autodesk.Revit.DB
 
         public void Append(double item) => _items.Add(item);
 
-        public IEnumerator GetEnumerator() => _items.GetEnumerator();
+        public System.Collections.Generic.IEnumerator<double> GetEnumerator() => _items.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class CurveArray : IEnumerable
+    public class CurveArray : System.Collections.Generic.IEnumerable<Curve>
     {
         private readonly List<Curve> _items = new List<Curve>();
 
@@ -867,12 +871,14 @@ namespace Autodesk.Revit.DB
 
         public void Clear() => _items.Clear();
 
-        public IEnumerator GetEnumerator() => _items.GetEnumerator();
+        public System.Collections.Generic.IEnumerator<Curve> GetEnumerator() => _items.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 
         internal IEnumerable<Curve> Items => _items;
     }
 
-    public class CurveArrArray : IEnumerable
+    public class CurveArrArray : System.Collections.Generic.IEnumerable<CurveArray>
     {
         private readonly List<CurveArray> _items = new List<CurveArray>();
 
@@ -887,6 +893,8 @@ namespace Autodesk.Revit.DB
 
         public void Append(CurveArray curves) => _items.Add(curves);
 
-        public IEnumerator GetEnumerator() => _items.GetEnumerator();
+        public System.Collections.Generic.IEnumerator<CurveArray> GetEnumerator() => _items.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }

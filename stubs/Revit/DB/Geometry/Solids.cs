@@ -540,7 +540,7 @@ namespace Autodesk.Revit.DB
         public IList<XYZ> Tessellate() => new List<XYZ> { Start, End };
     }
 
-    public class EdgeArray : IEnumerable
+    public class EdgeArray : System.Collections.Generic.IEnumerable<Edge>
     {
         private readonly List<Edge> _items;
 
@@ -559,10 +559,12 @@ namespace Autodesk.Revit.DB
 
         public void Append(Edge edge) => _items.Add(edge);
 
-        public IEnumerator GetEnumerator() => _items.GetEnumerator();
+        public System.Collections.Generic.IEnumerator<Edge> GetEnumerator() => _items.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class EdgeArrayArray : IEnumerable
+    public class EdgeArrayArray : System.Collections.Generic.IEnumerable<EdgeArray>
     {
         private readonly List<EdgeArray> _items = new List<EdgeArray>();
 
@@ -577,10 +579,12 @@ namespace Autodesk.Revit.DB
 
         public void Append(EdgeArray edges) => _items.Add(edges);
 
-        public IEnumerator GetEnumerator() => _items.GetEnumerator();
+        public System.Collections.Generic.IEnumerator<EdgeArray> GetEnumerator() => _items.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class FaceArray : IEnumerable
+    public class FaceArray : System.Collections.Generic.IEnumerable<Face>
     {
         private readonly List<Face> _items;
 
@@ -597,7 +601,9 @@ namespace Autodesk.Revit.DB
 
         public void Append(Face face) => _items.Add(face);
 
-        public IEnumerator GetEnumerator() => _items.GetEnumerator();
+        public System.Collections.Generic.IEnumerator<Face> GetEnumerator() => _items.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class Mesh : GeometryObject

@@ -216,7 +216,7 @@ namespace Autodesk.Revit.DB
         public void Reset() => _index = -1;
     }
 
-    public class CategorySet : IEnumerable
+    public class CategorySet : System.Collections.Generic.IEnumerable<Category>
     {
         private readonly List<Category> _items = new List<Category>();
 
@@ -238,7 +238,9 @@ namespace Autodesk.Revit.DB
 
         public void Clear() => _items.Clear();
 
-        public IEnumerator GetEnumerator() => _items.GetEnumerator();
+        public System.Collections.Generic.IEnumerator<Category> GetEnumerator() => _items.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     /// <summary>The settings of a document (its categories).</summary>

@@ -198,7 +198,7 @@ namespace Autodesk.Revit.DB
         public static bool operator !=(Reference a, Reference b) => !(a == b);
     }
 
-    public class ReferenceArray : IEnumerable
+    public class ReferenceArray : System.Collections.Generic.IEnumerable<Reference>
     {
         private readonly List<Reference> _items = new List<Reference>();
 
@@ -217,10 +217,12 @@ namespace Autodesk.Revit.DB
 
         public void Clear() => _items.Clear();
 
-        public IEnumerator GetEnumerator() => _items.GetEnumerator();
+        public System.Collections.Generic.IEnumerator<Reference> GetEnumerator() => _items.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class ElementArray : IEnumerable
+    public class ElementArray : System.Collections.Generic.IEnumerable<Element>
     {
         private readonly List<Element> _items = new List<Element>();
 
@@ -235,10 +237,12 @@ namespace Autodesk.Revit.DB
 
         public void Append(Element element) => _items.Add(element);
 
-        public IEnumerator GetEnumerator() => _items.GetEnumerator();
+        public System.Collections.Generic.IEnumerator<Element> GetEnumerator() => _items.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class ElementSet : IEnumerable
+    public class ElementSet : System.Collections.Generic.IEnumerable<Element>
     {
         private readonly List<Element> _items = new List<Element>();
 
@@ -260,7 +264,9 @@ namespace Autodesk.Revit.DB
 
         public void Clear() => _items.Clear();
 
-        public IEnumerator GetEnumerator() => _items.GetEnumerator();
+        public System.Collections.Generic.IEnumerator<Element> GetEnumerator() => _items.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     /// <summary>Gives the faces, edges and curves of an element's geometry references to them.</summary>

@@ -72,7 +72,7 @@ namespace Autodesk.Revit.DB
         public string Name { get; }
     }
 
-    public class PaperSizeSet : System.Collections.IEnumerable
+    public class PaperSizeSet : System.Collections.Generic.IEnumerable<PaperSize>
     {
         private readonly List<PaperSize> _items;
 
@@ -80,7 +80,9 @@ namespace Autodesk.Revit.DB
 
         public int Size => _items.Count;
 
-        public System.Collections.IEnumerator GetEnumerator() => _items.GetEnumerator();
+        public System.Collections.Generic.IEnumerator<PaperSize> GetEnumerator() => _items.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class PrintParameters

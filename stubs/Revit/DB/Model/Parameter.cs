@@ -294,7 +294,7 @@ namespace Autodesk.Revit.DB
         public DefinitionGroup OwnerGroup { get; internal set; }
     }
 
-    public class ParameterSet : IEnumerable
+    public class ParameterSet : System.Collections.Generic.IEnumerable<Parameter>
     {
         private readonly List<Parameter> _items;
 
@@ -316,7 +316,9 @@ namespace Autodesk.Revit.DB
 
         public int Erase(Parameter item) => _items.Remove(item) ? 1 : 0;
 
-        public IEnumerator GetEnumerator() => _items.GetEnumerator();
+        public System.Collections.Generic.IEnumerator<Parameter> GetEnumerator() => _items.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 
         public ParameterSetIterator ForwardIterator() => new ParameterSetIterator(_items);
     }
