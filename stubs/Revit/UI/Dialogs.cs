@@ -76,8 +76,6 @@ namespace Autodesk.Revit.UI
     {
         CommandLink1 = 1001,
         CommandLink2,
-        CommandLink3,
-        CommandLink4,
     }
 
     public abstract class RibbonItemData

@@ -47,9 +47,7 @@ namespace Autodesk.Revit.UI
         No = 7,
         Close = 8,
         CommandLink1 = 1001,
-        CommandLink2 = 1002,
-        CommandLink3 = 1003,
-        CommandLink4 = 1004
+        CommandLink2 = 1002
     }
 
     public enum UITheme

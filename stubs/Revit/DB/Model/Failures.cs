@@ -221,12 +221,6 @@ namespace Autodesk.Revit.DB
     public enum ChangePriority
     {
         Annotations,
-        DetailComponents,
-        FloorsRoofsStructuralWalls,
-        FreeStandingComponents,
-        GridsLevelsReferencePlanes,
-        MEPAccessoriesFittingsSegmentsWires,
-        MEPFixtures,
         MEPSystems,
         Rebar,
         RoomsSpacesZones,
