@@ -1,23 +1,5 @@
-// Stand-in of the Revit API for running the add-ins here: the namespaces that hold no type of their own.
-namespace Autodesk.Revit.DB.Visual { internal static class NamespaceHolder { } }
+// Stand-in of the Revit API for running the add-ins here: the namespaces that the add-ins import and that hold
+// no type they call.
 namespace Autodesk.Revit.DB.PointClouds { internal static class NamespaceHolder { } }
 namespace Autodesk.Revit.DB.Analysis { internal static class NamespaceHolder { } }
-namespace Autodesk.Revit.DB.IFC { internal static class NamespaceHolder { } }
-namespace Autodesk.Revit.DB.Events { internal static class NamespaceHolder { } }
-namespace Autodesk.Revit.DB.Electrical { internal static class NamespaceHolder { } }
-namespace Autodesk.Revit.DB.Plumbing { internal static class NamespaceHolder { } }
-namespace Autodesk.Revit.DB.Mechanical { internal static class NamespaceHolder { } }
-namespace Autodesk.Revit.DB.Architecture { internal static class NamespaceHolder { } }
-namespace Autodesk.Revit.DB.Structure { internal static class NamespaceHolder { } }
-namespace Autodesk.Revit.DB.ExtensibleStorage { internal static class NamespaceHolder { } }
-namespace Autodesk.Revit.DB { internal static class NamespaceHolder { } }
-namespace Autodesk.Revit.UI { internal static class NamespaceHolder { } }
-namespace Autodesk.Revit.UI.Selection { internal static class NamespaceHolder { } }
-namespace Autodesk.Revit.UI.Events { internal static class NamespaceHolder { } }
-namespace Autodesk.Revit.Attributes { internal static class NamespaceHolder { } }
-namespace Autodesk.Revit.Exceptions { internal static class NamespaceHolder { } }
-namespace Autodesk.Revit.ApplicationServices { internal static class NamespaceHolder { } }
-namespace Autodesk.Revit.Creation { internal static class NamespaceHolder { } }
-namespace Autodesk.Windows { internal static class NamespaceHolder { } }
 namespace Autodesk.Internal.Windows { internal static class NamespaceHolder { } }
-namespace UIFramework { internal static class NamespaceHolder { } }
