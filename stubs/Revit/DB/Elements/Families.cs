@@ -156,6 +156,8 @@ namespace Autodesk.Revit.DB
 
         public ElementId SuperComponentId { get; set; } = ElementId.InvalidElementId;
 
+        internal override void OnCopied() => MEPModel = MEPModel?.CopyFor(this);
+
         public Element SuperComponent => Document?.GetElement(SuperComponentId);
 
         public ICollection<ElementId> GetSubComponentIds() =>

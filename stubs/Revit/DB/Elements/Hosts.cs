@@ -134,6 +134,8 @@ namespace Autodesk.Revit.DB
 
         internal CurtainGrid CurtainGridOf;
 
+        internal override void OnCopied() => CurtainGridOf = null;
+
         public ElementId StackedWallOwnerId { get; set; } = ElementId.InvalidElementId;
 
         public bool IsStackedWall => WallType?.Kind == WallKind.Stacked;
@@ -295,6 +297,8 @@ namespace Autodesk.Revit.DB
 
         internal SlabShapeEditor SlabShapeEditor;
 
+        internal override void OnCopied() => SlabShapeEditor = null;
+
         /// <summary>The loops of the floor's outline.</summary>
         public IList<CurveLoop> GetProfile() => Profile.Select(CurveLoop.CreateViaCopy).ToList();
 
@@ -408,6 +412,8 @@ namespace Autodesk.Revit.DB
         public ElementId HostTopoId { get; set; } = ElementId.InvalidElementId;
 
         internal SlabShapeEditor SlabShapeEditor;
+
+        internal override void OnCopied() => SlabShapeEditor = null;
 
         public SlabShapeEditor GetSlabShapeEditor() => SlabShapeEditor ??= new SlabShapeEditor();
 

@@ -144,6 +144,17 @@ namespace Autodesk.Revit.DB
 
         internal void Attach(Element owner) => _connectorManager ??= new ConnectorManager(owner);
 
+        /// <summary>A copy for a copied instance, with connectors of its own at the same places.</summary>
+        internal MEPModel CopyFor(Element owner)
+        {
+            var copy = (MEPModel)MemberwiseClone();
+            copy._connectorManager = null;
+            copy.Attach(owner);
+            foreach (var c in _connectorManager?.Items ?? new List<Connector>())
+                copy._connectorManager.Add(c.Origin, c.ConnectorType);
+            return copy;
+        }
+
         public ElementSet GetElectricalSystems() => new ElementSet();
 
         /// <summary>The electrical systems the model assigned to the equipment.</summary>
@@ -190,6 +201,8 @@ namespace Autodesk.Revit.DB
         }
 
         internal virtual Domain ConnectorDomain => Domain.DomainHvac;
+
+        internal override void OnCopied() => _connectorManager = null;
 
         public double Diameter
         {

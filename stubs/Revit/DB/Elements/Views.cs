@@ -332,6 +332,8 @@ namespace Autodesk.Revit.DB
 
         public PointCloudOverrides GetPointCloudOverrides() => PointClouds;
 
+        internal override void OnCopied() => PointClouds = new PointCloudOverrides { Settings = new Dictionary<string, PointCloudOverrideSettings>(PointClouds.Settings) };
+
         public bool IsViewValidForTemplateCreation() => !IsTemplate && !(this is ViewSheet) && !(this is ViewSchedule);
 
         internal override IEnumerable<BuiltInParameter> LiveParameters()

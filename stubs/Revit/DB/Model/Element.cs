@@ -390,6 +390,11 @@ namespace Autodesk.Revit.DB
 
         #endregion
 
+        /// <summary>Called on a copy of the element, to give it its own parts where it would share them.</summary>
+        internal virtual void OnCopied()
+        {
+        }
+
         /// <summary>Called when the element joins a document.</summary>
         internal virtual void OnAdded()
         {

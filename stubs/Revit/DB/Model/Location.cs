@@ -350,6 +350,7 @@ namespace Autodesk.Revit.DB
             if (copy.Location is LocationCurve lc)
                 lc.Owner = copy;
             copy.HiddenInViews = new HashSet<long>();
+            copy.OnCopied();
             return copy;
         }
 
