@@ -23,6 +23,7 @@ namespace Autodesk.Revit.UI
     public enum PostableCommand
     {
         Activate,
+        Close,
         CloseProject,
         KeyboardShortcuts,
         Properties,

@@ -54,6 +54,12 @@ namespace RenbeRia.Models.Internal
         private SolidColorBrush _defaultActiveTabBackground = Brushes.White;
 
         /// <summary>
+        /// Язык интерфейса Revit (имена видов в масках)
+        /// </summary>
+        private static LanguageType RenbeRiaLanguageType =>
+            ModPlus.UiApplication?.Application.Language ?? LanguageType.English_USA;
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="TabsSettings"/> class.
         /// </summary>
         public TabsSettings()

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using RenbeRia.Converters;
 using RenbeRia.Enums;
 using RenbeRia.Models;
 using RenbeRia.Utils;

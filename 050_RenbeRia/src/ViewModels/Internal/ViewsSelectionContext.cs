@@ -14,6 +14,8 @@ using ModPlusStyle.Controls;
 
 namespace RenbeRia.ViewModels.Internal;
 
+using View = Autodesk.Revit.DB.View;
+
 /// <summary>
 /// Контекст для окна выбора видов
 /// </summary>

@@ -830,6 +830,11 @@ namespace Autodesk.Revit.DB
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
+    public class SheetCollection : Element
+    {
+        internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_SheetCollection;
+    }
+
     public class ViewSheetSet : Element, IViewSheetSet
     {
         public ViewSet Views { get; set; } = new ViewSet();

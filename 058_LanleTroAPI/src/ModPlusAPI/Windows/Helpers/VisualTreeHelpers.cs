@@ -13,7 +13,7 @@ namespace ModPlusAPI.Windows.Helpers
         /// Ближайший родитель заданного типа или null
         /// </summary>
         /// <param name="child">Элемент, от которого начинается поиск</param>
-        public static T TryFindParent<T>(DependencyObject child)
+        public static T TryFindParent<T>(this DependencyObject child)
             where T : DependencyObject
         {
             var parent = GetParent(child);

@@ -1,0 +1,67 @@
+using System;
+using System.Linq;
+using Autodesk.Revit.DB;
+
+namespace RenbeRia.Utils
+{
+    /// <summary>
+    /// Расширения элементов, категорий и идентификаторов Revit
+    /// </summary>
+    public static class ElementExtensions
+    {
+        /// <summary>
+        /// Встроенная категория по идентификатору категории (INVALID, если это не встроенная категория)
+        /// </summary>
+        public static BuiltInCategory ToBuiltInCategory(this ElementId categoryId) =>
+            categoryId != null && Enum.IsDefined(typeof(BuiltInCategory), (int)categoryId.Value)
+                ? (BuiltInCategory)(int)categoryId.Value
+                : BuiltInCategory.INVALID;
+
+        /// <summary>
+        /// Категория - заданная встроенная категория
+        /// </summary>
+        public static bool Is(this Category category, BuiltInCategory builtInCategory) =>
+            category != null && category.Id.Value == (long)builtInCategory;
+
+        /// <summary>
+        /// Элемент заданной встроенной категории
+        /// </summary>
+        public static bool Is(this Element element, BuiltInCategory builtInCategory) =>
+            element?.Category.Is(builtInCategory) == true;
+
+        /// <summary>
+        /// Параметр элемента по идентификатору: GUID общего параметра, имя BuiltInParameter или имя параметра
+        /// </summary>
+        public static Parameter GetParameterByIdentifier(this Element element, string identifier)
+        {
+            if (element == null || string.IsNullOrEmpty(identifier))
+                return null;
+            if (Guid.TryParse(identifier, out var guid))
+                return element.get_Parameter(guid);
+            if (Enum.TryParse(identifier, out BuiltInParameter builtInParameter) && !int.TryParse(identifier, out _))
+                return element.get_Parameter(builtInParameter);
+            return element.GetOrderedParameters().FirstOrDefault(p => p.Definition.Name == identifier);
+        }
+
+        /// <summary>
+        /// Значение параметра строкой: текст, число с единицами документа, целое, имя элемента-ссылки
+        /// </summary>
+        public static string GetStringValue(this Parameter parameter)
+        {
+            switch (parameter.StorageType)
+            {
+                case StorageType.String:
+                    return parameter.AsString() ?? string.Empty;
+                case StorageType.Double:
+                    return parameter.AsValueString() ?? string.Empty;
+                case StorageType.Integer:
+                    return parameter.AsValueString() ?? parameter.AsInteger().ToString();
+                case StorageType.ElementId:
+                    var id = parameter.AsElementId();
+                    return parameter.Element?.Document.GetElement(id)?.Name ?? id?.ToString() ?? string.Empty;
+                default:
+                    return string.Empty;
+            }
+        }
+    }
+}

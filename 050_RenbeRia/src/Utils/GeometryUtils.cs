@@ -1,0 +1,69 @@
+using System;
+using Autodesk.Revit.DB;
+
+namespace RenbeRia.Utils
+{
+    /// <summary>
+    /// Геометрические утилиты для точек, линий и плоскостей Revit
+    /// </summary>
+    public static class GeometryUtils
+    {
+        /// <summary>
+        /// Допуск сравнения длин и координат (футы)
+        /// </summary>
+        public const double Tolerance = 0.0001;
+
+        /// <summary>
+        /// Линия между точками или null, если точки слишком близки для линии Revit
+        /// </summary>
+        public static Line TryCreateLine(this XYZ start, XYZ end)
+        {
+            if (start == null || end == null || start.DistanceTo(end) <= 1.0 / 16 / 12 * 0.5)
+                return null;
+            return Line.CreateBound(start, end);
+        }
+
+        /// <summary>
+        /// Проекция точки на плоскость
+        /// </summary>
+        public static XYZ ProjectOnto(this Plane plane, XYZ point)
+        {
+            var distance = plane.Normal.DotProduct(point - plane.Origin);
+            return point - distance * plane.Normal;
+        }
+
+        /// <summary>
+        /// Векторы параллельны (в том числе противоположны)
+        /// </summary>
+        public static bool IsParallelTo(this XYZ vector, XYZ other) =>
+            vector.Normalize().CrossProduct(other.Normalize()).GetLength() < Tolerance;
+
+        /// <summary>
+        /// Линии параллельны
+        /// </summary>
+        public static bool IsParallelTo(this Line line, Line other) => line.Direction.IsParallelTo(other.Direction);
+
+        /// <summary>
+        /// Середина линии
+        /// </summary>
+        public static XYZ GetCenterPoint(this Line line) => (line.GetEndPoint(0) + line.GetEndPoint(1)) / 2;
+
+        /// <summary>
+        /// Линия, удлиненная на заданную длину в обе стороны
+        /// </summary>
+        public static Line GetExtended(this Line line, double length)
+        {
+            var direction = line.Direction;
+            return Line.CreateBound(line.GetEndPoint(0) - direction * length, line.GetEndPoint(1) + direction * length);
+        }
+
+        /// <summary>
+        /// Кривые пересекаются или касаются
+        /// </summary>
+        public static bool IsIntersectCurve(this Curve curve, Curve other)
+        {
+            var result = curve.Intersect(other);
+            return result == SetComparisonResult.Overlap || result == SetComparisonResult.Equal;
+        }
+    }
+}

@@ -1,0 +1,42 @@
+using System;
+
+namespace RenbeRia.Utils
+{
+    /// <summary>
+    /// Перевод чисел между единицами Revit (футы, радианы) и единицами пользователя (миллиметры, градусы)
+    /// </summary>
+    public static class NumericExtensions
+    {
+        private const double MmInFt = 304.8;
+
+        /// <summary>
+        /// Миллиметры в футы
+        /// </summary>
+        public static double MmToFt(this double mm) => mm / MmInFt;
+
+        /// <summary>
+        /// Миллиметры в футы
+        /// </summary>
+        public static double MmToFt(this int mm) => mm / MmInFt;
+
+        /// <summary>
+        /// Футы в миллиметры
+        /// </summary>
+        public static double FtToMm(this double ft) => ft * MmInFt;
+
+        /// <summary>
+        /// Градусы в радианы
+        /// </summary>
+        public static double DegreeToRadian(this double degree) => degree * Math.PI / 180.0;
+
+        /// <summary>
+        /// Градусы в радианы
+        /// </summary>
+        public static double DegreeToRadian(this int degree) => degree * Math.PI / 180.0;
+
+        /// <summary>
+        /// Радианы в градусы
+        /// </summary>
+        public static double RadianToDegree(this double radian) => radian * 180.0 / Math.PI;
+    }
+}

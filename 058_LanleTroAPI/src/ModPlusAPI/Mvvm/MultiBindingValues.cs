@@ -1,0 +1,22 @@
+namespace ModPlusAPI.Mvvm
+{
+    /// <summary>
+    /// Значения привязок MultiBinding, переданные команде одним параметром
+    /// </summary>
+    public class MultiBindingValues
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="MultiBindingValues"/> class.
+        /// </summary>
+        /// <param name="values">Значения привязок</param>
+        public MultiBindingValues(object[] values)
+        {
+            Values = values;
+        }
+
+        /// <summary>
+        /// Значения привязок по порядку
+        /// </summary>
+        public object[] Values { get; }
+    }
+}
