@@ -62,6 +62,27 @@ namespace Autodesk.Revit.UI
 
         public void PostCommand(RevitCommandId commandId) => PostedCommands.Add(commandId);
 
+        /// <summary>Adds a tab to the ribbon (and to the ribbon control that ComponentManager holds).</summary>
+        public void CreateRibbonTab(string tabName)
+        {
+            if (RibbonTabs.Contains(tabName))
+                throw new Autodesk.Revit.Exceptions.ArgumentException("The tab already exists: " + tabName);
+            RibbonTabs.Add(tabName);
+            Autodesk.Windows.ComponentManager.Ribbon.Tabs.Add(new Autodesk.Windows.RibbonTab { Id = tabName, Name = tabName, Title = tabName });
+        }
+
+        /// <summary>Adds a panel to a tab made before (its source panel too).</summary>
+        public RibbonPanel CreateRibbonPanel(string tabName, string panelName)
+        {
+            if (!RibbonTabs.Contains(tabName))
+                throw new Autodesk.Revit.Exceptions.ArgumentException("No such tab: " + tabName);
+            var panel = new RibbonPanel(tabName, panelName);
+            RibbonPanels.Add(panel);
+            Autodesk.Windows.ComponentManager.Ribbon.Tabs.First(t => t.Id == tabName).Panels.Add(
+                new Autodesk.Windows.RibbonPanel { Source = new Autodesk.Windows.RibbonPanelSource { Id = panelName, Name = panelName, Title = panelName } });
+            return panel;
+        }
+
         public List<RibbonPanel> GetRibbonPanels() => RibbonPanels.Where(p => p.TabName == string.Empty).ToList();
 
         public List<RibbonPanel> GetRibbonPanels(string tabName) => RibbonPanels.Where(p => p.TabName == tabName).ToList();
@@ -132,6 +153,10 @@ namespace Autodesk.Revit.UI
         public ControlledApplication ControlledApplication { get; }
 
         public IntPtr MainWindowHandle => _uiApplication.MainWindowHandle;
+
+        public void CreateRibbonTab(string tabName) => _uiApplication.CreateRibbonTab(tabName);
+
+        public RibbonPanel CreateRibbonPanel(string tabName, string panelName) => _uiApplication.CreateRibbonPanel(tabName, panelName);
 
         public List<RibbonPanel> GetRibbonPanels() => _uiApplication.GetRibbonPanels();
 
