@@ -65,11 +65,12 @@ namespace Autodesk.Revit.DB
         Round
     }
 
+    /// <summary>Flags, as the add-ins test them with &amp;.</summary>
     public enum ConnectorType
     {
-        Curve,
-        End,
-        Reference
+        End = 1,
+        Curve = 2,
+        Reference = 4
     }
 
     public enum DWFImageFormat

@@ -13,22 +13,32 @@ namespace Autodesk.Revit.DB
     public class Connector : IConnector, IOwnedState
     {
         internal List<Connector> Refs = new List<Connector>();
+        private XYZ _origin;
+        private Transform _coordinateSystem;
 
         public Connector(Element owner, int id, XYZ origin)
         {
             Owner = owner;
             Id = id;
-            Origin = origin;
-            CoordinateSystem = Transform.CreateTranslation(origin);
+            _origin = origin;
+            _coordinateSystem = Transform.CreateTranslation(origin);
         }
 
         public Element Owner { get; }
 
         public int Id { get; }
 
-        public XYZ Origin { get; set; }
+        public virtual XYZ Origin
+        {
+            get => _origin;
+            set => _origin = value;
+        }
 
-        public Transform CoordinateSystem { get; set; }
+        public virtual Transform CoordinateSystem
+        {
+            get => _coordinateSystem;
+            set => _coordinateSystem = value;
+        }
 
         public ConnectorType ConnectorType { get; set; } = ConnectorType.End;
 
@@ -36,17 +46,17 @@ namespace Autodesk.Revit.DB
 
         public Domain Domain { get; set; } = Domain.DomainHvac;
 
-        public double Radius { get; set; }
+        public virtual double Radius { get; set; }
 
-        public double Width { get; set; }
+        public virtual double Width { get; set; }
 
-        public double Height { get; set; }
+        public virtual double Height { get; set; }
 
         public double Angle { get; set; }
 
         public bool IsValidObject => Owner?.IsValidObject ?? true;
 
-        public MEPSystem MEPSystem { get; set; }
+        public virtual MEPSystem MEPSystem { get; set; }
 
         public ConnectorManager ConnectorManager => (Owner as MEPCurve)?.ConnectorManager ?? (Owner as FamilyInstance)?.MEPModel?.ConnectorManager;
 
@@ -133,6 +143,81 @@ namespace Autodesk.Revit.DB
             Items.Add(c);
             return c;
         }
+
+        /// <summary>Breaks every link of the connectors to other elements (the owner is deleted).</summary>
+        internal void DisconnectAll()
+        {
+            foreach (var c in Items)
+            {
+                foreach (var other in c.Refs.ToList())
+                    c.DisconnectFrom(other);
+            }
+        }
+    }
+
+    /// <summary>A connector at an end of an MEP curve: it lies where the curve's line ends and faces out of it,
+    /// takes its size from the curve and its system from the curve; moving it moves that end of the curve.</summary>
+    internal sealed class CurveEndConnector : Connector
+    {
+        private readonly MEPCurve _curve;
+        private readonly int _end;
+
+        public CurveEndConnector(MEPCurve curve, int end)
+            : base(curve, end, ((LocationCurve)curve.Location).Curve.GetEndPoint(end))
+        {
+            _curve = curve;
+            _end = end;
+        }
+
+        private Curve Line => ((LocationCurve)_curve.Location).Curve;
+
+        public override XYZ Origin
+        {
+            get => Line.GetEndPoint(_end);
+            set => ((LocationCurve)_curve.Location).Curve = _end == 0
+                ? DB.Line.CreateBound(value, Line.GetEndPoint(1))
+                : DB.Line.CreateBound(Line.GetEndPoint(0), value);
+        }
+
+        public override Transform CoordinateSystem
+        {
+            get
+            {
+                var dir = (Line.GetEndPoint(1) - Line.GetEndPoint(0)).Normalize();
+                var z = _end == 0 ? dir.Negate() : dir;
+                var t = Transform.Identity;
+                t.Origin = Origin;
+                t.BasisZ = z;
+                t.BasisX = Math.Abs(z.Z) > 0.999 ? XYZ.BasisX : XYZ.BasisZ.CrossProduct(z).Normalize();
+                t.BasisY = z.CrossProduct(t.BasisX);
+                return t;
+            }
+            set { }
+        }
+
+        public override double Radius
+        {
+            get => _curve.Diameter / 2;
+            set => _curve.Diameter = value * 2;
+        }
+
+        public override double Width
+        {
+            get => _curve.Width;
+            set => _curve.Width = value;
+        }
+
+        public override double Height
+        {
+            get => _curve.Height;
+            set => _curve.Height = value;
+        }
+
+        public override MEPSystem MEPSystem
+        {
+            get => _curve.MEPSystem;
+            set => _curve.MEPSystemId = value?.Id ?? ElementId.InvalidElementId;
+        }
     }
 
     /// <summary>The MEP part of a family instance (a fitting, accessory or equipment).</summary>
@@ -180,20 +265,13 @@ namespace Autodesk.Revit.DB
             var cm = new ConnectorManager(this);
             if (Location is LocationCurve lc && lc.Curve.IsBound)
             {
-                var dir = (lc.Curve.GetEndPoint(1) - lc.Curve.GetEndPoint(0)).Normalize();
-                foreach (var (end, z) in new[] { (0, dir.Negate()), (1, dir) })
+                foreach (var end in new[] { 0, 1 })
                 {
-                    var c = cm.Add(lc.Curve.GetEndPoint(end));
-                    var t = Transform.Identity;
-                    t.Origin = c.Origin;
-                    t.BasisZ = z;
-                    t.BasisX = Math.Abs(z.Z) > 0.999 ? XYZ.BasisX : XYZ.BasisZ.CrossProduct(z).Normalize();
-                    t.BasisY = z.CrossProduct(t.BasisX);
-                    c.CoordinateSystem = t;
-                    c.Radius = Diameter / 2;
-                    c.Width = Width;
-                    c.Height = Height;
-                    c.Domain = ConnectorDomain;
+                    cm.Items.Add(new CurveEndConnector(this, end)
+                    {
+                        Domain = ConnectorDomain,
+                        Shape = (Document?.GetElement(GetTypeId()) as MEPCurveType)?.Shape ?? ConnectorProfileType.Round,
+                    });
                 }
             }
 
@@ -268,6 +346,28 @@ namespace Autodesk.Revit.DB
             var copy = (MEPCurve)document.CopyOf(curve);
             lc.Curve = Line.CreateBound(start, at);
             copy.Location = new LocationCurve(Line.CreateBound(at, end)) { Owner = copy };
+
+            // What was joined at the far end, and the taps on the far part, go over to the copy.
+            var items = curve.ConnectorManager.Items;
+            var copyItems = copy.ConnectorManager;
+            foreach (var other in items[1].Refs.ToList())
+            {
+                items[1].DisconnectFrom(other);
+                copyItems.Items[1].ConnectTo(other);
+            }
+
+            foreach (var tap in items.Where(c => c.ConnectorType == ConnectorType.Curve && (c.Origin - at).DotProduct(end - at) > 0).ToList())
+            {
+                var moved = copyItems.Add(tap.Origin, ConnectorType.Curve);
+                foreach (var other in tap.Refs.ToList())
+                {
+                    tap.DisconnectFrom(other);
+                    moved.ConnectTo(other);
+                }
+
+                items.Remove(tap);
+            }
+
             return copy.Id;
         }
     }
@@ -317,6 +417,27 @@ namespace Autodesk.Revit.DB
         public ElementSet Elements => new ElementSet();
 
         public bool IsSystemDividable() => false;
+
+        /// <summary>Takes out of the system the elements of the connectors and those joined to them in the system
+        /// (the part of the network that they lie on).</summary>
+        public void Remove(ConnectorSet connectors)
+        {
+            var queue = new Queue<Connector>(connectors);
+            var seen = new HashSet<Element>();
+            while (queue.Count > 0)
+            {
+                var owner = queue.Dequeue().Owner;
+                if (!seen.Add(owner))
+                    continue;
+                var items = (owner as MEPCurve)?.ConnectorManager.Items ?? (owner as FamilyInstance)?.MEPModel?.ConnectorManager?.Items ?? new List<Connector>();
+                foreach (var c in items.Where(c => c.MEPSystem?.Id == Id).ToList())
+                {
+                    foreach (var other in c.Refs.Where(r => r.MEPSystem?.Id == Id))
+                        queue.Enqueue(other);
+                    c.MEPSystem = null;
+                }
+            }
+        }
     }
 
     public class MEPSystemType : ElementType

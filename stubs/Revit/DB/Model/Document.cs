@@ -155,6 +155,7 @@ namespace Autodesk.Revit.DB
                 if (!_elements.Remove(e.Id.Value))
                     continue;
                 deleted.Add(e.Id);
+                ((e as MEPCurve)?.ConnectorManager ?? (e as FamilyInstance)?.MEPModel?.ConnectorManager)?.DisconnectAll();
                 foreach (var d in DependentsOf(e).ToList())
                     queue.Enqueue(d);
             }
