@@ -21,6 +21,12 @@ namespace ModPlusAPI.Enums
         Error,
 
         /// <summary>Сообщение (то же, что <see cref="Info"/>)</summary>
-        Message = Info
+        Message = Info,
+
+        /// <summary>Информация (то же, что <see cref="Info"/>)</summary>
+        Information = Info,
+
+        /// <summary>Успешная операция (то же, что <see cref="Success"/>)</summary>
+        Successfully = Success
     }
 }
