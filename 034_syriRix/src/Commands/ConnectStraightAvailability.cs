@@ -11,7 +11,7 @@ namespace syriRix.Commands
     {
         /// <inheritdoc cref="IExternalCommandAvailability"/>
         public bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories) =>
-            App.DefaultButtonAvailability.IsCommandAvailable(
+            RenbeRia.App.DefaultButtonAvailability.IsCommandAvailable(
                 applicationData,
                 addInDocumentIsRequired: true,
                 projectDocumentIsRequired: false,

@@ -55,7 +55,7 @@ namespace syriRix.Commands
                 // The service does the connecting and collects messages into its own result, which
                 // is shown afterwards.
                 var service = new EquipmentToPipeConnectService(equipments, pipes);
-                service.Connect();
+                service.Connect(null);
 
                 service.ResultService.Show(ModPlus.GetRevitWindowHandle());
 

@@ -1,6 +1,6 @@
 using ModPlusAPI.Services;
 using syriRix.Abstractions;
-using RenbeRia.ModPlus;
+using static RenbeRia.ModPlus;
 using Autodesk.Revit.DB;
 
 namespace syriRix.Services

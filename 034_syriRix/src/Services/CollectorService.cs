@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Mechanical;
-using RenbeRia.ModPlus;
+using static RenbeRia.ModPlus;
 using syriRix.Models.Types;
 
 namespace syriRix.Services

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using Autodesk.Revit.DB;
-using RenbeRia.ModPlus;
+using static RenbeRia.ModPlus;
 
 namespace syriRix.Utils
 {
