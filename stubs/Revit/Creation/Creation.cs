@@ -196,8 +196,10 @@ namespace Autodesk.Revit.Creation
         {
             var point = connector.Origin;
             var fitting = Fitting(PartType.TapAdjustable, connector);
-            var c = fitting.MEPModel.ConnectorManager.Add(point);
-            c.ConnectTo(curve.ConnectorManager.Add(point, ConnectorType.Curve));
+            var onCurve = curve.ConnectorManager.Add(point, ConnectorType.Curve);
+            onCurve.CoordinateSystem = connector.CoordinateSystem;
+            onCurve.MEPSystem = curve.MEPSystem;
+            fitting.MEPModel.ConnectorManager.Add(point).ConnectTo(onCurve);
             return fitting;
         }
 
@@ -216,8 +218,27 @@ namespace Autodesk.Revit.Creation
             Document.AddElement(fitting);
             fitting.MEPModel.Attach(fitting);
             foreach (var c in connectors)
-                fitting.MEPModel.ConnectorManager.Add(c.Origin).ConnectTo(c);
+                Facing(fitting.MEPModel.ConnectorManager.Add(c.Origin), c).ConnectTo(c);
             return fitting;
+        }
+
+        /// <summary>The connector of a fitting made to meet the given one: it faces it, with its shape, size and system.</summary>
+        private static Connector Facing(Connector connector, Connector other)
+        {
+            var t = other.CoordinateSystem;
+            var facing = Transform.Identity;
+            facing.Origin = other.Origin;
+            facing.BasisX = t.BasisX;
+            facing.BasisY = t.BasisY.Negate();
+            facing.BasisZ = t.BasisZ.Negate();
+            connector.CoordinateSystem = facing;
+            connector.Shape = other.Shape;
+            connector.Domain = other.Domain;
+            connector.Radius = other.Radius;
+            connector.Width = other.Width;
+            connector.Height = other.Height;
+            connector.MEPSystem = other.MEPSystem;
+            return connector;
         }
     }
 

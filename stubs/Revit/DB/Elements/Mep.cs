@@ -79,13 +79,6 @@ namespace Autodesk.Revit.DB
             Refs.Remove(connector);
             connector.Refs.Remove(this);
         }
-
-        /// <summary>The width and height of this connector turned to the other's directions.</summary>
-        public (double, double) GetSizeValuesAlignedTo(Connector other)
-        {
-            var sameX = Math.Abs(CoordinateSystem.BasisX.DotProduct(other.CoordinateSystem.BasisX)) > 0.5;
-            return sameX ? (Width, Height) : (Height, Width);
-        }
     }
 
     public interface IConnector
@@ -444,7 +437,7 @@ namespace Autodesk.Revit.DB
     {
     }
 
-    public class InsulationLiningBase : Element
+    public class InsulationLiningBase : MEPCurve
     {
         public ElementId HostElementId { get; set; } = ElementId.InvalidElementId;
 

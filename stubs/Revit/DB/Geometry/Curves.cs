@@ -7,9 +7,14 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-    public abstract class GeometryObject
+    public abstract class GeometryObject : IDisposable
     {
         public int Id { get; internal set; } = -1;
+
+        /// <summary>Nothing to free here: the object holds no native part.</summary>
+        public void Dispose()
+        {
+        }
 
         public ElementId GraphicsStyleId { get; internal set; } = ElementId.InvalidElementId;
 
