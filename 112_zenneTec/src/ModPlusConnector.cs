@@ -38,24 +38,24 @@ namespace zenneTec
         public string ToolTipHelpImage => string.Empty;
 
         /// <inheritdoc cref="IRibbonSettings" />
-        public List<string> SubPluginsNames => ["mprReplaceJunction"];
+        public List<string> SubPluginsNames => ["mprReplaceJunction", "mprTapSizeCheck"];
 
         /// <inheritdoc cref="IRibbonSettings" />
-        public List<string> SubHelpImages => [string.Empty];
+        public List<string> SubHelpImages => [string.Empty, string.Empty];
 
         /// <inheritdoc cref="IRibbonSettings" />
-        public List<string> SubClassNames => [typeof(ReplaceJunctionCommand).FullName];
+        public List<string> SubClassNames => [typeof(ReplaceJunctionCommand).FullName, typeof(TapSizeCheckCommand).FullName];
 
         /// <inheritdoc cref="IRibbonSettings" />
         public string AvailabilityClassName => string.Empty;
 
         /// <inheritdoc cref="IRibbonSettings" />
-        public List<string> AvailabilityClassNameForSubCommands => [typeof(ReplaceJunctionCommandAvailability).FullName];
+        public List<string> AvailabilityClassNameForSubCommands => [typeof(ReplaceJunctionCommandAvailability).FullName, typeof(ReplaceJunctionCommandAvailability).FullName];
 
         /// <inheritdoc cref="IRibbonSettings" />
         public bool BuildOnlySubCommands => true;
 
         /// <inheritdoc cref="ISubCommandsOrder" />
-        public List<int> SubCommandsOrder => [1];
+        public List<int> SubCommandsOrder => [1, 2];
     }
 }

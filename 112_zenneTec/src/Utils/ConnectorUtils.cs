@@ -67,6 +67,28 @@ namespace zenneTec.Utils
         }
 
         /// <summary>
+        /// Возвращает значения сечения коннектора в порядке значений другого коннектора: радиус, или ширину и
+        /// высоту, повернутые к осям другого коннектора
+        /// </summary>
+        public static double[] GetSizeValuesAlignedTo(this Connector connector, Connector other)
+        {
+            if (connector.Shape == ConnectorProfileType.Round)
+                return new[] { connector.Radius };
+
+            // Width runs along the X axis of a connector: when the X axes cross, the other's width is this height.
+            var sameX = Math.Abs(connector.CoordinateSystem.BasisX.DotProduct(other.CoordinateSystem.BasisX)) > 0.5;
+            return sameX ? new[] { connector.Width, connector.Height } : new[] { connector.Height, connector.Width };
+        }
+
+        /// <summary>
+        /// Проверяет, что наборы значений сечения совпадают с допуском
+        /// </summary>
+        public static bool AreSizesEqual(double[] first, double[] second)
+        {
+            return first.Length == second.Length && first.Zip(second, (a, b) => Math.Abs(a - b) < Tolerance.Size).All(isEqual => isEqual);
+        }
+
+        /// <summary>
         /// Возвращает первый присоединенный end-коннектор другого элемента
         /// </summary>
         public static Connector GetRefConnector(this Connector connector)

@@ -73,7 +73,7 @@ namespace zenneTec.Utils
         /// Разделяет end-коннекторы fitting-а на две главные ветви и одну боковую ветвь
         /// </summary>
         public static bool TrySplitConnectors(
-            List<Connector> connectors,
+            this List<Connector> connectors,
             out List<Connector> mainConnectors,
             out Connector branchConnector)
         {
@@ -174,7 +174,7 @@ namespace zenneTec.Utils
             // Three end connectors with a straight main pair make a junction; anything else stays
             // unknown.
             return TrySplitConnectors(endConnectors, out _, out _)
-                ? JunctionKind.Junction
+                ? JunctionKind.Tee
                 : JunctionKind.Unknown;
         }
     }
