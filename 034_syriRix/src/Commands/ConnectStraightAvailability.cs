@@ -13,9 +13,8 @@ namespace syriRix.Commands
         public bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories) =>
             RenbeRia.App.DefaultButtonAvailability.IsCommandAvailable(
                 applicationData,
-                addInDocumentIsRequired: true,
-                projectDocumentIsRequired: false,
-                activeView3DIsRequired: true,
-                activeViewMustBeNotTemplate: true);
+                documentIsRequired: true,
+                activeViewIsRequired: true) &&
+            applicationData.ActiveUIDocument.ActiveView is View3D;
     }
 }

@@ -39,6 +39,12 @@ namespace RenbeRia.Utils
             vector.Normalize().CrossProduct(other.Normalize()).GetLength() < Tolerance;
 
         /// <summary>
+        /// Векторы перпендикулярны
+        /// </summary>
+        public static bool IsPerpendicularTo(this XYZ vector, XYZ other) =>
+            System.Math.Abs(vector.Normalize().DotProduct(other.Normalize())) < Tolerance;
+
+        /// <summary>
         /// Линии параллельны
         /// </summary>
         public static bool IsParallelTo(this Line line, Line other) => line.Direction.IsParallelTo(other.Direction);
