@@ -37,6 +37,7 @@ namespace RenbeRia
                 }
 
                 _uiControlledApplication = value;
+                UiApplication = null;
                 if (value != null)
                 {
                     value.ThemeChanged += OnThemeChanged;
