@@ -11,11 +11,10 @@ namespace syriRix.Commands
     {
         /// <inheritdoc cref="IExternalCommandAvailability"/>
         public bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories) =>
-            App.DefaultButtonAvailability.IsCommandAvailable(
+            RenbeRia.App.DefaultButtonAvailability.IsCommandAvailable(
                 applicationData,
-                addInDocumentIsRequired: true,
-                projectDocumentIsRequired: false,
-                activeView3DIsRequired: true,
-                activeViewMustBeNotTemplate: true);
+                documentIsRequired: true,
+                activeViewIsRequired: true) &&
+            applicationData.ActiveUIDocument.ActiveView is View3D;
     }
 }
