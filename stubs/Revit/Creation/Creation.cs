@@ -168,7 +168,7 @@ namespace Autodesk.Revit.Creation
             var duct = new FlexDuct { Points = new List<XYZ> { connector1.Origin, connector2.Origin } };
             duct.Location = new LocationCurve(Line.CreateBound(connector1.Origin, connector2.Origin)) { Owner = duct };
             duct.ChangeTypeId(ductType.Id);
-            Document.AddElement(duct);
+            Document.AddElement(duct).WithSizes<FlexDuct>();
             var cm = duct.ConnectorManager;
             cm.Items[0].ConnectTo(connector1);
             cm.Items[1].ConnectTo(connector2);
@@ -180,7 +180,7 @@ namespace Autodesk.Revit.Creation
             var duct = new FlexDuct { Points = points.ToList() };
             duct.Location = new LocationCurve(Line.CreateBound(points[0], points[points.Count - 1])) { Owner = duct };
             duct.ChangeTypeId(ductType.Id);
-            return Document.AddElement(duct);
+            return Document.AddElement(duct).WithSizes<FlexDuct>();
         }
 
         public FamilyInstance NewElbowFitting(Connector connector1, Connector connector2) =>

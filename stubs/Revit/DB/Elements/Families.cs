@@ -151,8 +151,18 @@ namespace Autodesk.Revit.DB
             return true;
         }
 
-        /// <summary>The MEP part of the instance (connectors), where the model gives one.</summary>
-        public MEPModel MEPModel { get; set; }
+        private MEPModel _mepModel;
+
+        /// <summary>The MEP part of the instance (connectors), where the model gives one; its connectors are the instance's.</summary>
+        public MEPModel MEPModel
+        {
+            get => _mepModel;
+            set
+            {
+                _mepModel = value;
+                value?.Attach(this);
+            }
+        }
 
         public ElementId SuperComponentId { get; set; } = ElementId.InvalidElementId;
 

@@ -213,8 +213,8 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    /// <summary>The MEP part of a family instance (a fitting, accessory or equipment).</summary>
-    public abstract class MEPModel
+    /// <summary>The MEP part of a family instance (a fitting, accessory, terminal or equipment).</summary>
+    public class MEPModel
     {
         private ConnectorManager _connectorManager;
 
@@ -272,6 +272,18 @@ namespace Autodesk.Revit.DB
         }
 
         internal virtual Domain ConnectorDomain => Domain.DomainHvac;
+
+        /// <summary>Gives a new curve the size parameters of its type's shape (a diameter, or a width and height).</summary>
+        internal T WithSizes<T>() where T : MEPCurve
+        {
+            var shape = (Document?.GetElement(GetTypeId()) as MEPCurveType)?.Shape ?? ConnectorProfileType.Round;
+            var sizes = shape == ConnectorProfileType.Round
+                ? new[] { BuiltInParameter.RBS_CURVE_DIAMETER_PARAM }
+                : new[] { BuiltInParameter.RBS_CURVE_WIDTH_PARAM, BuiltInParameter.RBS_CURVE_HEIGHT_PARAM };
+            foreach (var bip in sizes.Where(b => get_Parameter(b) == null))
+                AddParameter(bip, StorageType.Double, 0.0, SpecTypeId.Length);
+            return (T)this;
+        }
 
         internal override void OnCopied() => _connectorManager = null;
 
@@ -466,7 +478,7 @@ namespace Autodesk.Revit.DB.Mechanical
             duct.Location = new LocationCurve(Line.CreateBound(startPoint, endPoint)) { Owner = duct };
             duct.ChangeTypeId(ductTypeId);
             duct.AddParameter(BuiltInParameter.RBS_DUCT_SYSTEM_TYPE_PARAM, StorageType.ElementId, systemTypeId);
-            return document.AddElement(duct);
+            return document.AddElement(duct).WithSizes<Duct>();
         }
     }
 
@@ -551,7 +563,7 @@ namespace Autodesk.Revit.DB.Plumbing
             pipe.Location = new LocationCurve(Line.CreateBound(startPoint, endPoint)) { Owner = pipe };
             pipe.ChangeTypeId(pipeTypeId);
             pipe.AddParameter(BuiltInParameter.RBS_PIPING_SYSTEM_TYPE_PARAM, StorageType.ElementId, systemTypeId);
-            return document.AddElement(pipe);
+            return document.AddElement(pipe).WithSizes<Pipe>();
         }
     }
 

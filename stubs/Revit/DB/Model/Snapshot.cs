@@ -63,18 +63,22 @@ namespace Autodesk.Revit.DB
             return (added, modified, deleted);
         }
 
-        private bool Changed(object owner)
+        private bool Changed(object owner) => Changed(owner, new HashSet<object>(ReferenceEqualityComparer.Instance));
+
+        /// <summary>Whether the part or a part of it changed; each part is looked at once, as parts may refer to each
+        /// other (connected connectors).</summary>
+        private bool Changed(object owner, HashSet<object> seen)
         {
-            if (!_states.TryGetValue(owner, out var state))
+            if (!seen.Add(owner) || !_states.TryGetValue(owner, out var state))
                 return false;
             foreach (var (field, before) in state)
             {
                 var now = field.GetValue(owner);
                 if (!Same(before, now))
                     return true;
-                if (now is IOwnedState part && Changed(part))
+                if (now is IOwnedState part && Changed(part, seen))
                     return true;
-                if (now is IEnumerable items && !(now is string) && items.OfType<IOwnedState>().Any(Changed))
+                if (now is IEnumerable items && !(now is string) && items.OfType<IOwnedState>().Any(p => Changed(p, seen)))
                     return true;
             }
 
