@@ -93,10 +93,7 @@ namespace ModPlusAPI.Services
         {
             if (IsEmpty())
                 return;
-            var window = new ResultWindow(title, GetText(separator));
-            if (ownerWindowHandle != IntPtr.Zero)
-                new WindowInteropHelper(window).Owner = ownerWindowHandle;
-            window.ShowDialog();
+            ShowWindow(ownerWindowHandle, title, GetText(separator));
         }
 
         /// <summary>
@@ -131,10 +128,7 @@ namespace ModPlusAPI.Services
                     part._items.AddRange(g);
                     return $"{g.Key}:{Environment.NewLine}{part.GetText(separator)}";
                 }));
-            var window = new ResultWindow(title, text);
-            if (ownerWindowHandle != IntPtr.Zero)
-                new WindowInteropHelper(window).Owner = ownerWindowHandle;
-            window.ShowDialog();
+            ShowWindow(ownerWindowHandle, title, text);
         }
 
         /// <summary>
@@ -147,6 +141,18 @@ namespace ModPlusAPI.Services
                 return;
             ShowWindow(owner, null, string.Join(Environment.NewLine, _items.Select(i =>
                 $"[{i.DateTime:HH:mm:ss}] {i.Message}" + (string.IsNullOrEmpty(i.Id) ? string.Empty : $": {i.Id}"))));
+        }
+
+        /// <summary>
+        /// The window is made here, apart from the methods that show it only when there are results, so that those
+        /// run where WPF can't load as long as there is nothing to show
+        /// </summary>
+        private static void ShowWindow(IntPtr ownerWindowHandle, string title, string text)
+        {
+            var window = new ResultWindow(title, text);
+            if (ownerWindowHandle != IntPtr.Zero)
+                new WindowInteropHelper(window).Owner = ownerWindowHandle;
+            window.ShowDialog();
         }
 
         private static void ShowWindow(Window owner, string title, string text)
