@@ -17,7 +17,7 @@ namespace RenbeRia.App
         /// <param name="activeViewIsRequired">Нужен активный вид, не шаблон</param>
         public static bool IsCommandAvailable(
             UIApplication applicationData,
-            bool documentIsRequired,
+            bool documentIsRequired = true,
             bool familyDocumentIsRequired = false,
             bool projectDocumentIsRequired = false,
             bool activeViewIsRequired = false)

@@ -44,6 +44,18 @@ namespace RenbeRia.Utils
         public static bool IsParallelTo(this Line line, Line other) => line.Direction.IsParallelTo(other.Direction);
 
         /// <summary>
+        /// Векторы параллельны (в том числе противоположны) с заданным допуском
+        /// </summary>
+        public static bool IsParallelTo(this XYZ vector, XYZ other, double tolerance) =>
+            vector.Normalize().CrossProduct(other.Normalize()).GetLength() < tolerance;
+
+        /// <summary>
+        /// Векторы перпендикулярны
+        /// </summary>
+        public static bool IsPerpendicularTo(this XYZ vector, XYZ other) =>
+            Math.Abs(vector.Normalize().DotProduct(other.Normalize())) < Tolerance;
+
+        /// <summary>
         /// Середина линии
         /// </summary>
         public static XYZ GetCenterPoint(this Line line) => (line.GetEndPoint(0) + line.GetEndPoint(1)) / 2;
