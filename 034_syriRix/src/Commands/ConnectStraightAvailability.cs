@@ -13,9 +13,9 @@ namespace syriRix.Commands
         public bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories) =>
             RenbeRia.App.DefaultButtonAvailability.IsCommandAvailable(
                 applicationData,
-                addInDocumentIsRequired: true,
-                projectDocumentIsRequired: false,
-                activeView3DIsRequired: true,
-                activeViewMustBeNotTemplate: true);
+                true,
+                false,
+                true,
+                true);
     }
 }
