@@ -13,9 +13,8 @@ namespace syriRix.Commands
         public bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories) =>
             RenbeRia.App.DefaultButtonAvailability.IsCommandAvailable(
                 applicationData,
-                true,
-                false,
-                true,
-                true);
+                documentIsRequired: true,
+                activeViewIsRequired: true) &&
+            applicationData.ActiveUIDocument.ActiveView is View3D;
     }
 }
