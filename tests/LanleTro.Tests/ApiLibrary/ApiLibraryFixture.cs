@@ -39,8 +39,7 @@ namespace LanleTro.Tests.ApiLibrary
         public void Dispose()
         {
             WebServices.Dispose();
-            Environment.SetEnvironmentVariable(Constants.DirectoryVariable, null);
-            Environment.SetEnvironmentVariable(WebApiClient.ServicesAddressVariable, null);
+            TestEnvironment.Initialize();
             try
             {
                 System.IO.Directory.Delete(Directory, true);

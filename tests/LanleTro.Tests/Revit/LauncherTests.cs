@@ -21,7 +21,7 @@ namespace LanleTro.Tests.Revit
         {
             var folder = Path.Combine(_fixture.Directory, "Functions", "Revit", "syriRix");
             Directory.CreateDirectory(folder);
-            File.Copy(typeof(syriRix.ModPlusConnector).Assembly.Location, Path.Combine(folder, "syriRix.dll"), true);
+            File.Copy(typeof(global::syriRix.ModPlusConnector).Assembly.Location, Path.Combine(folder, "syriRix.dll"), true);
             var uiApplication = new UIApplication(new Application());
 
             Assert.Equal(Result.Succeeded, new LanleTro.App().OnStartup(new UIControlledApplication(uiApplication)));
