@@ -114,7 +114,8 @@ namespace Autodesk.Revit.DB
 
         public bool CanFlipHand { get; set; } = true;
 
-        public bool Mirrored { get; set; }
+        /// <summary>The instance shows mirrored: it is flipped one way only.</summary>
+        public bool Mirrored => _facingFlipped != _handFlipped;
 
         public bool CanSplit { get; set; }
 
