@@ -130,6 +130,7 @@ namespace Autodesk.Revit.DB
         /// <summary>The stored parameters and the built-in ones that read the element's own state.</summary>
         internal IEnumerable<Parameter> AllParameters()
         {
+            AddBoundParameters();
             foreach (var p in ParameterList)
                 yield return p;
             foreach (var bip in LiveParameters())
@@ -212,6 +213,29 @@ namespace Autodesk.Revit.DB
         internal Parameter Param(BuiltInParameter builtInParameter, StorageType storageType, ForgeTypeId dataType = null) =>
             ParameterList.FirstOrDefault(p => p.Definition is InternalDefinition d && d.BuiltInParameter == builtInParameter) ??
             AddParameter(builtInParameter, storageType, null, dataType);
+
+        /// <summary>Adds, without a value, the project parameters bound to the element's category that it doesn't hold.</summary>
+        private void AddBoundParameters()
+        {
+            if (Document == null || Category == null)
+                return;
+            foreach (var pair in Document.ParameterBindings.Items)
+            {
+                if (pair.Value is ElementBinding binding && binding is TypeBinding == this is ElementType &&
+                    binding.Categories.Contains(Category) && ParameterList.All(p => p.Definition.Name != pair.Key.Name))
+                    AddParameter(new Parameter(pair.Key, StorageTypeOf(pair.Key.GetDataType())));
+            }
+        }
+
+        private static StorageType StorageTypeOf(ForgeTypeId dataType)
+        {
+            var id = dataType?.TypeId ?? string.Empty;
+            if (id.StartsWith("spec:string"))
+                return StorageType.String;
+            if (id.StartsWith("spec:int") || id.StartsWith("spec:boolean"))
+                return StorageType.Integer;
+            return id.StartsWith("spec:reference") ? StorageType.ElementId : StorageType.Double;
+        }
 
         /// <summary>Built-in parameters that read and write the element's own state.</summary>
         internal virtual IEnumerable<BuiltInParameter> LiveParameters()
