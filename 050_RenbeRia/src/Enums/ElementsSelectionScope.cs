@@ -15,6 +15,15 @@ namespace RenbeRia.Enums
         InActiveView,
 
         /// <summary>Все в модели</summary>
-        InModel
+        InModel,
+
+        /// <summary>Выбранные до запуска команды (то же, что <see cref="PreSelected"/>)</summary>
+        Active = PreSelected,
+
+        /// <summary>Выбрать в модели (то же, что <see cref="Selected"/>)</summary>
+        Manual = Selected,
+
+        /// <summary>Все, что собирает активный вид (то же, что <see cref="InActiveView"/>)</summary>
+        WholeProject = InActiveView
     }
 }

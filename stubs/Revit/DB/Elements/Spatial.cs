@@ -98,6 +98,23 @@ namespace Autodesk.Revit.DB
             bip == BuiltInParameter.ROOM_AREA ? Parameter.Live(this, bip, StorageType.Double, () => Area, null) : base.LiveParameter(bip);
     }
 
+    public class BoundarySegment
+    {
+        private readonly Curve _curve;
+
+        internal BoundarySegment(Curve curve, ElementId elementId)
+        {
+            _curve = curve;
+            ElementId = elementId ?? ElementId.InvalidElementId;
+        }
+
+        public ElementId ElementId { get; }
+
+        public ElementId LinkElementId => ElementId.InvalidElementId;
+
+        public Curve GetCurve() => _curve;
+    }
+
     public class SpatialElementBoundaryOptions
     {
         public SpatialElementBoundaryLocation SpatialElementBoundaryLocation { get; set; } = SpatialElementBoundaryLocation.Finish;
@@ -197,23 +214,6 @@ namespace Autodesk.Revit.DB.Architecture
                 : null;
 
         public bool IsPointInRoom(XYZ point) => ContainsPoint(point);
-    }
-
-    public class BoundarySegment
-    {
-        private readonly Curve _curve;
-
-        internal BoundarySegment(Curve curve, ElementId elementId)
-        {
-            _curve = curve;
-            ElementId = elementId ?? ElementId.InvalidElementId;
-        }
-
-        public ElementId ElementId { get; }
-
-        public ElementId LinkElementId => ElementId.InvalidElementId;
-
-        public Curve GetCurve() => _curve;
     }
 
     public class RoomTag : SpatialElementTag

@@ -113,7 +113,7 @@ namespace Autodesk.Revit.DB
                     dim.Curve = dim.Curve.CreateTransformed(transform);
                     break;
                 case SpatialElement se:
-                    se.Boundary = se.Boundary.Select(l => l.Select(s => new Architecture.BoundarySegment(s.GetCurve().CreateTransformed(transform), s.ElementId)).ToList()).ToList();
+                    se.Boundary = se.Boundary.Select(l => l.Select(s => new BoundarySegment(s.GetCurve().CreateTransformed(transform), s.ElementId)).ToList()).ToList();
                     break;
                 case FilledRegion fr:
                     fr.Boundaries = fr.Boundaries.Select(l => CurveLoop.CreateViaTransform(l, transform)).ToList();
