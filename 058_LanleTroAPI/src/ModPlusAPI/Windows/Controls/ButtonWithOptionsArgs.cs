@@ -20,6 +20,16 @@ namespace ModPlusAPI.Windows.Controls
         }
 
         /// <summary>
+        /// Initializes a new instance of the <see cref="ButtonWithOptionsArgs"/> class without a window (the
+        /// constructor names no WPF type, so it runs where WPF doesn't load)
+        /// </summary>
+        /// <param name="option">Выбранный вариант</param>
+        public ButtonWithOptionsArgs(ButtonOption option)
+        {
+            Option = option;
+        }
+
+        /// <summary>
         /// Окно, в котором нажата кнопка
         /// </summary>
         public ModPlusWindow Window { get; }
