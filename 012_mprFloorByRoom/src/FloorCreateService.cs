@@ -54,7 +54,7 @@ namespace mprFloorByRoom
                 {
                     foreach (var (configuration, floorType) in setups)
                     {
-                        if (!configuration.RoomFilter.IsEmpty() && !configuration.RoomFilter.IsMatch(room))
+                        if (!configuration.RoomFilter.IsMatch(room))
                             continue;
 
                         try

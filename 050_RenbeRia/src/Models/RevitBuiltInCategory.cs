@@ -10,6 +10,15 @@ namespace RenbeRia.Models
     public class RevitBuiltInCategory : ObservableObject, ModPlusAPI.Abstractions.ICloneable<RevitBuiltInCategory>
     {
         private bool _isSelected;
+        private BuiltInCategory _sourceBuiltInCategory;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="RevitBuiltInCategory"/> class (the settings serializer makes
+        /// it so and then sets <see cref="SourceBuiltInCategory"/>).
+        /// </summary>
+        public RevitBuiltInCategory()
+        {
+        }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="RevitBuiltInCategory"/> class.
@@ -18,25 +27,32 @@ namespace RenbeRia.Models
         public RevitBuiltInCategory(BuiltInCategory builtInCategory)
         {
             SourceBuiltInCategory = builtInCategory;
-            try
-            {
-                DisplayName = LabelUtils.GetLabelFor(builtInCategory);
-            }
-            catch (Exception)
-            {
-                DisplayName = builtInCategory.ToString();
-            }
         }
 
         /// <summary>
         /// Встроенная категория
         /// </summary>
-        public BuiltInCategory SourceBuiltInCategory { get; }
+        public BuiltInCategory SourceBuiltInCategory
+        {
+            get => _sourceBuiltInCategory;
+            set
+            {
+                _sourceBuiltInCategory = value;
+                try
+                {
+                    DisplayName = LabelUtils.GetLabelFor(value);
+                }
+                catch (Exception)
+                {
+                    DisplayName = value.ToString();
+                }
+            }
+        }
 
         /// <summary>
         /// Отображаемое имя категории
         /// </summary>
-        public string DisplayName { get; }
+        public string DisplayName { get; private set; }
 
         /// <summary>
         /// Отмечена в списке категорий

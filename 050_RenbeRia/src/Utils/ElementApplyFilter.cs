@@ -81,6 +81,7 @@ namespace RenbeRia.Utils
         /// <summary>
         /// Окно, в котором показываются диалоги фильтра
         /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
         public ModPlusWindow ParentWindow { get; set; }
 
         /// <summary>
