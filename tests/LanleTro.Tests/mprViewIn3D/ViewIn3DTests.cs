@@ -30,65 +30,60 @@ namespace LanleTro.Tests.mprViewIn3D
             Language.SetCurrentLanguage("v3-D");
             try
             {
-                Run();
+                var uiApp = new UIApplication(new Application { Username = "Tester" });
+                var doc = new Document(uiApp.Application);
+                var level = doc.AddElement(new Level { Name = "L1" });
+                doc.AddElement(new ViewFamilyType { Name = "3D", ViewFamily = ViewFamily.ThreeDimensional });
+                var plan = doc.AddElement(new ViewPlan { Name = "Plan L1" });
+                var wall = Wall.Create(doc, Line.CreateBound(XYZ.Zero, new XYZ(10, 0, 0)), level.Id, false);
+                var footprint = CurveLoop.Create(new List<Curve>
+                {
+                    Line.CreateBound(new XYZ(0, -0.25, 0), new XYZ(10, -0.25, 0)),
+                    Line.CreateBound(new XYZ(10, -0.25, 0), new XYZ(10, 0.25, 0)),
+                    Line.CreateBound(new XYZ(10, 0.25, 0), new XYZ(0, 0.25, 0)),
+                    Line.CreateBound(new XYZ(0, 0.25, 0), new XYZ(0, -0.25, 0)),
+                });
+                wall.ModelGeometry.Add(GeometryCreationUtilities.CreateExtrusionGeometry(new List<CurveLoop> { footprint }, XYZ.BasisZ, 10));
+                var uiDoc = uiApp.SetActiveDocument(doc);
+                uiDoc.ActiveView = plan;
+                uiDoc.Selection.SetElementIds(new List<ElementId> { wall.Id });
+                RenbeRia.ModPlus.UiApplication = uiApp;
+
+                // the command up to its window
+                var sectionBox = new SectionBox();
+                var selectionService = new ElementSelectionService();
+                Assert.False(ElementSelectionService.IsUiSelectionEmpty());
+                selectionService.GetElements(true, false);
+                sectionBox.CreateSectionBox(selectionService.SelectedElements, selectionService.OrientElement);
+
+                var view = Assert.IsType<View3D>(uiDoc.ActiveView);
+                Assert.Equal("3D - Tester", view.Name);
+                Assert.True(view.IsSectionBoxActive);
+                Assert.True(sectionBox.IsSectionBoxActive);
+                var box = view.GetSectionBox();
+                AssertPoint(new XYZ(-1, -1.25, -1), box.Transform.OfPoint(box.Min));
+                AssertPoint(new XYZ(11, 1.25, 11), box.Transform.OfPoint(box.Max));
+
+                // the slider: two steps out grow the box by 2 feet on each side
+                sectionBox.BoxScale = 2;
+                sectionBox.ResizeSectionBox();
+                box = view.GetSectionBox();
+                AssertPoint(new XYZ(-3, -3.25, -3), box.Transform.OfPoint(box.Min));
+
+                // the switch: off, then on again with the same box
+                sectionBox.IsSectionBoxActive = false;
+                sectionBox.ApplySectionBoxActive();
+                Assert.False(view.IsSectionBoxActive);
+                sectionBox.IsSectionBoxActive = true;
+                sectionBox.ApplySectionBoxActive();
+                Assert.True(view.IsSectionBoxActive);
+                box = view.GetSectionBox();
+                AssertPoint(new XYZ(13, 3.25, 13), box.Transform.OfPoint(box.Max));
             }
             finally
             {
                 Language.SetCurrentLanguage(Language.DefaultLanguageName);
             }
-        }
-
-        private static void Run()
-        {
-            var uiApp = new UIApplication(new Application { Username = "Tester" });
-            var doc = new Document(uiApp.Application);
-            var level = doc.AddElement(new Level { Name = "L1" });
-            doc.AddElement(new ViewFamilyType { Name = "3D", ViewFamily = ViewFamily.ThreeDimensional });
-            var plan = doc.AddElement(new ViewPlan { Name = "Plan L1" });
-            var wall = Wall.Create(doc, Line.CreateBound(XYZ.Zero, new XYZ(10, 0, 0)), level.Id, false);
-            var footprint = CurveLoop.Create(new List<Curve>
-            {
-                Line.CreateBound(new XYZ(0, -0.25, 0), new XYZ(10, -0.25, 0)),
-                Line.CreateBound(new XYZ(10, -0.25, 0), new XYZ(10, 0.25, 0)),
-                Line.CreateBound(new XYZ(10, 0.25, 0), new XYZ(0, 0.25, 0)),
-                Line.CreateBound(new XYZ(0, 0.25, 0), new XYZ(0, -0.25, 0)),
-            });
-            wall.ModelGeometry.Add(GeometryCreationUtilities.CreateExtrusionGeometry(new List<CurveLoop> { footprint }, XYZ.BasisZ, 10));
-            var uiDoc = uiApp.SetActiveDocument(doc);
-            uiDoc.ActiveView = plan;
-            uiDoc.Selection.SetElementIds(new List<ElementId> { wall.Id });
-            RenbeRia.ModPlus.UiApplication = uiApp;
-
-            // the command up to its window
-            var sectionBox = new SectionBox();
-            var selectionService = new ElementSelectionService();
-            Assert.False(ElementSelectionService.IsUiSelectionEmpty());
-            selectionService.GetElements(true, false);
-            sectionBox.CreateSectionBox(selectionService.SelectedElements, selectionService.OrientElement);
-
-            var view = Assert.IsType<View3D>(uiDoc.ActiveView);
-            Assert.Equal("3D - Tester", view.Name);
-            Assert.True(view.IsSectionBoxActive);
-            Assert.True(sectionBox.IsSectionBoxActive);
-            var box = view.GetSectionBox();
-            AssertPoint(new XYZ(-1, -1.25, -1), box.Transform.OfPoint(box.Min));
-            AssertPoint(new XYZ(11, 1.25, 11), box.Transform.OfPoint(box.Max));
-
-            // the slider: two steps out grow the box by 2 feet on each side
-            sectionBox.BoxScale = 2;
-            sectionBox.ResizeSectionBox();
-            box = view.GetSectionBox();
-            AssertPoint(new XYZ(-3, -3.25, -3), box.Transform.OfPoint(box.Min));
-
-            // the switch: off, then on again with the same box
-            sectionBox.IsSectionBoxActive = false;
-            sectionBox.ApplySectionBoxActive();
-            Assert.False(view.IsSectionBoxActive);
-            sectionBox.IsSectionBoxActive = true;
-            sectionBox.ApplySectionBoxActive();
-            Assert.True(view.IsSectionBoxActive);
-            box = view.GetSectionBox();
-            AssertPoint(new XYZ(13, 3.25, 13), box.Transform.OfPoint(box.Max));
         }
 
         private static void AssertPoint(XYZ expected, XYZ actual)
