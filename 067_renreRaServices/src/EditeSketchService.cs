@@ -10,6 +10,7 @@ using ModPlusAPI.Enums;
 using ModPlusAPI.Services;
 using renreRa.Helpers;
 using renreRa.Models;
+using InvalidOperationException = System.InvalidOperationException;
 
 namespace renreRa.Services
 {

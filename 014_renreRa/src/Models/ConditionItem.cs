@@ -1,3 +1,4 @@
+extern alias DragDrop;
 namespace renreRa.Models
 {
     using System;
@@ -7,7 +8,7 @@ namespace renreRa.Models
     using Autodesk.Revit.DB;
     using Enums;
     using Factories;
-    using ModPlus.GongSolutions.Wpf.DragDrop;
+    using DragDrop::ModPlus.GongSolutions.Wpf.DragDrop;
     using Helpers;
     using RenbeRia.Enums;
     using RenbeRia.Utils;

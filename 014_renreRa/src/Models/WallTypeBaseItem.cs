@@ -1,3 +1,4 @@
+extern alias DragDrop;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -13,7 +14,7 @@ using RenbeRia;
 using RenbeRia.Enums;
 using RenbeRia.Models;
 using RenbeRia.Utils;
-using ModPlus.GongSolutions.Wpf.DragDrop;
+using DragDrop::ModPlus.GongSolutions.Wpf.DragDrop;
 using ModPlusAPI;
 using ModPlusAPI.Mvvm;
 using renreRa.Enums;

@@ -7,7 +7,6 @@ using ModPlusAPI.Services;
 using renreRa.Enums;
 using renreRa.Models;
 using renreRa.Models.DTOs;
-using renreRa.Utils;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

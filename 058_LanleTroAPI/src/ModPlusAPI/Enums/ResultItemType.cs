@@ -27,6 +27,12 @@ namespace ModPlusAPI.Enums
         Information = Info,
 
         /// <summary>Успешная операция (то же, что <see cref="Success"/>)</summary>
-        Successfully = Success
+        Successfully = Success,
+
+        /// <summary>Успешно выполнено (то же, что <see cref="Success"/>)</summary>
+        SuccessfulCompleted = Success,
+
+        /// <summary>Дефект (то же, что <see cref="Error"/>)</summary>
+        Deffect = Error
     }
 }

@@ -142,6 +142,9 @@ namespace Autodesk.Revit.DB
 
         public bool IsStackedWallMember => StackedWallOwnerId != ElementId.InvalidElementId;
 
+        public IList<ElementId> GetStackedWallMemberIds() =>
+            Document.AllElements().OfType<Wall>().Where(w => w.StackedWallOwnerId == Id).Select(w => w.Id).ToList();
+
         public ElementId HostWallId { get; set; } = ElementId.InvalidElementId;
 
         public Sketch CreateProfileSketch()
@@ -440,6 +443,10 @@ namespace Autodesk.Revit.DB
     public static class WallUtils
     {
         public static void DisallowWallJoinAtEnd(Wall wall, int end) => wall.Param(JoinParameter(end), StorageType.Integer).Store(0);
+
+        public static void AllowWallJoinAtEnd(Wall wall, int end) => wall.Param(JoinParameter(end), StorageType.Integer).Store(1);
+
+        public static bool IsWallJoinAllowedAtEnd(Wall wall, int end) => wall.LookupParameter(JoinParameter(end))?.AsInteger() != 0;
 
         private static string JoinParameter(int end) => end == 0 ? "Join at start" : "Join at end";
 

@@ -166,15 +166,15 @@ namespace Autodesk.Revit.DB
             return this;
         }
 
-        public FailureHandlingOptions SetClearAfterRollback(bool clearAfterRollback)
+        public FailureHandlingOptions SetClearAfterRollback(bool value)
         {
-            ClearAfterRollback = clearAfterRollback;
+            ClearAfterRollback = value;
             return this;
         }
 
-        public FailureHandlingOptions SetForcedModalHandling(bool forcedModalHandling)
+        public FailureHandlingOptions SetForcedModalHandling(bool value)
         {
-            ForcedModalHandling = forcedModalHandling;
+            ForcedModalHandling = value;
             return this;
         }
     }

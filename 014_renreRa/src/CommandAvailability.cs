@@ -1,0 +1,18 @@
+namespace renreRa
+{
+    using Autodesk.Revit.DB;
+    using Autodesk.Revit.UI;
+    using RenbeRia.App;
+
+    /// <summary>
+    /// Доступность кнопок команд: отделка строится в документе проекта
+    /// </summary>
+    public class CommandAvailability : IExternalCommandAvailability
+    {
+        /// <inheritdoc />
+        public bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories)
+        {
+            return DefaultButtonAvailability.IsCommandAvailable(applicationData, true, false, true, false);
+        }
+    }
+}
