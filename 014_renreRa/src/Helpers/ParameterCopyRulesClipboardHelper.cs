@@ -39,12 +39,12 @@ namespace renreRa.Helpers
 
         /// <summary>Текст правил для буфера обмена</summary>
         /// <param name="rules">Правила</param>
-        public static string ToText(ObservableCollection<ParameterCopyRule> rules) =>
+        private static string ToText(ObservableCollection<ParameterCopyRule> rules) =>
             string.Join(Environment.NewLine, new[] { Header }.Concat(rules.Where(r => r.Valid).Select(r => $"{r.From}\t{r.To}")));
 
         /// <summary>Правила из текста буфера обмена</summary>
         /// <param name="text">Текст</param>
-        public static ParameterCopyRule[] FromText(string text)
+        private static ParameterCopyRule[] FromText(string text)
         {
             var lines = (text ?? string.Empty).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
             if (lines.FirstOrDefault() != Header)
@@ -61,7 +61,7 @@ namespace renreRa.Helpers
         /// <param name="rules">Правила списка</param>
         /// <param name="pasted">Вставляемые правила</param>
         /// <param name="maxCount">Наибольшее число правил</param>
-        public static void Paste(ObservableCollection<ParameterCopyRule> rules, ParameterCopyRule[] pasted, int maxCount)
+        private static void Paste(ObservableCollection<ParameterCopyRule> rules, ParameterCopyRule[] pasted, int maxCount)
         {
             foreach (var empty in rules.Where(r => !r.Valid).ToList())
                 rules.Remove(empty);

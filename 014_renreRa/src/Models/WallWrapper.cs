@@ -190,17 +190,17 @@ namespace renreRa.Models
 
         private double GetZ(bool min)
         {
-            var box = Wall.get_BoundingBox(null);
-            if (box != null)
+            // по солиду стены, а без него - по уровню, смещению низа и высоте
+            if (Solid != null)
             {
-                var transform = Transform.Multiply(box.Transform ?? Transform.Identity);
+                var box = Solid.GetBoundingBox();
+                var transform = box.Transform ?? Transform.Identity;
                 var z1 = transform.OfPoint(box.Min).Z;
                 var z2 = transform.OfPoint(box.Max).Z;
                 return min ? Math.Min(z1, z2) : Math.Max(z1, z2);
             }
 
-            var level = Document.GetElement(Wall.LevelId) as Level;
-            if (level == null)
+            if (!(Document.GetElement(Wall.LevelId) is Level level))
                 return double.NaN;
             var bottom = Transform.OfPoint(new XYZ(0, 0, level.Elevation + BottomOffset)).Z;
             return min ? bottom : bottom + Height;

@@ -667,7 +667,8 @@ namespace Autodesk.Revit.DB
 
     public enum WallLocationLine
     {
-        FinishFaceInterior
+        FinishFaceInterior,
+        WallCenterline
     }
 
     public enum WorksetConfigurationOption

@@ -175,6 +175,8 @@ namespace Autodesk.Revit.DB
             wall.AddParameter(BuiltInParameter.WALL_BASE_OFFSET, StorageType.Double, offset, SpecTypeId.Length);
             wall.AddParameter(BuiltInParameter.WALL_BASE_CONSTRAINT, StorageType.ElementId, levelId);
             wall.AddParameter(BuiltInParameter.WALL_STRUCTURAL_SIGNIFICANT, StorageType.Integer, structural ? 1 : 0, SpecTypeId.Boolean.YesNo);
+            wall.AddParameter(BuiltInParameter.WALL_KEY_REF_PARAM, StorageType.Integer, (int)WallLocationLine.WallCenterline);
+            wall.AddParameter(BuiltInParameter.WALL_ATTR_ROOM_BOUNDING, StorageType.Integer, 1, SpecTypeId.Boolean.YesNo);
             return document.AddElement(wall);
         }
 
@@ -321,6 +323,7 @@ namespace Autodesk.Revit.DB
             floor.AddParameter(BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM, StorageType.Double, 0.0, SpecTypeId.Length);
             floor.AddParameter(BuiltInParameter.FLOOR_PARAM_IS_STRUCTURAL, StorageType.Integer, isStructural ? 1 : 0, SpecTypeId.Boolean.YesNo);
             floor.AddParameter(BuiltInParameter.FLOOR_ATTR_THICKNESS_PARAM, StorageType.Double, thickness, SpecTypeId.Length, true);
+            floor.AddParameter(BuiltInParameter.STRUCTURAL_FLOOR_CORE_THICKNESS, StorageType.Double, 0.0, SpecTypeId.Length);
             document.AddElement(floor);
             var sketch = document.AddElement(new Sketch { OwnerId = floor.Id });
             foreach (var loop in profile)
