@@ -25,7 +25,7 @@ namespace fenlaLor.Utils
         /// <summary>
         /// Преобразование пойнтов в пиксели по вертикали
         /// </summary>
-        public static double ConvertPtToPx_Vertical(this double pt, double scalingFactor) => 
+        public static double ConvertPtToPx_Vertical(this double pt, double scalingFactor = 1) => 
             pt * DpiY / 72.0;
 
         /// <summary>

@@ -20,6 +20,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Input;
+using MessageBox = ModPlusAPI.Windows.MessageBox;
 
 /// <summary>
 /// Контекст для окна добавления нового листа Excel

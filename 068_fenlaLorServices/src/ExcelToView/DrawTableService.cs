@@ -223,7 +223,7 @@ public static class DrawTableService
                 View view;
                 if (newView.ViewType == AvailableViewType.DraftingView)
                 {
-                    var viewType = doc.GetDraftingViewFamilyType();
+                    var viewType = ElementCollectors.GetDraftingViewFamilyType(doc);
                     view = Autodesk.Revit.DB.ViewDrafting.Create(doc, viewType.Id);
                 }
                 else if (newView.ViewType == AvailableViewType.Legend)
@@ -1375,7 +1375,7 @@ public static class DrawTableService
             return;
         var oneLine = textNote.TextNoteType.get_Parameter(Autodesk.Revit.DB.BuiltInParameter.TEXT_SIZE).AsDouble();
         var height = textNote.Height;
-        var gap = 4.ConvertPxToFt_Vertical();
+        var gap = 4d.ConvertPxToFt_Vertical();
         var i = 1;
         // The width grows in steps of 0.0001 ft until the height fits two lines plus two 4 px
         // gaps. Each step regenerates so Height is current. The counter stops it after roughly

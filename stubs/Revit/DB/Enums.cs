@@ -270,7 +270,8 @@ namespace Autodesk.Revit.DB
     public enum LinePatternSegmentType
     {
         Dash,
-        Dot
+        Dot,
+        Space
     }
 
     public enum LinkedFileStatus

@@ -12,6 +12,8 @@ using RenbeRia;
 
 namespace fenlaLor.Model.ExcelToView
 {
+    using View = Autodesk.Revit.DB.View;
+
     /// <summary>
     /// Link between a view and its source sheet, persisted as a '$'-separated string in extensible
     /// storage and watched for file changes while alive.

@@ -9,6 +9,8 @@ using fenlaLor.Enums;
 
 namespace fenlaLor.Model.ExcelToView
 {
+    using View = Autodesk.Revit.DB.View;
+
     /// <summary>
     /// An existing drafting, legend or schedule view offered as an import target; other view types
     /// throw in the constructor.

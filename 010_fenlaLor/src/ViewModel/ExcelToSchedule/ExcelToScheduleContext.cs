@@ -173,7 +173,7 @@ namespace fenlaLor.ViewModel.ExcelToSchedule
                     {
                         for (var i = 0; i < fillElement.Fields.Count; i++)
                         {
-                            var field = fillElement.Fields[i];
+                            var @field = fillElement.Fields[i];
                             var value = cells[startFillIndex];
                             // Fields beyond the spreadsheet row's width keep their current values.
                             if (i >= value.Length)
@@ -182,7 +182,7 @@ namespace fenlaLor.ViewModel.ExcelToSchedule
                             // Lone line feeds become CR LF; a line feed already preceded by a
                             // carriage return is left as it is.
                             val = Regex.Replace(val, @"(?<!\r)\n", "\r\n");
-                            field.Value = val;
+                            @field.Value = val;
                         }
                     }
 

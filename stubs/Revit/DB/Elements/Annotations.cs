@@ -498,6 +498,15 @@ namespace Autodesk.Revit.DB
     {
     }
 
+    public class FilledRegionType : ElementType
+    {
+        internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_DetailComponents;
+
+        public ElementId ForegroundPatternId { get; set; } = ElementId.InvalidElementId;
+
+        public Color ForegroundPatternColor { get; set; } = new Color(0, 0, 0);
+    }
+
     public class FilledRegion : Element
     {
         internal List<CurveLoop> Boundaries = new List<CurveLoop>();

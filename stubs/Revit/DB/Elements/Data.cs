@@ -157,10 +157,26 @@ namespace Autodesk.Revit.DB
         public string Name { get; set; }
 
         public IList<LinePatternSegment> GetSegments() => _segments.ToList();
+
+        public void SetSegments(IList<LinePatternSegment> segments)
+        {
+            _segments.Clear();
+            _segments.AddRange(segments);
+        }
     }
 
     public class LinePatternSegment
     {
+        public LinePatternSegment()
+        {
+        }
+
+        public LinePatternSegment(LinePatternSegmentType type, double length)
+        {
+            Type = type;
+            Length = length;
+        }
+
         public LinePatternSegmentType Type { get; set; }
 
         public double Length { get; set; }
@@ -174,6 +190,9 @@ namespace Autodesk.Revit.DB
 
         public static LinePatternElement Create(Document document, LinePattern linePattern) =>
             document.AddElement(new LinePatternElement { Name = linePattern.Name, _pattern = linePattern });
+
+        public static LinePatternElement GetLinePatternElementByName(Document document, string name) =>
+            document.AllElements().OfType<LinePatternElement>().FirstOrDefault(e => e.Name == name);
     }
 
     public class Phase : Element

@@ -64,13 +64,16 @@ namespace Autodesk.Revit.DB.ExternalService
     }
 }
 
-namespace Autodesk.Revit.DB.ExternalService.ExternalServices
+namespace Autodesk.Revit.DB.ExternalService
 {
-    public static class BuiltInExternalServices
+    public static class ExternalServices
     {
-        public static ExternalServiceId PipeFittingAndAccessoryPressureDropService { get; } = new ExternalServiceId(new Guid("e1f0d8a3-0000-4000-8000-000000000001"));
+        public static class BuiltInExternalServices
+        {
+            public static ExternalServiceId PipeFittingAndAccessoryPressureDropService { get; } = new ExternalServiceId(new Guid("e1f0d8a3-0000-4000-8000-000000000001"));
 
-        public static ExternalServiceId DuctFittingAndAccessoryPressureDropService { get; } = new ExternalServiceId(new Guid("e1f0d8a3-0000-4000-8000-000000000002"));
+            public static ExternalServiceId DuctFittingAndAccessoryPressureDropService { get; } = new ExternalServiceId(new Guid("e1f0d8a3-0000-4000-8000-000000000002"));
+        }
     }
 }
 
