@@ -18,6 +18,11 @@ namespace RenbeRia.Utils
                 : BuiltInCategory.INVALID;
 
         /// <summary>
+        /// Идентификатор отрицательный (встроенные параметры и категории)
+        /// </summary>
+        public static bool IsNegative(this ElementId elementId) => elementId.Value < 0;
+
+        /// <summary>
         /// Категория - заданная встроенная категория
         /// </summary>
         public static bool Is(this Category category, BuiltInCategory builtInCategory) =>

@@ -6,7 +6,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using SimpleInjector;
 using RenbeRia;
-using RenbeRia.App.Settings;
 using ModPlusAPI;
 using mideDor.Abstractions;
 using ModPlusAPI.Windows;
@@ -85,7 +84,7 @@ namespace mideDor.Commands
             {
                 // Without a purchase or an active trial the command stops before any window is
                 // built.
-                if (!Registration.IsFunctionBought(plugin) && !Registration.TestPeriodIsOn(plugin, out _))
+                if (!ModPlusAPI.Registration.IsFunctionBought(plugin) && !ModPlusAPI.Registration.TestPeriodIsOn(plugin, out _))
                 {
                     MessageBox.Show(Language.GetItem("h1"), MessageBoxIcon.Alert);
                     return Result.Failed;

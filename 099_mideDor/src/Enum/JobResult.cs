@@ -22,6 +22,11 @@ namespace mideDor.Enum
         /// <summary>
         /// Operation was failed. Exception
         /// </summary>
-        Failed
+        Failed,
+
+        /// <summary>
+        /// Operation was cancelled by user
+        /// </summary>
+        Cancel
     }
 }

@@ -650,7 +650,7 @@ namespace mideDor.Model
         /// Image discoloration only matters when output drops colour, so it is shown just for
         /// grayscale and monochrome.
         /// </summary>
-        public bool IsVisibleImageDiscoloration => ColorSetting is ColorType.Grayscale or ColorType.Monochrome;
+        public bool IsVisibleImageDiscoloration => ColorSetting is ColorType.GrayScale or ColorType.Monochrome;
 
         /// <summary>
         /// Hidden line process settings
@@ -816,7 +816,7 @@ namespace mideDor.Model
                 {
                     // Same condition as IsVisibleImageDiscoloration: excluded colours are editable
                     // only for grayscale or monochrome output.
-                    return ColorSetting is ColorType.Grayscale or ColorType.Monochrome;
+                    return ColorSetting is ColorType.GrayScale or ColorType.Monochrome;
                 });
 
         public ICommand AddColor =>

@@ -83,7 +83,7 @@ namespace mideDor.Services
                 doc.Open();
                 try
                 {
-                    var outlines = new List<Dictionary<string, object>>();
+                    var outlines = new List<System.util.INullValueDictionary<string, object>>();
 
                     for (var i = 0; i < pdfFiles.Count; i++)
                     {
@@ -109,7 +109,7 @@ namespace mideDor.Services
                             throw new IOException($"Не удалось прочитать PDF файл \"{pdfFile.File}\": {exception.Message}", exception);
                         }
 
-                        outlines.Add(new Dictionary<string, object>
+                        outlines.Add(new System.util.NullValueDictionary<string, object>
                         {
                             { "Action", "GoTo" },
                             { "Title", pdfFile.BookmarkTitle },

@@ -15,6 +15,9 @@ namespace ModPlusAPI.Enums
         OneDay = Daily,
 
         /// <summary>Файл не удаляется по времени</summary>
-        Forever
+        Forever,
+
+        /// <summary>Новый файл каждый сеанс (имя с датой и временем); хранится заданное количество последних файлов</summary>
+        LifetimeFilesCount
     }
 }

@@ -74,6 +74,8 @@ namespace ModPlusAPI.Services
 
         private readonly object _preparedFilesSyncRoot = new object();
 
+        private readonly string _sessionStamp = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss-fff", CultureInfo.InvariantCulture);
+
         /// <summary>
         /// Создаёт экземпляр сервиса записи лог файлов
         /// </summary>
@@ -468,7 +470,9 @@ namespace ModPlusAPI.Services
             // prepared afresh in Write.
             var fileNameWithExtension = Lifetime == LogFileLifetime.Daily && !IsSingleDailyFile
                 ? fileName + DailyFileNameSeparator + DateTime.Now.ToString(DailyFileNameDateFormat, CultureInfo.InvariantCulture) + LogFileExtension
-                : fileName + LogFileExtension;
+                : Lifetime == LogFileLifetime.LifetimeFilesCount
+                    ? fileName + DailyFileNameSeparator + _sessionStamp + LogFileExtension
+                    : fileName + LogFileExtension;
 
             return Path.Combine(LogsDirectory, fileNameWithExtension);
         }
@@ -526,6 +530,26 @@ namespace ModPlusAPI.Services
                 // Daily files are never deleted on first use. Only older dated siblings are
                 // cleaned up.
                 RemoveOutdatedDailyLogFiles(fileName, filePath);
+                return;
+            }
+
+            if (Lifetime == LogFileLifetime.LifetimeFilesCount)
+            {
+                // The session's own file is new; the oldest earlier session files are removed so that,
+                // with it, the given count is kept (the count comes in the days argument).
+                try
+                {
+                    foreach (var oldFile in Directory.GetFiles(LogsDirectory, fileName + DailyFileNameSeparator + "*" + LogFileExtension)
+                                 .Where(f => !string.Equals(f, filePath, StringComparison.OrdinalIgnoreCase))
+                                 .OrderByDescending(f => f, StringComparer.Ordinal)
+                                 .Skip(DailyLogFilesLifetimeDays - 1))
+                        File.Delete(oldFile);
+                }
+                catch (Exception)
+                {
+                    // файлы используются другим процессом или недоступны для удаления
+                }
+
                 return;
             }
 

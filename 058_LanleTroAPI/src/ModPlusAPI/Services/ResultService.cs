@@ -84,6 +84,11 @@ namespace ModPlusAPI.Services
         }
 
         /// <summary>
+        /// Показать результаты, если они есть, в окне без владельца. Одинаковые сообщения объединяются
+        /// </summary>
+        public void Show() => Show(IntPtr.Zero);
+
+        /// <summary>
         /// Показать результаты, если они есть. Одинаковые сообщения объединяются
         /// </summary>
         /// <param name="ownerWindowHandle">Окно-владелец (окно программы)</param>

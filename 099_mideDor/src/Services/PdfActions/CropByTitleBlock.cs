@@ -91,7 +91,7 @@ namespace mideDor.Services.PdfActions
 
             // Only the crop box changes; the content stays intact and just the visible area
             // shrinks.
-            pd.Put(PdfName.CROPBOX, arrayt);
+            pd.Put(PdfName.Cropbox, arrayt);
         }
 
         private static float MmToPoints(int mm)

@@ -103,7 +103,7 @@ namespace mideDor.Services.PdfActions
             return keep;
         }
 
-        private bool IsKeepColor(CMYKColor cmykColor)
+        private bool IsKeepColor(CmykColor cmykColor)
         {
             foreach (ExcludeableColor excludeColor in ExcludeColors)
             {
@@ -136,7 +136,7 @@ namespace mideDor.Services.PdfActions
         /// <param name="excludeableColor"></param>
         /// <param name="cmykColor"></param>
         /// <returns></returns>
-        private bool Equals(ExcludeableColor excludeableColor, CMYKColor cmykColor)
+        private bool Equals(ExcludeableColor excludeableColor, CmykColor cmykColor)
         {
             var baseColor = CMYKToRGB(cmykColor);
 
@@ -148,7 +148,7 @@ namespace mideDor.Services.PdfActions
         /// </summary>
         /// <param name="cmykColor"></param>
         /// <returns></returns>
-        private BaseColor CMYKToRGB(CMYKColor cmykColor)
+        private BaseColor CMYKToRGB(CmykColor cmykColor)
         {
             // CMYK components are fractions from 0 to 1, as read from the PDF operands.
             float c = cmykColor.Cyan;
@@ -171,7 +171,7 @@ namespace mideDor.Services.PdfActions
         /// </summary>
         /// <param name="cmykColor"></param>
         /// <returns></returns>
-        private BaseColor CMYKToGray(CMYKColor cmykColor)
+        private BaseColor CMYKToGray(CmykColor cmykColor)
         {
             float c = cmykColor.Cyan;
             float m = cmykColor.Magenta;
@@ -313,7 +313,7 @@ namespace mideDor.Services.PdfActions
             var tempY = (PdfNumber)cmyk[2];
             var tempK = (PdfNumber)cmyk[3];
 
-            var cmykColor = new CMYKColor(tempC.FloatValue, tempM.FloatValue, tempY.FloatValue, tempK.FloatValue);
+            var cmykColor = new CmykColor(tempC.FloatValue, tempM.FloatValue, tempY.FloatValue, tempK.FloatValue);
 
             if (IsKeepColor(cmykColor))
             {
@@ -356,7 +356,7 @@ namespace mideDor.Services.PdfActions
             var tempY = (PdfNumber)cmyk[2];
             var tempK = (PdfNumber)cmyk[3];
 
-            var cmykColor = new CMYKColor(tempC.FloatValue, tempM.FloatValue, tempY.FloatValue, tempK.FloatValue);
+            var cmykColor = new CmykColor(tempC.FloatValue, tempM.FloatValue, tempY.FloatValue, tempK.FloatValue);
 
             if (IsKeepColor(cmykColor))
             {
@@ -417,13 +417,13 @@ namespace mideDor.Services.PdfActions
         private void Do_Form(PdfStream stream)
         {
             // A form XObject carries its own resources, which are needed to parse its content.
-            PdfDictionary resources = stream.GetAsDict(PdfName.RESOURCES);
+            PdfDictionary resources = stream.GetAsDict(PdfName.Resources);
             var contentBytes = ContentByteUtils.GetContentBytesFromContentObject(stream);
             contentBytes = _modifier.Modify(contentBytes, resources);
 
-            // Only PRStream supports SetData, so the cast assumes the form came from a parsed
+            // Only PrStream supports SetData, so the cast assumes the form came from a parsed
             // file.
-            var prStream = stream as PRStream;
+            var prStream = stream as PrStream;
             prStream.SetData(contentBytes);
         }
 

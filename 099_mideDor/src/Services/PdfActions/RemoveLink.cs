@@ -13,7 +13,7 @@ namespace mideDor.Services.PdfActions
             // Взято отсюда:
             // https://newbedev.com/delete-annotations-on-page-itextsharp-code-example
             var pageDictionary = reader.GetPageN(pageNumber);
-            var annots = pageDictionary.GetAsArray(PdfName.ANNOTS);
+            var annots = pageDictionary.GetAsArray(PdfName.Annots);
             var newAnnots = new PdfArray();
             // Pages without an Annots array are left untouched.
             if (annots != null)
@@ -23,12 +23,12 @@ namespace mideDor.Services.PdfActions
                     var annot = annots.GetAsDict(j);
                     // Filtering by subtype keeps the original entries, including indirect
                     // references, for annotations that are not links.
-                    if (!PdfName.LINK.Equals(annot.GetAsName(PdfName.SUBTYPE)))
+                    if (!PdfName.Link.Equals(annot.GetAsName(PdfName.Subtype)))
                     {
                         newAnnots.Add(annots[j]);
                     }
                 }
-                pageDictionary.Put(PdfName.ANNOTS, newAnnots);
+                pageDictionary.Put(PdfName.Annots, newAnnots);
             }
         }
     }

@@ -9,7 +9,7 @@ namespace mideDor.Services.PdfActions
             var pd = reader.GetPageN(pageNumber);
             // -90 is set as an absolute value and replaces any existing /Rotate instead of adding
             // to it.
-            pd.Put(PdfName.ROTATE, new PdfNumber(-90));
+            pd.Put(PdfName.Rotate, new PdfNumber(-90));
         }
     }
 }

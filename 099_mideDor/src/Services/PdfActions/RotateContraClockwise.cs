@@ -8,7 +8,7 @@ namespace mideDor.Services.PdfActions
         {
             var pd = reader.GetPageN(pageNumber);
             // Sets an absolute /Rotate of 90, replacing any previous rotation.
-            pd.Put(PdfName.ROTATE, new PdfNumber(90));
+            pd.Put(PdfName.Rotate, new PdfNumber(90));
         }
     }
 }

@@ -140,7 +140,7 @@ namespace mideDor.Services.PdfActions
         /// <summary>Получить правило по умолчанию</summary>
         /// <returns>Экземпляр <see cref="WatermarkRule"/></returns>
         private WatermarkRule GetDefaultWatermarkRule() =>
-            new WatermarkRule(string.Empty, 185, 65, 0, BaseColor.RED, 5, "isocpeur.ttf");
+            new WatermarkRule(string.Empty, 185, 65, 0, BaseColor.Red, 5, "isocpeur.ttf");
 
         private static BaseFont GetFont(string fontFileName)
         {

@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Autodesk.Revit.DB;
-using RenbeRia.ModPlus;
+using static RenbeRia.ModPlus;
 using ModPlusAPI;
 using ModPlusAPI.Windows;
 using ModPlusAPI.Windows.Helpers;
@@ -70,7 +70,7 @@ namespace mideDor.UI.Windows
 
         private void GeneralSettingsOnCurrentConfigurationPropertyChanged(object sender, string e)
         {
-            if (e == nameof(OutputConfiguration.PdfOutputVia))
+            if (e == nameof(SettingsConfiguration.PdfOutputVia))
                 ChangeColumns();
         }
 
@@ -218,7 +218,7 @@ namespace mideDor.UI.Windows
                     viewSheetSetting.CurrentViewSheetSet.Views = views;
 
                     mainWindow.Dispatcher.Invoke(
-                        () => RevitEvent.Run(() =>
+                        () => RenbeRia.RenbeRiaEvent.Run(() =>
                         {
                             using (var ts = new Transaction(_printDocument.Document, ModPlusAPI.Language.GetItem("h95")))
                             {

@@ -187,9 +187,25 @@ namespace Autodesk.Revit.DB
     /// <summary>The views that a print takes.</summary>
     public class ViewSheetSetting
     {
+        private readonly Document _document;
+
+        internal ViewSheetSetting(Document document) => _document = document;
+
         public IViewSheetSet CurrentViewSheetSet { get; set; } = new InSessionViewSheetSet();
 
         public InSessionViewSheetSet InSession { get; } = new InSessionViewSheetSet();
+
+        /// <summary>Saves the current views as a new named set (a ViewSheetSet element); a taken name fails.</summary>
+        public bool SaveAs(string newName)
+        {
+            if (new FilteredElementCollector(_document).OfClass(typeof(ViewSheetSet)).Any(e => e.Name == newName))
+                throw new Autodesk.Revit.Exceptions.InvalidOperationException("The name is already in use.");
+            var set = _document.AddElement(new ViewSheetSet { Name = newName });
+            foreach (View view in CurrentViewSheetSet.Views)
+                set.Views.Insert(view);
+            CurrentViewSheetSet = set;
+            return true;
+        }
     }
 
     public class PrintManager
@@ -200,6 +216,7 @@ namespace Autodesk.Revit.DB
         {
             _document = document;
             PrintSetup = new PrintSetup(document);
+            ViewSheetSetting = new ViewSheetSetting(document);
         }
 
         public PrintRange PrintRange { get; set; } = PrintRange.Current;
@@ -214,7 +231,7 @@ namespace Autodesk.Revit.DB
 
         public PrintSetup PrintSetup { get; }
 
-        public ViewSheetSetting ViewSheetSetting { get; } = new ViewSheetSetting();
+        public ViewSheetSetting ViewSheetSetting { get; }
 
         public PaperSizeSet PaperSizes => new PaperSizeSet(new[] { "A4", "A3", "A2", "A1", "A0" }.Select(n => new PaperSize(n)));
 

@@ -342,20 +342,20 @@ namespace mideDor.Services.Impl.Common
             // red.
             return color switch
             {
-                "WHITE" => Color.WHITE,
-                "LIGHT_GRAY" => Color.LIGHT_GRAY,
-                "GRAY" => Color.GRAY,
-                "DARK_GRAY" => Color.DARK_GRAY,
-                "BLACK" => Color.BLACK,
-                "RED" => Color.RED,
-                "PINK" => Color.PINK,
-                "ORANGE" => Color.ORANGE,
-                "YELLOW" => Color.YELLOW,
-                "GREEN" => Color.GREEN,
-                "MAGENTA" => Color.MAGENTA,
-                "CYAN" => Color.CYAN,
-                "BLUE" => Color.BLUE,
-                _ => Color.RED
+                "WHITE" => Color.White,
+                "LIGHT_GRAY" => Color.LightGray,
+                "GRAY" => Color.Gray,
+                "DARK_GRAY" => Color.DarkGray,
+                "BLACK" => Color.Black,
+                "RED" => Color.Red,
+                "PINK" => Color.Pink,
+                "ORANGE" => Color.Orange,
+                "YELLOW" => Color.Yellow,
+                "GREEN" => Color.Green,
+                "MAGENTA" => Color.Magenta,
+                "CYAN" => Color.Cyan,
+                "BLUE" => Color.Blue,
+                _ => Color.Red
             };
         }
     }

@@ -52,7 +52,7 @@ namespace mideDor.Services.PdfActions.Utils
             return buffer;
         }
 
-        private static bool TrySeekAfterEndOperator(PRTokeniser tokeniser, byte[] contentBytes, long start)
+        private static bool TrySeekAfterEndOperator(PrTokeniser tokeniser, byte[] contentBytes, long start)
         {
             var index = (int)start;
             while (index < contentBytes.Length - 1)

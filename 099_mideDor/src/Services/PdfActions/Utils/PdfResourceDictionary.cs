@@ -27,7 +27,7 @@ namespace mideDor.Services.PdfActions.Utils
             _resourceStack.RemoveAt(_resourceStack.Count - 1);
         }
 
-        public override PdfObject GetDirectObject(PdfName key)
+        public new PdfObject GetDirectObject(PdfName key)
         {
             for (var i = _resourceStack.Count - 1; i >= 0; i--)
             {

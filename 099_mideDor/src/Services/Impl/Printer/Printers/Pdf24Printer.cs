@@ -5,7 +5,6 @@ using Microsoft.Win32;
 using ModPlusAPI;
 using mideDor.Commands;
 using mideDor.Enum;
-using mideDor.Exceptions;
 using mideDor.Model;
 using mideDor.Model.Printer;
 using mideDor.Services.Export;

@@ -10,7 +10,6 @@ using ModPlusAPI;
 using ModPlusAPI.Exceptions;
 using mideDor.Commands;
 using mideDor.Enum;
-using mideDor.Exceptions;
 using mideDor.Model;
 using mideDor.Model.Printer;
 using mideDor.Services.Export;
@@ -167,7 +166,7 @@ namespace mideDor.Services.Impl.Printer.Printers
                 DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1)).TotalSeconds.ToString(CultureInfo.InvariantCulture);
             var myDocumentsFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             var fileName = Path.Combine(myDocumentsFolder, seconds + ".pdf");
-            var sampleDocument = new PrintDocument
+            var sampleDocument = new System.Drawing.Printing.PrintDocument
             {
                 PrinterSettings = new PrinterSettings { PrinterName = Name, PrintFileName = fileName }
             };
