@@ -1,0 +1,103 @@
+namespace LanleTro.Tests.mideDor
+{
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using System.Text;
+    using Autodesk.Revit.ApplicationServices;
+    using Autodesk.Revit.DB;
+    using Autodesk.Revit.UI;
+    using global::mideDor.Commands;
+    using global::mideDor.Model;
+    using global::mideDor.Services;
+    using iTextSharp.text.pdf;
+    using LanleTro.Tests.Revit;
+    using Xunit;
+    using PdfDocument = iTextSharp.text.Document;
+
+    [Collection(RevitCollection.Name)]
+    public class MideDorTests
+    {
+        /// <summary>
+        /// The command that shows the origin of the active sheet: a cross of two 20 mm detail lines through it.
+        /// </summary>
+        [Fact]
+        public void SheetOriginIsShownAsACrossOfDetailLines()
+        {
+            var uiApp = new UIApplication(new Application());
+            var doc = new Document(uiApp.Application);
+            var sheet = doc.AddElement(new ViewSheet { Name = "Plan", Origin = new XYZ(1, 2, 0) });
+            uiApp.SetActiveDocument(doc).ActiveView = sheet;
+
+            var message = string.Empty;
+            var result = new ShowSheetOriginCommand().Execute(new ExternalCommandData(uiApp), ref message, new ElementSet());
+
+            Assert.Equal(Result.Succeeded, result);
+            var lines = new FilteredElementCollector(doc, sheet.Id).OfClass(typeof(DetailLine)).Cast<DetailLine>()
+                .Select(l => (Line)l.GeometryCurve).ToList();
+            Assert.Equal(2, lines.Count);
+            Assert.All(lines, l => Assert.Equal(20.0 / 304.8, l.Length, 9));
+            Assert.All(lines, l => Assert.True(l.Evaluate(0.5, true).IsAlmostEqualTo(sheet.Origin)));
+            Assert.True(lines[0].Direction.IsAlmostEqualTo(XYZ.BasisX));
+            Assert.True(lines[1].Direction.IsAlmostEqualTo(XYZ.BasisY));
+        }
+
+        /// <summary>
+        /// The values that the file name masks take: a sheet parameter by its name or, for a built-in one, by the
+        /// name of its built-in parameter; a parameter of the project information likewise; nothing where none is.
+        /// </summary>
+        [Fact]
+        public void MaskParametersAreFoundByNameOrByBuiltInName()
+        {
+            var doc = new Document(new Application()) { Title = "Project" };
+            var sheet = doc.AddElement(new ViewSheet { Name = "Plan", SheetNumber = "A-101" });
+            sheet.AddParameter("Stage", StorageType.String, "P");
+            var info = doc.AddElement(new ProjectInfo());
+            info.AddParameter("Code", StorageType.String, "LT-7");
+
+            Assert.Equal("A-101", RevitReadService.GetSheetParameterValue(sheet, "SHEET_NUMBER"));
+            Assert.Equal("P", RevitReadService.GetSheetParameterValue(sheet, "Stage"));
+            Assert.Equal(string.Empty, RevitReadService.GetSheetParameterValue(sheet, "Missing"));
+            Assert.Equal("LT-7", RevitReadService.GetProjectParameterValue(sheet, "Code"));
+            Assert.Equal(string.Empty, RevitReadService.GetProjectParameterValue(doc, "Stage"));
+        }
+
+        /// <summary>
+        /// Merging the sheets' files into one: a page per file, in order, with a bookmark per sheet.
+        /// </summary>
+        [Fact]
+        public void MergedFileHasAPageAndABookmarkPerFile()
+        {
+            var first = WritePdf("0 0 10 10 re f");
+            var second = WritePdf("0 0 20 20 re f");
+            File.Move(second, second = Path.Combine(Path.GetDirectoryName(first), "second.pdf"));
+
+            new MergePdfService().Merge(new List<PdfFile> { new PdfFile(first), new PdfFile(second) }, "Merged");
+
+            using var reader = new PdfReader(Path.Combine(Path.GetDirectoryName(first), "Merged.pdf"));
+            Assert.Equal(2, reader.NumberOfPages);
+            Assert.Contains("0 0 20 20 re", Encoding.ASCII.GetString(reader.GetPageContent(2)));
+            var outlines = reader.Catalog.GetAsDict(PdfName.Outlines);
+            Assert.Equal(2, outlines.GetAsNumber(PdfName.Count).IntValue);
+        }
+
+        /// <summary>
+        /// A one-page PDF of the given page content, as a printer leaves it in a folder of its own
+        /// </summary>
+        private static string WritePdf(string pageContent)
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mideDor." + Path.GetRandomFileName())).FullName;
+            var file = Path.Combine(folder, "sheet.pdf");
+            using (var stream = new FileStream(file, FileMode.Create))
+            {
+                var document = new PdfDocument(new iTextSharp.text.Rectangle(100, 100));
+                var writer = PdfWriter.GetInstance(document, stream);
+                document.Open();
+                writer.DirectContent.SetLiteral(pageContent + "\n");
+                document.Close();
+            }
+
+            return file;
+        }
+    }
+}
