@@ -8,7 +8,7 @@ namespace Expression.Core.Expression
         /// Every item is trimmed and empty items stay in, so a position matches the place in the
         /// original list. An empty separator returns the whole text as one item.
         /// </summary>
-        public static string[] GetItems(string value, string separator)
+        public static string[] GetItems(this string value, string separator)
         {
             if (string.IsNullOrEmpty(value))
                 return Array.Empty<string>();
@@ -27,7 +27,7 @@ namespace Expression.Core.Expression
         /// This is a case-insensitive substring search, so "ab" matches the item "cab"; the first
         /// match wins, and -1 means no match. searchValue must not be null.
         /// </summary>
-        public static int IndexOfItem(string[] items, string searchValue)
+        public static int IndexOfItem(this string[] items, string searchValue)
         {
             searchValue = searchValue.Trim();
             for (var i = 0; i < items.Length; i++)

@@ -15,7 +15,7 @@ namespace Expression.Core.Expression
         /// Splits on the separator, trims the parts and drops empty ones before collapsing; null or
         /// empty input or separator returns the value unchanged.
         /// </summary>
-        public static string Collapse(string value, string separator)
+        public static string Collapse(this string value, string separator)
         {
             if (string.IsNullOrEmpty(value) || string.IsNullOrEmpty(separator))
                 return value;
@@ -33,7 +33,7 @@ namespace Expression.Core.Expression
         /// Numbers are de-duplicated, sorted and written first, and non-numbers follow in their
         /// original order without de-duplication. Example: 1,2,3,5,a,7,6,8 gives "1-3,5-8,a".
         /// </summary>
-        public static string Collapse(IEnumerable<string> values, string separator)
+        public static string Collapse(this IEnumerable<string> values, string separator)
         {
             var numbers = new List<NumberItem>();
             var nonNumbers = new List<string>();

@@ -23,7 +23,7 @@ namespace Expression.Core.Expression
         /// <param name="pattern">Regex pattern</param>
         /// <param name="caseSensitive">Is matching performed case-sensitively</param>
         /// <returns>Cached Regex instance</returns>
-        public static Regex Get(string pattern, bool caseSensitive)
+        public static Regex Get(this string pattern, bool caseSensitive)
         {
             // The case prefix keeps a case-sensitive and a case-insensitive regex for the same
             // pattern apart.

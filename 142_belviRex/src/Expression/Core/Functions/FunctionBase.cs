@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Expression.Core.Enums;
 using Expression.Core.Expression;
-using NCalc;
 
 namespace Expression.Core.Functions
 {

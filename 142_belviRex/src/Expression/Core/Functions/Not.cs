@@ -1,5 +1,6 @@
 using System;
 using Expression.Core.Enums;
+using Expression.Core.Expression;
 
 namespace Expression.Core.Functions
 {
