@@ -28,7 +28,7 @@ namespace belviRex.View.Windows
         /// GetExpressionInvalidMessage.
         /// </summary>
         private readonly StrategyType _strategyType;
-        private readonly Expression.Core.Expression.ExpressionOptions _expressionOptions;
+        private readonly global::Expression.Core.Expression.ExpressionOptions _expressionOptions;
         /// <summary>
         /// Called on each Preview click, so every preview is built from a fresh context reflecting
         /// the current edits.
@@ -49,7 +49,7 @@ namespace belviRex.View.Windows
         public MatchKeyEditor(
             string title,
             StrategyType strategyType,
-            Expression.Core.Expression.ExpressionOptions expressionOptions,
+            global::Expression.Core.Expression.ExpressionOptions expressionOptions,
             ICollection<CategoryParameterNamesItem> targetParameterNames,
             string targetParameterToolTip,
             ICollection<CategoryParameterNamesItem> sourceParameterNames,

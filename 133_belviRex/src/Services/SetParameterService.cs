@@ -251,7 +251,7 @@ internal class SetParameterService
                 // The level is counted as matching if either its display text or its stored value
                 // equals the target.
                 return parameter.AsValueString == valueToSet || parameter.Value == valueToSet
-                    ? ProcessResultType.CheckFail
+                    ? ProcessResultType.CheckFailed
                     : ProcessResultType.CheckSuccess;
             }
 
@@ -270,7 +270,7 @@ internal class SetParameterService
             if (IsAssignOperator(conditionOperator))
             {
                 return currentValue == valueToSet
-                    ? ProcessResultType.CheckFail
+                    ? ProcessResultType.CheckFailed
                     : ProcessResultType.CheckSuccess;
             }
 
@@ -287,7 +287,7 @@ internal class SetParameterService
             if (IsAssignOperator(conditionOperator))
             {
                 return currentValue == valueToSet
-                    ? ProcessResultType.CheckFail
+                    ? ProcessResultType.CheckFailed
                     : ProcessResultType.CheckSuccess;
             }
 
@@ -306,7 +306,7 @@ internal class SetParameterService
             if (IsAssignOperator(conditionOperator))
             {
                 return currentValue == valueToSet || typeName == valueToSet
-                    ? ProcessResultType.CheckFail
+                    ? ProcessResultType.CheckFailed
                     : ProcessResultType.CheckSuccess;
             }
 
@@ -474,7 +474,7 @@ internal class SetParameterService
                                                                     || valueToSet.Equals("FALSE_VALUE"))
                 {
                     return parameter.GetIntegerValue() == 0
-                        ? ProcessResultType.CheckFail
+                        ? ProcessResultType.CheckFailed
                         : ProcessResultType.CheckSuccess;
                 }
 
@@ -482,30 +482,30 @@ internal class SetParameterService
                                                                      || valueToSet.Equals("TRUE_VALUE"))
                 {
                     return parameter.GetIntegerValue() == 1
-                        ? ProcessResultType.CheckFail
+                        ? ProcessResultType.CheckFailed
                         : ProcessResultType.CheckSuccess;
                 }
 
                 // Integers are compared as plain digits, so "5" matches a stored 5 but "05" does
                 // not.
                 return parameter.GetIntegerValue().ToString() == valueToSet
-                    ? ProcessResultType.CheckFail
+                    ? ProcessResultType.CheckFailed
                     : ProcessResultType.CheckSuccess;
             case StorageType.Double:
                 // For doubles the display text and the stored text are both tried, with commas and
                 // dots treated alike.
                 return SameAsString(parameter.AsValueString, valueToSet, true)
                        || SameAsString(parameter.Value, valueToSet, true)
-                    ? ProcessResultType.CheckFail
+                    ? ProcessResultType.CheckFailed
                     : ProcessResultType.CheckSuccess;
             case StorageType.String:
                 return SameAsString(parameter.AsValueString, valueToSet, false)
                        || SameAsString(parameter.Value, valueToSet, false)
-                    ? ProcessResultType.CheckFail
+                    ? ProcessResultType.CheckFailed
                     : ProcessResultType.CheckSuccess;
             case StorageType.ElementId:
                 return SameAsString(parameter.AsValueString, valueToSet, false)
-                    ? ProcessResultType.CheckFail
+                    ? ProcessResultType.CheckFailed
                     : ProcessResultType.CheckSuccess;
             default:
                 throw new ArgumentOutOfRangeException();
@@ -571,7 +571,7 @@ internal class SetParameterService
                 ? distinctList.All(v => ConditionIsMet(v, conditionOperator, valueToSet, expression))
                 : distinctList.Any(v => ConditionIsMet(v, conditionOperator, valueToSet, expression)))
             ? ProcessResultType.CheckSuccess
-            : ProcessResultType.CheckFail;
+            : ProcessResultType.CheckFailed;
     }
 
     private static bool ConditionIsMet(

@@ -1097,7 +1097,7 @@ namespace belviRex
                             Language.GetItem("msg100"),
                             CurrentConfiguration.DisplayName,
                             CurrentConfiguration.Id,
-                            (checkState ? ProcessingMode.Check : ProcessingMode.Process).GetDisplayName(),
+                            (checkState ? ProcessingMode.Check : ProcessingMode.Fill).GetDisplayName(),
                             CurrentConfiguration.SelectionMode.GetDisplayName(),
                             strategies.Count));
 

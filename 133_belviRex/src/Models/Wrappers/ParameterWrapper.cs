@@ -368,7 +368,7 @@ namespace belviRex.Models.Wrappers
         {
             return this._parameter.AsElementId() == id
                 ? ProcessResultType.SkipSameValue
-                : this._parameter.Set(id) ? ProcessResultType.Set : ProcessResultType.NotSet;
+                : this._parameter.Set(id) ? ProcessResultType.Set : ProcessResultType.RevitNotSet;
         }
 
         private string GetValue()

@@ -3,8 +3,8 @@ namespace belviRex.Formula
     using System;
     using System.Text.RegularExpressions;
     using Autodesk.Revit.DB;
-    using Expression.Core.Enums;
-    using Expression.Core.Expression;
+    using global::Expression.Core.Enums;
+    using global::Expression.Core.Expression;
     using ModPlusAPI;
     using Models;
     using Models.Wrappers;

@@ -5,7 +5,7 @@ namespace belviRex.Formula
     /// <summary>
     /// Passes expression-library text lookups to the add-in's localization.
     /// </summary>
-    internal class LanguageProvider : Expression.Core.Expression.ILanguageProvider
+    internal class LanguageProvider : global::Expression.Core.Expression.ILanguageProvider
     {
         public string GetItem(string key)
         {

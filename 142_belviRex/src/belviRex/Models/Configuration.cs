@@ -22,7 +22,7 @@ using belviRex.Enums;
 using belviRex.Services;
 using belviRex.View;
 using belviRex.View.Controls;
-using Application = Autodesk.Revit.DB.Application;
+using Application = Autodesk.Revit.ApplicationServices.Application;
 using Parameter = Autodesk.Revit.DB.Parameter;
 
 namespace belviRex.Models

@@ -33,12 +33,12 @@ namespace belviRex.Services
                    ?? throw new Exception(string.Format(Language.GetItem("err122"), view.Name, parameterIdentifier));
         }
 
-        private static View GetCurrentView()
+        private static Autodesk.Revit.DB.View GetCurrentView()
         {
             var mode = Interop.CurrentConfiguration?.SelectionMode;
             // Reading from the current view only makes sense when the run scope is view based;
             // other selection modes are refused.
-            if (mode is not (SelectionMode.ActiveView or SelectionMode.Sheet or SelectionMode.SelectedViews))
+            if (mode is not (SelectionMode.View or SelectionMode.SelectedViews))
             {
                 throw new Exception(Language.GetItem("err121"));
             }

@@ -200,7 +200,7 @@ namespace belviRex.Services
             // Linked models are never searched in selection mode, whatever the configuration flag
             // says.
             return configuration != null
-                   && configuration.SelectionMode != SelectionMode.Selection
+                   && configuration.SelectionMode != SelectionMode.Pick
                    && configuration.CollectFromLinkedFiles;
         }
 

@@ -38,7 +38,7 @@ namespace belviRex.Services
             {
                 // Selection mode with nothing selected stops here with a warning, before any
                 // synchronization or view switching.
-                if (_selectionMode == SelectionMode.Selection && !SelectionService.HasPreSelectedElements())
+                if (_selectionMode == SelectionMode.Pick && !SelectionService.HasPreSelectedElements())
                 {
                     MessageBox.Show(Language.GetItem("msg137"), MessageBoxIcon.Warning);
                     return;

@@ -50,7 +50,7 @@ namespace belviRex.Services
                 Language.GetItem("msg100"),
                 _configuration.DisplayName,
                 _configuration.Id,
-                _checkState ? ProcessingMode.Check.GetDisplayName() : ProcessingMode.Analyze.GetDisplayName(),
+                _checkState ? ProcessingMode.Check.GetDisplayName() : ProcessingMode.Fill.GetDisplayName(),
                 _selectionMode.GetDisplayName(),
                 strategies.Count));
 

@@ -46,7 +46,7 @@ namespace belviRex.Models.Wrappers
             return OptionsCurrentView;
         }
 
-        public static View GetViewForGeometryRetrieving()
+        public static Autodesk.Revit.DB.View GetViewForGeometryRetrieving()
         {
             return Interop.CurrentConfiguration.SelectionMode == SelectionMode.Document
                 ? null

@@ -14,7 +14,6 @@ using KeyEventArgs = System.Windows.Input.KeyEventArgs;
 using Cursors = System.Windows.Input.Cursors;
 using MouseButtonEventArgs = System.Windows.Input.MouseButtonEventArgs;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
-using ButtonState = System.Windows.Input.ButtonState;
 using Key = System.Windows.Input.Key;
 using Cursor = System.Windows.Input.Cursor;
 using TextBlock = System.Windows.Controls.TextBlock;

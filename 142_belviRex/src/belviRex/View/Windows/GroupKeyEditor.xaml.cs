@@ -22,12 +22,12 @@ namespace belviRex.View.Windows
     public partial class GroupKeyEditor
     {
         private readonly StrategyType _strategyType;
-        private readonly Expression.Core.Expression.ExpressionOptions _expressionOptions;
+        private readonly global::Expression.Core.Expression.ExpressionOptions _expressionOptions;
 
         public GroupKeyEditor(
             string title,
             StrategyType strategyType,
-            Expression.Core.Expression.ExpressionOptions expressionOptions,
+            global::Expression.Core.Expression.ExpressionOptions expressionOptions,
             ICollection<CategoryParameterNamesItem> targetParameterNames,
             string targetParameterToolTip,
             ICollection<CategoryParameterNamesItem> sourceParameterNames,
