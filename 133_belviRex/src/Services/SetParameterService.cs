@@ -12,7 +12,6 @@ using JetBrains.Annotations;
 using RenbeRia;
 using Models;
 using Models.Wrappers;
-using Settings;
 
 /// <summary>
 /// Writes formula results into element and sub-element parameters, or in check-only mode only tests

@@ -319,7 +319,7 @@ namespace belviRex.Models
             {
                 // Prefers the main window and falls back to the palette; with neither open no
                 // brush can be looked up and null is returned.
-                var parent = (FrameworkElement)Command.MainWindow ?? View.Controls.PaletteControl.Current;
+                var parent = (FrameworkElement)Command.MainWindow ?? belviRex.View.Controls.PaletteControl.Current;
 
                 if (parent is null)
                     return null;

@@ -54,7 +54,7 @@ namespace belviRex.Services
                 using (var processingWindow = new WindowProcessingProgress())
                 {
                     var runner = new ProcessingRunner(_configuration, _selectionMode, _checkState);
-                    report = runner.Run(strategies, viewSwitcher, processingWindow: processingWindow);
+                    report = runner.Run(strategies, viewSwitcher, null, processingWindow);
                 }
 
                 ShowReport(report);

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using Autodesk.Revit.DB;
 using belviRex.Enums;
-using RenbeRia.Helpers;
 using belviRex.Models;
 using belviRex.Models.Collections;
 using belviRex.Models.Report;

@@ -7,7 +7,6 @@ namespace belviRex.Services
     using Autodesk.Revit.DB.Architecture;
     using RenbeRia.Utils;
     using Models.Wrappers;
-    using Tools;
 
     /// <summary>
     /// Finds openings that intersect a spatial element, uses opening properties instead of geometry tolerances.

@@ -64,6 +64,17 @@ namespace Autodesk.Revit.DB
 
         public bool IsDetached { get; set; }
 
+        /// <summary>The synchronizations with the central model made so far, by their options.</summary>
+        public List<SynchronizeWithCentralOptions> Synchronizations { get; } = new List<SynchronizeWithCentralOptions>();
+
+        public void SynchronizeWithCentral(TransactWithCentralOptions transactOptions, SynchronizeWithCentralOptions options)
+        {
+            if (!IsWorkshared)
+                throw new Autodesk.Revit.Exceptions.InvalidOperationException("The document is not workshared.");
+            Synchronizations.Add(options);
+            IsModified = false;
+        }
+
         public bool IsReadOnly { get; set; }
 
         public bool IsModified { get; internal set; }

@@ -45,6 +45,6 @@ namespace belviRex.Models.Wrappers
 
         public bool Set(int value) => throw new Exception(WriteErrorMessage);
 
-        public ProcessResultType SetReference(string value) => throw new Exception(WriteErrorMessage);
+        public ProcessResultType SetReference(string value, Services.ReferenceCache cache) => throw new Exception(WriteErrorMessage);
     }
 }

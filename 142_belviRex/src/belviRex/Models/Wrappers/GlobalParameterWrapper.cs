@@ -144,7 +144,7 @@ namespace belviRex.Models.Wrappers
         /// <param name="value">Значение параметра, которое должно быть устанволено в качесве значения параметра конкретного семейства</param>
         /// <returns>Результат изменения</returns>
         /// <exception cref="NotSupportedException"></exception>
-        public ProcessResultType SetReference(string value)
+        public ProcessResultType SetReference(string value, Services.ReferenceCache cache)
         {
             throw new NotSupportedException(Language.GetItem("err76"));
         }
