@@ -15,10 +15,8 @@ namespace belviRex
             // transaction, and when no document is open.
             return RenbeRia.App.DefaultButtonAvailability.IsCommandAvailable(
                 applicationData, 
-                isWorkSharedIsolation: true, 
-                isFamilyDocumentAvailable: false, 
-                isNoTransactionDocumentAvailable: false, 
-                isNoDocumentAvailable: false);
+                documentIsRequired: true, 
+                projectDocumentIsRequired: true);
         }
     }
 }

@@ -1,3 +1,4 @@
+extern alias DragDrop;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -23,7 +24,7 @@ using belviRex.Services;
 using belviRex.View;
 using belviRex.View.Windows;
 using Microsoft.Win32;
-using ModPlus.GongSolutions.Wpf.DragDrop;
+using DragDrop::ModPlus.GongSolutions.Wpf.DragDrop;
 using ModPlusAPI;
 using ModPlusAPI.Abstractions;
 using ModPlusAPI.Exceptions;

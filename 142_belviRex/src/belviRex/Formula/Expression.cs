@@ -61,7 +61,7 @@ internal class Expression : ExpressionBase
             };
             // With validateOnly the result is thrown away; only whether evaluation throws matters
             // here.
-            GetResult(readers, validateOnly: true);
+            GetResult(readers, isValidation: true);
             IsValid = true;
         }
         catch (Exception exception)

@@ -232,7 +232,7 @@ namespace belviRex.Formula
             };
 
             // Присвоение результата в исходном формате
-            foreach (string writeBackPattern in Expression.Core.Expression.Patterns.WriteBackAssignmentPatterns)
+            foreach (string writeBackPattern in global::Expression.Core.Expression.Patterns.WriteBackAssignmentPatterns)
             {
                 // Patterns come from the expression engine and are compiled case-insensitive, so
                 // they follow whatever write-back syntax that engine accepts.

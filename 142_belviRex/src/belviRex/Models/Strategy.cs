@@ -455,7 +455,7 @@ namespace belviRex.Models
         /// <summary>
         /// Копирует выделенные правила в буфер обмена
         /// </summary>
-        public ICommand CopyRulesToClipboardCommand => new RelayCommand<View.Controls.StrategyControl>(
+        public ICommand CopyRulesToClipboardCommand => new RelayCommand<belviRex.View.Controls.StrategyControl>(
             control => SafeExecute.Execute(() =>
             {
                 var stringRules = 
@@ -824,8 +824,8 @@ namespace belviRex.Models
         public ICommand PlayFormulaCommand => new RelayCommand<Rule>(
             rule => SafeExecute.Execute(() =>
             {
-                var context = new View.PlayFormulaContext(this, rule);
-                var playFormulaWindow = new View.Windows.PlayFormulaWindow
+                var context = new belviRex.View.PlayFormulaContext(this, rule);
+                var playFormulaWindow = new belviRex.View.Windows.PlayFormulaWindow
                 {
                     DataContext = context,
                     Owner = Command.MainWindow
@@ -994,7 +994,7 @@ namespace belviRex.Models
 
                 var sourceCategories = rule.GetSourceCategories(this);
                 var targetCategories = GetTargetCategoriesForParameterSearch(rule, out var targetTypeParameters);
-                var formulaEditor = new View.Windows.FormulaEditor(
+                var formulaEditor = new belviRex.View.Windows.FormulaEditor(
                     StrategyType,
                     sourceCategories,
                     targetCategories,
@@ -1041,7 +1041,7 @@ namespace belviRex.Models
                 // Edits a clone and assigns it only on confirm, so cancel changes nothing.
                 var groupKey = rule.TargetGroupKey.Clone();
                 var hasSourceElement = StrategyBehavior.HasSourceElement(StrategyType);
-                var groupKeyEditor = new View.Windows.GroupKeyEditor(
+                var groupKeyEditor = new belviRex.View.Windows.GroupKeyEditor(
                     Definition.TargetGroupKeyHeader,
                     StrategyType,
                     rule.Formula.CreateExpressionOptions(),
@@ -1064,7 +1064,7 @@ namespace belviRex.Models
             SafeExecute.Execute(() =>
             {
                 var matchKey = rule.MatchKey.Clone();
-                var groupKeyEditor = new View.Windows.MatchKeyEditor(
+                var groupKeyEditor = new belviRex.View.Windows.MatchKeyEditor(
                     Definition.MatchKeyHeader,
                     StrategyType,
                     rule.Formula.CreateExpressionOptions(),

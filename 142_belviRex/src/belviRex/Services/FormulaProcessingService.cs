@@ -136,7 +136,7 @@ namespace belviRex.Services
         /// </summary>
         private GroupDonorRole ResolveRole(GroupDonorRole role)
         {
-            if (role != GroupDonorRole.Unspecified)
+            if (role != GroupDonorRole.Auto)
                 return role;
             if (_hasSourceElement)
                 throw new Exception(Language.GetItem("err89"));

@@ -100,7 +100,7 @@ namespace belviRex.Services
             catch (Exception exception)
             {
                 // Read errors are logged and give Unavailable; they are not thrown to the caller.
-                App.Logger.Log(exception, ResultItemType.Fatal, nameof(Load));
+                App.Logger.Log(exception, ResultItemType.Error, nameof(Load));
                 State = PaletteSourceState.Unavailable;
                 return null;
             }

@@ -1,10 +1,11 @@
+extern alias Behaviors;
 namespace belviRex.View
 {
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
     using ModPlusAPI.Windows.Helpers;
-    using ModPlus.Xaml.Behaviors;
+    using Behaviors::ModPlus.Xaml.Behaviors;
 
     /// <summary>
     /// Selects the nearest enclosing tree item, list item or grid row when any element inside it
