@@ -24,6 +24,12 @@ namespace RenbeRia.Utils
             category != null && category.Id.Value == (long)builtInCategory;
 
         /// <summary>
+        /// Идентификатор категории - заданная встроенная категория
+        /// </summary>
+        public static bool Is(this ElementId categoryId, BuiltInCategory builtInCategory) =>
+            categoryId != null && categoryId.Value == (long)builtInCategory;
+
+        /// <summary>
         /// Элемент заданной встроенной категории
         /// </summary>
         public static bool Is(this Element element, BuiltInCategory builtInCategory) =>

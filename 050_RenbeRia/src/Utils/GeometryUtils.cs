@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Autodesk.Revit.DB;
+using RenbeRia.Models;
 
 namespace RenbeRia.Utils
 {
@@ -77,5 +80,76 @@ namespace RenbeRia.Utils
             var result = curve.Intersect(other);
             return result == SetComparisonResult.Overlap || result == SetComparisonResult.Equal;
         }
+
+        /// <summary>
+        /// Кривые пересекаются или касаются; точки пересечения - в <paramref name="intersectionPoints"/>
+        /// </summary>
+        public static bool IsIntersectCurve(this Curve curve, Curve other, out List<CurveIntersectionPoint> intersectionPoints)
+        {
+            var result = curve.Intersect(other, out var resultArray);
+            intersectionPoints = resultArray == null
+                ? new List<CurveIntersectionPoint>()
+                : resultArray.Select(r => new CurveIntersectionPoint(r.XYZPoint, r.UVPoint?.U ?? r.Parameter, r.UVPoint?.V ?? 0)).ToList();
+            return result == SetComparisonResult.Overlap || result == SetComparisonResult.Equal;
+        }
+
+        /// <summary>
+        /// Результат сравнения кривых - один из заданных
+        /// </summary>
+        public static bool IsIntersectCurve(this Curve curve, Curve other, IList<SetComparisonResult> results) =>
+            results.Contains(curve.Intersect(other));
+
+        /// <summary>
+        /// Линии параллельны с заданным допуском
+        /// </summary>
+        public static bool IsParallelTo(this Line line, Line other, double tolerance) =>
+            line.Direction.IsParallelTo(other.Direction, tolerance);
+
+        /// <summary>
+        /// Точка совпадает с одним из концов линии с заданным допуском
+        /// </summary>
+        public static bool IsEndPoint(this Line line, XYZ point, double tolerance) =>
+            line.GetEndPoint(0).DistanceTo(point) <= tolerance || line.GetEndPoint(1).DistanceTo(point) <= tolerance;
+
+        /// <summary>
+        /// У линий есть общая конечная точка (с заданным допуском)
+        /// </summary>
+        public static bool HasSameEndPoint(this Line line, Line other, double tolerance) =>
+            line.IsEndPoint(other.GetEndPoint(0), tolerance) || line.IsEndPoint(other.GetEndPoint(1), tolerance);
+
+        /// <summary>
+        /// Линия с переставленными концами
+        /// </summary>
+        public static Line GetSwapped(this Line line) => Line.CreateBound(line.GetEndPoint(1), line.GetEndPoint(0));
+
+        /// <summary>
+        /// Две наиболее удаленные друг от друга точки набора
+        /// </summary>
+        public static Tuple<XYZ, XYZ> GetFurthestPoints(this IEnumerable<XYZ> points)
+        {
+            var list = points.ToList();
+            Tuple<XYZ, XYZ> result = null;
+            var maxDistance = -1.0;
+            for (var i = 0; i < list.Count; i++)
+            {
+                for (var j = i + 1; j < list.Count; j++)
+                {
+                    var distance = list[i].DistanceTo(list[j]);
+                    if (distance > maxDistance)
+                    {
+                        maxDistance = distance;
+                        result = Tuple.Create(list[i], list[j]);
+                    }
+                }
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// В наборе есть точка, совпадающая с заданной (с допуском <see cref="Tolerance"/>)
+        /// </summary>
+        public static bool HasSimilarPoint(this IEnumerable<XYZ> points, XYZ point) =>
+            points.Any(p => p.DistanceTo(point) < Tolerance);
     }
 }

@@ -38,5 +38,10 @@ namespace RenbeRia.Utils
         /// Радианы в градусы
         /// </summary>
         public static double RadianToDegree(this double radian) => radian * 180.0 / Math.PI;
+
+        /// <summary>
+        /// Половина значения
+        /// </summary>
+        public static double GetHalf(this double value) => value / 2.0;
     }
 }

@@ -326,13 +326,6 @@ namespace Autodesk.Revit.DB.Structure
             _host.Document.AllElements().OfType<AreaReinforcement>().Where(r => r.HostId == _host.Id).ToList();
     }
 
-    public static class RebarUtils
-    {
-        public static double GetDiameter(RebarBarType barType) => barType.BarModelDiameter;
-
-        public static double GetNominalDiameterInMm(RebarBarType barType) => Math.Round(barType.BarNominalDiameter * 304.8, 3);
-    }
-
     /// <summary>What the reinforcement systems share: their host and the rebars they hold.</summary>
     public abstract class ReinforcementSystem : Element
     {

@@ -79,6 +79,16 @@ namespace Reinforcement.Common.Enums
         /// <summary>
         /// Ромбовидная
         /// </summary>
-        Rhombus
+        Rhombus,
+
+        /// <summary>
+        /// Шпилька (поперечный стержень) с загибами Revit
+        /// </summary>
+        SheerWithRevitHook,
+
+        /// <summary>
+        /// Шпилька (поперечный стержень) с загибами внутрь
+        /// </summary>
+        SheerWithInnerHook
     }
 }

@@ -69,7 +69,7 @@ namespace Reinforcement.Common.Utils
         /// Возвращает радиус P-образной арматуры
         /// </summary>
         /// <param name="rebarBarType">Тип арматуры</param>
-        public static double GetRadiusForPshapedRebarInFt(RebarBarType rebarBarType)
+        public static double GetRadiusForPshapedRebarInFt(this RebarBarType rebarBarType)
         {
             // The normative radius is in millimetres and is converted to feet here so it can be
             // compared with the bar type's bend diameter.

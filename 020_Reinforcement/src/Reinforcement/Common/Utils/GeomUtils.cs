@@ -61,7 +61,7 @@ namespace Reinforcement.Common.Utils
         /// <param name="polygon">Многоугольник</param>
         /// <param name="point">Точка</param>
         /// <returns></returns>
-        public static bool IsPointInside(List<Line> polygon, XYZ point)
+        public static bool IsPointInside(this List<Line> polygon, XYZ point)
         {
             // A ray from the point along the first edge, 100 units long; the point is inside when
             // it crosses the outline an odd number of times, so the polygon must fit within that
@@ -157,7 +157,7 @@ namespace Reinforcement.Common.Utils
 
         public static XYZ GetWithZ(this XYZ point, double z) => new XYZ(point.X, point.Y, z);
 
-        public static double GetMinDistanceBetweenEndPoints(Line line1, Line line2)
+        public static double GetMinDistanceBetweenEndPoints(this Line line1, Line line2)
         {
             var p1 = line1.GetEndPoint(0);
             var p2 = line1.GetEndPoint(1);
@@ -172,7 +172,7 @@ namespace Reinforcement.Common.Utils
             }.Min();
         }
 
-        public static XYZ GetFurthestPoint(XYZ fromPoint, Line line)
+        public static XYZ GetFurthestPoint(this XYZ fromPoint, Line line)
         {
             var p0 = line.GetEndPoint(0);
             var p1 = line.GetEndPoint(1);

@@ -48,5 +48,10 @@ namespace Reinforcement.Common.Utils
 
         public static Point GetRounded(this Point point, int digits = 0) =>
             new Point(Math.Round(point.X, digits), Math.Round(point.Y, digits));
+
+        /// <summary>
+        /// Distance between two points of a sketch.
+        /// </summary>
+        public static double DistanceTo(this Point point, Point other) => (point - other).Length;
     }
 }

@@ -69,6 +69,16 @@ namespace Reinforcement.Common.Models.TransverseShapes
         /// <summary>
         /// Круглый - спираль
         /// </summary>
-        Circle_Spiral
+        Circle_Spiral,
+
+        /// <summary>
+        /// Горизонтальные - охват всех стержней ряда
+        /// </summary>
+        All_Horizontal,
+
+        /// <summary>
+        /// Вертикальные - охват всех стержней ряда
+        /// </summary>
+        All_Vertical
     }
 }

@@ -7,7 +7,7 @@ namespace Reinforcement.Common.Models.TransverseShapes
     /// </summary>
     public class ShapeDrawingItem
     {
-        public ShapeDrawingItem(ShapeDrawingCurveType type, Point[] points)
+        public ShapeDrawingItem(ShapeDrawingCurveType type, params Point[] points)
         {
             Type = type;
             Points = points;

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Windows;
+using Point = System.Windows.Point;
 using Autodesk.Revit.DB;
 using ModPlusAPI.Abstractions;
 using ModPlusAPI.Mvvm;
