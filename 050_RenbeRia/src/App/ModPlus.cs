@@ -47,6 +47,11 @@ namespace RenbeRia
         }
 
         /// <summary>
+        /// Выполнение действий в контексте API Revit из немодальных окон
+        /// </summary>
+        public static RevitEvent RevitEvent { get; } = new RevitEvent();
+
+        /// <summary>
         /// Отслеживание выбора элементов в активном документе
         /// </summary>
         public static SelectionMonitor SelectionMonitor { get; } = new SelectionMonitor();

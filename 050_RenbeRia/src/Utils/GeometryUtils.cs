@@ -151,5 +151,137 @@ namespace RenbeRia.Utils
         /// </summary>
         public static bool HasSimilarPoint(this IEnumerable<XYZ> points, XYZ point) =>
             points.Any(p => p.DistanceTo(point) < Tolerance);
+
+        /// <summary>
+        /// Линии перпендикулярны
+        /// </summary>
+        public static bool IsPerpendicularTo(this Line line, Line other) => line.Direction.IsPerpendicularTo(other.Direction);
+
+        /// <summary>
+        /// Линия параллельна направлению с заданным допуском
+        /// </summary>
+        public static bool IsParallelTo(this Line line, XYZ direction, double tolerance) =>
+            line.Direction.IsParallelTo(direction, tolerance);
+
+        /// <summary>
+        /// Ближайший к точке конец линии
+        /// </summary>
+        public static XYZ GetNearestEndTo(this Line line, XYZ point) =>
+            line.GetEndPoint(0).DistanceTo(point) <= line.GetEndPoint(1).DistanceTo(point) ? line.GetEndPoint(0) : line.GetEndPoint(1);
+
+        /// <summary>
+        /// Линия, укороченная на заданную длину с каждого конца
+        /// </summary>
+        public static Line GetReduced(this Line line, double length) =>
+            Line.CreateBound(line.GetEndPoint(0) + line.Direction * length, line.GetEndPoint(1) - line.Direction * length);
+
+        /// <summary>
+        /// Первый отрезок линии внутри тела или null, если линия тело не пересекает
+        /// </summary>
+        public static Line GetInsideLine(this Solid solid, Line line)
+        {
+            try
+            {
+                var result = solid.IntersectWithCurve(line, new SolidCurveIntersectionOptions
+                {
+                    ResultType = SolidCurveIntersectionMode.CurveSegmentsInside
+                });
+                return result?.OfType<Line>().FirstOrDefault();
+            }
+            catch (Autodesk.Revit.Exceptions.ApplicationException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Все точки ребер тела
+        /// </summary>
+        public static IEnumerable<XYZ> GetAllPoint(this Solid solid) =>
+            solid.Edges.Cast<Edge>().SelectMany(e => e.Tessellate());
+
+        /// <summary>
+        /// Объединение тел
+        /// </summary>
+        /// <param name="solids">Тела</param>
+        /// <param name="ignoreErrors">Пропускать тела, объединение с которыми не удалось (иначе - исключение)</param>
+        public static Solid GetUnionSolid(IEnumerable<Solid> solids, bool ignoreErrors = true)
+        {
+            Solid result = null;
+            foreach (var solid in solids.Where(s => s != null))
+            {
+                try
+                {
+                    result = result == null
+                        ? solid
+                        : BooleanOperationsUtils.ExecuteBooleanOperation(result, solid, BooleanOperationsType.Union);
+                }
+                catch (Exception) when (ignoreErrors)
+                {
+                    // тело, объединение с которым не удалось, пропускается
+                }
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Соседние отрезки, лежащие на одной прямой, объединяются в один
+        /// </summary>
+        /// <param name="curves">Последовательные кривые контура</param>
+        /// <param name="mergeLastWithFirst">Объединять также последний отрезок с первым (замкнутый контур)</param>
+        public static List<Curve> MergeStraightLines(this List<Curve> curves, bool mergeLastWithFirst = true)
+        {
+            var result = new List<Curve>();
+            foreach (var curve in curves)
+            {
+                if (result.Count > 0 && TryMerge(result[result.Count - 1], curve, out var merged))
+                    result[result.Count - 1] = merged;
+                else
+                    result.Add(curve);
+            }
+
+            if (mergeLastWithFirst && result.Count > 2 && TryMerge(result[result.Count - 1], result[0], out var closing))
+            {
+                result[0] = closing;
+                result.RemoveAt(result.Count - 1);
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Кривые упорядочиваются и разворачиваются так, чтобы каждая начиналась в конце предыдущей
+        /// </summary>
+        /// <param name="curves">Кривые</param>
+        /// <param name="tolerance">Допуск совпадения точек</param>
+        public static void Orient(this List<Curve> curves, double tolerance = Tolerance)
+        {
+            for (var i = 1; i < curves.Count; i++)
+            {
+                var end = curves[i - 1].GetEndPoint(1);
+                for (var j = i; j < curves.Count; j++)
+                {
+                    var curve = curves[j];
+                    if (curve.GetEndPoint(1).DistanceTo(end) <= tolerance && curve.GetEndPoint(0).DistanceTo(end) > tolerance)
+                        curve = curve.CreateReversed();
+                    if (curve.GetEndPoint(0).DistanceTo(end) > tolerance)
+                        continue;
+                    curves.RemoveAt(j);
+                    curves.Insert(i, curve);
+                    break;
+                }
+            }
+        }
+
+        private static bool TryMerge(Curve first, Curve second, out Curve merged)
+        {
+            merged = null;
+            if (first is not Line a || second is not Line b || !a.IsParallelTo(b)
+                || a.GetEndPoint(1).DistanceTo(b.GetEndPoint(0)) > Tolerance)
+                return false;
+            merged = Line.CreateBound(a.GetEndPoint(0), b.GetEndPoint(1));
+            return true;
+        }
     }
 }

@@ -44,6 +44,16 @@ namespace elraBex.Enums
         /// <summary>
         /// Г-образная (при h<sub>f\s</sub> &lt; b<sub>f2</sub> - Г-образная)  
         /// </summary>
-        LShaped = 6
+        LShaped = 6,
+
+        /// <summary>
+        /// Круглая форма сечения
+        /// </summary>
+        Diameter = 7,
+
+        /// <summary>
+        /// Эллиптическая форма сечения
+        /// </summary>
+        Elliptical = 8
     }
 }

@@ -23,6 +23,11 @@ namespace elraBex.Enums
         /// <summary>
         /// Свободный конец
         /// </summary>
-        FreeEnd
+        FreeEnd,
+
+        /// <summary>
+        /// Свободное начало
+        /// </summary>
+        FreeStart
     }
 }

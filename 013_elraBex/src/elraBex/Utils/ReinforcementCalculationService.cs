@@ -348,7 +348,7 @@ public static class ReinforcementCalculationService
                 {
                     // The remaining bars that were not bent are passed as straight parallel lines
                     // in a single set. "Top" marks sets made from groups that contain a top bar.
-                    List<RebarCreationData> data3 = RebarSketchUtils.CreateReinforcementDataFromParallelLines(lines, profileHorizontalVector, advancedBeam.Beam, hookOrientationBackward: false);
+                    List<RebarCreationData> data3 = RebarSketchUtils.CreateReinforcementDataFromParallelLines(lines, profileHorizontalVector, advancedBeam.Beam, oneLinePerRebar: false);
                     if (isTop)
                         data3.ForEach(d => d.ExtData = "Top");
 
@@ -436,7 +436,7 @@ public static class ReinforcementCalculationService
                     direction = (lpt - fpt).Normalize();
                 }
 
-                foreach (RebarCreationData data in RebarSketchUtils.CreateReinforcementDataFromParallelLines(lines, direction, advancedBeam.Beam, hookOrientationBackward: false))
+                foreach (RebarCreationData data in RebarSketchUtils.CreateReinforcementDataFromParallelLines(lines, direction, advancedBeam.Beam, oneLinePerRebar: false))
                 {
                     if (isTop)
                         data.ExtData = "Top";
@@ -1024,7 +1024,7 @@ public static class ReinforcementCalculationService
         // The detail bar is offset sideways by half the working bar diameter plus half the axis
         // diameter of the first detail bar type, so the two bars touch along their axes.
         double offsetX = (workDiameter / 2)
-                         + (RenbeRia.Utils.RebarUtils.GetDiameter(firstRebarBarType, RenbeRia.Enums.DiameterType.AxisDiameter) / 2);
+                         + (RenbeRia.Utils.RebarUtils.GetDiameter(firstRebarBarType, RenbeRia.Enums.DiameterType.Model) / 2);
         IntersectionsDetailData data = new IntersectionsDetailData(
             intersection, firstRebarBarType, secondRebarBarType, offsetX, 0);
         // The lowest point forms its own group and is laid out upward. All higher points are
@@ -1066,9 +1066,9 @@ public static class ReinforcementCalculationService
         // In a T-shaped junction each bar type has its own offset, because both beams receive
         // detail bars.
         double firstOffsetX = (workDiameter / 2)
-                              + (RenbeRia.Utils.RebarUtils.GetDiameter(firstRebarBarType, RenbeRia.Enums.DiameterType.AxisDiameter) / 2);
+                              + (RenbeRia.Utils.RebarUtils.GetDiameter(firstRebarBarType, RenbeRia.Enums.DiameterType.Model) / 2);
         double secondOffsetX = (workDiameter / 2)
-                               + (RenbeRia.Utils.RebarUtils.GetDiameter(secondRebarBarType, RenbeRia.Enums.DiameterType.AxisDiameter) / 2);
+                               + (RenbeRia.Utils.RebarUtils.GetDiameter(secondRebarBarType, RenbeRia.Enums.DiameterType.Model) / 2);
         IntersectionsDetailData data = new IntersectionsDetailData(
             intersection, firstRebarBarType, secondRebarBarType, firstOffsetX, secondOffsetX);
 
@@ -1104,7 +1104,7 @@ public static class ReinforcementCalculationService
 
         double workDiameter = advancedBeam.ReinforcementData.WorkingRebarBarType.ModelDiameterFt;
         double offSetX = (workDiameter / 2)
-                         + (RenbeRia.Utils.RebarUtils.GetDiameter(firstRebarBarType, RenbeRia.Enums.DiameterType.AxisDiameter) / 2);
+                         + (RenbeRia.Utils.RebarUtils.GetDiameter(firstRebarBarType, RenbeRia.Enums.DiameterType.Model) / 2);
         IntersectionsDetailData data = new IntersectionsDetailData(
             intersection, firstRebarBarType, secondRebarBarType, offSetX, 0);
 

@@ -29,7 +29,6 @@ using Reinforcement.Common;
 using Reinforcement.Common.Enums;
 using Reinforcement.Common.Models;
 using Reinforcement.Common.Models.Intersections;
-using Reinforcement.Common.Models.RelativeElement;
 using Reinforcement.Common.Services;
 using Reinforcement.Common.Utils;
 using DialogManager = ModPlusStyle.Controls.Dialogs.DialogManager;
@@ -668,6 +667,8 @@ namespace elraBex.ViewModels
                 ExceptionBox.ShowInExceptionBox(exception);
             }
         }
+
+        private void ReSelectBeams() => ProcessBeamsSelection(() => GetPreviousSelectedBeams().ToList());
 
         private IEnumerable<Element> GetPreviousSelectedBeams()
         {

@@ -82,7 +82,7 @@ namespace elraBex.Views
                     SetValue(GroupOrAdvancedBeamProperty, value);
 
                     AdvancedBeam? advancedBeam = null;
-                    ReinforcementAdvancedData.BeamReinforcementData? reinforcementData = null;
+                    Models.ReinforcementAdvancedData.BeamReinforcementData? reinforcementData = null;
 
                     BeamsGroup? beamsGroup = value as BeamsGroup;
                     if (beamsGroup is not null)

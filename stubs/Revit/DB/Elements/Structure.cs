@@ -407,6 +407,10 @@ namespace Autodesk.Revit.DB.Structure
 
         public XYZ Normal { get; set; } = XYZ.BasisZ;
 
+        public ElementId ShapeId { get; set; } = ElementId.InvalidElementId;
+
+        public ElementId GetShapeId() => ShapeId;
+
         public IList<Curve> GetCenterlineCurves(bool adjustForSelfIntersection, bool suppressHooks, bool suppressBendRadius) => Curves.ToList();
     }
 

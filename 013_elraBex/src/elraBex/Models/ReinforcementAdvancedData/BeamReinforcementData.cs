@@ -1063,7 +1063,7 @@ namespace elraBex.Models.ReinforcementAdvancedData
         private void WorkRebarsPositionOnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Only a change of the layout's total area triggers a new percentage.
-            if (e.PropertyName == nameof(WorkRebarsPosition.CrossSectionSumArea))
+            if (e.PropertyName == nameof(CrossSectionSumArea))
             {
                 CalculateReinforcementPercentage();
             }

@@ -170,6 +170,11 @@ public abstract class BaseWorkRebarsPosition : ObservableObject, IWorkRebarsPosi
     public ObservableCollection<SpaceBetweenRods> WidthSpaces { get; }
 
     /// <summary>
+    /// Показывать ряды стержней по высоте (у прямоугольного сечения балки - всегда)
+    /// </summary>
+    public bool IsVisibleHeightRebars { get; set; } = true;
+
+    /// <summary>
     /// Количество по высоте
     /// </summary>
     public int HeightRebarsCount
