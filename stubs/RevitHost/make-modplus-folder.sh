@@ -8,7 +8,7 @@ root="$(cd "$(dirname "$0")/../.." && pwd)"
 folder="${1:?usage: make-modplus-folder.sh <folder>}"
 out=bin/Debug/net10.0-windows
 
-addins="034_syriRix:syriRix 112_zenneTec:zenneTec 012_mprFloorByRoom:mprFloorByRoom 066_mprFlipped:mprFlipped 131_mprViewIn3D:mprViewIn3D"
+addins="034_syriRix:syriRix 112_zenneTec:zenneTec 012_mprFloorByRoom:mprFloorByRoom 066_mprFlipped:mprFlipped 131_mprViewIn3D:mprViewIn3D 013_elraBex:elraBex"
 
 for project in launchers/Revit stubs/RevitHost; do
     dotnet build "$root/$project" --nologo -v quiet
@@ -21,5 +21,9 @@ for addin in $addins; do
     dotnet build "$root/$project" --nologo -v quiet
     mkdir -p "$folder/Functions/Revit/$name"
     cp "$root/$project/$out/$name.dll" "$folder/Functions/Revit/$name/"
+    # the add-in's own libraries (Reinforcement.Common, ...): those the launcher doesn't bring
+    for dll in "$root/$project/$out"/*.dll; do
+        [ -e "$folder/Extensions/$(basename "$dll")" ] || cp "$dll" "$folder/Functions/Revit/$name/"
+    done
 done
 echo "$folder: launcher LanleTro_Revit_2024, add-ins$(for a in $addins; do printf ' %s' "${a##*:}"; done)"
