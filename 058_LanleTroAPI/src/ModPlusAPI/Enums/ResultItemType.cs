@@ -27,6 +27,18 @@ namespace ModPlusAPI.Enums
         Information = Info,
 
         /// <summary>Успешная операция (то же, что <see cref="Success"/>)</summary>
-        Successfully = Success
+        Successfully = Success,
+
+        /// <summary>Сообщение об успехе (то же, что <see cref="Success"/>)</summary>
+        SuccessMessage = Success,
+
+        /// <summary>Операция отменена пользователем (то же, что <see cref="Warning"/>)</summary>
+        UserCanceled = Warning,
+
+        /// <summary>Исключение при работе (то же, что <see cref="Error"/>)</summary>
+        OtherException = Error,
+
+        /// <summary>Системное исключение (то же, что <see cref="Error"/>)</summary>
+        SystemException = Error
     }
 }
