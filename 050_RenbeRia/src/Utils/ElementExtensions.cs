@@ -1,6 +1,9 @@
 using System;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.ExtensibleStorage;
 
 namespace RenbeRia.Utils
 {
@@ -62,6 +65,68 @@ namespace RenbeRia.Utils
                 default:
                     return string.Empty;
             }
+        }
+        /// <summary>
+        /// Идентификатор отрицательный (встроенные параметры и категории)
+        /// </summary>
+        public static bool IsNegative(this ElementId id) => id.Value < 0;
+
+        /// <summary>
+        /// Записать в элемент строковое значение под именем (расширенное хранилище; нужна открытая транзакция)
+        /// </summary>
+        /// <param name="element">Элемент</param>
+        /// <param name="name">Имя значения (латинские буквы, цифры, "_")</param>
+        /// <param name="value">Значение</param>
+        public static void SetExtParameter(this Element element, string name, string value)
+        {
+            var schema = GetExtParameterSchema(name, true);
+            var entity = new Entity(schema);
+            entity.Set(ExtParameterField, value ?? string.Empty);
+            element.SetEntity(entity);
+        }
+
+        /// <summary>
+        /// Строковое значение, записанное в элемент под именем, или null, если его нет
+        /// </summary>
+        /// <param name="element">Элемент</param>
+        /// <param name="name">Имя значения</param>
+        public static string GetExtParameter(this Element element, string name)
+        {
+            var schema = GetExtParameterSchema(name, false);
+            if (schema == null)
+                return null;
+            var entity = element.GetEntity(schema);
+            return entity.IsValid() ? entity.Get<string>(ExtParameterField) : null;
+        }
+
+        /// <summary>
+        /// Удалить из элемента значение, записанное под именем (нужна открытая транзакция)
+        /// </summary>
+        /// <param name="element">Элемент</param>
+        /// <param name="name">Имя значения</param>
+        public static void DeleteExtParameter(this Element element, string name)
+        {
+            var schema = GetExtParameterSchema(name, false);
+            if (schema != null)
+                element.DeleteEntity(schema);
+        }
+
+        private const string ExtParameterField = "Value";
+
+        /// <summary>
+        /// Схема значения с именем: GUID схемы выводится из имени, так что значение находится в любом сеансе
+        /// </summary>
+        private static Schema GetExtParameterSchema(string name, bool create)
+        {
+            using var md5 = MD5.Create();
+            var guid = new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes("RenbeRia.ExtParameter." + name)));
+            var schema = Schema.Lookup(guid);
+            if (schema != null || !create)
+                return schema;
+            var builder = new SchemaBuilder(guid);
+            builder.SetSchemaName(name);
+            builder.AddSimpleField(ExtParameterField, typeof(string));
+            return builder.Finish();
         }
     }
 }

@@ -12,6 +12,7 @@ namespace RenbeRia.Utils.Internal
         private static readonly Dictionary<string, string> DescriptionKeys = new Dictionary<string, string>
         {
             { "[Id]", "sp1" },
+            { "ID", "sp1" },
             { "[Z]", "sp2" },
             { "[Group]", "sp3" },
             { "[Assembly]", "sp4" },
@@ -34,7 +35,7 @@ namespace RenbeRia.Utils.Internal
         /// <summary>
         /// Значения параметра можно собрать из модели (у идентификатора и отметки все значения разные)
         /// </summary>
-        public static bool IsValueSearchSupported(string name) => name != "[Id]" && name != "[Z]";
+        public static bool IsValueSearchSupported(string name) => name != "[Id]" && name != "ID" && name != "[Z]";
 
         /// <summary>
         /// Почему значения параметра не собираются
@@ -50,6 +51,7 @@ namespace RenbeRia.Utils.Internal
             switch (name)
             {
                 case "[Id]":
+                case "ID":
                     return element.Id.ToString();
                 case "[Z]":
                     return element.Location switch
