@@ -25,7 +25,7 @@ namespace Autodesk.Revit.DB
 
     public enum BuiltInParameterGroup
     {
-
+        PG_DATA
     }
 
     public enum CategoryType

@@ -728,7 +728,7 @@ namespace Autodesk.Revit.DB
 
     #region Shared parameter files
 
-    public class ExternalDefinitionCreationOptions
+    public class ExternalDefinitionCreationOptions : IDisposable
     {
         public ExternalDefinitionCreationOptions(string name, ForgeTypeId dataType)
         {
@@ -749,6 +749,10 @@ namespace Autodesk.Revit.DB
         public bool UserModifiable { get; set; } = true;
 
         public bool HideWhenNoValue { get; set; }
+
+        public void Dispose()
+        {
+        }
     }
 
     /// <summary>A shared parameter file: groups of definitions, read from and written back to a tab-separated text

@@ -125,6 +125,9 @@ namespace Autodesk.Revit.DB
 
         public bool IsEmpty => false;
 
+        [System.Runtime.CompilerServices.IndexerName("ItemAt")]
+        public Category this[BuiltInCategory categoryId] => get_Item(categoryId);
+
         public Category get_Item(BuiltInCategory categoryId) =>
             categoryId == BuiltInCategory.INVALID ? null : Find(new ElementId(categoryId));
 

@@ -395,6 +395,8 @@ namespace Autodesk.Revit.DB
                 Entities[entity.Schema.GUID] = entity.Copy();
         }
 
+        public bool DeleteEntity(Schema schema) => schema != null && Entities.Remove(schema.GUID);
+
         public IList<Guid> GetEntitySchemaGuids() => Entities.Keys.ToList();
 
         public ExternalFileReference ExternalFileReference { get; set; }
