@@ -18,6 +18,7 @@ namespace dorsaNix
     using Models;
     using Services;
     using Utils;
+    using Constants = ModPlusAPI.Constants;
 
     /// <summary>
     /// Класс приложения, определяющий расчет квартир и комнат

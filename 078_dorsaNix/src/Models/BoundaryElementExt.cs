@@ -105,7 +105,7 @@ namespace dorsaNix.Models
             var geomElement = 
                 (IsFromLink
                     ? LinkDocument.GetElement(Id)
-                    : RevitInterop.Document.GetElement(Id)).get_Geometry(Constants.GetOptions());
+                    : RevitInterop.Document.GetElement(Id)).get_Geometry(Constants.GetOptions(false, false));
             // Linked geometry is moved into host coordinates with the link's total transform;
             // local geometry gets the identity transform.
             geomElement = IsFromLink ? 

@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using dorsaNix.Enums;
 using dorsaNix.Utils;
 using ModPlusAPI;
+using static ModPlusAPI.IO.String;
 
 namespace dorsaNix.Models
 {

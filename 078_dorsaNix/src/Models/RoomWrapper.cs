@@ -11,6 +11,7 @@ using dorsaNix.Enums;
 using dorsaNix.Services;
 using dorsaNix.Utils;
 using RoomType = dorsaNix.Enums.RoomType;
+using Constants = dorsaNix.Utils.Constants;
 
 namespace dorsaNix.Models
 {

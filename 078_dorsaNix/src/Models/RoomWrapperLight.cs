@@ -11,6 +11,8 @@ namespace dorsaNix.Models
     using ModPlusAPI.Mvvm;
     using Enums;
     using Utils;
+    using Constants = dorsaNix.Utils.Constants;
+    using UnitUtils = dorsaNix.Utils.UnitUtils;
 
     /// <summary>
     /// Упроченная обертка для помещения

@@ -627,19 +627,16 @@ namespace dorsaNix.Models
                 return;
             var equalityParameters = new ElementApplyFilter()
             {
-                EqualityParametersMatchType = AllAny.All,
+                EqualityParametersMatchType = AndOr.And,
                 AndOr = AndOr.And
             };
             equalityParameters.Categories.Add(new RevitBuiltInCategory(BuiltInCategory.OST_Rooms));
             var equalityParameterValuePairs = new EqualityParameterValue()
             {
                 Name = "ID",
-                EqualityType = ParameterEqualityType.NotEquals
+                EqualityType = ParameterEqualityType.NotEquals,
+                StringValues = string.Join(";", _rooms.Select(r => r.Id))
             };
-            foreach (var room in _rooms)
-            {
-                equalityParameterValuePairs.Values.Add(room.Id.ToString());
-            }
 
             equalityParameters.EqualityParameters.Add(equalityParameterValuePairs);
             equalityParameterValuePairs = new EqualityParameterValue()
@@ -647,7 +644,7 @@ namespace dorsaNix.Models
                 Name = _rooms.First().SourceRoom.GetParameterByKeyName(ParameterKeyName.FlatId).Definition.Name,
                 EqualityType = ParameterEqualityType.Equals
             };
-            equalityParameterValuePairs.Values.Add(Id.ToString());
+            equalityParameterValuePairs.StringValues = Id.ToString();
             equalityParameters.EqualityParameters.Add(equalityParameterValuePairs);
             // Found rooms still go through Add, so any with a different functional purpose are
             // dropped.

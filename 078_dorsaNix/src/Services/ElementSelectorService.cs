@@ -34,7 +34,7 @@ namespace dorsaNix.Services
 
         public static IEnumerable<Room> GetRooms(
             ViewOrModel scope,
-            bool skipInvalid,
+            bool skipInvalid = false,
             ElementApplyFilter roomFilter = null)
         {
             // Rooms that belong to an inactive design option are excluded; elements in the main

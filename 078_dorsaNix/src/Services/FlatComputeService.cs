@@ -12,6 +12,7 @@ namespace dorsaNix.Services
     using Models.SettingsParts;
     using RenbeRia.Utils;
     using Utils;
+    using RoomAreaType = Enums.SourceArea;
 
     /// <summary>
     /// Сервис расчётов по квартирам
@@ -411,7 +412,7 @@ namespace dorsaNix.Services
                 // The factor applies either to the rounded area or to the unrounded source area
                 // converted to m²; for a room with finishing the source area is the built-in area,
                 // not the finished one.
-                var areaWithFactor = _settings.SourceAreaForFactor == SourceAreaForFactor.Rounded
+                var areaWithFactor = _settings.SourceAreaForFactor == SourceAreaForFactor.RoundedArea
                     ? (roundedArea * room.AreaFactor).GetRounded(actualAreaWithFactorRoundType)
                     : (sourceAreaFt.ToM2() * room.AreaFactor).GetRounded(actualAreaWithFactorRoundType);
 

@@ -65,7 +65,7 @@ namespace dorsaNix.Services
             {
                 using (var t = new Transaction(
                            RevitInterop.Document,
-                           $"{ModPlusConnector.Instance.GetPluginLocalName()}: {Language.GetItem("h36")}"))
+                           $"{Language.GetPluginLocalName(ModPlusConnector.Instance)}: {Language.GetItem("h36")}"))
                 {
                     t.Start();
 

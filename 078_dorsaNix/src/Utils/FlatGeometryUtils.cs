@@ -77,7 +77,7 @@ namespace dorsaNix.Utils
         /// <param name="room"></param>
         /// <param name="opening"></param>
         /// <returns></returns>
-        public static bool IsIntersect(RoomWrapper room, OpeningWrapper opening)
+        public static bool IsIntersect(this RoomWrapper room, OpeningWrapper opening)
         {
             // One help line hitting the closed shell is enough. An opening without help lines
             // never intersects.

@@ -5,18 +5,19 @@ using Autodesk.Revit.DB;
 using Enums;
 using RenbeRia;
 using ModPlusAPI;
+using static ModPlusAPI.IO.String;
 
 /// <summary>
 /// Утилита работы с внутренними еднинцами Revit
 /// </summary>
 public static class UnitUtils
 {
-    public static double ToM2(double ft2)
+    public static double ToM2(this double ft2)
     {
         return Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(ft2, UnitTypeId.SquareMeters);
     }
 
-    public static double ToFt2(double m2)
+    public static double ToFt2(this double m2)
     {
         return Autodesk.Revit.DB.UnitUtils.ConvertToInternalUnits(m2, UnitTypeId.SquareMeters);
     }

@@ -4,7 +4,6 @@ using dorsaNix.Enums;
 using dorsaNix.Models;
 using dorsaNix.Models.ConditionTableColumns;
 using dorsaNix.Services;
-using dorsaNix.UIBinding;
 using dorsaNix.Utils;
 using ModPlusAPI;
 using ModPlusAPI.Abstractions;
@@ -302,7 +301,7 @@ namespace dorsaNix.Contexts.Parts
                             switch (dataColumn.ColumnName)
                             {
                                 case nameof(TargetCCol):
-                                case nameof(ErrorDataColumn):
+                                case "ErrorDataColumn":
                                     continue;
                             }
 

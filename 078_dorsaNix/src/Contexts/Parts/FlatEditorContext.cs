@@ -10,7 +10,7 @@ namespace dorsaNix.Contexts.Parts
     using Autodesk.Revit.DB;
     using Autodesk.Revit.DB.Architecture;
     using RenbeRia.Models;
-    using RenbeRia.ModPlus;
+    using static RenbeRia.ModPlus;
     using RenbeRia.Utils;
     using ModPlusAPI;
     using ModPlusAPI.Enums;
@@ -512,7 +512,7 @@ namespace dorsaNix.Contexts.Parts
             _ => CheckedFlats.Where(f => f.Level != null).Select(f => f.Level.Id).Distinct().Count() > 1);
 
         public ICommand LockCheckedFlatsCommand =>
-            new RelayCommand(() => LockFlats(CheckedFlats.Where(f => !f.Locked).ToList()));
+            new RelayCommand(() => LockFlats(CheckedFlats.Where(f => !f.Locked).ToList(), true));
 
         public ICommand UnlockCheckedFlatsCommand =>
             new RelayCommand(() => SafeExecute.Execute(() =>
@@ -583,7 +583,8 @@ namespace dorsaNix.Contexts.Parts
                                 summaryTotalArea,
                                 summaryTotalAreaWithoutFactor,
                                 summaryUnheatedRoomsArea,
-                                summaryUnheatedRoomsAreaWithFactor);
+                                summaryUnheatedRoomsAreaWithFactor,
+                                false);
                         }
 
                         t.Commit();
@@ -687,7 +688,7 @@ namespace dorsaNix.Contexts.Parts
                 // the end rather than from this room.
                 room.PropertyChanged -= RoomOnPropertyChanged;
                 room.IsChecked = false;
-                parentFlat.RemoveRooms(room);
+                parentFlat.RemoveRooms(new[] { room });
                 parentFlat.RoomsCountDecreased = true;
                 // A flat left with no rooms is removed from the tree entirely.
                 if (parentFlat.Rooms.Count == 0)

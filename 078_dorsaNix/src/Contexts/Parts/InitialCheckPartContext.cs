@@ -12,7 +12,6 @@ namespace dorsaNix.Contexts.Parts
     using ModPlusAPI;
     using ModPlusAPI.Mvvm;
     using ModPlusAPI.Windows;
-    using Properties;
     using Services;
     using static Utils.RevitInterop;
 
@@ -107,10 +106,10 @@ namespace dorsaNix.Contexts.Parts
             {
                 try
                 {
-                    using (var transaction = new Transaction(Document, $"{Language.GetPluginLocalName(ModPlusConnector.Instance)}: {Language.GetItem("h18")}"))
+                    using (var transaction = new Transaction(Utils.RevitInterop.Document, $"{Language.GetPluginLocalName(ModPlusConnector.Instance)}: {Language.GetItem("h18")}"))
                     {
                         transaction.Start();
-                        Document.Delete(idsToDelete);
+                        Utils.RevitInterop.Document.Delete(idsToDelete);
                         transaction.Commit();
                     }
 
@@ -136,11 +135,11 @@ namespace dorsaNix.Contexts.Parts
             {
                 try
                 {
-                    using (var transaction = new Transaction(Document, $"{Language.GetPluginLocalName(ModPlusConnector.Instance)}: {Language.GetItem("h18")}"))
+                    using (var transaction = new Transaction(Utils.RevitInterop.Document, $"{Language.GetPluginLocalName(ModPlusConnector.Instance)}: {Language.GetItem("h18")}"))
                     {
                         transaction.Start();
                         // When the list is empty, an empty id list is passed to Delete.
-                        Document.Delete(UnplacedRooms.Select(r => r.Id).ToList());
+                        Utils.RevitInterop.Document.Delete(UnplacedRooms.Select(r => r.Id).ToList());
                         transaction.Commit();
                     }
 

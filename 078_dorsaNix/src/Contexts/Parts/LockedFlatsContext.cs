@@ -54,7 +54,7 @@ namespace dorsaNix.Contexts.Parts
         {
             RevitEvent.Run(() =>
             {
-                using (var transaction = new Transaction(Document, $"{Language.GetPluginLocalName(ModPlusConnector.Instance)}: {Language.GetItem("h167")}"))
+                using (var transaction = new Transaction(Utils.RevitInterop.Document, $"{Language.GetPluginLocalName(ModPlusConnector.Instance)}: {Language.GetItem("h167")}"))
                 {
                     transaction.Start();
                     var flats = objects.OfType<Flat>().ToList();
@@ -77,7 +77,7 @@ namespace dorsaNix.Contexts.Parts
                 }
 
                 // Called after the commit so other parts see the flats already unlocked.
-                MainContext.RegisterFlatsChange();
+                MainContext.RegisterFlatsChange(false);
             });
         }));
         #endregion

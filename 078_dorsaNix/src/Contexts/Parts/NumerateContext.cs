@@ -382,7 +382,7 @@ namespace dorsaNix.Contexts.Parts
                     // Без групп - берем одно выбранное помещение
                     Reference rf =
                         RevitInterop.UiDocument.Selection.PickObject(ObjectType.Element,
-                            new NumeratePickRoomSelectionFilter());
+                            new NumeratePickRoomSelectionFilter(null, null, null, null));
                     // This relies on NumeratePickRoomSelectionFilter allowing only elements that
                     // have a LocationPoint; otherwise the cast below gives null and the access
                     // throws.
@@ -470,7 +470,7 @@ namespace dorsaNix.Contexts.Parts
                             // run. If an exception occurs, the list stays empty while the
                             // transaction is rolled back when disposed.
                             Flats.Clear();
-                            var flats = CollectFlats(null, inModel ? ViewOrModel.Model : ViewOrModel.View, false, roomFilter).ToList();
+                            var flats = CollectFlats(null, inModel ? ViewOrModel.Model : ViewOrModel.View, false, roomFilter, false, true).ToList();
                             ns.Numerate(flats, curve);
                             var c = new OrdinalStringComparer();
 
@@ -510,7 +510,7 @@ namespace dorsaNix.Contexts.Parts
 
                             Flats.Clear();
 
-                            var flats = CollectFlats(null, inModel ? ViewOrModel.Model : ViewOrModel.View, false, roomFilter).ToList();
+                            var flats = CollectFlats(null, inModel ? ViewOrModel.Model : ViewOrModel.View, false, roomFilter, false, true).ToList();
                             ns.Numerate(flats, startRooms);
 
                             var c = new OrdinalStringComparer();
