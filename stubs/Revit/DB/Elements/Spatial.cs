@@ -92,10 +92,12 @@ namespace Autodesk.Revit.DB
         public double LimitOffset { get; set; }
 
         internal override IEnumerable<BuiltInParameter> LiveParameters() =>
-            base.LiveParameters().Concat(new[] { BuiltInParameter.ROOM_AREA });
+            base.LiveParameters().Concat(new[] { BuiltInParameter.ROOM_AREA, BuiltInParameter.ROOM_VOLUME });
 
         internal override Parameter LiveParameter(BuiltInParameter bip) =>
-            bip == BuiltInParameter.ROOM_AREA ? Parameter.Live(this, bip, StorageType.Double, () => Area, null) : base.LiveParameter(bip);
+            bip == BuiltInParameter.ROOM_AREA ? Parameter.Live(this, bip, StorageType.Double, () => Area, null)
+            : bip == BuiltInParameter.ROOM_VOLUME ? Parameter.Live(this, bip, StorageType.Double, () => Area * LimitOffset, null)
+            : base.LiveParameter(bip);
     }
 
     public class BoundarySegment
