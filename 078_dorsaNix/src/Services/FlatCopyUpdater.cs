@@ -130,7 +130,7 @@ namespace dorsaNix.Services
                 return;
             try
             {
-                parameter.Set(value);
+                parameter.Set((double)value);
             }
             catch
             {

@@ -31,8 +31,10 @@ namespace LanleTro.Tests.dorsaNix
             Doc = new Document(UiApplication.Application) { Title = "Flats" };
             Level = Doc.AddElement(new Level { Name = "L1", Elevation = 0 });
             WallType = Doc.AddElement(new WallType { Name = "Wall 200", Width = 200 / MmInFt });
-            var uiDoc = UiApplication.SetActiveDocument(Doc);
-            uiDoc.ActiveView = ViewPlan.Create(Doc, ElementId.InvalidElementId, Level.Id);
+            // the model opens on its plan: no view is activated (the add-in's handler of view activation closes its
+            // window, which is WPF)
+            Doc.ActiveView = ViewPlan.Create(Doc, ElementId.InvalidElementId, Level.Id);
+            UiApplication.SetActiveDocument(Doc);
             RenbeRia.ModPlus.UiApplication = UiApplication;
             RevitInterop.Init(UiApplication);
 
@@ -54,26 +56,32 @@ namespace LanleTro.Tests.dorsaNix
 
         /// <summary>
         /// A rectangular room (sizes in metres from its corner) bounded by walls of its own, with a flat id and the
-        /// functional purpose of a flat.
+        /// functional purpose of a flat, added as a new room or as a copy of a room.
         /// </summary>
-        public Room AddRoom(string name, double xM, double yM, double widthM, double depthM, int flatId)
+        public Room AddRoom(string name, double xM, double yM, double widthM, double depthM, int flatId, bool asCopy = false)
         {
             var corners = new[]
             {
                 new XYZ(xM, yM, 0), new XYZ(xM + widthM, yM, 0), new XYZ(xM + widthM, yM + depthM, 0), new XYZ(xM, yM + depthM, 0),
             }.Select(p => p * 1000 / MmInFt).ToList();
             var curves = corners.Select((c, i) => (Curve)Line.CreateBound(c, corners[(i + 1) % 4])).ToList();
-            var walls = curves.Select(c => Wall.Create(Doc, c, WallType.Id, Level.Id, 3000 / MmInFt, 0, false, false)).ToList();
             var center = (corners[0] + corners[2]) / 2;
+            var t = new Transaction(Doc, "room");
+            t.Start();
+            var walls = curves.Select(c => Wall.Create(Doc, c, WallType.Id, Level.Id, 3000 / MmInFt, 0, false, false)).ToList();
             var room = Doc.AddElement(new Room { Name = name, LevelId = Level.Id, Location = new LocationPoint(center), LimitOffset = 3000 / MmInFt });
             room.SetBoundary(new[] { curves.Select((c, i) => (c, walls[i].Id)) });
-            using (var t = new Transaction(Doc, "room"))
+
+            // a new room gets its flat data afterwards; a copy of a room comes with it
+            if (!asCopy)
             {
-                t.Start();
-                room.SetParameterValueOf(ParameterKeyName.FlatId, flatId);
-                room.SetParameterValueOf(ParameterKeyName.FunctionalPurpose, "Квартира");
                 t.Commit();
+                t.Start();
             }
+
+            room.SetParameterValueOf(ParameterKeyName.FlatId, flatId);
+            room.SetParameterValueOf(ParameterKeyName.FunctionalPurpose, "Квартира");
+            t.Commit();
 
             return room;
         }
@@ -83,6 +91,20 @@ namespace LanleTro.Tests.dorsaNix
         public static double AreaOf(Element room, ParameterKeyName keyName) =>
             System.Math.Round(room.GetParameterDoubleValue(keyName) * MmInFt * MmInFt / 1e6, 4);
 
+        /// <summary>
+        /// The add-in writes room types as their localized names and reads them back by the localized keyword
+        /// lists: a language with those items is current until disposed.
+        /// </summary>
+        public static System.IDisposable UseLanguage()
+        {
+            System.IO.File.WriteAllText(
+                System.IO.Path.Combine(ModPlusAPI.Constants.LanguagesDirectory, "dn-TEST.xml"),
+                "<ModPlus><dorsaNix><rt1>Не определен</rt1><rt2>Жилое</rt2><rt3>Нежилое</rt3><rt4>Неотапливаемое</rt4>" +
+                "<rtm1>жилое</rtm1><rtm2>нежилое</rtm2><rtm3>неотапливаемое</rtm3></dorsaNix></ModPlus>");
+            ModPlusAPI.Language.SetCurrentLanguage("dn-TEST");
+            return new Restore();
+        }
+
         public static RoomMatrix Matrix(params (string Name, RoomType Type, double Factor)[] entries)
         {
             var matrix = new RoomMatrix { Name = "Matrix" };
@@ -90,6 +112,11 @@ namespace LanleTro.Tests.dorsaNix
                 matrix.Entries.Add(new RoomMatrixEntry { Name = name, RoomType = type, AreaFactor = factor, NumberingPriority = matrix.Entries.Count + 1 });
             return matrix;
         }
+    }
+
+    internal sealed class Restore : System.IDisposable
+    {
+        public void Dispose() => ModPlusAPI.Language.SetCurrentLanguage(ModPlusAPI.Language.DefaultLanguageName);
     }
 
     internal static class RoomParameterExtensions
