@@ -13,6 +13,7 @@ using mprSheetCopy.Model;
 using mprSheetCopy.Models;
 using mprSheetCopy.Services;
 using mprSheetCopy.Utils;
+using Constants = mprSheetCopy.Utils.Constants;
 using RenbeRia;
 using ModPlusAPI;
 using ModPlusAPI.IO;

@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using ModPlusAPI;
 using mprSheetCopy.Utils;
+using Constants = mprSheetCopy.Utils.Constants;
 using ModPlusAPI.Windows;
 using Control = System.Windows.Controls.Control;
 using TextBox = System.Windows.Controls.TextBox;

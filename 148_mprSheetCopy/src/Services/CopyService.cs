@@ -14,7 +14,7 @@ namespace mprSheetCopy.Services
     using Models;
     using Utils;
 
-    internal class CopyService
+    internal partial class CopyService
     {
         private readonly MainWindow _mainWindow;
         private readonly Document _doc;
