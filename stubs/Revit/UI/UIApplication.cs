@@ -114,13 +114,30 @@ namespace Autodesk.Revit.UI
         public event EventHandler<ApplicationClosingEventArgs> ApplicationClosing;
 
         /// <summary>Raises Idling (and so runs what waits for idle time).</summary>
-        public void RaiseIdling() => Idling?.Invoke(this, new IdlingEventArgs());
+        public void RaiseIdling() => Raise(Idling, new IdlingEventArgs());
 
         public void RaiseViewActivated(View previousView, View currentView)
         {
             var doc = currentView.Document;
-            ViewActivating?.Invoke(this, new ViewActivatingEventArgs(doc, previousView, currentView));
-            ViewActivated?.Invoke(this, new ViewActivatedEventArgs(doc, previousView, currentView, RevitAPIEventStatus()));
+            Raise(ViewActivating, new ViewActivatingEventArgs(doc, previousView, currentView));
+            Raise(ViewActivated, new ViewActivatedEventArgs(doc, previousView, currentView, RevitAPIEventStatus()));
+        }
+
+        /// <summary>Runs the handlers one by one: as Revit does, a handler that throws is reported (on the error output)
+        /// and the other handlers still run.</summary>
+        private void Raise<T>(EventHandler<T> handlers, T args)
+        {
+            foreach (var handler in handlers?.GetInvocationList() ?? new Delegate[0])
+            {
+                try
+                {
+                    ((EventHandler<T>)handler)(this, args);
+                }
+                catch (Exception exception)
+                {
+                    Console.Error.WriteLine($"{typeof(T).Name} handler {handler.Method.DeclaringType?.FullName}.{handler.Method.Name}: {exception.GetType().Name}: {exception.Message}");
+                }
+            }
         }
 
         private static DB.Events.RevitAPIEventStatus RevitAPIEventStatus() => DB.Events.RevitAPIEventStatus.Succeeded;
