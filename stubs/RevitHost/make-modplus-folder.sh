@@ -17,6 +17,8 @@ addins="
 131_mprViewIn3D:mprViewIn3D
 099_mideDor:mideDor
 013_elraBex:elraBex
+078_dorsaNix:dorsaNix
+136_mprSheetCopy:mprSheetCopy
 "
 
 for project in launchers/Revit stubs/RevitHost; do

@@ -108,7 +108,7 @@ namespace RenbeRia.Utils
         /// <summary>
         /// Точка совпадает с одним из концов линии с заданным допуском
         /// </summary>
-        public static bool IsEndPoint(this Line line, XYZ point, double tolerance) =>
+        public static bool IsEndPoint(this Curve line, XYZ point, double tolerance) =>
             line.GetEndPoint(0).DistanceTo(point) <= tolerance || line.GetEndPoint(1).DistanceTo(point) <= tolerance;
 
         /// <summary>
@@ -282,6 +282,61 @@ namespace RenbeRia.Utils
                 return false;
             merged = Line.CreateBound(a.GetEndPoint(0), b.GetEndPoint(1));
             return true;
+        }
+        /// <summary>
+        /// Кривая проходит через тело
+        /// </summary>
+        public static bool IsIntersectSolid(this Curve curve, Solid solid) =>
+            solid != null &&
+            solid.IntersectWithCurve(curve, new SolidCurveIntersectionOptions()).SegmentCount > 0;
+
+
+        /// <summary>
+        /// Замкнуть цепочку кривых: разрывы между концом кривой и началом следующей (и между последней и
+        /// первой) заполняются отрезками
+        /// </summary>
+        public static List<Curve> GetClosed(this List<Curve> curves)
+        {
+            var result = new List<Curve>();
+            for (var i = 0; i < curves.Count; i++)
+            {
+                result.Add(curves[i]);
+                var gap = TryCreateLine(curves[i].GetEndPoint(1), curves[(i + 1) % curves.Count].GetEndPoint(0));
+                if (gap != null)
+                    result.Add(gap);
+            }
+
+            return result;
+        }
+
+
+        /// <summary>
+        /// Проекции кривых на плоскость (кривые, вырождающиеся в точку, пропускаются)
+        /// </summary>
+        public static List<Curve> GetOnPlane(this IEnumerable<Curve> curves, Plane plane)
+        {
+            var result = new List<Curve>();
+            foreach (var curve in curves)
+            {
+                if (curve is Arc arc && arc.Normal.IsParallelTo(plane.Normal))
+                {
+                    var start = plane.ProjectOnto(arc.GetEndPoint(0));
+                    var end = plane.ProjectOnto(arc.GetEndPoint(1));
+                    if (start.DistanceTo(end) > Tolerance)
+                        result.Add(Arc.Create(start, end, plane.ProjectOnto(arc.Evaluate(0.5, true))));
+                    continue;
+                }
+
+                var points = curve is Line ? new List<XYZ> { curve.GetEndPoint(0), curve.GetEndPoint(1) } : curve.Tessellate();
+                var projected = points.Select(plane.ProjectOnto).ToList();
+                for (var i = 1; i < projected.Count; i++)
+                {
+                    if (TryCreateLine(projected[i - 1], projected[i]) is { } line)
+                        result.Add(line);
+                }
+            }
+
+            return result;
         }
     }
 }
