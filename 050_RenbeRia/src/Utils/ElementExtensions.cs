@@ -18,10 +18,21 @@ namespace RenbeRia.Utils
                 : BuiltInCategory.INVALID;
 
         /// <summary>
+        /// Идентификатор отрицательный (встроенные параметры и категории)
+        /// </summary>
+        public static bool IsNegative(this ElementId elementId) => elementId.Value < 0;
+
+        /// <summary>
         /// Категория - заданная встроенная категория
         /// </summary>
         public static bool Is(this Category category, BuiltInCategory builtInCategory) =>
             category != null && category.Id.Value == (long)builtInCategory;
+
+        /// <summary>
+        /// Идентификатор категории - заданная встроенная категория
+        /// </summary>
+        public static bool Is(this ElementId categoryId, BuiltInCategory builtInCategory) =>
+            categoryId != null && categoryId.Value == (long)builtInCategory;
 
         /// <summary>
         /// Элемент заданной встроенной категории

@@ -1,82 +1,71 @@
 using System;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
+using System.Xml.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
 
 namespace RenbeRia.Utils
 {
     /// <summary>
-    /// Строковые параметры элемента в расширенном хранилище (ExtensibleStorage): одна схема на имя параметра
+    /// Именованные строковые значения, хранимые в элементе (расширенное хранилище Revit): одна схема, одно поле
+    /// со всеми значениями элемента в XML
     /// </summary>
     public static class ExtParameterExtensions
     {
-        private const string FieldName = "Value";
+        private const string FieldName = "Values";
+        private static readonly Guid SchemaGuid = new Guid("5B4E2A5C-6C0B-4B2D-9F3E-7D1A8C2E4F60");
 
         /// <summary>
-        /// Значение параметра расширенного хранилища или null, если его нет
+        /// Значение по имени или null, если его нет
         /// </summary>
-        /// <param name="element">Элемент</param>
-        /// <param name="parameterName">Имя параметра</param>
-        public static string GetExtParameter(this Element element, string parameterName)
+        public static string GetExtParameter(this Element element, string name) =>
+            Read(element).Elements("Value").FirstOrDefault(e => (string)e.Attribute("Name") == name)?.Value;
+
+        /// <summary>
+        /// Записать значение (нужна открытая транзакция)
+        /// </summary>
+        public static void SetExtParameter(this Element element, string name, string value)
         {
-            var schema = Schema.Lookup(GetGuid(parameterName));
-            if (schema == null)
-                return null;
-            var entity = element.GetEntity(schema);
-            return entity.IsValid() ? entity.Get<string>(FieldName) : null;
+            var values = Read(element);
+            values.Elements("Value").Where(e => (string)e.Attribute("Name") == name).Remove();
+            values.Add(new XElement("Value", new XAttribute("Name", name), value ?? string.Empty));
+            Write(element, values);
         }
 
         /// <summary>
-        /// Записать значение параметра расширенного хранилища (нужна открытая транзакция)
+        /// Удалить значение (нужна открытая транзакция)
         /// </summary>
-        /// <param name="element">Элемент</param>
-        /// <param name="parameterName">Имя параметра</param>
-        /// <param name="value">Значение</param>
-        public static void SetExtParameter(this Element element, string parameterName, string value)
+        public static void DeleteExtParameter(this Element element, string name)
         {
-            var schema = GetOrCreateSchema(parameterName);
-            var entity = new Entity(schema);
-            entity.Set(FieldName, value ?? string.Empty);
-            element.SetEntity(entity);
+            var values = Read(element);
+            values.Elements("Value").Where(e => (string)e.Attribute("Name") == name).Remove();
+            Write(element, values);
         }
 
-        /// <summary>
-        /// Удалить параметр расширенного хранилища (нужна открытая транзакция)
-        /// </summary>
-        /// <param name="element">Элемент</param>
-        /// <param name="parameterName">Имя параметра</param>
-        public static void DeleteExtParameter(this Element element, string parameterName)
+        private static Schema GetSchema()
         {
-            var schema = Schema.Lookup(GetGuid(parameterName));
-            if (schema != null)
-                element.DeleteEntity(schema);
-        }
-
-        private static Schema GetOrCreateSchema(string parameterName)
-        {
-            var guid = GetGuid(parameterName);
-            var schema = Schema.Lookup(guid);
+            var schema = Schema.Lookup(SchemaGuid);
             if (schema != null)
                 return schema;
-
-            // Имя схемы - только буквы, цифры и подчёркивания
-            var schemaName = new string(parameterName.Select(c => char.IsLetterOrDigit(c) ? c : '_').ToArray());
-            var builder = new SchemaBuilder(guid);
-            builder.SetSchemaName(char.IsLetter(schemaName.FirstOrDefault()) ? schemaName : "P_" + schemaName);
-            builder.SetVendorId("ModPlus");
+            var builder = new SchemaBuilder(SchemaGuid);
+            builder.SetSchemaName("ModPlusExtParameters");
             builder.SetReadAccessLevel(AccessLevel.Public);
             builder.SetWriteAccessLevel(AccessLevel.Public);
             builder.AddSimpleField(FieldName, typeof(string));
             return builder.Finish();
         }
 
-        // Guid схемы выводится из имени параметра, поэтому одно имя всегда даёт одну схему
-        private static Guid GetGuid(string parameterName)
+        private static XElement Read(Element element)
         {
-            using (var md5 = MD5.Create())
-                return new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes("RenbeRia.ExtParameter:" + parameterName)));
+            var xml = element.GetEntity(GetSchema()) is { } entity && entity.IsValid() ? entity.Get<string>(FieldName) : null;
+            return string.IsNullOrEmpty(xml) ? new XElement("Values") : XElement.Parse(xml);
+        }
+
+        private static void Write(Element element, XElement values)
+        {
+            var entity = new Entity(GetSchema());
+            entity.Set(FieldName, values.ToString(System.Xml.Linq.SaveOptions.DisableFormatting));
+            element.SetEntity(entity);
         }
     }
 }

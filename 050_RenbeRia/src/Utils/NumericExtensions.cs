@@ -42,6 +42,6 @@ namespace RenbeRia.Utils
         /// <summary>
         /// Половина значения
         /// </summary>
-        public static double GetHalf(this double value) => value / 2;
+        public static double GetHalf(this double value) => value / 2.0;
     }
 }

@@ -570,7 +570,7 @@ namespace elveRa.Utils
                 foreach (Curve c in curveLoop)
                 {
                     List<RenbeRia.Models.CurveIntersectionPoint> intersectionPoints = null;
-                    if (!RenbeRia.Utils.GeometryUtils.IsIntersectCurve(c, curve, ref intersectionPoints) || !intersectionPoints.Any())
+                    if (!RenbeRia.Utils.GeometryUtils.IsIntersectCurve(c, curve, out intersectionPoints) || !intersectionPoints.Any())
                         continue;
 
                     foreach (var intersectionPoint in intersectionPoints)

@@ -33,6 +33,18 @@ namespace ModPlusAPI.Enums
         SuccessfulCompleted = Success,
 
         /// <summary>Дефект (то же, что <see cref="Error"/>)</summary>
-        Deffect = Error
+        Deffect = Error,
+
+        /// <summary>Сообщение об успехе (то же, что <see cref="Success"/>)</summary>
+        SuccessMessage = Success,
+
+        /// <summary>Операция отменена пользователем (то же, что <see cref="Warning"/>)</summary>
+        UserCanceled = Warning,
+
+        /// <summary>Исключение при работе (то же, что <see cref="Error"/>)</summary>
+        OtherException = Error,
+
+        /// <summary>Системное исключение (то же, что <see cref="Error"/>)</summary>
+        SystemException = Error
     }
 }

@@ -38,7 +38,7 @@ namespace belviRex.Services
             {
                 // Selection mode with nothing selected stops here with a warning, before any
                 // synchronization or view switching.
-                if (_selectionMode == SelectionMode.Selection && !SelectionService.HasPreSelectedElements())
+                if (_selectionMode == SelectionMode.Pick && !SelectionService.HasPreSelectedElements())
                 {
                     MessageBox.Show(Language.GetItem("msg137"), MessageBoxIcon.Warning);
                     return;
@@ -54,7 +54,7 @@ namespace belviRex.Services
                 using (var processingWindow = new WindowProcessingProgress())
                 {
                     var runner = new ProcessingRunner(_configuration, _selectionMode, _checkState);
-                    report = runner.Run(strategies, viewSwitcher, processingWindow: processingWindow);
+                    report = runner.Run(strategies, viewSwitcher, null, processingWindow);
                 }
 
                 ShowReport(report);

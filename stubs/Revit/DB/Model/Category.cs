@@ -125,7 +125,7 @@ namespace Autodesk.Revit.DB
 
         public bool IsEmpty => false;
 
-        [System.Runtime.CompilerServices.IndexerName("ItemByCategory")]
+        [System.Runtime.CompilerServices.IndexerName("ItemAt")]
         public Category this[BuiltInCategory categoryId] => get_Item(categoryId);
 
         public Category get_Item(BuiltInCategory categoryId) =>

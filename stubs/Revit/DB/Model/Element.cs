@@ -395,9 +395,9 @@ namespace Autodesk.Revit.DB
                 Entities[entity.Schema.GUID] = entity.Copy();
         }
 
-        public IList<Guid> GetEntitySchemaGuids() => Entities.Keys.ToList();
-
         public bool DeleteEntity(Schema schema) => schema != null && Entities.Remove(schema.GUID);
+
+        public IList<Guid> GetEntitySchemaGuids() => Entities.Keys.ToList();
 
         public ExternalFileReference ExternalFileReference { get; set; }
 
