@@ -205,7 +205,7 @@ namespace RenbeRia.Utils
         /// </summary>
         /// <param name="solids">Тела</param>
         /// <param name="ignoreErrors">Пропускать тела, объединение с которыми не удалось (иначе - исключение)</param>
-        public static Solid GetUnionSolid(IEnumerable<Solid> solids, bool ignoreErrors = true)
+        public static Solid GetUnionSolid(this IEnumerable<Solid> solids, bool ignoreErrors = true)
         {
             Solid result = null;
             foreach (var solid in solids.Where(s => s != null))

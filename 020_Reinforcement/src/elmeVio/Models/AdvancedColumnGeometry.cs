@@ -301,7 +301,7 @@ namespace elmeVio.Models
         /// </summary>
         /// <param name="transform">Трансформация</param>
         /// <returns>Экземпляр <see cref="Outline"/></returns>
-        public Outline GetExtraOutline(Transform transform)
+        public Outline GetExtraOutline(Transform transform = null)
         {
             if (_bb == null)
                 _bb = AdvancedColumn.Column.get_BoundingBox(null);
@@ -373,8 +373,8 @@ namespace elmeVio.Models
                         try
                         {
                             var cLoopCurvesMerged = cl.ToList();
-                            cLoopCurvesMerged = MergeStraightLines(cLoopCurvesMerged);
-                            Orient(cLoopCurvesMerged);
+                            cLoopCurvesMerged = GeometryUtils.MergeStraightLines(cLoopCurvesMerged);
+                            GeometryUtils.Orient(cLoopCurvesMerged);
                             cl = CurveLoop.Create(cLoopCurvesMerged);
                         }
                         catch (Exception)

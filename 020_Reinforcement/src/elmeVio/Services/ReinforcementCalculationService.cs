@@ -1090,7 +1090,7 @@ namespace elmeVio.Services
             return false;
         }
 
-        public static Curve ConvertToRevitCurve(ShapeDrawingItem shapeDrawingItem, XYZ ptByColumnCenter, XYZ biggerSideVector, XYZ smallerSideVector)
+        public static Curve ConvertToRevitCurve(this ShapeDrawingItem shapeDrawingItem, XYZ ptByColumnCenter, XYZ biggerSideVector, XYZ smallerSideVector)
         {
             if (shapeDrawingItem.Type == ShapeDrawingCurveType.Line)
             {

@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
 using Autodesk.Revit.DB;
-using RenbeRia.ModPlus;
+using static RenbeRia.ModPlus;
 using RenbeRia.Utils;
 using ModPlusAPI;
 using ModPlusAPI.Mvvm;

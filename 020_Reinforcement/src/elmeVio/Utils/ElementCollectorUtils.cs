@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
-using RenbeRia.ModPlus;
+using static RenbeRia.ModPlus;
 using elmeVio.Revit;
 
 namespace elmeVio.Utils
@@ -47,6 +47,19 @@ namespace elmeVio.Utils
                 .Where(ColumnsSelectionFilter.IsAllowableElement)
                 .ToList();
             return collector;
+        }
+
+        /// <summary>
+        /// The columns of the active document with the given ids (those saved at the previous
+        /// run); ids of deleted elements or of elements the columns filter rejects are skipped.
+        /// </summary>
+        public static List<Element> GetColumnsFromSource(IEnumerable<long> ids)
+        {
+            var doc = UiApplication.ActiveUIDocument.Document;
+            return ids
+                .Select(id => doc.GetElement(new ElementId(id)))
+                .Where(e => e != null && ColumnsSelectionFilter.IsAllowableElement(e))
+                .ToList();
         }
 
         /// <summary>

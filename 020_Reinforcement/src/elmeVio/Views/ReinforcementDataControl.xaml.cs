@@ -6,6 +6,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using elmeVio.Enums;
 using elmeVio.Models;
+using ReinforcementAdvancedData = elmeVio.Models.ReinforcementAdvancedData;
 using ModPlusAPI.Windows;
 using ModPlusAPI.Windows.Helpers;
 using ModPlusStyle;

@@ -32,14 +32,30 @@ namespace ModPlusAPI.Services
         }
 
         /// <summary>
+        /// Создает сервис настроек, файл которых лежит в подпапке папки данных пользователя
+        /// </summary>
+        /// <param name="pluginName">Имя плагина (имя файла настроек)</param>
+        /// <param name="subDirectory">Подпапка папки данных пользователя</param>
+        public UserSettingsService(string pluginName, string subDirectory)
+            : this(pluginName)
+        {
+            SubDirectory = subDirectory;
+        }
+
+        /// <summary>
         /// Имя плагина
         /// </summary>
         public string PluginName { get; }
 
         /// <summary>
+        /// Подпапка папки данных пользователя, в которой лежит файл настроек (null - сама папка)
+        /// </summary>
+        public string SubDirectory { get; }
+
+        /// <summary>
         /// Файл настроек плагина в папке данных пользователя
         /// </summary>
-        public string FileName => Path.Combine(Constants.UserDataDirectory, PluginName + ".xml");
+        public string FileName => Path.Combine(Constants.UserDataDirectory, SubDirectory ?? string.Empty, PluginName + ".xml");
 
         /// <summary>
         /// Значение из файла настроек плагина. Если его нет - новый экземпляр типа (для типов с

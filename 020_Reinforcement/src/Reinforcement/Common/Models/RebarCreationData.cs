@@ -16,7 +16,7 @@ namespace Reinforcement.Common.Models
         /// <param name="count">Количество</param>
         /// <param name="hostElement">Основа</param>
         /// <param name="step">Шаг</param>
-        public RebarCreationData(List<Curve> curves, XYZ layoutDirection, int count, Element hostElement, double step)
+        public RebarCreationData(List<Curve> curves, XYZ layoutDirection, int count, Element hostElement, double step = 0)
         {
             // The list is kept by reference, not copied, so later changes by the caller show up in
             // Sketch. BasePoint stays null with this constructor.
@@ -35,7 +35,7 @@ namespace Reinforcement.Common.Models
         /// <param name="count">Количество</param>
         /// <param name="hostElement">Основа</param>
         /// <param name="step">Шаг</param>
-        public RebarCreationData(IEnumerable<Line> lines, XYZ layoutDirection, int count, Element hostElement, double step)
+        public RebarCreationData(IEnumerable<Line> lines, XYZ layoutDirection, int count, Element hostElement, double step = 0)
         {
             // The lines are copied into a new list right away, so the sequence is enumerated once
             // and later changes to it are not seen. BasePoint stays null here as well.

@@ -6,7 +6,7 @@ namespace elmeVio.Models.RelativeElements
     public class RelativeBeam : BaseRelativeElement
     {
         /// <inheritdoc />
-        public RelativeBeam(FamilyInstance familyInstance, RevitLinkInstance revitLinkInstance) : base(familyInstance,
+        public RelativeBeam(FamilyInstance familyInstance, RevitLinkInstance revitLinkInstance = null) : base(familyInstance,
             revitLinkInstance)
         {
             // FamilyInstance is the same object stored in the base Element property, kept with its

@@ -11,7 +11,7 @@ namespace elmeVio.Models.RelativeElements
         private XYZ _perpendicularSpanDirection;
 
         /// <inheritdoc />
-        public RelativeFloor(Floor floor, RevitLinkInstance revitLinkInstance)
+        public RelativeFloor(Floor floor, RevitLinkInstance revitLinkInstance = null)
             : base(floor, revitLinkInstance)
         {
             Floor = floor;

@@ -1,7 +1,6 @@
 using System;
 using Autodesk.Revit.DB;
 using Reinforcement.Common.Models.ShapeHolders;
-using Reinforcement.Common.Models.WorkRebarPositions;
 using Reinforcement.Common.Utils;
 
 namespace elmeVio.Models.ShapeHolders

@@ -14,7 +14,6 @@ using ModPlusAPI.Windows;
 using Reinforcement.Common.Models;
 using Reinforcement.Common.Models.SaveDataObjects;
 using Reinforcement.Common.Models.WorkRebarsPosition;
-using Reinforcement.Common.Windows.ReinforcementBuilder;
 
 namespace elmeVio.Models.WorkRebarsPosition
 {
