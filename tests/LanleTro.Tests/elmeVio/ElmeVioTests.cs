@@ -112,6 +112,25 @@ namespace LanleTro.Tests.elmeVio
         }
 
         [Fact]
+        public void ACircularColumnTakesOnlyLShapedPlateJointsAndTypesAAndCKeepOneLength()
+        {
+            var data = new ColumnReinforcementData { ColumnProfileType = ColumnProfileType.Circle };
+            data.PlateJointsType = PlateJointsType.TypeC;
+            Assert.Equal(PlateJointsType.TypeE, data.PlateJointsType);
+            data.PlateJointsType = PlateJointsType.TypeF;
+            Assert.Equal(PlateJointsType.TypeF, data.PlateJointsType);
+            Assert.True(data.IsEnabledPlateJointsSecondAnchoring);
+
+            data = new ColumnReinforcementData { ColumnProfileType = ColumnProfileType.Rectangle, PlateJointsType = PlateJointsType.TypeC };
+            Assert.False(data.IsEnabledPlateJointsSecondAnchoring);
+            data.PlateJointsFirstAnchoring = 640;
+            Assert.Equal(640, data.PlateJointsSecondAnchoring);
+            data.PlateJointsType = PlateJointsType.TypeD;
+            data.PlateJointsSecondAnchoring = 1280;
+            Assert.Equal(640, data.PlateJointsFirstAnchoring);
+        }
+
+        [Fact]
         public void TheColumnsOfThePreviousRunAreChosenAgainWhileTheyStandAndAreStructural()
         {
             var first = Column(0, 0, 400, 400, 0, 3000);
