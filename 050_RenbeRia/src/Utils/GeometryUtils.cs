@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Autodesk.Revit.DB;
 
 namespace RenbeRia.Utils
@@ -76,6 +78,50 @@ namespace RenbeRia.Utils
         {
             var result = curve.Intersect(other);
             return result == SetComparisonResult.Overlap || result == SetComparisonResult.Equal;
+        }
+
+        /// <summary>
+        /// Солид имеет объем
+        /// </summary>
+        public static bool HasVolume(this Solid solid) => solid != null && solid.Volume > 0;
+
+        /// <summary>
+        /// Часть линии внутри солида: от начала первого внутреннего отрезка до конца последнего, или null
+        /// </summary>
+        public static Line GetInsideLine(this Solid solid, Line line)
+        {
+            var result = solid?.IntersectWithCurve(line, new SolidCurveIntersectionOptions
+            {
+                ResultType = SolidCurveIntersectionMode.CurveSegmentsInside
+            });
+            if (result == null || result.SegmentCount == 0)
+                return null;
+            return Line.CreateBound(result.GetCurveSegment(0).GetEndPoint(0), result.GetCurveSegment(result.SegmentCount - 1).GetEndPoint(1));
+        }
+
+        /// <summary>
+        /// Точка пересечения неограниченной линии с плоскостью и ее параметр на линии
+        /// </summary>
+        public static XYZ GetLinePlaneIntersection(this Line line, Plane plane, out double lineParameter)
+        {
+            var start = line.GetEndPoint(0);
+            var distance = plane.Normal.DotProduct(plane.Origin - start) / plane.Normal.DotProduct(line.Direction);
+            lineParameter = line.GetEndParameter(0) + distance;
+            return start + line.Direction * distance;
+        }
+
+        /// <summary>
+        /// Упорядочивает кривые в цепочку: каждая следующая начинается в конце предыдущей (кривые разворачиваются при необходимости)
+        /// </summary>
+        public static void Orient(this List<Curve> curves)
+        {
+            for (var i = 1; i < curves.Count; i++)
+            {
+                var end = curves[i - 1].GetEndPoint(1);
+                var next = curves.Skip(i).OrderBy(c => Math.Min(c.GetEndPoint(0).DistanceTo(end), c.GetEndPoint(1).DistanceTo(end))).First();
+                curves.Remove(next);
+                curves.Insert(i, next.GetEndPoint(0).DistanceTo(end) <= next.GetEndPoint(1).DistanceTo(end) ? next : next.CreateReversed());
+            }
         }
     }
 }

@@ -39,6 +39,8 @@ namespace galraRio.Wrappers
         {
         }
 
+        public ElementId GetSketchId() => _wall.SketchId;
+
         public void CreateProfileSketch()
         {
         }
