@@ -9,6 +9,7 @@ using mprCopyParameterValues.ViewModels.CopyRules;
 using mprCopyParameterValues.ViewModels.Patterns;
 using mprCopyParameterValues.ViewModels.ProcessVariants;
 using RenbeRia;
+using RenbeRia.Utils;
 using ModPlusAPI;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Events;
@@ -1363,7 +1364,7 @@ namespace mprCopyParameterValues.Services
             ParameterNamePattern parameterNamePattern)
         {
             // Exact match ignores case: "Mark" matches "mark".
-            if (parameterNamePattern.NameMatchType == NameMatchType.ParameterNameEqualsPattern
+            if (parameterNamePattern.NameMatchType == NameMatchType.Equal
                 && parameter.Definition.Name.Equals(
                     parameterNamePattern.Pattern,
                     StringComparison.InvariantCultureIgnoreCase))

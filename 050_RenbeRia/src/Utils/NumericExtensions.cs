@@ -10,6 +10,12 @@ namespace RenbeRia.Utils
         private const double MmInFt = 304.8;
 
         /// <summary>
+        /// Прочитать первое число в строке (дробная часть отделена точкой или запятой)
+        /// </summary>
+        public static bool TryGetNumericValue(this string value, out double number) =>
+            ModPlusAPI.IO.String.TryGetNumericValue(value, out number);
+
+        /// <summary>
         /// Миллиметры в футы
         /// </summary>
         public static double MmToFt(this double mm) => mm / MmInFt;

@@ -58,7 +58,7 @@ namespace mprCopyParameterValues.ViewModels.ProcessVariants
             // Additional elements are not picked by hand here. Only their filter is shown.
             RuleSet.IsVisibleAdditionalElementsSelectionControls = false;
             // Processed elements are filtered by category scope.
-            RuleSet.ProcessedElementApplyFilterControlScope = ElementApplyFilterControlScope.Category;
+            RuleSet.ProcessedElementApplyFilterControlScope = ElementApplyFilterControlScope.Categories;
 
             RuleSet.SampleSourceElementHeader = Language.GetItem("h67");
             RuleSet.SampleSourceElementToolTip = Language.GetItem("h68");

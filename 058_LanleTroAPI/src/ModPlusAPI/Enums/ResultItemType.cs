@@ -23,6 +23,12 @@ namespace ModPlusAPI.Enums
         /// <summary>Выполнено с ошибками</summary>
         CompleteWithErrors,
 
+        /// <summary>Добавлено (записано) значение</summary>
+        Added,
+
+        /// <summary>Критическая ошибка</summary>
+        Critical,
+
         /// <summary>Сообщение (то же, что <see cref="Info"/>)</summary>
         Message = Info,
 
