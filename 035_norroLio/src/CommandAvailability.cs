@@ -14,10 +14,9 @@ namespace norroLio
             // family selections.
             return DefaultButtonAvailability.IsCommandAvailable(
                 applicationData,
-                inProject: true,
-                inRvt: false,
-                inFamily: false,
-                inFamilySelect: false);
+                documentIsRequired: true,
+                familyDocumentIsRequired: false,
+                projectDocumentIsRequired: true);
         }
     }
 }

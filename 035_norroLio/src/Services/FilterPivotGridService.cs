@@ -78,10 +78,10 @@ public class FilterPivotGridService : IPivotGridService
                 bool isDiff = cells.Values.Distinct().Count() > 1;
 
                 rows.Add(new PivotRow(
-                             Name: itemName,                          // ← название фильтра
+                             name: itemName,                          // ← название фильтра
                              prop.GetLocalizedName(),                 // ← напр. “Категории”
-                             Cells: cells,
-                             IsDiff: isDiff));
+                             values: cells,
+                             isDiff: isDiff));
             }
         }
 

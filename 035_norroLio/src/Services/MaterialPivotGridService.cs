@@ -81,10 +81,10 @@ public class MaterialPivotGridService : IPivotGridService
                 var isDiff = cells.Values.Distinct().Count() > 1;
 
                 rows.Add(new PivotRow(
-                                   Name: name,          // —▶ Назва матеріалу
+                                   name: name,          // —▶ Назва матеріалу
                                    mp.GetLocalizedName(),     // —▶ Тип властивості
-                                   Cells: cells,
-                                   IsDiff: isDiff)
+                                   values: cells,
+                                   isDiff: isDiff)
                 {
                     Grouping1 = GetExtraGrouping(mp)    // —▶ рядок‑групувач
                 });
@@ -125,10 +125,10 @@ public class MaterialPivotGridService : IPivotGridService
                 var isDiff = cells.Values.Distinct().Count() > 1;
 
                 rows.Add(new PivotRow(
-                                   Name: name,         // —▶ Назва матеріалу
+                                   name: name,         // —▶ Назва матеріалу
                                    paramItem.Name,  // —▶ Назва параметра
-                                   Cells: cells,
-                                   IsDiff: isDiff)
+                                   values: cells,
+                                   isDiff: isDiff)
                 {
                     Grouping1 = Language.GetCommonItem("parameters") // —▶ група параметрів
                 });

@@ -67,8 +67,8 @@ public class MissingItemsService
         // 3) columns = one per doc
         var columns = docs
                       .Select((doc, idx) => new ColumnInfo(
-                                  name: Language.GetCommonItem("document") + " " + (idx + 1),
-                                  id: doc.GetHashCode()))
+                                  Header: Language.GetCommonItem("document") + " " + (idx + 1),
+                                  DocId: doc.GetHashCode()))
                       .ToList();
 
         // 4) rows = per item name
