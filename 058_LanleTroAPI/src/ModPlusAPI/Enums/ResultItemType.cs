@@ -29,6 +29,9 @@ namespace ModPlusAPI.Enums
         /// <summary>Критическая ошибка</summary>
         Critical,
 
+        /// <summary>Не поддерживается (пропущено)</summary>
+        NotSupported,
+
         /// <summary>Сообщение (то же, что <see cref="Info"/>)</summary>
         Message = Info,
 

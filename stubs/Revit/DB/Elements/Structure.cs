@@ -265,7 +265,7 @@ namespace Autodesk.Revit.DB.Structure
 
         public RebarStyle RebarStyle { get; set; } = RebarStyle.Standard;
 
-        internal int SegmentCount { get; set; } = 1;
+        public int SegmentCount { get; set; } = 1;
 
         internal double[] DefaultHookAngles = { 0, 0 };
 
