@@ -1,5 +1,7 @@
 namespace ModPlusAPI.Mvvm
 {
+    using System.Collections.Generic;
+
     /// <summary>
     /// Значения привязок MultiBinding, переданные команде одним параметром
     /// </summary>
@@ -11,12 +13,12 @@ namespace ModPlusAPI.Mvvm
         /// <param name="values">Значения привязок</param>
         public MultiBindingValues(object[] values)
         {
-            Values = values;
+            Values = new List<object>(values);
         }
 
         /// <summary>
         /// Значения привязок по порядку
         /// </summary>
-        public object[] Values { get; }
+        public List<object> Values { get; }
     }
 }

@@ -32,6 +32,16 @@ namespace ModPlusAPI.Services
         }
 
         /// <summary>
+        /// Создает сервис настроек в отдельном файле: <c>{папка}/{имя файла}.xml</c> в папке данных пользователя
+        /// </summary>
+        /// <param name="directoryName">Папка в папке данных пользователя</param>
+        /// <param name="fileName">Имя файла без расширения</param>
+        public UserSettingsService(string directoryName, string fileName)
+        {
+            PluginName = Path.Combine(directoryName, fileName);
+        }
+
+        /// <summary>
         /// Имя плагина
         /// </summary>
         public string PluginName { get; }

@@ -179,4 +179,25 @@ namespace Autodesk.Revit.DB
 
         public View View { get; set; }
     }
+
+    public static class NamingUtils
+    {
+        /// <summary>Compares names as the project browser sorts them: runs of digits by their numbers, the rest
+        /// by text, ignoring case.</summary>
+        public static int CompareNames(string nameA, string nameB)
+        {
+            var a = System.Text.RegularExpressions.Regex.Split(nameA ?? string.Empty, @"(\d+)");
+            var b = System.Text.RegularExpressions.Regex.Split(nameB ?? string.Empty, @"(\d+)");
+            for (var i = 0; i < Math.Min(a.Length, b.Length); i++)
+            {
+                var result = i % 2 == 1 && decimal.TryParse(a[i], out var x) && decimal.TryParse(b[i], out var y)
+                    ? x.CompareTo(y)
+                    : string.Compare(a[i], b[i], StringComparison.OrdinalIgnoreCase);
+                if (result != 0)
+                    return result;
+            }
+
+            return a.Length.CompareTo(b.Length);
+        }
+    }
 }
