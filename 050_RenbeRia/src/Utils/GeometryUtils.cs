@@ -52,6 +52,11 @@ namespace RenbeRia.Utils
         public static bool IsParallelTo(this Line line, Line other) => line.Direction.IsParallelTo(other.Direction);
 
         /// <summary>
+        /// Линия параллельна направлению
+        /// </summary>
+        public static bool IsParallelTo(this Line line, XYZ direction) => line.Direction.IsParallelTo(direction);
+
+        /// <summary>
         /// Векторы параллельны (в том числе противоположны) с заданным допуском
         /// </summary>
         public static bool IsParallelTo(this XYZ vector, XYZ other, double tolerance) =>
@@ -78,6 +83,24 @@ namespace RenbeRia.Utils
         {
             var result = curve.Intersect(other);
             return result == SetComparisonResult.Overlap || result == SetComparisonResult.Equal;
+        }
+
+        /// <summary>
+        /// Кривые пересекаются; точки пересечения с параметрами на обеих кривых
+        /// </summary>
+        public static bool IsIntersectCurve(Curve curve, Curve other, ref List<RenbeRia.Models.CurveIntersectionPoint> intersectionPoints)
+        {
+            intersectionPoints = new List<RenbeRia.Models.CurveIntersectionPoint>();
+            var result = curve.Intersect(other, out var resultArray);
+            if (result != SetComparisonResult.Overlap || resultArray == null)
+                return false;
+            foreach (IntersectionResult intersection in resultArray)
+            {
+                var otherParameter = other.Project(intersection.XYZPoint)?.Parameter ?? 0;
+                intersectionPoints.Add(new RenbeRia.Models.CurveIntersectionPoint(intersection.XYZPoint, intersection.Parameter, otherParameter));
+            }
+
+            return intersectionPoints.Count > 0;
         }
 
         /// <summary>

@@ -61,7 +61,7 @@ namespace elveRa.Models
         /// Results are cached separately for each includeNonVisibleObjects value. After the first
         /// call for a flag, later options are ignored.
         /// </summary>
-        public IEnumerable<GeometryObject> GetGeometry(Options options, bool includeNonVisibleObjects)
+        public IEnumerable<GeometryObject> GetGeometry(Options options, bool includeNonVisibleObjects = false)
         {
             if (!includeNonVisibleObjects && _geometry != null)
                 return _geometry;

@@ -16,9 +16,9 @@ namespace elveRa.Models
         {
             Type = type;
             ElementType = elementType;
-            // elementType is read only when type is not Instance. For Instance, the localized
+            // elementType is read only for a Revit type. For SetByMainConfiguration, the localized
             // "byMainConfig" text is shown in its place.
-            DisplayName = type == ElementTypeType.Instance
+            DisplayName = type == ElementTypeType.SetByMainConfiguration
                 ? Language.GetItem("byMainConfig")
                 : elementType.Name;
         }

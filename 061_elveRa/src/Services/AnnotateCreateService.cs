@@ -14,10 +14,11 @@ using ModPlusAPI.Enums;
 using ModPlusAPI.Services;
 using Document = Autodesk.Revit.DB.Document;
 using GeometryUtils = elveRa.Utils.GeometryUtils;
-using View = Autodesk.Revit.DB.View;
 
 namespace elveRa.Services
 {
+    using View = Autodesk.Revit.DB.View;
+
     /// <summary>
     /// Сервис создает подписи в виде
     /// размеров, отметок высот и типовых марок
@@ -1663,8 +1664,8 @@ namespace elveRa.Services
 
         private AnnotateOffsetFrom GetOffsetFrom(CategoryConfiguration categoryConfiguration, AnnotateConfiguration annotateConfiguration)
         {
-            // FromConfiguration means the category inherits the offset mode of its configuration.
-            return categoryConfiguration.OffsetFrom == AnnotateOffsetFrom.FromConfiguration
+            // ByMainConfiguration means the category inherits the offset mode of its configuration.
+            return categoryConfiguration.OffsetFrom == AnnotateOffsetFrom.ByMainConfiguration
                 ? annotateConfiguration.OffsetFrom
                 : categoryConfiguration.OffsetFrom;
         }

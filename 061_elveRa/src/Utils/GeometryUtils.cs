@@ -8,6 +8,8 @@ using elveRa.Models;
 
 namespace elveRa.Utils
 {
+    using View = Autodesk.Revit.DB.View;
+
     /// <summary>
     /// Предоставляет расширенные методы для работы с геометрией элементов
     /// </summary>

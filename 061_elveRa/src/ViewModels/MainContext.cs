@@ -20,6 +20,23 @@ namespace elveRa.ViewModels
     /// </summary>
     public class MainContext : ConfigurationsContext<StatesStorageItem>
     {
+        public MainContext(ModPlusStyle.Controls.ModPlusWindow parentWindow, bool hasPreselectedElements)
+            : base(ModPlusConnector.Instance, parentWindow, true)
+        {
+            // The licence decides what the window offers; nothing here grants one.
+            IsLicenseActive = Registration.IsFunctionBought(ModPlusConnector.Instance);
+            if (!IsLicenseActive)
+            {
+                IsVisibleTrialVersionMessage = Registration.TestPeriodIsOn(ModPlusConnector.Instance, out var daysLeft);
+                TrialPeriodDaysLeft = daysLeft;
+                IsVisibleNoLicenseMessage = !IsVisibleTrialVersionMessage;
+            }
+
+            IsVisibleProcessPreselectedElementsCommand = hasPreselectedElements;
+            OnConfigurationChanging += OnBeforeConfigurationChanged;
+            PropertyChanged += OnContextPropertyChanged;
+        }
+
         /// <summary>
         /// Отображать сообщение о пробной версии
         /// </summary>

@@ -106,6 +106,17 @@ namespace Autodesk.Revit.DB
         OST_Viewports = -7000098,
         OST_Views = -7000099,
         OST_Walls = -7000100,
-        OST_Windows = -7000101
+        OST_Windows = -7000101,
+        OST_MultiCategoryTags = -7000102,
+        OST_WallTags = -7000103,
+        OST_DoorTags = -7000104,
+        OST_WindowTags = -7000105,
+        OST_StructuralColumnTags = -7000106,
+        OST_StructuralFramingTags = -7000107,
+        OST_FloorTags = -7000108,
+        OST_RebarTags = -7000109,
+        OST_PipeTags = -7000110,
+        OST_DuctTags = -7000111,
+        OST_GenericModelTags = -7000112
     }
 }

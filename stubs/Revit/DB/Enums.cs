@@ -88,7 +88,8 @@ namespace Autodesk.Revit.DB
 
     public enum DimensionStyleType
     {
-        Linear
+        Linear,
+        SpotElevation
     }
 
     public enum DisplayStyle

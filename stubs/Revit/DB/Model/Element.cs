@@ -397,6 +397,8 @@ namespace Autodesk.Revit.DB
 
         public IList<Guid> GetEntitySchemaGuids() => Entities.Keys.ToList();
 
+        public bool DeleteEntity(Schema schema) => schema != null && Entities.Remove(schema.GUID);
+
         public ExternalFileReference ExternalFileReference { get; set; }
 
         public bool IsExternalFileReference() => ExternalFileReference != null;
