@@ -8,7 +8,7 @@ root="$(cd "$(dirname "$0")/../.." && pwd)"
 folder="${1:?usage: make-modplus-folder.sh <folder>}"
 out=bin/Debug/net10.0-windows
 
-addins="034_syriRix:syriRix 112_zenneTec:zenneTec 012_mprFloorByRoom:mprFloorByRoom 066_mprFlipped:mprFlipped 131_mprViewIn3D:mprViewIn3D 106_galraRio:galraRio 030_mprCopyParameterValues:mprCopyParameterValues 035_norroLio:norroLio 092_mprSplitRebar:mprSplitRebar 047_drasaTro:drasaTro 122_mprAlignViews:mprAlignViews 107_mprViewColorOn3D:mprViewColorOn3D 061_elveRa:elveRa"
+addins="034_syriRix:syriRix 112_zenneTec:zenneTec 012_mprFloorByRoom:mprFloorByRoom 066_mprFlipped:mprFlipped 131_mprViewIn3D:mprViewIn3D 106_galraRio:galraRio 030_mprCopyParameterValues:mprCopyParameterValues 035_norroLio:norroLio 092_mprSplitRebar:mprSplitRebar 047_drasaTro:drasaTro 122_mprAlignViews:mprAlignViews 107_mprViewColorOn3D:mprViewColorOn3D 061_elveRa:elveRa 063_evtaFen:evtaFen"
 
 for project in launchers/Revit stubs/RevitHost; do
     dotnet build "$root/$project" --nologo -v quiet

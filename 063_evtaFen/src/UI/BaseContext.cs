@@ -14,6 +14,7 @@ namespace evtaFen.UI
     using ModPlusAPI;
     using ModPlusAPI.Mvvm;
     using ModPlusStyle.Controls;
+    using Enum = evtaFen.Enum;
 
     /// <summary>
     /// Base context for main window at all plugins

@@ -86,7 +86,7 @@ public partial class StructureWindow : ModPlusWindow
 
             // Every type is rebuilt, not just the one clicked, because several types can share the
             // same material and must all show the new name.
-            foreach (var type in context.Types)
+            foreach (var type in context.Types.OfType<TypeStructureWrapper>())
             {
                 type.BuildData(context.Configuration.SettingsContext, context.Materials);
             }

@@ -92,7 +92,7 @@ namespace evtaFen.UI
                 // The new name is kept only in the in-memory map; rebuilding every type lets all
                 // layers that share this material pick it up.
                 context.Materials[layer.MaterialId] = result;
-                foreach (var type in context.Types)
+                foreach (var type in context.Types.OfType<TypeVolumeWrapper>())
                 {
                     type.BuildData(context.Configuration.VolumeSettingsContext, context.Materials, null);
                 }

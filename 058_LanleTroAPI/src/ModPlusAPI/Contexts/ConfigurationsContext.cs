@@ -23,6 +23,7 @@ namespace ModPlusAPI.Contexts
         /// <param name="parentWindow">Родительское окно для диалогов</param>
         /// <param name="configurationsWithDescription">Конфигурации имеют описание</param>
         /// <param name="askNameOnConfigurationCreation">При создании новой конфигурации спрашивать имя?</param>
+        /// <param name="forceWriteConfigurations">Записывать конфигурации, даже если источник нельзя менять</param>
         /// <remarks>
         /// После создания нового экземпляра необходимо вызвать методы:
         /// <list type="bullet">
@@ -35,9 +36,12 @@ namespace ModPlusAPI.Contexts
             IModPlusPluginGeneral connector,
             ModPlusWindow parentWindow,
             bool configurationsWithDescription = false,
-            bool askNameOnConfigurationCreation = true)
+            bool askNameOnConfigurationCreation = true,
+            bool forceWriteConfigurations = false)
             : base(connector, parentWindow, configurationsWithDescription, askNameOnConfigurationCreation)
         {
+            _forceWriteConfigurations = forceWriteConfigurations;
+
             // This StorageFile hides the base one, so the storage overrides below read from and
             // write to the organisation settings service.
             StorageFile = new OrgSettingsService(connector);
@@ -54,6 +58,12 @@ namespace ModPlusAPI.Contexts
         }
 
         /// <summary>
+        /// Записывать конфигурации, даже если источник нельзя менять (например, файл удален после переноса
+        /// старых настроек)
+        /// </summary>
+        private readonly bool _forceWriteConfigurations;
+
+        /// <summary>
         /// Файл с настройками
         /// </summary>
         public OrgSettingsService StorageFile { get; }
@@ -62,7 +72,7 @@ namespace ModPlusAPI.Contexts
             => StorageFile.Load<List<TConfiguration>>(ConfigurationsStorageKey);
 
         private protected override void SaveToStorage(List<TConfiguration> configurations)
-            => StorageFile.Save(configurations, ConfigurationsStorageKey);
+            => StorageFile.Save(configurations, ConfigurationsStorageKey, _forceWriteConfigurations);
 
         private protected override string GetSavedConfigurationName()
         {

@@ -32,6 +32,9 @@ namespace ModPlusAPI.Enums
         /// <summary>Не поддерживается (пропущено)</summary>
         NotSupported,
 
+        /// <summary>Значение успешно заменено</summary>
+        SuccessfulReplace,
+
         /// <summary>Сообщение (то же, что <see cref="Info"/>)</summary>
         Message = Info,
 

@@ -91,13 +91,15 @@ namespace ModPlusAPI.Services
         public T Load<T>(string key) => _userSettingsService.GetFromFile<T>(GetFileName(), key);
 
         /// <summary>
-        /// Записать значение в выбранный источник, если его можно менять
+        /// Записать значение в выбранный источник, если его можно менять (или принудительно - например, в файл,
+        /// которого еще нет)
         /// </summary>
         /// <param name="value">Значение</param>
         /// <param name="key">Ключ значения</param>
-        public void Save<T>(T value, string key)
+        /// <param name="force">Записать, даже если источник нельзя менять</param>
+        public void Save<T>(T value, string key, bool force = false)
         {
-            if (IsEnabledEditConfigurations)
+            if (force || IsEnabledEditConfigurations)
                 _userSettingsService.SetToFile(GetFileName(), value, key);
         }
 

@@ -1,0 +1,56 @@
+namespace evtaFen;
+
+using System.Collections.Generic;
+using ModPlusAPI.Abstractions;
+using ModPlusAPI.Enums;
+using RenbeRia.Abstractions;
+
+/// <inheritdoc />
+public class ModPlusConnector : IModPlusPlugin, IRibbonSettings
+{
+    private static ModPlusConnector _instance;
+
+    /// <summary>
+    /// Singleton
+    /// </summary>
+    public static ModPlusConnector Instance => _instance ??= new ModPlusConnector();
+
+    /// <inheritdoc />
+    public SupportedProduct SupportedProduct => SupportedProduct.Revit;
+
+    /// <inheritdoc />
+    public string Name => "evtaFen";
+
+    /// <inheritdoc />
+    public string AvailProductExternalVersion => "2027";
+
+    /// <inheritdoc />
+    public string FullClassName => "evtaFen.Command";
+
+    /// <inheritdoc />
+    public string Price => "0";
+
+    /// <inheritdoc />
+    public bool CanAddToRibbon => true;
+
+    /// <inheritdoc />
+    public string ToolTipHelpImage => string.Empty;
+
+    /// <inheritdoc />
+    public List<string> SubPluginsNames => new() { "evtaFenVolume" };
+
+    /// <inheritdoc />
+    public List<string> SubHelpImages => new() { string.Empty };
+
+    /// <inheritdoc />
+    public List<string> SubClassNames => new() { "evtaFen.VolumeCommand" };
+
+    /// <inheritdoc />
+    public string AvailabilityClassName => "evtaFen.CommandAvailability";
+
+    /// <inheritdoc />
+    public List<string> AvailabilityClassNameForSubCommands => new() { "evtaFen.CommandAvailability" };
+
+    /// <inheritdoc />
+    public bool BuildOnlySubCommands => false;
+}
