@@ -17,14 +17,20 @@ addins="
 131_mprViewIn3D:mprViewIn3D
 099_mideDor:mideDor
 013_elraBex:elraBex
-# one add-in a line: <project folder>:<assembly name>
-addins="
 078_dorsaNix:dorsaNix
 136_mprSheetCopy:mprSheetCopy
 014_renreRa:renreRa
 010_fenlaLor:fenlaLor
 020_Reinforcement:elmeVio
-"
+106_galraRio:galraRio
+030_mprCopyParameterValues:mprCopyParameterValues
+035_norroLio:norroLio
+092_mprSplitRebar:mprSplitRebar
+047_drasaTro:drasaTro
+122_mprAlignViews:mprAlignViews
+107_mprViewColorOn3D:mprViewColorOn3D
+061_elveRa:elveRa
+063_evtaFen:evtaFen
 "
 
 for project in launchers/Revit stubs/RevitHost; do

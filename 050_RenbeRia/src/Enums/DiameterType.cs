@@ -9,6 +9,9 @@ namespace RenbeRia.Enums
         Nominal,
 
         /// <summary>Диаметр модели (по выступам периодического профиля)</summary>
-        Model
+        Model,
+
+        /// <summary>Наружный диаметр стержня (по выступам): диаметр модели</summary>
+        Barrel = Model
     }
 }

@@ -13,6 +13,11 @@ namespace RenbeRia.Utils
     public static class ExtParameterExtensions
     {
         private const string FieldName = "Values";
+        /// <summary>
+        /// Полное имя значения перечисления: "Тип.Значение" с пространством имен типа
+        /// </summary>
+        public static string GetFullName(this Enum value) => $"{value.GetType().FullName}.{value}";
+
         private static readonly Guid SchemaGuid = new Guid("5B4E2A5C-6C0B-4B2D-9F3E-7D1A8C2E4F60");
 
         /// <summary>

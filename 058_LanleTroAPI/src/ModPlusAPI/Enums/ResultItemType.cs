@@ -20,6 +20,21 @@ namespace ModPlusAPI.Enums
         /// <summary>Ошибка</summary>
         Error,
 
+        /// <summary>Выполнено с ошибками</summary>
+        CompleteWithErrors,
+
+        /// <summary>Добавлено (записано) значение</summary>
+        Added,
+
+        /// <summary>Критическая ошибка</summary>
+        Critical,
+
+        /// <summary>Не поддерживается (пропущено)</summary>
+        NotSupported,
+
+        /// <summary>Значение успешно заменено</summary>
+        SuccessfulReplace,
+
         /// <summary>Сообщение (то же, что <see cref="Info"/>)</summary>
         Message = Info,
 

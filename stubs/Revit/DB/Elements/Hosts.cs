@@ -24,6 +24,8 @@ namespace Autodesk.Revit.DB
 
         public CompoundStructure GetCompoundStructure() => _structure == null ? null : new CompoundStructure(_structure);
 
+        public void SetCompoundStructure(CompoundStructure structure) => _structure = structure == null ? null : new CompoundStructure(structure);
+
         /// <summary>The width of the type's layers.</summary>
         internal double LayersWidth => _structure?.GetWidth() ?? 0;
     }
@@ -174,6 +176,8 @@ namespace Autodesk.Revit.DB
             wall.AddParameter(BuiltInParameter.WALL_USER_HEIGHT_PARAM, StorageType.Double, height, SpecTypeId.Length);
             wall.AddParameter(BuiltInParameter.WALL_BASE_OFFSET, StorageType.Double, offset, SpecTypeId.Length);
             wall.AddParameter(BuiltInParameter.WALL_BASE_CONSTRAINT, StorageType.ElementId, levelId);
+            wall.AddParameter(BuiltInParameter.WALL_HEIGHT_TYPE, StorageType.ElementId, ElementId.InvalidElementId);
+            wall.AddParameter(BuiltInParameter.WALL_TOP_OFFSET, StorageType.Double, 0.0, SpecTypeId.Length);
             wall.AddParameter(BuiltInParameter.WALL_STRUCTURAL_SIGNIFICANT, StorageType.Integer, structural ? 1 : 0, SpecTypeId.Boolean.YesNo);
             wall.AddParameter(BuiltInParameter.WALL_KEY_REF_PARAM, StorageType.Integer, (int)WallLocationLine.WallCenterline);
             wall.AddParameter(BuiltInParameter.WALL_ATTR_ROOM_BOUNDING, StorageType.Integer, 1, SpecTypeId.Boolean.YesNo);
