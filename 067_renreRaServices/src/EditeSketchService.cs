@@ -333,7 +333,7 @@ namespace renreRa.Services
                                 {
                                     // lineParameter is only filled in as output and is never read
                                     // afterwards in this method.
-                                    var up = GeometryUtils.GetLinePlaneIntersection(line, maxZPlane, ref lineParameter);
+                                    var up = GeometryUtils.GetLinePlaneIntersection(line, maxZPlane, out lineParameter);
 
                                     upperUpPoints.Add(up);
                                     line = Line.CreateBound(point1.Z < maxZ ? point1 : point2, up);
@@ -345,7 +345,7 @@ namespace renreRa.Services
                                 if (point1.Z < minZ && Math.Abs(minZ - point2.Z) > 0.0001
                                     || point2.Z < minZ && Math.Abs(minZ - point1.Z) > 0.0001)
                                 {
-                                    var low = GeometryUtils.GetLinePlaneIntersection(line, minZPlane, ref lineParameter);
+                                    var low = GeometryUtils.GetLinePlaneIntersection(line, minZPlane, out lineParameter);
 
                                     lowerLowPoints.Add(low);
                                     line = Line.CreateBound(point1.Z > minZ ? point1 : point2, low);
@@ -420,7 +420,7 @@ namespace renreRa.Services
                                 // were found and are not sorted.
                                 if (!GeometryHelper.IsInside(upperPoint1, startPlane) || !GeometryHelper.IsInside(upperPoint2, startPlane))
                                 {
-                                    var start = GeometryUtils.GetLinePlaneIntersection(upperLine, startPlane, ref lineParameter);
+                                    var start = GeometryUtils.GetLinePlaneIntersection(upperLine, startPlane, out lineParameter);
                                     lowerPointsList.Add(start);
 
                                     upperLine = !GeometryHelper.IsInside(upperPoint1, startPlane)
@@ -433,7 +433,7 @@ namespace renreRa.Services
 
                                 if (!GeometryHelper.IsInside(upperPoint1, endPlane) || !GeometryHelper.IsInside(upperPoint2, endPlane))
                                 {
-                                    var end = GeometryUtils.GetLinePlaneIntersection(upperLine, endPlane, ref lineParameter);
+                                    var end = GeometryUtils.GetLinePlaneIntersection(upperLine, endPlane, out lineParameter);
                                     upperPointsList.Add(end);
 
                                     upperLine = !GeometryHelper.IsInside(upperPoint1, endPlane) ? Line.CreateBound(upperPoint2, end) : Line.CreateBound(upperPoint1, end);
@@ -477,7 +477,7 @@ namespace renreRa.Services
                                 {
                                     foreach (var line in GeometryHelper.GetConnectedLines(closestLineToStart, sketchLines))
                                     {
-                                        var int2 = GeometryUtils.GetLinePlaneIntersection(line, startPlane, ref lineParameter);
+                                        var int2 = GeometryUtils.GetLinePlaneIntersection(line, startPlane, out lineParameter);
                                         var l1 = Line.CreateBound(int2,
                                             line.GetEndPoint(0).DistanceTo(int2) >
                                             line.GetEndPoint(1).DistanceTo(int2)
@@ -503,7 +503,7 @@ namespace renreRa.Services
                                 {
                                     foreach (var line in GeometryHelper.GetConnectedLines(closestLineToStart, sketchLines))
                                     {
-                                        var int2 = GeometryUtils.GetLinePlaneIntersection(line, endPlane, ref lineParameter);
+                                        var int2 = GeometryUtils.GetLinePlaneIntersection(line, endPlane, out lineParameter);
                                         var l1 = Line.CreateBound(int2,
                                             line.GetEndPoint(0).DistanceTo(int2) >
                                             line.GetEndPoint(1).DistanceTo(int2)

@@ -810,7 +810,7 @@ namespace renreRa.Services
 
                                     foreach (var line in connectedLines)
                                     {
-                                        var point = line.GetLinePlaneIntersection(plInside, ref lineParameter);
+                                        var point = line.GetLinePlaneIntersection(plInside, out lineParameter);
                                         pointConnect.Add(point);
                                     }
 
@@ -881,7 +881,7 @@ namespace renreRa.Services
 
                                     foreach (var line in connectedLines)
                                     {
-                                        var point = line.GetLinePlaneIntersection(plInside, ref lineParameter);
+                                        var point = line.GetLinePlaneIntersection(plInside, out lineParameter);
                                         pointConnect.Add(point);
                                     }
 

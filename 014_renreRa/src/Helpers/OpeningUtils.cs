@@ -404,7 +404,7 @@ namespace renreRa.Helpers
                     if (!IsCrossPlane(verticalEdge, plane))
                         continue;
 
-                    var point = GeometryUtils.GetLinePlaneIntersection(verticalEdge, plane, ref lineParameter);
+                    var point = GeometryUtils.GetLinePlaneIntersection(verticalEdge, plane, out lineParameter);
                     if (point != null)
                         contourPoints.Add(point);
                 }

@@ -579,7 +579,7 @@ namespace renreRa.Services
                                     var pts = new List<XYZ>();
                                     foreach (var line in closestLine.GetConnectedLines(lines))
                                     {
-                                        var p = line.GetLinePlaneIntersection(cutPlane, ref intersectionParameter);
+                                        var p = line.GetLinePlaneIntersection(cutPlane, out intersectionParameter);
                                         pts.Add(p);
                                     }
 
@@ -623,7 +623,7 @@ namespace renreRa.Services
                                     var pts = new List<XYZ>();
                                     foreach (var line in closestLine.GetConnectedLines(lines))
                                     {
-                                        var p = line.GetLinePlaneIntersection(cutPlane, ref intersectionParameter);
+                                        var p = line.GetLinePlaneIntersection(cutPlane, out intersectionParameter);
                                         pts.Add(p);
                                     }
 

@@ -306,7 +306,7 @@ namespace renreRa.Services
                                                                         GeometryUtils.GetLinePlaneIntersection(
                                                                             baseWallOriginalLine,
                                                                             segmentPlaneMin,
-                                                                            ref p1);
+                                                                            out p1);
 
                                                                     // Clips only when the intersection parameter lies
                                                                     // inside the line; otherwise the line is left whole.
@@ -345,7 +345,7 @@ namespace renreRa.Services
                                                                         GeometryUtils.GetLinePlaneIntersection(
                                                                             baseWallOriginalLine,
                                                                             segmentPlaneMax,
-                                                                            ref p2);
+                                                                            out p2);
 
                                                                     if (baseWallOriginalLine.Length > p2)
                                                                     {

@@ -158,6 +158,11 @@ namespace RenbeRia.Utils
         public static bool IsPerpendicularTo(this Line line, Line other) => line.Direction.IsPerpendicularTo(other.Direction);
 
         /// <summary>
+        /// Линия параллельна направлению
+        /// </summary>
+        public static bool IsParallelTo(this Line line, XYZ direction) => line.Direction.IsParallelTo(direction);
+
+        /// <summary>
         /// Линия параллельна направлению с заданным допуском
         /// </summary>
         public static bool IsParallelTo(this Line line, XYZ direction, double tolerance) =>
@@ -341,13 +346,14 @@ namespace RenbeRia.Utils
 
         /// <summary>
         /// Точка пересечения неограниченной линии с плоскостью; lineParameter - расстояние от начала линии до неё
-        /// (null, если линия параллельна плоскости)
+        /// (null и NaN, если линия параллельна плоскости)
         /// </summary>
-        public static XYZ GetLinePlaneIntersection(this Line line, Plane plane, ref double lineParameter)
+        public static XYZ GetLinePlaneIntersection(this Line line, Plane plane, out double lineParameter)
         {
             var start = line.GetEndPoint(0);
             var direction = line.Direction;
             var denominator = plane.Normal.DotProduct(direction);
+            lineParameter = double.NaN;
             if (Math.Abs(denominator) < 1e-12)
                 return null;
             lineParameter = plane.Normal.DotProduct(plane.Origin - start) / denominator;
