@@ -89,6 +89,16 @@ namespace ICSharpCode.AvalonEdit
         }
 
         /// <summary>
+        /// Whether long lines wrap at the editor's width
+        /// </summary>
+        public bool WordWrap { get; set; }
+
+        /// <summary>
+        /// Whether the line numbers are shown beside the text
+        /// </summary>
+        public bool ShowLineNumbers { get; set; }
+
+        /// <summary>
         /// Offset of the caret
         /// </summary>
         public int CaretOffset

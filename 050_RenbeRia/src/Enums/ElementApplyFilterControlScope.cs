@@ -12,6 +12,24 @@ namespace RenbeRia.Enums
         Categories,
 
         /// <summary>Только параметры</summary>
-        Parameters
+        Parameters,
+
+        /// <summary>Категории и параметры (то же, что <see cref="CategoriesAndParameters"/>)</summary>
+        All = CategoriesAndParameters,
+
+        /// <summary>Категории и параметры (то же, что <see cref="CategoriesAndParameters"/>)</summary>
+        Both = CategoriesAndParameters,
+
+        /// <summary>Только категории (то же, что <see cref="Categories"/>)</summary>
+        OnlyCategories = Categories,
+
+        /// <summary>Только категории (то же, что <see cref="Categories"/>)</summary>
+        Category = Categories,
+
+        /// <summary>Только параметры (то же, что <see cref="Parameters"/>)</summary>
+        OnlyParameters = Parameters,
+
+        /// <summary>Только параметры (то же, что <see cref="Parameters"/>)</summary>
+        Parameter = Parameters
     }
 }

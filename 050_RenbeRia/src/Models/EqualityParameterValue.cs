@@ -16,7 +16,6 @@ namespace RenbeRia.Models
     public class EqualityParameterValue : ObservableObject
     {
         private string _name = string.Empty;
-        private string _stringValues = string.Empty;
         private ParameterEqualityType _equalityType = ParameterEqualityType.Equals;
 
         /// <summary>
@@ -38,15 +37,32 @@ namespace RenbeRia.Models
         }
 
         /// <summary>
+        /// Initializes a new instance of the <see cref="EqualityParameterValue"/> class.
+        /// </summary>
+        public EqualityParameterValue()
+        {
+            Values.CollectionChanged += (_, _) => OnPropertyChanged(nameof(StringValues));
+        }
+
+        /// <summary>
+        /// Значения для сравнения (подходит любое)
+        /// </summary>
+        public ObservableCollection<string> Values { get; } = new ObservableCollection<string>();
+
+        /// <summary>
         /// Значения для сравнения через ";" (подходит любое)
         /// </summary>
         public string StringValues
         {
-            get => _stringValues;
+            get => string.Join(";", Values);
             set
             {
-                _stringValues = value ?? string.Empty;
-                OnPropertyChanged();
+                Values.Clear();
+                if (!string.IsNullOrEmpty(value))
+                {
+                    foreach (var v in value.Split(';'))
+                        Values.Add(v);
+                }
             }
         }
 

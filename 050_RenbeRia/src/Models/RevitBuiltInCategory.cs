@@ -50,6 +50,11 @@ namespace RenbeRia.Models
         }
 
         /// <summary>
+        /// Встроенная категория (то же, что <see cref="SourceBuiltInCategory"/>)
+        /// </summary>
+        public BuiltInCategory BuiltInCategory => SourceBuiltInCategory;
+
+        /// <summary>
         /// Отображаемое имя категории
         /// </summary>
         public string DisplayName { get; private set; }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Autodesk.Revit.DB;
 using ModPlusAPI.Mvvm;
@@ -181,6 +182,52 @@ namespace RenbeRia.Utils
         }
 
         /// <summary>
+        /// Задать категории из строки вида <see cref="CategoriesString"/> (отображаемые имена через запятую)
+        /// </summary>
+        /// <param name="stringRepresentation">Строковое представление</param>
+        /// <param name="invalidItems">Имена, для которых категория не найдена</param>
+        public void SetCategoriesFromStringRepresentation(string stringRepresentation, ref List<string> invalidItems)
+        {
+            invalidItems = new List<string>();
+            var allCategories = (SourceCategoriesOverride ?? Enum.GetValues(typeof(BuiltInCategory)).Cast<BuiltInCategory>())
+                .Where(c => c != BuiltInCategory.INVALID)
+                .Select(c => new RevitBuiltInCategory(c))
+                .ToList();
+            Categories.Clear();
+            foreach (var name in (stringRepresentation ?? string.Empty).Split(',').Select(n => n.Trim()).Where(n => n.Length > 0))
+            {
+                var category = allCategories.FirstOrDefault(c => string.Equals(c.DisplayName, name, StringComparison.CurrentCultureIgnoreCase));
+                if (category == null)
+                    invalidItems.Add(name);
+                else if (Categories.All(c => c.SourceBuiltInCategory != category.SourceBuiltInCategory))
+                    Categories.Add(category);
+            }
+        }
+
+        /// <summary>
+        /// Задать условия на параметры из строки вида <see cref="EqualityParametersString"/>
+        /// </summary>
+        /// <param name="stringRepresentation">Строковое представление</param>
+        /// <param name="invalidItems">Условия, которые не удалось разобрать</param>
+        public void SetParametersFromStringRepresentation(string stringRepresentation, ref List<string> invalidItems)
+        {
+            invalidItems = new List<string>();
+            var parameters = new ObservableCollection<EqualityParameterValue>();
+            var parts = SplitConditions(stringRepresentation ?? string.Empty, out var matchType);
+            foreach (var part in parts)
+            {
+                var parameter = ParseCondition(part);
+                if (parameter == null)
+                    invalidItems.Add(part);
+                else
+                    parameters.Add(parameter);
+            }
+
+            EqualityParametersMatchType = matchType;
+            EqualityParameters = parameters;
+        }
+
+        /// <summary>
         /// Копия фильтра
         /// </summary>
         public ElementApplyFilter Clone()
@@ -243,6 +290,72 @@ namespace RenbeRia.Utils
                 yield return new CategoryParameterNamesItem(
                     category, instanceParameters.Values.ToList(), typeParameters.Values.ToList());
             }
+        }
+
+        /// <summary>
+        /// Условия верхнего уровня строки (скобки групп не разбиваются) и их сочетание
+        /// </summary>
+        private static List<string> SplitConditions(string text, out AndOr matchType)
+        {
+            matchType = AndOr.And;
+            string separator = null;
+            var parts = new List<string>();
+            var depth = 0;
+            var start = 0;
+            for (var i = 0; i < text.Length; i++)
+            {
+                if (text[i] == '(')
+                    depth++;
+                else if (text[i] == ')')
+                    depth--;
+                else if (depth == 0 && i + 3 <= text.Length && (text.Substring(i, 3) == " & " || text.Substring(i, 3) == " | ") &&
+                         (separator == null || text.Substring(i, 3) == separator))
+                {
+                    separator = text.Substring(i, 3);
+                    parts.Add(text.Substring(start, i - start));
+                    start = i + 3;
+                    i += 2;
+                }
+            }
+
+            parts.Add(text.Substring(start));
+            if (separator == " | ")
+                matchType = AndOr.Or;
+            return parts.Where(p => p.Trim().Length > 0).ToList();
+        }
+
+        /// <summary>
+        /// Условие из строки вида "Имя Условие Значения" или группа условий в скобках; null, если разобрать нельзя
+        /// </summary>
+        private static EqualityParameterValue ParseCondition(string text)
+        {
+            var trimmed = text.Trim();
+            if (trimmed.StartsWith("(") && trimmed.EndsWith(")"))
+            {
+                var group = new EqualityParameterValue { IsGroup = true };
+                foreach (var part in SplitConditions(trimmed.Substring(1, trimmed.Length - 2), out var subMatchType))
+                {
+                    var subCondition = ParseCondition(part);
+                    if (subCondition == null)
+                        return null;
+                    group.SubConditions.Add(subCondition);
+                    group.SubConditionsMatchType = subMatchType;
+                }
+
+                return group.SubConditions.Count > 0 ? group : null;
+            }
+
+            var match = Regex.Match(
+                text.TrimStart(),
+                $@"^(?<name>.+?) (?<type>{string.Join("|", Enum.GetNames(typeof(ParameterEqualityType)))})(?: (?<values>.*))?$");
+            if (!match.Success)
+                return null;
+            return new EqualityParameterValue
+            {
+                Name = match.Groups["name"].Value,
+                EqualityType = (ParameterEqualityType)Enum.Parse(typeof(ParameterEqualityType), match.Groups["type"].Value),
+                StringValues = match.Groups["values"].Value
+            };
         }
 
         private void CategoriesOnCollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) =>

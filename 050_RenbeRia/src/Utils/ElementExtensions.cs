@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 
@@ -23,6 +24,11 @@ namespace RenbeRia.Utils
         public static bool IsNegative(this ElementId elementId) => elementId.Value < 0;
 
         /// <summary>
+        /// Идентификатор положительный (элементы документа)
+        /// </summary>
+        public static bool IsPositive(this ElementId elementId) => elementId.Value > 0;
+
+        /// <summary>
         /// Категория - заданная встроенная категория
         /// </summary>
         public static bool Is(this Category category, BuiltInCategory builtInCategory) =>
@@ -39,6 +45,12 @@ namespace RenbeRia.Utils
         /// </summary>
         public static bool Is(this Element element, BuiltInCategory builtInCategory) =>
             element?.Category.Is(builtInCategory) == true;
+
+        /// <summary>
+        /// Элемент одной из заданных встроенных категорий
+        /// </summary>
+        public static bool IsAnyOf(this Element element, IEnumerable<BuiltInCategory> builtInCategories) =>
+            element?.Category != null && builtInCategories.Any(element.Category.Is);
 
         /// <summary>
         /// Параметр элемента по идентификатору: GUID общего параметра, имя BuiltInParameter или имя параметра

@@ -100,6 +100,13 @@ namespace RenbeRia.Utils
             results.Contains(curve.Intersect(other));
 
         /// <summary>
+        /// Дуги параллельны: их плоскости параллельны, а центры лежат на одной оси, перпендикулярной плоскостям
+        /// </summary>
+        public static bool IsParallelTo(this Arc arc, Arc other) =>
+            arc.Normal.IsParallelTo(other.Normal) &&
+            (arc.Center.IsAlmostEqualTo(other.Center) || (other.Center - arc.Center).IsParallelTo(arc.Normal));
+
+        /// <summary>
         /// Линии параллельны с заданным допуском
         /// </summary>
         public static bool IsParallelTo(this Line line, Line other, double tolerance) =>
@@ -192,6 +199,22 @@ namespace RenbeRia.Utils
             {
                 return null;
             }
+        }
+
+        /// <summary>
+        /// Тело имеет объем
+        /// </summary>
+        public static bool HasVolume(this Solid solid) => solid != null && solid.Volume > 0;
+
+        /// <summary>
+        /// Тела пересекаются (их общая часть имеет объем)
+        /// </summary>
+        public static bool Intersect(this Solid solid, Solid other)
+        {
+            if (solid == null || other == null)
+                return false;
+            var intersection = BooleanOperationsUtils.ExecuteBooleanOperation(solid, other, BooleanOperationsType.Intersect);
+            return intersection.HasVolume();
         }
 
         /// <summary>

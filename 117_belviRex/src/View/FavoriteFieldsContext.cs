@@ -21,7 +21,7 @@ namespace belviRex.View
     {
         private readonly List<string> _existFieldKeys;
 
-        public FavoriteFieldsContext(List<string> existFieldKeys)
+        public FavoriteFieldsContext(List<string> existFieldKeys = null)
         {
             _existFieldKeys = existFieldKeys;
             

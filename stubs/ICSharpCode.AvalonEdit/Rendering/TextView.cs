@@ -30,6 +30,11 @@ namespace ICSharpCode.AvalonEdit.Rendering
         public event EventHandler VisualLinesChanged;
 
         /// <summary>
+        /// Raised when the view scrolls (the stand-in shows the whole text and never scrolls)
+        /// </summary>
+        public event EventHandler ScrollOffsetChanged;
+
+        /// <summary>
         /// The document shown
         /// </summary>
         public TextDocument Document => _editor.Document;

@@ -551,7 +551,7 @@ public class Formula : ObservableObject, ICloneable<Formula>
     /// </summary>
     /// <param name="hasSourceElement"></param>
     /// <param name="writePlayResults"></param>
-    internal IEnumerable<Expression> GetExpressions(bool hasSourceElement, bool writePlayResults) => [..
+    internal IEnumerable<Expression> GetExpressions(bool hasSourceElement, bool writePlayResults = false) => [..
         GetExpressions(ExpandedValue, hasSourceElement, writePlayResults)];
 
     /// <summary>

@@ -52,7 +52,7 @@ namespace belviRex.Formula
         private readonly CurrentViewParameterReader _currentViewParameterReader = new CurrentViewParameterReader();
 
         public GroupKeyExpression(GroupKey groupKey, ExpressionOptions expressionOptions, bool hasSourceElement,
-            RevitProjectData revitProjectData)
+            RevitProjectData revitProjectData = null)
         {
             _groupKey = groupKey;
             // The tolerance is copied before the empty check, so it is set even when no parts are

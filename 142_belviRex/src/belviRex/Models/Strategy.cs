@@ -1072,7 +1072,7 @@ namespace belviRex.Models
                     StrategyBehavior.GetTargetParameterToolTip(StrategyType),
                     GetGroupKeyParameterNames(rule, true),
                     StrategyBehavior.GetSourceParameterToolTip(StrategyType),
-                    () => new View.MatchPreviewContext(this, rule, matchKey))
+                    () => new belviRex.View.MatchPreviewContext(this, rule, matchKey))
                 {
                     DataContext = matchKey,
                     Owner = win

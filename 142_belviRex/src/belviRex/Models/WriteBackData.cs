@@ -10,7 +10,7 @@ namespace belviRex.Models
     /// </summary>
     internal class WriteBackData
     {
-        public WriteBackData(ExpressionBase expression)
+        public WriteBackData(Formula.Expression expression)
         {
             var assignmentData = expression.AssignmentData;
             Expression = expression;
@@ -30,7 +30,7 @@ namespace belviRex.Models
 
         public string Parameter { get; }
 
-        public ExpressionBase Expression { get; }
+        public Formula.Expression Expression { get; }
 
         public string Separator { get; }
 

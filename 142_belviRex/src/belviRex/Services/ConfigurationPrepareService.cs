@@ -18,7 +18,7 @@ namespace belviRex.Services
         /// </summary>
         /// <param name="configuration"><see cref="Configuration"/></param>
         /// <param name="resultService"><see cref="ResultService"/></param>
-        public static void Prepare(Configuration configuration, ResultService resultService)
+        public static void Prepare(Configuration configuration, ResultService resultService = null)
         {
             // Configurations without an id get one here so later per-user lookups by id can find
             // them.
@@ -83,7 +83,7 @@ namespace belviRex.Services
                     ? string.Format(Language.GetItem(messageKey), ruleId.Value, strategyDisplayName)
                     : string.Format(Language.GetItem(messageKey), strategyDisplayName));
                 ProcessLog.Warning(message + ": " + filter.Categories[i].BuiltInCategory);
-                resultService?.Add(message, filter.Categories[i].BuiltInCategory, ResultItemType.Warning);
+                resultService?.Add(message, filter.Categories[i].BuiltInCategory.ToString(), ResultItemType.Warning);
                 filter.Categories.RemoveAt(i);
             }
         }

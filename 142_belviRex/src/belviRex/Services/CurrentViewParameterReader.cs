@@ -29,7 +29,7 @@ namespace belviRex.Services
 
             // A missing parameter is an error, not an empty value, so the write does not silently
             // use blank text.
-            return _view.GetParameterValue(parameterIdentifier, ignoreTypeSearch: false)
+            return _view.GetParameterValue(parameterIdentifier, asValueString: false)
                    ?? throw new Exception(string.Format(Language.GetItem("err122"), view.Name, parameterIdentifier));
         }
 

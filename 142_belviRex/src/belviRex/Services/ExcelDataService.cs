@@ -131,7 +131,7 @@ namespace belviRex.Services
                         if (!condition.MatchColumn(cell.Address)) continue;
                         // The cell text replaces the left side, so for "B>5" a cell holding 7 is
                         // tested as "7>5".
-                        var conditionValue = Utils.ConditionIsMet(condition.GetModifiedCondition(cell.Value.ToString()), expressionOptions);
+                        var conditionValue = Expression.Core.Expression.Utils.ConditionIsMet(condition.GetModifiedCondition(cell.Value.ToString()), expressionOptions);
                         if (!conditionValue) continue;
                         if (conditionMatch == ConditionMatch.Any)
                             anyChecked = true;
@@ -218,7 +218,7 @@ namespace belviRex.Services
             public SplitCondition(string condition)
             {
                 OriginalCondition = condition;
-                (Left, _right, _operator) = Utils.SplitCondition(condition);
+                (Left, _right, _operator) = Expression.Core.Expression.Utils.SplitCondition(condition);
             }
 
             public readonly string OriginalCondition;

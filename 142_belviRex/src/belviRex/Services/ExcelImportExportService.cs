@@ -455,7 +455,7 @@ namespace belviRex.Services
                     var filterScope = StrategyBehavior.GetSourceElementFilterScope(strategyType);
                     if (StrategyBehavior.HasSourceElement(strategyType))
                     {
-                        if (filterScope == ElementApplyFilterControlScope.SourceElementCategories)
+                        if (filterScope == ElementApplyFilterControlScope.CategoriesAndParameters)
                         {
                             if (!string.IsNullOrEmpty(row[2 + i].Value))
                             {
@@ -472,10 +472,10 @@ namespace belviRex.Services
                             i++;
                         }
 
-                        if (filterScope == ElementApplyFilterControlScope.SourceElementCategories
-                            || filterScope == ElementApplyFilterControlScope.SourceElementCategoriesAndParameters)
+                        if (filterScope == ElementApplyFilterControlScope.CategoriesAndParameters
+                            || filterScope == ElementApplyFilterControlScope.Parameters)
                         {
-                            if (filterScope == ElementApplyFilterControlScope.SourceElementCategories)
+                            if (filterScope == ElementApplyFilterControlScope.CategoriesAndParameters)
                             {
                                 rule.SourceElementFilter.AndOr = ParseAndOr(
                                     row[2 + i].Value, StrategyBehavior.GetSourceHeader(strategyType),
@@ -656,13 +656,13 @@ namespace belviRex.Services
             if (StrategyBehavior.HasSourceElement(strategyType))
             {
                 var filterScope = StrategyBehavior.GetSourceElementFilterScope(strategyType);
-                if (filterScope == ElementApplyFilterControlScope.SourceElementCategories)
+                if (filterScope == ElementApplyFilterControlScope.CategoriesAndParameters)
                     yield return rule.SourceElementFilter.CategoriesString;
 
-                if (filterScope == ElementApplyFilterControlScope.SourceElementCategories
-                    || filterScope == ElementApplyFilterControlScope.SourceElementCategoriesAndParameters)
+                if (filterScope == ElementApplyFilterControlScope.CategoriesAndParameters
+                    || filterScope == ElementApplyFilterControlScope.Parameters)
                 {
-                    if (filterScope == ElementApplyFilterControlScope.SourceElementCategories)
+                    if (filterScope == ElementApplyFilterControlScope.CategoriesAndParameters)
                         yield return rule.SourceElementFilter.AndOr.GetDisplayString();
 
                     yield return rule.SourceElementFilter.EqualityParametersString;
@@ -814,13 +814,13 @@ namespace belviRex.Services
             if (StrategyBehavior.HasSourceElement(strategyType))
             {
                 var filterScope = StrategyBehavior.GetSourceElementFilterScope(strategyType);
-                if (filterScope == ElementApplyFilterControlScope.SourceElementCategories)
+                if (filterScope == ElementApplyFilterControlScope.CategoriesAndParameters)
                     yield return sourceFilter.CategoriesString;
 
-                if (filterScope == ElementApplyFilterControlScope.SourceElementCategories
-                    || filterScope == ElementApplyFilterControlScope.SourceElementCategoriesAndParameters)
+                if (filterScope == ElementApplyFilterControlScope.CategoriesAndParameters
+                    || filterScope == ElementApplyFilterControlScope.Parameters)
                 {
-                    if (filterScope == ElementApplyFilterControlScope.SourceElementCategories)
+                    if (filterScope == ElementApplyFilterControlScope.CategoriesAndParameters)
                         yield return sourceFilter.AndOr.GetDisplayString();
 
                     yield return sourceFilter.EqualityParametersString;
@@ -845,16 +845,16 @@ namespace belviRex.Services
             if (StrategyBehavior.HasSourceElement(strategy.StrategyType))
             {
                 var filterScope = StrategyBehavior.GetSourceElementFilterScope(strategy.StrategyType);
-                if (filterScope == ElementApplyFilterControlScope.SourceElementCategories)
+                if (filterScope == ElementApplyFilterControlScope.CategoriesAndParameters)
                 {
                     yield return StrategyBehavior.GetSourceHeader(strategy.StrategyType) + ": " +
                                  Language.GetCommonItem("categories");
                 }
 
-                if (filterScope == ElementApplyFilterControlScope.SourceElementCategories
-                    || filterScope == ElementApplyFilterControlScope.SourceElementCategoriesAndParameters)
+                if (filterScope == ElementApplyFilterControlScope.CategoriesAndParameters
+                    || filterScope == ElementApplyFilterControlScope.Parameters)
                 {
-                    if (filterScope == ElementApplyFilterControlScope.SourceElementCategories)
+                    if (filterScope == ElementApplyFilterControlScope.CategoriesAndParameters)
                     {
                         yield return StrategyBehavior.GetSourceHeader(strategy.StrategyType) + ": " +
                                      Language.GetCommonItem("and") + "/" +

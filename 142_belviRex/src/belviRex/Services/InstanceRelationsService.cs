@@ -11,6 +11,7 @@ namespace belviRex.Services
     using Models.Collections;
     using Models.Wrappers;
     using RenbeRia;
+    using RenbeRia.Enums;
     using RenbeRia.Utils;
     using ModPlusAPI;
 

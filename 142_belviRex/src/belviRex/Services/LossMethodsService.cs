@@ -5,6 +5,7 @@ namespace belviRex.Services
     using System.Linq;
     using Autodesk.Revit.DB;
     using Autodesk.Revit.DB.ExternalService;
+    using ExternalServices = Autodesk.Revit.DB.ExternalService.ExternalServices;
     using ModPlusAPI.Windows;
 
     /// <summary>

@@ -153,7 +153,7 @@ namespace belviRex.Services
         /// <param name="filter">The filter</param>
         /// <param name="preFilter"></param>
         /// <returns></returns>
-        public static TypeCollection GetTypes(InstanceCollection instanceCollection, ElementApplyFilter filter = null, ElementApplyFilter preFilter = null)
+        public static TypeCollection GetTypes(InstanceCollection instanceCollection = null, ElementApplyFilter filter = null, ElementApplyFilter preFilter = null)
         {
             // With instances available, types are derived from them; an empty or null collection
             // falls back to every element type in the document.

@@ -20,14 +20,14 @@ internal sealed class StrategyDescriptor
     public bool SourceHeaderFromCommonItems { get; set; }
     public string SourceParameterTooltipKey { get; set; }
     /// <summary>
-    /// Defaults to None, meaning no source filter scope unless one is set.
+    /// Defaults to the whole filter (categories and parameters) unless a narrower scope is set.
     /// </summary>
-    public ElementApplyFilterControlScope SourceFilterScope { get; set; } = ElementApplyFilterControlScope.None;
+    public ElementApplyFilterControlScope SourceFilterScope { get; set; } = ElementApplyFilterControlScope.CategoriesAndParameters;
 
     public string TargetHeaderKey { get; set; }
     public bool TargetHeaderFromCommonItems { get; set; }
     public string TargetParameterTooltipKey { get; set; }
-    public ElementApplyFilterControlScope TargetFilterScope { get; set; } = ElementApplyFilterControlScope.None;
+    public ElementApplyFilterControlScope TargetFilterScope { get; set; } = ElementApplyFilterControlScope.CategoriesAndParameters;
 
     public bool SourceFilterEmptyByParametersOnly { get; set; }
     public bool TargetFilterEmptyByParametersOnly { get; set; }

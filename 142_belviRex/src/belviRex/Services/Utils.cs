@@ -25,7 +25,7 @@ namespace belviRex.Services
         /// Идентификатор элемента, различающий элементы основного документа и связанных файлов
         /// </summary>
         /// <param name="element">Элемент</param>
-        public static string GetSpecialId(Element element)
+        public static string GetSpecialId(this Element element)
         {
             var document = element.Document;
             return $"{document?.PathName ?? string.Empty}|{document?.Title ?? string.Empty}|{element.Id}";
@@ -50,7 +50,7 @@ namespace belviRex.Services
         /// <summary>
         /// Строка с первой буквой в верхнем регистре
         /// </summary>
-        public static string GetWithFirstLetterUpper(string value) =>
+        public static string GetWithFirstLetterUpper(this string value) =>
             string.IsNullOrEmpty(value) ? value : char.ToUpper(value[0]) + value.Substring(1);
 
         /// <summary>

@@ -452,6 +452,12 @@ namespace Autodesk.Revit.DB
 
         public ElementId GetTypeId() => Element.GetTypeId();
 
+        public ElementId TypeId => Element.GetTypeId();
+
+        public void ChangeTypeId(ElementId typeId) => Element.ChangeTypeId(typeId);
+
+        public ICollection<ElementId> GetValidTypes() => Element.GetValidTypes();
+
         public Reference GetReference() => new Reference(Element);
 
         public IList<ElementId> GetAllParameters() => Element.AllParameters().Select(p => p.Id).ToList();

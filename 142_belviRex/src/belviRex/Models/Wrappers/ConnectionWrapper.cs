@@ -19,6 +19,13 @@ namespace belviRex.Models.Wrappers
 
         private readonly GeometryObjectWrapper _geometry;
 
+        public ConnectionWrapper(StructuralConnectionHandler connectionHandler)
+            : base(connectionHandler)
+        {
+            _connectionHandler = connectionHandler;
+            _geometry = new GeometryObjectWrapper(GetGeometry, GetConnectionType);
+        }
+
         /// <summary>
         /// The geometry members read from _geometry, which must be set before they are used.
         /// </summary>

@@ -74,6 +74,22 @@ namespace belviRex.View.Controls
         public void AddField(string key, string value) => _fields[key] = value;
 
         /// <summary>
+        /// Удаляет поле формулы
+        /// </summary>
+        /// <param name="key">Ключ</param>
+        /// <param name="value">Значение (поле снимается, если его значение то же или не задано)</param>
+        public void RemoveField(string key, string value)
+        {
+            if (key != null && _fields.TryGetValue(key, out var current) && (current == null || current == value))
+                _fields.Remove(key);
+        }
+
+        /// <summary>
+        /// Удаляет все поля формулы
+        /// </summary>
+        public void RemoveAllFieldRules() => _fields.Clear();
+
+        /// <summary>
         /// Заменяет выделенный текст или вставляет текст в позицию курсора
         /// </summary>
         /// <param name="text">Текст</param>

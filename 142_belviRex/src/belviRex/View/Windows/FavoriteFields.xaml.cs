@@ -13,7 +13,7 @@ namespace belviRex.View.Windows
         /// Initializes a new instance of the <see cref="FavoriteFields"/> class.
         /// </summary>
         /// <param name="isInFormulaEdiror">A value indicating whether the window is opened from the formula editor.</param>
-        public FavoriteFields(bool isInFormulaEdiror)
+        public FavoriteFields(bool isInFormulaEdiror = false)
         {
             InitializeComponent();
             // Accepting is disabled when opened from the formula editor until a field is selected.

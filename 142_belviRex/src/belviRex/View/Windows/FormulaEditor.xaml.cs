@@ -285,7 +285,7 @@ namespace belviRex.View.Windows
                 // value never matches a key.
                 return ((IEnumerable<object>)ExistFieldKeys).Contains(key)
                     ? new System.Windows.Controls.ValidationResult(false,
-                        string.Format(Language.GetItem("err51"), key))
+                        string.Format(ModPlusAPI.Language.GetItem("err51"), key))
                     : System.Windows.Controls.ValidationResult.ValidResult;
             }
         }
