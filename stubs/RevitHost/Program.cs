@@ -59,6 +59,8 @@ namespace RevitHost
             var externalApplication = (IExternalApplication)Activator.CreateInstance(appType);
             Console.WriteLine($"Started {appType.FullName} of {Path.GetFileName(launcherPath)}: {externalApplication.OnStartup(controlledApplication)}");
             uiApplication.RaiseIdling();
+            foreach (var exception in uiApplication.IdlingHandlerExceptions)
+                Console.WriteLine($"An idling handler stopped: {exception.GetType().Name}: {exception.Message}");
 
             var buttons = uiApplication.GetRibbonPanels("ModPlus").SelectMany(p => p.GetItems()).OfType<PushButton>().ToList();
             Console.WriteLine($"Ribbon tab ModPlus: {buttons.Count} buttons");

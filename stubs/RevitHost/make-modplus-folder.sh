@@ -17,6 +17,7 @@ addins="
 131_mprViewIn3D:mprViewIn3D
 099_mideDor:mideDor
 013_elraBex:elraBex
+142_belviRex:belviRex
 "
 
 for project in launchers/Revit stubs/RevitHost; do

@@ -113,8 +113,24 @@ namespace Autodesk.Revit.UI
 
         public event EventHandler<ApplicationClosingEventArgs> ApplicationClosing;
 
+        /// <summary>What the Idling handlers threw: as Revit does, a failing handler stops neither the others nor Revit.</summary>
+        public List<Exception> IdlingHandlerExceptions { get; } = new List<Exception>();
+
         /// <summary>Raises Idling (and so runs what waits for idle time).</summary>
-        public void RaiseIdling() => Idling?.Invoke(this, new IdlingEventArgs());
+        public void RaiseIdling()
+        {
+            foreach (var handler in Idling?.GetInvocationList().Cast<EventHandler<IdlingEventArgs>>() ?? Enumerable.Empty<EventHandler<IdlingEventArgs>>())
+            {
+                try
+                {
+                    handler(this, new IdlingEventArgs());
+                }
+                catch (Exception exception)
+                {
+                    IdlingHandlerExceptions.Add(exception);
+                }
+            }
+        }
 
         public void RaiseViewActivated(View previousView, View currentView)
         {
