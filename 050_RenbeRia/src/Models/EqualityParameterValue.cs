@@ -47,6 +47,7 @@ namespace RenbeRia.Models
         /// <summary>
         /// Значения для сравнения (подходит любое)
         /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
         public ObservableCollection<string> Values { get; } = new ObservableCollection<string>();
 
         /// <summary>

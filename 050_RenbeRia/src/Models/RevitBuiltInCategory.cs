@@ -57,6 +57,7 @@ namespace RenbeRia.Models
         /// <summary>
         /// Отображаемое имя категории
         /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
         public string DisplayName { get; private set; }
 
         /// <summary>

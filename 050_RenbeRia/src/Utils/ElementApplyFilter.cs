@@ -21,6 +21,9 @@ namespace RenbeRia.Utils
         private ObservableCollection<EqualityParameterValue> _equalityParameters;
         private AndOr _andOr = AndOr.And;
 
+        // the window is kept untyped, so that a copy of the filter doesn't load the window library
+        private object _parentWindow;
+
         /// <summary>
         /// Initializes a new instance of the <see cref="ElementApplyFilter"/> class.
         /// </summary>
@@ -83,7 +86,11 @@ namespace RenbeRia.Utils
         /// Окно, в котором показываются диалоги фильтра
         /// </summary>
         [System.Xml.Serialization.XmlIgnore]
-        public ModPlusWindow ParentWindow { get; set; }
+        public ModPlusWindow ParentWindow
+        {
+            get => (ModPlusWindow)_parentWindow;
+            set => _parentWindow = value;
+        }
 
         /// <summary>
         /// Категории для выбора вместо всех категорий модели
@@ -98,6 +105,7 @@ namespace RenbeRia.Utils
         /// <summary>
         /// Имена параметров для выбора вместо найденных в документе
         /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
         public List<CategoryParameterNamesItem> ParameterNamesByCategoriesOverride { get; set; }
 
         /// <summary>
@@ -234,7 +242,7 @@ namespace RenbeRia.Utils
         {
             var clone = new ElementApplyFilter
             {
-                ParentWindow = ParentWindow,
+                _parentWindow = _parentWindow,
                 SourceCategoriesOverride = SourceCategoriesOverride,
                 ShowHostObjectsCategories = ShowHostObjectsCategories,
                 ParameterNamesByCategoriesOverride = ParameterNamesByCategoriesOverride

@@ -239,8 +239,8 @@ internal class SetParameterService
     [SuppressMessage("ReSharper", "ConvertIfStatementToReturnStatement")]
     private ProcessResultType Check(ParameterWrapper parameter, string valueToSet, Expression expression)
     {
-        // In check mode with an assign operator, CheckSuccess means the current value differs from
-        // the target and a write would change it. CheckFail means it already matches.
+        // In check mode with an assign operator, CheckSuccess means the current value already is
+        // the formula's value. CheckFailed means it differs.
         var conditionOperator = expression.ConditionOperator;
 
         if (parameter.BuiltInParameter == BuiltInParameter.RBS_ELEM_OBJECTS_LEVEL_PARAM)
@@ -250,8 +250,8 @@ internal class SetParameterService
                 // The level is counted as matching if either its display text or its stored value
                 // equals the target.
                 return parameter.AsValueString == valueToSet || parameter.Value == valueToSet
-                    ? ProcessResultType.CheckFailed
-                    : ProcessResultType.CheckSuccess;
+                    ? ProcessResultType.CheckSuccess
+                    : ProcessResultType.CheckFailed;
             }
 
             return GetConditionResult(
@@ -269,8 +269,8 @@ internal class SetParameterService
             if (IsAssignOperator(conditionOperator))
             {
                 return currentValue == valueToSet
-                    ? ProcessResultType.CheckFailed
-                    : ProcessResultType.CheckSuccess;
+                    ? ProcessResultType.CheckSuccess
+                    : ProcessResultType.CheckFailed;
             }
 
             return GetConditionResult(
@@ -286,8 +286,8 @@ internal class SetParameterService
             if (IsAssignOperator(conditionOperator))
             {
                 return currentValue == valueToSet
-                    ? ProcessResultType.CheckFailed
-                    : ProcessResultType.CheckSuccess;
+                    ? ProcessResultType.CheckSuccess
+                    : ProcessResultType.CheckFailed;
             }
 
             return GetConditionResult(
@@ -305,8 +305,8 @@ internal class SetParameterService
             if (IsAssignOperator(conditionOperator))
             {
                 return currentValue == valueToSet || typeName == valueToSet
-                    ? ProcessResultType.CheckFailed
-                    : ProcessResultType.CheckSuccess;
+                    ? ProcessResultType.CheckSuccess
+                    : ProcessResultType.CheckFailed;
             }
 
             return GetConditionResult(
@@ -473,39 +473,39 @@ internal class SetParameterService
                                                                     || valueToSet.Equals("FALSE_VALUE"))
                 {
                     return parameter.GetIntegerValue() == 0
-                        ? ProcessResultType.CheckFailed
-                        : ProcessResultType.CheckSuccess;
+                        ? ProcessResultType.CheckSuccess
+                        : ProcessResultType.CheckFailed;
                 }
 
                 if (valueToSet.ToUpper().Equals(Utils.Yes.ToUpper()) || valueToSet.ToUpper().Equals("TRUE")
                                                                      || valueToSet.Equals("TRUE_VALUE"))
                 {
                     return parameter.GetIntegerValue() == 1
-                        ? ProcessResultType.CheckFailed
-                        : ProcessResultType.CheckSuccess;
+                        ? ProcessResultType.CheckSuccess
+                        : ProcessResultType.CheckFailed;
                 }
 
                 // Integers are compared as plain digits, so "5" matches a stored 5 but "05" does
                 // not.
                 return parameter.GetIntegerValue().ToString() == valueToSet
-                    ? ProcessResultType.CheckFailed
-                    : ProcessResultType.CheckSuccess;
+                    ? ProcessResultType.CheckSuccess
+                    : ProcessResultType.CheckFailed;
             case StorageType.Double:
                 // For doubles the display text and the stored text are both tried, with commas and
                 // dots treated alike.
                 return SameAsString(parameter.AsValueString, valueToSet, true)
                        || SameAsString(parameter.Value, valueToSet, true)
-                    ? ProcessResultType.CheckFailed
-                    : ProcessResultType.CheckSuccess;
+                    ? ProcessResultType.CheckSuccess
+                    : ProcessResultType.CheckFailed;
             case StorageType.String:
                 return SameAsString(parameter.AsValueString, valueToSet, false)
                        || SameAsString(parameter.Value, valueToSet, false)
-                    ? ProcessResultType.CheckFailed
-                    : ProcessResultType.CheckSuccess;
+                    ? ProcessResultType.CheckSuccess
+                    : ProcessResultType.CheckFailed;
             case StorageType.ElementId:
                 return SameAsString(parameter.AsValueString, valueToSet, false)
-                    ? ProcessResultType.CheckFailed
-                    : ProcessResultType.CheckSuccess;
+                    ? ProcessResultType.CheckSuccess
+                    : ProcessResultType.CheckFailed;
             default:
                 throw new ArgumentOutOfRangeException();
         }

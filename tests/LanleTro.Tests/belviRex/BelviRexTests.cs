@@ -1,0 +1,243 @@
+namespace LanleTro.Tests.belviRex
+{
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using Autodesk.Revit.ApplicationServices;
+    using Autodesk.Revit.DB;
+    using Autodesk.Revit.DB.Architecture;
+    using Autodesk.Revit.UI;
+    using global::belviRex;
+    using global::belviRex.Enums;
+    using global::belviRex.Formula;
+    using global::belviRex.Models;
+    using global::belviRex.Services;
+    using LanleTro.Tests.ApiLibrary;
+    using LanleTro.Tests.Revit;
+    using ModPlusAPI.Services;
+    using RenbeRia.Enums;
+    using RenbeRia.Models;
+    using Xunit;
+
+    /// <summary>
+    /// belviRex fills parameters of elements by formulas, strategy by strategy (a strategy relates each target element
+    /// to its source: itself, its host, its room ...). Its window and palette are WPF and stop here; the processing
+    /// behind them runs on its own: as another add-in starts it (Automation.Execute, from an XML instruction and a
+    /// configuration file) and as the window's run does (ProcessingRunner on a configuration).
+    /// </summary>
+    [Collection(RevitCollection.Name)]
+    public class BelviRexTests
+    {
+        private readonly ApiLibraryFixture _fixture;
+        private readonly UIApplication _uiApp;
+        private readonly Document _doc;
+
+        public BelviRexTests(ApiLibraryFixture fixture)
+        {
+            _fixture = fixture;
+            _uiApp = new UIApplication(new Application());
+            _doc = new Document(_uiApp.Application) { Title = "Walls", PathName = "/models/Walls.rvt" };
+            _uiApp.SetActiveDocument(_doc).ActiveView = _doc.AddElement(new ViewPlan { Name = "L1" });
+            RenbeRia.ModPlus.UiApplication = _uiApp;
+        }
+
+        [Fact]
+        public void StartsFromTheLauncherAndTheCommandStopsAtItsWindow()
+        {
+            var folder = Path.Combine(_fixture.Directory, "Functions", "Revit", "belviRex");
+            Directory.CreateDirectory(folder);
+            File.Copy(typeof(ModPlusConnector).Assembly.Location, Path.Combine(folder, "belviRex.dll"), true);
+            var uiApp = new UIApplication(new Application());
+            try
+            {
+                Assert.Equal(Result.Succeeded, new LanleTro.App().OnStartup(new UIControlledApplication(uiApp)));
+                // the palette is registered at the first idle time: its control is WPF
+                uiApp.RaiseIdling();
+                Assert.IsType<FileNotFoundException>(Assert.Single(uiApp.IdlingHandlerExceptions));
+
+                var buttons = uiApp.GetRibbonPanels(LanleTro.App.TabName).Single().GetItems().OfType<PushButton>()
+                    .Where(b => b.Name.StartsWith("belviRex")).ToList();
+                Assert.Equal(new[] { "belviRex.Command", "belviRex.InstructionCommand" }, buttons.Select(b => b.ClassName));
+                Assert.Equal("belviRex.CommandAvailability", buttons[0].AvailabilityClassName);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+
+            Assert.False(new CommandAvailability().IsCommandAvailable(new UIApplication(new Application()), new CategorySet()));
+            Assert.True(new CommandAvailability().IsCommandAvailable(_uiApp, new CategorySet()));
+            var message = string.Empty;
+            Assert.ThrowsAny<FileNotFoundException>(() => new Command().Execute(new ExternalCommandData(_uiApp), ref message, new ElementSet()));
+        }
+
+        [Fact]
+        public void AutomationFillsParametersByAConfigurationFileAndSavesTheReportAndLog()
+        {
+            var wall = Element(new Wall(), "W-1");
+            var other = Element(new Floor(), "F-1");
+            var folder = Directory.CreateDirectory(Path.Combine(_fixture.Directory, "belviRex-automation")).FullName;
+            var file = Path.Combine(folder, "configurations.xml");
+            var configuration = Configuration(StrategyType.Self, "$[Comments]=Wall $[Mark]", BuiltInCategory.OST_Walls);
+            configuration.Name = "Marks";
+            new UserSettingsService("belviRex").SetToFile(file, new List<Configuration> { configuration }, "Configurations");
+
+            var result = Automation.Execute($@"<Automation Version=""1"">
+  <LogFolder>{folder}</LogFolder>
+  <ResultFolder>{folder}</ResultFolder>
+  <ResultFormat>Txt</ResultFormat>
+  <Mode>Fill</Mode>
+  <CollectFromLinkedFiles>false</CollectFromLinkedFiles>
+  <ConfigurationFile>{file}</ConfigurationFile>
+  <Configuration Name=""Marks"" />
+</Automation>");
+
+            Assert.Equal("Success", result);
+            Assert.Equal("Wall W-1", Comments(wall));
+            Assert.Equal(string.Empty, Comments(other));
+            Assert.Single(Directory.GetFiles(folder, "Walls_*_Marks.txt"));
+            Assert.Single(Directory.GetFiles(folder, "Walls_*.log"));
+            Assert.False(_doc.IsModifiable);
+
+            // an instruction naming no known configuration fails and changes nothing
+            Assert.Equal("Failed", Automation.Execute(
+                $"<Automation><LogFolder>{folder}</LogFolder><ResultFolder>{folder}</ResultFolder><ResultFormat>Txt</ResultFormat>" +
+                $"<Mode>Fill</Mode><CollectFromLinkedFiles>false</CollectFromLinkedFiles><ConfigurationFile>{file}</ConfigurationFile>" +
+                "<Configuration Name=\"Sizes\" /></Automation>"));
+        }
+
+        [Fact]
+        public void CheckModeComparesWithoutWriting()
+        {
+            var right = Element(new Wall(), "W-1", "Wall W-1");
+            var wrong = Element(new Wall(), "W-2", "Wall W-1");
+
+            // the report's texts from the language file: the passed check and the failed one with the expected value
+            File.WriteAllText(Path.Combine(ModPlusAPI.Constants.LanguagesDirectory, "be-BE.xml"),
+                "<ModPlus><belviRex><msg36>{1} is {0}</msg36><msg37>{1} is {0}, not {2}</msg37></belviRex></ModPlus>");
+            ModPlusAPI.Language.SetCurrentLanguage("be-BE");
+            try
+            {
+                var report = Run(Configuration(StrategyType.Self, "$[Comments]=Wall $[Mark]", BuiltInCategory.OST_Walls), check: true);
+
+                var events = report.StrategyReports.Single().RuleReports.Single().ExpressionReports.Single().Events;
+                Assert.Equal(
+                    new[] { $"Success Comments is Wall W-1: {right.Id}", $"Failed Comments is Wall W-1, not Wall W-2: {wrong.Id}" },
+                    events.Select(e => $"{e.EventType} {e.Message}: {string.Join(",", e.ElementIds)}"));
+            }
+            finally
+            {
+                ModPlusAPI.Language.SetCurrentLanguage(ModPlusAPI.Language.DefaultLanguageName);
+            }
+
+            Assert.Equal("Wall W-1", Comments(wrong));
+        }
+
+        [Fact]
+        public void HostedElementsTakeTheirHostsValuesAndTheHostGathersTheirs()
+        {
+            var wall = Element(new Wall(), "W-7");
+            var symbol = _doc.AddElement(new FamilySymbol { Name = "900x1200", Category = Category(BuiltInCategory.OST_Windows) });
+            var windows = new[] { "OK-2", "OK-1", "OK-2" }
+                .Select(mark => Element(new FamilyInstance { Symbol = symbol, HostId = wall.Id, Location = new LocationPoint(XYZ.Zero) }, mark))
+                .ToList();
+
+            Run(Configuration(StrategyType.InHost, "$[Comments]=@[Mark]\nJOIN(@[Comments],;,ds)=$[Mark]", BuiltInCategory.OST_Windows), check: false);
+
+            Assert.All(windows, w => Assert.Equal("W-7", Comments(w)));
+            Assert.Equal("OK-1;OK-2", Comments(wall));
+        }
+
+        [Fact]
+        public void ElementsInARoomTakeItsValuesAndThoseOutsideAreLeft()
+        {
+            var level = _doc.AddElement(new Level { Name = "L1", Elevation = 0 });
+            var room = Element(new Room { Name = "Office", LevelId = level.Id }, "101");
+            room.SetBoundary(new[] { Square(0, 0, 5000).Select(c => (c, ElementId.InvalidElementId)) });
+            room.LimitOffset = 3000 / 304.8;
+            var symbol = _doc.AddElement(new FamilySymbol { Name = "Desk", Category = Category(BuiltInCategory.OST_Furniture) });
+            FamilyInstance Desk(double x) =>
+                Element(new FamilyInstance { Symbol = symbol, Location = new LocationPoint(new XYZ(x / 304.8, 1000 / 304.8, 0)) }, "D");
+            var inside = Desk(2000);
+            var outside = Desk(7000);
+
+            Run(Configuration(StrategyType.InRoom, "$[Comments]=Room @[Mark]", BuiltInCategory.OST_Furniture), check: false);
+
+            Assert.Equal("Room 101", Comments(inside));
+            Assert.Equal(string.Empty, Comments(outside));
+        }
+
+        [Fact]
+        public void CopiedRulesKeepTheirFiltersConditionsAndFormula()
+        {
+            var rule = new Rule { Id = 3, Name = "Doors" };
+            rule.TargetElementFilter.Categories.Add(new RevitBuiltInCategory(BuiltInCategory.OST_Doors));
+            rule.TargetElementFilter.Categories.Add(new RevitBuiltInCategory(BuiltInCategory.OST_Windows));
+            rule.TargetElementFilter.EqualityParametersMatchType = AndOr.Or;
+            rule.TargetElementFilter.EqualityParameters.Add(new EqualityParameterValue
+            {
+                Name = "Mark", EqualityType = ParameterEqualityType.BeginWith, StringValues = "D-;OK-"
+            });
+            var group = new EqualityParameterValue { IsGroup = true, SubConditionsMatchType = AndOr.And };
+            group.SubConditions.Add(new EqualityParameterValue { Name = "Fire rating", EqualityType = ParameterEqualityType.Presence });
+            group.SubConditions.Add(new EqualityParameterValue { Name = "Width", EqualityType = ParameterEqualityType.GreaterOrEqual, StringValues = "900" });
+            rule.TargetElementFilter.EqualityParameters.Add(group);
+            rule.Formula.Value = "$[Comments]=@[Mark]";
+
+            var copy = new Rule();
+            copy.SetFromStringRepresent(rule.GetStringRepresent(), StrategyType.InHost);
+
+            Assert.Equal("Doors", copy.Name);
+            Assert.Equal("$[Comments]=@[Mark]", copy.Formula.Value);
+            Assert.Equal(
+                new[] { BuiltInCategory.OST_Doors, BuiltInCategory.OST_Windows },
+                copy.TargetElementFilter.Categories.Select(c => c.BuiltInCategory));
+            Assert.Equal(AndOr.Or, copy.TargetElementFilter.EqualityParametersMatchType);
+            Assert.Equal(rule.TargetElementFilter.EqualityParametersString, copy.TargetElementFilter.EqualityParametersString);
+            Assert.Equal(new[] { "D-", "OK-" }, copy.TargetElementFilter.EqualityParameters[0].Values);
+            Assert.True(copy.TargetElementFilter.EqualityParameters[1].IsGroup);
+            Assert.Equal(ParameterEqualityType.GreaterOrEqual, copy.TargetElementFilter.EqualityParameters[1].SubConditions[1].EqualityType);
+        }
+
+        private global::belviRex.Models.Report.Report Run(Configuration configuration, bool check)
+        {
+            Interop.CommonSettings = new CommonSettings();
+            Interop.FunctionNameMapEntries = new List<FunctionNameMapEntry>();
+            ConfigurationPrepareService.Prepare(configuration);
+            return new ProcessingRunner(configuration, SelectionMode.Document, check)
+                .Run(configuration.Strategies.ToList(), new ViewSwitcher(SelectionMode.Document), null, SilentProcessingProgress.Instance);
+        }
+
+        private static Configuration Configuration(StrategyType strategyType, string formula, BuiltInCategory targetCategory)
+        {
+            var rule = new Rule { Id = 1, IsChecked = true };
+            rule.TargetElementFilter.Categories.Add(new RevitBuiltInCategory(targetCategory));
+            rule.Formula.Value = formula;
+            var strategy = new Strategy { StrategyType = strategyType, IsChecked = true };
+            strategy.Rules.Add(rule);
+            var configuration = new Configuration();
+            configuration.Strategies.Add(strategy);
+            return configuration;
+        }
+
+        private T Element<T>(T element, string mark, string comments = "")
+            where T : Element
+        {
+            _doc.AddElement(element);
+            element.AddParameter("Mark", StorageType.String, mark);
+            element.AddParameter("Comments", StorageType.String, comments);
+            return element;
+        }
+
+        private static string Comments(Element element) => element.LookupParameter("Comments").AsString();
+
+        private Category Category(BuiltInCategory category) => _doc.Settings.Categories.get_Item(category);
+
+        private static IEnumerable<Curve> Square(double x, double y, double size)
+        {
+            var corners = new[] { new XYZ(x, y, 0), new XYZ(x + size, y, 0), new XYZ(x + size, y + size, 0), new XYZ(x, y + size, 0) }
+                .Select(p => p / 304.8).ToList();
+            return corners.Select((p, i) => (Curve)Line.CreateBound(p, corners[(i + 1) % 4]));
+        }
+    }
+}
