@@ -69,6 +69,7 @@ namespace LanleTro.Tests.belviRex
             Assert.True(new CommandAvailability().IsCommandAvailable(_uiApp, new CategorySet()));
             var message = string.Empty;
             Assert.ThrowsAny<FileNotFoundException>(() => new Command().Execute(new ExternalCommandData(_uiApp), ref message, new ElementSet()));
+            Assert.ThrowsAny<FileNotFoundException>(() => new InstructionCommand().Execute(new ExternalCommandData(_uiApp), ref message, new ElementSet()));
         }
 
         [Fact]
