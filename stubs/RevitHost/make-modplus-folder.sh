@@ -17,6 +17,11 @@ addins="
 131_mprViewIn3D:mprViewIn3D
 099_mideDor:mideDor
 013_elraBex:elraBex
+078_dorsaNix:dorsaNix
+136_mprSheetCopy:mprSheetCopy
+014_renreRa:renreRa
+010_fenlaLor:fenlaLor
+020_Reinforcement:elmeVio
 142_belviRex:belviRex
 "
 

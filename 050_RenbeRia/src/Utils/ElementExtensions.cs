@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 
@@ -45,12 +44,6 @@ namespace RenbeRia.Utils
         /// </summary>
         public static bool Is(this Element element, BuiltInCategory builtInCategory) =>
             element?.Category.Is(builtInCategory) == true;
-
-        /// <summary>
-        /// Элемент одной из заданных встроенных категорий
-        /// </summary>
-        public static bool IsAnyOf(this Element element, IEnumerable<BuiltInCategory> builtInCategories) =>
-            element?.Category != null && builtInCategories.Any(element.Category.Is);
 
         /// <summary>
         /// Параметр элемента по идентификатору: GUID общего параметра, имя BuiltInParameter или имя параметра

@@ -115,7 +115,7 @@ namespace RenbeRia.Utils
         /// <summary>
         /// Точка совпадает с одним из концов линии с заданным допуском
         /// </summary>
-        public static bool IsEndPoint(this Line line, XYZ point, double tolerance) =>
+        public static bool IsEndPoint(this Curve line, XYZ point, double tolerance) =>
             line.GetEndPoint(0).DistanceTo(point) <= tolerance || line.GetEndPoint(1).DistanceTo(point) <= tolerance;
 
         /// <summary>
@@ -202,22 +202,6 @@ namespace RenbeRia.Utils
         }
 
         /// <summary>
-        /// Тело имеет объем
-        /// </summary>
-        public static bool HasVolume(this Solid solid) => solid != null && solid.Volume > 0;
-
-        /// <summary>
-        /// Тела пересекаются (их общая часть имеет объем)
-        /// </summary>
-        public static bool Intersect(this Solid solid, Solid other)
-        {
-            if (solid == null || other == null)
-                return false;
-            var intersection = BooleanOperationsUtils.ExecuteBooleanOperation(solid, other, BooleanOperationsType.Intersect);
-            return intersection.HasVolume();
-        }
-
-        /// <summary>
         /// Все точки ребер тела
         /// </summary>
         public static IEnumerable<XYZ> GetAllPoint(this Solid solid) =>
@@ -228,7 +212,7 @@ namespace RenbeRia.Utils
         /// </summary>
         /// <param name="solids">Тела</param>
         /// <param name="ignoreErrors">Пропускать тела, объединение с которыми не удалось (иначе - исключение)</param>
-        public static Solid GetUnionSolid(IEnumerable<Solid> solids, bool ignoreErrors = true)
+        public static Solid GetUnionSolid(this IEnumerable<Solid> solids, bool ignoreErrors = true)
         {
             Solid result = null;
             foreach (var solid in solids.Where(s => s != null))
@@ -306,5 +290,206 @@ namespace RenbeRia.Utils
             merged = Line.CreateBound(a.GetEndPoint(0), b.GetEndPoint(1));
             return true;
         }
+        /// <summary>
+        /// Кривая проходит через тело
+        /// </summary>
+        public static bool IsIntersectSolid(this Curve curve, Solid solid) =>
+            solid != null &&
+            solid.IntersectWithCurve(curve, new SolidCurveIntersectionOptions()).SegmentCount > 0;
+
+
+        /// <summary>
+        /// Замкнуть цепочку кривых: разрывы между концом кривой и началом следующей (и между последней и
+        /// первой) заполняются отрезками
+        /// </summary>
+        public static List<Curve> GetClosed(this List<Curve> curves)
+        {
+            var result = new List<Curve>();
+            for (var i = 0; i < curves.Count; i++)
+            {
+                result.Add(curves[i]);
+                var gap = TryCreateLine(curves[i].GetEndPoint(1), curves[(i + 1) % curves.Count].GetEndPoint(0));
+                if (gap != null)
+                    result.Add(gap);
+            }
+
+            return result;
+        }
+
+
+        /// <summary>
+        /// Проекции кривых на плоскость (кривые, вырождающиеся в точку, пропускаются)
+        /// </summary>
+        public static List<Curve> GetOnPlane(this IEnumerable<Curve> curves, Plane plane)
+        {
+            var result = new List<Curve>();
+            foreach (var curve in curves)
+            {
+                if (curve is Arc arc && arc.Normal.IsParallelTo(plane.Normal))
+                {
+                    var start = plane.ProjectOnto(arc.GetEndPoint(0));
+                    var end = plane.ProjectOnto(arc.GetEndPoint(1));
+                    if (start.DistanceTo(end) > Tolerance)
+                        result.Add(Arc.Create(start, end, plane.ProjectOnto(arc.Evaluate(0.5, true))));
+                    continue;
+                }
+
+                var points = curve is Line ? new List<XYZ> { curve.GetEndPoint(0), curve.GetEndPoint(1) } : curve.Tessellate();
+                var projected = points.Select(plane.ProjectOnto).ToList();
+                for (var i = 1; i < projected.Count; i++)
+                {
+                    if (TryCreateLine(projected[i - 1], projected[i]) is { } line)
+                        result.Add(line);
+                }
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Точка пересечения неограниченной линии с плоскостью; lineParameter - расстояние от начала линии до неё
+        /// (null, если линия параллельна плоскости)
+        /// </summary>
+        public static XYZ GetLinePlaneIntersection(this Line line, Plane plane, ref double lineParameter)
+        {
+            var start = line.GetEndPoint(0);
+            var direction = line.Direction;
+            var denominator = plane.Normal.DotProduct(direction);
+            if (Math.Abs(denominator) < 1e-12)
+                return null;
+            lineParameter = plane.Normal.DotProduct(plane.Origin - start) / denominator;
+            return start + direction * lineParameter;
+        }
+
+        /// <summary>
+        /// Солиды пересекаются (их общая часть имеет объём)
+        /// </summary>
+        public static bool Intersect(this Solid solid, Solid other)
+        {
+            if (solid == null || other == null)
+                return false;
+            var intersection = BooleanOperationsUtils.ExecuteBooleanOperation(solid, other, BooleanOperationsType.Intersect);
+            return intersection != null && intersection.Volume > 0;
+        }
+
+        /// <summary>
+        /// Солид имеет объём
+        /// </summary>
+        public static bool HasVolume(this Solid solid) => solid != null && solid.Volume > 0;
+
+        /// <summary>
+        /// Начальные точки кривых контура
+        /// </summary>
+        public static IEnumerable<XYZ> GetEndPoints(this CurveLoop curveLoop) => curveLoop.Select(c => c.GetEndPoint(0));
+
+        /// <summary>
+        /// Плоскость плоской грани
+        /// </summary>
+        public static Plane GetPlane(this PlanarFace face) => Plane.CreateByNormalAndOrigin(face.FaceNormal, face.Origin);
+
+        /// <summary>
+        /// Вектор от начала кривой до её конца
+        /// </summary>
+        public static XYZ GetVectorByEnds(this Curve curve) => curve.GetEndPoint(1) - curve.GetEndPoint(0);
+
+        /// <summary>
+        /// У кривых есть общая конечная точка
+        /// </summary>
+        public static bool HasSameEndPoint(this Curve curve, Curve other, double tolerance) =>
+            new[] { curve.GetEndPoint(0), curve.GetEndPoint(1) }
+                .Any(p => p.DistanceTo(other.GetEndPoint(0)) <= tolerance || p.DistanceTo(other.GetEndPoint(1)) <= tolerance);
+
+        /// <summary>
+        /// Кривые идут в одном направлении: отрезки параллельны, дуги имеют общий центр (в плане)
+        /// </summary>
+        public static bool IsSameDirection(this Curve curve, Curve other)
+        {
+            switch (curve)
+            {
+                case Line line when other is Line otherLine:
+                    return line.Direction.CrossProduct(otherLine.Direction).GetLength() < Tolerance;
+                case Arc arc when other is Arc otherArc:
+                    return Math.Abs(arc.Center.X - otherArc.Center.X) < Tolerance && Math.Abs(arc.Center.Y - otherArc.Center.Y) < Tolerance;
+                default:
+                    return false;
+            }
+        }
+
+        /// <summary>
+        /// Точка внутри контура (в плане)
+        /// </summary>
+        public static bool IsPointInsideCurveLoop(this XYZ point, CurveLoop curveLoop)
+        {
+            var points = curveLoop.SelectMany(c => c.Tessellate().Take(c.Tessellate().Count - 1)).ToList();
+            var inside = false;
+            for (var i = 0; i < points.Count; i++)
+            {
+                var a = points[i];
+                var b = points[(i + 1) % points.Count];
+                if ((a.Y > point.Y) != (b.Y > point.Y) && point.X < ((b.X - a.X) * (point.Y - a.Y) / (b.Y - a.Y)) + a.X)
+                    inside = !inside;
+            }
+
+            return inside;
+        }
+
+        /// <summary>
+        /// Кривые образуют замкнутые контуры профиля стены: каждая конечная точка принадлежит ровно двум кривым
+        /// </summary>
+        public static bool IsValidWallProfile(this IList<Curve> curves)
+        {
+            if (curves.Count < 3)
+                return false;
+            var ends = curves.SelectMany(c => new[] { c.GetEndPoint(0), c.GetEndPoint(1) }).ToList();
+            return ends.All(p => ends.Count(o => o.DistanceTo(p) <= Tolerance) == 2);
+        }
+
+        /// <summary>
+        /// Разбивает перекрывающиеся отрезки одной прямой на части, оставляя части, покрытые нечётное число раз
+        /// (дважды покрытые части взаимно уничтожаются); прочие кривые остаются как есть
+        /// </summary>
+        public static List<Curve> BreakOverlappingLines(this IList<Curve> curves)
+        {
+            var result = curves.Where(c => !(c is Line)).ToList();
+            var lines = curves.OfType<Line>().ToList();
+            var used = new HashSet<Line>();
+            foreach (var line in lines)
+            {
+                if (used.Contains(line))
+                    continue;
+                var origin = line.GetEndPoint(0);
+                var direction = line.Direction;
+                var collinear = lines.Where(l => !used.Contains(l) && l.Direction.CrossProduct(direction).GetLength() < Tolerance &&
+                                                 (l.GetEndPoint(0) - origin).CrossProduct(direction).GetLength() < Tolerance).ToList();
+                collinear.ForEach(l => used.Add(l));
+                var parameters = collinear
+                    .SelectMany(l => new[] { (l.GetEndPoint(0) - origin).DotProduct(direction), (l.GetEndPoint(1) - origin).DotProduct(direction) })
+                    .OrderBy(t => t)
+                    .ToList();
+                var distinct = new List<double>();
+                foreach (var t in parameters.Where(t => !distinct.Any() || t - distinct.Last() > Tolerance))
+                    distinct.Add(t);
+                for (var i = 1; i < distinct.Count; i++)
+                {
+                    var middle = (distinct[i - 1] + distinct[i]) / 2;
+                    var coverage = collinear.Count(l =>
+                    {
+                        var t0 = (l.GetEndPoint(0) - origin).DotProduct(direction);
+                        var t1 = (l.GetEndPoint(1) - origin).DotProduct(direction);
+                        return middle > Math.Min(t0, t1) && middle < Math.Max(t0, t1);
+                    });
+                    if (coverage % 2 == 1)
+                        result.Add(Line.CreateBound(origin + direction * distinct[i - 1], origin + direction * distinct[i]));
+                }
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Элемент одной из категорий
+        /// </summary>
+        public static bool IsAnyOf(this Element element, IEnumerable<BuiltInCategory> categories) =>
+            categories.Any(element.Is);
     }
 }

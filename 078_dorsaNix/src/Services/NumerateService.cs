@@ -198,7 +198,7 @@ namespace dorsaNix.Services
                             break;
                         foreach (var zeroPlaneBoundaryCurve in room.HelpZeroPlaneBoundaryCurves)
                         {
-                            if (projectedCurve.IsIntersectCurve(zeroPlaneBoundaryCurve, ref intersectionPoints)
+                            if (projectedCurve.IsIntersectCurve(zeroPlaneBoundaryCurve, out intersectionPoints)
                                 && intersectionPoints.Any())
                             {
                                 foreach (var intersectionPoint in intersectionPoints)
@@ -688,7 +688,7 @@ namespace dorsaNix.Services
                         continue;
                     var line0 = lines[j];
                     var line1 = lines[k];
-                    if (line0.IsIntersectCurve(line1, ref points) && points.Any())
+                    if (line0.IsIntersectCurve(line1, out points) && points.Any())
                     {
                         var point = points.First().Point;
                         if (!line0.IsEndPoint(point, 1e-09) && !line1.IsEndPoint(point, 1e-09))

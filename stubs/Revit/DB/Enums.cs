@@ -25,7 +25,7 @@ namespace Autodesk.Revit.DB
 
     public enum BuiltInParameterGroup
     {
-
+        PG_DATA
     }
 
     public enum CategoryType
@@ -270,7 +270,8 @@ namespace Autodesk.Revit.DB
     public enum LinePatternSegmentType
     {
         Dash,
-        Dot
+        Dot,
+        Space
     }
 
     public enum LinkedFileStatus
@@ -667,7 +668,8 @@ namespace Autodesk.Revit.DB
 
     public enum WallLocationLine
     {
-        FinishFaceInterior
+        FinishFaceInterior,
+        WallCenterline
     }
 
     public enum WorksetConfigurationOption

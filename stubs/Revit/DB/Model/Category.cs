@@ -125,13 +125,13 @@ namespace Autodesk.Revit.DB
 
         public bool IsEmpty => false;
 
+        [System.Runtime.CompilerServices.IndexerName("ItemAt")]
+        public Category this[BuiltInCategory categoryId] => get_Item(categoryId);
+
         public Category get_Item(BuiltInCategory categoryId) =>
             categoryId == BuiltInCategory.INVALID ? null : Find(new ElementId(categoryId));
 
         public Category get_Item(string name) => All().FirstOrDefault(c => c.Name == name);
-
-        [System.Runtime.CompilerServices.IndexerName("ItemAt")]
-        public Category this[BuiltInCategory categoryId] => get_Item(categoryId);
 
         public bool Contains(string name) => get_Item(name) != null;
 
