@@ -50,8 +50,14 @@ namespace RenbeRia.Models
         }
 
         /// <summary>
+        /// Встроенная категория (то же, что <see cref="SourceBuiltInCategory"/>)
+        /// </summary>
+        public BuiltInCategory BuiltInCategory => SourceBuiltInCategory;
+
+        /// <summary>
         /// Отображаемое имя категории
         /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
         public string DisplayName { get; private set; }
 
         /// <summary>

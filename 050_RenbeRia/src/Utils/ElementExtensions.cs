@@ -23,6 +23,11 @@ namespace RenbeRia.Utils
         public static bool IsNegative(this ElementId elementId) => elementId.Value < 0;
 
         /// <summary>
+        /// Идентификатор положительный (элементы документа)
+        /// </summary>
+        public static bool IsPositive(this ElementId elementId) => elementId.Value > 0;
+
+        /// <summary>
         /// Категория - заданная встроенная категория
         /// </summary>
         public static bool Is(this Category category, BuiltInCategory builtInCategory) =>

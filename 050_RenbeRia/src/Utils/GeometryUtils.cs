@@ -100,6 +100,13 @@ namespace RenbeRia.Utils
             results.Contains(curve.Intersect(other));
 
         /// <summary>
+        /// Дуги параллельны: их плоскости параллельны, а центры лежат на одной оси, перпендикулярной плоскостям
+        /// </summary>
+        public static bool IsParallelTo(this Arc arc, Arc other) =>
+            arc.Normal.IsParallelTo(other.Normal) &&
+            (arc.Center.IsAlmostEqualTo(other.Center) || (other.Center - arc.Center).IsParallelTo(arc.Normal));
+
+        /// <summary>
         /// Линии параллельны с заданным допуском
         /// </summary>
         public static bool IsParallelTo(this Line line, Line other, double tolerance) =>
