@@ -4,7 +4,6 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using RenbeRia.Utils;
 using Reinforcement.Common.Models.Intersections;
-using Reinforcement.Common.Settings;
 using Reinforcement.Common.Utils;
 
 namespace jalviTec.Utils

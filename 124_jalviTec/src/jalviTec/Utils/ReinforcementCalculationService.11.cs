@@ -18,7 +18,7 @@ namespace jalviTec.Utils
         private struct VerticalCurvesExtentContext
         {
             public AdvancedWall advancedWall;
-            public ReinforcementAdvancedData.WallReinforcementData rd;
+            public Models.ReinforcementAdvancedData.WallReinforcementData rd;
         }
 
         /// <summary>
@@ -28,7 +28,7 @@ namespace jalviTec.Utils
         private struct UpperExtensionRebarContext
         {
             public AdvancedFloor upperFloor;
-            public ReinforcementAdvancedData.WallReinforcementData rd;
+            public Models.ReinforcementAdvancedData.WallReinforcementData rd;
             public double considerFloorThickness;
             public System.Collections.Generic.List<BaseShapeHolder> curvesPointListsForCreationBendedRebars;
             public Line verticalLine;

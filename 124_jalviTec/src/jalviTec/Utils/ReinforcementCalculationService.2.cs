@@ -8,8 +8,7 @@ namespace jalviTec.Utils
     using Enums;
     using Models;
     using Reinforcement.Common.Utils;
-    using static Models.ReinforcementAdvancedData;
-    using static ModPlusAPI.NumericExtensions;
+    using Models.ReinforcementAdvancedData;
     using RenbeRia.Utils;
     using Reinforcement.Common.Enums;
     using Reinforcement.Common.Models.ShapeHolders;

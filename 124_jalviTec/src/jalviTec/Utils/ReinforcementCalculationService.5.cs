@@ -5,18 +5,15 @@ namespace jalviTec.Utils
     using Reinforcement.Common.Utils;
     using System;
     using Models;
-    using ModPlusAPI.Attributes;
     using System.Collections.Generic;
     using System.Linq;
     using Reinforcement.Common.Models;
     using Reinforcement.Common.Models.ShapeHolders;
-    using Reinforcement.Common.Utils.ReinforcementCurveService;
     using Enums;
     using RenbeRia.Utils;
     using ReinforcementCalculation;
     using Curve = Autodesk.Revit.DB.Curve;
     using Line = Autodesk.Revit.DB.Line;
-    using Reinforcement.Common.Exceptions;
     using JetBrains.Annotations;
     using ModPlusAPI;
 

@@ -11,7 +11,6 @@ using Reinforcement.Common.Utils;
 using static jalviTec.Utils.ReinforcementCalculation.BackgroundHelpers;
 using static RenbeRia.Utils.NumericExtensions;
 using static RenbeRia.Utils.GeometryUtils;
-using static ModPlusAPI.NumericExtensions;
 using static jalviTec.Utils.ReinforcementUtils;
 
 namespace jalviTec.Utils
@@ -19,7 +18,7 @@ namespace jalviTec.Utils
     /// <summary>
     /// Сервис расчета данных для армирования
     /// </summary>
-    public static class ReinforcementCalculationService
+    public static partial class ReinforcementCalculationService
     {
         /// <summary>
         /// Расчет данных фоновых хомутов

@@ -14,9 +14,7 @@ using ModPlusAPI.Windows;
 using ModPlusStyle.Controls;
 using Reinforcement.Common.Enums;
 using Reinforcement.Common.Models;
-using Reinforcement.Common.Models.Interfaces;
 using Reinforcement.Common.Services;
-using Reinforcement.Common.Settings;
 using Reinforcement.Common.Utils;
 
 namespace jalviTec.ViewModels

@@ -74,95 +74,6 @@ namespace jalviTec.ViewModels {
         #region Properties
 
         private ModPlusAPI.Services.ResultService _resultService;
-
-        /// <summary>
-        /// Сообщение в случае использования тестового периода
-        /// </summary>
-        public bool IsVisibleTrialVersionMessage { get; }
-
-        /// <summary>
-        /// Сообщение в случае отсутствия лицензии на использование плагина
-        /// </summary>
-        public bool IsVisibleNoLicenseMessage { get; }
-
-        /// <summary>
-        /// Количество дней, оставшихся от пробного периода
-        /// </summary>
-        public int TrialPeriodDaysLeft { get; }
-
-        /// <summary>
-        /// Признак доступности анализа
-        /// </summary>
-        public bool IsEnableAnalysis
-        {
-            get => _isEnableAnalysis;
-            set
-            {
-                _isEnableAnalysis = value;
-                OnPropertyChanged();
-            }
-        }
-
-        /// <summary>
-        /// Признак доступности создания арматуры
-        /// </summary>
-        public bool IsEnableReinforcementCreation
-        {
-            get => _isEnableReinforcementCreation;
-            set
-            {
-                _isEnableReinforcementCreation = value;
-                OnPropertyChanged();
-            }
-        }
-
-        /// <summary>
-        /// Признак доступности назначения арматуры в соединениях пластин
-        /// </summary>
-        public bool IsEnablePlateJointsSetup
-        {
-            get => _isEnablePlateJointsSetup;
-            set
-            {
-                _isEnablePlateJointsSetup = value;
-                OnPropertyChanged();
-            }
-        }
-
-        /// <summary>
-        /// Выбранные стены
-        /// </summary>
-        public ObservableCollection<AdvancedWall> SelectedAdvancedWalls { get; }
-
-        /// <summary>
-        /// Выбранные пластины
-        /// </summary>
-        public ObservableCollection<AdvancedPlate> SelectedAdvancedPlates { get; }
-
-        /// <summary>
-        /// Доступные параметры стен
-        /// </summary>
-        public ObservableCollection<string> WallParameters { get; }
-
-        /// <summary>
-        /// Доступные параметры проемов
-        /// </summary>
-        public ObservableCollection<string> OpeningParameters { get; }
-
-        /// <summary>
-        /// Доступные группы стен с данными для создания арматуры
-        /// </summary>
-        public ObservableCollection<GroupOfAdvancedWalls> GroupsOfAdvancedWalls { get; }
-
-        /// <summary>
-        /// Доступные группы пересечений стен с данными для создания арматуры
-        /// </summary>
-        public ObservableCollection<IntersectionsGroup> IntersectionGroups { get; }
-
-        /// <summary>
-        /// Доступные группы проемов в стенах с данными для создания арматуры
-        /// </summary>
-        public ObservableCollection<GroupOfWallOpenings> GroupsOfWallOpenings { get; }
         #endregion
 
         #region Commands
@@ -506,8 +417,6 @@ namespace jalviTec.ViewModels {
             }
         }
         public ICommand CopyPlateReinforcementToSelectedPlatesCommand { get; set; }
-
-        public ICommand ReinforcementCommand { get; set; }
         #endregion
 
         #region Constructors

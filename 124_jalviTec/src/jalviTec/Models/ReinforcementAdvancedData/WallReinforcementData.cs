@@ -2318,7 +2318,7 @@ namespace jalviTec.Models.ReinforcementAdvancedData
         /// Доступно отображать размер закругления П-образности горизонтальной арматуры
         /// </summary>
         public bool IsVisibleHorizontalUShapedEndsLength => HorizontalUShapedEndsType == HorizontalUShapedEndsType.OneByWallLength
-                                                            || HorizontalUShapedEndsType == HorizontalUShapedEndsType.MpPreFood_2020;
+                                                            || HorizontalUShapedEndsType == HorizontalUShapedEndsType.BothByLength;
 
         /// <summary>
         /// Описание
