@@ -19,6 +19,7 @@ addins="
 013_elraBex:elraBex
 078_dorsaNix:dorsaNix
 136_mprSheetCopy:mprSheetCopy
+124_jalviTec:jalviTec
 "
 
 for project in launchers/Revit stubs/RevitHost; do

@@ -36,6 +36,28 @@ namespace RenbeRia.Utils
         }
 
         /// <summary>
+        /// Точка лежит в плоскости (вектор от начала плоскости к точке перпендикулярен нормали)
+        /// </summary>
+        public static bool IsPointPerpendicularTo(this Plane plane, XYZ point) =>
+            Math.Abs(plane.Normal.DotProduct(point - plane.Origin)) <= Tolerance;
+
+        /// <summary>
+        /// Проекция линии на плоскость
+        /// </summary>
+        public static Line GetProjected(this Line line, Plane plane) =>
+            Line.CreateBound(plane.ProjectOnto(line.GetEndPoint(0)), plane.ProjectOnto(line.GetEndPoint(1)));
+
+        /// <summary>
+        /// Проекция кривой на плоскость; кривая, не являющаяся отрезком, считается лежащей в плоскости,
+        /// параллельной заданной, и переносится по нормали
+        /// </summary>
+        public static Curve GetProjected(this Curve curve, Plane plane) =>
+            curve is Line line
+                ? line.GetProjected(plane)
+                : curve.CreateTransformed(Transform.CreateTranslation(
+                    plane.ProjectOnto(curve.GetEndPoint(0)) - curve.GetEndPoint(0)));
+
+        /// <summary>
         /// Векторы параллельны (в том числе противоположны)
         /// </summary>
         public static bool IsParallelTo(this XYZ vector, XYZ other) =>
@@ -195,6 +217,15 @@ namespace RenbeRia.Utils
         }
 
         /// <summary>
+        /// Боковая грань стены со стороны заданного слоя оболочки (внешней или внутренней) или null
+        /// </summary>
+        public static Face GetSideFaceFromWall(this Wall wall, ShellLayerType shellLayerType) =>
+            HostObjectUtils.GetSideFaces(wall, shellLayerType)
+                .Select(wall.GetGeometryObjectFromReference)
+                .OfType<Face>()
+                .FirstOrDefault();
+
+        /// <summary>
         /// Все точки ребер тела
         /// </summary>
         public static IEnumerable<XYZ> GetAllPoint(this Solid solid) =>
@@ -289,6 +320,11 @@ namespace RenbeRia.Utils
         public static bool IsIntersectSolid(this Curve curve, Solid solid) =>
             solid != null &&
             solid.IntersectWithCurve(curve, new SolidCurveIntersectionOptions()).SegmentCount > 0;
+
+        /// <summary>
+        /// Тело имеет объем
+        /// </summary>
+        public static bool HasVolume(this Solid solid) => solid != null && solid.Volume > 0;
 
 
         /// <summary>

@@ -7,7 +7,7 @@ namespace jalviTec.Models
 {
     public class AdvancedFloor : ObservableObject
     {
-        public AdvancedFloor(Floor floor, RevitLinkInstance revitLinkInstance)
+        public AdvancedFloor(Floor floor, RevitLinkInstance revitLinkInstance = null)
         {
             Floor = floor;
             // Null for floors in the host model; the solid is then built without a transform.

@@ -27,7 +27,7 @@ namespace jalviTec.Models
             Floor floor,
             MainViewModel mainViewModel,
             PlateJointsReinforcementData defaultReinforcementData,
-            RevitLinkInstance revitLinkInstance)
+            RevitLinkInstance revitLinkInstance = null)
             : base(floor, revitLinkInstance)
         {
             _mainViewModel = mainViewModel;

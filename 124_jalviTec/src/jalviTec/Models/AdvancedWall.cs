@@ -123,7 +123,7 @@ namespace jalviTec.Models
                 // ReSharper disable once ForeachCanBePartlyConvertedToQueryUsingAnotherGetEnumerator (error in Resharper)
                 foreach (PlanarFace planarFace in Geometry.BottomFaces)
                 {
-                    var intersectionWithFace = GeometryUtils.GetIntersectionWithHorizontalPlanarFaceResult(
+                    var intersectionWithFace = jalviTec.Utils.GeometryUtils.GetIntersectionWithHorizontalPlanarFaceResult(
                         planarFace,
                         lineOfWallLocation,
                         Wall.Orientation);
@@ -165,7 +165,7 @@ namespace jalviTec.Models
                 // sample beneath it still adds its height.
                 foreach (PlanarFace topFace in Geometry.TopFaces)
                 {
-                    var intersectionWithFace = GeometryUtils.GetIntersectionWithHorizontalPlanarFaceResult(
+                    var intersectionWithFace = jalviTec.Utils.GeometryUtils.GetIntersectionWithHorizontalPlanarFaceResult(
                         topFace,
                         lineOfWallLocation,
                         Wall.Orientation);
@@ -364,8 +364,8 @@ namespace jalviTec.Models
             var locationLevelPlane = Plane.CreateByNormalAndOrigin(fcLevel.FaceNormal, fcLevel.Origin);
             var curveBase =  (Line)((LocationCurve)Wall.Location).Curve;
             return Line.CreateBound(
-                curveBase.GetEndPoint(0).ProjectOnto(locationLevelPlane),
-                curveBase.GetEndPoint(1).ProjectOnto(locationLevelPlane));
+                locationLevelPlane.ProjectOnto(curveBase.GetEndPoint(0)),
+                locationLevelPlane.ProjectOnto(curveBase.GetEndPoint(1)));
         }
 
         private List<AdvancedOpening> GetWallOpenings()
@@ -516,8 +516,8 @@ namespace jalviTec.Models
             // Moves inward by half the detail bar's middle diameter, so the detail bar touches the
             // horizontal bar rather than overlapping its axis.
             return rd.HorizontalLocation == BackgroundHorizontalRebarsLocation.Outside
-                ? hrfd - rebarBarType.GetDiameter(ModelDiameterType.Middle) / 2
-                : hrfd + rebarBarType.GetDiameter(ModelDiameterType.Middle) / 2;
+                ? hrfd - rebarBarType.GetDiameter(ModelDiameterType.Model) / 2
+                : hrfd + rebarBarType.GetDiameter(ModelDiameterType.Model) / 2;
         }
 
         public override int GetIntersectionDetailsEndCover()

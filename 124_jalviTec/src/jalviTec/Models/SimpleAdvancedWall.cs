@@ -56,7 +56,7 @@ namespace jalviTec.Models
         /// </summary>
         /// <param name="line">Исходная линия</param>
         /// <param name="elongateDistance">Удлинение линии</param>
-        public Line GetFirstInnerIntersectSegment(Line line, double elongateDistance)
+        public Line GetFirstInnerIntersectSegment(Line line, double elongateDistance = double.NaN)
         {
             if (line == null)
                 return null;

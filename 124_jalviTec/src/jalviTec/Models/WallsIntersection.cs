@@ -6,6 +6,7 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using Reinforcement;
 using Reinforcement.Common.Enums;
+using Reinforcement.Common.Models;
 using Reinforcement.Common.Models.Intersections;
 using Reinforcement.Common.Utils;
 using RenbeRia.Utils;

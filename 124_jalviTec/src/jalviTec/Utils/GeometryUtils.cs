@@ -207,7 +207,7 @@ namespace jalviTec.Utils
         /// <param name="line">Линия для пересчения</param>
         /// <param name="curveIntersectionMode">Вариант пересечения (см. Autodesk.Revit.DB.SolidCurveIntersectionMode)</param>
         /// <returns></returns>
-        public static List<Line> GetResultOfIntersectionWithSolid(Solid solid, Line line, SolidCurveIntersectionMode curveIntersectionMode)
+        public static List<Line> GetResultOfIntersectionWithSolid(Solid solid, Line line, SolidCurveIntersectionMode curveIntersectionMode = SolidCurveIntersectionMode.CurveSegmentsInside)
         {
             var options = new SolidCurveIntersectionOptions
             {

@@ -471,13 +471,13 @@ namespace jalviTec.Utils
                     var centerPoint = (firstLine.GetEndPoint(1) + secondLine.GetEndPoint(0)) / 2;
                     // This segment spans the gap and is used to find which void the horizontal
                     // probe crosses.
-                    var firstL = GeometryUtils.TryCreateLine(
+                    var firstL = RenbeRia.Utils.GeometryUtils.TryCreateLine(
                         firstLine.GetEndPoint(1), secondLine.GetEndPoint(0));
                     if (firstL == null)
                         continue;
                     // The probe runs horizontally through the gap centre, extending the wall
                     // length both ways, so it reaches across the whole wall.
-                    var l = GeometryUtils.TryCreateLine(
+                    var l = RenbeRia.Utils.GeometryUtils.TryCreateLine(
                         centerPoint - advancedWall.LocationLine.Direction * advancedWall.LocationLine.Length,
                         centerPoint + advancedWall.LocationLine.Direction * advancedWall.LocationLine.Length);
                     if (l == null)

@@ -451,7 +451,7 @@ namespace jalviTec.Utils
                 : reinforcementData.UseMiddleForOuter
                     ? reinforcementData.ByMiddleWallsRebarBarType.ModelDiameterFt
                     : reinforcementData.ByOuterWallsRebarBarType.ModelDiameterFt;
-            var fromPlateBottomOffset = isMiddleWalls
+            double fromPlateBottomOffset = isMiddleWalls
                 ? reinforcementData.ByMiddleWallsFromPlateBottomOffset
                 : reinforcementData.UseMiddleForOuter
                     ? reinforcementData.ByMiddleWallsFromPlateBottomOffset
@@ -476,21 +476,21 @@ namespace jalviTec.Utils
                 reinforcementData.ByOuterWallsSecondAnchoring = reinforcementData.ByOuterWallsFirstAnchoring;
             }
 
-            var firstAnchoring = isMiddleWalls
+            double firstAnchoring = isMiddleWalls
                 ? reinforcementData.ByMiddleWallsFirstAnchoring
                 : reinforcementData.UseMiddleForOuter
                     ? reinforcementData.ByMiddleWallsFirstAnchoring
                     : reinforcementData.ByOuterWallsFirstAnchoring;
             firstAnchoring = firstAnchoring.MmToFt();
 
-            var secondAnchoring = isMiddleWalls
+            double secondAnchoring = isMiddleWalls
                 ? reinforcementData.ByMiddleWallsSecondAnchoring
                 : reinforcementData.UseMiddleForOuter
                     ? reinforcementData.ByMiddleWallsSecondAnchoring
                     : reinforcementData.ByOuterWallsSecondAnchoring;
             secondAnchoring = secondAnchoring.MmToFt();
 
-            var inPlateAnchoring = isMiddleWalls
+            double inPlateAnchoring = isMiddleWalls
                 ? reinforcementData.ByMiddleWallsInPlateAnchoring
                 : reinforcementData.UseMiddleForOuter
                     ? reinforcementData.ByMiddleWallsInPlateAnchoring

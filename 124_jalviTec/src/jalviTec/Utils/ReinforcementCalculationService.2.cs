@@ -191,9 +191,9 @@ namespace jalviTec.Utils
                             // unshifted start point. Shifting by the same vector keeps that
                             // direction.
                             var toCenter = (linePair.MiddlePoint - leftLine.GetEndPoint(0)).Normalize();
-                            leftLine = GeometryUtils.TryCreateLine(leftLine.GetEndPoint(0) + direction * alongDisplacementInFt, leftLine.GetEndPoint(1) + direction * alongDisplacementInFt);
+                            leftLine = RenbeRia.Utils.GeometryUtils.TryCreateLine(leftLine.GetEndPoint(0) + direction * alongDisplacementInFt, leftLine.GetEndPoint(1) + direction * alongDisplacementInFt);
                             if (!double.IsNaN(toCenterDisplacement) && Math.Abs(toCenterDisplacement) > doubleToCheck)
-                                leftLine = GeometryUtils.TryCreateLine(
+                                leftLine = RenbeRia.Utils.GeometryUtils.TryCreateLine(
                                     leftLine.GetEndPoint(0) + toCenter * toCenterDisplacement,
                                     leftLine.GetEndPoint(1) + toCenter * toCenterDisplacement);
                         }
@@ -201,9 +201,9 @@ namespace jalviTec.Utils
                         if (rightLine != null)
                         {
                             var toCenter = (linePair.MiddlePoint - rightLine.GetEndPoint(0)).Normalize();
-                            rightLine = GeometryUtils.TryCreateLine(rightLine.GetEndPoint(0) + direction * alongDisplacementInFt, rightLine.GetEndPoint(1) + direction * alongDisplacementInFt);
+                            rightLine = RenbeRia.Utils.GeometryUtils.TryCreateLine(rightLine.GetEndPoint(0) + direction * alongDisplacementInFt, rightLine.GetEndPoint(1) + direction * alongDisplacementInFt);
                             if (!double.IsNaN(toCenterDisplacement) && Math.Abs(toCenterDisplacement) > doubleToCheck)
-                                rightLine = GeometryUtils.TryCreateLine(
+                                rightLine = RenbeRia.Utils.GeometryUtils.TryCreateLine(
                                     rightLine.GetEndPoint(0) + toCenter * toCenterDisplacement,
                                     rightLine.GetEndPoint(1) + toCenter * toCenterDisplacement);
                         }
@@ -314,11 +314,11 @@ namespace jalviTec.Utils
             {
                 foreach (var curvePointsList in curvesPointListsForCreationByLeft)
                 {
-                    var endLine = curvePointsList.Curves.Last() as Line;
-                    var startLine = curvePointsList.Curves.First() as Line;
+                    var endLine = curvePointsList.Shape.Last() as Line;
+                    var startLine = curvePointsList.Shape.First() as Line;
                     if (endLine != null && startLine != null &&
                         endLine.GetEndPoint(1).DistanceTo(startLine.GetEndPoint(0)) > doubleToCheck &&
-                        Math.Abs(endLine.DirectionNormalized.DotProduct(startLine.DirectionNormalized)) < doubleToCheck) // Bind in normal to start
+                        Math.Abs(endLine.Direction.DotProduct(startLine.Direction)) < doubleToCheck) // Bind in normal to start
                     {
                         var newEnd = endLine.GetEndPoint(1) +
                                   Line.CreateBound(endLine.GetEndPoint(1), startLine.GetEndPoint(0)).Direction * finishAnchoring;
@@ -330,7 +330,7 @@ namespace jalviTec.Utils
                         var line2Start = startLine.GetEndPoint(1) - startLine.Direction * finishAnchoring;
                         if (plane.IsPointPerpendicularTo(line2Start) && plane.IsPointPerpendicularTo(newEnd))
                         {
-                            curvePointsList.Curves = 
+                            curvePointsList.Shape = 
                                 new List<Curve>
                                 {
                                     endLine,
@@ -340,18 +340,18 @@ namespace jalviTec.Utils
                                 };
                             // The start point moves to the original first-leg start, which the
                             // rebuilt curve list still ends at.
-                            curvePointsList.StartPoint = startLine.GetEndPoint(0);
+                            curvePointsList.SamePoint = startLine.GetEndPoint(0);
                         }
                     }
                 }
 
                 foreach (var curvePointsList in curvesPointListsForCreationByRight)
                 {
-                    var endLine = curvePointsList.Curves.Last() as Line;
-                    var startLine = curvePointsList.Curves.First() as Line;
+                    var endLine = curvePointsList.Shape.Last() as Line;
+                    var startLine = curvePointsList.Shape.First() as Line;
                     if (endLine != null && startLine != null &&
                         endLine.GetEndPoint(1).DistanceTo(startLine.GetEndPoint(0)) > doubleToCheck &&
-                        Math.Abs(endLine.DirectionNormalized.DotProduct(startLine.DirectionNormalized)) < doubleToCheck) // Bind in normal to start
+                        Math.Abs(endLine.Direction.DotProduct(startLine.Direction)) < doubleToCheck) // Bind in normal to start
                     {
                         var newEnd = endLine.GetEndPoint(1) +
                                      Line.CreateBound(endLine.GetEndPoint(1), startLine.GetEndPoint(0)).Direction * finishAnchoring;
@@ -360,7 +360,7 @@ namespace jalviTec.Utils
                         var line2Start = startLine.GetEndPoint(1) - startLine.Direction * finishAnchoring;
                         if (plane.IsPointPerpendicularTo(line2Start) && plane.IsPointPerpendicularTo(newEnd))
                         {
-                            curvePointsList.Curves =
+                            curvePointsList.Shape =
                                 new List<Curve>
                                 {
                                     endLine,
@@ -368,7 +368,7 @@ namespace jalviTec.Utils
                                     Line.CreateBound(newEnd, line2Start),
                                     Line.CreateBound(line2Start, startLine.GetEndPoint(1))
                                 };
-                            curvePointsList.StartPoint = startLine.GetEndPoint(0);
+                            curvePointsList.SamePoint = startLine.GetEndPoint(0);
                         }
                     }
                 }

@@ -539,7 +539,7 @@ namespace jalviTec.Utils
 
             double backgroundVerticalJointsBindToFloorInFt = wallReinforcementData.BackgroundVerticalJointBindToFloorTop.MmToFt();
 
-            XYZ basePoint = verticalLine.GetEndPoint(1) - XYZ.BasisZ.MultiplyByDouble(NumericExtensions.MmToFt(50.0));
+            XYZ basePoint = verticalLine.GetEndPoint(1) - XYZ.BasisZ.Multiply(NumericExtensions.MmToFt(50.0));
 
             // inner line segment at the left of the verticalLine
             Line line1 = Line.CreateBound(basePoint, basePoint - advancedWall.Wall.Orientation * 1000.0);
@@ -570,10 +570,10 @@ namespace jalviTec.Utils
         {
             var line1 = Line.CreateBound(verticalLine.GetEndPoint(0),
                 verticalLine.GetEndPoint(1)
-                + XYZ.BasisZ.MultiplyByDouble(bindToFloor));
+                + XYZ.BasisZ.Multiply(bindToFloor));
 
             var line2 = Line.CreateBound(line1.GetEndPoint(1), line1.GetEndPoint(1)
-                             + innerSegment.Direction.MultiplyByDouble(innerSegment.Length + anchoring));
+                             + innerSegment.Direction.Multiply(innerSegment.Length + anchoring));
 
             if (advancedFloor != null)
             {

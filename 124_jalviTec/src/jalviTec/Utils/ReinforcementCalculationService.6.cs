@@ -43,9 +43,9 @@ namespace jalviTec.Utils
             var hrbDia = rd.HorizontalRebarBarType.ModelDiameterFt;
             var sbtDia = rd.StirrupRebarBarType.ModelDiameterFt;
             var vrbDiam = rd.VerticalRebarBarType.ModelDiameterFt;
-            // Standard 90 hooks take the radius from the reinforcement data; otherwise half the
+            // Hooks drawn in the sketch take the radius from the reinforcement data; otherwise half the
             // stirrup tie bend diameter is used.
-            var hookRadiusForSbt = rd.StirrupHookType == BackgroundReinforcementHookType.Standard90
+            var hookRadiusForSbt = rd.StirrupHookType == StirrupHookType.InSketch
                 ? ReinforcementUtils.GetRadiusForBackgroundReinforcementStirrupsInFt(rd, rebarBarType)
                 : rebarBarType.StirrupTieBendDiameter.GetHalf();
             // Offset from the bar crossing to the stirrup axis when it girths vertical bars: bend
@@ -58,20 +58,20 @@ namespace jalviTec.Utils
                 // Bars are projected onto the wall location plane so vertical and horizontal lines
                 // lie in one plane and can intersect; degenerate projections give null and are
                 // skipped.
-                var hLineProj = TryCreateLine(ProjectOnto(advancedWall.LocationPlane, hLine.GetEndPoint(0)),
-                    ProjectOnto(advancedWall.LocationPlane, hLine.GetEndPoint(1)));
+                var hLineProj = RenbeRia.Utils.GeometryUtils.TryCreateLine(RenbeRia.Utils.GeometryUtils.ProjectOnto(advancedWall.LocationPlane, hLine.GetEndPoint(0)),
+                    RenbeRia.Utils.GeometryUtils.ProjectOnto(advancedWall.LocationPlane, hLine.GetEndPoint(1)));
                 if (hLineProj == null) continue;
                 // Расчет вертикальным хомутов
                 foreach (VerticalLinePair verticalLine in linesOfBackgroundVerticalRebars)
                 {
-                    var vLineFirstProj = verticalLine.FirstLine == null ? null : TryCreateLine(ProjectOnto(advancedWall.LocationPlane, verticalLine.FirstLine.GetEndPoint(0)),
-                        ProjectOnto(advancedWall.LocationPlane, verticalLine.FirstLine.GetEndPoint(1)));
-                    var vLineSecondProj = verticalLine.SecondLine == null ? null : TryCreateLine(ProjectOnto(advancedWall.LocationPlane, verticalLine.SecondLine.GetEndPoint(0)),
-                        ProjectOnto(advancedWall.LocationPlane, verticalLine.SecondLine.GetEndPoint(1)));
+                    var vLineFirstProj = verticalLine.FirstLine == null ? null : RenbeRia.Utils.GeometryUtils.TryCreateLine(RenbeRia.Utils.GeometryUtils.ProjectOnto(advancedWall.LocationPlane, verticalLine.FirstLine.GetEndPoint(0)),
+                        RenbeRia.Utils.GeometryUtils.ProjectOnto(advancedWall.LocationPlane, verticalLine.FirstLine.GetEndPoint(1)));
+                    var vLineSecondProj = verticalLine.SecondLine == null ? null : RenbeRia.Utils.GeometryUtils.TryCreateLine(RenbeRia.Utils.GeometryUtils.ProjectOnto(advancedWall.LocationPlane, verticalLine.SecondLine.GetEndPoint(0)),
+                        RenbeRia.Utils.GeometryUtils.ProjectOnto(advancedWall.LocationPlane, verticalLine.SecondLine.GetEndPoint(1)));
                     // The second projected line is tested only when the first is missing or does
                     // not cross, so one crossing per bar pair is taken and intersections always
                     // holds the result of the test that passed.
-                    if (vLineFirstProj != null && IsIntersectCurve(vLineFirstProj, hLineProj, out var intersections) || vLineSecondProj != null && IsIntersectCurve(vLineSecondProj, hLineProj, out intersections))
+                    if (vLineFirstProj != null && RenbeRia.Utils.GeometryUtils.IsIntersectCurve(vLineFirstProj, hLineProj, out var intersections) || vLineSecondProj != null && RenbeRia.Utils.GeometryUtils.IsIntersectCurve(vLineSecondProj, hLineProj, out intersections))
                     {
                         var p = intersections.First().Point;
 

@@ -256,7 +256,7 @@ namespace jalviTec.Utils
             var hd = advancedWall.ReinforcementData.HorizontalRebarBarType.ModelDiameterFt;
             // Offset from the wall center is half the horizontal bar plus half the detail bar.
             // With hd = 10 mm and a 12 mm detail bar that is 5 + 6 = 11 mm.
-            var distFromWallCenter = hd / 2 + firstRebarBarType.GetDiameter(DiameterType.Modeled) / 2;
+            var distFromWallCenter = hd / 2 + firstRebarBarType.GetDiameter(DiameterType.Model) / 2;
             // NaN means no stirrup applies. Otherwise the full stirrup diameter is added so
             // details clear it.
             var biggestStirrupDiameter = intersection.GetBiggestStirrupDiameterInFtIfRotatedAndHorizontalInside();
@@ -290,8 +290,8 @@ namespace jalviTec.Utils
             var hd = advancedWall.ReinforcementData.HorizontalRebarBarType.ModelDiameterFt;
             // A T junction keeps separate offsets for the two details because their bar types may
             // differ.
-            var distFromWallCenter1 = hd / 2 + firstRebarBarType.GetDiameter(DiameterType.Modeled) / 2;
-            var distFromWallCenter2 = hd / 2 + secondRebarBarType.GetDiameter(DiameterType.Modeled) / 2;
+            var distFromWallCenter1 = hd / 2 + firstRebarBarType.GetDiameter(DiameterType.Model) / 2;
+            var distFromWallCenter2 = hd / 2 + secondRebarBarType.GetDiameter(DiameterType.Model) / 2;
             var biggestStirrupDiameter = intersection.GetBiggestStirrupDiameterInFtIfRotatedAndHorizontalInside();
             if (!double.IsNaN(biggestStirrupDiameter))
             {
@@ -327,7 +327,7 @@ namespace jalviTec.Utils
                 .OrderBy(p => p.Z)
                 .ToList();
             var hd = advancedWall.ReinforcementData.HorizontalRebarBarType.ModelDiameterFt;
-            var distFromWallCenter = hd / 2 + firstRebarBarType.GetDiameter(DiameterType.Modeled) / 2;
+            var distFromWallCenter = hd / 2 + firstRebarBarType.GetDiameter(DiameterType.Model) / 2;
             var biggestStirrupDiameter = intersection.GetBiggestStirrupDiameterInFtIfRotatedAndHorizontalInside();
             if (!double.IsNaN(biggestStirrupDiameter))
             {

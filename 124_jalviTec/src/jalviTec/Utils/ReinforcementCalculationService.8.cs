@@ -219,7 +219,7 @@ namespace jalviTec.Utils
                                 // sits next to the background bar instead of on it.
                                 var intersectionPoint = intersectionPoints.First().Point + dir * offsetFromOpening
                                                                                          + edge.Direction *
-                                                                                         (ModPlusAPI.NumericExtensions.GetHalf(verticalDiameter) + ModPlusAPI.NumericExtensions.GetHalf(diameter));
+                                                                                         (NumericExtensions.GetHalf(verticalDiameter) + NumericExtensions.GetHalf(diameter));
                                 // Several background lines can give the same point, for example
                                 // bars on both faces. Duplicates are dropped so only one U bar is
                                 // made there.
@@ -259,7 +259,7 @@ namespace jalviTec.Utils
                         // Raised by half a horizontal background bar plus half the U bar diameter
                         // so the bar clears the background bar crossing.
                         var point = pointOnLine + edge.Direction * alongOffset
-                                                + XYZ.BasisZ * (ModPlusAPI.NumericExtensions.GetHalf(horizontalDiameter) + ModPlusAPI.NumericExtensions.GetHalf(diameter));
+                                                + XYZ.BasisZ * (NumericExtensions.GetHalf(horizontalDiameter) + NumericExtensions.GetHalf(diameter));
                         var curves = ReinforcementShapeCreator.GetCurvesForUShapedRebar(
                             point, dir, advancedOpening.AdvancedWall, rebarBarType, height, anchoring, openingSettings.PshapedVerticalFromOpeningCover);
 
@@ -373,7 +373,7 @@ namespace jalviTec.Utils
                                 // here.
                                 points.Add(intersectionPoints.First().Point + dir * offsetFromOpening
                                                                             + edge.Direction *
-                                                                            (ModPlusAPI.NumericExtensions.GetHalf(verticalDiameter) + ModPlusAPI.NumericExtensions.GetHalf(diameter)));
+                                                                            (NumericExtensions.GetHalf(verticalDiameter) + NumericExtensions.GetHalf(diameter)));
                             }
                         }
 

@@ -308,7 +308,7 @@ namespace jalviTec.Utils
                                 // background bar step.
                                 centers.Add(
                                     list.First().Point + (lineDir * alongHOffset)
-                                    + l.Direction * (ModPlusAPI.NumericExtensions.GetHalf(backVerticalR) + ModPlusAPI.NumericExtensions.GetHalf(rebarD) + backURebarD));
+                                    + l.Direction * (NumericExtensions.GetHalf(backVerticalR) + NumericExtensions.GetHalf(rebarD) + backURebarD));
                             }
                         }
 
@@ -457,8 +457,8 @@ namespace jalviTec.Utils
                             if (RenbeRia.Utils.GeometryUtils.IsIntersectCurve(backLine, l, out var list))
                             {
                                 XYZ point = list.First().Point + (lineDir * alongVOffset)
-                                                               + l.Direction * (ModPlusAPI.NumericExtensions.GetHalf(backVerticalR) +
-                                                                                ModPlusAPI.NumericExtensions.GetHalf(rebarV) +
+                                                               + l.Direction * (NumericExtensions.GetHalf(backVerticalR) +
+                                                                                NumericExtensions.GetHalf(rebarV) +
                                                                                 backURebarD);
                                 // Crossings that yield coincident centers are merged, so duplicate
                                 // background lines do not create duplicate stirrups.

@@ -495,13 +495,13 @@ namespace jalviTec.ViewModels
         });
 
         /// <summary>
-        /// Only floors whose structural type is NonStructural are returned.
+        /// Only structural floors (the hosts of the joint bars) are returned.
         /// </summary>
         private IEnumerable<Floor> GetFloors(Document doc) =>
             new FilteredElementCollector(doc)
                 .WhereElementIsNotElementType()
                 .OfClass(typeof(Floor)).OfType<Floor>()
-                .Where(f => f.StructuralType == StructuralType.NonStructural);
+                .Where(f => f.get_Parameter(BuiltInParameter.FLOOR_PARAM_IS_STRUCTURAL)?.AsInteger() == 1);
 
         private void GroupIntersections()
         {

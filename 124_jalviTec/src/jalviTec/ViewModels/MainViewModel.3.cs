@@ -325,39 +325,14 @@ namespace jalviTec.ViewModels
 
             // Disables the window before the queued Revit work runs.
             IsEnabled = false;
-            var doc = ModPlus.UiApplication.ActiveUIDocument.Document;
-            
-            // The selections were copied into lists above, so this queued work uses what was
-            // selected when the command ran, even if the window changes later.
-            RenbeRiaEvent.Run(
-                () =>
-                {
-                    // The export runs before and outside the transaction, so it still happens when
-                    // the transaction fails to start.
-                    var invalidWalls = GetWallsWithInvalidCover(selectedWallGroups, selectedIntersectionGroups, selectedOpeningGroups);
-                    ExportInvalidWallsCommand.ExportInvalidIds(invalidWalls);
-                    
-                    using (var t = new Transaction(doc, "ModPlus Create Reinforcement"))
-                    {
-                        // If the transaction does not start, no reinforcement is created and the
-                        // settings are not saved.
-                        if (t.Start() == TransactionStatus.Started)
-                        {
-                            var settingsInstance = Settings.Instance;
-                            // Settings are saved only when this flag is set.
-                            if (settingsInstance.ShowWindowOnCreateReinforcement)
-                                settingsInstance.Save();
-                            new Commands.CreateReinforcementService().Run(
-                                doc,
-                                selectedWallGroups,
-                                selectedIntersectionGroups,
-                                selectedOpeningGroups,
-                                selectedAdvancedPlates);
 
-                            t.Commit();
-                        }
-                    }
-                });
+            // The selections were copied into lists above, so the queued work uses what was
+            // selected when the command ran, even if the window changes later.
+            _selectedWallGroups = selectedWallGroups;
+            _selectedIntersectionGroups = selectedIntersectionGroups;
+            _selectedOpeningGroups = selectedOpeningGroups;
+            _selectedAdvancedPlates = selectedAdvancedPlates;
+            RenbeRiaEvent.Run(CreateReinforcement);
         }
 
         /// <summary>

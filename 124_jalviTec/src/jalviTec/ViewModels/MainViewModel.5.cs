@@ -84,12 +84,12 @@ namespace jalviTec.ViewModels
                 // that into a warning for this wall.
                 if (reinData.StirrupType == Enums.StirrupType.Cshaped)
                     shape = reinData.StirrupHookType == Enums.StirrupHookType.RevitHook
-                        ? RebarNamedShape.CShaped
-                        : RebarNamedShape.SimpleCShaped;
+                        ? RebarNamedShape.CShapedWithRevitHook
+                        : RebarNamedShape.CShapedWithSketchHook;
                 else if (reinData.StirrupType == Enums.StirrupType.Sshaped)
                     shape = reinData.StirrupHookType == Enums.StirrupHookType.RevitHook
-                        ? RebarNamedShape.SShaped
-                        : RebarNamedShape.SimpleSShaped;
+                        ? RebarNamedShape.SShapedWithRevitHook
+                        : RebarNamedShape.SShapedWithSketchHook;
                 else
                     throw new ArgumentOutOfRangeException(nameof(reinData.StirrupType));
 

@@ -36,6 +36,12 @@ namespace jalviTec.ViewModels {
         private ObservableCollection<WallsIntersection> _wallsIntersections;
         private List<AdvancedWall> _unprocessedAdvancedWalls;
 
+        // Группы и плиты, выбранные для создания арматуры
+        private List<GroupOfAdvancedWalls> _selectedWallGroups;
+        private List<IntersectionsGroup> _selectedIntersectionGroups;
+        private List<GroupOfWallOpenings> _selectedOpeningGroups;
+        private List<AdvancedPlate> _selectedAdvancedPlates;
+
         #region Subelement type constants
 
         private const string ReinType = "ModPlus_ReinforcementType";

@@ -35,7 +35,7 @@ namespace Reinforcement.Common.Models
         /// <param name="count">Количество</param>
         /// <param name="hostElement">Основа</param>
         /// <param name="step">Шаг</param>
-        public RebarCreationData(IEnumerable<Line> lines, XYZ layoutDirection, int count, Element hostElement, double step)
+        public RebarCreationData(IEnumerable<Line> lines, XYZ layoutDirection, int count, Element hostElement, double step = 0)
         {
             // The lines are copied into a new list right away, so the sequence is enumerated once
             // and later changes to it are not seen. BasePoint stays null here as well.

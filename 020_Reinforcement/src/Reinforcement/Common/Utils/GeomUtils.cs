@@ -372,7 +372,7 @@ namespace Reinforcement.Common.Utils
         /// <param name="transform">The transformation of the element.</param>
         /// <returns>The solid of the element.</returns>
         /// <exception cref="Exception">Thrown when failed to retrieve the solid from the element.</exception>
-        public static Solid GetSolid(Element element, Transform transform = null)
+        public static Solid GetSolid(this Element element, Transform transform = null)
         {
             // Geometry is read at fine detail without hidden objects; with no transform the
             // identity is used, so coordinates stay in model space.

@@ -28,7 +28,7 @@ namespace Reinforcement.Common.Utils
             List<Line> rebarLines,
             XYZ layoutDirection,
             Element host,
-            bool oneLinePerRebar)
+            bool oneLinePerRebar = false)
         {
             var rebarCreationDataList = new List<RebarCreationData>();
 

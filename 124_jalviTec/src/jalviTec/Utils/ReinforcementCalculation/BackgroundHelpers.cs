@@ -288,7 +288,7 @@ namespace jalviTec.Utils.ReinforcementCalculation
             for (int i = helpLines.Count - 1; i >= 0; i--)
             {
                 var helpLine = helpLines[i];
-                var cuttedLines = GeometryUtils.GetResultOfIntersectionWithSolid(
+                var cuttedLines = jalviTec.Utils.GeometryUtils.GetResultOfIntersectionWithSolid(
                     wallSolid,
                     helpLine,
                     SolidCurveIntersectionMode.CurveSegmentsInside);
@@ -1153,7 +1153,7 @@ namespace jalviTec.Utils.ReinforcementCalculation
                 // carries stirrups of its own. It is skipped so that this wall's stirrups there
                 // are not removed or lifted.
                 if (intersection.IntersectionType == IntersectionType.Tshaped
-                    && ((WallsIntersectionReinforcementData)intersection.ReinforcementData).TshapedReinforcementType == TshapedReinforcementType.USrirrups
+                    && ((WallsIntersectionReinforcementData)intersection.ReinforcementData).TshapedReinforcementType is IntersectionTshapedReinforcementType.TypeA or IntersectionTshapedReinforcementType.TypeB
                     && intersection.TShapedData?.FlangeElement == advancedWall)
                 {
                     // если в примыкании уже есть хомуты, то их не нужно удалять
@@ -1212,7 +1212,7 @@ namespace jalviTec.Utils.ReinforcementCalculation
 
                         if (testVerticalLine != null)
                         {
-                            var crossLines = GeometryUtils.GetResultOfIntersectionWithSolid(
+                            var crossLines = jalviTec.Utils.GeometryUtils.GetResultOfIntersectionWithSolid(
                                 solid,
                                 testVerticalLine,
                                 SolidCurveIntersectionMode.CurveSegmentsOutside);

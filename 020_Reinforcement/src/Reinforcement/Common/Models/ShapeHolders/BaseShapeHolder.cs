@@ -8,7 +8,7 @@ namespace Reinforcement.Common.Models.ShapeHolders
     /// </summary>
     public abstract class BaseShapeHolder
     {
-        public List<Curve> Shape { get; protected set; }
+        public List<Curve> Shape { get; set; }
 
         public XYZ SamePoint { get; set; }
     }
