@@ -32,6 +32,7 @@ addins="
 061_elveRa:elveRa
 063_evtaFen:evtaFen
 142_belviRex:belviRex
+124_jalviTec:jalviTec
 "
 
 for project in launchers/Revit stubs/RevitHost; do

@@ -36,6 +36,28 @@ namespace RenbeRia.Utils
         }
 
         /// <summary>
+        /// Точка лежит в плоскости (вектор от начала плоскости к точке перпендикулярен нормали)
+        /// </summary>
+        public static bool IsPointPerpendicularTo(this Plane plane, XYZ point) =>
+            Math.Abs(plane.Normal.DotProduct(point - plane.Origin)) <= Tolerance;
+
+        /// <summary>
+        /// Проекция линии на плоскость
+        /// </summary>
+        public static Line GetProjected(this Line line, Plane plane) =>
+            Line.CreateBound(plane.ProjectOnto(line.GetEndPoint(0)), plane.ProjectOnto(line.GetEndPoint(1)));
+
+        /// <summary>
+        /// Проекция кривой на плоскость; кривая, не являющаяся отрезком, считается лежащей в плоскости,
+        /// параллельной заданной, и переносится по нормали
+        /// </summary>
+        public static Curve GetProjected(this Curve curve, Plane plane) =>
+            curve is Line line
+                ? line.GetProjected(plane)
+                : curve.CreateTransformed(Transform.CreateTranslation(
+                    plane.ProjectOnto(curve.GetEndPoint(0)) - curve.GetEndPoint(0)));
+
+        /// <summary>
         /// Векторы параллельны (в том числе противоположны)
         /// </summary>
         public static bool IsParallelTo(this XYZ vector, XYZ other) =>
@@ -207,6 +229,15 @@ namespace RenbeRia.Utils
         }
 
         /// <summary>
+        /// Боковая грань стены со стороны заданного слоя оболочки (внешней или внутренней) или null
+        /// </summary>
+        public static Face GetSideFaceFromWall(this Wall wall, ShellLayerType shellLayerType) =>
+            HostObjectUtils.GetSideFaces(wall, shellLayerType)
+                .Select(wall.GetGeometryObjectFromReference)
+                .OfType<Face>()
+                .FirstOrDefault();
+
+        /// <summary>
         /// Все точки ребер тела
         /// </summary>
         public static IEnumerable<XYZ> GetAllPoint(this Solid solid) =>
@@ -302,6 +333,11 @@ namespace RenbeRia.Utils
             solid != null &&
             solid.IntersectWithCurve(curve, new SolidCurveIntersectionOptions()).SegmentCount > 0;
 
+        /// <summary>
+        /// Тело имеет объем
+        /// </summary>
+        public static bool HasVolume(this Solid solid) => solid != null && solid.Volume > 0;
+
 
         /// <summary>
         /// Замкнуть цепочку кривых: разрывы между концом кривой и началом следующей (и между последней и
@@ -377,11 +413,6 @@ namespace RenbeRia.Utils
             var intersection = BooleanOperationsUtils.ExecuteBooleanOperation(solid, other, BooleanOperationsType.Intersect);
             return intersection != null && intersection.Volume > 0;
         }
-
-        /// <summary>
-        /// Солид имеет объём
-        /// </summary>
-        public static bool HasVolume(this Solid solid) => solid != null && solid.Volume > 0;
 
         /// <summary>
         /// Начальные точки кривых контура

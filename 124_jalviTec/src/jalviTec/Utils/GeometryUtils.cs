@@ -4,7 +4,6 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using RenbeRia.Utils;
 using Reinforcement.Common.Models.Intersections;
-using Reinforcement.Common.Settings;
 using Reinforcement.Common.Utils;
 
 namespace jalviTec.Utils
@@ -208,7 +207,7 @@ namespace jalviTec.Utils
         /// <param name="line">Линия для пересчения</param>
         /// <param name="curveIntersectionMode">Вариант пересечения (см. Autodesk.Revit.DB.SolidCurveIntersectionMode)</param>
         /// <returns></returns>
-        public static List<Line> GetResultOfIntersectionWithSolid(Solid solid, Line line, SolidCurveIntersectionMode curveIntersectionMode)
+        public static List<Line> GetResultOfIntersectionWithSolid(Solid solid, Line line, SolidCurveIntersectionMode curveIntersectionMode = SolidCurveIntersectionMode.CurveSegmentsInside)
         {
             var options = new SolidCurveIntersectionOptions
             {
