@@ -536,7 +536,7 @@ namespace mprMaterialManager.DataContexts
         {
             // Rebuilds the colour from its RGB channels, so the resulting WPF colour is always
             // fully opaque.
-            return Color.FromRgb(color.Red, color.Green, color.Blue);
+            return System.Windows.Media.Color.FromRgb(color.Red, color.Green, color.Blue);
         }
     }
 }

@@ -97,6 +97,18 @@ namespace RenbeRia
             window.Show();
         }
 
+        /// <summary>
+        /// Выполнение действия в контексте API Revit (см. <see cref="RenbeRiaEvent"/>)
+        /// </summary>
+        public static class RevitEvent
+        {
+            /// <summary>
+            /// Выполнить действие, когда Revit обработает внешнее событие
+            /// </summary>
+            /// <param name="action">Действие</param>
+            public static void Run(Action action) => RenbeRiaEvent.Run(action);
+        }
+
         private static void SetOwner(Window window)
         {
             var handle = GetRevitWindowHandle();

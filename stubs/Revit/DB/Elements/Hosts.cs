@@ -24,6 +24,8 @@ namespace Autodesk.Revit.DB
 
         public CompoundStructure GetCompoundStructure() => _structure == null ? null : new CompoundStructure(_structure);
 
+        public void SetCompoundStructure(CompoundStructure structure) => _structure = structure == null ? null : new CompoundStructure(structure);
+
         /// <summary>The width of the type's layers.</summary>
         internal double LayersWidth => _structure?.GetWidth() ?? 0;
     }
