@@ -16,7 +16,6 @@ namespace mprContextFilter
     using ModPlusAPI.Windows;
     using ModPlusStyle.Controls;
     using Gma.System.MouseKeyHook;
-    using Settings;
     using Utils;
     using Key = System.Windows.Input.Key;
     using ModifierKeys = System.Windows.Input.ModifierKeys;

@@ -347,7 +347,7 @@ namespace mprContextFilter
         {
 #if !R2021 && !R2022
             if (Autodesk.Windows.ComponentManager.UIThemeManager != null &&
-                Autodesk.Windows.ComponentManager.UIThemeManager.CurrentTheme == Autodesk.Windows.UITheme.Dark)
+                Autodesk.Windows.ComponentManager.UIThemeManager.CurrentTheme == Autodesk.Revit.UI.UITheme.Dark)
             {
                 return true;
             }

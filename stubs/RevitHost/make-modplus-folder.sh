@@ -8,7 +8,7 @@ root="$(cd "$(dirname "$0")/../.." && pwd)"
 folder="${1:?usage: make-modplus-folder.sh <folder>}"
 out=bin/Debug/net10.0-windows
 
-addins="034_syriRix:syriRix 112_zenneTec:zenneTec 012_mprFloorByRoom:mprFloorByRoom 066_mprFlipped:mprFlipped 131_mprViewIn3D:mprViewIn3D 001_mprMaterialManager:mprMaterialManager"
+addins="034_syriRix:syriRix 112_zenneTec:zenneTec 012_mprFloorByRoom:mprFloorByRoom 066_mprFlipped:mprFlipped 131_mprViewIn3D:mprViewIn3D 001_mprMaterialManager:mprMaterialManager 005_mprContextFilter:mprContextFilter:Gma.System.MouseKeyHook"
 
 for project in launchers/Revit stubs/RevitHost; do
     dotnet build "$root/$project" --nologo -v quiet
@@ -16,10 +16,13 @@ done
 
 mkdir -p "$folder/Extensions"
 cp "$root/launchers/Revit/$out"/*.dll "$folder/Extensions/"
+# each entry: <project folder>:<add-in>[:<library>,<library>...] (the libraries of its own that it loads beside it)
 for addin in $addins; do
-    project="${addin%%:*}" name="${addin##*:}"
+    IFS=: read -r project name libraries <<< "$addin"
     dotnet build "$root/$project" --nologo -v quiet
     mkdir -p "$folder/Functions/Revit/$name"
-    cp "$root/$project/$out/$name.dll" "$folder/Functions/Revit/$name/"
+    for file in $name ${libraries//,/ }; do
+        cp "$root/$project/$out/$file.dll" "$folder/Functions/Revit/$name/"
+    done
 done
-echo "$folder: launcher LanleTro_Revit_2024, add-ins$(for a in $addins; do printf ' %s' "${a##*:}"; done)"
+echo "$folder: launcher LanleTro_Revit_2024, add-ins$(for a in $addins; do printf ' %s' "$(cut -d: -f2 <<< "$a")"; done)"

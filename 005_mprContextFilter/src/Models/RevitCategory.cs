@@ -27,7 +27,7 @@ public class RevitCategory : BaseTreeItem
     public RevitCategory(
         CategoryElementTypePair categoryElementTypePair,
         FilterOption filterOption,
-        IEnumerable<Element> elementsScope)
+        IEnumerable<Element> elementsScope = null)
     {
         _category = categoryElementTypePair.Category;
         _filterOption = filterOption;

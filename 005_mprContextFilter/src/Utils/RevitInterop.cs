@@ -59,13 +59,13 @@ namespace mprContextFilter.Utils
         /// <summary>
         /// Возвращает текущий вид активного документа
         /// </summary>
-        public static View ActiveGraphicalView
+        public static Autodesk.Revit.DB.View ActiveGraphicalView
         {
             get
             {
                 try
                 {
-                    View view = UiDocument?.ActiveGraphicalView;
+                    Autodesk.Revit.DB.View view = UiDocument?.ActiveGraphicalView;
                     // A view that is no longer a valid object is reported as null.
                     return view?.IsValidObject == true ? view : null;
                 }

@@ -1674,7 +1674,7 @@ namespace mprContextFilter.ViewModels
                         {
                             revitParameter.ParameterValues.Add(new PreSetRevitParameterValue
                             {
-                                DisplayValue = shortRevitParameterValue.Kind == ValueKind.String ? shortRevitParameterValue.DisplayValue : null,
+                                DisplayValue = shortRevitParameterValue.Kind == ParameterValueKind.Value ? shortRevitParameterValue.DisplayValue : null,
                                 Kind = shortRevitParameterValue.Kind
                             });
                         }
@@ -1895,7 +1895,7 @@ namespace mprContextFilter.ViewModels
 
         private static bool IsPreSetValueMatch(PreSetRevitParameterValue preSetValue, RevitParameterValue value)
         {
-            if (preSetValue.Kind != ValueKind.String)
+            if (preSetValue.Kind != ParameterValueKind.Value)
                 return value.Kind == preSetValue.Kind;
 
             return value.DisplayValue == preSetValue.DisplayValue;

@@ -98,16 +98,9 @@ namespace RenbeRia
         }
 
         /// <summary>
-        /// Выполнение действия в контексте API Revit (см. <see cref="RenbeRiaEvent"/>)
+        /// Очередь действий, выполняемых в контексте API Revit
         /// </summary>
-        public static class RevitEvent
-        {
-            /// <summary>
-            /// Выполнить действие, когда Revit обработает внешнее событие
-            /// </summary>
-            /// <param name="action">Действие</param>
-            public static void Run(Action action) => RenbeRiaEvent.Run(action);
-        }
+        public static RevitEvent RevitEvent { get; } = new RevitEvent();
 
         private static void SetOwner(Window window)
         {

@@ -227,6 +227,12 @@ namespace Autodesk.Revit.ApplicationServices
             remove => _application.DocumentChanged -= value;
         }
 
+        public event EventHandler<DocumentSynchronizingWithCentralEventArgs> DocumentSynchronizingWithCentral
+        {
+            add => _application.DocumentSynchronizingWithCentral += value;
+            remove => _application.DocumentSynchronizingWithCentral -= value;
+        }
+
         public event EventHandler<DocumentSynchronizedWithCentralEventArgs> DocumentSynchronizedWithCentral
         {
             add => _application.DocumentSynchronizedWithCentral += value;
