@@ -7,7 +7,6 @@ namespace mprCommands
     using ModPlusAPI.Abstractions;
     using ModPlusAPI.Enums;
     using ModPlusAPI.Windows;
-    using ModPlusCommand = RenbeRia.Abstractions.ModPlusCommand;
 
     /// <summary>
     /// Класс ModPlus

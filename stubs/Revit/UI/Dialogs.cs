@@ -373,8 +373,11 @@ namespace Autodesk.Revit.UI
         public static RevitCommandId LookupPostableCommandId(PostableCommand postableCommand) =>
             new RevitCommandId((int)postableCommand, "ID_" + postableCommand.ToString().ToUpperInvariant());
 
+        /// <summary>The command of a name: a postable command's id where the name is that command's.</summary>
         public static RevitCommandId LookupCommandId(string name) =>
-            string.IsNullOrEmpty(name) ? null : new RevitCommandId(name.GetHashCode(), name);
+            string.IsNullOrEmpty(name) ? null
+            : Enum.GetValues(typeof(PostableCommand)).Cast<PostableCommand>().Select(LookupPostableCommandId).FirstOrDefault(c => c.Name == name)
+              ?? new RevitCommandId(name.GetHashCode(), name);
 
         public override string ToString() => Name;
     }

@@ -1,6 +1,7 @@
+extern alias DragDrop;
 using System.Windows;
 using mprCommands.Models;
-using ModPlus.GongSolutions.Wpf.DragDrop;
+using DragDrop::ModPlus.GongSolutions.Wpf.DragDrop;
 
 namespace mprCommands.UI
 {

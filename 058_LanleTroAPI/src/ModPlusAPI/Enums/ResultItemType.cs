@@ -20,6 +20,9 @@ namespace ModPlusAPI.Enums
         /// <summary>Ошибка</summary>
         Error,
 
+        /// <summary>Операция не выполнена</summary>
+        Failed,
+
         /// <summary>Сообщение (то же, что <see cref="Info"/>)</summary>
         Message = Info,
 
