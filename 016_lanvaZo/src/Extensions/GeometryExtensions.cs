@@ -3,7 +3,6 @@ namespace lanvaZo.Extensions;
 using Autodesk.Revit.DB;
 using RenbeRia.Utils;
 using ModPlusAPI;
-using ModPlusAPI.Revit;
 
 /// <summary>
 /// Extension helpers that turn Revit elements into solids and points, with special handling for

@@ -147,7 +147,7 @@ namespace lanvaZo.Services
         {
             // Interior or exterior orientation applies only to multiple selection; a single wall
             // always uses the default offset point.
-            if (isMultipleSelection && userSettings.WallOrientationMode != WallOrientationModes.Default)
+            if (isMultipleSelection && userSettings.WallOrientationMode != WallOrientationModes.Manual)
             {
                 return userSettings.WallOrientationMode == WallOrientationModes.Interior
                     ? GetInteriorOffsetPoint(wallWrapper)

@@ -9,6 +9,7 @@ using ModPlusAPI.Enums;
 using ModPlusAPI.Mvvm;
 using ModPlusAPI.Services;
 using ModPlusAPI.Windows;
+using ModPlusStyle.Controls;
 using lanvaZo.Abstractions;
 using lanvaZo.Enums;
 using lanvaZo.Helpers;
@@ -196,7 +197,7 @@ namespace lanvaZo.ViewModels
                     _selectedElements = res;
                     UpdateSelectedElementsInfo();
                 })
-                .OnFailure(MessageBox.Show);
+                .TapError(MessageBox.Show);
 
             ModPlus.ShowModal(_window);
         }

@@ -23,6 +23,9 @@ namespace ModPlusAPI.Enums
         /// <summary>Операция не выполнена</summary>
         Failed,
 
+        /// <summary>Неустранимая ошибка: работа прервана</summary>
+        Fatal,
+
         /// <summary>Сообщение (то же, что <see cref="Info"/>)</summary>
         Message = Info,
 

@@ -585,6 +585,8 @@ namespace Autodesk.Revit.DB
     {
         public ViewSection() : base(ViewType.Section)
         {
+            // the far clip offset: how deep the view looks
+            AddParameter(BuiltInParameter.VIEWER_BOUND_OFFSET_FAR, StorageType.Double, 0.0, SpecTypeId.Length);
         }
 
         public override ViewFamily ViewFamily => ViewType == ViewType.Elevation ? ViewFamily.Elevation : ViewFamily.Section;
@@ -603,6 +605,7 @@ namespace Autodesk.Revit.DB
                 ViewDirection = t.BasisZ,
             };
             view.ChangeTypeId(viewFamilyTypeId);
+            view.get_Parameter(BuiltInParameter.VIEWER_BOUND_OFFSET_FAR).Set(sectionBox.Max.Z - sectionBox.Min.Z);
             return document.AddElement(view);
         }
     }
