@@ -1,6 +1,6 @@
 using Autodesk.Revit.DB;
 using ModPlusAPI.Mvvm;
-using ModPlus.BigDataExcelExporter;
+using LanleTro.BigDataExcelExporter;
 
 namespace mprExportToExcel.Model
 {

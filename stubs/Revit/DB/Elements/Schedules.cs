@@ -510,6 +510,9 @@ public ElementId ParameterId { get; }
 
         public void SetColumnWidth(int column, double width) => _columnWidths[column] = width;
 
+        /// <summary>The width set for the column, else an inch of paper.</summary>
+        public double GetColumnWidth(int column) => _columnWidths.TryGetValue(column, out var width) ? width : 1.0 / 12;
+
         public void SetRowHeight(int row, double height) => _rowHeights[row] = height;
 
         public void MergeCells(TableMergedCell mergedCell) => _merged.Add(mergedCell);
