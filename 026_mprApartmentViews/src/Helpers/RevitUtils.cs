@@ -40,7 +40,7 @@ namespace mprApartmentViews.Helpers
                     }
                     else
                     {
-                        if (current.BoundaryElementType != SpatialElementBoundaryFacilityType.Wall)
+                        if (current.BoundaryElementType != Enums.BoundaryElementType.Wall)
                             continue;
                     }
 

@@ -10,6 +10,11 @@ namespace RenbeRia.Utils
     public static class ElementExtensions
     {
         /// <summary>
+        /// Идентификатор встроенного объекта (параметра, категории): отрицательный
+        /// </summary>
+        public static bool IsNegative(this ElementId id) => id.Value < 0;
+
+        /// <summary>
         /// Встроенная категория по идентификатору категории (INVALID, если это не встроенная категория)
         /// </summary>
         public static BuiltInCategory ToBuiltInCategory(this ElementId categoryId) =>

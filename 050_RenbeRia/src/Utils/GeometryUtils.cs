@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
+using RenbeRia.Models;
 
 namespace RenbeRia.Utils
 {
@@ -85,6 +86,47 @@ namespace RenbeRia.Utils
         /// </summary>
         public static bool IsParallelTo(this Line line, XYZ direction, double tolerance) =>
             line.Direction.IsParallelTo(direction, tolerance);
+
+        /// <summary>
+        /// Линии параллельны с заданным допуском
+        /// </summary>
+        public static bool IsParallelTo(this Line line, Line other, double tolerance) =>
+            line.Direction.IsParallelTo(other.Direction, tolerance);
+
+        /// <summary>
+        /// У кривых есть общий конец (с заданным допуском)
+        /// </summary>
+        public static bool HasSameEndPoint(this Curve curve, Curve other, double tolerance)
+        {
+            for (var i = 0; i < 2; i++)
+            {
+                for (var j = 0; j < 2; j++)
+                {
+                    if (curve.GetEndPoint(i).IsAlmostEqualTo(other.GetEndPoint(j), tolerance))
+                        return true;
+                }
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// Кривые пересекаются: точки пересечения с параметрами точки на каждой кривой
+        /// </summary>
+        public static bool IsIntersectCurve(this Curve curve, Curve other, out List<CurveIntersectionPoint> points)
+        {
+            points = new List<CurveIntersectionPoint>();
+            var result = curve.Intersect(other, out var results);
+            if (result != SetComparisonResult.Overlap && result != SetComparisonResult.Subset && result != SetComparisonResult.Superset)
+                return false;
+            if (results != null)
+            {
+                foreach (IntersectionResult r in results)
+                    points.Add(new CurveIntersectionPoint(r.XYZPoint, r.UVPoint?.U ?? r.Parameter, r.UVPoint?.V ?? 0));
+            }
+
+            return points.Count > 0;
+        }
 
         /// <summary>
         /// Все точки ребер тела (точки разбиения каждого ребра, без повторов)

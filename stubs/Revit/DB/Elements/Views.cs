@@ -328,6 +328,9 @@ namespace Autodesk.Revit.DB
 
         public ViewCropRegionShapeManager GetCropRegionShapeManager() => new ViewCropRegionShapeManager(this);
 
+        /// <summary>The crop region's shape, if one is set.</summary>
+        internal CurveLoop CropShape;
+
         internal PointCloudOverrides PointClouds = new PointCloudOverrides();
 
         public PointCloudOverrides GetPointCloudOverrides() => PointClouds;
@@ -429,16 +432,20 @@ namespace Autodesk.Revit.DB
 
         public double RightAnnotationCropOffset { get; set; }
 
-        public bool ShapeSet { get; private set; }
+        public bool ShapeSet => Shape != null;
 
-        internal CurveLoop Shape { get; private set; }
+        /// <summary>The shape is the view's: every manager of the view sees it.</summary>
+        internal CurveLoop Shape
+        {
+            get => _view.CropShape;
+            private set => _view.CropShape = value;
+        }
 
         public IList<CurveLoop> GetCropShape() => Shape == null ? new List<CurveLoop>() : new List<CurveLoop> { Shape };
 
         public void SetCropShape(CurveLoop boundary)
         {
             Shape = boundary;
-            ShapeSet = true;
             var box = BoundingBoxXYZ.Of(boundary.SelectMany(c => c.Tessellate()));
             _view.CropBox = new BoundingBoxXYZ { Min = new XYZ(box.Min.X, box.Min.Y, _view.CropBox.Min.Z), Max = new XYZ(box.Max.X, box.Max.Y, _view.CropBox.Max.Z) };
             _view.CropBoxActive = true;
@@ -447,7 +454,6 @@ namespace Autodesk.Revit.DB
         public void RemoveCropRegionShape()
         {
             Shape = null;
-            ShapeSet = false;
         }
     }
 
