@@ -774,7 +774,7 @@ namespace mprColorizer.Services
                             parameter.Id, parameterValue, true);
                     }
 
-                case ParameterEqualityType.NotEqual:
+                case ParameterEqualityType.NotEquals:
                     // Не равно
                     if (parameter.StorageType == StorageType.Double
                         && String.TryToDouble(parameterValue, out var notEqDoubleCoefficient))
@@ -813,7 +813,7 @@ namespace mprColorizer.Services
                 case ParameterEqualityType.Contains:
                     // Содержит
                     return ParameterFilterRuleFactory.CreateContainsRule(parameter.Id, parameterValue, true);
-                case ParameterEqualityType.NotContain:
+                case ParameterEqualityType.NotContains:
                     // Не содержит
                     return ParameterFilterRuleFactory.CreateNotContainsRule(parameter.Id, parameterValue, true);
                 // Any other comparison type is treated as Equal.
@@ -856,7 +856,7 @@ namespace mprColorizer.Services
 
         private ElementFilter CreateElementFilterFromFilterRules(
             List<FilterRule> rules,
-            AllAny allAny,
+            AndOr allAny,
             List<ElementFilter> additionalFilters = null)
         {
             var filters = new List<ElementFilter>();
@@ -878,20 +878,20 @@ namespace mprColorizer.Services
                 return null;
 
             // Any joins the filters with OR. Every other match type joins them with AND.
-            ElementFilter elementFilter = allAny == AllAny.Any
+            ElementFilter elementFilter = allAny == AndOr.Or
                 ? new LogicalOrFilter(filters)
                 : (ElementFilter)new LogicalAndFilter(filters);
             return elementFilter;
         }
 
-        private ElementFilter CreateFilter(RulesResult rulesResult, AllAny allAny)
+        private ElementFilter CreateFilter(RulesResult rulesResult, AndOr allAny)
         {
             var subFilters = new List<ElementFilter>();
             foreach (var subSetRule in rulesResult.SubSetRules)
             {
                 // The values inside a subset are always joined with OR, whatever the condition's
                 // match type.
-                var subFilter = CreateElementFilterFromFilterRules(subSetRule, AllAny.Any);
+                var subFilter = CreateElementFilterFromFilterRules(subSetRule, AndOr.Or);
                 if (subFilter != null)
                     subFilters.Add(subFilter);
             }
@@ -932,7 +932,7 @@ namespace mprColorizer.Services
             ColorizeZone colorizeZone)
         {
             // All sets surface and cut patterns, line color, line pattern and transparency.
-            // OnlyBoundaries sets only line color and pattern. OnlyDrawingArea sets only patterns
+            // Edges sets only line color and pattern. Zone sets only patterns
             // and transparency. Any other zone changes nothing.
             if (colorizeZone == ColorizeZone.All)
             {
@@ -950,14 +950,14 @@ namespace mprColorizer.Services
                 overrideGraphicSettings.SetProjectionLinePatternId(lineId);
                 overrideGraphicSettings.SetSurfaceTransparency(transparency);
             }
-            else if (colorizeZone == ColorizeZone.OnlyBoundaries)
+            else if (colorizeZone == ColorizeZone.Edges)
             {
                 overrideGraphicSettings.SetCutLineColor(colorEdges);
                 overrideGraphicSettings.SetProjectionLineColor(colorEdges);
                 overrideGraphicSettings.SetCutLinePatternId(lineId);
                 overrideGraphicSettings.SetProjectionLinePatternId(lineId);
             }
-            else if (colorizeZone == ColorizeZone.OnlyDrawingArea)
+            else if (colorizeZone == ColorizeZone.Zone)
             {
                 overrideGraphicSettings.SetSurfaceForegroundPatternColor(color);
                 overrideGraphicSettings.SetSurfaceForegroundPatternId(patternId);

@@ -27,7 +27,7 @@ namespace mprColorizer.ViewModels
     /// document's fill and line patterns, and runs colouring, reset or template creation against
     /// the active Revit document.
     /// </summary>
-    public class MainContext : ConfigurationsContext<mprColorizer.Models.Configuration>
+    public partial class MainContext : ConfigurationsContext<mprColorizer.Models.Configuration>
     {
         private ColorizeService _colorizeService;
         private readonly ResultService _resultService;

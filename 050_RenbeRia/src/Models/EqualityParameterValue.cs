@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
@@ -49,6 +50,12 @@ namespace RenbeRia.Models
                 OnPropertyChanged();
             }
         }
+
+        /// <summary>
+        /// Значения для сравнения: строка значений, разделенная ";" (пустая - без значений)
+        /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
+        public List<string> Values => string.IsNullOrEmpty(StringValues) ? new List<string>() : StringValues.Split(';').ToList();
 
         /// <summary>
         /// Условие сравнения

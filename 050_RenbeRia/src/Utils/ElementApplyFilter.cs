@@ -100,6 +100,24 @@ namespace RenbeRia.Utils
         public List<CategoryParameterNamesItem> ParameterNamesByCategoriesOverride { get; set; }
 
         /// <summary>
+        /// Условия по параметрам не редактируются, пока не выбраны категории
+        /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
+        public bool DisableParametersEditIfNoCategories { get; set; }
+
+        /// <summary>
+        /// Группы условий по параметрам не создаются
+        /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
+        public bool DisableGroupEqualityParameters { get; set; }
+
+        /// <summary>
+        /// Наибольшее число условий по параметрам (0 - без ограничения)
+        /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
+        public int EqualityParametersMaximumCount { get; set; }
+
+        /// <summary>
         /// Категории через запятую
         /// </summary>
         public string CategoriesString => string.Join(", ", Categories.Select(c => c.DisplayName));
@@ -190,7 +208,10 @@ namespace RenbeRia.Utils
                 ParentWindow = ParentWindow,
                 SourceCategoriesOverride = SourceCategoriesOverride,
                 ShowHostObjectsCategories = ShowHostObjectsCategories,
-                ParameterNamesByCategoriesOverride = ParameterNamesByCategoriesOverride
+                ParameterNamesByCategoriesOverride = ParameterNamesByCategoriesOverride,
+                DisableParametersEditIfNoCategories = DisableParametersEditIfNoCategories,
+                DisableGroupEqualityParameters = DisableGroupEqualityParameters,
+                EqualityParametersMaximumCount = EqualityParametersMaximumCount
             };
             clone.SetFromXElement(GetAsXElement());
             return clone;

@@ -1,4 +1,5 @@
 using System;
+using Autodesk.Revit.DB;
 
 namespace RenbeRia.Utils
 {
@@ -38,5 +39,11 @@ namespace RenbeRia.Utils
         /// Радианы в градусы
         /// </summary>
         public static double RadianToDegree(this double radian) => radian * 180.0 / Math.PI;
+
+        /// <summary>
+        /// Значение в единицах параметра (как их видит пользователь) - во внутренних единицах Revit
+        /// </summary>
+        public static double ToInternal(this double value, Parameter parameter) =>
+            UnitUtils.ConvertToInternalUnits(value, parameter.GetUnitTypeId());
     }
 }

@@ -35,6 +35,7 @@ namespace RenbeRia.ViewModels
             EqualityParameterValues = new ObservableCollection<EqualityParameterValue>(
                 filter.EqualityParameters.Select(p => p.Clone()));
             EqualityParametersMatchType = filter.EqualityParametersMatchType;
+            MaximumCount = filter.EqualityParametersMaximumCount;
             ParameterNamesByCategories = parameterNamesByCategories ?? new List<CategoryParameterNamesItem>();
             SpecificParameters = new List<string>();
             if (includeId)
@@ -68,10 +69,16 @@ namespace RenbeRia.ViewModels
         public List<string> SpecificParameters { get; }
 
         /// <summary>
-        /// Добавить условие
+        /// Наибольшее число условий (0 - без ограничения)
         /// </summary>
-        public ICommand AddConditionCommand => new RelayCommand(() =>
-            EqualityParameterValues.Add(new EqualityParameterValue()));
+        public int MaximumCount { get; }
+
+        /// <summary>
+        /// Добавить условие (пока их меньше наибольшего числа)
+        /// </summary>
+        public ICommand AddConditionCommand => new RelayCommand(
+            () => EqualityParameterValues.Add(new EqualityParameterValue()),
+            _ => MaximumCount <= 0 || EqualityParameterValues.Count < MaximumCount);
 
         /// <summary>
         /// Удалить условие

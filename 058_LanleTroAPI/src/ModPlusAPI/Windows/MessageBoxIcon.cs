@@ -18,6 +18,9 @@ namespace ModPlusAPI.Windows
         Error,
 
         /// <summary>Запрет (действие невозможно)</summary>
-        Close
+        Close,
+
+        /// <summary>Информация</summary>
+        Info
     }
 }

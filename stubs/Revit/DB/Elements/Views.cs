@@ -316,12 +316,12 @@ namespace Autodesk.Revit.DB
             }
         }
 
-        public ElementId CreateViewTemplate()
+        public View CreateViewTemplate()
         {
             var copy = (View)Document.CopyOf(this);
             copy.IsTemplate = true;
             copy.Name = Name + " Template";
-            return copy.Id;
+            return copy;
         }
 
         #endregion

@@ -1,0 +1,23 @@
+namespace RenbeRia.Enums
+{
+    /// <summary>
+    /// Что переопределяется в графике элемента на виде
+    /// </summary>
+    public enum ColorizeZone
+    {
+        /// <summary>
+        /// Поверхности, разрезы и линии
+        /// </summary>
+        All,
+
+        /// <summary>
+        /// Только линии (проекции и разреза)
+        /// </summary>
+        Edges,
+
+        /// <summary>
+        /// Только поверхности и разрезы (штриховки и прозрачность)
+        /// </summary>
+        Zone
+    }
+}
