@@ -18,6 +18,11 @@ namespace RenbeRia.Enums
         /// <summary>
         /// Только поверхности и разрезы (штриховки и прозрачность)
         /// </summary>
-        Zone
+        Zone,
+
+        /// <summary>
+        /// Только поверхности и разрезы: сплошная заливка цветом
+        /// </summary>
+        Surfaces
     }
 }

@@ -175,12 +175,13 @@ namespace Autodesk.Revit.DB
         DetachElements
     }
 
+    /// <summary>In the order of gravity, as the comparisons of severities need.</summary>
     public enum FailureSeverity
     {
-        DocumentCorruption,
-        Error,
         None,
-        Warning
+        Warning,
+        Error,
+        DocumentCorruption
     }
 
     public enum FamilyInstanceReferenceType

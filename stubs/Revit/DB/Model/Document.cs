@@ -362,6 +362,13 @@ namespace Autodesk.Revit.DB
         [NoSnapshot]
         internal List<string> TransactionNames = new List<string>();
 
+        /// <summary>The warnings committed into the model.</summary>
+        internal List<FailureMessage> Warnings = new List<FailureMessage>();
+
+        /// <summary>The model's warnings: those whose failing elements are all still there.</summary>
+        public IList<FailureMessage> GetWarnings() =>
+            Warnings.Where(w => w.GetFailingElements().All(id => GetElement(id) != null)).ToList();
+
         public FailureMessageKey PostFailure(FailureMessage failure)
         {
             if (!IsModifiable)

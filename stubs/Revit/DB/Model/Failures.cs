@@ -57,6 +57,30 @@ namespace Autodesk.Revit.DB
 
         internal IReadOnlyList<ElementId> Additional => _additional;
 
+        public FailureDefinitionId GetFailureDefinitionId() => Id;
+
+        public FailureSeverity GetSeverity() => Severity;
+
+        public string GetDescriptionText() => Description;
+
+        public ICollection<ElementId> GetFailingElements() => _failing.ToList();
+
+        public ICollection<ElementId> GetAdditionalElements() => _additional.ToList();
+
+        public FailureMessage SetFailingElements(ICollection<ElementId> ids)
+        {
+            _failing.Clear();
+            _failing.AddRange(ids);
+            return this;
+        }
+
+        public FailureMessage SetAdditionalElements(ICollection<ElementId> ids)
+        {
+            _additional.Clear();
+            _additional.AddRange(ids);
+            return this;
+        }
+
         /// <summary>Sets what the failure is (the model builds failures with it).</summary>
         public FailureMessage Describe(FailureSeverity severity, string description, params FailureResolutionType[] resolutions)
         {
@@ -201,7 +225,12 @@ namespace Autodesk.Revit.DB
                     return args.ProcessingResult;
             }
 
-            return accessor.Messages.Any(m => m.GetSeverity() >= FailureSeverity.Error) ? FailureProcessingResult.ProceedWithRollBack : FailureProcessingResult.Continue;
+            if (accessor.Messages.Any(m => m.GetSeverity() >= FailureSeverity.Error))
+                return FailureProcessingResult.ProceedWithRollBack;
+
+            // the warnings that nobody deleted stay in the model
+            document.Warnings.AddRange(accessor.Messages.Where(m => m.GetSeverity() == FailureSeverity.Warning).Select(m => m.Message));
+            return FailureProcessingResult.Continue;
         }
     }
 
