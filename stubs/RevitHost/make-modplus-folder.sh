@@ -8,7 +8,7 @@ root="$(cd "$(dirname "$0")/../.." && pwd)"
 folder="${1:?usage: make-modplus-folder.sh <folder>}"
 out=bin/Debug/net10.0-windows
 
-addins="034_syriRix:syriRix 112_zenneTec:zenneTec 012_mprFloorByRoom:mprFloorByRoom 066_mprFlipped:mprFlipped 131_mprViewIn3D:mprViewIn3D 001_mprMaterialManager:mprMaterialManager 005_mprContextFilter:mprContextFilter:Gma.System.MouseKeyHook 007_mprCommands:mprCommands 016_lanvaZo:lanvaZo:CSharpFunctionalExtensions 027_mprExportToExcel:mprExportToExcel:* 026_mprApartmentViews:mprApartmentViews 021_mprColorizer:mprColorizer 024_mprWarningViewer:mprWarningViewer"
+addins="034_syriRix:syriRix 112_zenneTec:zenneTec 012_mprFloorByRoom:mprFloorByRoom 066_mprFlipped:mprFlipped 131_mprViewIn3D:mprViewIn3D 001_mprMaterialManager:mprMaterialManager 005_mprContextFilter:mprContextFilter:Gma.System.MouseKeyHook 007_mprCommands:mprCommands 016_lanvaZo:lanvaZo:CSharpFunctionalExtensions 027_mprExportToExcel:mprExportToExcel:* 026_mprApartmentViews:mprApartmentViews 021_mprColorizer:mprColorizer 024_mprWarningViewer:mprWarningViewer 017_calsaNex:calsaNex"
 
 for project in launchers/Revit stubs/RevitHost; do
     dotnet build "$root/$project" --nologo -v quiet
