@@ -33,6 +33,15 @@ addins="
 063_evtaFen:evtaFen
 142_belviRex:belviRex
 124_jalviTec:jalviTec
+001_mprMaterialManager:mprMaterialManager
+005_mprContextFilter:mprContextFilter
+007_mprCommands:mprCommands
+016_lanvaZo:lanvaZo
+027_mprExportToExcel:mprExportToExcel
+026_mprApartmentViews:mprApartmentViews
+021_mprColorizer:mprColorizer
+024_mprWarningViewer:mprWarningViewer
+017_calsaNex:calsaNex
 "
 
 for project in launchers/Revit stubs/RevitHost; do
@@ -51,4 +60,4 @@ for addin in $addins; do
         [ -e "$folder/Extensions/$(basename "$dll")" ] || cp "$dll" "$folder/Functions/Revit/$name/"
     done
 done
-echo "$folder: launcher LanleTro_Revit_2024, add-ins$(for a in $addins; do printf ' %s' "${a##*:}"; done)"
+echo "$folder: launcher LanleTro_Revit_2024, add-ins$(for a in $addins; do printf ' %s' "$(cut -d: -f2 <<< "$a")"; done)"

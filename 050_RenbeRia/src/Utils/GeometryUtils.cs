@@ -244,6 +244,12 @@ namespace RenbeRia.Utils
             solid.Edges.Cast<Edge>().SelectMany(e => e.Tessellate());
 
         /// <summary>
+        /// Все точки ребер грани
+        /// </summary>
+        public static IEnumerable<XYZ> GetAllPoint(this Face face) =>
+            face.EdgeLoops.Cast<EdgeArray>().SelectMany(l => l.Cast<Edge>()).SelectMany(e => e.Tessellate());
+
+        /// <summary>
         /// Объединение тел
         /// </summary>
         /// <param name="solids">Тела</param>

@@ -35,6 +35,12 @@ namespace ModPlusAPI.Enums
         /// <summary>Значение успешно заменено</summary>
         SuccessfulReplace,
 
+        /// <summary>Операция не выполнена</summary>
+        Failed,
+
+        /// <summary>Неустранимая ошибка: работа прервана</summary>
+        Fatal,
+
         /// <summary>Сообщение (то же, что <see cref="Info"/>)</summary>
         Message = Info,
 

@@ -316,17 +316,20 @@ namespace Autodesk.Revit.DB
             }
         }
 
-        public ElementId CreateViewTemplate()
+        public View CreateViewTemplate()
         {
             var copy = (View)Document.CopyOf(this);
             copy.IsTemplate = true;
             copy.Name = Name + " Template";
-            return copy.Id;
+            return copy;
         }
 
         #endregion
 
         public ViewCropRegionShapeManager GetCropRegionShapeManager() => new ViewCropRegionShapeManager(this);
+
+        /// <summary>The crop region's shape, if one is set.</summary>
+        internal CurveLoop CropShape;
 
         internal PointCloudOverrides PointClouds = new PointCloudOverrides();
 
@@ -429,16 +432,20 @@ namespace Autodesk.Revit.DB
 
         public double RightAnnotationCropOffset { get; set; }
 
-        public bool ShapeSet { get; private set; }
+        public bool ShapeSet => Shape != null;
 
-        internal CurveLoop Shape { get; private set; }
+        /// <summary>The shape is the view's: every manager of the view sees it.</summary>
+        internal CurveLoop Shape
+        {
+            get => _view.CropShape;
+            private set => _view.CropShape = value;
+        }
 
         public IList<CurveLoop> GetCropShape() => Shape == null ? new List<CurveLoop>() : new List<CurveLoop> { Shape };
 
         public void SetCropShape(CurveLoop boundary)
         {
             Shape = boundary;
-            ShapeSet = true;
             var box = BoundingBoxXYZ.Of(boundary.SelectMany(c => c.Tessellate()));
             _view.CropBox = new BoundingBoxXYZ { Min = new XYZ(box.Min.X, box.Min.Y, _view.CropBox.Min.Z), Max = new XYZ(box.Max.X, box.Max.Y, _view.CropBox.Max.Z) };
             _view.CropBoxActive = true;
@@ -447,7 +454,6 @@ namespace Autodesk.Revit.DB
         public void RemoveCropRegionShape()
         {
             Shape = null;
-            ShapeSet = false;
         }
     }
 
@@ -585,6 +591,8 @@ namespace Autodesk.Revit.DB
     {
         public ViewSection() : base(ViewType.Section)
         {
+            // the far clip offset: how deep the view looks
+            AddParameter(BuiltInParameter.VIEWER_BOUND_OFFSET_FAR, StorageType.Double, 0.0, SpecTypeId.Length);
         }
 
         public override ViewFamily ViewFamily => ViewType == ViewType.Elevation ? ViewFamily.Elevation : ViewFamily.Section;
@@ -603,6 +611,7 @@ namespace Autodesk.Revit.DB
                 ViewDirection = t.BasisZ,
             };
             view.ChangeTypeId(viewFamilyTypeId);
+            view.get_Parameter(BuiltInParameter.VIEWER_BOUND_OFFSET_FAR).Set(sectionBox.Max.Z - sectionBox.Min.Z);
             return document.AddElement(view);
         }
     }
