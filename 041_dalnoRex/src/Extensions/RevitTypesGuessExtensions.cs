@@ -100,14 +100,14 @@ namespace dalnoRex.Extensions
             if (storageType == Autodesk.Revit.DB.StorageType.String)
             {
                 return dataType == SpecTypeId.String.MultilineText
-                    ? ParameterStorageType.MultilineString
+                    ? ParameterStorageType.Multiline
                     : ParameterStorageType.String;
             }
 
             if (storageType == Autodesk.Revit.DB.StorageType.Integer)
             {
                 return dataType == SpecTypeId.Boolean.YesNo
-                    ? ParameterStorageType.YesNo
+                    ? ParameterStorageType.Boolean
                     : ParameterStorageType.Integer;
             }
 

@@ -235,7 +235,7 @@ public class FamilyWrapper : IEquatable<FamilyWrapper>
 		    !string.IsNullOrEmpty(_fileName) &&
 		    File.Exists(_fileName))
 		{
-			FileUtils.RemoveBackups(_fileName);
+			FileUtils.RemoveBackups(_fileName, null);
 		}
 	}
 }

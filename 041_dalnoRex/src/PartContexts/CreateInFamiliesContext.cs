@@ -15,7 +15,6 @@ using ModPlusAPI.Mvvm;
 using ModPlusAPI.Services;
 using ModPlusStyle;
 using dalnoRex.Models.ParameterModels;
-using ModPlusAPI.Interfaces;
 using ModPlusStyle.Controls;
 
 namespace dalnoRex.PartContexts

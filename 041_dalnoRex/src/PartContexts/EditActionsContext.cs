@@ -173,7 +173,7 @@ namespace dalnoRex.PartContexts
             var nameActionRemove = Language.GetCommonItem("remove");
             var nameActionRename = Language.GetItem("t16");
             var nameActionAddCategory = Language.GetItem("t154");
-            var nameActionRemoveCategory = Language.GetItem("t154");
+            var nameActionRemoveCategory = Language.GetItem("t155");
             var nameActionReplaceFamilyToSp = Language.GetItem("t109");
             var nameActionReplaceSpToFamily = Language.GetItem("t195");
             var nameActionLock = Language.GetItem("t192");
@@ -303,8 +303,8 @@ namespace dalnoRex.PartContexts
             if (action == null) return TryAddActionResult.NotRecognized;
 
             return action.TryAddToParameter(parameter)
-                ? TryAddActionResult.Success
-                : TryAddActionResult.NotAdded;
+                ? TryAddActionResult.Added
+                : TryAddActionResult.RecognizedNotAdded;
         }
 
         /// <summary>
@@ -402,8 +402,8 @@ namespace dalnoRex.PartContexts
             if (action == null) throw new ArgumentOutOfRangeException(nameof(actionDto.Type), actionDto.Type, "Unsupported action type");
 
             return action.TryAddToParameter(parameter)
-                ? TryAddActionResult.Success
-                : TryAddActionResult.NotAdded;
+                ? TryAddActionResult.Added
+                : TryAddActionResult.RecognizedNotAdded;
         }
 
         /// <summary>

@@ -12,7 +12,6 @@ using ModPlusStyle.Controls;
 using dalnoRex.Enums;
 using dalnoRex.Models;
 using dalnoRex.Models.EditActions;
-using dalnoRex.Models.IO;
 using dalnoRex.Models.Presets;
 using dalnoRex.ViewModels;
 using dalnoRex.Views;

@@ -30,13 +30,13 @@ namespace dalnoRex.PartContexts
             VariesAcrossGroupsHeaderContext = new ViewModels.HeaderFilterContext(
                 Parameters,
                 Language.GetItem("t53"),
-                nameof(EditBaseParameter.VariesAcrossGroupsDisplayValue), 
-                nameof(EditBaseParameter.IsVisibleByVariesAcrossGroups));
+                nameof(EditProjectParameter.VariesAcrossGroupsDisplayValue), 
+                nameof(EditProjectParameter.IsVisibleByVariesAcrossGroups));
             CategoriesHeaderContext = new ViewModels.HeaderFilterContext(
                 Parameters,
                 Language.GetItem("t55"), 
-                nameof(EditBaseParameter.CategoryDisplayString),
-                nameof(EditBaseParameter.IsVisibleByCategoryDisplayString),
+                nameof(EditProjectParameter.CategoryDisplayString),
+                nameof(EditProjectParameter.IsVisibleByCategoryDisplayString),
                 true);
         }
 
@@ -99,7 +99,7 @@ namespace dalnoRex.PartContexts
             PresetsContext.LoadPreset(PartContextType.EditParametersInProject, preset =>
             {
                 ResultService resultService = new ResultService();
-                var parameterGroups = new ParameterFactory().GetParameterGroupModels().ToList();
+                var parameterGroups = new ParameterFactory().GetParameterGroupModels(false).ToList();
                 var editPreset = (EditInProjectPreset)preset;
 
                 // For each parameter only the first matching preset item is applied (see the

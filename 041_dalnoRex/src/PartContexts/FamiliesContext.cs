@@ -188,7 +188,7 @@ namespace dalnoRex.PartContexts
         }
 
         public bool IsVisibleIgnoreNestedFamilies =>
-            InModelScopeType is ScopeType.Project or ScopeType.SelectedElement;
+            InModelScopeType is ScopeType.InProject or ScopeType.SelectedElement;
 
         public ICommand SelectFamiliesFromModelCommand => new RelayCommand(() =>
             SafeExecute.Execute(() =>

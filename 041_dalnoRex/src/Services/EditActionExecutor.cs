@@ -473,7 +473,7 @@ public class EditActionExecutor
         var addCategsAction = actions.OfType<AddCategoriesAction>().FirstOrDefault();
         if (addCategsAction != null)
         {
-            foreach (var category in addCategsAction.Categories.Select(c => _doc.Settings.Categories[c]))
+            foreach (var category in addCategsAction.Categories.Select(c => _doc.Settings.Categories.get_Item(c)))
             {
                 // Insert returns false for a category that is already bound, so only categories
                 // that are actually new get reported.
@@ -487,7 +487,7 @@ public class EditActionExecutor
         var removeCategsAction = actions.OfType<RemoveCategoriesAction>().FirstOrDefault();
         if (removeCategsAction != null)
         {
-            foreach (var category in removeCategsAction.Categories.Select(c => _doc.Settings.Categories[c]))
+            foreach (var category in removeCategsAction.Categories.Select(c => _doc.Settings.Categories.get_Item(c)))
             {
                 if (cats.Erase(category) > 0)
                     removedCategoryNames.Add(category.Name);

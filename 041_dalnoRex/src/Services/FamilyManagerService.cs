@@ -23,7 +23,6 @@ using dalnoRex.Models.ParameterModels;
 using dalnoRex.Models.ParameterModels.Create;
 using dalnoRex.Models.ParameterModels.Editor;
 using dalnoRex.ViewModels;
-using dalnoRex.ViewModels.Base;
 using dalnoRex.Views.Windows;
 
 namespace dalnoRex.Services
@@ -82,7 +81,7 @@ namespace dalnoRex.Services
             // Parameters are ordered by their group's index. OrderBy is stable, so Revit's order
             // is kept within a group.
             return Document.FamilyManager.GetParameters().Select(p => new FamilyParameterWrapper(p, this))
-                .OrderBy(p => p.GroupType.GetOrderIndex());
+                .OrderBy(p => GroupOrderUtils.GetOrderIndex(p.GroupType));
         }
 
         /// <summary>Получить параметр семейства для параметра</summary>
@@ -495,7 +494,7 @@ namespace dalnoRex.Services
                     Document.FamilyManager.Set(parameter.FamilyParameter, parameter.Value.BooleanValue ? 1 : 0);
                 else if (parameter.StorageType == ParameterStorageType.Integer)
                     Document.FamilyManager.Set(parameter.FamilyParameter, parameter.Value.IntegerValue);
-                else if (parameter.StorageType == ParameterStorageType.Text | parameter.StorageType ==
+                else if (parameter.StorageType == ParameterStorageType.String | parameter.StorageType ==
                          ParameterStorageType.ElementId)
                     Document.FamilyManager.Set(parameter.FamilyParameter, parameter.Value.StringValue);
                 else if (parameter.StorageType == ParameterStorageType.Double)
@@ -1153,8 +1152,8 @@ namespace dalnoRex.Services
 
         /// <summary>
         /// Fills the editable value model for the current type. Without a value, numeric fields are
-        /// left untouched and only the display text is cleared. Yes/no shows "no". Point and vector
-        /// types are marked unsupported. Doubles are converted from internal units to the
+        /// left untouched and only the display text is cleared. Yes/no shows "no". Storage types
+        /// without a value kind (None) are marked unsupported. Doubles are converted from internal units to the
         /// parameter's display unit.
         /// </summary>
         private void ReadParameterValue(FamilyParameter familyParameter, FamilyParameterValue value,
@@ -1162,7 +1161,7 @@ namespace dalnoRex.Services
         {
             var hasValue = Document.FamilyManager.CurrentType.HasValue(familyParameter);
             value.Formula = familyParameter.Formula;
-            if (parameterStorageType == ParameterStorageType.Text ||
+            if (parameterStorageType == ParameterStorageType.String ||
                 parameterStorageType == ParameterStorageType.ElementId)
             {
                 value.StringValue = Document.FamilyManager.CurrentType.AsString(familyParameter);
@@ -1214,8 +1213,7 @@ namespace dalnoRex.Services
                     value.ValueChanged = false;
                 }
             }
-            else if (parameterStorageType == ParameterStorageType.Point ||
-                     parameterStorageType == ParameterStorageType.Vector)
+            else if (parameterStorageType == ParameterStorageType.None)
             {
                 value.Supported = false;
             }
@@ -1229,7 +1227,7 @@ namespace dalnoRex.Services
         {
             var hasValue = Document.FamilyManager.CurrentType.HasValue(familyParameter);
             value.Formula = familyParameter.Formula;
-            if (parameterStorageType == ParameterStorageType.Text ||
+            if (parameterStorageType == ParameterStorageType.String ||
                 parameterStorageType == ParameterStorageType.ElementId)
             {
                 value.Value = Document.FamilyManager.CurrentType.AsString(familyParameter);

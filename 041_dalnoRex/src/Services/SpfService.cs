@@ -19,7 +19,7 @@ namespace dalnoRex.Services
         /// <summary>
         /// Получить текущий файл общих параметров
         /// </summary>
-        public SpfFile GetCurrentSpfFile(MainWindow win)
+        public SpfFile GetCurrentSpfFile(MainWindow win = null)
         {
             try
             {

@@ -12,7 +12,6 @@ using ModPlusAPI.Mvvm;
 using ModPlusAPI.Services;
 using dalnoRex.Abstractions;
 using dalnoRex.Enums;
-using dalnoRex.Interop;
 using dalnoRex.Models;
 using dalnoRex.PartContexts;
 using dalnoRex.Views.PartContextControls;

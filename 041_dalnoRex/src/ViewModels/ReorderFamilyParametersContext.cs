@@ -1,3 +1,4 @@
+extern alias DragDrop;
 namespace dalnoRex.ViewModels;
 
 using System;
@@ -9,7 +10,7 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
 using Models.ParameterModels;
-using ModPlus.GongSolutions.Wpf.DragDrop;
+using DragDrop::ModPlus.GongSolutions.Wpf.DragDrop;
 using Models.ParameterModels.Editor;
 using ModPlusAPI;
 using ModPlusAPI.Mvvm;

@@ -113,7 +113,7 @@ public class SpfContext : ObservableObject
     /// </summary>
     public void RestoreSpf() => _spfService.SetSpf(_startupSpf);
 
-    public void SelectSharedParametersFromSharedFile(Action<List<SpfDefinition>> acceptAction, IList<Guid> guidsOfExistParameters)
+    public void SelectSharedParametersFromSharedFile(Action<List<SpfDefinition>> acceptAction, IList<Guid> guidsOfExistParameters = null)
     {
         ModPlusWindow mainWindow = Interop.GetCurrentWindow();
         var customDialog = new CustomDialog

@@ -7,7 +7,7 @@ public class FamilyTypeWrapper : ObservableObject
 {
     private string _name;
 
-    public FamilyTypeWrapper(FamilyType familyType, FamilyType currentType)
+    public FamilyTypeWrapper(FamilyType familyType, FamilyType currentType = null)
     {
         // A null type means the default entry: it wraps the current type, and Name stays null for
         // the view to fill in.

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Autodesk.Revit.DB;
+using RenbeRia.Utils;
 using ModPlusAPI.Mvvm;
 
 namespace RenbeRia.Models
@@ -50,6 +53,22 @@ namespace RenbeRia.Models
         }
 
         /// <summary>
+        /// Встроенная категория (то же, что <see cref="SourceBuiltInCategory"/>)
+        /// </summary>
+        public BuiltInCategory BuiltInCategory => SourceBuiltInCategory;
+
+        /// <summary>
+        /// Имя встроенной категории в перечислении (для сохранения)
+        /// </summary>
+        public string BuiltInCategoryName => SourceBuiltInCategory.ToString();
+
+        /// <summary>
+        /// К категории можно привязать параметр (по категории активного документа)
+        /// </summary>
+        public bool AllowsBoundParameters =>
+            ModPlus.GetCurrentDocument()?.Settings.Categories.get_Item(SourceBuiltInCategory)?.AllowsBoundParameters == true;
+
+        /// <summary>
         /// Отображаемое имя категории
         /// </summary>
         public string DisplayName { get; private set; }
@@ -66,6 +85,23 @@ namespace RenbeRia.Models
                     return;
                 _isSelected = value;
                 OnPropertyChanged();
+            }
+        }
+
+        /// <summary>
+        /// Эта категория и ее встроенные подкатегории в активном документе
+        /// </summary>
+        public IEnumerable<RevitBuiltInCategory> GetMeAndSubCategories()
+        {
+            yield return this;
+            var category = ModPlus.GetCurrentDocument()?.Settings.Categories.get_Item(SourceBuiltInCategory);
+            if (category == null)
+                yield break;
+            foreach (var subCategory in category.SubCategories.OfType<Category>()
+                         .Select(c => c.Id.ToBuiltInCategory())
+                         .Where(c => c != BuiltInCategory.INVALID))
+            {
+                yield return new RevitBuiltInCategory(subCategory);
             }
         }
 

@@ -29,6 +29,12 @@ namespace RenbeRia.Models
         }
 
         /// <summary>
+        /// Категории, к которым можно привязать параметры
+        /// </summary>
+        public List<RevitBuiltInCategory> GetBindableRevitBuiltInCategories() =>
+            GetRevitBuiltInCategories().Where(c => c.AllowsBoundParameters).ToList();
+
+        /// <summary>
         /// Категории основ (стены, перекрытия, крыши, потолки, кровли, импосты)
         /// </summary>
         public List<RevitBuiltInCategory> GetHostObjectsRevitBuiltInCategories()

@@ -24,6 +24,22 @@ namespace RenbeRia.Utils
             category != null && category.Id.Value == (long)builtInCategory;
 
         /// <summary>
+        /// Идентификатор - идентификатор заданной встроенной категории
+        /// </summary>
+        public static bool Is(this ElementId id, BuiltInCategory builtInCategory) =>
+            id != null && id.Value == (long)builtInCategory;
+
+        /// <summary>
+        /// Отрицательный идентификатор (встроенные параметры и категории)
+        /// </summary>
+        public static bool IsNegative(this ElementId id) => id.Value < 0;
+
+        /// <summary>
+        /// Положительный идентификатор (элементы и параметры документа)
+        /// </summary>
+        public static bool IsPositive(this ElementId id) => id.Value > 0;
+
+        /// <summary>
         /// Элемент заданной встроенной категории
         /// </summary>
         public static bool Is(this Element element, BuiltInCategory builtInCategory) =>

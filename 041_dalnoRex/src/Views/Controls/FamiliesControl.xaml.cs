@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using dalnoRex.Classes;
 using ModPlusAPI;
 using ModPlusStyle.Controls;
 using ModPlusAPI.Windows.Helpers;

@@ -27,6 +27,9 @@ namespace ModPlusAPI.Enums
         Information = Info,
 
         /// <summary>Успешная операция (то же, что <see cref="Success"/>)</summary>
-        Successfully = Success
+        Successfully = Success,
+
+        /// <summary>Подсказка (то же, что <see cref="Info"/>)</summary>
+        Tip = Info
     }
 }

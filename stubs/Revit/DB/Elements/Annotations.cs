@@ -199,6 +199,9 @@ namespace Autodesk.Revit.DB
 
         public XYZ TextPosition { get; set; } = XYZ.Zero;
 
+        /// <summary>The family parameter that labels the dimension (family documents).</summary>
+        public FamilyParameter FamilyLabel { get; set; }
+
         public int NumberOfSegments => Math.Max(0, References.Size - 1) is var n && n > 1 ? n : 0;
 
         public DimensionSegmentArray Segments => new DimensionSegmentArray(this);

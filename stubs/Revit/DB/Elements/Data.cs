@@ -492,6 +492,11 @@ namespace Autodesk.Revit.DB
 
     #region Parameter elements and bindings
 
+    /// <summary>A set of properties (of a material asset) kept as an element.</summary>
+    public class PropertySetElement : Element
+    {
+    }
+
     public class ParameterElement : Element
     {
         internal InternalDefinition Definition;

@@ -111,6 +111,9 @@ namespace Autodesk.Revit.DB
     public abstract class BaseArray : Element
     {
         internal List<ElementId> Members = new List<ElementId>();
+
+        /// <summary>The family parameter that drives the number of members (family documents).</summary>
+        public FamilyParameter Label { get; set; }
     }
 
     public class CurtainSystem : HostObject

@@ -13,7 +13,7 @@ namespace dalnoRex.Models.ParameterModels.Create
             string familyName,
             FamilyParameter familyParameter,
             bool exist,
-            CreateFamilyParameterValue value)
+            IFamilyParameterValue value)
         {
             FamilyName = familyName;
             // Reads the name from the definition right away, so familyParameter must not be null.
@@ -47,6 +47,6 @@ namespace dalnoRex.Models.ParameterModels.Create
         /// <summary>
         /// Значение
         /// </summary>
-        public CreateFamilyParameterValue Value { get; }
+        public IFamilyParameterValue Value { get; }
     }
 }

@@ -1,0 +1,27 @@
+namespace ModPlusAPI.Models.Excel
+{
+    /// <summary>
+    /// Ячейка листа Excel
+    /// </summary>
+    public class ExcelCellData
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ExcelCellData"/> class.
+        /// </summary>
+        /// <param name="value">Значение ячейки</param>
+        public ExcelCellData(string value)
+        {
+            Value = value;
+        }
+
+        /// <summary>
+        /// Значение ячейки
+        /// </summary>
+        public string Value { get; }
+
+        /// <summary>
+        /// Подогнать ширину столбца под содержимое при сохранении
+        /// </summary>
+        public bool AdjustWidthToContents { get; set; }
+    }
+}
