@@ -222,6 +222,7 @@ public class EditActionExecutor
                                 string.Format(Language.GetItem("msg25"), changeParameterGroupAction.Group.DisplayName),
                                 name,
                                 ResultItemType.Success);
+                            parameter = cahngeGroupResult.FamilyParameter;
                         }
                         else
                         {
@@ -287,7 +288,7 @@ public class EditActionExecutor
                         if (replaceSharedWithFamilyResult.Success)
                         {
                             resultService.Add(Language.GetItem("msg36"), name, ResultItemType.Success);
-                            // The replace and lock operations return a new FamilyParameter. Later
+                            // The replace, regroup and lock operations return a new FamilyParameter. Later
                             // actions in the same list must use that object and not the one that
                             // was replaced.
                             parameter = replaceSharedWithFamilyResult.FamilyParameter;
@@ -380,10 +381,8 @@ public class EditActionExecutor
         _familyManagerService.RenameParameter(parameter, name);
     });
 
-    private ExecutionResult ChangeGroup(FamilyParameter parameter, ParameterGroupModel group) => InvokeInTransaction(() =>
-    {
-        _familyManagerService.ChangeParameterGroup(parameter, group);
-    });
+    private ExecutionResult ChangeGroup(FamilyParameter parameter, ParameterGroupModel group) => InvokeInTransaction(
+        () => _familyManagerService.ChangeParameterGroup(parameter, group));
 
     private ExecutionResult SetFormula(FamilyParameter parameter, string formula) => InvokeInTransaction(() =>
     {
@@ -473,7 +472,7 @@ public class EditActionExecutor
         var addCategsAction = actions.OfType<AddCategoriesAction>().FirstOrDefault();
         if (addCategsAction != null)
         {
-            foreach (var category in addCategsAction.Categories.Select(c => _doc.Settings.Categories.get_Item(c)))
+            foreach (var category in addCategsAction.Categories.Select(c => _doc.Settings.Categories[c]))
             {
                 // Insert returns false for a category that is already bound, so only categories
                 // that are actually new get reported.
@@ -487,7 +486,7 @@ public class EditActionExecutor
         var removeCategsAction = actions.OfType<RemoveCategoriesAction>().FirstOrDefault();
         if (removeCategsAction != null)
         {
-            foreach (var category in removeCategsAction.Categories.Select(c => _doc.Settings.Categories.get_Item(c)))
+            foreach (var category in removeCategsAction.Categories.Select(c => _doc.Settings.Categories[c]))
             {
                 if (cats.Erase(category) > 0)
                     removedCategoryNames.Add(category.Name);

@@ -380,9 +380,9 @@ namespace dalnoRex.Services
         /// <summary>Изменить группу параметра</summary>
         /// <param name="parameter">Параметр</param>
         /// <param name="group">Группа</param>
-        public void ChangeParameterGroup(FamilyParameter parameter, ParameterGroupModel group)
+        public FamilyParameter ChangeParameterGroup(FamilyParameter parameter, ParameterGroupModel group)
         {
-            ChangeParameterGroupInternal(parameter, group);
+            return ChangeParameterGroupInternal(parameter, group);
         }
 
         /// <summary>Сортировка параметров семейства</summary>
@@ -1111,7 +1111,7 @@ namespace dalnoRex.Services
         /// original name. The name, instance flag, data type and GUID are captured before the first
         /// replacement, because that replacement returns a different parameter object.
         /// </summary>
-        private void ChangeParameterGroupInternal(FamilyParameter parameter, ParameterGroupModel group)
+        private FamilyParameter ChangeParameterGroupInternal(FamilyParameter parameter, ParameterGroupModel group)
         {
             var createParameterService = new CreateParameterService();
             createParameterService.InvokeWithTemporarySpf(() =>
@@ -1130,10 +1130,8 @@ namespace dalnoRex.Services
                         isInstance);
                     // Затем превращаем в целевой параметр
                     var externalDefinition = (ExternalDefinition)createParameterService.CreateExternalDefinitionWithoutSpf(
-                        tempName, spec, guid);
-                    // The shared definition is created under tempName, not the original name, so
-                    // the name shown after regrouping is that of the definition.
-                    Document.FamilyManager.ReplaceParameter(parameter, externalDefinition, group.ParameterGroup,
+                        name, spec, guid);
+                    parameter = Document.FamilyManager.ReplaceParameter(parameter, externalDefinition, group.ParameterGroup,
                         isInstance);
                 }
                 else
@@ -1145,9 +1143,10 @@ namespace dalnoRex.Services
                         isInstance);
                     // Replacing with a plain name turns the parameter back into a non-shared
                     // family parameter, now in the target group.
-                    Document.FamilyManager.ReplaceParameter(parameter, name, group.ParameterGroup, isInstance);
+                    parameter = Document.FamilyManager.ReplaceParameter(parameter, name, group.ParameterGroup, isInstance);
                 }
             });
+            return parameter;
         }
 
         /// <summary>

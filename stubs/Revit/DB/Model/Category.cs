@@ -130,6 +130,9 @@ namespace Autodesk.Revit.DB
 
         public Category get_Item(string name) => All().FirstOrDefault(c => c.Name == name);
 
+        [System.Runtime.CompilerServices.IndexerName("ItemAt")]
+        public Category this[BuiltInCategory categoryId] => get_Item(categoryId);
+
         public bool Contains(string name) => get_Item(name) != null;
 
         public Category NewSubcategory(Category parentCategory, string name)

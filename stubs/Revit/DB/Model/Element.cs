@@ -150,12 +150,17 @@ namespace Autodesk.Revit.DB
             return stored ?? LiveParameter(parameterId);
         }
 
-        public Parameter get_Parameter(Guid guid) => ParameterList.FirstOrDefault(p => p.GUID == guid && guid != Guid.Empty);
+        public Parameter get_Parameter(Guid guid)
+        {
+            AddBoundParameters();
+            return ParameterList.FirstOrDefault(p => p.GUID == guid && guid != Guid.Empty);
+        }
 
         public Parameter get_Parameter(Definition definition)
         {
             if (definition == null)
                 return null;
+            AddBoundParameters();
             if (definition is InternalDefinition { BuiltInParameter: not BuiltInParameter.INVALID } d)
                 return get_Parameter(d.BuiltInParameter);
             if (definition is ExternalDefinition e)

@@ -1,0 +1,146 @@
+namespace LanleTro.Tests.dalnoRex
+{
+    using System.Collections.Generic;
+    using System.Linq;
+    using Autodesk.Revit.ApplicationServices;
+    using Autodesk.Revit.DB;
+    using Autodesk.Revit.UI;
+    using global::dalnoRex.Models;
+    using global::dalnoRex.Models.EditActions;
+    using global::dalnoRex.Services;
+    using global::dalnoRex.ViewModels;
+    using LanleTro.Tests.Revit;
+    using ModPlusAPI.Enums;
+    using ModPlusAPI.Services;
+    using RenbeRia.Models;
+    using Xunit;
+
+    [Collection(RevitCollection.Name)]
+    public class DalnoRexTests
+    {
+        /// <summary>
+        /// The command opens its window (WPF, which doesn't run here). The section "create parameters in the project"
+        /// makes a row as its "add" button does (through the parameter factory), the row is filled as its cells do,
+        /// and its "execute" button creates it through the service it calls: a bound instance parameter of the walls,
+        /// with the default value set on them.
+        /// </summary>
+        [Fact]
+        public void ParameterIsCreatedInTheProjectBoundToTheCategoriesWithItsDefaultValue()
+        {
+            var doc = ActivateNewDocument(false);
+            var wall = doc.AddElement(new Wall());
+            var factory = new ParameterFactory();
+            var parameter = factory.CreateProjectCustomParameter();
+            parameter.Name = "Mark 2";
+            parameter.DataType = factory.GetParameterDataTypeModels().First(t => t.DataType == SpecTypeId.String.Text);
+            parameter.Group = factory.GetParameterGroupModels(false).First(g => g.ParameterGroup == GroupTypeId.Text);
+            parameter.IsCreateForInstance = true;
+            parameter.SetCategories(new[] { new RevitBuiltInCategory(BuiltInCategory.OST_Walls) });
+            parameter.DefaultValue = "A-1";
+
+            var result = new CreateParameterService().CreateOrUpdateProjectParameter(parameter);
+
+            Assert.Equal(global::dalnoRex.Enums.CreateParameterResult.Created, result);
+            var definition = doc.ParameterBindings.ForwardIterator();
+            Assert.True(definition.MoveNext());
+            Assert.Equal("Mark 2", definition.Key.Name);
+            var binding = Assert.IsType<InstanceBinding>(definition.Current);
+            Assert.Equal(new[] { "Walls" }, binding.Categories.OfType<Category>().Select(c => c.Name));
+            Assert.Equal("A-1", wall.LookupParameter("Mark 2").AsString());
+        }
+
+        /// <summary>
+        /// The section "create parameters in families" with an opened family: the row is created in the family, then
+        /// its value is set in every type, then its formula, as the section's run does family by family.
+        /// </summary>
+        [Fact]
+        public void ParameterIsCreatedInTheFamilyWithItsValueInEveryTypeAndThenItsFormula()
+        {
+            var doc = ActivateNewDocument(true);
+            doc.FamilyManager.NewType("600");
+            doc.FamilyManager.NewType("900");
+            var family = new FamilyWrapper(doc);
+            var familyManagerService = family.GetFamilyManagerService();
+            var factory = new ParameterFactory();
+            var service = new CreateParameterService();
+            var resultService = new ResultService();
+
+            var width = Row(factory, "Depth", "300");
+            var height = Row(factory, "Height", string.Empty);
+            height.Value.Formula = "Depth * 2";
+            var created = new[] { width, height }
+                .Select(p => service.CreateFamiliyParameter(family, p, familyManagerService, resultService))
+                .ToList();
+            foreach (var info in created)
+                service.SetFamilyParameterValue(info, familyManagerService, resultService);
+            foreach (var info in created)
+                service.SetFamilyParameterFormula(info, familyManagerService, resultService);
+
+            Assert.Equal(new[] { ResultItemType.Success, ResultItemType.Success }, resultService.Items.Take(2).Select(i => i.Type));
+            var depth = doc.FamilyManager.get_Parameter("Depth");
+            Assert.All(doc.FamilyManager.Types, t => Assert.Equal(300 / 304.8, t.AsDouble(depth).Value, 6));
+            Assert.Equal("Depth * 2", doc.FamilyManager.get_Parameter("Height").Formula);
+        }
+
+        /// <summary>
+        /// The section "edit parameters in families" queues actions on the rows and runs them family by family
+        /// through the executor: the parameter is renamed, moved to another group, made an instance parameter and
+        /// given a formula; a removed parameter is gone.
+        /// </summary>
+        [Fact]
+        public void QueuedActionsAreAppliedToTheFamilyParameter()
+        {
+            var doc = ActivateNewDocument(true);
+            doc.FamilyManager.NewType("Type 1");
+            var depth = doc.FamilyManager.AddParameter("Depth", GroupTypeId.Geometry, SpecTypeId.Length, false);
+            var old = doc.FamilyManager.AddParameter("Old", GroupTypeId.Data, SpecTypeId.Length, false);
+            var familyManagerService = new FamilyWrapper(doc).GetFamilyManagerService();
+            var textGroup = new ParameterGroupModel(GroupTypeId.Text);
+            var resultService = new ResultService();
+            var executor = new EditActionExecutor(familyManagerService);
+            // the shared parameter file context is for replacing with shared parameters only (and touches WPF)
+            SpfContext spfContext = null;
+
+            executor.Execute(
+                depth,
+                new List<BaseEditAction>
+                {
+                    new RenameAction("Length"), new ChangeGroupAction(textGroup), new MakeInstanceAction(),
+                    new ChangeFormulaAction("1000 mm"),
+                },
+                "Family",
+                spfContext,
+                resultService);
+            executor.Execute(old, new List<BaseEditAction> { new RemoveAction() }, "Family", spfContext, resultService);
+
+            Assert.DoesNotContain(resultService.Items, i => i.Type == ResultItemType.Error);
+            var parameter = Assert.Single(doc.FamilyManager.GetParameters());
+            Assert.Equal("Length", parameter.Definition.Name);
+            Assert.Equal(GroupTypeId.Text, parameter.Definition.GetGroupTypeId());
+            Assert.True(parameter.IsInstance);
+            Assert.Equal("1000 mm", parameter.Formula);
+        }
+
+        private static global::dalnoRex.Models.ParameterModels.Create.CreateFamilyParameter Row(
+            ParameterFactory factory, string name, string value)
+        {
+            var row = factory.CreateFamilyParameter();
+            row.Name = name;
+            row.DataType = factory.GetParameterDataTypeModels().First(t => t.DataType == SpecTypeId.Length);
+            row.Group = factory.GetParameterGroupModels(true).First(g => g.ParameterGroup == GroupTypeId.Geometry);
+            row.Value.Value = value;
+            return row;
+        }
+
+        private static Document ActivateNewDocument(bool isFamily)
+        {
+            var uiApp = new UIApplication(new Application());
+            var doc = new Document(uiApp.Application) { Title = isFamily ? "Family" : "Model", IsFamilyDocument = isFamily };
+            if (isFamily)
+                doc.OwnerFamily = new Family { Name = "Family", FamilyCategory = doc.Settings.Categories.get_Item(BuiltInCategory.OST_GenericModel) };
+            uiApp.SetActiveDocument(doc);
+            RenbeRia.ModPlus.UiApplication = uiApp;
+            return doc;
+        }
+    }
+}
