@@ -37,19 +37,19 @@ namespace dalnoRex
         public string ToolTipHelpImage => string.Empty;
 
         /// <inheritdoc />
-        public List<string> SubPluginsNames => new();
+        public List<string> SubPluginsNames => new() { "dalnoRexFamilyEditor" };
 
         /// <inheritdoc />
-        public List<string> SubHelpImages => new();
+        public List<string> SubHelpImages => new() { string.Empty };
 
         /// <inheritdoc />
-        public List<string> SubClassNames => new();
+        public List<string> SubClassNames => new() { "dalnoRex.FamilyEditorCommand" };
 
         /// <inheritdoc />
         public string AvailabilityClassName => "dalnoRex.CommandAvailability";
 
         /// <inheritdoc />
-        public List<string> AvailabilityClassNameForSubCommands => new();
+        public List<string> AvailabilityClassNameForSubCommands => new() { "dalnoRex.FamilyEditorCommandAvailability" };
 
         /// <inheritdoc />
         public bool BuildOnlySubCommands => false;

@@ -121,6 +121,29 @@ namespace LanleTro.Tests.dalnoRex
             Assert.Equal("1000 mm", parameter.Formula);
         }
 
+        /// <summary>
+        /// The main command runs with no document too (families from files), the family editor sub-command only in a
+        /// family document; its window's context works through the family manager service, whose changes go through
+        /// transactions that report a failure in a WPF message (so they are not reached here).
+        /// </summary>
+        [Fact]
+        public void MainCommandRunsWithoutDocumentAndFamilyEditorInAFamilyDocumentOnly()
+        {
+            var uiApp = new UIApplication(new Application());
+            var main = new global::dalnoRex.CommandAvailability();
+            var familyEditor = new global::dalnoRex.FamilyEditorCommandAvailability();
+            Assert.True(main.IsCommandAvailable(uiApp, null));
+            Assert.False(familyEditor.IsCommandAvailable(uiApp, null));
+
+            ActivateNewDocument(false);
+            Assert.False(familyEditor.IsCommandAvailable(RenbeRia.ModPlus.UiApplication, null));
+            ActivateNewDocument(true);
+            Assert.True(familyEditor.IsCommandAvailable(RenbeRia.ModPlus.UiApplication, null));
+            Assert.Equal(
+                new[] { "dalnoRex.FamilyEditorCommand" },
+                global::dalnoRex.ModPlusConnector.Instance.SubClassNames);
+        }
+
         private static global::dalnoRex.Models.ParameterModels.Create.CreateFamilyParameter Row(
             ParameterFactory factory, string name, string value)
         {
