@@ -18,12 +18,18 @@ namespace RenbeRia.Utils
                 : BuiltInCategory.INVALID;
 
         /// <summary>
+        /// Идентификатор отрицательный (встроенные параметры и категории)
+        /// </summary>
+        public static bool IsNegative(this ElementId elementId) => elementId.Value < 0;
+
+        /// <summary>
         /// Категория - заданная встроенная категория
         /// </summary>
         public static bool Is(this Category category, BuiltInCategory builtInCategory) =>
             category != null && category.Id.Value == (long)builtInCategory;
 
         /// <summary>
+<<<<<<< HEAD
         /// Идентификатор - идентификатор заданной встроенной категории
         /// </summary>
         public static bool Is(this ElementId id, BuiltInCategory builtInCategory) =>
@@ -38,6 +44,12 @@ namespace RenbeRia.Utils
         /// Положительный идентификатор (элементы и параметры документа)
         /// </summary>
         public static bool IsPositive(this ElementId id) => id.Value > 0;
+=======
+        /// Идентификатор категории - заданная встроенная категория
+        /// </summary>
+        public static bool Is(this ElementId categoryId, BuiltInCategory builtInCategory) =>
+            categoryId != null && categoryId.Value == (long)builtInCategory;
+>>>>>>> main
 
         /// <summary>
         /// Элемент заданной встроенной категории

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using Autodesk.Revit.DB;
 using belviRex.Enums;
-using RenbeRia.Helpers;
 using belviRex.Models;
 using belviRex.Models.Collections;
 using belviRex.Models.Report;
@@ -50,7 +49,7 @@ namespace belviRex.Services
                 Language.GetItem("msg100"),
                 _configuration.DisplayName,
                 _configuration.Id,
-                _checkState ? ProcessingMode.Check.GetDisplayName() : ProcessingMode.Analyze.GetDisplayName(),
+                _checkState ? ProcessingMode.Check.GetDisplayName() : ProcessingMode.Fill.GetDisplayName(),
                 _selectionMode.GetDisplayName(),
                 strategies.Count));
 

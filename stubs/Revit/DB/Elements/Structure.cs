@@ -326,13 +326,6 @@ namespace Autodesk.Revit.DB.Structure
             _host.Document.AllElements().OfType<AreaReinforcement>().Where(r => r.HostId == _host.Id).ToList();
     }
 
-    public static class RebarUtils
-    {
-        public static double GetDiameter(RebarBarType barType) => barType.BarModelDiameter;
-
-        public static double GetNominalDiameterInMm(RebarBarType barType) => Math.Round(barType.BarNominalDiameter * 304.8, 3);
-    }
-
     /// <summary>What the reinforcement systems share: their host and the rebars they hold.</summary>
     public abstract class ReinforcementSystem : Element
     {
@@ -413,6 +406,10 @@ namespace Autodesk.Revit.DB.Structure
         public double MaxSpacing { get; set; }
 
         public XYZ Normal { get; set; } = XYZ.BasisZ;
+
+        public ElementId ShapeId { get; set; } = ElementId.InvalidElementId;
+
+        public ElementId GetShapeId() => ShapeId;
 
         public IList<Curve> GetCenterlineCurves(bool adjustForSelfIntersection, bool suppressHooks, bool suppressBendRadius) => Curves.ToList();
     }

@@ -6,6 +6,7 @@ namespace ModPlusAPI.Models.Excel
     public class ExcelCellData
     {
         /// <summary>
+<<<<<<< HEAD
         /// Initializes a new instance of the <see cref="ExcelCellData"/> class.
         /// </summary>
         /// <param name="value">Значение ячейки</param>
@@ -23,5 +24,16 @@ namespace ModPlusAPI.Models.Excel
         /// Подогнать ширину столбца под содержимое при сохранении
         /// </summary>
         public bool AdjustWidthToContents { get; set; }
+=======
+        /// Ячейка листа Excel
+        /// </summary>
+        /// <param name="value">Значение</param>
+        public ExcelCellData(string value) => Value = value;
+
+        /// <summary>
+        /// Значение
+        /// </summary>
+        public string Value { get; }
+>>>>>>> main
     }
 }
