@@ -29,27 +29,15 @@ namespace RenbeRia.Utils
             category != null && category.Id.Value == (long)builtInCategory;
 
         /// <summary>
-<<<<<<< HEAD
-        /// Идентификатор - идентификатор заданной встроенной категории
+        /// Идентификатор категории - заданная встроенная категория
         /// </summary>
-        public static bool Is(this ElementId id, BuiltInCategory builtInCategory) =>
-            id != null && id.Value == (long)builtInCategory;
-
-        /// <summary>
-        /// Отрицательный идентификатор (встроенные параметры и категории)
-        /// </summary>
-        public static bool IsNegative(this ElementId id) => id.Value < 0;
+        public static bool Is(this ElementId categoryId, BuiltInCategory builtInCategory) =>
+            categoryId != null && categoryId.Value == (long)builtInCategory;
 
         /// <summary>
         /// Положительный идентификатор (элементы и параметры документа)
         /// </summary>
         public static bool IsPositive(this ElementId id) => id.Value > 0;
-=======
-        /// Идентификатор категории - заданная встроенная категория
-        /// </summary>
-        public static bool Is(this ElementId categoryId, BuiltInCategory builtInCategory) =>
-            categoryId != null && categoryId.Value == (long)builtInCategory;
->>>>>>> main
 
         /// <summary>
         /// Элемент заданной встроенной категории

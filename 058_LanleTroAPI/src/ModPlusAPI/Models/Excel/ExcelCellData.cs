@@ -6,25 +6,6 @@ namespace ModPlusAPI.Models.Excel
     public class ExcelCellData
     {
         /// <summary>
-<<<<<<< HEAD
-        /// Initializes a new instance of the <see cref="ExcelCellData"/> class.
-        /// </summary>
-        /// <param name="value">Значение ячейки</param>
-        public ExcelCellData(string value)
-        {
-            Value = value;
-        }
-
-        /// <summary>
-        /// Значение ячейки
-        /// </summary>
-        public string Value { get; }
-
-        /// <summary>
-        /// Подогнать ширину столбца под содержимое при сохранении
-        /// </summary>
-        public bool AdjustWidthToContents { get; set; }
-=======
         /// Ячейка листа Excel
         /// </summary>
         /// <param name="value">Значение</param>
@@ -34,6 +15,10 @@ namespace ModPlusAPI.Models.Excel
         /// Значение
         /// </summary>
         public string Value { get; }
->>>>>>> main
+
+        /// <summary>
+        /// Подогнать ширину столбца под содержимое при сохранении
+        /// </summary>
+        public bool AdjustWidthToContents { get; set; }
     }
 }

@@ -5,40 +5,22 @@ namespace ModPlusAPI.Models.Excel
     using System.Linq;
 
     /// <summary>
-<<<<<<< HEAD
-    /// Данные листа Excel: строки ячеек по порядку
-=======
     /// Данные листа Excel: строки ячеек
->>>>>>> main
     /// </summary>
     public class ExcelSheetData : IEnumerable<List<ExcelCellData>>
     {
         private readonly List<List<ExcelCellData>> _rows = new List<List<ExcelCellData>>();
 
         /// <summary>
-<<<<<<< HEAD
-        /// Initializes a new instance of the <see cref="ExcelSheetData"/> class.
-        /// </summary>
-        /// <param name="name">Имя листа</param>
-        public ExcelSheetData(string name)
-        {
-            Name = name;
-        }
-=======
         /// Данные листа Excel
         /// </summary>
         /// <param name="sheetName">Имя листа</param>
         public ExcelSheetData(string sheetName) => SheetName = sheetName;
->>>>>>> main
 
         /// <summary>
         /// Имя листа
         /// </summary>
-<<<<<<< HEAD
-        public string Name { get; }
-=======
         public string SheetName { get; }
->>>>>>> main
 
         /// <summary>
         /// Количество строк
@@ -46,21 +28,6 @@ namespace ModPlusAPI.Models.Excel
         public int RowCount => _rows.Count;
 
         /// <summary>
-<<<<<<< HEAD
-        /// Строка по индексу (от нуля)
-        /// </summary>
-        /// <param name="rowIndex">Индекс строки</param>
-        public List<ExcelCellData> this[int rowIndex] => _rows[rowIndex];
-
-        /// <summary>
-        /// Добавить строку
-        /// </summary>
-        /// <param name="cells">Ячейки строки</param>
-        public void Add(List<ExcelCellData> cells) => _rows.Add(cells);
-
-        /// <summary>
-        /// Добавить строку из значений
-=======
         /// Строка по индексу
         /// </summary>
         /// <param name="rowIndex">Индекс строки, от 0</param>
@@ -74,7 +41,6 @@ namespace ModPlusAPI.Models.Excel
 
         /// <summary>
         /// Добавляет строку из значений
->>>>>>> main
         /// </summary>
         /// <param name="values">Значения ячеек строки</param>
         public void Add(List<string> values) => _rows.Add(values.Select(v => new ExcelCellData(v)).ToList());
