@@ -195,6 +195,33 @@ namespace RenbeRia.Utils
         }
 
         /// <summary>
+        /// Расстояние от плоскости до точки
+        /// </summary>
+        public static double DistanceTo(this Plane plane, XYZ point) => Math.Abs(plane.Normal.DotProduct(point - plane.Origin));
+
+        /// <summary>
+        /// Линия параллельна направлению
+        /// </summary>
+        public static bool IsParallelTo(this Line line, XYZ direction) => line.Direction.IsParallelTo(direction);
+
+        /// <summary>
+        /// Линии лежат на одной прямой
+        /// </summary>
+        public static bool IsLieOnSameStraightLine(this Line line, Line other)
+        {
+            if (!line.IsParallelTo(other))
+                return false;
+            var offset = other.GetEndPoint(0) - line.GetEndPoint(0);
+            return offset.GetLength() < Tolerance || offset.CrossProduct(line.Direction).GetLength() < Tolerance;
+        }
+
+        /// <summary>
+        /// Все точки ребер грани
+        /// </summary>
+        public static IEnumerable<XYZ> GetAllPoint(this Face face) =>
+            face.EdgeLoops.Cast<EdgeArray>().SelectMany(loop => loop.Cast<Edge>()).SelectMany(e => e.Tessellate());
+
+        /// <summary>
         /// Все точки ребер тела
         /// </summary>
         public static IEnumerable<XYZ> GetAllPoint(this Solid solid) =>

@@ -1,5 +1,6 @@
 namespace mprInteriorPlanDimensions.Models
 {
+    using System;
     using System.Collections.Generic;
     using Autodesk.Revit.DB;
     using RenbeRia.Utils;

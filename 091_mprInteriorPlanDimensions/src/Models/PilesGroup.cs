@@ -16,7 +16,7 @@ namespace mprInteriorPlanDimensions.Models
         private readonly List<PileWrappers> _piles;
         private XYZ _upDirection;
         private XYZ _rightDirection;
-        private View _view;
+        private Autodesk.Revit.DB.View _view;
 
         private PilesGroup()
         {
@@ -28,7 +28,7 @@ namespace mprInteriorPlanDimensions.Models
         /// </summary>
         /// <param name="pile">Свая</param>
         /// <param name="view">Вид, на котором будут построены размеры</param>
-        public static PilesGroup Create(PileWrappers pile, View view)
+        public static PilesGroup Create(PileWrappers pile, Autodesk.Revit.DB.View view)
         {
             var result = new PilesGroup
             {

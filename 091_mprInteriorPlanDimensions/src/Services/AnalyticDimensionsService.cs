@@ -252,7 +252,7 @@ public class AnalyticDimensionsService
                         {
                             if (grid.Direction.IsParallelTo(analyticDimension.WallOrientation) &&
                                 analyticDimension.BasicWall.SelectedElement.TransformLine(analyticDimension.IntersectionLine)
-                                    .IntersectToByMovingZ(grid.SelectedElement.TransformLine(grid.Curve)))
+                                    .IntersectToByMovingZ(grid.SelectedElement.TransformLine((Line)grid.Curve)))
                             {
                                 analyticDimension.References.Add(grid.Reference);     
                             }
@@ -261,7 +261,7 @@ public class AnalyticDimensionsService
                         {
                             if (grid.Direction.IsParallelTo(analyticDimension.WallOrientation) &&
                                 analyticDimension.BasicWall.SelectedElement.TransformLine(analyticDimension.IntersectionLine)
-                                    .IntersectToByMovingZ(analyticDimension.BasicWall.SelectedElement.TransformLine(grid.Curve)))
+                                    .IntersectToByMovingZ(analyticDimension.BasicWall.SelectedElement.TransformLine((Line)grid.Curve)))
                             {
                                 analyticDimension.References.Add(grid.Reference);     
                             }

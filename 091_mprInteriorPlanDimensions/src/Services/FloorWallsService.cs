@@ -22,7 +22,6 @@ namespace mprInteriorPlanDimensions.Services
     using Dimension = Autodesk.Revit.DB.Dimension;
     using Grid = Autodesk.Revit.DB.Grid;
     using Line = Autodesk.Revit.DB.Line;
-    using TransformUtils = RenbeRia.Utils.TransformUtils;
 
     /// <summary>
     /// Сервис для обработки внутренних стен по периметру помещения

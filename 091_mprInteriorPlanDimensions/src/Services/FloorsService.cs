@@ -218,7 +218,7 @@ namespace mprInteriorPlanDimensions.Services
         private void ProcessOpenings(
             FloorWrapper floor,
             List<LinearGridWrapper> grids,
-            View view,
+            Autodesk.Revit.DB.View view,
             double offset,
             double elevation)
         {

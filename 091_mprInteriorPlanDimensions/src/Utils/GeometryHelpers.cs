@@ -25,7 +25,7 @@ namespace mprInteriorPlanDimensions.Utils
         /// Cut plane height as the offset from the view range plus the level's project elevation,
         /// e.g. offset 4 on a level at 10 gives 14.
         /// </summary>
-        public static double GetViewPlanCutPlaneElevation(ViewPlan viewPlan)
+        public static double GetViewPlanCutPlaneElevation(this ViewPlan viewPlan)
         {
             PlanViewRange vr = viewPlan.GetViewRange();
             return vr.GetOffset(PlanViewPlane.CutPlane) + viewPlan.GenLevel.ProjectElevation;
