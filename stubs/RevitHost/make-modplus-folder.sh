@@ -18,6 +18,7 @@ addins="
 099_mideDor:mideDor
 013_elraBex:elraBex
 041_dalnoRex:dalnoRex
+091_mprInteriorPlanDimensions:mprInteriorPlanDimensions
 "
 
 for project in launchers/Revit stubs/RevitHost; do

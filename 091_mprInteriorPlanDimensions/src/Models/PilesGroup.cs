@@ -89,6 +89,45 @@ namespace mprInteriorPlanDimensions.Models
         }
 
         /// <summary>
+        /// Линии и ссылки размеров группы: по центрам свай вдоль направления вправо (над группой или под ней) и
+        /// вдоль направления вверх (справа или слева), на отступе от крайней сваи, с ближайшей осью
+        /// </summary>
+        /// <param name="grids">Оси</param>
+        /// <param name="offset">Отступ от крайней сваи</param>
+        /// <param name="elevation">Отметка линий размеров</param>
+        /// <param name="onTop">Горизонтальный размер над группой</param>
+        /// <param name="onRight">Вертикальный размер справа от группы</param>
+        public List<Tuple<Line, ReferenceArray>> GetDimensions(
+            List<LinearGridWrapper> grids, double offset, double elevation, bool onTop, bool onRight)
+        {
+            return new List<Tuple<Line, ReferenceArray>>
+            {
+                GetDimension(grids, onTop ? _upDirection : _upDirection.Negate(), _upDirection, _rightDirection, offset, elevation),
+                GetDimension(grids, onRight ? _rightDirection : _rightDirection.Negate(), _rightDirection, _upDirection, offset, elevation)
+            };
+        }
+
+        private Tuple<Line, ReferenceArray> GetDimension(
+            List<LinearGridWrapper> grids, XYZ side, XYZ rowDirection, XYZ measureDirection, double offset, double elevation)
+        {
+            var extremePile = _piles.OrderBy(p => p.ZeroPlaneLocationPoint.DotProduct(side)).Last();
+            XYZ edge;
+            try
+            {
+                edge = extremePile.SelectedElement.TransformXyz(extremePile.GetPointOnFace(side, elevation));
+            }
+            catch (Exception)
+            {
+                edge = extremePile.ZeroPlaneLocationPoint;
+            }
+
+            var dimPoint = new XYZ(extremePile.ZeroPlaneLocationPoint.X, extremePile.ZeroPlaneLocationPoint.Y, elevation) +
+                           (side * ((edge - extremePile.ZeroPlaneLocationPoint).DotProduct(side) + offset));
+            var line = Line.CreateBound(dimPoint - measureDirection, dimPoint + measureDirection);
+            return Tuple.Create(line, GetReferences(grids, dimPoint, rowDirection, measureDirection));
+        }
+
+        /// <summary>
         /// Получить ссылки
         /// </summary>
         /// <param name="grids">Список осей (на том же уровне, что и базовая точка вида)</param>

@@ -1,5 +1,6 @@
 namespace mprInteriorPlanDimensions.Services
 {
+    using System.Collections.Generic;
     using System.Linq;
     using Autodesk.Revit.DB;
     using Autodesk.Revit.UI;
@@ -35,6 +36,46 @@ namespace mprInteriorPlanDimensions.Services
         /// Проставить размеры
         /// </summary>
         public abstract void Process();
+
+        /// <summary>
+        /// Определенные прямые оси из выбранных элементов
+        /// </summary>
+        /// <param name="selectedGrids">Выбранные оси</param>
+        protected static List<LinearGridWrapper> GetGrids(IEnumerable<SelectedElementWrapper> selectedGrids) =>
+            selectedGrids
+                .Where(g => g.Element is Grid)
+                .Select(g => new LinearGridWrapper(g))
+                .Where(g => g.IsDefined)
+                .ToList();
+
+        /// <summary>
+        /// Ближайшая к точке ось заданного направления (или null)
+        /// </summary>
+        /// <param name="grids">Оси</param>
+        /// <param name="point">Точка (в координатах текущего документа)</param>
+        /// <param name="gridDirection">Направление оси</param>
+        protected static LinearGridWrapper GetNearestGrid(IEnumerable<LinearGridWrapper> grids, XYZ point, XYZ gridDirection) =>
+            grids
+                .Where(g => g.IsParallelTo(gridDirection))
+                .OrderBy(g => g.GetNearestDistanceTo(point))
+                .FirstOrDefault();
+
+        /// <summary>
+        /// Создать размер по линии и ссылкам (в открытой транзакции, на активном виде, выбранного типа), убрав
+        /// сегменты нулевой длины
+        /// </summary>
+        /// <param name="line">Линия размера (в координатах текущего документа)</param>
+        /// <param name="references">Ссылки</param>
+        /// <returns>Размер или null, если ссылок меньше двух</returns>
+        protected Dimension CreateDimension(Line line, ReferenceArray references)
+        {
+            if (references.Size < 2)
+                return null;
+            var createDimInfo = new CreateDimInfo(line);
+            foreach (var reference in references)
+                createDimInfo.References.Add(new ReferenceWrapper(reference, true));
+            return CreateDimensionWithRemovingZeroes(createDimInfo, null);
+        }
 
         /// <summary>
         /// Создать размер по линии и действительным ссылкам (в открытой транзакции, на активном виде, выбранного
