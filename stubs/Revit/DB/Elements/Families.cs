@@ -208,6 +208,16 @@ namespace Autodesk.Revit.DB
         public IList<Reference> GetReferences(FamilyInstanceReferenceType referenceType) =>
             NamedReferences.TryGetValue(referenceType, out var list) ? list.ToList() : new List<Reference>();
 
+        /// <summary>Adds a named reference of the family's geometry (the model is built with it).</summary>
+        public Reference AddReference(FamilyInstanceReferenceType referenceType)
+        {
+            if (!NamedReferences.TryGetValue(referenceType, out var list))
+                NamedReferences[referenceType] = list = new List<Reference>();
+            var reference = new Reference(this);
+            list.Add(reference);
+            return reference;
+        }
+
     }
 
     public class SweptProfile

@@ -712,6 +712,26 @@ namespace Autodesk.Revit.DB
 
     internal static class GeometryTransform
     {
+        /// <summary>A transformed solid keeps the references of the element's faces and edges (they are in the same order).</summary>
+        private static void KeepReferences(Solid source, Solid target)
+        {
+            var sourceFaces = source.Faces.Cast<Face>().ToList();
+            var targetFaces = target.Faces.Cast<Face>().ToList();
+            if (sourceFaces.Count == targetFaces.Count)
+            {
+                for (var i = 0; i < sourceFaces.Count; i++)
+                    targetFaces[i].Reference ??= sourceFaces[i].Reference;
+            }
+
+            var sourceEdges = source.Edges.Cast<Edge>().ToList();
+            var targetEdges = target.Edges.Cast<Edge>().ToList();
+            if (sourceEdges.Count == targetEdges.Count)
+            {
+                for (var i = 0; i < sourceEdges.Count; i++)
+                    targetEdges[i].Reference ??= sourceEdges[i].Reference;
+            }
+        }
+
         public static GeometryObject Of(GeometryObject o, Transform t)
         {
             GeometryObject moved = o switch
@@ -726,6 +746,8 @@ namespace Autodesk.Revit.DB
             };
             moved.Owner = o.Owner;
             moved.GraphicsStyleId = o.GraphicsStyleId;
+            if (o is Solid source && moved is Solid target)
+                KeepReferences(source, target);
             return moved;
         }
     }

@@ -1,0 +1,147 @@
+namespace LanleTro.Tests.mprInteriorPlanDimensions
+{
+    using System.Collections.Generic;
+    using System.Collections.ObjectModel;
+    using System.Linq;
+    using System.Reflection;
+    using System.Runtime.CompilerServices;
+    using Autodesk.Revit.ApplicationServices;
+    using Autodesk.Revit.DB;
+    using Autodesk.Revit.DB.Structure;
+    using Autodesk.Revit.UI;
+    using global::mprInteriorPlanDimensions;
+    using global::mprInteriorPlanDimensions.Configurations;
+    using global::mprInteriorPlanDimensions.Enums;
+    using global::mprInteriorPlanDimensions.Models.Wrappers;
+    using global::mprInteriorPlanDimensions.Services;
+    using LanleTro.Tests.Revit;
+    using Xunit;
+
+    [Collection(RevitCollection.Name)]
+    public class InteriorPlanDimensionsTests
+    {
+        /// <summary>
+        /// The command opens its settings window (WPF, which doesn't run here). Its "columns" tab runs the columns
+        /// service with the columns and grids picked in its selections: a 600 mm column gets, above it, a dimension
+        /// of its two side faces and the nearest grid across, and, right of it, one of its other two faces.
+        /// </summary>
+        [Fact]
+        public void ColumnGetsDimensionsOfItsFacesAndTheNearestGrid()
+        {
+            var (uiApp, doc, view) = NewPlan();
+            var column = Box(doc, BuiltInCategory.OST_Columns, new XYZ(10, 10, 0), 600 / 304.8);
+            var grid = Grid.Create(doc, Line.CreateBound(new XYZ(15, 0, 0), new XYZ(15, 20, 0)));
+            var dimensionType = doc.AddElement(new DimensionType { Name = "Linear", StyleType = DimensionStyleType.Linear });
+            var columns = Selector(uiApp, column);
+            var grids = Selector(uiApp, grid);
+            var configuration = new ColumnsConfiguration(
+                new List<DimensionTypeWrapper> { new DimensionTypeWrapper(dimensionType, true) }, columns, grids)
+            {
+                ColumnsBindToGrids = true,
+                ColumnsOutlineDimensions = false,
+                ColumnsDimensionSide = DimensionSide.OneSide,
+                ColumnsFirstOffset = 10,
+                ColumnsHorizontalDimensionsPosition = HorizontalDimensionsPosition.Top,
+                ColumnsVerticalDimensionsPosition = VerticalDimensionsPosition.Right,
+            };
+
+            new ColumnsService(configuration, uiApp).Process();
+
+            var dimensions = new FilteredElementCollector(doc).OfClass(typeof(Dimension)).Cast<Dimension>().ToList();
+            Assert.Equal(2, dimensions.Count);
+            var above = dimensions.Single(d => ((Line)d.Curve).Direction.IsAlmostEqualTo(XYZ.BasisX) || ((Line)d.Curve).Direction.IsAlmostEqualTo(-XYZ.BasisX));
+            Assert.Equal(3, above.References.Size);
+            Assert.Contains(above.References.Cast<Reference>(), r => r.ElementId == grid.Id);
+            // 300 mm to the face plus 10 mm at 1:100 above the column's middle
+            Assert.Equal(10 + ((300 + 1000) / 304.8), above.Curve.GetEndPoint(0).Y, 3);
+            var right = dimensions.Single(d => d != above);
+            Assert.Equal(2, right.References.Size);
+            Assert.Equal(dimensionType.Id, above.GetTypeId());
+        }
+
+        /// <summary>
+        /// The "piles" tab: piles closer than the distance of the settings make a group (to each pile of the group, or
+        /// to any), and a group of piles in a row gets a dimension of their centres above it.
+        /// </summary>
+        [Theory]
+        [InlineData(PileGroupCondition.DistanceToAny, new[] { 3, 1 })]
+        [InlineData(PileGroupCondition.DistanceToEach, new[] { 2, 1, 1 })]
+        public void PilesCloserThanTheDistanceMakeAGroupDimensionedByTheirCentres(PileGroupCondition condition, int[] groupSizes)
+        {
+            var (uiApp, doc, view) = NewPlan();
+            var piles = new[] { 0, 1000, 2000, 10000 }
+                .Select(x => Box(doc, BuiltInCategory.OST_StructuralFoundation, new XYZ(x / 304.8, 0, 0), 300 / 304.8))
+                .ToList();
+            foreach (var pile in piles)
+            {
+                pile.AddReference(FamilyInstanceReferenceType.CenterLeftRight);
+                pile.AddReference(FamilyInstanceReferenceType.CenterFrontBack);
+            }
+
+            var configuration = new PilesConfiguration(new List<DimensionTypeWrapper>(), Selector(uiApp, piles.ToArray()), Selector(uiApp))
+            {
+                PileGroupCondition = condition,
+                PileGroupConditionDistance = 1500,
+                PilesFirstOffset = 10,
+            };
+            var service = new PilesService(configuration, uiApp);
+
+            var groups = service.GetGroups(piles.Select(p => new PileWrappers(new SelectedElementWrapper(doc, new Reference(p)))), view);
+            Assert.Equal(groupSizes, groups.Select(g => g.GetDimensions(new List<LinearGridWrapper>(), 1, 0, true, true)[0].Item2.Size));
+
+            service.Process();
+
+            // the groups of more than one pile in a row: one dimension each, along the row
+            var dimensions = new FilteredElementCollector(doc).OfClass(typeof(Dimension)).Cast<Dimension>().ToList();
+            Assert.Equal(groupSizes.Count(s => s > 1), dimensions.Count);
+            Assert.All(dimensions, d => Assert.True(((Line)d.Curve).Direction.IsAlmostEqualTo(XYZ.BasisX)));
+        }
+
+        private static (UIApplication, Document, ViewPlan) NewPlan()
+        {
+            var uiApp = new UIApplication(new Application());
+            var doc = new Document(uiApp.Application) { Title = "Plan" };
+            var level = doc.AddElement(new Level { Name = "L1", Elevation = 0 });
+            var view = ViewPlan.Create(doc, ElementId.InvalidElementId, level.Id);
+            var range = view.GetViewRange();
+            range.SetOffset(PlanViewPlane.CutPlane, 4);
+            view.SetViewRange(range);
+            uiApp.SetActiveDocument(doc).ActiveView = view;
+            RenbeRia.ModPlus.UiApplication = uiApp;
+            return (uiApp, doc, view);
+        }
+
+        private static FamilyInstance Box(Document doc, BuiltInCategory category, XYZ center, double size)
+        {
+            var family = doc.AddElement(new Family { Name = category.ToString() });
+            var symbol = doc.AddElement(new FamilySymbol
+            {
+                Name = "Box", FamilyId = family.Id, Category = doc.Settings.Categories.get_Item(category),
+            });
+            var instance = doc.Create.NewFamilyInstance(center, symbol, StructuralType.NonStructural);
+            var h = size / 2;
+            var corners = new[]
+            {
+                center + new XYZ(-h, -h, 0), center + new XYZ(h, -h, 0), center + new XYZ(h, h, 0), center + new XYZ(-h, h, 0),
+            };
+            var loop = CurveLoop.Create(corners.Select((c, i) => (Curve)Line.CreateBound(c, corners[(i + 1) % 4])).ToList());
+            instance.ModelGeometry.Add(GeometryCreationUtilities.CreateExtrusionGeometry(new List<CurveLoop> { loop }, XYZ.BasisZ, 10));
+            return instance;
+        }
+
+        /// <summary>
+        /// The selection context as its "select" button leaves it. Its constructor takes the settings window (WPF),
+        /// so the context is made without it and gets its list of elements.
+        /// </summary>
+        private static ElementSelectorContext Selector(UIApplication uiApp, params Element[] elements)
+        {
+            var context = (ElementSelectorContext)RuntimeHelpers.GetUninitializedObject(typeof(ElementSelectorContext));
+            var selected = new ObservableCollection<SelectedElementWrapper>(
+                elements.Select(e => new SelectedElementWrapper(e.Document, new Reference(e))));
+            typeof(ElementSelectorContext)
+                .GetField("<Elements>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic)!
+                .SetValue(context, selected);
+            return context;
+        }
+    }
+}
