@@ -88,7 +88,9 @@ namespace mprInteriorPlanDimensions.Services
             var location = (LocationCurve)wall.Wall.Location;
             for (var end = 0; end < 2; end++)
             {
-                if (location.get_ElementsAtJoin(end)?.IsEmpty != false)
+                // the wall's own end is among the elements at its join
+                var joined = location.get_ElementsAtJoin(end)?.Cast<Element>().Where(e => e.Id != wall.Wall.Id);
+                if (joined?.Any() != true)
                     places.Add(end == 0 ? wall.StartPoint + (direction * offset) : wall.EndPoint - (direction * offset));
             }
 

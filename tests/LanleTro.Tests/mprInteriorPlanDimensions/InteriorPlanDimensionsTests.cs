@@ -15,6 +15,7 @@ namespace LanleTro.Tests.mprInteriorPlanDimensions
     using global::mprInteriorPlanDimensions.Models.Wrappers;
     using global::mprInteriorPlanDimensions.Services;
     using LanleTro.Tests.Revit;
+    using RenbeRia.Utils;
     using Xunit;
 
     [Collection(RevitCollection.Name)]
@@ -95,6 +96,60 @@ namespace LanleTro.Tests.mprInteriorPlanDimensions
             var dimensions = new FilteredElementCollector(doc).OfClass(typeof(Dimension)).Cast<Dimension>().ToList();
             Assert.Equal(groupSizes.Count(s => s > 1), dimensions.Count);
             Assert.All(dimensions, d => Assert.True(((Line)d.Curve).Direction.IsAlmostEqualTo(XYZ.BasisX)));
+        }
+
+        /// <summary>
+        /// The "walls" tab: each outer wall gets a dimension across it at its free end (its two faces and the grid
+        /// along it) and one along it outside (its end faces and the grid across it), below a horizontal wall and
+        /// right of a vertical one.
+        /// </summary>
+        [Fact]
+        public void OuterWallsGetTransverseDimensionsAtTheirFreeEndsAndLongitudinalOnesOutside()
+        {
+            var (uiApp, doc, view) = NewPlan();
+            var wallType = doc.AddElement(new WallType { Name = "200", Width = 200 / 304.8 });
+            var bottom = WallWithSolid(doc, wallType, new XYZ(0, 0, 0), new XYZ(20, 0, 0));
+            var right = WallWithSolid(doc, wallType, new XYZ(20, 0, 0), new XYZ(20, 10, 0));
+            var alongBottom = Grid.Create(doc, Line.CreateBound(new XYZ(-5, 2, 0), new XYZ(25, 2, 0)));
+            var acrossBottom = Grid.Create(doc, Line.CreateBound(new XYZ(5, -5, 0), new XYZ(5, 15, 0)));
+            var configuration = new WallsConfiguration(
+                new List<DimensionTypeWrapper>(),
+                new ViewRangeWrapper(view),
+                Selector(uiApp, bottom, right),
+                Selector(uiApp, alongBottom, acrossBottom))
+            {
+                WallsTransverseDimension = true,
+                WallsTransverseDimensionType = 0,
+                WallsTransverseBindToGrid = true,
+                WallsLongitudinalDimension = true,
+                WallsLongitudinalDimensionsBindToGrid = true,
+                WallsProcessMiddleFaces = false,
+                WallsOffset = 10,
+                WallsHorizontalDimensionsPosition = HorizontalDimensionsPosition.Bottom,
+                WallsVerticalDimensionsPosition = VerticalDimensionsPosition.Right,
+            };
+
+            new WallsService(configuration, uiApp).Process();
+
+            var dimensions = new FilteredElementCollector(doc).OfClass(typeof(Dimension)).Cast<Dimension>().ToList();
+            Assert.Equal(4, dimensions.Count);
+            Assert.All(dimensions, d => Assert.Equal(3, d.References.Size));
+            // across the bottom wall at its free start, 1 m (10 mm at 1:100) in from the end
+            Assert.Contains(dimensions, d => ((Line)d.Curve).Direction.IsParallelTo(XYZ.BasisY) &&
+                                             System.Math.Abs(d.Curve.GetEndPoint(0).X - (1000 / 304.8)) < 1e-6);
+            // along the bottom wall below it: half the wall and 1 m out
+            Assert.Contains(dimensions, d => ((Line)d.Curve).Direction.IsParallelTo(XYZ.BasisX) &&
+                                             System.Math.Abs(d.Curve.GetEndPoint(0).Y + (1100 / 304.8)) < 1e-6);
+        }
+
+        private static Wall WallWithSolid(Document doc, WallType wallType, XYZ start, XYZ end)
+        {
+            var wall = Wall.Create(doc, Line.CreateBound(start, end), wallType.Id, ElementId.InvalidElementId, 10, 0, false, false);
+            var across = wall.Orientation * (wallType.Width / 2);
+            var corners = new[] { start + across, end + across, end - across, start - across };
+            var loop = CurveLoop.Create(corners.Select((c, i) => (Curve)Line.CreateBound(c, corners[(i + 1) % 4])).ToList());
+            wall.ModelGeometry.Add(GeometryCreationUtilities.CreateExtrusionGeometry(new List<CurveLoop> { loop }, XYZ.BasisZ, 10));
+            return wall;
         }
 
         private static (UIApplication, Document, ViewPlan) NewPlan()
