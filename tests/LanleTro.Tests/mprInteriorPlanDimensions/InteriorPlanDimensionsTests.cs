@@ -12,6 +12,8 @@ namespace LanleTro.Tests.mprInteriorPlanDimensions
     using global::mprInteriorPlanDimensions;
     using global::mprInteriorPlanDimensions.Configurations;
     using global::mprInteriorPlanDimensions.Enums;
+    using global::mprInteriorPlanDimensions.Models;
+    using global::mprInteriorPlanDimensions.Utils;
     using global::mprInteriorPlanDimensions.Models.Wrappers;
     using global::mprInteriorPlanDimensions.Services;
     using LanleTro.Tests.Revit;
@@ -140,6 +142,42 @@ namespace LanleTro.Tests.mprInteriorPlanDimensions
             // along the bottom wall below it: half the wall and 1 m out
             Assert.Contains(dimensions, d => ((Line)d.Curve).Direction.IsParallelTo(XYZ.BasisX) &&
                                              System.Math.Abs(d.Curve.GetEndPoint(0).Y + (1100 / 304.8)) < 1e-6);
+        }
+
+        /// <summary>
+        /// The "walls of a floor" tab (its service shows its progress in a WPF window, so it isn't run here) rests on
+        /// the outer walls of the plan and on analytic dimensions: along a wall, inside the room, the line crosses the
+        /// walls across it between the outer ones, with the walls beside it on each side.
+        /// </summary>
+        [Fact]
+        public void AnalyticDimensionAlongAWallCrossesTheWallsAcrossItBetweenTheOuterOnes()
+        {
+            var (uiApp, doc, view) = NewPlan();
+            var wallType = doc.AddElement(new WallType { Name = "200", Width = 200 / 304.8 });
+            var corners = new[] { new XYZ(0, 0, 0), new XYZ(20, 0, 0), new XYZ(20, 12, 0), new XYZ(0, 12, 0) };
+            var elements = corners.Select((c, i) => WallWithSolid(doc, wallType, c, corners[(i + 1) % 4])).ToList();
+            elements.Add(WallWithSolid(doc, wallType, new XYZ(8, 0, 0), new XYZ(8, 12, 0)));
+            var walls = elements.Select(w => new LinearWallWrapper(new SelectedElementWrapper(doc, new Reference(w)))).ToList();
+
+            walls.DefineOuterWalls();
+
+            Assert.Equal(new[] { true, true, true, true, false }, walls.Select(w => w.IsOuterWall));
+            var bottom = walls[0];
+            var origin = new XYZ(10, 1, 4);
+            var dimension = new AnalyticDimension(
+                bottom,
+                origin,
+                walls,
+                walls.Where(w => w.IsOuterWall).ToList(),
+                walls.Where(w => !w.IsOuterWall).ToList(),
+                AnalyticDimPassType.ThroughPlan,
+                new OpeningsHolder(walls, new List<FamilyInstance>(), new List<FamilyInstance>()));
+
+            Assert.True(dimension.IsDefined);
+            Assert.Equal(new[] { 0d, 8d, 20d }, dimension.AllIntersectionPoints.Select(p => System.Math.Round(p.X, 6)));
+            Assert.Equal(20, dimension.IntersectionLine.Length, 6);
+            Assert.Same(bottom, dimension.NearestLeftWall);
+            Assert.Same(walls[2], dimension.NearestRightWall);
         }
 
         private static Wall WallWithSolid(Document doc, WallType wallType, XYZ start, XYZ end)
