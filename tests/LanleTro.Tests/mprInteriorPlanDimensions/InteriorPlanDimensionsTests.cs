@@ -180,6 +180,34 @@ namespace LanleTro.Tests.mprInteriorPlanDimensions
             Assert.Same(walls[2], dimension.NearestRightWall);
         }
 
+        /// <summary>
+        /// The "floors" tab: each outer edge of a floor gets a dimension of its length (between the faces next to it),
+        /// outside the floor.
+        /// </summary>
+        [Fact]
+        public void FloorEdgesGetDimensionsOfTheirLength()
+        {
+            var (uiApp, doc, _) = NewPlan();
+            var corners = new[] { new XYZ(0, 0, 0), new XYZ(20, 0, 0), new XYZ(20, 12, 0), new XYZ(0, 12, 0) };
+            var floor = doc.AddElement(new Floor());
+            var loop = CurveLoop.Create(corners.Select((c, i) => (Curve)Line.CreateBound(c, corners[(i + 1) % 4])).ToList());
+            floor.ModelGeometry.Add(GeometryCreationUtilities.CreateExtrusionGeometry(new List<CurveLoop> { loop }, XYZ.BasisZ, 1));
+            var configuration = new FloorsConfiguration(new List<DimensionTypeWrapper>(), Selector(uiApp, floor), Selector(uiApp))
+            {
+                FloorsOuterEdgeDimensions = true,
+                FloorsOuterEdgesBindToGrids = false,
+                FloorsProcessOpenings = false,
+                FloorsOffset = 10,
+            };
+
+            new FloorsService(configuration, uiApp).Process();
+
+            var lengths = new FilteredElementCollector(doc).OfClass(typeof(Dimension)).Cast<Dimension>()
+                .Select(d => System.Math.Round(d.Value ?? 0, 6))
+                .OrderBy(v => v);
+            Assert.Equal(new[] { 12d, 12d, 20d, 20d }, lengths);
+        }
+
         private static Wall WallWithSolid(Document doc, WallType wallType, XYZ start, XYZ end)
         {
             var wall = Wall.Create(doc, Line.CreateBound(start, end), wallType.Id, ElementId.InvalidElementId, 10, 0, false, false);
