@@ -1,43 +1,42 @@
-using System;
 using Autodesk.Revit.DB;
 
 namespace RenbeRia.Utils
 {
     /// <summary>
-    /// Расширения размеров
+    /// Утилиты размеров
     /// </summary>
     public static class Dimensions
     {
         /// <summary>
-        /// Ссылки размера без тех, что дают сегменты нулевой длины (ссылка, совпадающая с предыдущей). Если таких
-        /// нет - false, и массив не меняется
+        /// Убирает из набора ссылок размера те, что дают сегменты нулевой длины (ссылка, совпадающая с предыдущей)
         /// </summary>
-        /// <param name="dimension">Размер</param>
-        /// <param name="referenceArray">Ссылки без нулевых сегментов</param>
+        /// <param name="dimension">Размер, построенный по набору ссылок</param>
+        /// <param name="referenceArray">Набор ссылок размера; при удалении заменяется новым</param>
+        /// <returns>True, если нулевые сегменты были и ссылки убраны</returns>
         public static bool TryRemoveZeroes(this Dimension dimension, ref ReferenceArray referenceArray)
         {
-            if (dimension.NumberOfSegments < 2)
-                return false;
-
-            var references = dimension.References;
-            var result = new ReferenceArray();
-            result.Append(references.get_Item(0));
-            var removed = false;
-            for (var i = 0; i < dimension.NumberOfSegments; i++)
+            var values = new System.Collections.Generic.List<double?>();
+            if (dimension.NumberOfSegments > 1)
             {
-                var value = dimension.Segments.get_Item(i).Value;
-                if (value.HasValue && Math.Abs(value.Value) < GeometryUtils.Tolerance)
-                {
-                    removed = true;
-                    continue;
-                }
-
-                result.Append(references.get_Item(i + 1));
+                foreach (DimensionSegment segment in dimension.Segments)
+                    values.Add(segment.Value);
+            }
+            else
+            {
+                values.Add(dimension.Value);
             }
 
-            if (!removed || result.Size < 2)
-                return false;
+            var result = new ReferenceArray();
+            result.Append(referenceArray.get_Item(0));
+            for (var i = 1; i < referenceArray.Size; i++)
+            {
+                if (i - 1 < values.Count && values[i - 1] is { } value && System.Math.Abs(value) < GeometryUtils.Tolerance)
+                    continue;
+                result.Append(referenceArray.get_Item(i));
+            }
 
+            if (result.Size == referenceArray.Size)
+                return false;
             referenceArray = result;
             return true;
         }

@@ -8,6 +8,8 @@ using elveRa.Models;
 
 namespace elveRa.Utils
 {
+    using View = Autodesk.Revit.DB.View;
+
     /// <summary>
     /// Предоставляет расширенные методы для работы с геометрией элементов
     /// </summary>
@@ -570,7 +572,7 @@ namespace elveRa.Utils
                 foreach (Curve c in curveLoop)
                 {
                     List<RenbeRia.Models.CurveIntersectionPoint> intersectionPoints = null;
-                    if (!RenbeRia.Utils.GeometryUtils.IsIntersectCurve(c, curve, ref intersectionPoints) || !intersectionPoints.Any())
+                    if (!RenbeRia.Utils.GeometryUtils.IsIntersectCurve(c, curve, out intersectionPoints) || !intersectionPoints.Any())
                         continue;
 
                     foreach (var intersectionPoint in intersectionPoints)

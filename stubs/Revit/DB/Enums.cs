@@ -25,7 +25,7 @@ namespace Autodesk.Revit.DB
 
     public enum BuiltInParameterGroup
     {
-
+        PG_DATA
     }
 
     public enum CategoryType
@@ -88,7 +88,8 @@ namespace Autodesk.Revit.DB
 
     public enum DimensionStyleType
     {
-        Linear
+        Linear,
+        SpotElevation
     }
 
     public enum DisplayStyle
@@ -270,7 +271,8 @@ namespace Autodesk.Revit.DB
     public enum LinePatternSegmentType
     {
         Dash,
-        Dot
+        Dot,
+        Space
     }
 
     public enum LinkedFileStatus
@@ -667,7 +669,8 @@ namespace Autodesk.Revit.DB
 
     public enum WallLocationLine
     {
-        FinishFaceInterior
+        FinishFaceInterior,
+        WallCenterline
     }
 
     public enum WorksetConfigurationOption

@@ -20,6 +20,21 @@ namespace ModPlusAPI.Enums
         /// <summary>Ошибка</summary>
         Error,
 
+        /// <summary>Выполнено с ошибками</summary>
+        CompleteWithErrors,
+
+        /// <summary>Добавлено (записано) значение</summary>
+        Added,
+
+        /// <summary>Критическая ошибка</summary>
+        Critical,
+
+        /// <summary>Не поддерживается (пропущено)</summary>
+        NotSupported,
+
+        /// <summary>Значение успешно заменено</summary>
+        SuccessfulReplace,
+
         /// <summary>Сообщение (то же, что <see cref="Info"/>)</summary>
         Message = Info,
 
@@ -28,6 +43,24 @@ namespace ModPlusAPI.Enums
 
         /// <summary>Успешная операция (то же, что <see cref="Success"/>)</summary>
         Successfully = Success,
+
+        /// <summary>Успешно выполнено (то же, что <see cref="Success"/>)</summary>
+        SuccessfulCompleted = Success,
+
+        /// <summary>Дефект (то же, что <see cref="Error"/>)</summary>
+        Deffect = Error,
+
+        /// <summary>Сообщение об успехе (то же, что <see cref="Success"/>)</summary>
+        SuccessMessage = Success,
+
+        /// <summary>Операция отменена пользователем (то же, что <see cref="Warning"/>)</summary>
+        UserCanceled = Warning,
+
+        /// <summary>Исключение при работе (то же, что <see cref="Error"/>)</summary>
+        OtherException = Error,
+
+        /// <summary>Системное исключение (то же, что <see cref="Error"/>)</summary>
+        SystemException = Error,
 
         /// <summary>Подсказка (то же, что <see cref="Info"/>)</summary>
         Tip = Info

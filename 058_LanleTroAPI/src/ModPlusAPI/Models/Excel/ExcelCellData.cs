@@ -1,23 +1,33 @@
 namespace ModPlusAPI.Models.Excel
 {
+    using Enums;
+
     /// <summary>
-    /// Ячейка листа Excel
+    /// Значение ячейки листа Excel и ее оформление
     /// </summary>
     public class ExcelCellData
     {
         /// <summary>
-        /// Ячейка листа Excel
+        /// Initializes a new instance of the <see cref="ExcelCellData"/> class.
         /// </summary>
-        /// <param name="value">Значение</param>
-        public ExcelCellData(string value) => Value = value;
+        /// <param name="value">Значение ячейки</param>
+        public ExcelCellData(string value)
+        {
+            Value = value;
+        }
 
         /// <summary>
-        /// Значение
+        /// Значение ячейки (как оно отображается в Excel)
         /// </summary>
         public string Value { get; }
 
         /// <summary>
-        /// Подогнать ширину столбца под содержимое при сохранении
+        /// Выравнивание по горизонтали
+        /// </summary>
+        public CellHorizontalAlignment StyleHorizontalAlignment { get; set; }
+
+        /// <summary>
+        /// Подогнать ширину столбца по содержимому
         /// </summary>
         public bool AdjustWidthToContents { get; set; }
     }

@@ -1,21 +1,21 @@
 namespace ModPlusAPI.Models.Excel
 {
-    using System.Collections;
     using System.Collections.Generic;
     using System.Linq;
 
     /// <summary>
-    /// Данные листа Excel: строки ячеек
+    /// Данные листа Excel: строки ячеек, начиная с первой строки листа
     /// </summary>
-    public class ExcelSheetData : IEnumerable<List<ExcelCellData>>
+    public class ExcelSheetData : List<List<ExcelCellData>>
     {
-        private readonly List<List<ExcelCellData>> _rows = new List<List<ExcelCellData>>();
-
         /// <summary>
-        /// Данные листа Excel
+        /// Initializes a new instance of the <see cref="ExcelSheetData"/> class.
         /// </summary>
         /// <param name="sheetName">Имя листа</param>
-        public ExcelSheetData(string sheetName) => SheetName = sheetName;
+        public ExcelSheetData(string sheetName)
+        {
+            SheetName = sheetName;
+        }
 
         /// <summary>
         /// Имя листа
@@ -25,30 +25,12 @@ namespace ModPlusAPI.Models.Excel
         /// <summary>
         /// Количество строк
         /// </summary>
-        public int RowCount => _rows.Count;
-
-        /// <summary>
-        /// Строка по индексу
-        /// </summary>
-        /// <param name="rowIndex">Индекс строки, от 0</param>
-        public List<ExcelCellData> this[int rowIndex] => _rows[rowIndex];
-
-        /// <summary>
-        /// Добавляет строку
-        /// </summary>
-        /// <param name="row">Ячейки строки</param>
-        public void Add(List<ExcelCellData> row) => _rows.Add(row);
+        public int RowCount => Count;
 
         /// <summary>
         /// Добавляет строку из значений
         /// </summary>
         /// <param name="values">Значения ячеек строки</param>
-        public void Add(List<string> values) => _rows.Add(values.Select(v => new ExcelCellData(v)).ToList());
-
-        /// <inheritdoc />
-        public IEnumerator<List<ExcelCellData>> GetEnumerator() => _rows.GetEnumerator();
-
-        /// <inheritdoc />
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        public void Add(List<string> values) => Add(values.Select(v => new ExcelCellData(v)).ToList());
     }
 }
