@@ -205,11 +205,6 @@ namespace RenbeRia.Utils
         public static double DistanceTo(this Plane plane, XYZ point) => Math.Abs(plane.Normal.DotProduct(point - plane.Origin));
 
         /// <summary>
-        /// Линия параллельна направлению
-        /// </summary>
-        public static bool IsParallelTo(this Line line, XYZ direction) => line.Direction.IsParallelTo(direction);
-
-        /// <summary>
         /// Линии лежат на одной прямой
         /// </summary>
         public static bool IsLieOnSameStraightLine(this Line line, Line other)
