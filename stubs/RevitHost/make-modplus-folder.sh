@@ -31,6 +31,7 @@ addins="
 107_mprViewColorOn3D:mprViewColorOn3D
 061_elveRa:elveRa
 063_evtaFen:evtaFen
+142_belviRex:belviRex
 041_dalnoRex:dalnoRex
 091_mprInteriorPlanDimensions:mprInteriorPlanDimensions
 "

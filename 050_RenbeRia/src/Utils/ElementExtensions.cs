@@ -23,6 +23,11 @@ namespace RenbeRia.Utils
         public static bool IsNegative(this ElementId elementId) => elementId.Value < 0;
 
         /// <summary>
+        /// Идентификатор положительный (элементы документа)
+        /// </summary>
+        public static bool IsPositive(this ElementId elementId) => elementId.Value > 0;
+
+        /// <summary>
         /// Категория - заданная встроенная категория
         /// </summary>
         public static bool Is(this Category category, BuiltInCategory builtInCategory) =>
@@ -33,11 +38,6 @@ namespace RenbeRia.Utils
         /// </summary>
         public static bool Is(this ElementId categoryId, BuiltInCategory builtInCategory) =>
             categoryId != null && categoryId.Value == (long)builtInCategory;
-
-        /// <summary>
-        /// Положительный идентификатор (элементы и параметры документа)
-        /// </summary>
-        public static bool IsPositive(this ElementId id) => id.Value > 0;
 
         /// <summary>
         /// Элемент заданной встроенной категории
