@@ -42,6 +42,8 @@ addins="
 021_mprColorizer:mprColorizer
 024_mprWarningViewer:mprWarningViewer
 017_calsaNex:calsaNex
+041_dalnoRex:dalnoRex
+091_mprInteriorPlanDimensions:mprInteriorPlanDimensions
 "
 
 for project in launchers/Revit stubs/RevitHost; do

@@ -222,6 +222,7 @@ public class EditActionExecutor
                                 string.Format(Language.GetItem("msg25"), changeParameterGroupAction.Group.DisplayName),
                                 name,
                                 ResultItemType.Success);
+                            parameter = cahngeGroupResult.FamilyParameter;
                         }
                         else
                         {
@@ -287,7 +288,7 @@ public class EditActionExecutor
                         if (replaceSharedWithFamilyResult.Success)
                         {
                             resultService.Add(Language.GetItem("msg36"), name, ResultItemType.Success);
-                            // The replace and lock operations return a new FamilyParameter. Later
+                            // The replace, regroup and lock operations return a new FamilyParameter. Later
                             // actions in the same list must use that object and not the one that
                             // was replaced.
                             parameter = replaceSharedWithFamilyResult.FamilyParameter;
@@ -380,10 +381,8 @@ public class EditActionExecutor
         _familyManagerService.RenameParameter(parameter, name);
     });
 
-    private ExecutionResult ChangeGroup(FamilyParameter parameter, ParameterGroupModel group) => InvokeInTransaction(() =>
-    {
-        _familyManagerService.ChangeParameterGroup(parameter, group);
-    });
+    private ExecutionResult ChangeGroup(FamilyParameter parameter, ParameterGroupModel group) => InvokeInTransaction(
+        () => _familyManagerService.ChangeParameterGroup(parameter, group));
 
     private ExecutionResult SetFormula(FamilyParameter parameter, string formula) => InvokeInTransaction(() =>
     {

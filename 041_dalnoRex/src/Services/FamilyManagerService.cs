@@ -23,7 +23,6 @@ using dalnoRex.Models.ParameterModels;
 using dalnoRex.Models.ParameterModels.Create;
 using dalnoRex.Models.ParameterModels.Editor;
 using dalnoRex.ViewModels;
-using dalnoRex.ViewModels.Base;
 using dalnoRex.Views.Windows;
 
 namespace dalnoRex.Services
@@ -82,7 +81,7 @@ namespace dalnoRex.Services
             // Parameters are ordered by their group's index. OrderBy is stable, so Revit's order
             // is kept within a group.
             return Document.FamilyManager.GetParameters().Select(p => new FamilyParameterWrapper(p, this))
-                .OrderBy(p => p.GroupType.GetOrderIndex());
+                .OrderBy(p => GroupOrderUtils.GetOrderIndex(p.GroupType));
         }
 
         /// <summary>Получить параметр семейства для параметра</summary>
@@ -381,9 +380,9 @@ namespace dalnoRex.Services
         /// <summary>Изменить группу параметра</summary>
         /// <param name="parameter">Параметр</param>
         /// <param name="group">Группа</param>
-        public void ChangeParameterGroup(FamilyParameter parameter, ParameterGroupModel group)
+        public FamilyParameter ChangeParameterGroup(FamilyParameter parameter, ParameterGroupModel group)
         {
-            ChangeParameterGroupInternal(parameter, group);
+            return ChangeParameterGroupInternal(parameter, group);
         }
 
         /// <summary>Сортировка параметров семейства</summary>
@@ -495,7 +494,7 @@ namespace dalnoRex.Services
                     Document.FamilyManager.Set(parameter.FamilyParameter, parameter.Value.BooleanValue ? 1 : 0);
                 else if (parameter.StorageType == ParameterStorageType.Integer)
                     Document.FamilyManager.Set(parameter.FamilyParameter, parameter.Value.IntegerValue);
-                else if (parameter.StorageType == ParameterStorageType.Text | parameter.StorageType ==
+                else if (parameter.StorageType == ParameterStorageType.String | parameter.StorageType ==
                          ParameterStorageType.ElementId)
                     Document.FamilyManager.Set(parameter.FamilyParameter, parameter.Value.StringValue);
                 else if (parameter.StorageType == ParameterStorageType.Double)
@@ -1112,7 +1111,7 @@ namespace dalnoRex.Services
         /// original name. The name, instance flag, data type and GUID are captured before the first
         /// replacement, because that replacement returns a different parameter object.
         /// </summary>
-        private void ChangeParameterGroupInternal(FamilyParameter parameter, ParameterGroupModel group)
+        private FamilyParameter ChangeParameterGroupInternal(FamilyParameter parameter, ParameterGroupModel group)
         {
             var createParameterService = new CreateParameterService();
             createParameterService.InvokeWithTemporarySpf(() =>
@@ -1131,10 +1130,8 @@ namespace dalnoRex.Services
                         isInstance);
                     // Затем превращаем в целевой параметр
                     var externalDefinition = (ExternalDefinition)createParameterService.CreateExternalDefinitionWithoutSpf(
-                        tempName, spec, guid);
-                    // The shared definition is created under tempName, not the original name, so
-                    // the name shown after regrouping is that of the definition.
-                    Document.FamilyManager.ReplaceParameter(parameter, externalDefinition, group.ParameterGroup,
+                        name, spec, guid);
+                    parameter = Document.FamilyManager.ReplaceParameter(parameter, externalDefinition, group.ParameterGroup,
                         isInstance);
                 }
                 else
@@ -1146,15 +1143,16 @@ namespace dalnoRex.Services
                         isInstance);
                     // Replacing with a plain name turns the parameter back into a non-shared
                     // family parameter, now in the target group.
-                    Document.FamilyManager.ReplaceParameter(parameter, name, group.ParameterGroup, isInstance);
+                    parameter = Document.FamilyManager.ReplaceParameter(parameter, name, group.ParameterGroup, isInstance);
                 }
             });
+            return parameter;
         }
 
         /// <summary>
         /// Fills the editable value model for the current type. Without a value, numeric fields are
-        /// left untouched and only the display text is cleared. Yes/no shows "no". Point and vector
-        /// types are marked unsupported. Doubles are converted from internal units to the
+        /// left untouched and only the display text is cleared. Yes/no shows "no". Storage types
+        /// without a value kind (None) are marked unsupported. Doubles are converted from internal units to the
         /// parameter's display unit.
         /// </summary>
         private void ReadParameterValue(FamilyParameter familyParameter, FamilyParameterValue value,
@@ -1162,7 +1160,7 @@ namespace dalnoRex.Services
         {
             var hasValue = Document.FamilyManager.CurrentType.HasValue(familyParameter);
             value.Formula = familyParameter.Formula;
-            if (parameterStorageType == ParameterStorageType.Text ||
+            if (parameterStorageType == ParameterStorageType.String ||
                 parameterStorageType == ParameterStorageType.ElementId)
             {
                 value.StringValue = Document.FamilyManager.CurrentType.AsString(familyParameter);
@@ -1214,8 +1212,7 @@ namespace dalnoRex.Services
                     value.ValueChanged = false;
                 }
             }
-            else if (parameterStorageType == ParameterStorageType.Point ||
-                     parameterStorageType == ParameterStorageType.Vector)
+            else if (parameterStorageType == ParameterStorageType.None)
             {
                 value.Supported = false;
             }
@@ -1229,7 +1226,7 @@ namespace dalnoRex.Services
         {
             var hasValue = Document.FamilyManager.CurrentType.HasValue(familyParameter);
             value.Formula = familyParameter.Formula;
-            if (parameterStorageType == ParameterStorageType.Text ||
+            if (parameterStorageType == ParameterStorageType.String ||
                 parameterStorageType == ParameterStorageType.ElementId)
             {
                 value.Value = Document.FamilyManager.CurrentType.AsString(familyParameter);

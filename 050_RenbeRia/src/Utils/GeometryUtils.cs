@@ -238,6 +238,22 @@ namespace RenbeRia.Utils
                 .FirstOrDefault();
 
         /// <summary>
+        /// Расстояние от плоскости до точки
+        /// </summary>
+        public static double DistanceTo(this Plane plane, XYZ point) => Math.Abs(plane.Normal.DotProduct(point - plane.Origin));
+
+        /// <summary>
+        /// Линии лежат на одной прямой
+        /// </summary>
+        public static bool IsLieOnSameStraightLine(this Line line, Line other)
+        {
+            if (!line.IsParallelTo(other))
+                return false;
+            var offset = other.GetEndPoint(0) - line.GetEndPoint(0);
+            return offset.GetLength() < Tolerance || offset.CrossProduct(line.Direction).GetLength() < Tolerance;
+        }
+
+        /// <summary>
         /// Все точки ребер тела
         /// </summary>
         public static IEnumerable<XYZ> GetAllPoint(this Solid solid) =>

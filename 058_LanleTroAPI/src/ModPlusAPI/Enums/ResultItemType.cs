@@ -66,6 +66,9 @@ namespace ModPlusAPI.Enums
         OtherException = Error,
 
         /// <summary>Системное исключение (то же, что <see cref="Error"/>)</summary>
-        SystemException = Error
+        SystemException = Error,
+
+        /// <summary>Подсказка (то же, что <see cref="Info"/>)</summary>
+        Tip = Info
     }
 }
