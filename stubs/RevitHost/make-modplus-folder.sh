@@ -21,6 +21,7 @@ addins="
 136_mprSheetCopy:mprSheetCopy
 014_renreRa:renreRa
 010_fenlaLor:fenlaLor
+096_pelleLia:pelleLia
 "
 
 for project in launchers/Revit stubs/RevitHost; do

@@ -108,7 +108,7 @@ namespace RenbeRia.Utils
         /// <summary>
         /// Точка совпадает с одним из концов линии с заданным допуском
         /// </summary>
-        public static bool IsEndPoint(this Curve line, XYZ point, double tolerance) =>
+        public static bool IsEndPoint(this Curve line, XYZ point, double tolerance = Tolerance) =>
             line.GetEndPoint(0).DistanceTo(point) <= tolerance || line.GetEndPoint(1).DistanceTo(point) <= tolerance;
 
         /// <summary>
@@ -121,6 +121,11 @@ namespace RenbeRia.Utils
         /// Линия с переставленными концами
         /// </summary>
         public static Line GetSwapped(this Line line) => Line.CreateBound(line.GetEndPoint(1), line.GetEndPoint(0));
+
+        /// <summary>
+        /// Кривая с переставленными концами
+        /// </summary>
+        public static Curve GetSwapped(this Curve curve) => curve.CreateReversed();
 
         /// <summary>
         /// Две наиболее удаленные друг от друга точки набора
@@ -162,6 +167,11 @@ namespace RenbeRia.Utils
         /// </summary>
         public static bool IsParallelTo(this Line line, XYZ direction, double tolerance) =>
             line.Direction.IsParallelTo(direction, tolerance);
+
+        /// <summary>
+        /// Линия параллельна направлению
+        /// </summary>
+        public static bool IsParallelTo(this Line line, XYZ direction) => line.Direction.IsParallelTo(direction);
 
         /// <summary>
         /// Ближайший к точке конец линии

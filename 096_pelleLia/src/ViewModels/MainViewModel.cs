@@ -29,7 +29,6 @@ using pelleLia.Views.Dialogs;
 using RenbeRia;
 using ModPlusAPI.Mvvm;
 using Reinforcement.Common.Enums;
-using Reinforcement.Common.Utils.UserSelection;
 using Settings = pelleLia.Application.Settings;
 namespace pelleLia.ViewModels;
 
@@ -533,6 +532,8 @@ public partial class MainViewModel : ObservableObject
             ExceptionBox.Show(exception);
         }
     }
+
+    private void ReSelectSlabs() => ProcessSlabsSelection(() => GetPreviousSelectedSlabs().ToList());
 
     private IEnumerable<Element> GetPreviousSelectedSlabs()
     {

@@ -44,7 +44,7 @@ namespace pelleLia.Utils.ReinforcementCalculation
             var bendingRadius = ReinforcementUtils.GetRadiusForUShapedRebarInFt(rebarBarType);
 
             // Диаметр стержня
-            var diameter = RebarUtils.GetDiameter(rebarBarType, DiameterType.NominalDiameter);
+            var diameter = RebarUtils.GetDiameter(rebarBarType, DiameterType.Nominal);
 
             // The bend radius is measured to the bar centreline, so half the nominal diameter is
             // added; the two bends must fit in the width with at least 1 mm left over.
@@ -191,7 +191,7 @@ namespace pelleLia.Utils.ReinforcementCalculation
                     {
                         var endP = resultLine.GetEndPoint(1) +
                                    (resultLine.GetEndPoint(0) - resultLine.GetEndPoint(1)).Normalize() * coverInFt;
-                        var l = GeometryUtils.TryCreateLine(constPoint, endP);
+                        var l = RenbeRia.Utils.GeometryUtils.TryCreateLine(constPoint, endP);
                         if (l != null)
                             return l;
                     }
@@ -199,7 +199,7 @@ namespace pelleLia.Utils.ReinforcementCalculation
                     {
                         var endP = resultLine.GetEndPoint(0) +
                                    (resultLine.GetEndPoint(1) - resultLine.GetEndPoint(0)).Normalize() * coverInFt;
-                        var l = GeometryUtils.TryCreateLine(endP, constPoint);
+                        var l = RenbeRia.Utils.GeometryUtils.TryCreateLine(endP, constPoint);
                         if (l != null)
                             return l;
                     }

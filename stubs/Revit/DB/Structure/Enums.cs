@@ -3,14 +3,6 @@
 
 namespace Autodesk.Revit.DB.Structure
 {
-    public enum AreaReinforcementLayering
-    {
-        AllBackground,
-        ByDirections,
-        ByDirectionsInMesh,
-        ByMesh
-    }
-
     public enum MultiplanarOption
     {
         IncludeAllMultiplanarCurves,
