@@ -367,6 +367,8 @@ namespace Autodesk.Revit.DB.Structure
                          BuiltInParameter.REBAR_SYSTEM_SPACING_BOTTOM_DIR_1, BuiltInParameter.REBAR_SYSTEM_SPACING_BOTTOM_DIR_2,
                      })
                 area.AddParameter(bip, StorageType.Double, 200 / 304.8, SpecTypeId.ReinforcementSpacing);
+            foreach (var bip in new[] { BuiltInParameter.REBAR_SYSTEM_ADDL_TOP_OFFSET, BuiltInParameter.REBAR_SYSTEM_ADDL_BOTTOM_OFFSET })
+                area.AddParameter(bip, StorageType.Double, 0.0, SpecTypeId.Length);
             return document.AddElement(area);
         }
 
