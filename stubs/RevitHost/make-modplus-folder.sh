@@ -22,6 +22,7 @@ addins="
 014_renreRa:renreRa
 010_fenlaLor:fenlaLor
 096_pelleLia:pelleLia
+086_mprQRCode:mprQRCode
 "
 
 for project in launchers/Revit stubs/RevitHost; do

@@ -32,6 +32,9 @@ namespace ModPlusAPI.Enums
         /// <summary>Успешно выполнено (то же, что <see cref="Success"/>)</summary>
         SuccessfulCompleted = Success,
 
+        /// <summary>Хороший результат (то же, что <see cref="Success"/>)</summary>
+        Good = Success,
+
         /// <summary>Дефект (то же, что <see cref="Error"/>)</summary>
         Deffect = Error,
 

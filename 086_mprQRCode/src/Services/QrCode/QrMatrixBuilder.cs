@@ -184,10 +184,10 @@ namespace mprQRCode.Services.QrCode
             // Computes 12 BCH check bits for the 6-bit version using generator 0x1F25, e.g.
             // version 7 gives 0x07C94.
             var rem = version << 12;
-            for (var i = 0; i < 12; i++)
+            for (var i = 0; i < 6; i++)
             {
                 if (((rem >> (17 - i)) & 1) == 1)
-                    rem ^= 0x1F25 << (11 - i);
+                    rem ^= 0x1F25 << (5 - i);
             }
 
             return (version << 12) | (rem & 0xFFF);
