@@ -5,7 +5,6 @@ using Autodesk.Revit.UI;
 using RenbeRia;
 using ModPlusAPI;
 using ModPlusAPI.Services;
-using ModPlusAPI.Statistic;
 using mprTagless.Views;
 
 namespace mprTagless

@@ -10,7 +10,7 @@ namespace mprTagless
         {
             // The flag arguments decide which open documents enable the button; the rules
             // themselves live in App.
-            return App.DefaultButtonAvailability.IsCommandAvailable(applicationData, true, false, true, true);
+            return RenbeRia.App.DefaultButtonAvailability.IsCommandAvailable(applicationData, true, false, true, true);
         }
     }
 }

@@ -23,6 +23,7 @@ addins="
 010_fenlaLor:fenlaLor
 096_pelleLia:pelleLia
 086_mprQRCode:mprQRCode
+088_mprTagless:mprTagless
 "
 
 for project in launchers/Revit stubs/RevitHost; do

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Autodesk.Revit.DB;
+using RenbeRia.Enums;
 
 namespace RenbeRia.Utils
 {
@@ -73,6 +74,39 @@ namespace RenbeRia.Utils
                 default:
                     return string.Empty;
             }
+        }
+
+        /// <summary>
+        /// Переопределить графику элемента на виде цветом: линии (проекции и разреза) для <see cref="ColorizeZone.Edges"/>,
+        /// сплошную заливку поверхностей и разрезов для <see cref="ColorizeZone.Surfaces"/> и <see cref="ColorizeZone.Zone"/>,
+        /// то и другое для <see cref="ColorizeZone.All"/>; прочая графика элемента на виде сохраняется. Нужна открытая транзакция
+        /// </summary>
+        /// <param name="element">Элемент</param>
+        /// <param name="view">Вид</param>
+        /// <param name="zone">Что переопределяется</param>
+        /// <param name="color">Цвет</param>
+        public static void Colorize(this Element element, Autodesk.Revit.DB.View view, ColorizeZone zone, Color color)
+        {
+            var settings = view.GetElementOverrides(element.Id);
+            if (zone == ColorizeZone.All || zone == ColorizeZone.Edges)
+            {
+                settings.SetProjectionLineColor(color);
+                settings.SetCutLineColor(color);
+            }
+
+            if (zone != ColorizeZone.Edges)
+            {
+                var solidFillId = new FilteredElementCollector(element.Document)
+                    .OfClass(typeof(FillPatternElement))
+                    .Cast<FillPatternElement>()
+                    .FirstOrDefault(p => p.GetFillPattern().IsSolidFill)?.Id ?? ElementId.InvalidElementId;
+                settings.SetSurfaceForegroundPatternId(solidFillId);
+                settings.SetSurfaceForegroundPatternColor(color);
+                settings.SetCutForegroundPatternId(solidFillId);
+                settings.SetCutForegroundPatternColor(color);
+            }
+
+            view.SetElementOverrides(element.Id, settings);
         }
     }
 }

@@ -23,6 +23,9 @@ namespace ModPlusAPI.Enums
         /// <summary>Сообщение (то же, что <see cref="Info"/>)</summary>
         Message = Info,
 
+        /// <summary>Объект - запись об элементе (то же, что <see cref="Info"/>)</summary>
+        Object = Info,
+
         /// <summary>Информация (то же, что <see cref="Info"/>)</summary>
         Information = Info,
 
