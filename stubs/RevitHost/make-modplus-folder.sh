@@ -24,6 +24,7 @@ addins="
 096_pelleLia:pelleLia
 086_mprQRCode:mprQRCode
 088_mprTagless:mprTagless
+075_mprEqualCurtainWalls:mprEqualCurtainWalls
 "
 
 for project in launchers/Revit stubs/RevitHost; do

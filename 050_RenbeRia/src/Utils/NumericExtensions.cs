@@ -43,5 +43,11 @@ namespace RenbeRia.Utils
         /// Половина значения
         /// </summary>
         public static double GetHalf(this double value) => value / 2.0;
+
+        /// <summary>
+        /// Числа равны с допуском
+        /// </summary>
+        public static bool IsEqualTo(this double value, double other, double tolerance = 1.0e-9) =>
+            Math.Abs(value - other) < tolerance;
     }
 }

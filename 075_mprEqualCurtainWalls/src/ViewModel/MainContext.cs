@@ -37,7 +37,7 @@ namespace mprEqualCurtainWalls.ViewModel
         /// View model для главного окна
         /// </summary>
         public MainContext(MainWindow mainWindow)
-            : base(ModPlusConnector.Instance, mainWindow, enableDefaultConfigurationSupport: false)
+            : base(ModPlusConnector.Instance, mainWindow)
         {
             // Subscribed here and removed in OnClosed; the handler swaps the comparison whenever
             // the active document changes.
@@ -392,6 +392,9 @@ namespace mprEqualCurtainWalls.ViewModel
         /// </summary>
         public override void PrepareConfiguration(Configuration configuration)
         {
+            configuration.Criteria ??= new System.Collections.ObjectModel.ObservableCollection<Criterion> { Criterion.Type };
+            configuration.ParameterPreparings ??= new System.Collections.ObjectModel.ObservableCollection<ParameterPreparing>();
+            configuration.WallFilter ??= new RenbeRia.Utils.ElementApplyFilter();
         }
 
         /// <summary>

@@ -198,24 +198,118 @@ namespace Autodesk.Revit.DB
 
         public ICollection<ElementId> GetMullionIds() => Mullions.ToList();
 
-        public ICollection<ElementId> GetPanelIds() => Panels.ToList();
+        public ICollection<ElementId> GetPanelIds()
+        {
+            MakeCells();
+            return Panels.ToList();
+        }
 
         public ICollection<ElementId> GetUGridLineIds() => ULines.ToList();
 
         public ICollection<ElementId> GetVGridLineIds() => VLines.ToList();
 
-        /// <summary>The cells of the grid (set by the model), by their u and v grid lines.</summary>
+        /// <summary>The cells of the grid, by the u and v grid lines below and before them (invalid at the wall's edges).</summary>
         internal List<(ElementId U, ElementId V, CurtainCell Cell, ElementId Panel)> Cells = new List<(ElementId, ElementId, CurtainCell, ElementId)>();
 
-        public ICollection<CurtainCell> GetCurtainCells() => Cells.Select(c => c.Cell).ToList();
+        public ICollection<CurtainCell> GetCurtainCells()
+        {
+            MakeCells();
+            return Cells.Select(c => c.Cell).ToList();
+        }
 
         public Panel GetPanel(ElementId uGridLineId, ElementId vGridLineId)
         {
+            MakeCells();
             var panel = Cells.FirstOrDefault(c => c.U == uGridLineId && c.V == vGridLineId).Panel;
             return panel == null ? null : Owner?.Document.GetElement(panel) as Panel;
         }
 
+        /// <summary>A grid line of a straight wall through the point: a u line is level at its height, a v line upright
+        /// at its place along the wall; the cells and their panels are made again.</summary>
+        public CurtainGridLine AddGridLine(bool isUGridLine, XYZ position, bool oneSegmentOnly)
+        {
+            var (start, end, bottom, top) = Extent();
+            Line curve;
+            if (isUGridLine)
+            {
+                curve = Line.CreateBound(new XYZ(start.X, start.Y, position.Z), new XYZ(end.X, end.Y, position.Z));
+            }
+            else
+            {
+                var direction = (end - start).Normalize();
+                var along = start + direction * direction.DotProduct(new XYZ(position.X, position.Y, start.Z) - start);
+                curve = Line.CreateBound(new XYZ(along.X, along.Y, bottom), new XYZ(along.X, along.Y, top));
+            }
+
+            var segments = new CurveArray();
+            segments.Append(curve);
+            var line = Owner.Document.AddElement(new CurtainGridLine { FullCurve = curve, ExistingSegmentCurves = segments, IsUGridLine = isUGridLine });
+            (isUGridLine ? ULines : VLines).Add(line.Id);
+            _cellsMade = false;
+            MakeCells();
+            return line;
+        }
+
         internal Element Owner { get; set; }
+
+        private bool _cellsMade;
+
+        /// <summary>The base and top corners of the wall along its location line.</summary>
+        private (XYZ Start, XYZ End, double Bottom, double Top) Extent()
+        {
+            var curve = ((LocationCurve)Owner.Location).Curve;
+            var bottom = curve.GetEndPoint(0).Z + (Owner.get_Parameter(BuiltInParameter.WALL_BASE_OFFSET)?.AsDouble() ?? 0);
+            var top = bottom + (Owner.get_Parameter(BuiltInParameter.WALL_USER_HEIGHT_PARAM)?.AsDouble() ?? 0);
+            var start = curve.GetEndPoint(0);
+            var end = curve.GetEndPoint(1);
+            return (new XYZ(start.X, start.Y, bottom), new XYZ(end.X, end.Y, bottom), bottom, top);
+        }
+
+        /// <summary>One cell between each two neighbouring u lines (and the wall's base and top) and each two
+        /// neighbouring v lines (and the wall's ends), each with a panel of its size.</summary>
+        private void MakeCells()
+        {
+            if (_cellsMade || Owner?.Document == null || Owner.Location is not LocationCurve)
+                return;
+            _cellsMade = true;
+            var doc = Owner.Document;
+            if (Panels.Count > 0)
+                doc.Delete(Panels.ToList());
+            Panels.Clear();
+            Cells.Clear();
+            var (start, end, bottom, top) = Extent();
+            var direction = (end - start).Normalize();
+            var rows = new List<(ElementId Id, double Z)> { (ElementId.InvalidElementId, bottom) };
+            rows.AddRange(ULines.Select(id => (id, ((CurtainGridLine)doc.GetElement(id)).FullCurve.GetEndPoint(0).Z)).OrderBy(r => r.Item2));
+            rows.Add((ElementId.InvalidElementId, top));
+            var columns = new List<(ElementId Id, double At)> { (ElementId.InvalidElementId, 0) };
+            columns.AddRange(VLines.Select(id => (id, direction.DotProduct(((CurtainGridLine)doc.GetElement(id)).FullCurve.GetEndPoint(0) - start)))
+                .OrderBy(c => c.Item2));
+            columns.Add((ElementId.InvalidElementId, start.DistanceTo(end)));
+            for (var i = 0; i < rows.Count - 1; i++)
+            {
+                for (var j = 0; j < columns.Count - 1; j++)
+                {
+                    var corners = new[]
+                    {
+                        start + direction * columns[j].At + XYZ.BasisZ * (rows[i].Z - bottom),
+                        start + direction * columns[j + 1].At + XYZ.BasisZ * (rows[i].Z - bottom),
+                        start + direction * columns[j + 1].At + XYZ.BasisZ * (rows[i + 1].Z - bottom),
+                        start + direction * columns[j].At + XYZ.BasisZ * (rows[i + 1].Z - bottom),
+                    };
+                    var loop = new CurveArray();
+                    for (var k = 0; k < 4; k++)
+                        loop.Append(Line.CreateBound(corners[k], corners[(k + 1) % 4]));
+                    var cell = new CurtainCell();
+                    cell.CurveLoops.Append(loop);
+                    var panel = doc.AddElement(new Panel { HostId = Owner.Id });
+                    panel.AddParameter(BuiltInParameter.HOST_AREA_COMPUTED, StorageType.Double,
+                        (columns[j + 1].At - columns[j].At) * (rows[i + 1].Z - rows[i].Z), SpecTypeId.Area, true);
+                    Panels.Add(panel.Id);
+                    Cells.Add((rows[i].Id, columns[j].Id, cell, panel.Id));
+                }
+            }
+        }
     }
 
     public class CurtainGridSet : System.Collections.Generic.IEnumerable<CurtainGrid>
@@ -270,6 +364,10 @@ namespace Autodesk.Revit.DB
 
     public class CurtainGridLine : Element
     {
+        internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_CurtainGridsWall;
+
+        public bool IsUGridLine { get; internal set; }
+
         public Curve FullCurve { get; set; }
 
         public CurveArray ExistingSegmentCurves { get; set; } = new CurveArray();

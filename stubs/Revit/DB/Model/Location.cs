@@ -59,9 +59,10 @@ namespace Autodesk.Revit.DB
         /// <summary>The element that the curve locates (for the joins at its ends).</summary>
         internal Element Owner { get; set; }
 
+        /// <summary>A copy of the curve (changing it doesn't move the element); setting it moves the element.</summary>
         public Curve Curve
         {
-            get => _curve;
+            get => _curve.Clone();
             set => _curve = value ?? throw new Autodesk.Revit.Exceptions.ArgumentNullException("value");
         }
 
