@@ -44,6 +44,10 @@ addins="
 017_calsaNex:calsaNex
 041_dalnoRex:dalnoRex
 091_mprInteriorPlanDimensions:mprInteriorPlanDimensions
+096_pelleLia:pelleLia
+086_mprQRCode:mprQRCode
+088_mprTagless:mprTagless
+075_mprEqualCurtainWalls:mprEqualCurtainWalls
 "
 
 for project in launchers/Revit stubs/RevitHost; do

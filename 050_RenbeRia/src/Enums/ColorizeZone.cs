@@ -23,6 +23,16 @@ namespace RenbeRia.Enums
         /// <summary>
         /// Только поверхности и разрезы: сплошная заливка цветом
         /// </summary>
-        Surfaces
+        Surfaces,
+
+        /// <summary>
+        /// Линии проекции и разреза (то же, что <see cref="Edges"/>)
+        /// </summary>
+        Projection = Edges,
+
+        /// <summary>
+        /// Заливка поверхностей и разрезов (то же, что <see cref="Surfaces"/>)
+        /// </summary>
+        Surface = Surfaces
     }
 }

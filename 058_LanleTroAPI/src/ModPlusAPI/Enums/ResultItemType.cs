@@ -44,6 +44,9 @@ namespace ModPlusAPI.Enums
         /// <summary>Сообщение (то же, что <see cref="Info"/>)</summary>
         Message = Info,
 
+        /// <summary>Объект - запись об элементе (то же, что <see cref="Info"/>)</summary>
+        Object = Info,
+
         /// <summary>Информация (то же, что <see cref="Info"/>)</summary>
         Information = Info,
 
@@ -52,6 +55,9 @@ namespace ModPlusAPI.Enums
 
         /// <summary>Успешно выполнено (то же, что <see cref="Success"/>)</summary>
         SuccessfulCompleted = Success,
+
+        /// <summary>Хороший результат (то же, что <see cref="Success"/>)</summary>
+        Good = Success,
 
         /// <summary>Дефект (то же, что <see cref="Error"/>)</summary>
         Deffect = Error,
