@@ -17,14 +17,12 @@ addins="
 131_mprViewIn3D:mprViewIn3D
 099_mideDor:mideDor
 013_elraBex:elraBex
-# one add-in a line: <project folder>:<assembly name>
-addins="
 078_dorsaNix:dorsaNix
 136_mprSheetCopy:mprSheetCopy
 014_renreRa:renreRa
 010_fenlaLor:fenlaLor
 020_Reinforcement:elmeVio
-"
+062_miveNix:miveNix
 "
 
 for project in launchers/Revit stubs/RevitHost; do

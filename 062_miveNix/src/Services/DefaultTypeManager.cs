@@ -66,7 +66,7 @@ namespace miveNix.Services
             finally
             {
                 if (doc != null && doc.IsValidObject)
-                    doc.Close(save: false);
+                    doc.Close(false);
             }
         }
 

@@ -7,6 +7,8 @@ using miveNix.Models;
 
 namespace miveNix.Services
 {
+    using View = Autodesk.Revit.DB.View;
+
     /// <summary>
     /// Scan document for using <see cref="LinePattern"/>
     /// </summary>

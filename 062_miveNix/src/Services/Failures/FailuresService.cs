@@ -170,7 +170,7 @@ namespace miveNix.Services.Failures
                 { ProcessingDecision: ProcessingDecision.Skip } => FailureHandlingGroup.Skip,
                 { ProcessingDecision: ProcessingDecision.Failed } => FailureHandlingGroup.Failed,
                 { IsOwnedByOther: true } => FailureHandlingGroup.PlaceRequest,
-                { DefinitionId: CustomFailureIds.RollbackElements } => FailureHandlingGroup.Rollback,
+                { DefinitionId: var id } when id == CustomFailureIds.RollbackElements => FailureHandlingGroup.Rollback,
                 { HasPendingPrepareTasks: true } => FailureHandlingGroup.Preparation,
                 _ => FailureHandlingGroup.ToResolution
             };

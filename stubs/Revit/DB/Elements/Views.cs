@@ -180,6 +180,9 @@ namespace Autodesk.Revit.DB
         public OverrideGraphicSettings GetCategoryOverrides(ElementId categoryId) =>
             CategoryOverrides.TryGetValue(categoryId.Value, out var o) ? new OverrideGraphicSettings(o) : new OverrideGraphicSettings();
 
+        public void SetCategoryOverrides(ElementId categoryId, OverrideGraphicSettings overrideGraphicSettings) =>
+            CategoryOverrides[categoryId.Value] = new OverrideGraphicSettings(overrideGraphicSettings);
+
         public ICollection<ElementId> GetFilters() => FilterIds.ToList();
 
         public void AddFilter(ElementId filterElementId)

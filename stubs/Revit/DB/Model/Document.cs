@@ -17,6 +17,7 @@ namespace Autodesk.Revit.DB
         private SortedDictionary<long, Element> _elements = new SortedDictionary<long, Element>();
         private long _nextId = 1;
         private Dictionary<ElementTypeGroup, ElementId> _defaultTypes = new Dictionary<ElementTypeGroup, ElementId>();
+        private Dictionary<ElementId, ElementId> _defaultFamilyTypes = new Dictionary<ElementId, ElementId>();
         private Units _units = new Units(UnitSystem.Metric);
         private bool _closed;
         private View _activeView;
@@ -212,6 +213,11 @@ namespace Autodesk.Revit.DB
             _defaultTypes.TryGetValue(defaultTypeId, out var id) ? id : ElementId.InvalidElementId;
 
         public void SetDefaultElementTypeId(ElementTypeGroup defaultTypeId, ElementId typeId) => _defaultTypes[defaultTypeId] = typeId;
+
+        public ElementId GetDefaultFamilyTypeId(ElementId familyCategoryId) =>
+            _defaultFamilyTypes.TryGetValue(familyCategoryId, out var id) ? id : ElementId.InvalidElementId;
+
+        public void SetDefaultFamilyTypeId(ElementId familyCategoryId, ElementId familyTypeId) => _defaultFamilyTypes[familyCategoryId] = familyTypeId;
 
         public PhaseArray Phases => new PhaseArray(AllElements().OfType<Phase>());
 

@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+using RenbeRia.Abstractions;
+using ModPlusAPI.Abstractions;
+using ModPlusAPI.Enums;
+
+namespace miveNix
+{
+    /// <inheritdoc />
+    public class ModPlusConnector : IModPlusPlugin, IRibbonSettings
+    {
+        private static ModPlusConnector _instance;
+
+        /// <summary>
+        /// Singleton
+        /// </summary>
+        public static ModPlusConnector Instance => _instance ??= new ModPlusConnector();
+
+        /// <inheritdoc />
+        public SupportedProduct SupportedProduct => SupportedProduct.Revit;
+
+        /// <inheritdoc />
+        public string Name => "miveNix";
+
+        /// <inheritdoc />
+        public string AvailProductExternalVersion => "2024";
+
+        /// <inheritdoc />
+        public string FullClassName => "miveNix.Command";
+
+        /// <inheritdoc />
+        public string Price => "0";
+
+        /// <inheritdoc />
+        public bool CanAddToRibbon => true;
+
+        /// <inheritdoc />
+        public string ToolTipHelpImage => string.Empty;
+
+        /// <inheritdoc />
+        public List<string> SubPluginsNames => new List<string>();
+
+        /// <inheritdoc />
+        public List<string> SubHelpImages => new List<string>();
+
+        /// <inheritdoc />
+        public List<string> SubClassNames => new List<string>();
+
+        /// <inheritdoc />
+        public string AvailabilityClassName => "miveNix.CommandAvailability";
+
+        /// <inheritdoc />
+        public List<string> AvailabilityClassNameForSubCommands => new List<string>();
+
+        /// <inheritdoc />
+        public bool BuildOnlySubCommands => false;
+    }
+}
