@@ -11,7 +11,7 @@ namespace mprNumbering
         public bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories)
         {
             // Availability is delegated to the shared button rule with these four flags.
-            return App.DefaultButtonAvailability.IsCommandAvailable(applicationData, false, false, false, true);
+            return RenbeRia.App.DefaultButtonAvailability.IsCommandAvailable(applicationData, false, false, false, true);
         }
     }
 }

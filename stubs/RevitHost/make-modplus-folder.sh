@@ -23,6 +23,7 @@ addins="
 010_fenlaLor:fenlaLor
 020_Reinforcement:elmeVio
 062_miveNix:miveNix
+140_mprNumbering:mprNumbering
 "
 
 for project in launchers/Revit stubs/RevitHost; do

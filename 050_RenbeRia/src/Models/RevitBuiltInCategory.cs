@@ -50,8 +50,9 @@ namespace RenbeRia.Models
         }
 
         /// <summary>
-        /// Отображаемое имя категории
+        /// Отображаемое имя категории (по <see cref="SourceBuiltInCategory"/>; не сохраняется)
         /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
         public string DisplayName { get; private set; }
 
         /// <summary>

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Windows.Input;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Events;
-using RenbeRia.ModPlus;
+using static RenbeRia.ModPlus;
 using mprNumbering.Enums;
 using mprNumbering.Models;
 using mprNumbering.Services;
@@ -17,6 +17,8 @@ using MessageBox = ModPlusAPI.Windows.MessageBox;
 
 namespace mprNumbering.Context
 {
+    using View = Autodesk.Revit.DB.View;
+
     /// <summary>
     /// Context for numbering elements in schedule
     /// </summary>

@@ -2,6 +2,7 @@ using Autodesk.Revit.DB;
 using RenbeRia;
 using RenbeRia.Utils;
 using ModPlusAPI;
+using ModPlusAPI.IO;
 using System;
 using System.Linq;
 
@@ -139,7 +140,7 @@ namespace mprNumbering.Models
             {
                 // The bounding box is taken in the active graphical view, so the result depends on
                 // which view is open.
-                var bb = level.get_BoundingBox(ModPlus.UiApplication.ActiveUIDocument.ActiveGraphicalView);
+                var bb = level.get_BoundingBox(RenbeRia.ModPlus.UiApplication.ActiveUIDocument.ActiveGraphicalView);
                 return (bb.Min + bb.Max) / 2;
             }
 
@@ -177,7 +178,7 @@ namespace mprNumbering.Models
             // type of objects we wish from the element
 
             // First we try get solid from a view
-            View view = ModPlus.UiApplication.ActiveUIDocument.ActiveGraphicalView;
+            Autodesk.Revit.DB.View view = RenbeRia.ModPlus.UiApplication.ActiveUIDocument.ActiveGraphicalView;
             // Visible geometry is tried first. Non-visible objects are requested only when that
             // attempt finds no solid.
             Options options = CreateOptions(view, false);
@@ -243,7 +244,7 @@ namespace mprNumbering.Models
         /// <param name="view">Текущий вид</param>
         /// <param name="includeNonVisibleObjects">Включать ли невидимые объекты</param>
         /// <returns>Обстракт <see cref="Options"/></returns>
-        private static Options CreateOptions(View view, bool includeNonVisibleObjects)
+        private static Options CreateOptions(Autodesk.Revit.DB.View view, bool includeNonVisibleObjects)
         {
             // References are not needed for a centroid, so they are not computed.
             return new Options

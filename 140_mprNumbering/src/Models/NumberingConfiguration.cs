@@ -21,7 +21,7 @@ namespace mprNumbering.Models
     /// <summary>
     /// Нумерация : конфигурация
     /// </summary>
-    public class NumberingConfiguration : BaseConfiguration, ICloneable<NumberingConfiguration>
+    public class NumberingConfiguration : ModPlusAPI.Models.BaseConfiguration, ICloneable<NumberingConfiguration>
     {
         /// <summary>
         /// Identifiers of the chosen elements, kept parallel to Elements so that RefreshElements

@@ -58,7 +58,8 @@ namespace Autodesk.Revit.DB
 
         public virtual MEPSystem MEPSystem { get; set; }
 
-        public ConnectorManager ConnectorManager => (Owner as MEPCurve)?.ConnectorManager ?? (Owner as FamilyInstance)?.MEPModel?.ConnectorManager;
+        public ConnectorManager ConnectorManager =>
+            (Owner as MEPCurve)?.ConnectorManager ?? (Owner as FamilyInstance)?.MEPModel?.ConnectorManager ?? (Owner as FabricationPart)?.ConnectorManager;
 
         public bool IsConnected => Refs.Count > 0;
 
@@ -240,6 +241,14 @@ namespace Autodesk.Revit.DB
 
         public ISet<Electrical.ElectricalSystem> GetAssignedElectricalSystems() =>
             new HashSet<Electrical.ElectricalSystem>(AssignedSystems.Select(id => ConnectorManager?.Owner?.Document.GetElement(id)).OfType<Electrical.ElectricalSystem>());
+    }
+
+    /// <summary>A fabrication part (made from a fabrication configuration) with its connectors.</summary>
+    public class FabricationPart : Element
+    {
+        private ConnectorManager _connectorManager;
+
+        public ConnectorManager ConnectorManager => _connectorManager ??= new ConnectorManager(this);
     }
 
     public class MechanicalFitting : MEPModel

@@ -46,14 +46,32 @@ namespace Autodesk.Revit.DB
 
         public TableData GetTableData() => Table ??= new TableData(this);
 
-        /// <summary>The elements the schedule lists: of its category, not types, passing its filters.</summary>
+        /// <summary>The elements the schedule lists: of its category, not types, passing its filters, in the order of
+        /// its sorting fields (by the text of their values).</summary>
         internal List<Element> Rows()
         {
             var category = Definition.CategoryId;
-            return Document.AllElements()
+            IEnumerable<Element> rows = Document.AllElements()
                 .Where(e => !(e is ElementType) && (category == ElementId.InvalidElementId || e.Category?.Id == category))
                 .Where(e => Definition.Filters.All(f => f.Passes(e)))
                 .ToList();
+            foreach (var sortField in Enumerable.Reverse(Definition.SortGroupFields))
+            {
+                var field = Definition.GetField(sortField.FieldId);
+                if (field == null)
+                    continue;
+                string Text(Element e)
+                {
+                    var p = field.ParameterOf(e);
+                    return p == null ? string.Empty : p.StorageType == StorageType.String ? p.AsString() ?? string.Empty : p.AsValueString() ?? string.Empty;
+                }
+
+                rows = sortField.SortOrder == ScheduleSortOrder.Descending
+                    ? rows.OrderByDescending(Text, StringComparer.CurrentCulture).ToList()
+                    : rows.OrderBy(Text, StringComparer.CurrentCulture).ToList();
+            }
+
+            return rows.ToList();
         }
 
         internal override bool Shows(Element e) =>
@@ -201,6 +219,12 @@ namespace Autodesk.Revit.DB
         }
 
         public IList<ScheduleSortGroupField> GetSortGroupFields() => SortGroupFields.ToList();
+
+        public int GetSortGroupFieldCount() => SortGroupFields.Count;
+
+        public void AddSortGroupField(ScheduleSortGroupField sortGroupField) => SortGroupFields.Add(sortGroupField);
+
+        public void ClearSortGroupFields() => SortGroupFields.Clear();
     }
 
     public class SchedulableField
@@ -295,9 +319,27 @@ public ElementId ParameterId { get; }
 
     public class ScheduleSortGroupField
     {
+        public ScheduleSortGroupField()
+        {
+        }
+
+        public ScheduleSortGroupField(ScheduleFieldId fieldId) => FieldId = fieldId;
+
+        public ScheduleSortGroupField(ScheduleFieldId fieldId, ScheduleSortOrder sortOrder)
+            : this(fieldId) => SortOrder = sortOrder;
+
         public ScheduleFieldId FieldId { get; set; }
 
         public ScheduleSortOrder SortOrder { get; set; }
+
+        /// <summary>The schedule shows a header row above each group of the field's values.</summary>
+        public bool ShowHeader { get; set; }
+
+        /// <summary>The schedule shows a footer row below each group.</summary>
+        public bool ShowFooter { get; set; }
+
+        /// <summary>The schedule shows a blank line after each group.</summary>
+        public bool ShowBlankLine { get; set; }
     }
 
     public enum ScheduleSortOrder

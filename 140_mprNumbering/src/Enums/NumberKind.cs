@@ -1,0 +1,14 @@
+namespace mprNumbering.Enums
+{
+    /// <summary>
+    /// Вид номера
+    /// </summary>
+    public enum NumberKind
+    {
+        /// <summary>Простой</summary>
+        Simple,
+
+        /// <summary>Составной (по маске)</summary>
+        Composite,
+    }
+}

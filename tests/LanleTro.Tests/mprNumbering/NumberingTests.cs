@@ -1,0 +1,213 @@
+namespace LanleTro.Tests.mprNumbering
+{
+    using System.Collections.Generic;
+    using System.Linq;
+    using Autodesk.Revit.ApplicationServices;
+    using Autodesk.Revit.DB;
+    using Autodesk.Revit.DB.Structure;
+    using Autodesk.Revit.UI;
+    using global::mprNumbering.Context;
+    using global::mprNumbering.Enums;
+    using global::mprNumbering.Models;
+    using global::mprNumbering.Services;
+    using LanleTro.Tests.Revit;
+    using ModPlusAPI.Services;
+    using Xunit;
+
+    [Collection(RevitCollection.Name)]
+    public class NumberingTests
+    {
+        /// <summary>
+        /// The command opens its window (WPF, which doesn't run here) over the numbering context; the test makes the
+        /// context as the command does (without the window) and loads it as the window's Loaded does. The elements
+        /// selected before the command are numbered into their Mark by their position on the plan: rows from the top,
+        /// left to right in each (a row holds what lies within a millimetre of its line), with the prefix of the configuration; the next value is kept to continue from.
+        /// </summary>
+        [Fact]
+        public void SelectedElementsAreNumberedByTheirPositionOnThePlan()
+        {
+            var (uiApp, doc, plan) = NewModel();
+            var points = new[] { new XYZ(10, 0, 0), new XYZ(0, 0, 0), new XYZ(5, 10.002, 0), new XYZ(0, 10, 0) };
+            var elements = points.Select(p => Instance(doc, p)).ToList();
+
+            var context = new NumberingContext(uiApp, plan, elements);
+            context.OnLoadedCommand.Execute(null);
+            var inView = Assert.IsType<InViewContext>(context.CurrentContext);
+            var configuration = inView.Configuration;
+            Assert.Equal(NumberingMode.InView, configuration.Mode);
+            Assert.True(configuration.Parameter.IsMatchBuiltInParameter(BuiltInParameter.ALL_MODEL_MARK));
+            configuration.Prefix = "C-";
+            Assert.True(inView.CanNumerate, inView.WhyCantNumerate);
+            inView.NumerateCommand.Execute(null);
+
+            Assert.Equal(new[] { "C-4", "C-3", "C-2", "C-1" }, elements.Select(Mark));
+            Assert.Equal("5", inView.ContinuationValue.Value);
+            context.OnClosedCommand.Execute(null);
+        }
+
+        /// <summary>
+        /// In a schedule the rows are numbered in the schedule's order (sorted here by the comments), grouped by the
+        /// level with the numbering restarting in each group.
+        /// </summary>
+        [Fact]
+        public void ScheduleRowsAreNumberedInTheirOrderAndRestartInEachGroup()
+        {
+            var (uiApp, doc, _) = NewModel();
+            var level1 = doc.AddElement(new Level { Name = "L1" });
+            var level2 = doc.AddElement(new Level { Name = "L2" });
+            var elements = new[] { ("b", level1), ("a", level2), ("c", level1), ("d", level2) }
+                .Select((c, i) =>
+                {
+                    var element = Instance(doc, new XYZ(i, 0, 0));
+                    element.LookupParameter("Comments").Set(c.Item1);
+                    element.LookupParameter("Level name").Set(c.Item2.Name);
+                    return element;
+                })
+                .ToList();
+            var schedule = ViewSchedule.CreateSchedule(doc, new ElementId(BuiltInCategory.OST_GenericModel));
+            var definition = schedule.Definition;
+            definition.AddField(ScheduleFieldType.Instance, new ElementId(BuiltInParameter.ALL_MODEL_MARK));
+            var comments = definition.AddField(ScheduleFieldType.Instance, elements[0].LookupParameter("Comments").Id);
+            definition.AddSortGroupField(new ScheduleSortGroupField(comments.FieldId));
+            uiApp.ActiveUIDocument.ActiveView = schedule;
+
+            var context = new NumberingContext(uiApp, schedule, new List<Element>());
+            context.OnLoadedCommand.Execute(null);
+            var inSchedule = Assert.IsType<InScheduleContext>(context.CurrentContext);
+            var configuration = inSchedule.Configuration;
+            Assert.True(configuration.Parameter.IsMatchBuiltInParameter(BuiltInParameter.ALL_MODEL_MARK));
+            configuration.GroupByParameter = true;
+            configuration.ParameterForGrouping = inSchedule.GroupParameters.Single(p => p.Name == "Level name");
+            configuration.InGroupBehaviour = InGroupBehaviour.Reset;
+            Assert.True(inSchedule.CanNumerate, inSchedule.WhyCantNumerate);
+            inSchedule.NumerateCommand.Execute(null);
+
+            // rows by comments: a (L2), b (L1), c (L1), d (L2)
+            Assert.Equal(new[] { "1", "1", "2", "2" }, elements.Select(Mark));
+            context.OnClosedCommand.Execute(null);
+        }
+
+        /// <summary>
+        /// A composite number counts like a meter: the first part changes when the last one passes its limit and
+        /// starts again; parts keep the width and the case of their start values.
+        /// </summary>
+        [Fact]
+        public void CompositeNumberCountsLikeAMeter()
+        {
+            var configuration = new NumberingConfiguration { NumberKind = NumberKind.Composite, Mask = "{a}-{01}" };
+            configuration.MaskParts[1].Limit = "03";
+            configuration.MaskParts[1].Step = 2;
+
+            Assert.True(CompositeNumberGenerator.TryCreate(
+                configuration.Mask, configuration.MaskParts, AlphabetUtils.GetAlphabet(Alphabet.Latin, string.Empty), out var generator, out var error), error);
+            Assert.Equal(new[] { "a-01", "a-03", "b-01", "b-03", "c-01" }, generator.GetValues(5));
+            Assert.False(CompositeNumberMask.TryParse("{1a}", out _, out _));
+        }
+
+        /// <summary>
+        /// Letters go on as the column headings of a table (after Z - AA), with a step taken from the sequence.
+        /// </summary>
+        [Fact]
+        public void LettersGoOnAfterTheLastLetterOfTheAlphabet()
+        {
+            Assert.Equal(new[] { "Y", "Z", "AA", "AB" }, AlphabetUtils.GetValues("Y", 4, Alphabet.Latin, string.Empty));
+            Assert.Equal(new[] { "x", "y" }, AlphabetUtils.GetValues("x", 2, Alphabet.User, "XYZ"));
+
+            var data = new InViewNumerateData(new NumberingConfiguration { StartValue = "A", Step = 2, CurrentAlphabet = Alphabet.Latin, Parameter = Text() }, string.Empty);
+            Assert.Equal(new[] { "A", "C", "E" }, NumerateService.GetValues(data, 3).Select(v => v.Text));
+        }
+
+        /// <summary>
+        /// Numbers keep the width and the decimals of the start value and the step.
+        /// </summary>
+        [Fact]
+        public void NumbersKeepTheFormatOfTheStartValueAndStep()
+        {
+            var data = new InViewNumerateData(new NumberingConfiguration { StartValue = "007,5", Step = 0.25, Parameter = Text() }, string.Empty);
+            Assert.Equal(new[] { "007,50", "007,75", "008,00" }, NumerateService.GetValues(data, 3).Select(v => v.Text));
+        }
+
+        /// <summary>
+        /// Groups: one number a group, or a numbering through the groups in the descending order of their values.
+        /// </summary>
+        [Theory]
+        [InlineData(InGroupBehaviour.OneNumberPerGroup, new[] { 0, 1, 0, 1 })]
+        [InlineData(InGroupBehaviour.ThroughWithSortingDescending, new[] { 2, 0, 3, 1 })]
+        public void GroupsAreNumberedByTheirBehaviour(InGroupBehaviour behaviour, int[] positions)
+        {
+            var (_, doc, _) = NewModel();
+            var items = new[] { "1", "2", "1", "2" }
+                .Select((g, i) => new NumerateService.NumberingItem(new ElementWrapper(Instance(doc, new XYZ(i, 0, 0))), g))
+                .ToList();
+            var data = new InViewNumerateData(
+                new NumberingConfiguration { Parameter = Text(), GroupByParameter = true, ParameterForGrouping = Text(), InGroupBehaviour = behaviour },
+                string.Empty);
+
+            var result = NumerateService.GetPositions(data, items);
+
+            Assert.Equal(positions, items.Select(i => result.Single(r => r.Item == i).Position));
+        }
+
+        /// <summary>
+        /// The settings of the earlier versions become configurations of the two modes, once.
+        /// </summary>
+        [Fact]
+        public void EarlierSettingsBecomeConfigurationsOfTheirModes()
+        {
+            var service = new UserSettingsService(global::mprNumbering.ModPlusConnector.Instance.Name);
+            System.IO.File.Delete(service.FileName);
+            var legacy = new Settings { UserAlphabet = "XYZ" };
+            legacy.InViewConfigurations.Add(new InViewConfiguration { Name = "Doors", StartValue = "A", LocationOrder = LocationOrder.TopToBottomLeftToRight });
+            legacy.InScheduleConfigurations.Add(new InScheduleConfiguration { Name = "Rooms", Prefix = "R" });
+            legacy.SelectedInScheduleConfiguration = legacy.InScheduleConfigurations[0];
+            service.Set(legacy, nameof(Settings));
+
+            LegacySettingsConverter.Convert();
+            LegacySettingsConverter.Convert();
+
+            var configurations = service.Get<List<NumberingConfiguration>>("Configurations");
+            Assert.Equal(new[] { ("Doors", NumberingMode.InView), ("Rooms", NumberingMode.InSchedule) }, configurations.Select(c => (c.Name, c.Mode)));
+            Assert.Equal(LocationOrder.TopToBottomLeftToRight, configurations[0].LocationOrder);
+            Assert.Equal("R", configurations[1].Prefix);
+            var local = service.Get<LocalSettings>();
+            Assert.Equal(("XYZ", "Rooms"), (local.UserAlphabet, local.SelectedInScheduleConfiguration));
+            System.IO.File.Delete(service.FileName);
+        }
+
+        private static (UIApplication UiApp, Document Doc, ViewPlan Plan) NewModel()
+        {
+            var uiApp = new UIApplication(new Application());
+            var doc = new Document(uiApp.Application) { Title = "Model" };
+            var plan = doc.AddElement(new ViewPlan { Name = "Plan" });
+            uiApp.SetActiveDocument(doc).ActiveView = plan;
+            RenbeRia.ModPlus.UiApplication = uiApp;
+            var categories = new CategorySet();
+            categories.Insert(doc.Settings.Categories.get_Item(BuiltInCategory.OST_GenericModel));
+            foreach (var name in new[] { "Comments", "Level name" })
+                doc.ParameterBindings.Insert(new InternalDefinition(name, SpecTypeId.String.Text), new InstanceBinding(categories));
+            return (uiApp, doc, plan);
+        }
+
+        private static FamilyInstance Instance(Document doc, XYZ point)
+        {
+            var symbol = doc.GetElement(doc.GetDefaultFamilyTypeId(new ElementId(BuiltInCategory.OST_GenericModel))) as FamilySymbol;
+            if (symbol == null)
+            {
+                var family = doc.AddElement(new Family { Name = "Box" });
+                symbol = doc.AddElement(new FamilySymbol
+                {
+                    Name = "Box", FamilyId = family.Id, Category = doc.Settings.Categories.get_Item(BuiltInCategory.OST_GenericModel),
+                });
+                doc.SetDefaultFamilyTypeId(new ElementId(BuiltInCategory.OST_GenericModel), symbol.Id);
+            }
+
+            var instance = doc.Create.NewFamilyInstance(point, symbol, StructuralType.NonStructural);
+            instance.AddParameter(BuiltInParameter.ALL_MODEL_MARK, StorageType.String, string.Empty);
+            return instance;
+        }
+
+        private static string Mark(Element element) => element.get_Parameter(BuiltInParameter.ALL_MODEL_MARK).AsString();
+
+        private static ExtParameter Text() => new ExtParameter(new Family().AddParameter("Text", StorageType.String, string.Empty));
+    }
+}
