@@ -24,6 +24,7 @@ addins="
 020_Reinforcement:elmeVio
 062_miveNix:miveNix
 140_mprNumbering:mprNumbering
+065_mprFilterSelection:mprFilterSelection
 "
 
 for project in launchers/Revit stubs/RevitHost; do

@@ -29,7 +29,7 @@ namespace mprFilterSelection.Contexts
             _userConfigFileUtils = new UserConfigFileUtils(ModPlusConnector.Instance);
             // Subscribed here and removed in Dispose. Without the removal, the event would keep
             // calling a disposed panel.
-            ModPlus.UiApplication.ViewActivated += UiApplicationOnViewActivated;
+            RenbeRia.ModPlus.UiApplication.ViewActivated += UiApplicationOnViewActivated;
             LoadConfigurations();
             HandleCurrentView();
             PropertyChanged += OnPropertyChanged;
@@ -78,7 +78,7 @@ namespace mprFilterSelection.Contexts
                         () =>
                         {
                             var context = new SettingsContext(Configuration?.Id ?? Guid.Empty);
-                            ModPlus.ShowModal(new SettingsWindow { DataContext = context });
+                            RenbeRia.ModPlus.ShowModal(new SettingsWindow { DataContext = context });
                             // Reloads the list from storage after the dialog closes. It reselects
                             // the configuration last active in the dialog, if it still exists.
                             LoadConfigurations(context.Configuration?.Id);
@@ -130,7 +130,7 @@ namespace mprFilterSelection.Contexts
         {
             // The unsubscribe from Revit's event is routed through RevitEvent too.
             RenbeRiaEvent.Run(
-                () => SafeExecute.Execute(() => ModPlus.UiApplication.ViewActivated -= UiApplicationOnViewActivated));
+                () => SafeExecute.Execute(() => RenbeRia.ModPlus.UiApplication.ViewActivated -= UiApplicationOnViewActivated));
             PropertyChanged -= OnPropertyChanged;
         }
 
@@ -142,7 +142,7 @@ namespace mprFilterSelection.Contexts
             if (filter.ElementApplyFilter.IsEmpty())
                 return;
 
-            var uiDoc = ModPlus.UiApplication.ActiveUIDocument;
+            var uiDoc = RenbeRia.ModPlus.UiApplication.ActiveUIDocument;
             var selectionMode = SelectionMode;
             var selectedIds = new System.Collections.Generic.HashSet<ElementId>();
 
@@ -239,7 +239,7 @@ namespace mprFilterSelection.Contexts
         {
             // With no open documents the panel is disabled, and the configuration is left as it
             // is.
-            if (ModPlus.UiApplication.Application.Documents.IsEmpty)
+            if (RenbeRia.ModPlus.UiApplication.Application.Documents.IsEmpty)
             {
                 IsEnabled = false;
             }
@@ -257,7 +257,7 @@ namespace mprFilterSelection.Contexts
         /// </summary>
         private void SelectConfigurationByCurrentViewType()
         {
-            var activeView = ModPlus.UiApplication.ActiveUIDocument?.ActiveGraphicalView;
+            var activeView = RenbeRia.ModPlus.UiApplication.ActiveUIDocument?.ActiveGraphicalView;
             if (activeView == null || Configurations == null)
                 return;
 
