@@ -48,6 +48,9 @@ addins="
 086_mprQRCode:mprQRCode
 088_mprTagless:mprTagless
 075_mprEqualCurtainWalls:mprEqualCurtainWalls
+062_miveNix:miveNix
+140_mprNumbering:mprNumbering
+065_mprFilterSelection:mprFilterSelection
 "
 
 for project in launchers/Revit stubs/RevitHost; do
