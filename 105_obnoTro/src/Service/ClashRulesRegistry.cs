@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using obnoTro.Enum;
 using obnoTro.Model;
+using FilterRule = obnoTro.Model.FilterRule;
 using ModPlusAPI;
 
 namespace obnoTro.Service

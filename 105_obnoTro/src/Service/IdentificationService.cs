@@ -335,9 +335,9 @@ public class IdentificationService
     public XYZ GetPointInternalUnits(Pos3f pos3f)
     {
         return new XYZ(
-            pos3f.X * UnitMultiplicator,
-            pos3f.Y * UnitMultiplicator, 
-            pos3f.Z * UnitMultiplicator);
+            (double)pos3f.X * UnitMultiplicator,
+            (double)pos3f.Y * UnitMultiplicator, 
+            (double)pos3f.Z * UnitMultiplicator);
     }
 
     /// <summary>

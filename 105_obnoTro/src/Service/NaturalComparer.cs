@@ -22,7 +22,7 @@ public class NaturalComparer<TKey> : IComparer<TKey>
             return CompareNatural(sx, sy);
         }
 
-        if (x is Enum ex && y is Enum ey)
+        if (x is System.Enum ex && y is System.Enum ey)
         {
             return ex.CompareTo(ey);
         }

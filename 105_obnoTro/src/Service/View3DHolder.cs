@@ -14,7 +14,7 @@ public class View3DHolder : ObservableObject
     private readonly Document _doc;
     private View3DWrapper? _currentView3DWrapper;
 
-    public View3DHolder(View view)
+    public View3DHolder(Autodesk.Revit.DB.View view)
     {
         _doc = view.Document;
         // A non-3D active view gets an empty first slot so the selection starts blank instead of

@@ -19,11 +19,11 @@ public class ViewProcessingService
             return;
         
         // если активный документ не тот, в котором искали
-        UIDocument? uiDoc = ModPlus.UiApplication.ActiveUIDocument;
+        UIDocument? uiDoc = RenbeRia.ModPlus.UiApplication.ActiveUIDocument;
         // Documents are compared by hash code; on a mismatch the searched document is opened and
         // activated by path.
         if (uiDoc is not null && uiDoc.Document.GetHashCode() != _doc.GetHashCode())
-            ModPlus.UiApplication.OpenAndActivateDocument(_doc.PathName);
+            RenbeRia.ModPlus.UiApplication.OpenAndActivateDocument(_doc.PathName);
 
         // Только элементы связанных моделей
         if (clashObject.LinkElementIds.All(le => le.HostElementId == ElementId.InvalidElementId))
@@ -39,12 +39,12 @@ public class ViewProcessingService
                 referenceList.Add(linkedElementReference.CreateLinkReference(linkInstance));
             }
 
-            ModPlus.UiApplication.ActiveUIDocument.Selection.SetReferences(referenceList);
+            RenbeRia.ModPlus.UiApplication.ActiveUIDocument.Selection.SetReferences(referenceList);
             return;
         }
 
         // Только хост-элементы
-        ModPlus.UiApplication.ActiveUIDocument.Selection.SetElementIds(
+        RenbeRia.ModPlus.UiApplication.ActiveUIDocument.Selection.SetElementIds(
             clashObject.LinkElementIds
                 .Where(le => le.HostElementId != ElementId.InvalidElementId)
                 .Select(le => le.HostElementId)

@@ -172,7 +172,7 @@ public partial class MainWindow : ModPlusWindow, IClosable
         if (sender is not DependencyObject source)
             return;
 
-        var container = FindVisualParent<TreeViewItem>(source);
+        var container = source as TreeViewItem ?? ModPlusAPI.Windows.Helpers.VisualTreeHelpers.TryFindParent<TreeViewItem>(source);
         // Sets the selection only when it changes, to avoid a repeat SelectedItemChanged.
         if (container is not null && container.IsSelected is false)
             container.IsSelected = true;

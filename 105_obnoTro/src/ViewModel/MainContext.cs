@@ -79,7 +79,7 @@ namespace obnoTro.ViewModel
 
         #region Constructor
 
-        public MainContext(View activeView)
+        public MainContext(Autodesk.Revit.DB.View activeView)
         {
             _doc = activeView.Document;
             View3DHolder = new View3DHolder(activeView);

@@ -283,6 +283,9 @@ namespace Autodesk.Revit.DB
 
         public Transform GetTransform() => Transform;
 
+        /// <summary>The whole transform from the project's coordinates to the shared ones.</summary>
+        public Transform GetTotalTransform() => Transform;
+
         /// <summary>Where the point of the project lies in shared coordinates (east, north, elevation).</summary>
         public ProjectPosition GetProjectPosition(XYZ point)
         {
