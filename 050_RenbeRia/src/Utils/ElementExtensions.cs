@@ -35,6 +35,13 @@ namespace RenbeRia.Utils
             element?.Category.Is(builtInCategory) == true;
 
         /// <summary>
+        /// Элемент заданного типа и встроенной категории
+        /// </summary>
+        public static bool Is<T>(this Element element, BuiltInCategory builtInCategory)
+            where T : Element =>
+            element is T && element.Is(builtInCategory);
+
+        /// <summary>
         /// Параметр элемента по идентификатору: GUID общего параметра, имя BuiltInParameter или имя параметра
         /// </summary>
         public static Parameter GetParameterByIdentifier(this Element element, string identifier)

@@ -237,7 +237,7 @@ namespace selraLia.ViewModels
             // matched by type, since their display names can change with language.
             var needLevel = savedType switch
             {
-                LevelType.Level => true,
+                LevelType.Model => true,
                 LevelType.Invalid => true,
                 _ => false
             };
@@ -306,7 +306,7 @@ namespace selraLia.ViewModels
             var levelType = Levels.FirstOrDefault(l => l.Name.Equals(levelName))?.LevelType;
             // These three types depend on element position, which is why the visible-level filter
             // applies to them.
-            return levelType is LevelType.Closest or LevelType.Below or LevelType.Above;
+            return levelType is LevelType.Closest or LevelType.ClosestBelow or LevelType.ClosestAbove;
         }
 
         private bool IsValidLevel(string levelName)

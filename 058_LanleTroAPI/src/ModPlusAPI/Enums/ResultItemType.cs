@@ -20,6 +20,12 @@ namespace ModPlusAPI.Enums
         /// <summary>Ошибка</summary>
         Error,
 
+        /// <summary>Пропущено</summary>
+        Skip,
+
+        /// <summary>Прочие проблемы</summary>
+        OtherProblems,
+
         /// <summary>Сообщение (то же, что <see cref="Info"/>)</summary>
         Message = Info,
 
@@ -27,6 +33,9 @@ namespace ModPlusAPI.Enums
         Information = Info,
 
         /// <summary>Успешная операция (то же, что <see cref="Success"/>)</summary>
-        Successfully = Success
+        Successfully = Success,
+
+        /// <summary>Успешная операция (то же, что <see cref="Success"/>)</summary>
+        Ok = Success
     }
 }
