@@ -84,8 +84,22 @@ namespace ModPlus.Xaml.Behaviors
             set => SetValue(CommandProperty, value);
         }
 
+        public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register(
+            nameof(CommandParameter), typeof(object), typeof(InvokeCommandAction), new PropertyMetadata(null));
+
+        /// <summary>
+        /// Parameter of the command; when it isn't set, the command gets the event's arguments
+        /// </summary>
+        public object CommandParameter
+        {
+            get => GetValue(CommandParameterProperty);
+            set => SetValue(CommandParameterProperty, value);
+        }
+
         internal void Invoke(object parameter)
         {
+            if (ReadLocalValue(CommandParameterProperty) != DependencyProperty.UnsetValue)
+                parameter = CommandParameter;
             if (Command?.CanExecute(parameter) == true)
                 Command.Execute(parameter);
         }

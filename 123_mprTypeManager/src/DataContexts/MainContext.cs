@@ -94,7 +94,7 @@ namespace mprTypeManager.DataContexts
             // reports 0 days.
             TrialPeriodDaysLeft = daysLeft;
 
-            _uiApplication = ModPlus.UiApplication;
+            _uiApplication = RenbeRia.ModPlus.UiApplication;
             // The hash of the active document is kept so that UiApplicationOnViewActivated reloads
             // data only when a view of a different document is activated.
             _docHash = _uiApplication.ActiveUIDocument.Document.GetHashCode();
@@ -1104,7 +1104,7 @@ namespace mprTypeManager.DataContexts
         {
             // For a family document, only the filtered list is emptied. TypeItems, the categories,
             // and the columns are left as they were.
-            if (ModPlus.UiApplication.ActiveUIDocument.Document.IsFamilyDocument)
+            if (RenbeRia.ModPlus.UiApplication.ActiveUIDocument.Document.IsFamilyDocument)
             {
                 FilteredFamilyNameItems.Clear();
                 IsFamilyDocument = true;
