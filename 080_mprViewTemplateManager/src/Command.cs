@@ -42,7 +42,7 @@ namespace mprViewTemplateManager
                     // window.
                     Window.Closed += (senderObj, args) => Window = null;
                     Window.DataContext = new MainContext();
-                    ModPlus.ShowModeless(Window);
+                    RenbeRia.ModPlus.ShowModeless(Window);
                 }
 
                 return Result.Succeeded;

@@ -46,7 +46,7 @@ namespace mprViewTemplateManager.DataContexts
         /// <summary> Конструктор </summary>
         public MainContext()
         {
-            _uiApplication = ModPlus.UiApplication;
+            _uiApplication = RenbeRia.ModPlus.UiApplication;
             // The document hash is remembered so that UiApplicationOnViewActivated reloads only
             // when the active document really changes, not on every view switch.
             _docHash = _uiApplication.ActiveUIDocument.Document.GetHashCode();
@@ -204,7 +204,7 @@ namespace mprViewTemplateManager.DataContexts
             () => RenbeRiaEvent.Run(() => SafeExecute.Execute(() =>
             {
                 var resultService = new ResultService();
-                using (Transaction transaction = new Transaction(ModPlus.UiApplication.ActiveUIDocument.Document))
+                using (Transaction transaction = new Transaction(RenbeRia.ModPlus.UiApplication.ActiveUIDocument.Document))
                 {
                     transaction.Start(TransactionName);
                     // Only changed wrappers write back, all inside one transaction, so one Apply
@@ -238,7 +238,7 @@ namespace mprViewTemplateManager.DataContexts
                 RenbeRiaEvent.Run(
                     () => SafeExecute.Execute(() =>
                     {
-                        using (Transaction t = new Transaction(ModPlus.UiApplication.ActiveUIDocument.Document))
+                        using (Transaction t = new Transaction(RenbeRia.ModPlus.UiApplication.ActiveUIDocument.Document))
                         {
                             t.Start(TransactionName);
                             foreach (var viewTemplate in viewTemplates)
@@ -264,7 +264,7 @@ namespace mprViewTemplateManager.DataContexts
         public ICommand DuplicateViewTemplateCommand => new RelayCommand(
             () => RenbeRiaEvent.Run(() => SafeExecute.Execute(() =>
             {
-                var doc = ModPlus.UiApplication.ActiveUIDocument.Document;
+                var doc = RenbeRia.ModPlus.UiApplication.ActiveUIDocument.Document;
                 using (Transaction transaction = new Transaction(doc))
                 {
                     transaction.Start(TransactionName);
@@ -533,7 +533,7 @@ namespace mprViewTemplateManager.DataContexts
                     resultService.Add(updated > 0
                         ? string.Format(Language.GetItem("msg5"), updated)
                         : Language.GetItem("msg6"), ResultItemType.Info);
-                    resultService.Show(ModPlus.GetRevitWindowHandle());
+                    resultService.Show(RenbeRia.ModPlus.GetRevitWindowHandle());
                 }));
             }
             finally {

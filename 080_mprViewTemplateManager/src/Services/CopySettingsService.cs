@@ -117,7 +117,7 @@ namespace mprViewTemplateManager.Services
             catch (ApplicationException)
             {
                 // Один из шаблонов не имеет параметров, с которыми определён шаблон источника - просто оставим сообщение
-                resultService.Add(string.Format(Language.GetItem("msg11"), target.Name), Enums.ResultItemType.Information);
+                resultService.Add(string.Format(Language.GetItem("msg11"), target.Name), ModPlusAPI.Enums.ResultItemType.Information);
                 return false;
             }
 
@@ -178,7 +178,7 @@ namespace mprViewTemplateManager.Services
             catch (ApplicationException)
             {
                 // Один из шаблонов не имеет параметров, с которыми определён шаблон источника - просто оставим сообщение
-                resultService.Add(string.Format(Language.GetItem("msg12"), target.Name), Enums.ResultItemType.Information);
+                resultService.Add(string.Format(Language.GetItem("msg12"), target.Name), ModPlusAPI.Enums.ResultItemType.Information);
             }
         }
     }
