@@ -39,6 +39,16 @@ namespace RenbeRia.Utils
             vector.Normalize().CrossProduct(other.Normalize()).GetLength() < Tolerance;
 
         /// <summary>
+        /// Линия параллельна направлению
+        /// </summary>
+        public static bool IsParallelTo(this Line line, XYZ direction) => line.Direction.IsParallelTo(direction);
+
+        /// <summary>
+        /// У тела есть грани и объем
+        /// </summary>
+        public static bool HasVolume(this Solid solid) => solid != null && solid.Faces.Size > 0 && solid.Volume > 0;
+
+        /// <summary>
         /// Векторы перпендикулярны
         /// </summary>
         public static bool IsPerpendicularTo(this XYZ vector, XYZ other) =>

@@ -38,5 +38,11 @@ namespace RenbeRia.Utils
         /// Радианы в градусы
         /// </summary>
         public static double RadianToDegree(this double radian) => radian * 180.0 / Math.PI;
+
+        /// <summary>
+        /// Числа равны с допуском
+        /// </summary>
+        public static bool IsEqualTo(this double value, double other, double tolerance = 1.0e-9) =>
+            Math.Abs(value - other) < tolerance;
     }
 }

@@ -175,7 +175,8 @@ namespace Autodesk.Revit.DB
                         moved.Reverse();
                     return moved;
                 }).ToList();
-                return new PlanarFace(loops);
+                // the moved faces keep the references of the element's faces
+                return new PlanarFace(loops) { Reference = f.Reference };
             }));
         }
 

@@ -1,0 +1,18 @@
+namespace mprElevations
+{
+    using Autodesk.Revit.DB;
+    using Autodesk.Revit.UI;
+    using RenbeRia.App;
+
+    /// <summary>
+    /// Доступность кнопки: документ проекта с активным видом
+    /// </summary>
+    public class CommandAvailability : IExternalCommandAvailability
+    {
+        /// <inheritdoc />
+        public bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories)
+        {
+            return DefaultButtonAvailability.IsCommandAvailable(applicationData, true, false, true, true);
+        }
+    }
+}
