@@ -25,6 +25,7 @@ using ModPlusAPI.Annotations;
 using ModPlusAPI.IO;
 using Transaction = Autodesk.Revit.DB.Transaction;
 using static RenbeRia.ModPlus;
+using RevitEvent = RenbeRia.RenbeRiaEvent;
 
 namespace mprWorksets
 {

@@ -125,6 +125,8 @@ namespace Autodesk.Revit.DB
                 return false;
             if (TemporaryIsolated != null && !TemporaryIsolated.Contains(e.Id.Value))
                 return false;
+            if (!IsWorksetShown(e.WorksetId))
+                return false;
             return e.Category.CategoryType == CategoryType.Model || e.Category.CategoryType == CategoryType.Annotation;
         }
 
@@ -227,6 +229,15 @@ namespace Autodesk.Revit.DB
             WorksetVisibilities.TryGetValue(worksetId.IntegerValue, out var v) ? v : WorksetVisibility.UseGlobalSetting;
 
         public void SetWorksetVisibility(WorksetId worksetId, WorksetVisibility visible) => WorksetVisibilities[worksetId.IntegerValue] = visible;
+
+        /// <summary>The elements of a workset are shown by the view's own setting, else by the workset's default.</summary>
+        private bool IsWorksetShown(WorksetId worksetId)
+        {
+            var visibility = GetWorksetVisibility(worksetId);
+            return visibility == WorksetVisibility.Visible ||
+                   visibility == WorksetVisibility.UseGlobalSetting &&
+                   Document.GetWorksetTable().GetWorkset(worksetId)?.IsVisibleByDefault != false;
+        }
 
         public ElementId GetColorFillSchemeId(ElementId categoryId) =>
             ColorFillSchemes.TryGetValue(categoryId.Value, out var id) ? id : ElementId.InvalidElementId;

@@ -100,10 +100,14 @@ namespace Autodesk.Revit.DB
     }
 
     /// <summary>The failures of a committing transaction: warnings can be deleted, failures resolved.</summary>
-    public class FailuresAccessor
+    public class FailuresAccessor : IDisposable
     {
         private readonly Document _document;
         private readonly List<FailureMessageAccessor> _messages;
+
+        public void Dispose()
+        {
+        }
 
         internal FailuresAccessor(Document document, IEnumerable<FailureMessage> messages)
         {

@@ -1,0 +1,19 @@
+namespace mprWorksets
+{
+    using Autodesk.Revit.DB;
+    using Autodesk.Revit.UI;
+    using RenbeRia.App;
+
+    /// <summary>
+    /// Доступность кнопки: документ проекта с рабочими наборами
+    /// </summary>
+    public class CommandAvailability : IExternalCommandAvailability
+    {
+        /// <inheritdoc />
+        public bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories)
+        {
+            return DefaultButtonAvailability.IsCommandAvailable(applicationData, true, false, true, true) &&
+                   applicationData.ActiveUIDocument.Document.IsWorkshared;
+        }
+    }
+}
