@@ -339,6 +339,9 @@ namespace Autodesk.Revit.DB
 
         public ViewCropRegionShapeManager GetCropRegionShapeManager() => new ViewCropRegionShapeManager(this);
 
+        /// <summary>The crop region's shape and annotation offsets, kept by the view for its shape managers.</summary>
+        internal (CurveLoop Shape, double Top, double Bottom, double Left, double Right) CropRegion;
+
         internal PointCloudOverrides PointClouds = new PointCloudOverrides();
 
         public PointCloudOverrides GetPointCloudOverrides() => PointClouds;
@@ -432,24 +435,24 @@ namespace Autodesk.Revit.DB
 
         public bool CanHaveAnnotationCrop => !(_view is View3D) && !(_view is ViewSheet) && !(_view is ViewSchedule);
 
-        public double TopAnnotationCropOffset { get; set; }
+        // the shape and the offsets are the view's: each manager of the view reads and writes them there
+        public double TopAnnotationCropOffset { get => _view.CropRegion.Top; set => _view.CropRegion.Top = value; }
 
-        public double BottomAnnotationCropOffset { get; set; }
+        public double BottomAnnotationCropOffset { get => _view.CropRegion.Bottom; set => _view.CropRegion.Bottom = value; }
 
-        public double LeftAnnotationCropOffset { get; set; }
+        public double LeftAnnotationCropOffset { get => _view.CropRegion.Left; set => _view.CropRegion.Left = value; }
 
-        public double RightAnnotationCropOffset { get; set; }
+        public double RightAnnotationCropOffset { get => _view.CropRegion.Right; set => _view.CropRegion.Right = value; }
 
-        public bool ShapeSet { get; private set; }
+        public bool ShapeSet => Shape != null;
 
-        internal CurveLoop Shape { get; private set; }
+        internal CurveLoop Shape { get => _view.CropRegion.Shape; private set => _view.CropRegion.Shape = value; }
 
         public IList<CurveLoop> GetCropShape() => Shape == null ? new List<CurveLoop>() : new List<CurveLoop> { Shape };
 
         public void SetCropShape(CurveLoop boundary)
         {
             Shape = boundary;
-            ShapeSet = true;
             var box = BoundingBoxXYZ.Of(boundary.SelectMany(c => c.Tessellate()));
             _view.CropBox = new BoundingBoxXYZ { Min = new XYZ(box.Min.X, box.Min.Y, _view.CropBox.Min.Z), Max = new XYZ(box.Max.X, box.Max.Y, _view.CropBox.Max.Z) };
             _view.CropBoxActive = true;
@@ -458,7 +461,6 @@ namespace Autodesk.Revit.DB
         public void RemoveCropRegionShape()
         {
             Shape = null;
-            ShapeSet = false;
         }
     }
 
