@@ -356,6 +356,12 @@ namespace Autodesk.Revit.DB
             Points.Add(location);
             return new SlabShapeVertex(location);
         }
+
+        /// <summary>The split lines drawn between two vertices of the shape.</summary>
+        internal List<(XYZ Start, XYZ End)> SplitLines = new List<(XYZ Start, XYZ End)>();
+
+        public void DrawSplitLine(SlabShapeVertex vertex1, SlabShapeVertex vertex2) =>
+            SplitLines.Add((vertex1.Position, vertex2.Position));
     }
 
     public class SlabShapeVertexArray : System.Collections.Generic.IEnumerable<SlabShapeVertex>
