@@ -8,7 +8,7 @@ root="$(cd "$(dirname "$0")/../.." && pwd)"
 folder="${1:?usage: make-modplus-folder.sh <folder>}"
 out=bin/Debug/net10.0-windows
 
-addins="034_syriRix:syriRix 112_zenneTec:zenneTec 012_mprFloorByRoom:mprFloorByRoom 066_mprFlipped:mprFlipped 131_mprViewIn3D:mprViewIn3D 099_mideDor:mideDor 105_obnoTro:obnoTro 108_selraLia:selraLia 123_mprTypeManager:mprTypeManager 080_mprViewTemplateManager:mprViewTemplateManager 081_mprElevationsServices:mprElevations 082_mprWorksets:mprWorksets 150_mprToposolidFloorConverter:mprToposolidFloorConverter"
+addins="034_syriRix:syriRix 112_zenneTec:zenneTec 012_mprFloorByRoom:mprFloorByRoom 066_mprFlipped:mprFlipped 131_mprViewIn3D:mprViewIn3D 099_mideDor:mideDor 105_obnoTro:obnoTro 108_selraLia:selraLia 123_mprTypeManager:mprTypeManager 080_mprViewTemplateManager:mprViewTemplateManager 081_mprElevationsServices:mprElevations 082_mprWorksets:mprWorksets 150_mprToposolidFloorConverter:mprToposolidFloorConverter 129_mprMEPRotate:mprMEPRotate"
 
 for project in launchers/Revit stubs/RevitHost; do
     dotnet build "$root/$project" --nologo -v quiet

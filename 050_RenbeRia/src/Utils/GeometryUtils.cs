@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Autodesk.Revit.DB;
 
 namespace RenbeRia.Utils
@@ -86,6 +88,47 @@ namespace RenbeRia.Utils
         {
             var result = curve.Intersect(other);
             return result == SetComparisonResult.Overlap || result == SetComparisonResult.Equal;
+        }
+
+        /// <summary>
+        /// Кривые пересекаются или касаются; точки их пересечения
+        /// </summary>
+        public static bool IsIntersectCurve(this Curve curve, Curve other, out IList<CurveOverlapPoint> points)
+        {
+            var result = curve.Intersect(other, CurveIntersectResultOption.Detailed);
+            points = result.GetOverlaps();
+            return result.Result == SetComparisonResult.Overlap || result.Result == SetComparisonResult.Equal;
+        }
+
+        /// <summary>
+        /// Точка пересечения прямой (без границ) с плоскостью; null - прямая параллельна плоскости.
+        /// Параметр - расстояние от начала линии до точки по ее направлению
+        /// </summary>
+        public static XYZ GetLinePlaneIntersection(this Line line, Plane plane, ref double lineParameter)
+        {
+            var origin = line.IsBound ? line.GetEndPoint(0) : line.Origin;
+            var denominator = plane.Normal.DotProduct(line.Direction);
+            if (Math.Abs(denominator) < Tolerance)
+                return null;
+
+            lineParameter = plane.Normal.DotProduct(plane.Origin - origin) / denominator;
+            return origin + line.Direction * lineParameter;
+        }
+
+        /// <summary>
+        /// Проекция линии на плоскость
+        /// </summary>
+        public static Line ProjectOnto(this Plane plane, Line line) =>
+            Line.CreateBound(plane.ProjectOnto(line.GetEndPoint(0)), plane.ProjectOnto(line.GetEndPoint(1)));
+
+        /// <summary>
+        /// Кривая пересекает тело; отрезки кривой внутри тела
+        /// </summary>
+        public static bool IsIntersectSolid(this Curve curve, Solid solid, out List<Curve> insideCurves)
+        {
+            var intersection = solid.IntersectWithCurve(curve, new SolidCurveIntersectionOptions());
+            insideCurves = Enumerable.Range(0, intersection.SegmentCount).Select(intersection.GetCurveSegment).ToList();
+            return insideCurves.Count > 0;
         }
     }
 }

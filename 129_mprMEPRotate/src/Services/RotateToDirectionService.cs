@@ -194,7 +194,8 @@ namespace mprMEPRotate.Services
             // where the support line crosses it.
             if (Math.Abs(angleConnectorsParallelRange - Math.PI / 2) < 0.001)
             {
-                var curvePlaneIntersection = GeometryUtils.GetLinePlaneIntersection((Line)curveProjection, plane, out _);
+                var lineParameter = 0.0;
+                var curvePlaneIntersection = GeometryUtils.GetLinePlaneIntersection((Line)curveProjection, plane, ref lineParameter);
                 if (curvePlaneIntersection == null)
                     return null;
 

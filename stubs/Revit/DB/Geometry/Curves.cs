@@ -150,6 +150,48 @@ namespace Autodesk.Revit.DB
 
             return points.Count > 0 ? SetComparisonResult.Overlap : SetComparisonResult.Disjoint;
         }
+
+        public CurveIntersectResult Intersect(Curve curve, CurveIntersectResultOption resultOption)
+        {
+            var result = Intersect(curve, out IntersectionResultArray array);
+            return new CurveIntersectResult(result, array.Select(r => new CurveOverlapPoint
+            {
+                Point = r.XYZPoint,
+                FirstParameter = NearestParameter(r.XYZPoint),
+                SecondParameter = curve.NearestParameter(r.XYZPoint),
+            }).ToList());
+        }
+    }
+
+    public enum CurveIntersectResultOption
+    {
+        Simple,
+        Detailed
+    }
+
+    /// <summary>The result of intersecting two curves with the points where they meet.</summary>
+    public class CurveIntersectResult
+    {
+        private readonly IList<CurveOverlapPoint> _overlaps;
+
+        internal CurveIntersectResult(SetComparisonResult result, IList<CurveOverlapPoint> overlaps)
+        {
+            Result = result;
+            _overlaps = overlaps;
+        }
+
+        public SetComparisonResult Result { get; }
+
+        public IList<CurveOverlapPoint> GetOverlaps() => _overlaps;
+    }
+
+    public class CurveOverlapPoint
+    {
+        public XYZ Point { get; internal set; }
+
+        public double FirstParameter { get; internal set; }
+
+        public double SecondParameter { get; internal set; }
     }
 
     public class Line : Curve
