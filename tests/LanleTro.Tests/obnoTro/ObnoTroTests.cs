@@ -11,7 +11,9 @@ namespace LanleTro.Tests.obnoTro
     using global::obnoTro.Service.Projection;
     using global::obnoTro.Service.Reporting;
     using global::obnoTro.Service.Revit;
+    using global::obnoTro.Service.Storage;
     using LanleTro.Tests.Revit;
+    using ModPlusAPI;
     using Xunit;
 
     [Collection(RevitCollection.Name)]
@@ -72,6 +74,53 @@ namespace LanleTro.Tests.obnoTro
 
             new RevitViewNavigationService(doc).SelectClashElements(clash1.RightClashObject);
             Assert.Equal(new[] { pipe.Id }, uiDoc.Selection.GetElementIds());
+        }
+
+        /// <summary>
+        /// A clash marked done (the tree's check box) or commented is saved in the model, and a window opened
+        /// later reads the marks back onto the clashes of the same report; unmarking without a comment removes the
+        /// record.
+        /// </summary>
+        [Fact]
+        public void MarksOfClashesAreKeptInTheModelForTheNextWindow()
+        {
+            File.WriteAllText(Path.Combine(Constants.LanguagesDirectory, "ob-OB.xml"),
+                "<ModPlus><obnoTro><h8>Clash records</h8><h9>Clash record removed</h9></obnoTro></ModPlus>");
+            Language.SetCurrentLanguage("ob-OB");
+            try
+            {
+                var uiApp = new UIApplication(new Application { Username = "Checker" });
+                var doc = new Document(uiApp.Application) { Title = "Model", PathName = "/models/Model.rvt" };
+                uiApp.SetActiveDocument(doc).ActiveView = doc.AddElement(new View3D { Name = "3D" });
+                RenbeRia.ModPlus.UiApplication = uiApp;
+
+                var first = new ClashResult { Guid = "c1", Name = "Clash1" };
+                var second = new ClashResult { Guid = "c2", Name = "Clash2" };
+                var coordinator = new ClashRecordCoordinator(doc, () => new[] { first, second });
+                coordinator.ReadAll();
+                coordinator.Track(first);
+                coordinator.Track(second);
+                first.IsMarkedDone = true;
+                second.UserComment = "Check the slope";
+                coordinator.Save(second);
+
+                // the next window, on the same report
+                var again = new[] { new ClashResult { Guid = "c1" }, new ClashResult { Guid = "c2" } };
+                new ClashRecordCoordinator(doc, () => again).ReadAll();
+                Assert.True(again[0].IsMarkedDone);
+                Assert.Equal("Checker", again[0].WhoMarkedDone);
+                Assert.False(again[1].IsMarkedDone);
+                Assert.Equal("Check the slope", again[1].UserComment);
+
+                first.IsMarkedDone = false;
+                var third = new[] { new ClashResult { Guid = "c1" } };
+                new ClashRecordCoordinator(doc, () => third).ReadAll();
+                Assert.False(third[0].IsMarkedDone);
+            }
+            finally
+            {
+                Language.SetCurrentLanguage(Language.DefaultLanguageName);
+            }
         }
 
         private static Element Box(Document doc, Element element, double x)
