@@ -51,6 +51,14 @@ addins="
 062_miveNix:miveNix
 140_mprNumbering:mprNumbering
 065_mprFilterSelection:mprFilterSelection
+105_obnoTro:obnoTro
+108_selraLia:selraLia
+123_mprTypeManager:mprTypeManager
+080_mprViewTemplateManager:mprViewTemplateManager
+081_mprElevationsServices:mprElevations
+082_mprWorksets:mprWorksets
+150_mprToposolidFloorConverter:mprToposolidFloorConverter
+129_mprMEPRotate:mprMEPRotate
 "
 
 for project in launchers/Revit stubs/RevitHost; do

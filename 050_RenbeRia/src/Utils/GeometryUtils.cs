@@ -36,6 +36,12 @@ namespace RenbeRia.Utils
         }
 
         /// <summary>
+        /// Проекция линии на плоскость
+        /// </summary>
+        public static Line ProjectOnto(this Plane plane, Line line) =>
+            Line.CreateBound(plane.ProjectOnto(line.GetEndPoint(0)), plane.ProjectOnto(line.GetEndPoint(1)));
+
+        /// <summary>
         /// Точка лежит в плоскости (вектор от начала плоскости к точке перпендикулярен нормали)
         /// </summary>
         public static bool IsPointPerpendicularTo(this Plane plane, XYZ point) =>
@@ -353,6 +359,16 @@ namespace RenbeRia.Utils
             merged = Line.CreateBound(a.GetEndPoint(0), b.GetEndPoint(1));
             return true;
         }
+        /// <summary>
+        /// Кривая пересекает тело; отрезки кривой внутри тела
+        /// </summary>
+        public static bool IsIntersectSolid(this Curve curve, Solid solid, out List<Curve> insideCurves)
+        {
+            var intersection = solid.IntersectWithCurve(curve, new SolidCurveIntersectionOptions());
+            insideCurves = Enumerable.Range(0, intersection.SegmentCount).Select(intersection.GetCurveSegment).ToList();
+            return insideCurves.Count > 0;
+        }
+
         /// <summary>
         /// Кривая проходит через тело
         /// </summary>

@@ -10,9 +10,10 @@ namespace RenbeRia.Utils
         private const double MmInFt = 304.8;
 
         /// <summary>
-        /// Прочитать первое число в строке (дробная часть отделена точкой или запятой)
+        /// Прочитать первое число в строке (дробная часть отделена точкой или запятой). Не расширение: как
+        /// расширение строки его дает <see cref="ModPlusAPI.IO.String.TryGetNumericValue"/>
         /// </summary>
-        public static bool TryGetNumericValue(this string value, out double number) =>
+        public static bool TryGetNumericValue(string value, out double number) =>
             ModPlusAPI.IO.String.TryGetNumericValue(value, out number);
 
         /// <summary>

@@ -41,7 +41,14 @@ namespace ModPlusAPI.Enums
         /// <summary>Неустранимая ошибка: работа прервана</summary>
         Fatal,
 
+        /// <summary>Пропущено</summary>
+        Skip,
+
+        /// <summary>Прочие проблемы</summary>
+        OtherProblems,
+
         /// <summary>Сообщение (то же, что <see cref="Info"/>)</summary>
+        Ok = Success,
         Message = Info,
 
         /// <summary>Объект - запись об элементе (то же, что <see cref="Info"/>)</summary>

@@ -125,6 +125,8 @@ namespace Autodesk.Revit.DB
                 return false;
             if (TemporaryIsolated != null && !TemporaryIsolated.Contains(e.Id.Value))
                 return false;
+            if (!IsWorksetShown(e.WorksetId))
+                return false;
             return e.Category.CategoryType == CategoryType.Model || e.Category.CategoryType == CategoryType.Annotation;
         }
 
@@ -231,6 +233,15 @@ namespace Autodesk.Revit.DB
 
         public void SetWorksetVisibility(WorksetId worksetId, WorksetVisibility visible) => WorksetVisibilities[worksetId.IntegerValue] = visible;
 
+        /// <summary>The elements of a workset are shown by the view's own setting, else by the workset's default.</summary>
+        private bool IsWorksetShown(WorksetId worksetId)
+        {
+            var visibility = GetWorksetVisibility(worksetId);
+            return visibility == WorksetVisibility.Visible ||
+                   visibility == WorksetVisibility.UseGlobalSetting &&
+                   Document.GetWorksetTable().GetWorkset(worksetId)?.IsVisibleByDefault != false;
+        }
+
         public ElementId GetColorFillSchemeId(ElementId categoryId) =>
             ColorFillSchemes.TryGetValue(categoryId.Value, out var id) ? id : ElementId.InvalidElementId;
 
@@ -331,8 +342,8 @@ namespace Autodesk.Revit.DB
 
         public ViewCropRegionShapeManager GetCropRegionShapeManager() => new ViewCropRegionShapeManager(this);
 
-        /// <summary>The crop region's shape, if one is set.</summary>
-        internal CurveLoop CropShape;
+        /// <summary>The crop region's shape and annotation offsets, kept by the view for its shape managers.</summary>
+        internal (CurveLoop Shape, double Top, double Bottom, double Left, double Right) CropRegion;
 
         internal PointCloudOverrides PointClouds = new PointCloudOverrides();
 
@@ -427,22 +438,18 @@ namespace Autodesk.Revit.DB
 
         public bool CanHaveAnnotationCrop => !(_view is View3D) && !(_view is ViewSheet) && !(_view is ViewSchedule);
 
-        public double TopAnnotationCropOffset { get; set; }
+        // the shape and the offsets are the view's: each manager of the view reads and writes them there
+        public double TopAnnotationCropOffset { get => _view.CropRegion.Top; set => _view.CropRegion.Top = value; }
 
-        public double BottomAnnotationCropOffset { get; set; }
+        public double BottomAnnotationCropOffset { get => _view.CropRegion.Bottom; set => _view.CropRegion.Bottom = value; }
 
-        public double LeftAnnotationCropOffset { get; set; }
+        public double LeftAnnotationCropOffset { get => _view.CropRegion.Left; set => _view.CropRegion.Left = value; }
 
-        public double RightAnnotationCropOffset { get; set; }
+        public double RightAnnotationCropOffset { get => _view.CropRegion.Right; set => _view.CropRegion.Right = value; }
 
         public bool ShapeSet => Shape != null;
 
-        /// <summary>The shape is the view's: every manager of the view sees it.</summary>
-        internal CurveLoop Shape
-        {
-            get => _view.CropShape;
-            private set => _view.CropShape = value;
-        }
+        internal CurveLoop Shape { get => _view.CropRegion.Shape; private set => _view.CropRegion.Shape = value; }
 
         public IList<CurveLoop> GetCropShape() => Shape == null ? new List<CurveLoop>() : new List<CurveLoop> { Shape };
 

@@ -205,9 +205,10 @@ namespace Autodesk.Revit.DB
             return AddParameter(parameter);
         }
 
-        /// <summary>Adds a built-in parameter with its value.</summary>
+        /// <summary>Adds a built-in parameter with its value, in place of one the element already has.</summary>
         public Parameter AddParameter(BuiltInParameter builtInParameter, StorageType storageType, object value = null, ForgeTypeId dataType = null, bool isReadOnly = false)
         {
+            ParameterList.RemoveAll(p => p.Definition is InternalDefinition d && d.BuiltInParameter == builtInParameter);
             var parameter = new Parameter(InternalDefinition.Of(builtInParameter, dataType ?? Parameter.DefaultDataType(storageType)), storageType) { IsReadOnly = isReadOnly };
             if (value != null)
                 parameter.Store(value);
