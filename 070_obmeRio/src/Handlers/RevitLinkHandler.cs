@@ -1,3 +1,13 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Autodesk.Revit.DB;
+using ModPlusAPI;
+using obmeRio.Enums;
+using obmeRio.Helpers;
+using obmeRio.Models;
+
 namespace obmeRio.Handlers;
 
 /// <summary>
@@ -109,7 +119,7 @@ public class RevitLinkHandler : LinkHandlerBase
         WorksetHelper.Assign(linkType, targetWorksetId ?? options?.WorksetId);
 
         // Other add behaviours create only the type, with no placed instance.
-        if (options?.OnAddBehavior is OnAddBehaviorType.AddLoaded or OnAddBehaviorType.AddUnloaded)
+        if (options?.OnAddBehavior is OnAddBehaviorType.LoadImmediately or OnAddBehaviorType.AddUnloaded)
         {
             var linkInstance = CreateLinkInstance(document, result.ElementId, options.Positioning);
             // Instance workset priority: per-link workset, then instance workset option, then type

@@ -112,6 +112,8 @@ namespace ModPlusAPI.Services
                             if (cellData.StyleHorizontalAlignment != CellHorizontalAlignment.General)
                                 cell.Style.Alignment.Horizontal = (XLAlignmentHorizontalValues)Enum.Parse(
                                     typeof(XLAlignmentHorizontalValues), cellData.StyleHorizontalAlignment.ToString());
+                            if (cellData.SetFontBold)
+                                cell.Style.Font.Bold = true;
                             if (cellData.AdjustWidthToContents)
                                 columnsToAdjust.Add(column + 1);
                         }

@@ -54,6 +54,14 @@ namespace ModPlusAPI.Windows
         public static bool ShowYesNo(string message, MessageBoxIcon icon) => ShowWindow(message, GetTitle(icon), icon, true);
 
         /// <summary>
+        /// Задать вопрос с ответами "Да" и "Нет" с заголовком
+        /// </summary>
+        /// <param name="message">Текст вопроса</param>
+        /// <param name="title">Заголовок окна</param>
+        /// <returns>True - ответ "Да"</returns>
+        public static bool ShowYesNo(string message, string title) => ShowWindow(message, title, MessageBoxIcon.Question, true);
+
+        /// <summary>
         /// Задать вопрос с ответами "Да" и "Нет"
         /// </summary>
         /// <param name="message">Текст вопроса</param>

@@ -463,9 +463,10 @@ namespace Autodesk.Revit.DB
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class WorksetConfiguration
+    public class WorksetConfiguration : IDisposable
     {
         private readonly HashSet<int> _open = new HashSet<int>();
+        private bool _listed;
 
         public WorksetConfiguration()
         {
@@ -475,9 +476,30 @@ namespace Autodesk.Revit.DB
 
         internal WorksetConfigurationOption Option { get; }
 
-        public void Open(IList<WorksetId> worksetIds) => _open.UnionWith(worksetIds.Select(i => i.IntegerValue));
+        public void Open(IList<WorksetId> worksetIds)
+        {
+            _listed = true;
+            _open.UnionWith(worksetIds.Select(i => i.IntegerValue));
+        }
 
-        public void Close(IList<WorksetId> worksetIds) => _open.ExceptWith(worksetIds.Select(i => i.IntegerValue));
+        public void Close(IList<WorksetId> worksetIds)
+        {
+            _listed = true;
+            _open.ExceptWith(worksetIds.Select(i => i.IntegerValue));
+        }
+
+        /// <summary>Where worksets were listed, the user worksets of the opened document are open as listed.</summary>
+        internal void ApplyTo(Document document)
+        {
+            if (!_listed || document == null)
+                return;
+            foreach (var workset in document.WorksetTable.Worksets.Where(w => w.Kind == WorksetKind.UserWorkset))
+                workset.IsOpen = _open.Contains(workset.Id.IntegerValue);
+        }
+
+        public void Dispose()
+        {
+        }
     }
 
     public class WorksetPreview

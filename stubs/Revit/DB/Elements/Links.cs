@@ -75,8 +75,21 @@ namespace Autodesk.Revit.DB
         public LinkLoadResult LoadFrom(ModelPath path, WorksetConfiguration config)
         {
             ExternalFileReference = new ExternalFileReference(path, ExternalFileReferenceType.RevitLink);
+            var result = Reload();
+            config?.ApplyTo(LinkDocument);
+            return result;
+        }
+
+        public LinkLoadResult Load()
+        {
+            LocallyUnloaded = false;
             return Reload();
         }
+
+        /// <summary>False where another open document has a link type that holds the same link document.</summary>
+        public bool IsNotLoadedIntoMultipleOpenDocuments() =>
+            LinkDocument == null || Document.Application.Documents.OfType<Document>().Count(d =>
+                new FilteredElementCollector(d).OfClass(typeof(RevitLinkType)).Cast<RevitLinkType>().Any(t => t.LinkDocument == LinkDocument)) <= 1;
 
         public LinkLoadResult Reload()
         {

@@ -27,6 +27,11 @@ namespace ModPlusAPI.Models.Excel
         public CellHorizontalAlignment StyleHorizontalAlignment { get; set; }
 
         /// <summary>
+        /// Полужирный шрифт
+        /// </summary>
+        public bool SetFontBold { get; set; }
+
+        /// <summary>
         /// Подогнать ширину столбца по содержимому
         /// </summary>
         public bool AdjustWidthToContents { get; set; }
