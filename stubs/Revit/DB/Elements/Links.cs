@@ -97,7 +97,7 @@ namespace Autodesk.Revit.DB
             LinkDocument = string.IsNullOrEmpty(path) ? LinkDocument : Document.Application.OpenDocumentFile(path) ?? LinkDocument;
             if (LinkDocument != null)
                 LinkDocument.IsLinked = true;
-            return new LinkLoadResult(LinkDocument != null ? LinkLoadResultType.LinkLoaded : LinkLoadResultType.LinkNotFound);
+            return new LinkLoadResult(LinkDocument != null ? LinkLoadResultType.LinkLoaded : LinkLoadResultType.LinkNotFound) { ElementId = Id };
         }
 
         public void Unload(ISaveSharedCoordinatesCallback callback) => LinkDocument = null;

@@ -353,7 +353,7 @@ namespace Autodesk.Revit.DB
         public bool Link(string file, DWGImportOptions options, View pDBView, out ElementId elementId)
         {
             var type = AddElement(new CADLinkType { Name = Path.GetFileName(file) });
-            type.PathName = file;
+            type.LoadFrom(file);
             var instance = AddElement(new ImportInstance { OwnerViewId = options?.ThisViewOnly == true ? pDBView?.Id ?? ElementId.InvalidElementId : ElementId.InvalidElementId });
             instance.ChangeTypeId(type.Id);
             elementId = instance.Id;
