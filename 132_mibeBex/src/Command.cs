@@ -27,7 +27,7 @@ namespace mibeBex
                     _win = new MainWindow();
                     _win.DataContext = new MainContext(commandData.Application, _win);
                     _win.Closed += (_, _) => _win = null;
-                    _win.ShowModeless();
+                    ModPlus.ShowModeless(_win);
                 }
                 else
                 {

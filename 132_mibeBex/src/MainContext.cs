@@ -12,7 +12,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Events;
-using RenbeRia;
 using ModPlusAPI;
 using ModPlusAPI.Contexts;
 using ModPlusAPI.Enums;
@@ -49,6 +48,49 @@ public class MainContext : ConfigurationsContext<SearchSettings>
     private readonly HashSet<SearchReplacePair> _subscribedReplacePairs;
     private readonly HashSet<SearchReplacePair> _pendingInvalidationPairs;
     private readonly HashSet<SearchResultItem> _subscribedResultItems;
+
+    /// <summary>
+    /// Контекст окна поиска и замены
+    /// </summary>
+    /// <param name="uiApplication">Приложение Revit</param>
+    /// <param name="window">Окно</param>
+    public MainContext(UIApplication uiApplication, ModPlusWindow window)
+        : base(new ModPlusConnector(), window)
+    {
+        _uiApplication = uiApplication;
+        _window = window;
+        _subscribedReplacePairs = new HashSet<SearchReplacePair>();
+        _pendingInvalidationPairs = new HashSet<SearchReplacePair>();
+        _subscribedResultItems = new HashSet<SearchResultItem>();
+        _replacePreviewDebounceTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(500) };
+        _replacePreviewDebounceTimer.Tick += OnReplacePreviewDebounceTimerTick;
+
+        SearchResults = new ObservableCollection<SearchResultItem>();
+        SearchResults.CollectionChanged += OnSearchResultsCollectionChanged;
+
+        // Every search scope of the plugin, in the order of their names
+        SearchScopes = new ObservableCollection<SearchScope>(typeof(SearchScope).Assembly.GetTypes()
+            .Where(t => t.IsSubclassOf(typeof(SearchScope)) && !t.IsAbstract)
+            .Select(t => (SearchScope)Activator.CreateInstance(t))
+            .OrderBy(s => s.DisplayName, new OrdinalStringComparer()));
+        foreach (var searchScope in SearchScopes)
+            searchScope.PropertyChanged += SearchScopeOnPropertyChanged;
+        SearchScopesView = System.Windows.Data.CollectionViewSource.GetDefaultView(SearchScopes);
+        SearchScopesView.Filter = o => string.IsNullOrWhiteSpace(SearchScopesFilter) ||
+                                       ((SearchScope)o).DisplayName.IndexOf(SearchScopesFilter.Trim(), StringComparison.OrdinalIgnoreCase) >= 0;
+        CheckIsVisibleParameterSettings();
+
+        // Another configuration brings its own scopes and pairs
+        OnConfigurationChanged += (_, _) =>
+        {
+            ApplyConfigurationState();
+            OnPropertyChanged(nameof(SearchSettings));
+        };
+
+        _uiApplication.ViewActivated += UiApplicationOnViewActivated;
+        _uiApplication.Application.DocumentOpened += ApplicationOnDocumentOpened;
+        _uiApplication.Application.DocumentClosed += ApplicationOnDocumentClosed;
+    }
 
     public override void OnLoaded()
     {

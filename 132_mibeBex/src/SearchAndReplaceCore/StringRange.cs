@@ -13,12 +13,12 @@ namespace SearchAndReplaceCore
         /// <summary>
         /// Метка начала найденной части
         /// </summary>
-        internal const char FoundPartStart = '\u0002';
+        internal const string FoundPartStart = "|~S~|";
 
         /// <summary>
         /// Метка конца найденной части
         /// </summary>
-        internal const char FoundPartEnd = '\u0003';
+        internal const string FoundPartEnd = "|~E~|";
 
         /// <summary>
         /// Диапазон
@@ -64,21 +64,24 @@ namespace SearchAndReplaceCore
 
             var position = 0;
             var start = -1;
-            foreach (var c in searchResultValue)
+            for (var i = 0; i < searchResultValue.Length;)
             {
-                if (c == FoundPartStart)
+                if (string.CompareOrdinal(searchResultValue, i, FoundPartStart, 0, FoundPartStart.Length) == 0)
                 {
                     start = position;
+                    i += FoundPartStart.Length;
                 }
-                else if (c == FoundPartEnd)
+                else if (string.CompareOrdinal(searchResultValue, i, FoundPartEnd, 0, FoundPartEnd.Length) == 0)
                 {
                     if (start >= 0)
                         ranges.Add(new StringRange(start, position - start));
                     start = -1;
+                    i += FoundPartEnd.Length;
                 }
                 else
                 {
                     position++;
+                    i++;
                 }
             }
 
@@ -88,13 +91,13 @@ namespace SearchAndReplaceCore
         /// <summary>
         /// Исходное значение результата поиска (без меток)
         /// </summary>
-        internal static string GetOriginalValue(string searchResultValue) =>
-            searchResultValue?.Replace(FoundPartStart.ToString(), string.Empty).Replace(FoundPartEnd.ToString(), string.Empty);
+        public static string GetOriginalValue(string searchResultValue) =>
+            searchResultValue?.Replace(FoundPartStart, string.Empty).Replace(FoundPartEnd, string.Empty);
 
         /// <summary>
         /// Значение с метками найденных частей
         /// </summary>
-        internal static string Mark(string value, IEnumerable<StringRange> ranges)
+        public static string Mark(string value, IEnumerable<StringRange> ranges)
         {
             var builder = new StringBuilder();
             var position = 0;

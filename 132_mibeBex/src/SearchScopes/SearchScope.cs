@@ -34,7 +34,7 @@ namespace mibeBex.SearchScopes
 
         public abstract IEnumerable<SearchResultItem> Search(UIApplication uiApplication, SearchSettings searchSettings);
 
-        protected static FilteredElementCollector GetCollector(UIApplication uiApplication, SearchSettings searchSettings, bool onCurrentView = false)
+        protected static FilteredElementCollector GetCollector(UIApplication uiApplication, SearchSettings searchSettings, bool isByView = false)
         {
             var doc = uiApplication.ActiveUIDocument.Document;
 
@@ -66,7 +66,7 @@ namespace mibeBex.SearchScopes
 
             // The current-view collector is used only when the selection mode is off. The
             // selection mode takes priority over it.
-            return onCurrentView ?
+            return isByView ?
                 new FilteredElementCollector(doc, uiApplication.ActiveUIDocument.ActiveGraphicalView.Id) :
                 new FilteredElementCollector(doc);
         }

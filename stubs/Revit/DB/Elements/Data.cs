@@ -375,7 +375,7 @@ namespace Autodesk.Revit.DB
     }
 
     /// <summary>The worksets of a document; the model adds user worksets with Workset.Create or AddWorkset.</summary>
-    public class WorksetTable : IOwnedState
+    public class WorksetTable : IOwnedState, IDisposable
     {
         internal List<Workset> Worksets = new List<Workset>();
         private readonly Document _document;
@@ -397,6 +397,10 @@ namespace Autodesk.Revit.DB
         public Workset GetWorkset(Guid guid) => Worksets.FirstOrDefault(w => w.UniqueId == guid);
 
         public WorksetId GetActiveWorksetId() => new WorksetId(_activeId);
+
+        public void Dispose()
+        {
+        }
 
         public static bool IsWorksetNameUnique(Document document, string name) => document.WorksetTable.Worksets.All(w => w.Name != name);
 
@@ -442,7 +446,7 @@ namespace Autodesk.Revit.DB
         MoveElementsToWorkset,
     }
 
-    public class FilteredWorksetCollector : IEnumerable<Workset>
+    public class FilteredWorksetCollector : IEnumerable<Workset>, IDisposable
     {
         private readonly Document _document;
         private readonly List<Func<Workset, bool>> _filters = new List<Func<Workset, bool>>();
@@ -456,6 +460,10 @@ namespace Autodesk.Revit.DB
         }
 
         public IList<Workset> ToWorksets() => this.ToList();
+
+        public void Dispose()
+        {
+        }
 
         public IEnumerator<Workset> GetEnumerator() =>
             _document.WorksetTable.Worksets.Where(w => _filters.All(f => f(w))).ToList().GetEnumerator();
