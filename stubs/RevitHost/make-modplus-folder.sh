@@ -60,6 +60,7 @@ addins="
 150_mprToposolidFloorConverter:mprToposolidFloorConverter
 129_mprMEPRotate:mprMEPRotate
 070_obmeRio:obmeRio
+132_mibeBex:mibeBex
 "
 
 for project in launchers/Revit stubs/RevitHost; do
