@@ -58,6 +58,7 @@ addins="
 081_mprElevationsServices:mprElevations
 082_mprWorksets:mprWorksets
 150_mprToposolidFloorConverter:mprToposolidFloorConverter
+134_mprCopyElementsToOpenDocuments:mprCopyElementsToOpenDocuments
 129_mprMEPRotate:mprMEPRotate
 "
 

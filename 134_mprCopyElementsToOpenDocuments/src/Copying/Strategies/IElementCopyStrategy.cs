@@ -15,7 +15,7 @@ namespace mprCopyElementsToOpenDocuments.Copying.Strategies
         void Copy(
             RevitDocument originalDocument,
             RevitDocument targetDocument,
-            (BrowserItem Item, Element Element) element,
+            (BrowserItem BrowserItem, Element Element) element,
             CopyPasteOptions copyPasteOptions, 
             TabSettings settings);
         
@@ -25,7 +25,7 @@ namespace mprCopyElementsToOpenDocuments.Copying.Strategies
         void CopyBatch(
             RevitDocument originalDocument,
             RevitDocument targetDocument,
-            IEnumerable<(BrowserItem Item, Element Element)> elements,
+            IEnumerable<(BrowserItem BrowserItem, Element Element)> elements,
             CopyPasteOptions copyPasteOptions,
             TabSettings settings);
     }

@@ -943,6 +943,42 @@ namespace Autodesk.Revit.DB
         public ElementId AreaSchemeId { get; set; } = ElementId.InvalidElementId;
 
         public string Title { get; set; } = string.Empty;
+
+        /// <summary>The parameter whose values the scheme colors.</summary>
+        public ElementId ParameterDefinition { get; set; } = ElementId.InvalidElementId;
+
+        internal List<ColorFillSchemeEntry> Entries = new List<ColorFillSchemeEntry>();
+
+        public IList<ColorFillSchemeEntry> GetEntries() => Entries.Select(e => e.Copy()).ToList();
+
+        public void SetEntries(IList<ColorFillSchemeEntry> entries) => Entries = entries.Select(e => e.Copy()).ToList();
+    }
+
+    /// <summary>A value of a color fill scheme with its color, fill pattern and visibility.</summary>
+    public class ColorFillSchemeEntry
+    {
+        private string _stringValue = string.Empty;
+        private double _doubleValue;
+
+        public ColorFillSchemeEntry(StorageType storageType) => StorageType = storageType;
+
+        public StorageType StorageType { get; }
+
+        public Color Color { get; set; } = new Color(0, 0, 0);
+
+        public ElementId FillPatternId { get; set; } = ElementId.InvalidElementId;
+
+        public bool IsVisible { get; set; } = true;
+
+        public string GetStringValue() => _stringValue;
+
+        public void SetStringValue(string value) => _stringValue = value;
+
+        public double GetDoubleValue() => _doubleValue;
+
+        public void SetDoubleValue(double value) => _doubleValue = value;
+
+        internal ColorFillSchemeEntry Copy() => (ColorFillSchemeEntry)MemberwiseClone();
     }
 
     public class AppearanceAssetElement : Element

@@ -743,7 +743,7 @@ namespace Autodesk.Revit.DB
     {
         internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_Viewports;
 
-        public ElementId ViewId { get; internal set; } = ElementId.InvalidElementId;
+        public ElementId ViewId { get; set; } = ElementId.InvalidElementId;
 
         public ElementId SheetId => OwnerViewId;
 

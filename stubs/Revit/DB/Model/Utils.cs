@@ -71,10 +71,25 @@ namespace Autodesk.Revit.DB
                 newTypeId = same?.Id ?? CopyInto(from, type, to, options, map).Id;
             }
 
+            // A type copied itself meets a type of the same name as the types it uses do
+            if (from != to && source is ElementType sourceType && options?.Handler != null &&
+                to.AllElements().OfType<ElementType>().FirstOrDefault(t =>
+                    t.GetType() == source.GetType() && t.Name == source.Name && t.FamilyName == sourceType.FamilyName) is { } sameType)
+            {
+                if (options.Handler.OnDuplicateTypeNamesFound(new DuplicateTypeNamesHandlerArgs(new[] { sameType.Id })) == DuplicateTypeAction.Abort)
+                    throw new Autodesk.Revit.Exceptions.OperationCanceledException("The copy was aborted on a type of the same name.");
+                map[source.Id.Value] = sameType.Id;
+                return sameType;
+            }
+
             var copy = to.CopyOf(source, to);
             map[source.Id.Value] = copy.Id;
             if (newTypeId != typeId)
                 copy.ChangeTypeId(newTypeId);
+
+            // A family type brings its family (or joins the family of the same name)
+            if (from != to && copy is FamilySymbol symbol && from.GetElement(symbol.FamilyId) is Family family)
+                symbol.FamilyId = (to.AllElements().OfType<Family>().FirstOrDefault(f => f.Name == family.Name) ?? CopyInto(from, family, to, options, map)).Id;
             return copy;
         }
 

@@ -33,7 +33,7 @@ namespace mprCopyElementsToOpenDocuments.Copying.Strategies.Impl
         public override void CopyBatch(
             RevitDocument originalDocument,
             RevitDocument targetDocument,
-            IEnumerable<(BrowserItem Item, Element Element)> elements,
+            IEnumerable<(BrowserItem BrowserItem, Element Element)> elements,
             CopyPasteOptions copyPasteOptions,
             TabSettings settings)
         {
