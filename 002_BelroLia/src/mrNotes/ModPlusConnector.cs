@@ -22,10 +22,9 @@ namespace mrNotes
         public string AvailRengaVersion => "9.0";
 
         /// <summary>
-        /// No place in the UI or context menu and no view types are declared; IsAddingToMenuBySelf
-        /// is false too.
+        /// The command stands in the root of the plug-ins' menu; no context menu and no view types are declared.
         /// </summary>
-        public RengaFunctionUILocation UiLocation => RengaFunctionUILocation.None;
+        public RengaFunctionUILocation UiLocation => RengaFunctionUILocation.Root;
 
         public RengaContextMenuShowCase ContextMenuShowCase => RengaContextMenuShowCase.None;
 
