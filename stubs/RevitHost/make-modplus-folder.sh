@@ -59,6 +59,7 @@ addins="
 082_mprWorksets:mprWorksets
 150_mprToposolidFloorConverter:mprToposolidFloorConverter
 129_mprMEPRotate:mprMEPRotate
+147_mprVisibility:mprVisibility
 "
 
 for project in launchers/Revit stubs/RevitHost; do

@@ -102,7 +102,7 @@ namespace mprVisibility.Contexts
             {
                 return new RelayCommand<MultiBindingValues>(objects =>
                 {
-                    RevitEvent.Run(() =>
+                    ModPlus.RevitEvent.Run(() =>
                         SafeExecute.Execute(() =>
                         {
                             var doc = ModPlus.UiApplication.ActiveUIDocument.Document;
@@ -163,7 +163,7 @@ namespace mprVisibility.Contexts
             get
             {
                 return new RelayCommand<IList<object>>(objects =>
-                    RevitEvent.Run(() =>
+                    ModPlus.RevitEvent.Run(() =>
                         SafeExecute.Execute(
                             () => ShowHideMultiple(objects, false),
                             () => { },
@@ -176,7 +176,7 @@ namespace mprVisibility.Contexts
             get
             {
                 return new RelayCommand<IList<object>>(objects =>
-                    RevitEvent.Run(() =>
+                    ModPlus.RevitEvent.Run(() =>
                         SafeExecute.Execute(
                             () => ShowHideMultiple(objects, true),
                             () => { },

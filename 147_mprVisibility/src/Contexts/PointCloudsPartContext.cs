@@ -12,7 +12,7 @@ namespace mprVisibility.Contexts
     using Autodesk.Revit.DB.Events;
     using Autodesk.Revit.DB.PointClouds;
     using Enums;
-    using RenbeRia.ModPlus;
+    using static RenbeRia.ModPlus;
     using ModPlusAPI;
     using ModPlusAPI.IO;
     using ModPlusAPI.Mvvm;

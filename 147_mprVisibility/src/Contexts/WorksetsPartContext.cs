@@ -120,7 +120,7 @@ namespace mprVisibility.Contexts
                     View view = ViewUtils.GetTargetViewForWrite(ViewGraphicsOverrideType.Worksets);
                     // Distinct prevents the same workset from being processed twice when it
                     // appears in several bound selections.
-                    foreach (WorksetWrapper wsw in Utils.Utils.GetAll(data).OfType<WorksetWrapper>().Distinct())
+                    foreach (WorksetWrapper wsw in Utils.GetAll(data).OfType<WorksetWrapper>().Distinct())
                     {
                         SetWorksetVisibility(view, wsw, false);
                     }
@@ -140,7 +140,7 @@ namespace mprVisibility.Contexts
                 {
                     t.Start();
                     View view = ViewUtils.GetTargetViewForWrite(ViewGraphicsOverrideType.Worksets);
-                    foreach (WorksetWrapper wsw in Utils.Utils.GetAll(data).OfType<WorksetWrapper>().Distinct())
+                    foreach (WorksetWrapper wsw in Utils.GetAll(data).OfType<WorksetWrapper>().Distinct())
                     {
                         SetWorksetVisibility(view, wsw, true);
                     }

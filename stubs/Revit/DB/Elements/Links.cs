@@ -227,11 +227,11 @@ namespace Autodesk.Revit.DB
     public class PointCloudInstance : Instance
     {
         internal List<string> Scans = new List<string>();
-        internal List<int> Regions = new List<int>();
+        internal List<string> Regions = new List<string>();
 
         public IList<string> GetScans() => Scans.ToList();
 
-        public IList<int> GetRegions() => Regions.ToList();
+        public IList<string> GetRegions() => Regions.ToList();
     }
 
     public class DirectShape : Element

@@ -123,6 +123,12 @@ namespace Autodesk.Revit.DB.Events
 
         public ICollection<ElementId> GetModifiedElementIds() => _modified.ToList();
 
+        public ICollection<ElementId> GetAddedElementIds(ElementFilter filter) =>
+            _added.Where(id => filter.PassesFilter(_document.GetElement(id))).ToList();
+
+        public ICollection<ElementId> GetModifiedElementIds(ElementFilter filter) =>
+            _modified.Where(id => filter.PassesFilter(_document.GetElement(id))).ToList();
+
         public ICollection<ElementId> GetDeletedElementIds() => _deleted.ToList();
 
         public UndoOperation Operation => UndoOperation.TransactionCommitted;

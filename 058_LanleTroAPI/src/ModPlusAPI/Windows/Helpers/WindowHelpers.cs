@@ -13,7 +13,7 @@ namespace ModPlusAPI.Windows.Helpers
         /// <c>Themes/{тема}.xaml</c> библиотеки стилей; если ее нет, ресурсы не меняются
         /// </summary>
         /// <param name="resourceDictionary">Ресурсы окна или элемента</param>
-        public static void ChangeStyleForResourceDictionary(ResourceDictionary resourceDictionary)
+        public static void ChangeStyleForResourceDictionary(this ResourceDictionary resourceDictionary)
         {
             Language.AttachToMarkup();
             var theme = Variables.PluginStyle;
