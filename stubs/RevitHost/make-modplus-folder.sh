@@ -60,6 +60,7 @@ addins="
 150_mprToposolidFloorConverter:mprToposolidFloorConverter
 129_mprMEPRotate:mprMEPRotate
 147_mprVisibility:mprVisibility
+137_ixriDor:ixriDor
 "
 
 for project in launchers/Revit stubs/RevitHost; do

@@ -187,6 +187,12 @@ namespace RenbeRia.Utils
         }
 
         /// <summary>
+        /// Две наиболее удаленные друг от друга точки из концов двух кривых
+        /// </summary>
+        public static Tuple<XYZ, XYZ> GetFurthestPoints(this Curve curve, Curve other) =>
+            new[] { curve.GetEndPoint(0), curve.GetEndPoint(1), other.GetEndPoint(0), other.GetEndPoint(1) }.GetFurthestPoints();
+
+        /// <summary>
         /// В наборе есть точка, совпадающая с заданной (с допуском <see cref="Tolerance"/>)
         /// </summary>
         public static bool HasSimilarPoint(this IEnumerable<XYZ> points, XYZ point) =>

@@ -189,6 +189,9 @@ namespace Autodesk.Revit.Creation
         public FamilyInstance NewTransitionFitting(Connector connector1, Connector connector2) =>
             Fitting(PartType.Undefined, connector1, connector2);
 
+        public FamilyInstance NewUnionFitting(Connector connector1, Connector connector2) =>
+            Fitting(PartType.Union, connector1, connector2);
+
         public FamilyInstance NewTeeFitting(Connector connector1, Connector connector2, Connector connector3) =>
             Fitting(PartType.Tee, connector1, connector2, connector3);
 

@@ -451,7 +451,8 @@ namespace Autodesk.Revit.DB
         TapAdjustable,
         TapPerpendicular,
         Tee,
-        Undefined
+        Undefined,
+        Union
     }
 
     public enum PhaseStatusPresentation
