@@ -62,6 +62,8 @@ addins="
 129_mprMEPRotate:mprMEPRotate
 070_obmeRio:obmeRio
 132_mibeBex:mibeBex
+147_mprVisibility:mprVisibility
+137_ixriDor:ixriDor
 "
 
 for project in launchers/Revit stubs/RevitHost; do
