@@ -59,6 +59,7 @@ addins="
 082_mprWorksets:mprWorksets
 150_mprToposolidFloorConverter:mprToposolidFloorConverter
 129_mprMEPRotate:mprMEPRotate
+141_ralriTro:ralriTro
 "
 
 for project in launchers/Revit stubs/RevitHost; do
