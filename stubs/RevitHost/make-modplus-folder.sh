@@ -60,6 +60,7 @@ addins="
 150_mprToposolidFloorConverter:mprToposolidFloorConverter
 129_mprMEPRotate:mprMEPRotate
 141_ralriTro:ralriTro
+084_mprMEPAlign:mprMEPAlign
 "
 
 for project in launchers/Revit stubs/RevitHost; do
