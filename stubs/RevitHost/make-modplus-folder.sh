@@ -61,6 +61,7 @@ addins="
 129_mprMEPRotate:mprMEPRotate
 141_ralriTro:ralriTro
 084_mprMEPAlign:mprMEPAlign
+101_mprDimByLine:mprDimByLine
 "
 
 for project in launchers/Revit stubs/RevitHost; do

@@ -336,9 +336,9 @@ namespace mprDimByLine.Services
                 }
 
                 // Только линии
-                if ((handler.Name == CategoryHandlerName.Levels ||
-                     handler.Name == CategoryHandlerName.CenterLineFamilies ||
-                     handler.Name == CategoryHandlerName.PathOfTravelLines ||
+                if ((handler.Name == CategoryHandlerName.Lines ||
+                     handler.Name == CategoryHandlerName.DetailLines ||
+                     handler.Name == CategoryHandlerName.RoomSeparationLines ||
                      handler.Name == CategoryHandlerName.ReferenceLines) &&
                     (element.Is(BuiltInCategory.OST_Lines) || element.Is((BuiltInCategory)(-2000066)) || element.Is((BuiltInCategory)(-2000083))) &&
                     (element is ModelLine ||
@@ -1551,12 +1551,11 @@ namespace mprDimByLine.Services
                             continue;
                         var l1 = item.CheckLineOnPlane;
                         var l2 = compareItem.CheckLineOnPlane;
-                        // Disjoint, Subset and Superset are passed as the results that do not
-                        // count as an intersection, so any other comparison result marks the two
-                        // items as duplicates.
-                        if (l1.IsIntersectCurve(l2, new List<SetComparisonResult>(3)
+                        // Overlap and Equal are the comparison results that mark the two items as
+                        // duplicates; Disjoint, Subset and Superset do not.
+                        if (l1.IsIntersectCurve(l2, new List<SetComparisonResult>(2)
                         {
-                            SetComparisonResult.Disjoint, SetComparisonResult.Subset, SetComparisonResult.Superset
+                            SetComparisonResult.Overlap, SetComparisonResult.Equal
                         }))
                         {
                             // Of two items whose projected lines overlap on the plane, the one

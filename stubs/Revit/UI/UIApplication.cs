@@ -260,6 +260,11 @@ namespace Autodesk.Revit.UI
 
         public void RequestViewChange(View view) => ActiveView = view;
 
+        /// <summary>Redraws the active view: there is no screen here, so nothing is drawn.</summary>
+        public void RefreshActiveView()
+        {
+        }
+
         public void ShowElements(ElementId elementId) => ShowElements(new List<ElementId> { elementId });
 
         public void ShowElements(Element element) => ShowElements(element.Id);

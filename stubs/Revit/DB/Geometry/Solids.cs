@@ -713,7 +713,7 @@ namespace Autodesk.Revit.DB
 
     internal static class GeometryTransform
     {
-        /// <summary>A transformed solid keeps the references of the element's faces and edges (they are in the same order).</summary>
+        /// <summary>A transformed solid keeps the references of the element's faces and edges (they are in the same order), a curve its own.</summary>
         private static void KeepReferences(Solid source, Solid target)
         {
             var sourceFaces = source.Faces.Cast<Face>().ToList();
@@ -749,6 +749,8 @@ namespace Autodesk.Revit.DB
             moved.GraphicsStyleId = o.GraphicsStyleId;
             if (o is Solid source && moved is Solid target)
                 KeepReferences(source, target);
+            if (o is Curve sourceCurve && moved is Curve targetCurve)
+                targetCurve.Reference ??= sourceCurve.Reference;
             return moved;
         }
     }

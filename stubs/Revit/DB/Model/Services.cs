@@ -41,13 +41,23 @@ namespace Autodesk.Revit.DB.ExternalService
         public IList<Guid> GetRegisteredServerIds() => Servers.Select(s => s.GetServerId()).ToList();
 
         public IExternalServer GetServer(Guid serverId) => Servers.FirstOrDefault(s => s.GetServerId() == serverId);
+
+        public void AddServer(IExternalServer server) => Servers.Add(server);
+
+        public void RemoveServer(Guid serverId) => Servers.RemoveAll(s => s.GetServerId() == serverId);
     }
 
     public class MultiServerService : ExternalService
     {
+        private List<Guid> _activeServerIds = new List<Guid>();
+
         internal MultiServerService(ExternalServiceId id) : base(id)
         {
         }
+
+        public IList<Guid> GetActiveServerIds() => _activeServerIds.Where(id => GetServer(id) != null).ToList();
+
+        public void SetActiveServers(IList<Guid> serverIds) => _activeServerIds = serverIds.ToList();
     }
 
     /// <summary>The services, each made when first asked for; servers are added to them.</summary>
@@ -73,6 +83,8 @@ namespace Autodesk.Revit.DB.ExternalService
             public static ExternalServiceId PipeFittingAndAccessoryPressureDropService { get; } = new ExternalServiceId(new Guid("e1f0d8a3-0000-4000-8000-000000000001"));
 
             public static ExternalServiceId DuctFittingAndAccessoryPressureDropService { get; } = new ExternalServiceId(new Guid("e1f0d8a3-0000-4000-8000-000000000002"));
+
+            public static ExternalServiceId DirectContext3DService { get; } = new ExternalServiceId(new Guid("e1f0d8a3-0000-4000-8000-000000000003"));
         }
     }
 }

@@ -1,0 +1,137 @@
+namespace LanleTro.Tests.mprDimByLine
+{
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using Autodesk.Revit.ApplicationServices;
+    using Autodesk.Revit.DB;
+    using Autodesk.Revit.UI;
+    using global::mprDimByLine.Contexts;
+    using global::mprDimByLine.Enum;
+    using global::mprDimByLine.Services;
+    using LanleTro.Tests.Revit;
+    using ModPlusAPI;
+    using ModPlusAPI.Services;
+    using RenbeRia.Utils;
+    using Xunit;
+
+    /// <summary>
+    /// The command's service (DimensionsByLineService.DoWork) calls the API library's message box, whose signature
+    /// takes a WPF window, so it can't be compiled here: the job runs as the service does it, through the geometry
+    /// service, with the work line picked in a plan and the settings the command reads.
+    /// </summary>
+    [Collection(RevitCollection.Name)]
+    public class DimByLineTests
+    {
+        private static readonly string SettingsFile = new UserSettingsService("mprDimByLine").FileName;
+
+        [Fact]
+        public void LineAcrossWallsAGridAndAModelLineGetsTheWallSidesTheGridAndTheLine()
+        {
+            File.Delete(SettingsFile);
+            var (uiApp, doc) = NewPlan();
+            var wallType = doc.AddElement(new WallType { Name = "200", Width = 200 / 304.8 });
+            var wall1 = WallWithSolid(doc, wallType, new XYZ(0, 0, 0), new XYZ(0, 20, 0));
+            var wall2 = WallWithSolid(doc, wallType, new XYZ(10, 0, 0), new XYZ(10, 20, 0));
+            var grid = Grid.Create(doc, Line.CreateBound(new XYZ(5, 0, 0), new XYZ(5, 20, 0)));
+            grid.ModelGeometry.Add(grid.Curve);
+            var line = doc.Create.NewModelCurve(Line.CreateBound(new XYZ(7, 0, 0), new XYZ(7, 20, 0)), null);
+
+            var references = DimensionByLine(uiApp, new XYZ(-5, 5, 0), new XYZ(15, 5, 0), wall1, wall2, grid, line);
+
+            Assert.Equal(
+                new[] { wall1.Id, wall1.Id, wall2.Id, wall2.Id, grid.Id, line.Id }.OrderBy(id => id.Value),
+                references.Select(r => r.ElementId).OrderBy(id => id.Value));
+        }
+
+        [Fact]
+        public void FacesSeenOneOverAnotherInThePlanGiveOneReference()
+        {
+            File.Delete(SettingsFile);
+            var (uiApp, doc) = NewPlan();
+            var wallType = doc.AddElement(new WallType { Name = "200", Width = 200 / 304.8 });
+            var wall = WallWithSolid(doc, wallType, new XYZ(0, 0, 0), new XYZ(0, 20, 0));
+            var upperWall = WallWithSolid(doc, wallType, new XYZ(0, 0, 20), new XYZ(0, 20, 20));
+
+            var references = DimensionByLine(uiApp, new XYZ(-5, 5, 0), new XYZ(5, 5, 0), wall, upperWall);
+
+            Assert.Equal(2, references.Count);
+        }
+
+        [Fact]
+        public void SettingsOfTheEarlierVersionAreTakenOverAndGetTheNewCategories()
+        {
+            File.Delete(SettingsFile);
+            var oldFile = Path.Combine(Constants.UserDataDirectory, "DimConfigurations", "PlanDimensionsSettings.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(oldFile));
+            File.WriteAllText(oldFile, @"<Settings><ByLineConfigurations>
+  <ByLineConfiguration Id=""7a3c6a52-6f3e-4b8e-9a51-0c1d2e3f4a5b"" Name=""Walls only"">
+    <Category Name=""Walls"" DimIt=""true"" BySideFaces=""false"" ByCenter=""true"" />
+    <Category Name=""Curtain Walls: Panels"" DimIt=""true"" />
+    <Category Name=""Unknown"" DimIt=""true"" />
+  </ByLineConfiguration>
+  <ByLineConfiguration Id="""" Name=""No id"" />
+</ByLineConfigurations></Settings>");
+            try
+            {
+                MigrateConfigurationService.Migrate();
+                var configuration = new SettingsContext().CurrentConfiguration;
+
+                Assert.False(File.Exists(oldFile));
+                Assert.Equal("Walls only", configuration.Name);
+                Assert.Equal(System.Enum.GetValues(typeof(CategoryHandlerName)).Length, configuration.CategoryHandlers.Count);
+                var walls = configuration.CategoryHandlers.Single(h => h.Name == CategoryHandlerName.Walls);
+                Assert.True(walls.DimIt && walls.ByCenter && !walls.BySideFaces);
+                Assert.Equal(
+                    new[] { CategoryHandlerName.Walls, CategoryHandlerName.CurtainWallsPanels },
+                    configuration.CategoryHandlers.Where(h => h.DimIt).Select(h => h.Name).OrderBy(n => n));
+            }
+            finally
+            {
+                File.Delete(SettingsFile);
+            }
+        }
+
+        /// <summary>
+        /// What the service does with the two picked points: the work line on the plan's cut plane, each element with
+        /// the handlers of its category from the current settings, then the references of the dimension.
+        /// </summary>
+        private static List<Reference> DimensionByLine(UIApplication uiApp, XYZ first, XYZ second, params Element[] elements)
+        {
+            var settings = new SettingsContext();
+            var plane = Plane.CreateByNormalAndOrigin(XYZ.BasisZ, new XYZ(0, 0, 4));
+            var service = new SummaryGeometryService(uiApp, Line.CreateBound(plane.ProjectOnto(first), plane.ProjectOnto(second)), plane);
+            foreach (var element in elements)
+            {
+                var handlers = settings.CurrentConfiguration.CategoryHandlers
+                    .Where(h => element.Category.Is(h.Definition.BuiltInCategory))
+                    .ToList();
+                service.ProcessElement(element, handlers, Transform.Identity, null);
+            }
+
+            Assert.NotNull(service.GetImprovedWorkLine());
+            return service.GetReferences().Cast<Reference>().ToList();
+        }
+
+        private static Wall WallWithSolid(Document doc, WallType wallType, XYZ start, XYZ end)
+        {
+            var wall = Wall.Create(doc, Line.CreateBound(start, end), wallType.Id, ElementId.InvalidElementId, 10, 0, false, false);
+            var across = wall.Orientation * (wallType.Width / 2);
+            var corners = new[] { start + across, end + across, end - across, start - across };
+            var loop = CurveLoop.Create(corners.Select((c, i) => (Curve)Line.CreateBound(c, corners[(i + 1) % 4])).ToList());
+            wall.ModelGeometry.Add(GeometryCreationUtilities.CreateExtrusionGeometry(new List<CurveLoop> { loop }, XYZ.BasisZ, 10));
+            return wall;
+        }
+
+        private static (UIApplication, Document) NewPlan()
+        {
+            var uiApp = new UIApplication(new Application());
+            var doc = new Document(uiApp.Application) { Title = "Plan" };
+            var level = doc.AddElement(new Level { Name = "L1", Elevation = 0 });
+            var view = ViewPlan.Create(doc, ElementId.InvalidElementId, level.Id);
+            uiApp.SetActiveDocument(doc).ActiveView = view;
+            RenbeRia.ModPlus.UiApplication = uiApp;
+            return (uiApp, doc);
+        }
+    }
+}
