@@ -64,6 +64,9 @@ addins="
 132_mibeBex:mibeBex
 147_mprVisibility:mprVisibility
 137_ixriDor:ixriDor
+141_ralriTro:ralriTro
+084_mprMEPAlign:mprMEPAlign
+101_mprDimByLine:mprDimByLine
 "
 
 for project in launchers/Revit stubs/RevitHost; do

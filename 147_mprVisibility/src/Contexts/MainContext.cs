@@ -157,7 +157,7 @@ internal class MainContext : ObservableObject
                     {
                         DataContext = SettingsContext
                     };
-                    ShowModal(settingsWindow);
+                    settingsWindow.ShowModal();
 
                     if (oldBehaviorValue != SettingsContext.ViewWithTemplateBehavior
                         && PartContext is { } partContext)
