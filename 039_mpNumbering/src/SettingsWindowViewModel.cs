@@ -13,11 +13,21 @@ using ModPlusAPI.Mvvm;
 using ModPlusAPI.Services;
 using ModPlusStyle.Controls;
 using ModPlusStyle.Controls.Dialogs;
+#if NANOCAD
+using solnoriaNumbering.Helpers;
+using solnoriaNumbering.Model;
+using solnoriaNumbering.Validation;
+#else
 using mpNumbering.Helpers;
 using mpNumbering.Model;
 using mpNumbering.Validation;
+#endif
 
+#if NANOCAD
+namespace solnoriaNumbering
+#else
 namespace mpNumbering
+#endif
 {
     /// <summary>
     /// Контекст данных для окна настроек

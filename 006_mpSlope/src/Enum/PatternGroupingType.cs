@@ -1,4 +1,8 @@
+#if NANOCAD
+namespace solnoriaSlope.Enum
+#else
 namespace mpSlope.Enum
+#endif
 {
     /// <summary>
     /// Группировка штрихов созданной штриховки

@@ -1,4 +1,8 @@
+#if NANOCAD
+namespace solnoriaSlope.Enum
+#else
 namespace mpSlope.Enum
+#endif
 {
     /// <summary>
     /// Тип штриховки уклона: какие штрихи рисуются по линиям (см. PatternDrawer)

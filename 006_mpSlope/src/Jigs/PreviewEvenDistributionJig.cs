@@ -1,7 +1,15 @@
+#if NANOCAD
+namespace solnoriaSlope.Jigs;
+#else
 namespace mpSlope.Jigs;
+#endif
 
 using System.Collections.Generic;
+#if NANOCAD
+using Teigha.DatabaseServices;
+#else
 using Autodesk.AutoCAD.DatabaseServices;
+#endif
 using Model;
 
 /// <summary>

@@ -1,10 +1,21 @@
+#if NANOCAD
+namespace solnoriaSlope.Jigs;
+#else
 namespace mpSlope.Jigs;
+#endif
 
 using System.Collections.Generic;
+#if NANOCAD
+using Teigha.DatabaseServices;
+using HostMgd.EditorInput;
+using Teigha.Geometry;
+using Teigha.GraphicsInterface;
+#else
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.GraphicsInterface;
+#endif
 using Model;
 using ModPlusAPI;
 

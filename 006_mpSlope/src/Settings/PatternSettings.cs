@@ -1,12 +1,26 @@
 using System.ComponentModel;
+#if NANOCAD
+using Teigha.Colors;
+using Teigha.DatabaseServices;
+#else
 using Autodesk.AutoCAD.Colors;
 using Autodesk.AutoCAD.DatabaseServices;
+#endif
 using ModPlusAPI;
 using ModPlusAPI.Models;
+#if NANOCAD
+using solnoriaSlope.Enum;
+using solnoriaSlope.Model;
+#else
 using mpSlope.Enum;
 using mpSlope.Model;
+#endif
 
+#if NANOCAD
+namespace solnoriaSlope.Settings
+#else
 namespace mpSlope.Settings
+#endif
 {
     using ModPlusAPI.Abstractions;
 

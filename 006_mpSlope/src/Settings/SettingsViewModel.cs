@@ -2,17 +2,28 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Media;
+#if !NANOCAD
 using Autodesk.AutoCAD.GraphicsSystem;
+#endif
 using ModPlusAPI;
 using ModPlusAPI.Contexts;
 using ModPlusAPI.IO;
 using ModPlusAPI.Models;
 using ModPlusAPI.Abstractions;
 using ModPlusStyle.Controls;
+#if NANOCAD
+using solnoriaSlope.Enum;
+using solnoriaSlope.Utils;
+#else
 using mpSlope.Enum;
 using mpSlope.Utils;
+#endif
 
+#if NANOCAD
+namespace solnoriaSlope.Settings
+#else
 namespace mpSlope.Settings
+#endif
 {
     /// <summary>
     /// Dialog view model over the stored list of pattern configurations; the selected one is

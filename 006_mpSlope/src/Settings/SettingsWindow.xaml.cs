@@ -1,12 +1,25 @@
 using System.Windows;
 using System.Windows.Controls;
+#if NANOCAD
+using HostMgd.EditorInput;
+#else
 using Autodesk.AutoCAD.EditorInput;
+#endif
 using ModPlusAPI;
 using ModPlusAPI.Windows;
+#if NANOCAD
+using solnoriaSlope.Enum;
+using solnoriaSlope.Utils;
+#else
 using mpSlope.Enum;
 using mpSlope.Utils;
+#endif
 
+#if NANOCAD
+namespace solnoriaSlope.Settings
+#else
 namespace mpSlope.Settings
+#endif
 {
     /// <summary>
     /// Interaction logic for SettingsWindow.xaml

@@ -1,10 +1,21 @@
 using System.Collections.Generic;
-using HostMgd.ApplicationServices;
 using ModPlusAPI;
+#if NANOCAD
+using HostMgd.ApplicationServices;
 using Teigha.Colors;
 using Teigha.DatabaseServices;
+#else
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.Colors;
+using Autodesk.AutoCAD.DatabaseServices;
+using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
+#endif
 
+#if NANOCAD
 namespace solnoriaDimByLine.Utils
+#else
+namespace mpDimByLine.Utils
+#endif
 {
     /// <summary>
     /// Gathers colour choices for the colour filter list.

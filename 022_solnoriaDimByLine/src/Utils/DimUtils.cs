@@ -1,8 +1,17 @@
+#if NANOCAD
 namespace solnoriaDimByLine.Utils
+#else
+namespace mpDimByLine.Utils
+#endif
 {
     using System.Collections.Generic;
+#if NANOCAD
     using HostMgd.ApplicationServices;
     using Teigha.DatabaseServices;
+#else
+    using Autodesk.AutoCAD.DatabaseServices;
+    using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
+#endif
 
     /// <summary>
     /// Lookups of dimension styles in the active document.

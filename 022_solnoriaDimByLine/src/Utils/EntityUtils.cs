@@ -1,12 +1,25 @@
 using System.Collections.Generic;
 using System.Linq;
+#if NANOCAD
 using HostMgd.ApplicationServices;
 using solnoriaDimByLine.Configurations;
 using Teigha.DatabaseServices;
 using Teigha.Geometry;
 using Teigha.Runtime;
+#else
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.Runtime;
+using mpDimByLine.Configurations;
+using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
+#endif
 
+#if NANOCAD
 namespace solnoriaDimByLine.Utils
+#else
+namespace mpDimByLine.Utils
+#endif
 {
     /// <summary>
     /// Computes the points where the user curve crosses the filtered drawing entities.

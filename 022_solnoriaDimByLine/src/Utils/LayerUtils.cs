@@ -1,8 +1,18 @@
 using System.Collections.Generic;
+#if NANOCAD
 using HostMgd.ApplicationServices;
 using Teigha.DatabaseServices;
+#else
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.DatabaseServices;
+using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
+#endif
 
+#if NANOCAD
 namespace solnoriaDimByLine.Utils
+#else
+namespace mpDimByLine.Utils
+#endif
 {
     /// <summary>
     /// Layer names for the layer filter list, all layers in the table in table order.

@@ -1,9 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+#if NANOCAD
+using cs = solnoriaNumbering.Enum;
+#else
 using cs = mpNumbering.Enum;
+#endif
 
+#if NANOCAD
+namespace solnoriaNumbering.Helpers
+#else
 namespace mpNumbering.Helpers
+#endif
 {
     public static class AlphabetHelper
     {

@@ -1,7 +1,16 @@
+#if NANOCAD
 using Teigha.DatabaseServices;
 using Teigha.Geometry;
+#else
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+#endif
 
+#if NANOCAD
 namespace solnoriaSlope.Model;
+#else
+namespace mpSlope.Model;
+#endif
 
 /// <summary>
 /// A point on a curve together with its distance, parameter and first derivative there; the four
