@@ -1,11 +1,21 @@
 using System;
 using System.Collections.Generic;
 using JetBrains.Annotations;
+#if NANOCAD
 using Teigha.DatabaseServices;
 using Teigha.Geometry;
 using Teigha.Runtime;
+#else
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.Runtime;
+#endif
 
+#if NANOCAD
 namespace solnoriaDimByLine.Utils
+#else
+namespace mpDimByLine.Utils
+#endif
 {
     /// <summary>
     /// Finds where a curve crosses the geometry inside a block reference, including nested blocks.
@@ -132,11 +142,19 @@ namespace solnoriaDimByLine.Utils
                             foreach (Point3d pt in intersectionPts)
                                 result.Add(pt);
                         }
+#if NANOCAD
                         catch (Teigha.Runtime.Exception ex) when (ex.ErrorStatus == ErrorStatus.NotApplicable)
+#else
+                        catch (Autodesk.AutoCAD.Runtime.Exception ex) when (ex.ErrorStatus == ErrorStatus.NotApplicable)
+#endif
                         {
                             // Ошибку, когда с линией нет пересечений, игнорируем
                         }
+#if NANOCAD
                         catch (Teigha.Runtime.Exception)
+#else
+                        catch (Autodesk.AutoCAD.Runtime.Exception)
+#endif
                         {
                             // ignore
                         }

@@ -2,7 +2,11 @@ using System;
 using ModPlusAPI.Abstractions;
 using ModPlusAPI.Mvvm;
 
+#if NANOCAD
+namespace solnoriaNumbering.Model
+#else
 namespace mpNumbering.Model
+#endif
 {
     /// <summary>
     /// Данные листа для выбора
