@@ -86,7 +86,7 @@ namespace RenbeRia
         /// Показать окно модально поверх главного окна Revit
         /// </summary>
         /// <param name="window">Окно</param>
-        public static bool? ShowModal(this Window window)
+        public static bool? ShowModal(Window window)
         {
             SetOwner(window);
             return window.ShowDialog();

@@ -12,11 +12,5 @@ namespace mprMEPRotate.Views
             InitializeComponent();
             Title = Language.GetPluginLocalName(ModPlusConnector.Instance.Name, 3);
         }
-
-        /// <summary>
-        /// Показать окно модально над окном Revit
-        /// </summary>
-        /// <returns>True - нажата кнопка "Принять"</returns>
-        public bool? ShowModal() => RenbeRia.ModPlus.ShowModal(this);
     }
 }

@@ -157,7 +157,7 @@ internal class MainContext : ObservableObject
                     {
                         DataContext = SettingsContext
                     };
-                    settingsWindow.ShowModal();
+                    ShowModal(settingsWindow);
 
                     if (oldBehaviorValue != SettingsContext.ViewWithTemplateBehavior
                         && PartContext is { } partContext)
