@@ -76,7 +76,7 @@ namespace ModPlusAPI
         {
             try
             {
-                using (var key = Registry.CurrentUser.CreateSubKey(GetKeyName(subKey)))
+                using (var key = Registry.CurrentUser?.CreateSubKey(GetKeyName(subKey)))
                 {
                     key?.SetValue(name, value ?? string.Empty);
                 }
@@ -114,7 +114,7 @@ namespace ModPlusAPI
         {
             try
             {
-                using (var key = Registry.CurrentUser.OpenSubKey(RootKey, true))
+                using (var key = Registry.CurrentUser?.OpenSubKey(RootKey, true))
                 {
                     key?.DeleteValue(name, false);
                 }

@@ -2,6 +2,7 @@ namespace LanleTro.Tests.Configurator
 {
     using System;
     using System.IO;
+    using System.Xml.Linq;
     using LanleTro.Tests.ApiLibrary;
     using ModPlusAPI;
     using ModPlusAPI.RegistryData;
@@ -37,6 +38,21 @@ namespace LanleTro.Tests.Configurator
                 Language.SetCurrentLanguage(Language.DefaultLanguageName);
                 File.Delete(Path.Combine(Constants.LanguagesDirectory, "en-GB.xml"));
             }
+        }
+
+        [Fact]
+        public void MenusPluginsAndProxySaveWithoutRegistryAndAreNotKept()
+        {
+            var product = "Product" + Guid.NewGuid().ToString("N");
+
+            Adaptation.SaveCuiFromXElement(product, XElement.Parse("<Cui><Group GroupName=\"Annotation\" /></Cui>"));
+            Plugins.SavePlugin("mpNotes", "2024", "AutoCAD", "mpNotes.dll", true);
+            ModPlusAPI.Web.Proxy.SaveProxySettings("proxy.local", "8080", "user", "secret");
+            RegistryUtils.DeleteValue("ProxyAddress");
+
+            Assert.Empty(Adaptation.GetCuiAsXElement(product).Elements());
+            ModPlusAPI.Web.Proxy.LoadProxySettings(out var address, out _, out _, out _);
+            Assert.Equal(string.Empty, address);
         }
     }
 }
