@@ -16,6 +16,7 @@ namespace elmeVio.Views.Windows {
             // Binds to the shared singleton, so edits here change the catalog used everywhere
             // else.
             DataContext = CouplerMap.Instance;
+            Closing += (_, _) => CouplerMap.Instance.OnClosingCommand.Execute(null);
         }
     }
 }

@@ -13,6 +13,7 @@ using ModPlusAPI;
 using ModPlusAPI.Windows;
 using elmeVio.Application;
 using elmeVio.Models;
+using elmeVio.ViewModels;
 using elmeVio.Views.Windows;
 
 namespace elmeVio.Views
@@ -47,6 +48,9 @@ namespace elmeVio.Views
             // The document is captured once; every later action in this window refers to it.
             _doc = ModPlus.UiApplication.ActiveUIDocument.Document;
             ModPlus.UiApplication.ViewActivated += UiApplicationOnViewActivated;
+
+            // The view model keeps the selected columns for the next "previous selection" on close.
+            Closed += (_, _) => (DataContext as MainViewModel)?.OnClosedCommand.Execute(null);
         }
 
         private void UiApplicationOnViewActivated(object sender, ViewActivatedEventArgs e)
