@@ -12,6 +12,7 @@ using ModPlusAPI;
 using ModPlusAPI.Windows;
 using elraBex.Application;
 using elraBex.Models;
+using elraBex.ViewModels;
 using Language = ModPlusAPI.Language;
 
 namespace elraBex.Views
@@ -50,6 +51,9 @@ namespace elraBex.Views
             _doc = ModPlus.UiApplication.ActiveUIDocument.Document;
             // This subscription is made in the constructor and is not removed in the code shown.
             ModPlus.UiApplication.ViewActivated += UiApplicationOnViewActivated;
+
+            // The view model keeps the selected beams for the next "previous selection" on close.
+            Closed += (_, _) => (DataContext as MainViewModel)?.OnClosedCommand.Execute(null);
         }
 
         public bool Collapsed { get; private set; }
