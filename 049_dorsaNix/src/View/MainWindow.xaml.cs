@@ -24,6 +24,7 @@ namespace dorsaNix.View
             InitializeComponent();
             _controls = new Dictionary<int, UserControl>();
             Title = Language.GetPluginLocalName(ModPlusConnector.Instance);
+            Closing += (_, _) => ((MainContext)DataContext).OnClosingCommand.Execute(null);
         }
 
         private void PartContextMenu_OnSelectionChanged(object sender, SelectionChangedEventArgs e)

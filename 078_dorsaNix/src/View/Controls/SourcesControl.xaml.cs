@@ -1,7 +1,10 @@
 namespace dorsaNix.View.Controls
 {
     using System.Windows;
+    using ModPlusAPI.Enums;
+    using ModPlusAPI.Windows.Controls;
     using ModPlusAPI.Windows.Helpers;
+    using ModPlusStyle.Controls;
 
     /// <summary>
     /// Interaction logic for SourcesControl.xaml
@@ -75,6 +78,13 @@ namespace dorsaNix.View.Controls
             {
                 entry.IsChecked = false;
             }
+        }
+
+        private void FillFunctionalPurpose_OnClick(object sender, RoutedEventArgs e)
+        {
+            var option = ReferenceEquals(sender, BtFillFunctionalPurposeInView) ? ButtonOption.Option1 : ButtonOption.Option2;
+            ((Contexts.Parts.SourcesContext)DataContext).FillFunctionalPurposeByRoomMatrixCommand
+                .Execute(new ButtonWithOptionsArgs((ModPlusWindow)Window.GetWindow(this), option));
         }
     }
 }
