@@ -71,7 +71,7 @@ namespace renreRa.Services
         {
             // The storage key depends on whether created walls are included, so floors of the two
             // modes are tracked separately.
-            var buildingElement = includeCreatedWalls ? BuildingElementType.FloorAboveWalls : BuildingElementType.FloorUnderWalls;
+            var buildingElement = includeCreatedWalls ? BuildingElementType.FloorUnderWalls : BuildingElementType.FloorAboveWalls;
 
             var configurationItem = finishingBuildStep.Configuration;
 

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Input;
 using ModPlusAPI;
 using renreRa.ViewModels;
 
@@ -60,6 +61,16 @@ namespace renreRa.Views
                 else
                     popup.IsOpen = !popup.IsOpen;
             }
+        }
+
+        /// <summary>
+        /// Runs the command held in the field's Tag with the field's item, for the fields whose edits a command
+        /// follows (a floor's offset, a part's height, the search among base types).
+        /// </summary>
+        private void RunTagCommand_OnEvent(object sender, RoutedEventArgs e)
+        {
+            if (sender is FrameworkElement { Tag: ICommand command } element && command.CanExecute(element.DataContext))
+                command.Execute(element.DataContext);
         }
 
         private void BtClosePickBasePopup_OnClick(object sender, RoutedEventArgs e)

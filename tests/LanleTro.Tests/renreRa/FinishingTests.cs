@@ -36,7 +36,7 @@ namespace LanleTro.Tests.renreRa
             var progress = new BuildProgressService();
             progress.Start(2, 1);
 
-            new FloorService(results, progress).Create(step, condition.GetFloorTypeItemsUnderWalls(), rooms, rooms, new DataCache(), false);
+            new FloorService(results, progress).Create(step, condition.GetFloorTypeItemsUnderWalls(), rooms, rooms, new DataCache(), true);
             new CeilingService(results, new EditeSketchService(doc, results), progress).Create(step, rooms, new DataCache());
 
             Assert.True(results.Items.All(i => i.Type == ModPlusAPI.Enums.ResultItemType.Success), results.GetText());
@@ -48,6 +48,32 @@ namespace LanleTro.Tests.renreRa
             Assert.Equal(2700 / MmInFt, ceiling.get_Parameter(BuiltInParameter.CEILING_HEIGHTABOVELEVEL_PARAM).AsDouble(), 6);
             Assert.Equal(new[] { floor.Id }, room.GetElementIdsInExtStorage(BuildingElementType.FloorUnderWalls));
             Assert.Equal(new[] { ceiling.Id }, room.GetElementIdsInExtStorage(BuildingElementType.Ceiling));
+        }
+
+        /// <summary>
+        /// "Create" of the finishing service builds the floors of a default floor item (under walls) in every room
+        /// and keeps them: the floors of the two modes are stored apart, so the stage without above-walls types
+        /// removes none of them.
+        /// </summary>
+        [Fact]
+        public void CreateKeepsTheFloorsUnderWalls()
+        {
+            var (doc, room) = Model();
+            var second = doc.AddElement(new Room { Name = "Hall 2", LevelId = room.LevelId, LimitOffset = 10 });
+            second.SetBoundary(room.GetBoundarySegments(null).Select(l => l.Select(s => (s.GetCurve(), s.ElementId))));
+            var condition = new ConditionItem { FloorGroupBoxVisible = true, CeilingGroupBoxVisible = true };
+            condition.FloorTypeItems.Add(new FloorTypeItem { FloorTypeName = new TypeNameItem { DisplayName = "Finish 40" } });
+            condition.CeilingTypeItems.Add(new CeilingTypeItem { CeilingTypeName = new TypeNameItem { DisplayName = "Ceiling" }, LevelOffset = 2700 });
+            var configuration = new ConfigurationItem { Name = "Flats" };
+            configuration.Conditions.Add(condition);
+
+            // the run ends by showing its results in a window (WPF, not here)
+            Assert.ThrowsAny<System.IO.FileNotFoundException>(() => new FinishingService(new[] { room, second }.Select(r => new RoomWrapper(r)).ToList()).Create(new DataCache(), configuration));
+
+            var floors = new FilteredElementCollector(doc).OfClass(typeof(Floor)).ToElementIds();
+            Assert.Equal(2, floors.Count);
+            Assert.Equal(floors, new[] { room, second }.SelectMany(r => r.GetElementIdsInExtStorage(BuildingElementType.FloorUnderWalls)));
+            Assert.Equal(2, new FilteredElementCollector(doc).OfClass(typeof(Ceiling)).ToElementIds().Count);
         }
 
         /// <summary>
