@@ -26,20 +26,22 @@ namespace mprSplitRebar.Services
                 .Cast<FamilySymbol>();
 
         /// <summary>
-        /// Имена типов соединителей в виде "Семейство. Тип", как их ищет разрезка
+        /// Имена типов соединителей в виде "Семейство. Тип", как их ищет разрезка; пустое имя, если их нет
         /// </summary>
         public static IEnumerable<string> GetCouplerNames(Document doc) =>
-            GetCouplerTypes(doc).Select(s => s.FamilyName + ". " + s.Name).OrderBy(n => n);
+            GetCouplerTypes(doc).Select(s => s.FamilyName + ". " + s.Name).OrderBy(n => n).DefaultIfEmpty(string.Empty);
 
         /// <summary>
-        /// Имена форм стержней с отгибом ("бутылка"): три сегмента - два параллельных участка и отгиб между ними
+        /// Имена форм стержней с отгибом ("бутылка"): три сегмента - два параллельных участка и отгиб между ними;
+        /// пустое имя (форму подбирает Revit), если их нет
         /// </summary>
         public static IEnumerable<string> GetBottleRebarShapeNames(Document doc) =>
             GetAllRebarShapes(doc)
                 .Where(s => s.RebarStyle == RebarStyle.Standard &&
                             s.GetRebarShapeDefinition() is RebarShapeDefinitionBySegments { NumberOfSegments: 3 })
                 .Select(s => s.Name)
-                .OrderBy(n => n);
+                .OrderBy(n => n)
+                .DefaultIfEmpty(string.Empty);
 
         /// <summary>
         /// Виды документа (не шаблоны), в которых задается видимость арматуры

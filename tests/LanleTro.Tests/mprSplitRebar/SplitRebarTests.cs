@@ -68,6 +68,30 @@ namespace LanleTro.Tests.mprSplitRebar
             Assert.Equal(new[] { (0.0, 3600.0), (3200, 6800), (6400, 10000) }, SplitLines(context, line));
         }
 
+        [Fact]
+        public void ModelWithoutCouplersOrBentShapesOpensAndSplitsWithButtJoints()
+        {
+            var uiApp = new UIApplication(new Application());
+            var doc = new Document(uiApp.Application);
+            uiApp.SetActiveDocument(doc).ActiveView = doc.AddElement(new ViewPlan { Name = "Plan" });
+            doc.AddElement(new RebarShape { Name = "Straight" });
+            RenbeRia.ModPlus.UiApplication = uiApp;
+
+            var context = new MainContext(uiApp);
+            Assert.Equal(new[] { string.Empty }, context.ConnectMethod.Methods.OfType<MechanicalConnect>().Single().Couplers);
+            Assert.Equal(new[] { string.Empty }, context.ConnectMethod.Methods.OfType<CurvedRodsConnectMethod>().Single().RebarShapeNames);
+
+            // at most 4000 mm with butt joints 20 mm apart: three equal rods
+            var max = context.SplitMethod.Methods.OfType<MaxLengthSplitMethod>().Single();
+            max.MaxLength = 4000;
+            context.SplitMethod.SplitMethod = max;
+            var butt = context.ConnectMethod.Methods.OfType<ButtConnectMethod>().Single();
+            butt.GapLength = 20;
+            context.ConnectMethod.ConnectMethod = butt;
+            Assert.Equal(new[] { (0.0, 3320.0), (3340, 6660), (6680, 10000) },
+                SplitLines(context, Line.CreateBound(XYZ.Zero, new XYZ(10000 / 304.8, 0, 0))));
+        }
+
         private static (double, double)[] SplitLines(MainContext context, Line line)
         {
             var getSplitLines = typeof(SplitRebarService).GetMethod("GetSplitLines", BindingFlags.Instance | BindingFlags.NonPublic);

@@ -21,8 +21,8 @@ namespace mprSplitRebar.Contexts.ConnectMethod
             RebarShapeNames = rebarShapeNames;
             string saved = RebarShapeName;
             // A saved shape that still exists in the document is kept. Otherwise the first shape
-            // is used and saved. The list must be non-empty, because First throws on an empty
-            // sequence.
+            // is used and saved. The collector gives an empty name (Revit picks the shape) when the
+            // document has no such shape, so the list is never empty.
             RebarShapeName = RebarShapeNames.FirstOrDefault(c => c == saved) ?? RebarShapeNames.First();
         }
 

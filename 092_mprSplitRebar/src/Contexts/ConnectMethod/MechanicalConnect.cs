@@ -20,8 +20,8 @@ namespace mprSplitRebar.Contexts.ConnectMethod
             Couplers = couplers;
             string saved = Coupler;
             // A saved coupler that is missing from the document falls back to the first name, and
-            // that name is persisted. An empty list makes First throw, so at least one coupler is
-            // required.
+            // that name is persisted. The collector gives an empty name when the document has no
+            // coupler, so the list is never empty.
             Coupler = Couplers.FirstOrDefault(c => c == saved) ?? Couplers.First();
         }
 
