@@ -19,8 +19,9 @@ using View = Autodesk.Revit.DB.View;
 
 namespace mprSheetCopy.Services
 {
-    internal class CopyService
+    internal partial class CopyService
     {
+#if COPYSERVICE_136 // not defined: these members stand in 148's CopyService too, which is built (see the project file)
         #region Fields
 
         private readonly MainWindow _mainWindow;
@@ -58,6 +59,7 @@ namespace mprSheetCopy.Services
         #endregion
 
         public bool Abort { get; set; }
+#endif
 
         /// <summary>
         /// Picks the sheet collection for a copy. With Distribute and PutInOne, collections that
@@ -96,12 +98,13 @@ namespace mprSheetCopy.Services
         {
             if (!_sheetCollectionNamesIds.TryGetValue(name, out var id))
             {
-                id = SheetCollection.Create(_document, name).Id;
+                id = SheetCollection.Create(_doc, name).Id;
                 _sheetCollectionNamesIds.Add(name, id);
             }
 
             return id;
         }
+#if COPYSERVICE_136 // not defined: these members stand in 148's CopyService too, which is built (see the project file)
 
         /// <summary>
         /// Adds a counter starting at 1 until the name is free among the known collections, for
@@ -1334,6 +1337,7 @@ namespace mprSheetCopy.Services
                 }
             }
         }
+#endif
 
         private void AddSheetCollectionNameId(Element sheetCollection)
         {

@@ -38,16 +38,11 @@ namespace mprSheetCopy.Services
             ExistSheetNumbers = new Dictionary<ElementId, List<string>>();
             _sheetCollectionNamesIds = new Dictionary<string, ElementId>();
             NewSheets = new List<View>();
+            foreach (var sheetCollection in new FilteredElementCollector(doc).OfClass(typeof(SheetCollection)))
+                AddSheetCollectionNameId(sheetCollection);
         }
 
         public bool Abort { get; set; }
-
-        private ElementId GetNewSheetSheetCollection(BrowserSheet browserSheet, int copyCounter)
-        {
-            return null;
-        }
-
-        private ElementId GetSheetCollectionIdByName(string name) => ElementId.InvalidElementId;
 
         /// <summary>
         /// Создает стандартное имя для комплекта листов

@@ -852,6 +852,9 @@ namespace Autodesk.Revit.DB
     public class SheetCollection : Element
     {
         internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_SheetCollection;
+
+        public static SheetCollection Create(Document document, string name) =>
+            document.AddElement(new SheetCollection { Name = name });
     }
 
     public class ViewSheetSet : Element, IViewSheetSet
