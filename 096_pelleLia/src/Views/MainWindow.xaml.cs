@@ -8,6 +8,7 @@ using RenbeRia;
 using ModPlusAPI;
 using ModPlusAPI.Abstractions;
 using pelleLia.Models;
+using pelleLia.ViewModels;
 using static RenbeRia.ModPlus;
 
 namespace pelleLia.Views
@@ -44,6 +45,9 @@ namespace pelleLia.Views
             // The window stays subscribed to ViewActivated, so the handler runs for every view
             // change in the application.
             UiApplication.ViewActivated += UiApplicationOnViewActivated;
+
+            // The view model keeps the selected slabs for the next "previous selection" on close.
+            Closed += (_, _) => (DataContext as MainViewModel)?.OnClosedCommand.Execute(null);
         }
 
         private delegate void UpdateProgressBarDelegate(DependencyProperty dp, object value);
