@@ -224,6 +224,40 @@ namespace LanleTro.Tests.jalviTec
             Assert.All(joints.FirstDetailRebarData, d => Assert.Equal(-300 + 50 + 6.75, Round(d.Sketch.Min(c => c.GetEndPoint(1).Z))));
         }
 
+        [Fact]
+        public void ThePreviousSelectionTakesBackTheWallsSavedOnTheViewWhenTheWindowClosed()
+        {
+            var wall = Wall(Mm(0, 0, 0), Mm(3000, 0, 0));
+            Set("<SelectedAdvancedWalls>k__BackingField", new ObservableCollection<AdvancedWall> { new AdvancedWall(wall, true, _viewModel, new WallReinforcementData()) });
+
+            // closing: the ids are kept on the active view (the transaction takes its name from the language file)
+            File.WriteAllText(Path.Combine(ModPlusAPI.Constants.LanguagesDirectory, "ja-JA.xml"), "<ModPlus><jalviTec><srd>Selection</srd></jalviTec></ModPlus>");
+            ModPlusAPI.Language.SetCurrentLanguage("ja-JA");
+            try
+            {
+                _viewModel.OnClosedCommand.Execute(null);
+            }
+            finally
+            {
+                ModPlusAPI.Language.SetCurrentLanguage(ModPlusAPI.Language.DefaultLanguageName);
+            }
+
+            Assert.Equal(wall.Id.ToString(), _doc.ActiveView.GetExtParameter("PreviousSelectedWalls"));
+
+            // the next window reads the ids from the view and its "previous selection" takes those walls again
+            Set("_previousSelectedWallIds", ((IEnumerable<long>)typeof(MainViewModel).GetMethod("GetPreviousSelectedWallIds", Private).Invoke(_viewModel, null)).ToList());
+            Set("<SelectedAdvancedWalls>k__BackingField", new ObservableCollection<AdvancedWall>());
+            Set("<SelectedAdvancedPlates>k__BackingField", new ObservableCollection<AdvancedPlate>());
+            Set("<GroupsOfAdvancedWalls>k__BackingField", new ObservableCollection<GroupOfAdvancedWalls>());
+            Set("<IntersectionGroups>k__BackingField", new ObservableCollection<IntersectionsGroup>());
+            Set("<GroupsOfWallOpenings>k__BackingField", new ObservableCollection<GroupOfWallOpenings>());
+            Assert.True(_viewModel.IsEnabledReselectWalls);
+            _viewModel.ReSelectWallsCommand.Execute(null);
+
+            Assert.Equal(wall.Id, Assert.Single(_viewModel.SelectedAdvancedWalls).Wall.Id);
+            Assert.True(_viewModel.IsEnableAnalysis);
+        }
+
         private AdvancedWall Analysed(Wall wall)
         {
             var advancedWall = new AdvancedWall(wall, true, _viewModel, new WallReinforcementData());

@@ -601,7 +601,7 @@ namespace jalviTec.ViewModels {
         // Повторный выбор
         private void ReSelectWalls()
         {
-            ProcessWallsSelection(SelectWallsInternal);
+            ProcessWallsSelection(() => GetPreviousSelectedWalls().ToList());
         }
 
         private IEnumerable<Element> GetPreviousSelectedWalls()

@@ -66,6 +66,9 @@ namespace jalviTec.Views
             // This subscription is to the application-wide view-activation event, so it fires for
             // views of every open document.
             RenbeRia.ModPlus.UiApplication.ViewActivated += UiApplicationOnViewActivated;
+
+            // The view model keeps the selected walls for the next "previous selection" on close.
+            Closed += (_, _) => (DataContext as jalviTec.ViewModels.MainViewModel)?.OnClosedCommand.Execute(null);
         }
 
         private void UiApplicationOnViewActivated(object sender, ViewActivatedEventArgs e)
