@@ -38,6 +38,10 @@ public partial class MainWindow
         _updateProgressTextDelegate = TbProgressText.SetValue;
         _updateProgressTitleDelegate = TbProressTitle.SetValue;
         _updateProgressValueDelegate = Progress.SetValue;
+        // The view model starts (printer, dispatcher, first read) once the window is shown and
+        // saves its settings when it closes.
+        ContentRendered += (_, _) => vm.OnContentRenderedCommand.Execute(null);
+        Closed += (_, _) => vm.OnWindowClosedCommand.Execute(null);
     }
 
     private delegate void UpdateProgressBarDelegate(DependencyProperty dp, object value);
