@@ -29,5 +29,9 @@ namespace lanvaZo.Views
         void IHideable.Hide() => Hide();
 
         void IClosable.Close() => Close();
+
+        private void MainWindow_OnLoaded(object sender, System.Windows.RoutedEventArgs e) => ((MainContext)DataContext).InitializeCommand.Execute(null);
+
+        private void MainWindow_OnClosed(object sender, System.EventArgs e) => ((MainContext)DataContext).OnClosedCommand.Execute(null);
     }
 }
