@@ -88,8 +88,8 @@ namespace ralriTro
 
         private void BtAbort_OnClick(object sender, RoutedEventArgs e)
         {
-            // Disabling the button is the stop signal; the copy loop is expected to poll
-            // BtAbort.IsEnabled.
+            // Disabling the button shows that the abort was asked for; the button's AbortCommand
+            // sets the flag that the copy loop polls.
             BtAbort.IsEnabled = false;
         }
 
