@@ -15,6 +15,11 @@ namespace mprMEPAlign.Views
             Title = Language.GetPluginLocalName(ModPlusConnector.Instance.Name, 2);
         }
 
+        private void ButtonAccept_OnClick(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
+
         private void ButtonCancel_OnClick(object sender, RoutedEventArgs e)
         {
             // Setting DialogResult closes a modal window; this requires the window to have been
