@@ -1,7 +1,9 @@
 namespace dalnoRex.Views.Windows
 {
+    using System.ComponentModel;
     using ModPlusAPI;
     using ModPlusStyle.Controls;
+    using dalnoRex.ViewModels;
 
     /// <summary>
     /// Interaction logic for FavoriteFormulaListWindow.xaml
@@ -17,6 +19,11 @@ namespace dalnoRex.Views.Windows
             // The title comes from the localisation resource, so it follows the language chosen in
             // ModPlus.
             Title = Language.GetItem("t132");
+        }
+
+        private void FavoriteFormulaListWindow_OnClosing(object sender, CancelEventArgs e)
+        {
+            ((FavoriteFormulaListContext)DataContext).OnClosingCommand.Execute(null);
         }
     }
 }
