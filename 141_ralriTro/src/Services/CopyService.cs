@@ -452,7 +452,7 @@ namespace ralriTro.Services
             if (!existView.CanViewBeDuplicated(ViewDuplicateOption.WithDetailing))
             {
                 throw new InvalidOperationException(
-                    string.Format(Language.GetItem("h74"), existView.Name, Language.GetItem(GetDuplicateOptionName(duplicateOption))));
+                    string.Format(Language.GetItem("h74"), existView.Name, GetDuplicateOptionName(duplicateOption)));
             }
         }
 

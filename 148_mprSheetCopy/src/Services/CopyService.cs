@@ -897,7 +897,7 @@ namespace mprSheetCopy.Services
                 throw new InvalidOperationException(
                     string.Format(Language.GetItem("h74"),
                         existView.Name,
-                        Language.GetItem(GetDuplicateOptionName(duplicateOption))));
+                        GetDuplicateOptionName(duplicateOption)));
             }
         }
 

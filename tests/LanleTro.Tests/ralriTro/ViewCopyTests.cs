@@ -138,6 +138,29 @@ namespace LanleTro.Tests.ralriTro
             Assert.Equal("P-Level 21", NewName(doc, configuration, "Level 1", "P-", string.Empty, false));
         }
 
+        [Fact]
+        public void AViewThatCantBeDuplicatedIsReportedWithTheNameOfTheOption()
+        {
+            File.WriteAllText(Path.Combine(Constants.LanguagesDirectory, "zz-ZZ.xml"),
+                "<ModPlus><ralriTro><h74>{0}: {1}</h74><cb2>with detailing</cb2></ralriTro></ModPlus>");
+            Language.SetCurrentLanguage("zz-ZZ");
+            try
+            {
+                var service = (CopyService)RuntimeHelpers.GetUninitializedObject(typeof(CopyService));
+                var check = typeof(CopyService).GetMethod("CheckViewCanDuplicate", BindingFlags.Instance | BindingFlags.NonPublic);
+
+                var error = Assert.Throws<TargetInvocationException>(() =>
+                    check.Invoke(service, new object[] { new ViewPlan { Name = "Template", IsTemplate = true }, ViewDuplicateOption.WithDetailing }));
+
+                Assert.Equal("Template: with detailing", error.InnerException.Message);
+            }
+            finally
+            {
+                Language.SetCurrentLanguage(Language.DefaultLanguageName);
+                File.Delete(Path.Combine(Constants.LanguagesDirectory, "zz-ZZ.xml"));
+            }
+        }
+
         private static MainContext Context(UIApplication uiApp)
         {
             // The context's constructor keeps the window (and gives it to the copy service), so it can't run here:
