@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Lays out a ModPlus folder for trying the Renga launcher with the runner, as an installation has it:
 #   <folder>/LanleTro.RengaConnector.dll             the connector program of 023
+#   <folder>/Languages/ru-RU.xml                      the default language's file (058_LanleTroAPI/Languages)
 #   <folder>/Extensions/LanleTro_Renga_<ver>.dll      the launcher build (071) with the libraries it uses
 #   <folder>/Extensions/Renga/<ver>/                  Interop.Renga.dll (stand-in) and Renga.NET8.PluginUtility.dll (stand-in)
 #   <folder>/Functions/Renga/mrFindAndReplace/        the add-in and its search and replace library
@@ -19,6 +20,9 @@ launcher="$(basename "$(ls "$root/071_ModPlus/$out"/LanleTro_Renga_*.dll)" .dll)
 version="${launcher#LanleTro_Renga_}"
 mkdir -p "$folder/Extensions/Renga/$version" "$folder/Functions/Renga/mrFindAndReplace" "$folder/Functions/Renga/mrNotes"
 
+# the default language's file, which every text of the suite is read from
+mkdir -p "$folder/Languages"
+cp "$root/058_LanleTroAPI/Languages/ru-RU.xml" "$folder/Languages/"
 cp "$root/023_part/$out"/LanleTro.RengaConnector.{dll,deps.json,runtimeconfig.json} "$folder/"
 cp "$root/071_ModPlus/$out"/*.dll "$folder/Extensions/"
 # the connector copies Interop.Renga.dll of the chosen Renga version into Extensions

@@ -1,5 +1,6 @@
 #!/usr/bin/env bash
 # Lays out a ModPlus folder for trying the Revit launcher with the runner, as an installation has it:
+#   <folder>/Languages/ru-RU.xml                  the default language's file (058_LanleTroAPI/Languages)
 #   <folder>/Extensions/LanleTro_Revit_2024.dll   the launcher build with the libraries it uses (RenbeRia, ModPlusAPI)
 #   <folder>/Functions/Revit/<add-in>/            each add-in built so far (syriRix, zenneTec, ...)
 # Point LANLETRO_DIR at the folder: the launcher loads the add-ins from its Functions\Revit.
@@ -73,6 +74,9 @@ for project in launchers/Revit stubs/RevitHost; do
     dotnet build "$root/$project" --nologo -v quiet
 done
 
+# the default language's file, which every text of the suite is read from
+mkdir -p "$folder/Languages"
+cp "$root/058_LanleTroAPI/Languages/ru-RU.xml" "$folder/Languages/"
 mkdir -p "$folder/Extensions"
 cp "$root/launchers/Revit/$out"/*.dll "$folder/Extensions/"
 for addin in $addins; do
