@@ -447,7 +447,7 @@ namespace mprTagless
                 BuiltInCategory.OST_Cameras,
                 BuiltInCategory.OST_RoomSeparationLines
             };
-            // Only model categories are kept. Nested family members are dropped when the setting
+            // Only model categories are kept. Nested family members are dropped unless the setting
             // is on. Revision clouds are annotation, so a separate collector adds them after this.
             using (ElementMulticategoryFilter taggedFilter = new ElementMulticategoryFilter(taggedBicList, true))
             {
@@ -455,7 +455,7 @@ namespace mprTagless
                     .WhereElementIsNotElementType()
                     .WherePasses(taggedFilter)
                     .Where(x => x.Category?.CategoryType == CategoryType.Model)
-                    .Where(x => !Configuration.ShowNestedElements || IsParentFamily(x))
+                    .Where(x => Configuration.ShowNestedElements || IsParentFamily(x))
                     .Where(x => CheckElementPhase(x, viewPhase))
                     .ToList();
 
