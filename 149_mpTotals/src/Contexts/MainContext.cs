@@ -26,7 +26,6 @@ namespace mpTotals.Contexts
             _mainWindow = mainWindow;
             _userConfigFileUtils = new UserConfigFileUtils(ModPlusConnector.Instance);
             TotalEntry = new TotalEntry();
-            BindLists();
         }
 
         /// <summary>
@@ -151,17 +150,6 @@ namespace mpTotals.Contexts
             {
                 ExceptionBox.ShowInExceptionBox(exception);
             }
-        }
-
-        /// <summary>
-        /// The window's lists show the entry's collections. The window is reached only here and in
-        /// <see cref="ShowSearchSettings"/>, so the context's own work needs no WPF type.
-        /// </summary>
-        private void BindLists()
-        {
-            _mainWindow.DgSheets.ItemsSource = TotalEntry.Sheets;
-            _mainWindow.DgSpecifications.ItemsSource = TotalEntry.Specifications;
-            _mainWindow.DgRefDocs.ItemsSource = TotalEntry.RefDocs;
         }
 
         private bool ShowSearchSettings(CollectSettings settings)
