@@ -22,7 +22,7 @@ namespace norroLio.Factories
             List<DocumentWrapper> result = new List<DocumentWrapper>();
             // Linked and family documents are excluded here; links are added after each host
             // below.
-            IOrderedEnumerable<Document> modelDocuments = ModPlus.UiApplication.Application.Documents
+            IOrderedEnumerable<Document> modelDocuments = RenbeRia.ModPlus.UiApplication.Application.Documents
                 .OfType<Document>()
                 .Where(d => !d.IsFamilyDocument && !d.IsLinked)
                 .OrderBy(d => d.Title, new OrdinalStringComparer());
