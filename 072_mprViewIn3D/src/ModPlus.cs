@@ -149,8 +149,8 @@ namespace mprViewIn3D
             // The theme is read when the icon is created. A later theme switch is handled by
             // ChangeIcon, which builds new images.
             var imagePath = IsDarkTheme()
-                ? "pack://application:,,,/mprViewIn3D_2027;component/Resources/mprViewIn3D_16x16_dark.png"
-                : "pack://application:,,,/mprViewIn3D_2027;component/Resources/mprViewIn3D_16x16.png";
+                ? "pack://application:,,,/mprViewIn3D;component/Resources/mprViewIn3D_16x16_dark.png"
+                : "pack://application:,,,/mprViewIn3D;component/Resources/mprViewIn3D_16x16.png";
             // Pack URIs resolve against the named assembly, so the assembly name in the path has
             // to match the built assembly, or the image fails to load.
             return new BitmapImage(new Uri(imagePath, UriKind.RelativeOrAbsolute));
@@ -160,8 +160,8 @@ namespace mprViewIn3D
         private static BitmapImage GetLargeIcon()
         {
             var imagePath = IsDarkTheme()
-                ? "pack://application:,,,/mprViewIn3D_2027;component/Resources/mprViewIn3D_32x32_dark.png"
-                : "pack://application:,,,/mprViewIn3D_2027;component/Resources/mprViewIn3D_32x32.png";
+                ? "pack://application:,,,/mprViewIn3D;component/Resources/mprViewIn3D_32x32_dark.png"
+                : "pack://application:,,,/mprViewIn3D;component/Resources/mprViewIn3D_32x32.png";
             return new BitmapImage(new Uri(imagePath, UriKind.RelativeOrAbsolute));
         }
 

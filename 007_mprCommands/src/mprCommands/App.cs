@@ -273,12 +273,12 @@ namespace mprCommands
 
         private static BitmapImage GetImage(string img)
         {
-            return GetBitmapImage($"pack://application:,,,/mprCommands_2027;component/Resources/{img}_16x16.png");
+            return GetBitmapImage($"pack://application:,,,/mprCommands;component/Resources/{img}_16x16.png");
         }
 
         private static BitmapImage GetLargeImage(string img)
         {
-            return GetBitmapImage($"pack://application:,,,/mprCommands_2027;component/Resources/{img}_32x32.png");
+            return GetBitmapImage($"pack://application:,,,/mprCommands;component/Resources/{img}_32x32.png");
         }
 
         private static BitmapImage GetBitmapImage(string uri)

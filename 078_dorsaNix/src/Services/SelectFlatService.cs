@@ -180,7 +180,7 @@ namespace dorsaNix.Services
 
         private static string GetIconBaseUri()
         {
-            return "pack://application:,,,/dorsaNix_2023;component/Resources/";
+            return "pack://application:,,,/dorsaNix;component/Resources/";
         }
 
         private static bool IsDarkTheme()
