@@ -578,12 +578,13 @@ namespace evtaFen.UI
         /// Runs when a configuration is set or when the settings panel closes. It creates missing
         /// settings objects, otherwise refreshes the material names, rebuilds the results, and
         /// loads types only once while the list is empty. The parameter lists are rebuilt only when
-        /// the configuration changes, and a null configuration clears the type list.
+        /// the configuration changes, and a null configuration clears the type list (closing the
+        /// settings with no configuration selected does nothing).
         /// </summary>
         private void BaseContextPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if ((e.PropertyName == nameof(Configuration) && Configuration != null) ||
-                (e.PropertyName == nameof(IsSettingsOpen) && !IsSettingsOpen))
+                (e.PropertyName == nameof(IsSettingsOpen) && !IsSettingsOpen && Configuration != null))
             {
                 SafeExecute.Execute(() =>
                 {
