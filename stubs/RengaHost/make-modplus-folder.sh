@@ -29,6 +29,6 @@ cp "$root/071_ModPlus/$out"/*.dll "$folder/Extensions/"
 rm -f "$folder/Extensions/Interop.Renga.dll"
 cp "$root/stubs/Renga/$out/Interop.Renga.dll" "$root/stubs/Renga.NET8.PluginUtility/$out/Renga.NET8.PluginUtility.dll" \
    "$folder/Extensions/Renga/$version/"
-cp "$root/097_mrFindAndReplace/$out"/{mrFindAndReplace,SearchAndReplaceCore}.dll "$folder/Functions/Renga/mrFindAndReplace/"
+cp "$root/097_mrFindAndReplace/$out"/{mrFindAndReplace,SearchAndReplaceCore,ModPlus.Xaml.Behaviors}.dll "$folder/Functions/Renga/mrFindAndReplace/"
 cp "$root/002_BelroLia/src/mrNotes/$out"/{mrNotes,BelroLia}.dll "$folder/Functions/Renga/mrNotes/"
 echo "$folder: launcher $launcher, add-ins mrFindAndReplace and mrNotes"
