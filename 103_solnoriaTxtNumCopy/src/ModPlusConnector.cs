@@ -26,7 +26,7 @@ namespace solnoriaTxtNumCopy
         public string AvailProductExternalVersion => "26.0";
 
         /// <inheritdoc />
-        public string FullClassName => string.Empty;
+        public string FullClassName => "solnoriaTxtNumCopy.Command";
 
         /// <inheritdoc />
         public string Price => "1";

@@ -26,7 +26,7 @@ namespace peldeNia
         public string AvailProductExternalVersion => "26.0";
 
         /// <inheritdoc />
-        public string FullClassName => string.Empty;
+        public string FullClassName => "peldeNia.Command";
 
         /// <inheritdoc />
         public string Price => "1";

@@ -1,7 +1,11 @@
 namespace LanleTro.Tests.peldeNia
 {
+    using System;
     using System.Collections.Generic;
+    using System.IO;
     using System.Linq;
+    using System.Reflection;
+    using global::peldeNia;
     using global::peldeNia.Models;
     using global::peldeNia.Services;
     using global::peldeNia.Standards;
@@ -10,15 +14,26 @@ namespace LanleTro.Tests.peldeNia
     using Teigha.Colors;
     using Teigha.DatabaseServices;
     using Teigha.LayerManager;
+    using Teigha.Runtime;
     using Xunit;
 
     /// <summary>
-    /// The add-in's parts hold no command: its window lists the user's standards and adds the
-    /// chosen ones to the drawing through the services run here.
+    /// The command opens the add-in's window (WPF, which can't open here): the window lists the
+    /// user's standards and adds the chosen ones to the drawing through the services run here.
     /// </summary>
     [Collection(ApiLibraryCollection.Name)]
     public class StandardsTests
     {
+        [Fact]
+        public void CommandNamedByTheConnectorStopsAtTheStandardsWindow()
+        {
+            Application.DocumentManager.Add("standards.dwg");
+            var type = typeof(ModPlusConnector).Assembly.GetType(ModPlusConnector.Instance.FullClassName);
+            var start = type.GetMethods().Single(m => m.GetCustomAttribute<CommandMethodAttribute>()?.GlobalName == ModPlusConnector.Instance.Name);
+
+            Assert.ThrowsAny<FileNotFoundException>(start.CreateDelegate<Action>(Activator.CreateInstance(type)));
+        }
+
         [Fact]
         public void StandardsKeptInTheUsersFileAreAddedToADrawingAndMadeCurrent()
         {

@@ -1,19 +1,48 @@
 namespace LanleTro.Tests.solnoriaTxtNumCopy
 {
+    using System;
     using System.Globalization;
+    using System.IO;
     using System.Linq;
+    using System.Reflection;
     using System.Runtime.CompilerServices;
     using System.Threading;
     using global::solnoriaTxtNumCopy;
     using global::solnoriaTxtNumCopy.ViewModel;
+    using HostMgd.ApplicationServices;
+    using LanleTro.Tests.ApiLibrary;
+    using Teigha.DatabaseServices;
+    using Teigha.Runtime;
     using Xunit;
 
     /// <summary>
-    /// The add-in's parts hold no command; its setup window's view model takes the window itself,
-    /// which can't be made on Linux, so the numbering rules it rests on are run here.
+    /// The command picks a text and opens the setup window, whose view model takes the window
+    /// itself, which can't be made on Linux, so the numbering rules it rests on are run here.
     /// </summary>
+    [Collection(ApiLibraryCollection.Name)]
     public class NumCopyTests
     {
+        [Fact]
+        public void CommandNamedByTheConnectorPicksTheTextAndStopsAtTheSetupWindow()
+        {
+            var doc = Application.DocumentManager.Add("num-copy.dwg");
+            using (var tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                var space = (BlockTableRecord)tr.GetObject(doc.Database.CurrentSpaceId, OpenMode.ForWrite);
+                var text = new DBText { TextString = "Pos. 12" };
+                doc.Editor.Answers.Enqueue(space.AppendEntity(text));
+                tr.AddNewlyCreatedDBObject(text, true);
+                tr.Commit();
+            }
+
+            var type = typeof(ModPlusConnector).Assembly.GetType(ModPlusConnector.Instance.FullClassName);
+            var start = type.GetMethods().Single(m => m.GetCustomAttribute<CommandMethodAttribute>()?.GlobalName == ModPlusConnector.Instance.Name);
+
+            // the window can't load here, after the picked text has taken the answer
+            Assert.ThrowsAny<FileNotFoundException>(start.CreateDelegate<Action>(Activator.CreateInstance(type)));
+            Assert.Empty(doc.Editor.Answers);
+        }
+
         [Fact]
         public void NumbersAreFoundWithTheChosenSeparatorAndTheirPlaces()
         {
