@@ -4,12 +4,14 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Autodesk.Revit.UI;
+using Autodesk.Revit.UI.Events;
 using ModPlusAPI;
 using ModPlusAPI.Abstractions;
 using ModPlusAPI.Enums;
 using ModPlusAPI.Services;
 using RenbeRia.Abstractions;
 using RenbeRia.App;
+using RenbeRia.Services.Internal;
 
 namespace LanleTro
 {
@@ -27,6 +29,7 @@ namespace LanleTro
 
         private static readonly Lazy<LoggerService> Logger = new Lazy<LoggerService>(() => new LoggerService("RevitStartup"));
         private readonly List<IApplicationEntryPoint> _entryPoints = new List<IApplicationEntryPoint>();
+        private UIControlledApplication _application;
 
         /// <summary>
         /// Папка плагинов Revit
@@ -37,8 +40,12 @@ namespace LanleTro
         public Result OnStartup(UIControlledApplication application)
         {
             RenbeRia.ModPlus.UiControlledApplication = application;
+            _application = application;
+            application.Idling += StartTabsService;
             application.CreateRibbonTab(TabName);
             var panel = application.CreateRibbonPanel(TabName, TabName);
+            AddButton(panel, nameof(TabsSettingsCommand), "Document tabs", typeof(App).Assembly.Location,
+                typeof(TabsSettingsCommand).FullName, null, TabName);
 
             if (!Directory.Exists(FunctionsDirectory))
                 return Result.Succeeded;
@@ -80,6 +87,30 @@ namespace LanleTro
             foreach (var entryPoint in _entryPoints)
                 entryPoint.OnShutdown(application);
             return Result.Succeeded;
+        }
+
+        /// <summary>
+        /// Сервис вкладок документов запускается один раз, при первом простое Revit (приложение
+        /// <see cref="UIApplication"/> приходит с событием); сбой запуска (WPF недоступен) пишется в журнал
+        /// </summary>
+        private void StartTabsService(object sender, IdlingEventArgs e)
+        {
+            _application.Idling -= StartTabsService;
+            try
+            {
+                CreateTabsService((UIApplication)sender, _application);
+            }
+            catch (Exception exception)
+            {
+                Logger.Value.LogError($"{nameof(TabsService)}: {exception.GetType().Name}: {exception.Message}");
+            }
+        }
+
+        private static void CreateTabsService(UIApplication uiApplication, UIControlledApplication application)
+        {
+            RenbeRia.ModPlus.TabsService = new TabsService(uiApplication, application);
+            RenbeRia.ModPlus.TabsService.Initialize();
+            HideTabsService.Instance.Init(uiApplication);
         }
 
         /// <summary>

@@ -27,12 +27,13 @@ namespace LanleTro.Tests.Revit
             Assert.Equal(Result.Succeeded, new LanleTro.App().OnStartup(new UIControlledApplication(uiApplication)));
             uiApplication.RaiseIdling();
 
-            // one button a sub-command, in the connector's order, each with its availability class
+            // the document tabs settings, then one button a sub-command, in the connector's order, each with its
+            // availability class
             var buttons = uiApplication.GetRibbonPanels(LanleTro.App.TabName).Single().GetItems().OfType<PushButton>().ToList();
             Assert.Equal(
-                new[] { "mprConnectStraight", "mprDiffuserToDuctConnect", "mprFittingConnect", "mprDisconnect", "mprDisconnectFromSystem" },
+                new[] { "TabsSettingsCommand", "mprConnectStraight", "mprDiffuserToDuctConnect", "mprFittingConnect", "mprDisconnect", "mprDisconnectFromSystem" },
                 buttons.Select(b => b.Name));
-            Assert.Equal("syriRix.Commands.ConnectStraightAvailability", buttons[0].AvailabilityClassName);
+            Assert.Equal("syriRix.Commands.ConnectStraightAvailability", buttons[1].AvailabilityClassName);
             Assert.Same(uiApplication, RenbeRia.ModPlus.UiApplication);
 
             // the disconnect button on two joined ducts, as the runner does it

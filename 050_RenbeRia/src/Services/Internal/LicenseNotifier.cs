@@ -157,7 +157,7 @@ internal static class LicenseNotifier
                 icon = isTaken ? "LicenseIsTaken16_dark.png" : "LicenseIsNotTaken16_dark.png";
             Invoke(() =>
             {
-                _image.Source = new BitmapImage(new Uri($"pack://application:,,,/RenbeRia_2027;component/Resources/{icon}"));
+                _image.Source = new BitmapImage(new Uri($"pack://application:,,,/RenbeRia;component/Resources/{icon}"));
                 _messagePopup.IsOpen = false;
             });
         }

@@ -199,7 +199,7 @@ internal class TabsService : BaseTabsService
                 // replaced panel type.
                 root.SetAttributeValue(
                     XNamespace.Xmlns + "mpcontrols",
-                    "clr-namespace:RenbeRia.Services.Internal;assembly=RenbeRia_2027");
+                    "clr-namespace:RenbeRia.Services.Internal;assembly=RenbeRia");
 
                 var menuDropDownButtonTemplate = root.Descendants().FirstOrDefault(e =>
                     e.Attribute("Name")?.Value is "mMenuDropDownButton");

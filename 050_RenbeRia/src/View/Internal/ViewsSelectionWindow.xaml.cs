@@ -16,8 +16,8 @@ namespace RenbeRia.View.Internal
         /// </summary>
         public ViewsSelectionWindow()
         {
-            // No DataContext is set here. The embedded editor binds to CategoriesListEditViewModel
-            // through the DataContext the caller assigns.
+            // No DataContext is set here: the caller assigns a ViewsSelectionContext, whose views
+            // tree, search and commands the window binds.
             InitializeComponent();
         }
 
