@@ -1,5 +1,6 @@
 namespace LanleTro.Tests.mprMEPRotate
 {
+    using System;
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
@@ -23,9 +24,9 @@ namespace LanleTro.Tests.mprMEPRotate
         [Fact]
         public void FittingTurnsAboutItsConnectionWithTheElementsBehindIt()
         {
-            File.WriteAllText(Path.Combine(Constants.LanguagesDirectory, "mr-MR.xml"),
-                "<ModPlus><mprMEPRotate><tr1>Rotate</tr1></mprMEPRotate></ModPlus>");
-            Language.SetCurrentLanguage("mr-MR");
+            // the language file that ships with the API library names the rotation's transaction
+            var languageFile = Path.Combine(Constants.LanguagesDirectory, Language.DefaultLanguageName + ".xml");
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "Languages", Language.DefaultLanguageName + ".xml"), languageFile, true);
             try
             {
                 var model = new MepModel();
@@ -57,7 +58,7 @@ namespace LanleTro.Tests.mprMEPRotate
             }
             finally
             {
-                Language.SetCurrentLanguage(Language.DefaultLanguageName);
+                File.Delete(languageFile);
             }
         }
 
