@@ -175,6 +175,26 @@ namespace LanleTro.Tests.pelleLia
             }
         }
 
+        [Fact]
+        public void TransverseUShapedBarsOfAnOpeningFollowTheBackgroundStepByTheirOwnOption()
+        {
+            var opening = Analysed(Slab(true, Rect(0, 0, 6000, 4000), Rect(2000, 1500, 3000, 3000))).Openings.Single();
+            opening.ReinforcementData.TransUShapedUseStepOfBackgroundReinforcement = false;
+            var barType = new FilteredElementCollector(_doc).OfClass(typeof(RebarBarType)).Cast<RebarBarType>().First();
+            Settings.Instance.CreateBackgroundReinforcement = true;
+            try
+            {
+                // the longitudinal ones follow the background (no help lines here: no crossings, no bars); the
+                // transverse ones take their own step of 200 mm: 5 bars on each 1000 mm side
+                Assert.Empty(ReinforcementCalculationService.CalculateDataForOpeningUShapedLongitudinalRebars(opening, barType));
+                Assert.Equal(new[] { 5, 5 }, ReinforcementCalculationService.CalculateDataForOpeningUShapedTransverseRebars(opening, barType).Select(d => d.Count));
+            }
+            finally
+            {
+                Settings.Instance.CreateBackgroundReinforcement = false;
+            }
+        }
+
         private static int[] Layers(AreaReinforcement area) => new[]
         {
             BuiltInParameter.REBAR_SYSTEM_ACTIVE_TOP_DIR_1, BuiltInParameter.REBAR_SYSTEM_ACTIVE_TOP_DIR_2,

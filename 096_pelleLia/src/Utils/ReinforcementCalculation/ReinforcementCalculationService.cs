@@ -873,7 +873,7 @@ namespace pelleLia.Utils.ReinforcementCalculation
             var offSetZ = dataForUShapedRebarWithOpening.TopTransCenterOffset +
                           dataForUShapedRebarWithOpening.TransWidth.GetHalf();
             var cutBySlabSolid = reinforcementData.TransUShapedCutBySlabSolid;
-            if (reinforcementData.LongUShapedUseStepOfBackgroundReinforcement && createBackgroundUShapedTransverseRebars)
+            if (reinforcementData.TransUShapedUseStepOfBackgroundReinforcement && createBackgroundUShapedTransverseRebars)
             {
                 foreach (var curveInBoundaryData in outerBoundary.Curves)
                 {
