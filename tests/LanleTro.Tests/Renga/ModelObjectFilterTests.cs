@@ -1,10 +1,12 @@
 namespace LanleTro.Tests.RengaPlugins
 {
     using System;
+    using System.Collections.Generic;
     using System.Linq;
     using LanleTro.Tests.ApiLibrary;
     using ModPlus.Controls;
     using ModPlus.Enums;
+    using ModPlus.Interface.Windows;
     using Renga;
     using Xunit;
 
@@ -67,6 +69,30 @@ namespace LanleTro.Tests.RengaPlugins
             filter.Types.Add(new RengaEntityType(EntityTypes.Level));
             Assert.Equal(new[] { 1, 2, 3, 4 }, Matching(project, filter));
             Assert.Empty(Matching(project, new ModelObjectFilter()));
+        }
+
+        [Fact]
+        public void AGroupMadeInTheConditionsDialogMatchesObjectsThatMeetAllItsSubConditions()
+        {
+            var project = TestModel.Open(Model);
+            var filter = new ModelObjectFilter();
+
+            // the view model of the dialog that "Attributes..." opens; its window (and so its OK) needs WPF
+            var dialog = new EqualityAttributesEditContext(filter.EqualityAttributes, filter.EqualityAttributesMatchType,
+                new List<EntityTypeAttributesItem>(), filter.EqualityAttributesMaximumCount, !filter.DisableGroupEqualityAttributes);
+            dialog.AddGroupCommand.Execute(null);
+            var group = dialog.EqualityAttributes.Single();
+            group.AddSubCondition.Execute(null);
+            group.AddSubCondition.Execute(null);
+            group.SubConditions[0].Name = "Mark";
+            group.SubConditions[0].StringValues = "W-1,W-2";
+            group.SubConditions[1].Name = "Thickness";
+            group.SubConditions[1].EqualityType = ParameterEqualityType.Less;
+            group.SubConditions[1].StringValues = "180";
+            filter.EqualityAttributes.Add(group);
+
+            Assert.Equal("[Mark=W-1|W-2 AND Thickness<180]", filter.EqualityAttributesString);
+            Assert.Equal(new[] { 3 }, Matching(project, filter));
         }
 
         private static int[] Matching(Renga.Host.Project project, ModelObjectFilter filter) =>
