@@ -28,6 +28,7 @@ namespace galraRio.View
             Title = Language.GetPluginLocalName(ModPlusConnector.Instance);
             CbMethod.ItemsSource = _partControls.Select(c => c.SplitMethod).ToList();
             CbMethod.SelectedIndex = 0;
+            DataContextChanged += (s, e) => CbMethod_OnSelectionChanged(CbMethod, null);
         }
 
         private void CbMethod_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -38,6 +39,7 @@ namespace galraRio.View
             context.CurrentContext = context.Contexts.First(c => c.SplitMethod == ((IPartControl)control).SplitMethod);
             control.DataContext = context.CurrentContext;
             PartControl.Content = control;
+            WallTopBoundPanel.Visibility = context.CurrentContext is ByLevelsContext ? Visibility.Collapsed : Visibility.Visible;
         }
 
         private void Split_OnClick(object sender, RoutedEventArgs e)
