@@ -277,7 +277,7 @@ public class PanelModeContext : BaseContext
 
     #region Commands
 
-    private void StartCommand(CommandInfo command) => SafeExecute.Execute(() =>
+    internal static void StartCommand(CommandInfo command) => SafeExecute.Execute(() =>
     {
         // При запуске команды проверяем её доступность на текущем активном документе
         if (command == null || !command.UpdateAvailability()) return;
