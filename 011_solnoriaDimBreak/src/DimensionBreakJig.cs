@@ -37,8 +37,8 @@ namespace solnoriaDimBreak
             if (!_emptyDims)
             {
                 CurrentDimension = dims[0];
-                // The halves are clones of the first dimension and keep its type. DrawDim then
-                // moves their stretch points for whichever dimension is hovered.
+                // The halves are clones of the dimension under the cursor (made again when another
+                // one is hovered), so they keep its type and its dimension line.
                 LeftDimension = dims[0].Clone() as Dimension;
                 RightDimension = dims[0].Clone() as Dimension;
             }
@@ -97,6 +97,8 @@ namespace solnoriaDimBreak
                     {
                         CurrentDimension.Visible = true;
                         CurrentDimension = dim;
+                        LeftDimension = dim.Clone() as Dimension;
+                        RightDimension = dim.Clone() as Dimension;
                     }
                     
                     // The dimension under the cursor is hidden so only its two preview halves are

@@ -340,8 +340,16 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         internal override IEnumerable<Point3d> GripPoints() => new[] { XLine1Point, XLine2Point, DimLinePoint, TextPosition };
 
-        /// <summary>The two measured points, then the ends of the dimension line at the first and the second extension line.</summary>
-        internal override IEnumerable<Point3d> StretchPoints() => new[] { XLine1Point, XLine2Point, Foot(XLine1Point), Foot(XLine2Point) };
+        /// <summary>
+        /// The two measured points, then the ends of the first and the second extension line, Dimexe beyond the dimension
+        /// line: an extension line keeps its direction when its point lies on the dimension line.
+        /// </summary>
+        internal override IEnumerable<Point3d> StretchPoints()
+        {
+            var up = Normal.CrossProduct(Dir).GetNormal();
+            var beyond = up * (up.DotProduct(DimLinePoint - XLine1Point + (DimLinePoint - XLine2Point)) < 0 ? -Dimexe : Dimexe);
+            return new[] { XLine1Point, XLine2Point, Foot(XLine1Point) + beyond, Foot(XLine2Point) + beyond };
+        }
 
         internal override void MoveStretchPoint(int index, Vector3d offset)
         {

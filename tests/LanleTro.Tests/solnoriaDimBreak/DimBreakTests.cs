@@ -77,18 +77,52 @@ namespace LanleTro.Tests.solnoriaDimBreak
             Assert.Equal(new[] { 30.0, 30.0, 40.0 }, Dimensions(doc).Select(d => Math.Round(d.Measurement, 6)).OrderBy(m => m));
         }
 
+        [Fact]
+        public void SecondPickOnTheDimensionLineBreaksTheHalfUnderIt()
+        {
+            var doc = NewDrawing(out var id, new RotatedDimension(0, new Point3d(0, 0, 0), new Point3d(100, 0, 0), new Point3d(50, 20, 0), string.Empty, ObjectId.Null));
+
+            Run(doc, id, "30,20", "70,20");
+
+            var dims = Dimensions(doc).Cast<RotatedDimension>().OrderBy(d => Math.Min(d.XLine1Point.X, d.XLine2Point.X)).ToList();
+            Assert.Equal(new[] { 30.0, 40.0, 30.0 }, dims.Select(d => Math.Round(d.Measurement, 6)));
+        }
+
+        [Fact]
+        public void OnePickOnEachOfTwoDimensionsBreaksBoth()
+        {
+            var doc = NewDrawing(out var first, new RotatedDimension(0, new Point3d(0, 0, 0), new Point3d(100, 0, 0), new Point3d(50, 20, 0), string.Empty, ObjectId.Null));
+            var second = Append(doc, new RotatedDimension(0, new Point3d(200, 0, 0), new Point3d(300, 0, 0), new Point3d(250, 50, 0), string.Empty, ObjectId.Null));
+            doc.Editor.Answers.Enqueue(new[] { first, second });
+            doc.Editor.Answers.Enqueue("50,20");
+            doc.Editor.Answers.Enqueue("250,50");
+
+            new global::solnoriaDimBreak.Command().Start();
+
+            Assert.True(first.IsErased);
+            Assert.True(second.IsErased);
+            Assert.Equal(new[] { 50.0, 50.0, 50.0, 50.0 }, Dimensions(doc).Select(d => Math.Round(d.Measurement, 6)));
+            // each dimension's halves stay on its own dimension line
+            Assert.All(Dimensions(doc).Cast<RotatedDimension>(), d => Assert.Equal(d.XLine1Point.X < 150 ? 20 : 50, d.DimLinePoint.Y, 6));
+        }
+
         private static Document NewDrawing(out ObjectId id, Dimension dimension)
         {
             var doc = Application.DocumentManager.Add("dim-break.dwg");
+            id = Append(doc, dimension);
+            return doc;
+        }
+
+        private static ObjectId Append(Document doc, Dimension dimension)
+        {
             using (var tr = doc.Database.TransactionManager.StartTransaction())
             {
                 var space = (BlockTableRecord)tr.GetObject(doc.Database.CurrentSpaceId, OpenMode.ForWrite);
-                id = space.AppendEntity(dimension);
+                var id = space.AppendEntity(dimension);
                 tr.AddNewlyCreatedDBObject(dimension, true);
                 tr.Commit();
+                return id;
             }
-
-            return doc;
         }
 
         private static void Run(Document doc, ObjectId id, params string[] points)
