@@ -1,5 +1,6 @@
 namespace LanleTro.Tests.dorsaNix
 {
+    using System.Collections.Generic;
     using System.IO;
     using System.Linq;
     using Autodesk.Revit.DB;
@@ -158,24 +159,86 @@ namespace LanleTro.Tests.dorsaNix
         {
             var model = new FlatModel();
             var rooms = new[] { 1, 2, 3 }.Select(i => model.AddRoom("Жилая комната", 4 * (i - 1), 0, 4, 5, 10 + i)).ToList();
-            App.NumerateTargetParameter = new UsedParameter(DefinedParameters.GetParameter(ParameterKeyName.FlatNumber));
-            var flats = rooms.Select((r, i) =>
-            {
-                var flat = new Flat { Id = 11 + i };
-                flat.AddRange(new[] { new RoomWrapper(r) });
-                return flat;
-            }).ToList();
             var settings = new NumberingSettings { InitNumber = "7" };
             var curve = Line.CreateBound(new XYZ(13, 2.5, 1) * 1000 / FlatModel.MmInFt, new XYZ(-1, 2.5, 1) * 1000 / FlatModel.MmInFt);
 
-            using (var t = new Transaction(model.Doc, "numbers"))
+            var numbers = Number(model, rooms, flats => new NumerateService(settings).Numerate(flats, curve));
+
+            Assert.Equal(new[] { "9", "8", "7" }, numbers);
+        }
+
+        /// <summary>
+        /// Numbering by housing from picked start rooms: each housing's point of the picker window (its context needs
+        /// WPF, its points don't) gets the picked room's location, OK hands the points to the service, and each
+        /// housing is numbered from the flat of its picked room, again from the start number, with the housing before
+        /// the number.
+        /// </summary>
+        [Fact]
+        public void EachHousingIsNumberedFromItsPickedStartRoom()
+        {
+            var model = new FlatModel();
+            var rooms = new[] { "1", "1", "2" }.Select((housing, i) => AddFlatWithDoor(model, 4 * i, 11 + i, housing)).ToList();
+            var settings = new NumberingSettings { NumberingStart = NumberingStart.Point, HousingParameterName = "Корпус", HousingToNumber = true };
+            settings.HousingGroup.IsEnabled = true;
+
+            // the points as StartNumerateRoomPickerContext makes them, with the rooms picked as its PickRoomCommand sets them
+            var points = new[] { new PickedRoomPoint("1", string.Empty, settings.NumberingDirection), new PickedRoomPoint("2", string.Empty, settings.NumberingDirection) };
+            points[0].LocationPoint = ((LocationPoint)rooms[1].Location).Point;
+            points[1].LocationPoint = ((LocationPoint)rooms[2].Location).Point;
+            var startRooms = points.ToDictionary(
+                p => p.Housing + ":" + p.Section, p => System.Tuple.Create(p.LocationPoint, p.NumberingDirection));
+
+            var numbers = Number(model, rooms, flats => new NumerateService(settings).Numerate(flats, startRooms));
+
+            Assert.Equal(new[] { "1-2", "1-1", "2-1" }, numbers);
+        }
+
+        /// <summary>
+        /// The settings' flat tag condition and room index order: the tag goes to the largest room of the chosen type
+        /// (not the largest room), and rooms of one name are indexed from the smallest.
+        /// </summary>
+        [Fact]
+        public void FlatTagAndRoomIndexFollowTheSettings()
+        {
+            var model = new FlatModel();
+            var settings = App.Configuration.Settings;
+            settings.FlatTagSetCondition = FlatTagSetCondition.LargesAreaOfRoomType;
+            settings.FlatTagSetConditionRoomType = RoomType.NonLiving;
+            settings.RoomIndexSetOrder = RoomIndexSetOrder.ComputedAreaAsc;
+            var (large, kitchen, _) = AddFlat(model);
+            var small = model.AddRoom("Жилая комната", 0, 6, 4, 4, 1);
+
+            Compute(model, large, kitchen, small, new FlatTypeTable());
+
+            Assert.Equal(new[] { 0d, 1d, 0d }, new[] { large, kitchen, small }.Select(r => FlatModel.ValueOf(r, ParameterKeyName.FlatTag)));
+            Assert.Equal(new[] { "2", "1" }, new[] { large, small }.Select(r => r.GetParameterValueString(ParameterKeyName.RoomIndex)));
+        }
+
+        /// <summary>
+        /// The settings' functional purposes: a room is a flat's room by any of the ';'-separated identity values, and
+        /// an allowable value is kept apart from the flats (its parameters aren't cleared), both ignoring case.
+        /// </summary>
+        [Fact]
+        public void FunctionalPurposesAreMatchedByTheSettingsValues()
+        {
+            var model = new FlatModel();
+            var settings = App.Configuration.Settings;
+            settings.FlatIdentityValue = "Квартира;Апартаменты";
+            settings.FunctionalPurposeAllowableValues.Add(new AllowableFunctionalPurpose("МОП"));
+            var flatRoom = model.AddRoom("Жилая комната", 0, 0, 4, 5, 1);
+            var commonRoom = model.AddRoom("Коридор", 4, 0, 4, 5, 2);
+            using (var t = new Transaction(model.Doc, "purpose"))
             {
                 t.Start();
-                new NumerateService(settings).Numerate(flats, curve);
+                flatRoom.SetParameterValueOf(ParameterKeyName.FunctionalPurpose, "апартаменты");
+                commonRoom.SetParameterValueOf(ParameterKeyName.FunctionalPurpose, "моп");
                 t.Commit();
             }
 
-            Assert.Equal(new[] { "9", "8", "7" }, rooms.Select(r => r.GetParameterValueString(ParameterKeyName.FlatNumber)));
+            var rooms = new[] { new RoomWrapperLight(flatRoom), new RoomWrapperLight(commonRoom) };
+
+            Assert.Equal(new[] { true, false }, rooms.Select(r => r.IsFlatFunctionalPurpose(settings)));
+            Assert.Equal(new[] { false, true }, rooms.Select(r => r.IsAllowableFunctionalPurpose(settings)));
         }
 
         /// <summary>
@@ -194,6 +257,51 @@ namespace LanleTro.Tests.dorsaNix
 
         private static (Autodesk.Revit.DB.Architecture.Room Living, Autodesk.Revit.DB.Architecture.Room Kitchen, Autodesk.Revit.DB.Architecture.Room Loggia) AddFlat(FlatModel model) =>
             (model.AddRoom("Жилая комната", 0, 0, 4, 5, 1), model.AddRoom("Кухня", 4, 0, 3, 4, 1), model.AddRoom("Лоджия", 0, 5, 3, 1, 1));
+
+        /// <summary>
+        /// Numbers one-room flats (ids from 11) in a transaction into the flat number parameter, and reads the numbers.
+        /// </summary>
+        private static List<string> Number(FlatModel model, List<Autodesk.Revit.DB.Architecture.Room> rooms, System.Action<List<Flat>> numerate)
+        {
+            App.NumerateTargetParameter = new UsedParameter(DefinedParameters.GetParameter(ParameterKeyName.FlatNumber));
+            var flats = rooms.Select((r, i) =>
+            {
+                var flat = new Flat { Id = 11 + i };
+                flat.AddRange(new[] { new RoomWrapper(r) });
+                return flat;
+            }).ToList();
+            using (var t = new Transaction(model.Doc, "numbers"))
+            {
+                t.Start();
+                numerate(flats);
+                t.Commit();
+            }
+
+            return rooms.Select(r => r.GetParameterValueString(ParameterKeyName.FlatNumber)).ToList();
+        }
+
+        /// <summary>
+        /// A one-room flat of the given housing with its entrance door in the middle of its front wall.
+        /// </summary>
+        private static Autodesk.Revit.DB.Architecture.Room AddFlatWithDoor(FlatModel model, double xM, int flatId, string housing)
+        {
+            var room = model.AddRoom("Жилая комната", xM, 0, 4, 5, flatId);
+            var frontWall = model.Doc.GetElement(room.GetBoundarySegments(new SpatialElementBoundaryOptions())[0][0].ElementId);
+            using (var t = new Transaction(model.Doc, "door"))
+            {
+                t.Start();
+                room.AddParameter("Корпус", StorageType.String, housing);
+                var family = model.Doc.AddElement(new Family { Name = "Door" });
+                var doorType = model.Doc.AddElement(new FamilySymbol
+                {
+                    Name = "900", FamilyId = family.Id, Category = model.Doc.Settings.Categories.get_Item(BuiltInCategory.OST_Doors),
+                });
+                model.Doc.Create.NewFamilyInstance(new XYZ(xM + 2, 0, 0) * 1000 / FlatModel.MmInFt, doorType, frontWall, model.Level, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+                t.Commit();
+            }
+
+            return room;
+        }
 
         private static Flat Compute(FlatModel model, params object[] roomsAndTypes)
         {
