@@ -1,6 +1,7 @@
 namespace LanleTro.Tests.belviRex
 {
     using System.Collections.Generic;
+    using System.ComponentModel;
     using System.IO;
     using System.Linq;
     using Autodesk.Revit.ApplicationServices;
@@ -12,6 +13,7 @@ namespace LanleTro.Tests.belviRex
     using global::belviRex.Formula;
     using global::belviRex.Models;
     using global::belviRex.Services;
+    using global::belviRex.View;
     using LanleTro.Tests.ApiLibrary;
     using LanleTro.Tests.Revit;
     using ModPlusAPI.Services;
@@ -39,6 +41,8 @@ namespace LanleTro.Tests.belviRex
             _doc = new Document(_uiApp.Application) { Title = "Walls", PathName = "/models/Walls.rvt" };
             _uiApp.SetActiveDocument(_doc).ActiveView = _doc.AddElement(new ViewPlan { Name = "L1" });
             RenbeRia.ModPlus.UiApplication = _uiApp;
+            Interop.CommonSettings = new CommonSettings();
+            Interop.FunctionNameMapEntries = new List<FunctionNameMapEntry>();
         }
 
         [Fact]
@@ -199,10 +203,86 @@ namespace LanleTro.Tests.belviRex
             Assert.Equal(ParameterEqualityType.GreaterOrEqual, copy.TargetElementFilter.EqualityParameters[1].SubConditions[1].EqualityType);
         }
 
+        [Fact]
+        public void AFormulaTypedInTheEditorWithItsFieldsIsWhatTheRuleFills()
+        {
+            var wall = Element(new Wall(), "W-1");
+            var configuration = Configuration(StrategyType.Self, string.Empty, BuiltInCategory.OST_Walls);
+            var formula = configuration.Strategies[0].Rules[0].Formula;
+
+            // the editor binds EditValue and EditFields; its OK validates them, then the strategy takes them in
+            formula.EditValue = "$[Comments]=<Kind> $[Mark]";
+            formula.EditFields.Add(new Field { Key = "Kind", Value = "Wall" });
+            Assert.All(formula.GetEditExpressions(StrategyBehavior.HasSourceElement(StrategyType.Self), false), e =>
+            {
+                e.Validate();
+                Assert.True(e.IsValid, e.InvalidMessage);
+            });
+            formula.Value = formula.EditValue;
+            formula.Fields.Add(formula.EditFields[0].Clone());
+            Run(configuration, check: false);
+
+            Assert.Equal("Wall W-1", Comments(wall));
+        }
+
+        [Fact]
+        public void AGroupKeySortedByItsSortValueOrdersTheGroup()
+        {
+            var walls = new[] { "B", "A", "C" }.Select(mark => Element(new Wall(), mark)).ToList();
+            var configuration = Configuration(StrategyType.Self, "$[Comments]=GIndex()", BuiltInCategory.OST_Walls);
+            configuration.Strategies[0].Rules[0].TargetGroupKey = new GroupKey { Value = "Walls", Sort = true, SortValue = "$[Mark]" };
+
+            Run(configuration, check: false);
+
+            Assert.Equal(new[] { "2", "1", "3" }, walls.Select(Comments));
+        }
+
+        [Fact]
+        public void OnlyTheLinkTypesLeftCheckedGiveTheirElements()
+        {
+            foreach (var name in new[] { "Arch", "Struct" })
+            {
+                var link = new Document(_uiApp.Application) { Title = name, PathName = $"/models/{name}.rvt" };
+                link.AddElement(new Wall());
+                var type = RevitLinkType.Create(_doc, ModelPathUtils.ConvertUserVisiblePathToModelPath(link.PathName), null);
+                RevitLinkInstance.Create(_doc, type.ElementId);
+            }
+
+            var context = new SelectLinkTypesContext(SelectionService.GetRevitLinkTypes().ToList());
+            context.SearchValue = "struct";
+            context.UncheckAllCommand.Execute(null);
+            context.SearchValue = string.Empty;
+            // what the run takes from the window, and stores in the model for the palette's runs
+            var chosen = context.LinkTypes.Where(t => t.IsChecked && t.IsVisible).Select(t => t.Id).ToList();
+            new DataStorageService().Save(_doc, string.Join(",", chosen));
+
+            var elements = SelectionService.GetElementsFromLinks(new List<BuiltInCategory> { BuiltInCategory.OST_Walls }, chosen);
+            Assert.Equal(new[] { "Arch" }, elements.Select(e => e.Document.Title));
+            Assert.Equal(chosen, SelectionService.LoadSavedLinkTypeIds(_doc));
+        }
+
+        [Fact]
+        public void FavoriteFieldsAreSavedOnClosingAndReadBack()
+        {
+            var context = new FavoriteFieldsContext();
+            context.AddNewFieldCommand.Execute(null);
+            context.Fields[0].Key = "Kind";
+            context.Fields[0].Value = "Wall";
+            var closing = new CancelEventArgs();
+            context.OnClosingCommand.Execute(closing);
+
+            // the main window keeps the common settings in its configurations file and loads them at the next start
+            var file = Path.Combine(_fixture.Directory, "belviRex-favorites.xml");
+            new UserSettingsService("belviRex").SetToFile(file, Interop.CommonSettings, nameof(CommonSettings));
+            Interop.CommonSettings = new CommonSettings();
+            Interop.CommonSettings.SetFrom(new UserSettingsService("belviRex").GetFromFile<CommonSettings>(file, nameof(CommonSettings)));
+
+            Assert.False(closing.Cancel);
+            Assert.Equal(new[] { "Kind=Wall" }, new FavoriteFieldsContext().Fields.Select(f => $"{f.Key}={f.Value}"));
+        }
+
         private global::belviRex.Models.Report.Report Run(Configuration configuration, bool check)
         {
-            Interop.CommonSettings = new CommonSettings();
-            Interop.FunctionNameMapEntries = new List<FunctionNameMapEntry>();
             ConfigurationPrepareService.Prepare(configuration);
             return new ProcessingRunner(configuration, SelectionMode.Document, check)
                 .Run(configuration.Strategies.ToList(), new ViewSwitcher(SelectionMode.Document), null, SilentProcessingProgress.Instance);

@@ -108,7 +108,7 @@ namespace belviRex.View.Controls
         /// <summary>
         /// Создать поле из выделенного текста
         /// </summary>
-        protected void OnCreateFieldClicked() => CreateFieldClicked?.Invoke(this, TbEditor.SelectedText);
+        private void OnCreateFieldClicked(object sender, RoutedEventArgs e) => CreateFieldClicked?.Invoke(this, TbEditor.SelectedText);
 
         private static void OnFormulaChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {

@@ -19,6 +19,8 @@ namespace belviRex.View.Windows
             // Accepting is disabled when opened from the formula editor until a field is selected.
             BtAccept.IsEnabled = !isInFormulaEdiror;
             Title = Language.GetItem("t49");
+            // The context saves the list on closing, or cancels the closing while keys clash.
+            Closing += (_, e) => ((FavoriteFieldsContext)DataContext).OnClosingCommand.Execute(e);
         }
 
         private void FieldKey_OnPreviewTextInput(object sender, System.Windows.Input.TextCompositionEventArgs e)
