@@ -10,8 +10,7 @@ using syriRix.Models.Equipment;
 namespace syriRix.ViewModels
 {
     /// <summary>
-    /// Builds settings for at most one connector shape, chosen by priority in the order round, then
-    /// rectangular, then oval.
+    /// Builds settings for each connector shape present among the diffusers: round, rectangular, oval.
     /// </summary>
     internal class DiffuserToDuctConnectSettingsContext : ObservableObject, Abstractions.ISettings
     {
@@ -36,7 +35,7 @@ namespace syriRix.ViewModels
                 };
                 ByShapeDiffuserSettingsList.Add(byShapeSetting);
             }
-            else if (diffusers.Any(d => d.UnusedConnectors.First().Shape == ConnectorProfileType.Rectangular))
+            if (diffusers.Any(d => d.UnusedConnectors.First().Shape == ConnectorProfileType.Rectangular))
             {
                 var byShapeSetting = 
                     new ByShapeDiffuserSettings(ConnectorProfileType.Rectangular, ductTypes, flexDuctTypes, userConfigFile);
@@ -47,7 +46,7 @@ namespace syriRix.ViewModels
                 };
                 ByShapeDiffuserSettingsList.Add(byShapeSetting);
             }
-            else if (diffusers.Any(d => d.UnusedConnectors.First().Shape == ConnectorProfileType.Oval))
+            if (diffusers.Any(d => d.UnusedConnectors.First().Shape == ConnectorProfileType.Oval))
             {
                 var byShapeSetting = 
                     new ByShapeDiffuserSettings(ConnectorProfileType.Oval, ductTypes, flexDuctTypes, userConfigFile);

@@ -162,16 +162,14 @@ namespace Autodesk.Revit.Creation
             return Document.AddElement(opening);
         }
 
-        /// <summary>A flex duct along the points between the connectors.</summary>
+        /// <summary>A flex duct between the connectors, joined to the first; its end at the second is left free.</summary>
         public FlexDuct NewFlexDuct(Connector connector1, Connector connector2, FlexDuctType ductType)
         {
             var duct = new FlexDuct { Points = new List<XYZ> { connector1.Origin, connector2.Origin } };
             duct.Location = new LocationCurve(Line.CreateBound(connector1.Origin, connector2.Origin)) { Owner = duct };
             duct.ChangeTypeId(ductType.Id);
             Document.AddElement(duct).WithSizes<FlexDuct>();
-            var cm = duct.ConnectorManager;
-            cm.Items[0].ConnectTo(connector1);
-            cm.Items[1].ConnectTo(connector2);
+            duct.ConnectorManager.Items[0].ConnectTo(connector1);
             return duct;
         }
 

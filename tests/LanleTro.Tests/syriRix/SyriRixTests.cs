@@ -17,7 +17,8 @@ namespace LanleTro.Tests.syriRix
 
     /// <summary>
     /// syriRix's commands on small MEP models: connect with a fitting, connect straight, disconnect, disconnect from
-    /// the system; the diffuser connection runs up to its settings window and then through its context and service.
+    /// the system; the diffuser connection (one shape, or two picked together) runs up to its settings window and then
+    /// through its context and service.
     /// </summary>
     [Collection("Revit")]
     public class SyriRixTests
@@ -134,6 +135,36 @@ namespace LanleTro.Tests.syriRix
             var drop = (Duct)terminalConnector.AllRefs.Single().Owner;
             Assert.Equal(200 / 304.8, drop.Diameter, 6);
             Assert.True(((LocationCurve)drop.Location).Curve.GetEndPoint(1).IsAlmostEqualTo(P(5, 3, 8)));
+        }
+
+        [Fact]
+        public void DiffuserToDuctConnectsRoundAndRectangularDiffusersPickedTogetherTheRectangularByAFlexDuct()
+        {
+            var duct = _model.Duct(P(0, 0, 10), P(10, 0, 10), 315);
+            var symbol = _model.Symbol(BuiltInCategory.OST_DuctTerminal, "Diffuser", PartType.Undefined);
+            var round = _model.Instance(symbol, P(3, 3, 8), 200, (P(3, 3, 8), XYZ.BasisZ));
+            var rectangular = _model.Instance(symbol, P(7, 3, 8), 200, (P(7, 3, 8), XYZ.BasisZ));
+            var rectangularConnector = rectangular.MEPModel.ConnectorManager.Lookup(0);
+            rectangularConnector.Shape = ConnectorProfileType.Rectangular;
+            rectangularConnector.Width = rectangularConnector.Height = 300 / 304.8;
+            _model.Doc.AddElement(new FlexDuctType { Name = "Flex", Shape = ConnectorProfileType.Rectangular });
+            _model.UiDoc.Selection.Picks.Enqueue(new List<Reference> { _model.Pick(duct), _model.Pick(round), _model.Pick(rectangular) });
+
+            // the settings window is WPF, which can't open here
+            Assert.ThrowsAny<FileNotFoundException>(() => _model.Run(new DiffuserToDuctConnectCommand()));
+
+            var diffusers = new List<AirTerminalWrapper> { new AirTerminalWrapper(round), new AirTerminalWrapper(rectangular) };
+            var collector = new CollectorService();
+            var settings = new DiffuserToDuctConnectSettingsContext(
+                collector.GetDuctTypes().ToList(), collector.GetFlexDuctTypes().ToList(), diffusers);
+            settings.ByShapeDiffuserSettingsList.Single(s => s.Shape == ConnectorProfileType.Rectangular).CreateFlexConnection = true;
+            var service = new DiffuserToDuctConnectService(new List<ElementId> { duct.Id }, diffusers);
+            service.Connect(settings);
+
+            Assert.True(service.ResultService.IsEmpty(), service.ResultService.GetText());
+            Assert.IsType<Duct>(round.MEPModel.ConnectorManager.Lookup(0).AllRefs.Single().Owner);
+            var flex = Assert.IsType<FlexDuct>(rectangularConnector.AllRefs.Single().Owner);
+            Assert.All(flex.ConnectorManager.Connectors, c => Assert.True(c.IsConnected));
         }
     }
 }
