@@ -38,20 +38,22 @@ namespace mprDimByLine
         /// <inheritdoc />
         public string ToolTipHelpImage => string.Empty;
 
-        /// <inheritdoc />
-        public List<string> SubPluginsNames => new List<string>();
+        /// <summary>
+        /// Вложенная команда (номер 1 в статистике и файле языка): окно настроек
+        /// </summary>
+        public List<string> SubPluginsNames => new List<string> { "mprDimByLineSettings" };
 
         /// <inheritdoc />
-        public List<string> SubHelpImages => new List<string>();
+        public List<string> SubHelpImages => new List<string> { string.Empty };
 
         /// <inheritdoc />
-        public List<string> SubClassNames => new List<string>();
+        public List<string> SubClassNames => new List<string> { "mprDimByLine.SettingsCommand" };
 
         /// <inheritdoc />
         public string AvailabilityClassName => "mprDimByLine.CommandAvailability";
 
         /// <inheritdoc />
-        public List<string> AvailabilityClassNameForSubCommands => new List<string>();
+        public List<string> AvailabilityClassNameForSubCommands => new List<string> { string.Empty };
 
         /// <inheritdoc />
         public bool BuildOnlySubCommands => false;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using mprDimByLine.Models;
@@ -14,17 +15,21 @@ namespace mprDimByLine.Contexts
     public class SettingsContext : ObservableObject
     {
         private const string ConfigurationsKey = "Configurations";
+        private const string ConfigurationKey = "Configuration";
         private readonly UserConfigFileUtils _userConfigFileUtils;
+        private readonly UserSettingsService _userSettingsService;
 
         public SettingsContext()
         {
             _userConfigFileUtils = new UserConfigFileUtils(ModPlusConnector.Instance);
-            Configurations = new UserSettingsService(ModPlusConnector.Instance.Name).Get<List<Configuration>>(ConfigurationsKey)
+            _userSettingsService = new UserSettingsService(ModPlusConnector.Instance.Name);
+            Configurations = _userSettingsService.Get<List<Configuration>>(ConfigurationsKey)
                              ?? new List<Configuration>();
             if (Configurations.Count == 0)
                 Configurations.Add(CreateDefaultConfiguration());
             Configurations.ForEach(c => c.AddMissedHandlers());
-            CurrentConfiguration = Configurations.First();
+            var savedId = _userConfigFileUtils.GetValue(Guid.Empty, ConfigurationKey);
+            CurrentConfiguration = Configurations.FirstOrDefault(c => c.Id == savedId) ?? Configurations.First();
         }
 
         /// <summary>
@@ -80,6 +85,15 @@ namespace mprDimByLine.Contexts
         {
             get => _userConfigFileUtils.GetValue(false);
             set => _userConfigFileUtils.SetValue(value);
+        }
+
+        /// <summary>
+        /// Сохранить конфигурации (с переключателями их категорий) и выбор текущей
+        /// </summary>
+        public void SaveSettings()
+        {
+            _userSettingsService.Set(Configurations, ConfigurationsKey);
+            _userConfigFileUtils.SetValue(CurrentConfiguration.Id, ConfigurationKey);
         }
 
         /// <summary>

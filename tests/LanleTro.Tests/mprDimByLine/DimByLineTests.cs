@@ -9,6 +9,7 @@ namespace LanleTro.Tests.mprDimByLine
     using global::mprDimByLine.Contexts;
     using global::mprDimByLine.Enum;
     using global::mprDimByLine.Services;
+    using LanleTro.Tests.ApiLibrary;
     using LanleTro.Tests.Revit;
     using ModPlusAPI;
     using ModPlusAPI.Services;
@@ -24,6 +25,10 @@ namespace LanleTro.Tests.mprDimByLine
     public class DimByLineTests
     {
         private static readonly string SettingsFile = new UserSettingsService("mprDimByLine").FileName;
+
+        private readonly ApiLibraryFixture _fixture;
+
+        public DimByLineTests(ApiLibraryFixture fixture) => _fixture = fixture;
 
         [Fact]
         public void LineAcrossWallsAGridAndAModelLineGetsTheWallSidesTheGridAndTheLine()
@@ -56,6 +61,73 @@ namespace LanleTro.Tests.mprDimByLine
             var references = DimensionByLine(uiApp, new XYZ(-5, 5, 0), new XYZ(5, 5, 0), wall, upperWall);
 
             Assert.Equal(2, references.Count);
+        }
+
+        /// <summary>
+        /// The window saves on closing the configuration chosen in it and its categories' switches, and the next
+        /// run's context takes them: with walls switched off only the grid and the line are dimensioned.
+        /// </summary>
+        [Fact]
+        public void ConfigurationChosenInTheSettingsWindowWithItsSwitchesIsTheNextRunsOne()
+        {
+            File.Delete(SettingsFile);
+            var (uiApp, doc) = NewPlan();
+            var wallType = doc.AddElement(new WallType { Name = "200", Width = 200 / 304.8 });
+            var wall = WallWithSolid(doc, wallType, new XYZ(0, 0, 0), new XYZ(0, 20, 0));
+            var grid = Grid.Create(doc, Line.CreateBound(new XYZ(5, 0, 0), new XYZ(5, 20, 0)));
+            grid.ModelGeometry.Add(grid.Curve);
+            var line = doc.Create.NewModelCurve(Line.CreateBound(new XYZ(7, 0, 0), new XYZ(7, 20, 0)), null);
+            var window = new SettingsContext();
+            var other = window.CurrentConfiguration.Clone();
+            other.Id = System.Guid.NewGuid();
+            other.Name = "Without walls";
+            window.Configurations.Add(other);
+            try
+            {
+                window.CurrentConfiguration = other;
+                other.CategoryHandlers.Single(h => h.Name == CategoryHandlerName.Walls).DimIt = false;
+                window.SaveSettings();
+
+                Assert.Equal("Without walls", new SettingsContext().CurrentConfiguration.Name);
+                Assert.Equal(
+                    new[] { grid.Id, line.Id },
+                    DimensionByLine(uiApp, new XYZ(-5, 5, 0), new XYZ(15, 5, 0), wall, grid, line).Select(r => r.ElementId).OrderBy(id => id.Value));
+            }
+            finally
+            {
+                File.Delete(SettingsFile);
+            }
+        }
+
+        /// <summary>
+        /// The launcher puts the settings sub-command's button after the command's, and the button's class runs up to
+        /// its window (WPF, not here).
+        /// </summary>
+        [Fact]
+        public void SettingsSubCommandIsOnTheRibbonAfterTheCommand()
+        {
+            var folder = Path.Combine(_fixture.Directory, "Functions", "Revit", "mprDimByLine");
+            Directory.CreateDirectory(folder);
+            File.Copy(typeof(global::mprDimByLine.ModPlusConnector).Assembly.Location, Path.Combine(folder, "mprDimByLine.dll"), true);
+            try
+            {
+                var uiApp = new UIApplication(new Application());
+                new LanleTro.App().OnStartup(new UIControlledApplication(uiApp));
+
+                var buttons = uiApp.GetRibbonPanels(LanleTro.App.TabName).Single().GetItems().OfType<PushButton>()
+                    .Where(b => b.ClassName.StartsWith("mprDimByLine.")).ToList();
+                Assert.Equal(
+                    new[] { ("mprDimByLine", "mprDimByLine.Command"), ("mprDimByLineSettings", "mprDimByLine.SettingsCommand") },
+                    buttons.Select(b => (b.Name, b.ClassName)));
+                var command = (IExternalCommand)System.Activator.CreateInstance(
+                    System.Reflection.Assembly.LoadFrom(buttons[1].AssemblyName).GetType(buttons[1].ClassName, true));
+                var message = string.Empty;
+                Assert.ThrowsAny<FileNotFoundException>(() => command.Execute(new ExternalCommandData(uiApp), ref message, new ElementSet()));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
         }
 
         [Fact]
