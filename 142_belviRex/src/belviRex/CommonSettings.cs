@@ -105,8 +105,8 @@ namespace belviRex
             // Goes through the setters so change notifications fire for bound properties.
             NumberSeparator = otherSettings.NumberSeparator;
             AskSynchronizationBeforeRun = otherSettings.AskSynchronizationBeforeRun;
-            // These properties raise no notification, so bound views are not updated when they
-            // change.
+            // These properties raise no notification of their own: the settings panel, bound
+            // before the main window loads them, is told below that every property changed.
             CompactCentralModel = otherSettings.CompactCentralModel;
             SaveLocalFile = otherSettings.SaveLocalFile;
             RelinquishStandardWorksets = otherSettings.RelinquishStandardWorksets;
@@ -114,6 +114,7 @@ namespace belviRex
             RelinquishCheckedOutElements = otherSettings.RelinquishCheckedOutElements;
             RelinquishViewWorksets = otherSettings.RelinquishViewWorksets;
             RelinquishUserWorksets = otherSettings.RelinquishUserWorksets;
+            OnPropertyChanged(string.Empty);
         }
     }
 }

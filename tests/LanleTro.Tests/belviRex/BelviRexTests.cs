@@ -8,6 +8,7 @@ namespace LanleTro.Tests.belviRex
     using Autodesk.Revit.DB;
     using Autodesk.Revit.DB.Architecture;
     using Autodesk.Revit.UI;
+    using Expression.Core.Enums;
     using global::belviRex;
     using global::belviRex.Enums;
     using global::belviRex.Formula;
@@ -279,6 +280,35 @@ namespace LanleTro.Tests.belviRex
 
             Assert.False(closing.Cancel);
             Assert.Equal(new[] { "Kind=Wall" }, new FavoriteFieldsContext().Fields.Select(f => $"{f.Key}={f.Value}"));
+        }
+
+        [Fact]
+        public void NumbersAreWrittenWithTheSeparatorOfTheSettings()
+        {
+            var wall = Element(new Wall(), "W-1");
+
+            // the settings panel of the main window edits Interop.CommonSettings
+            Interop.CommonSettings.NumberSeparator = NumberSeparator.Comma;
+            Run(Configuration(StrategyType.Self, "$[Comments]={5/2}", BuiltInCategory.OST_Walls), check: false);
+
+            Assert.Equal("2,5", Comments(wall));
+        }
+
+        [Fact]
+        public void ARunAsksToSynchronizeOnlyWhenTheSettingsSaySo()
+        {
+            _doc.IsWorkshared = true;
+            var changed = new List<string>();
+            Interop.CommonSettings.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+
+            SynchronizationService.AskAndSynchronize();
+            Assert.Empty(_doc.Synchronizations);
+
+            // the main window loads the saved settings into the instance that its settings panel shows, and tells it
+            Interop.CommonSettings.SetFrom(new CommonSettings { AskSynchronizationBeforeRun = true, SaveLocalFile = false });
+            Assert.Contains(string.Empty, changed);
+            // the question is a WPF window: the run stops at it
+            Assert.ThrowsAny<FileNotFoundException>(SynchronizationService.AskAndSynchronize);
         }
 
         private global::belviRex.Models.Report.Report Run(Configuration configuration, bool check)
