@@ -9,10 +9,14 @@ using ModPlusAPI;
 using ModPlusAPI.Windows;
 #if NANOCAD
 using solnoriaSlope.Enum;
+using solnoriaSlope.Model;
 using solnoriaSlope.Utils;
+using ColorDialog = HostMgd.Windows.ColorDialog;
 #else
 using mpSlope.Enum;
+using mpSlope.Model;
 using mpSlope.Utils;
+using ColorDialog = Autodesk.AutoCAD.Windows.ColorDialog;
 #endif
 
 #if NANOCAD
@@ -50,6 +54,30 @@ namespace mpSlope.Settings
             SafeExecute.Execute(() =>
             {
                 DialogResult = true;
+            });
+        }
+
+        /// <summary>
+        /// Picks the colour that the button's tag names (the main or the secondary lines') in the host's colour
+        /// dialog, starting from the current one; a new ColorData is stored, which refreshes the button's brush.
+        /// </summary>
+        private void LineColor_OnClick(object sender, RoutedEventArgs e)
+        {
+            SafeExecute.Execute(() =>
+            {
+                if (DataContext is not SettingsViewModel { Configuration: { } configuration })
+                    return;
+
+                var isMainLineColor = Equals(((FrameworkElement)sender).Tag, nameof(PatternSettings.MainLineColor));
+                var colorData = isMainLineColor ? configuration.MainLineColor : configuration.SecondaryLineColor;
+                var colorDialog = new ColorDialog { Color = colorData.GetColor(), IncludeByBlockByLayer = true };
+                if (colorDialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                    return;
+
+                if (isMainLineColor)
+                    configuration.MainLineColor = new ColorData(colorDialog.Color);
+                else
+                    configuration.SecondaryLineColor = new ColorData(colorDialog.Color);
             });
         }
 

@@ -104,22 +104,7 @@ public class PresetsContext
 		{
 			DialogManager.HideMetroDialogAsync(mainWindow, customDialog);
 
-			// Name and description are set on the passed preset itself, so the caller's object
-			// keeps them even if writing fails.
-			preset.Name = c.Name;
-			preset.Description = c.Description;
-
-			var path = Path.Combine(GetPath(partContextType, c.PresetStorageType), c.Name + ".xml");
-			// The old file is deleted first; FileMode.Create would truncate anyway, but a
-			// read-only existing file fails here instead.
-			if (File.Exists(path))
-				File.Delete(path);
-
-			var serializer = new XmlSerializer(preset.GetType());
-			using (var fs = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.Read))
-			{
-				serializer.Serialize(fs, preset);
-			}
+			WritePreset(preset, partContextType, c);
 
 			mainWindow.ShowNotification(Language.GetCommonItem("saved"));
 		}), () =>
@@ -129,6 +114,30 @@ public class PresetsContext
 			OrgStorageHasAccess, x => GetExistFileNames(partContextType, x));
 		customDialog.Content = new SavePresetControl { DataContext = savePresetContext };
 		DialogManager.ShowMetroDialogAsync(mainWindow, customDialog);
+	}
+
+	/// <summary>
+	/// Writes the preset under the save dialog's name and description into its part context's
+	/// folder of the storage chosen in the dialog.
+	/// </summary>
+	internal void WritePreset(BasePreset preset, PartContextType partContextType, SavePresetContext c)
+	{
+		// Name and description are set on the passed preset itself, so the caller's object
+		// keeps them even if writing fails.
+		preset.Name = c.Name;
+		preset.Description = c.Description;
+
+		var path = Path.Combine(GetPath(partContextType, c.PresetStorageType), c.Name + ".xml");
+		// The old file is deleted first; FileMode.Create would truncate anyway, but a
+		// read-only existing file fails here instead.
+		if (File.Exists(path))
+			File.Delete(path);
+
+		var serializer = new XmlSerializer(preset.GetType());
+		using (var fs = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.Read))
+		{
+			serializer.Serialize(fs, preset);
+		}
 	}
 
 	/// <summary>

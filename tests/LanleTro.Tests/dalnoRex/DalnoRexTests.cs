@@ -1,15 +1,20 @@
 namespace LanleTro.Tests.dalnoRex
 {
     using System.Collections.Generic;
+    using System.IO;
     using System.Linq;
     using Autodesk.Revit.ApplicationServices;
     using Autodesk.Revit.DB;
     using Autodesk.Revit.UI;
+    using global::dalnoRex.Enums;
     using global::dalnoRex.Models;
     using global::dalnoRex.Models.EditActions;
+    using global::dalnoRex.Models.Presets;
+    using global::dalnoRex.PartContexts;
     using global::dalnoRex.Services;
     using global::dalnoRex.ViewModels;
     using LanleTro.Tests.Revit;
+    using ModPlusAPI;
     using ModPlusAPI.Enums;
     using ModPlusAPI.Services;
     using RenbeRia.Models;
@@ -142,6 +147,43 @@ namespace LanleTro.Tests.dalnoRex
             Assert.Equal(
                 new[] { "dalnoRex.FamilyEditorCommand" },
                 global::dalnoRex.ModPlusConnector.Instance.SubClassNames);
+        }
+
+        /// <summary>
+        /// Saving a preset (its dialog is WPF) with an organization storage set in the organization's settings: the
+        /// dialog's context shows the storage selector, and the preset saved with the organization storage chosen in
+        /// it is written to the organization's folder of its section, not to the user's.
+        /// </summary>
+        [Fact]
+        public void PresetSavedWithTheOrganizationStorageIsWrittenToTheOrganizationsFolder()
+        {
+            var storage = Path.Combine(Constants.UserDataDirectory, "dalnoRex organization storage");
+            var organizationFile = Path.Combine(Constants.UserDataDirectory, "dalnoRex organization.xml");
+            Directory.CreateDirectory(storage);
+            File.WriteAllText(organizationFile, $"<Config><Settings><dalnoRex Storage=\"{storage}\" /></Settings></Config>");
+            try
+            {
+                Variables.OrganizationConfigFilePath = organizationFile;
+                var presets = new PresetsContext();
+                var context = new SavePresetContext(_ => { }, () => { }, true, true, presets.OrgStorageHasAccess, _ => Enumerable.Empty<string>())
+                {
+                    Name = "Walls",
+                    PresetStorageType = PresetStorageType.Organization,
+                };
+
+                presets.WritePreset(new CreateInProjectPreset(), PartContextType.CreateParametersInProject, context);
+
+                Assert.True(context.IsVisiblePresetStorageTypeSelector);
+                Assert.False(context.IsVisibleMessageAboutNoAccess);
+                Assert.True(File.Exists(Path.Combine(storage, "CreateInProject", "Walls.xml")));
+                Assert.False(File.Exists(Path.Combine(Constants.UserDataDirectory, "ParametersStorage", "CreateInProject", "Walls.xml")));
+            }
+            finally
+            {
+                Variables.OrganizationConfigFilePath = string.Empty;
+                File.Delete(organizationFile);
+                Directory.Delete(storage, true);
+            }
         }
 
         private static global::dalnoRex.Models.ParameterModels.Create.CreateFamilyParameter Row(

@@ -97,6 +97,27 @@ namespace LanleTro.Tests.dorsaNix
         }
 
         /// <summary>
+        /// The area settings' area to determine the flat type (bound in the compute part's area settings): the flat
+        /// (flat area 32, living area 20) is of the type whose limits hold its flat area by default, and of the other
+        /// type by its living area.
+        /// </summary>
+        [Fact]
+        public void FlatTypeIsDeterminedByTheAreaTheSettingsName()
+        {
+            var model = new FlatModel();
+            var (living, kitchen, loggia) = AddFlat(model);
+            var types = new FlatTypeTable();
+            types.Entries.Add(new FlatTypeEntry { FlatType = "1К", LivingRoomCount = 1, MaxTotalArea = 25 });
+            types.Entries.Add(new FlatTypeEntry { FlatType = "1К+", LivingRoomCount = 1, MinTotalArea = 25 });
+
+            Assert.Equal("1К+", Compute(model, living, kitchen, loggia, types).FlatType);
+
+            App.Configuration.Settings.FlatAreaTypeToDeterminateType = FlatAreaType.LivingArea;
+
+            Assert.Equal("1К", Compute(model, living, kitchen, loggia, types).FlatType);
+        }
+
+        /// <summary>
         /// With the auto-calculation on (the command's window switches it), renaming a room of a computed flat makes
         /// the updater recompute the flat's areas when the change is committed.
         /// </summary>

@@ -2,16 +2,22 @@ namespace LanleTro.Tests.mpSlope
 {
     using System;
     using System.Collections.Generic;
+    using System.ComponentModel;
     using System.IO;
     using System.Linq;
+    using System.Reflection;
+    using System.Runtime.CompilerServices;
     using Autodesk.AutoCAD.ApplicationServices;
+    using Autodesk.AutoCAD.Colors;
     using Autodesk.AutoCAD.DatabaseServices;
     using Autodesk.AutoCAD.Geometry;
     using global::mpSlope;
     using global::mpSlope.Enum;
+    using global::mpSlope.Model;
     using global::mpSlope.Settings;
     using LanleTro.Tests.ApiLibrary;
     using ModPlusAPI;
+    using ModPlusAPI.Contexts;
     using Xunit;
 
     /// <summary>
@@ -91,11 +97,43 @@ namespace LanleTro.Tests.mpSlope
         }
 
         /// <summary>
+        /// The colours that the settings window picks (stored as new colour data, which makes its view model
+        /// refresh the swatches' brushes) colour the strokes: the long ones in the main lines' colour, the short ones
+        /// in the secondary lines'. The view model's constructor needs the window (WPF): the handler by which it
+        /// follows the configuration is attached as the constructor attaches it.
+        /// </summary>
+        [Fact]
+        public void StrokesAreDrawnInTheColoursOfTheSettings()
+        {
+            var settings = Settings(PatternType.Standard);
+            var viewModel = (SettingsViewModel)RuntimeHelpers.GetUninitializedObject(typeof(SettingsViewModel));
+            viewModel.OnConfigurationPropertyChanged += (EventHandler<PropertyChangedEventArgs>)Delegate.CreateDelegate(
+                typeof(EventHandler<PropertyChangedEventArgs>), viewModel, "SettingsViewModel_OnConfigurationPropertyChanged");
+            typeof(ConfigurationsContextCore<PatternSettings>).GetField("_suppressSelectionSaving", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(viewModel, true);
+            viewModel.Configuration = settings;
+            var refreshed = new List<string>();
+            viewModel.PropertyChanged += (_, e) => refreshed.Add(e.PropertyName);
+            var main = Color.FromRgb(200, 30, 30);
+            var secondary = Color.FromColorIndex(ColorMethod.ByAci, 3);
+
+            settings.MainLineColor = new ColorData(main);
+            settings.SecondaryLineColor = new ColorData(secondary);
+            var strokes = Draw(settings, out _, out _);
+
+            Assert.Equal(new[] { "MainLineBrush", "SecondaryLineBrush" }, refreshed);
+            Assert.Equal(strokes.Select((s, i) => i % 2 == 0 ? main : secondary), strokes.Select(s => s.Color));
+        }
+
+        private static List<Line> Draw(PatternType type, out Document doc, out ObjectId[] group, params string[] edit) =>
+            Draw(Settings(type), out doc, out group, edit);
+
+        /// <summary>
         /// Draws a pattern between a top line (0,0)-(100,0) and a bottom line (0,-20)-(100,-20) with a step of 10,
         /// the long strokes 5 short of the bottom, the short ones half as long as the distance, taking the first
         /// preview with the given edits and the strokes' direction as drawn; gives the strokes along the top line.
         /// </summary>
-        private static List<Line> Draw(PatternType type, out Document doc, out ObjectId[] group, params string[] edit)
+        private static List<Line> Draw(PatternSettings settings, out Document doc, out ObjectId[] group, params string[] edit)
         {
             doc = Application.DocumentManager.Add("slope.dwg");
             var db = doc.Database;
@@ -110,16 +148,7 @@ namespace LanleTro.Tests.mpSlope
                 tr.Commit();
             }
 
-            CurrentSettings.PatternSettings = new PatternSettings
-            {
-                PatternType = type,
-                PatternGroupingType = PatternGroupingType.Group,
-                PatternStep = 10,
-                BottomOffset = 5,
-                BottomOffsetAbsolute = true,
-                ShortMarkLength = 50,
-                ShortMarkLengthAbsolute = false,
-            };
+            CurrentSettings.PatternSettings = settings;
             CurrentSettings.NonConfigurationSettings.IsCurveSelectPartMode = true;
             CurrentSettings.NonConfigurationSettings.IsDotPreviewEditMode = false;
 
@@ -148,6 +177,17 @@ namespace LanleTro.Tests.mpSlope
                 return Space(doc, tr).OfType<Line>().Where(l => !sources.Contains(l.ObjectId)).OrderBy(l => l.StartPoint.X).ToList();
             }
         }
+
+        private static PatternSettings Settings(PatternType type) => new PatternSettings
+        {
+            PatternType = type,
+            PatternGroupingType = PatternGroupingType.Group,
+            PatternStep = 10,
+            BottomOffset = 5,
+            BottomOffsetAbsolute = true,
+            ShortMarkLength = 50,
+            ShortMarkLengthAbsolute = false,
+        };
 
         private static IEnumerable<Entity> Space(Document doc, Transaction tr) =>
             ((BlockTableRecord)tr.GetObject(doc.Database.CurrentSpaceId, OpenMode.ForRead)).Cast<ObjectId>()

@@ -5,17 +5,20 @@ namespace LanleTro.Tests.solnoriaSlope
     using System.Linq;
     using global::solnoriaSlope;
     using global::solnoriaSlope.Enum;
+    using global::solnoriaSlope.Model;
     using global::solnoriaSlope.Settings;
     using HostMgd.ApplicationServices;
     using LanleTro.Tests.ApiLibrary;
     using ModPlusAPI;
+    using Teigha.Colors;
     using Teigha.DatabaseServices;
     using Teigha.Geometry;
     using Xunit;
 
     /// <summary>
     /// The command opens its settings window first (WPF, which doesn't run here); the settings are set as the
-    /// window sets them, and the drawing is run by the pattern creator as the command runs it.
+    /// window sets them (the strokes' colours as its colour buttons store them), and the drawing is run by the pattern
+    /// creator as the command runs it.
     /// </summary>
     [Collection(ApiLibraryCollection.Name)]
     public class SlopeTests
@@ -45,6 +48,8 @@ namespace LanleTro.Tests.solnoriaSlope
                 BottomOffsetAbsolute = true,
                 ShortMarkLength = 50,
                 ShortMarkLengthAbsolute = false,
+                MainLineColor = new ColorData(Color.FromRgb(200, 30, 30)),
+                SecondaryLineColor = new ColorData(Color.FromColorIndex(ColorMethod.ByAci, 3)),
             };
             CurrentSettings.NonConfigurationSettings.IsCurveSelectPartMode = true;
             CurrentSettings.NonConfigurationSettings.IsDotPreviewEditMode = false;
@@ -73,6 +78,9 @@ namespace LanleTro.Tests.solnoriaSlope
                 Assert.Equal(9, strokes.Count);
                 Assert.All(strokes, s => Assert.Equal(s.StartPoint.X, s.EndPoint.X, 6));
                 Assert.Equal(strokes.Select((s, i) => i % 2 == 0 ? 15.0 : 10.0), strokes.Select(s => Math.Round(s.Length, 6)));
+                Assert.Equal(
+                    strokes.Select((s, i) => i % 2 == 0 ? Color.FromRgb(200, 30, 30) : Color.FromColorIndex(ColorMethod.ByAci, 3)),
+                    strokes.Select(s => s.Color));
             }
         }
     }
