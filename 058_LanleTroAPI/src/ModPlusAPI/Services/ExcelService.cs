@@ -17,14 +17,31 @@ namespace ModPlusAPI.Services
     public static class ExcelService
     {
         /// <summary>
-        /// Прочитать первый лист файла Excel
+        /// Прочитать лист файла Excel: единственный лист книги или лист, который выберет пользователь
         /// </summary>
         /// <param name="fileName">Файл; если не задан, файл выбирает пользователь</param>
-        /// <returns>Данные листа или null, если пользователь не выбрал файл</returns>
-        public static ExcelSheetData GetData(string fileName = null)
+        /// <returns>Данные листа или null, если пользователь не выбрал файл или лист</returns>
+        public static ExcelSheetData GetData(string fileName = null) => GetData(fileName, null);
+
+        /// <summary>
+        /// Прочитать лист файла Excel
+        /// </summary>
+        /// <param name="fileName">Файл; если не задан, файл выбирает пользователь</param>
+        /// <param name="sheetName">Лист; если не задан и листов в книге несколько, лист выбирает пользователь</param>
+        /// <returns>Данные листа или null, если пользователь не выбрал файл или лист</returns>
+        public static ExcelSheetData GetData(string fileName, string sheetName)
         {
             fileName ??= SelectFile();
-            return fileName == null ? null : GetAllData(fileName).FirstOrDefault();
+            if (fileName == null)
+                return null;
+
+            var sheets = GetAllData(fileName);
+            if (sheetName == null && sheets.Count < 2)
+                return sheets.FirstOrDefault();
+
+            // A cancelled choice leaves no name, and no sheet matches it.
+            sheetName ??= SelectSheet(sheets.Select(sheet => sheet.SheetName));
+            return sheets.FirstOrDefault(sheet => sheet.SheetName == sheetName);
         }
 
         /// <summary>
@@ -62,10 +79,10 @@ namespace ModPlusAPI.Services
         }
 
         /// <summary>
-        /// Прочитать первый лист файла Excel, показав ошибку чтения пользователю
+        /// Прочитать лист файла Excel (<see cref="GetData(string)"/>), показав ошибку чтения пользователю
         /// </summary>
         /// <param name="fileName">Файл; если не задан, файл выбирает пользователь</param>
-        /// <returns>Данные листа или null, если файл не выбран или не прочитан</returns>
+        /// <returns>Данные листа или null, если файл или лист не выбран или файл не прочитан</returns>
         public static ExcelSheetData GetDataSafe(string fileName = null)
         {
             try
@@ -134,6 +151,15 @@ namespace ModPlusAPI.Services
         {
             var dialog = new OpenFileDialog { Multiselect = false, Filter = "Excel|*.xlsx;*.xlsm" };
             return dialog.ShowDialog() == true ? dialog.FileName : null;
+        }
+
+        /// <summary>
+        /// The window is reached only here, so that reading a workbook of one sheet needs no WPF type.
+        /// </summary>
+        private static string SelectSheet(IEnumerable<string> sheetNames)
+        {
+            var window = new WorkSheetSelectionWindow(sheetNames);
+            return window.ShowDialog() == true ? window.SelectedSheet : null;
         }
     }
 }

@@ -49,6 +49,13 @@ namespace ModPlusAPI.Windows
         /// Задать вопрос с ответами "Да" и "Нет" над активным окном программы
         /// </summary>
         /// <param name="message">Текст вопроса</param>
+        /// <returns>True - ответ "Да"</returns>
+        public static bool ShowYesNo(string message) => ShowYesNo(message, MessageBoxIcon.Question);
+
+        /// <summary>
+        /// Задать вопрос с ответами "Да" и "Нет" над активным окном программы
+        /// </summary>
+        /// <param name="message">Текст вопроса</param>
         /// <param name="icon">Значок</param>
         /// <returns>True - ответ "Да"</returns>
         public static bool ShowYesNo(string message, MessageBoxIcon icon) => ShowWindow(message, GetTitle(icon), icon, true);
