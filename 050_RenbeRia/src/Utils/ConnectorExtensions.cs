@@ -24,7 +24,11 @@ namespace RenbeRia.Utils
         public static Connector GetNearestUnusedConnector(this Element element, XYZ point) =>
             GetConnectorManager(element)?.UnusedConnectors.OfType<Connector>().OrderBy(c => c.Origin.DistanceTo(point)).FirstOrDefault();
 
-        private static ConnectorManager GetConnectorManager(Element element) => element switch
+        /// <summary>
+        /// Менеджер коннекторов MEP-кривой или экземпляра семейства, null у других элементов
+        /// </summary>
+        /// <param name="element">Элемент</param>
+        internal static ConnectorManager GetConnectorManager(this Element element) => element switch
         {
             MEPCurve mepCurve => mepCurve.ConnectorManager,
             FamilyInstance familyInstance => familyInstance.MEPModel?.ConnectorManager,

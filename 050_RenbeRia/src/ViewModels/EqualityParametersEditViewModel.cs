@@ -11,10 +11,13 @@ namespace RenbeRia.ViewModels
 {
     /// <summary>
     /// Редактирование условий на параметры фильтра элементов: копии условий фильтра, имена параметров для
-    /// выбора и специфические параметры, которые разрешены элементом управления
+    /// выбора (с теми специфическими параметрами, которые разрешены элементом управления) и категории для
+    /// выбора значений
     /// </summary>
     public class EqualityParametersEditViewModel : ObservableObject
     {
+        private readonly ElementApplyFilter _filter;
+
         /// <summary>
         /// Initializes a new instance of the <see cref="EqualityParametersEditViewModel"/> class.
         /// </summary>
@@ -32,20 +35,23 @@ namespace RenbeRia.ViewModels
             bool includeInRebarSystem,
             bool includeDocumentTitle)
         {
+            _filter = filter;
             EqualityParameterValues = new ObservableCollection<EqualityParameterValue>(
                 filter.EqualityParameters.Select(p => p.Clone()));
             EqualityParametersMatchType = filter.EqualityParametersMatchType;
             MaximumCount = filter.EqualityParametersMaximumCount;
             ParameterNamesByCategories = parameterNamesByCategories ?? new List<CategoryParameterNamesItem>();
-            SpecificParameters = new List<string>();
-            if (includeId)
-                SpecificParameters.Add("[Id]");
-            if (includeZ)
-                SpecificParameters.Add("[Z]");
-            if (includeParentGroupAndAssembly)
-                SpecificParameters.AddRange(new[] { "[Group]", "[Assembly]" });
-            if (includeDocumentTitle)
-                SpecificParameters.Add("[Document]");
+            Categories = filter.Categories.ToList();
+            IncludeIdAsParameter = includeId;
+            IncludeZAsParameter = includeZ;
+            IncludeParentGroupAndAssemblyAsParameter = includeParentGroupAndAssembly;
+            IncludeCurtainWallAsParameter = includeCurtainWall;
+            IncludeNestedFamilyAsParameter = includeNestedFamily;
+            IncludeParentFamilyAsParameter = includeParentFamily;
+            IncludeAreaSchemeAsParameter = includeAreaScheme;
+            IncludeInMEPSystemAsParameter = includeInMepSystem;
+            IncludeInRebarSystemAsParameter = includeInRebarSystem;
+            IncludeDocumentTitleAsParameter = includeDocumentTitle;
         }
 
         /// <summary>
@@ -64,9 +70,59 @@ namespace RenbeRia.ViewModels
         public List<CategoryParameterNamesItem> ParameterNamesByCategories { get; }
 
         /// <summary>
-        /// Специфические параметры для выбора
+        /// Категории фильтра, по элементам которых собираются значения параметров
         /// </summary>
-        public List<string> SpecificParameters { get; }
+        public List<RevitBuiltInCategory> Categories { get; }
+
+        /// <summary>
+        /// В списке имен есть идентификаторы элемента и типа
+        /// </summary>
+        public bool IncludeIdAsParameter { get; }
+
+        /// <summary>
+        /// В списке имен есть отметки низа и верха
+        /// </summary>
+        public bool IncludeZAsParameter { get; }
+
+        /// <summary>
+        /// В списке имен есть группа и сборка
+        /// </summary>
+        public bool IncludeParentGroupAndAssemblyAsParameter { get; }
+
+        /// <summary>
+        /// В списке имен есть витраж
+        /// </summary>
+        public bool IncludeCurtainWallAsParameter { get; }
+
+        /// <summary>
+        /// В списке имен есть вложенные семейства
+        /// </summary>
+        public bool IncludeNestedFamilyAsParameter { get; }
+
+        /// <summary>
+        /// В списке имен есть родительское семейство
+        /// </summary>
+        public bool IncludeParentFamilyAsParameter { get; }
+
+        /// <summary>
+        /// В списке имен есть схема зон
+        /// </summary>
+        public bool IncludeAreaSchemeAsParameter { get; }
+
+        /// <summary>
+        /// В списке имен есть системы MEP
+        /// </summary>
+        public bool IncludeInMEPSystemAsParameter { get; }
+
+        /// <summary>
+        /// В списке имен есть система армирования
+        /// </summary>
+        public bool IncludeInRebarSystemAsParameter { get; }
+
+        /// <summary>
+        /// В списке имен есть имя документа
+        /// </summary>
+        public bool IncludeDocumentTitleAsParameter { get; }
 
         /// <summary>
         /// Наибольшее число условий (0 - без ограничения)
@@ -85,5 +141,22 @@ namespace RenbeRia.ViewModels
         /// </summary>
         public ICommand RemoveConditionCommand => new RelayCommand<EqualityParameterValue>(value =>
             EqualityParameterValues.Remove(value));
+
+        /// <summary>
+        /// Принять правки: фильтр сохраняет свои объекты условий (находит их по UniqName), поэтому правки копий
+        /// переносятся в них; новые и удаленные условия фильтр берет из <see cref="EqualityParameterValues"/>
+        /// </summary>
+        public void Accept()
+        {
+            foreach (var value in EqualityParameterValues)
+            {
+                var source = _filter.EqualityParameters.FirstOrDefault(p => p.UniqName == value.UniqName);
+                if (source == null)
+                    continue;
+                source.Name = value.Name;
+                source.EqualityType = value.EqualityType;
+                source.StringValues = value.StringValues;
+            }
+        }
     }
 }

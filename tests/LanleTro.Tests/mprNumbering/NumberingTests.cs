@@ -1,6 +1,7 @@
 namespace LanleTro.Tests.mprNumbering
 {
     using System.Collections.Generic;
+    using System.Collections.ObjectModel;
     using System.Linq;
     using Autodesk.Revit.ApplicationServices;
     using Autodesk.Revit.DB;
@@ -12,6 +13,10 @@ namespace LanleTro.Tests.mprNumbering
     using global::mprNumbering.Services;
     using LanleTro.Tests.Revit;
     using ModPlusAPI.Services;
+    using RenbeRia.Enums;
+    using RenbeRia.Models;
+    using RenbeRia.Utils;
+    using RenbeRia.ViewModels;
     using Xunit;
 
     [Collection(RevitCollection.Name)]
@@ -43,6 +48,34 @@ namespace LanleTro.Tests.mprNumbering
             Assert.Equal(new[] { "C-4", "C-3", "C-2", "C-1" }, elements.Select(Mark));
             Assert.Equal("5", inView.ContinuationValue.Value);
             context.OnClosedCommand.Execute(null);
+        }
+
+        /// <summary>
+        /// With the prefix taken from a parameter, each number starts with that parameter's value of its element and
+        /// the delimiter (a parameter with no value adds neither).
+        /// </summary>
+        [Fact]
+        public void APrefixTakenFromAParameterStartsEachNumber()
+        {
+            var (uiApp, doc, plan) = NewModel();
+            var elements = new[] { "A", "B", string.Empty }.Select((comments, i) =>
+            {
+                var element = Instance(doc, new XYZ(i * 10, 0, 0));
+                element.LookupParameter("Comments").Set(comments);
+                return element;
+            }).ToList();
+
+            var context = new NumberingContext(uiApp, plan, elements);
+            context.OnLoadedCommand.Execute(null);
+            var inView = Assert.IsType<InViewContext>(context.CurrentContext);
+            var configuration = inView.Configuration;
+            configuration.PrefixSuffixSource = PrefixSuffixSource.Parameter;
+            configuration.ParameterForPrefix = configuration.PrefixSuffixParameters.Single(p => p.Name == "Comments");
+            configuration.PrefixParameterDelimiter = "/";
+            inView.NumerateCommand.Execute(null);
+
+            // not closed: the configuration with this prefix is not saved for the other tests
+            Assert.Equal(new[] { "A/1", "B/2", "3" }, elements.Select(Mark));
         }
 
         /// <summary>
@@ -174,6 +207,74 @@ namespace LanleTro.Tests.mprNumbering
             System.IO.File.Delete(service.FileName);
         }
 
+        /// <summary>
+        /// The element filter's conditions are edited in RenbeRia's editor over copies: a condition edited there
+        /// (Comments outer -> inner) and one removed (Level name) reach the filter when OK is pressed and the filter
+        /// control merges the editor's list, keeping each condition's own object; the picks then take only the
+        /// elements that match, and only they are numbered.
+        /// </summary>
+        [Fact]
+        public void EditedAndRemovedConditionsReachTheFilterThatTakesTheElementsToNumber()
+        {
+            var (uiApp, doc, plan) = NewModel();
+            var elements = new[] { ("outer", "L1"), ("inner", "L1"), ("inner", "L2") }
+                .Select((c, i) =>
+                {
+                    var element = Instance(doc, new XYZ(i * 5, 0, 0));
+                    element.LookupParameter("Comments").Set(c.Item1);
+                    element.LookupParameter("Level name").Set(c.Item2);
+                    return element;
+                })
+                .ToList();
+            var context = new NumberingContext(uiApp, plan, new List<Element>());
+            context.OnLoadedCommand.Execute(null);
+            var inView = Assert.IsType<InViewContext>(context.CurrentContext);
+            var configuration = inView.Configuration;
+            var filter = configuration.ElementApplyFilter;
+            var invalid = new List<string>();
+            filter.SetParametersFromStringRepresentation("Comments Equals outer & Level name Equals L2", ref invalid);
+            var comments = filter.EqualityParameters[0];
+
+            var editor = Editor(filter);
+            editor.EqualityParameterValues[0].StringValues = "inner";
+            editor.RemoveConditionCommand.Execute(editor.EqualityParameterValues[1]);
+            editor.Accept();
+            MergeAsTheFilterControlDoes(filter, editor);
+
+            Assert.Same(comments, Assert.Single(filter.EqualityParameters));
+            Assert.Equal("Comments Equals inner", filter.EqualityParametersString);
+            uiApp.ActiveUIDocument.Selection.Picks.Enqueue(elements);
+            inView.SelectElementsCommand.Execute(null);
+            inView.NumerateCommand.Execute(null);
+            Assert.Equal(new[] { string.Empty, configuration.Prefix + "1", configuration.Prefix + "2" }, elements.Select(Mark));
+        }
+
+        /// <summary>
+        /// A special name that the editor's name control lists (TopZ, with its Z option on) is evaluated by the
+        /// filter: the top of the element's box, in millimetres.
+        /// </summary>
+        [Fact]
+        public void SpecialNameOfTheNameControlIsEvaluatedByTheFilter()
+        {
+            var (_, doc, _) = NewModel();
+            var low = Instance(doc, new XYZ(0, 0, 0));
+            var high = Instance(doc, new XYZ(5, 0, 10));
+            var filter = new ElementApplyFilter();
+
+            var editor = Editor(filter);
+            editor.AddConditionCommand.Execute(null);
+            var condition = editor.EqualityParameterValues.Single();
+            // the name that the control's list holds and its Selected event puts into the row
+            condition.Name = "TopZ";
+            condition.EqualityType = ParameterEqualityType.GreaterOrEqual;
+            condition.StringValues = "3000";
+            editor.Accept();
+            MergeAsTheFilterControlDoes(filter, editor);
+
+            Assert.False(filter.IsMatch(low));
+            Assert.True(filter.IsMatch(high));
+        }
+
         private static (UIApplication UiApp, Document Doc, ViewPlan Plan) NewModel()
         {
             var uiApp = new UIApplication(new Application());
@@ -204,6 +305,42 @@ namespace LanleTro.Tests.mprNumbering
             var instance = doc.Create.NewFamilyInstance(point, symbol, StructuralType.NonStructural);
             instance.AddParameter(BuiltInParameter.ALL_MODEL_MARK, StorageType.String, string.Empty);
             return instance;
+        }
+
+        /// <summary>
+        /// The editor as ElementApplyFilterControl.BtParameters_OnClick makes it, with the control's options (all on
+        /// by default).
+        /// </summary>
+        private static EqualityParametersEditViewModel Editor(ElementApplyFilter filter) =>
+            new EqualityParametersEditViewModel(
+                filter,
+                ElementApplyFilter.SearchParameterNamesFromInstancesInCurrentDocument(filter.Categories).ToList(),
+                true, true, true, true, true, true, true, true, true, true);
+
+        /// <summary>
+        /// What ElementApplyFilterControl.BtParameters_OnClick does with the editor's list after OK (the control is
+        /// WPF, which doesn't load here): drops the conditions the editor dropped, adds the new ones that aren't
+        /// empty, keeps the others' own objects, in the editor's order.
+        /// </summary>
+        private static void MergeAsTheFilterControlDoes(ElementApplyFilter filter, EqualityParametersEditViewModel editor)
+        {
+            var values = editor.EqualityParameterValues;
+            for (var i = filter.EqualityParameters.Count - 1; i >= 0; i--)
+            {
+                if (values.All(v => v.UniqName != filter.EqualityParameters[i].UniqName))
+                    filter.EqualityParameters.RemoveAt(i);
+            }
+
+            foreach (var value in values.Where(v => v.IsGroup ? v.SubConditions.Count > 0 : v.Name.Length > 0 || v.StringValues.Length > 0))
+            {
+                if (filter.EqualityParameters.All(p => p.UniqName != value.UniqName))
+                    filter.EqualityParameters.Add(value);
+            }
+
+            foreach (var parameter in filter.EqualityParameters)
+                parameter.Index = values.IndexOf(values.First(v => v.UniqName == parameter.UniqName));
+            filter.EqualityParameters = new ObservableCollection<EqualityParameterValue>(filter.EqualityParameters.OrderBy(p => p.Index));
+            filter.EqualityParametersMatchType = editor.EqualityParametersMatchType;
         }
 
         private static string Mark(Element element) => element.get_Parameter(BuiltInParameter.ALL_MODEL_MARK).AsString();

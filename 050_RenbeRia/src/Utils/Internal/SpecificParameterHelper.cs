@@ -1,22 +1,71 @@
 using System.Collections.Generic;
+using System.Linq;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Structure;
 
 namespace RenbeRia.Utils.Internal
 {
     /// <summary>
-    /// Специфические параметры: свойства элемента, которых нет среди его параметров (идентификатор,
-    /// отметка, группа, сборка, документ), под именами в квадратных скобках
+    /// Специфические параметры: свойства элемента, которых нет среди его параметров (идентификаторы, отметки,
+    /// группа, сборка, витраж, семейства, схема зон, системы, документ), под теми именами, которые элементы
+    /// выбора имени параметра добавляют в список
     /// </summary>
     internal static class SpecificParameterHelper
     {
+        /// <summary>Идентификатор элемента</summary>
+        public const string Id = "ID";
+
+        /// <summary>Идентификатор типа элемента</summary>
+        public const string TypeId = "TypeID";
+
+        /// <summary>Идентификатор группы элемента</summary>
+        public const string Group = "Group";
+
+        /// <summary>Идентификатор сборки элемента</summary>
+        public const string Assembly = "Assembly";
+
+        /// <summary>Идентификатор витража панели или импоста</summary>
+        public const string Curtain = "Curtain";
+
+        /// <summary>Идентификатор родительского семейства</summary>
+        public const string Parent = "Parent";
+
+        /// <summary>Идентификаторы вложенных семейств</summary>
+        public const string Nested = "Nested";
+
+        /// <summary>Схема зон</summary>
+        public const string AreaScheme = "AreaScheme";
+
+        /// <summary>Отметка низа</summary>
+        public const string BottomZ = "BottomZ";
+
+        /// <summary>Отметка верха</summary>
+        public const string TopZ = "TopZ";
+
+        /// <summary>Система армирования</summary>
+        public const string InRebarSystem = "InRebarSystem";
+
+        /// <summary>Системы MEP</summary>
+        public const string InMepSystem = "InMEPSystem";
+
+        /// <summary>Имя документа</summary>
+        public const string DocumentTitle = "DocumentTitle";
+
         private static readonly Dictionary<string, string> DescriptionKeys = new Dictionary<string, string>
         {
-            { "[Id]", "sp1" },
-            { "ID", "sp1" },
-            { "[Z]", "sp2" },
-            { "[Group]", "sp3" },
-            { "[Assembly]", "sp4" },
-            { "[Document]", "sp5" }
+            { Id, "sp1" },
+            { TypeId, "sp7" },
+            { Group, "sp3" },
+            { Assembly, "sp4" },
+            { Curtain, "sp8" },
+            { Parent, "sp9" },
+            { Nested, "sp10" },
+            { AreaScheme, "sp11" },
+            { BottomZ, "sp2" },
+            { TopZ, "sp12" },
+            { InRebarSystem, "sp13" },
+            { InMepSystem, "sp14" },
+            { DocumentTitle, "sp5" }
         };
 
         /// <summary>
@@ -33,9 +82,9 @@ namespace RenbeRia.Utils.Internal
                 : string.Empty;
 
         /// <summary>
-        /// Значения параметра можно собрать из модели (у идентификатора и отметки все значения разные)
+        /// Значения параметра можно собрать из модели (у идентификатора и отметок все значения разные)
         /// </summary>
-        public static bool IsValueSearchSupported(string name) => name != "[Id]" && name != "ID" && name != "[Z]";
+        public static bool IsValueSearchSupported(string name) => name != Id && name != BottomZ && name != TopZ;
 
         /// <summary>
         /// Почему значения параметра не собираются
@@ -50,25 +99,47 @@ namespace RenbeRia.Utils.Internal
         {
             switch (name)
             {
-                case "[Id]":
-                case "ID":
+                case Id:
                     return element.Id.ToString();
-                case "[Z]":
-                    return element.Location switch
-                    {
-                        LocationPoint point => ((long)System.Math.Round(point.Point.Z.FtToMm())).ToString(),
-                        LocationCurve curve => ((long)System.Math.Round(curve.Curve.GetEndPoint(0).Z.FtToMm())).ToString(),
-                        _ => null
-                    };
-                case "[Group]":
-                    return element.Document.GetElement(element.GroupId)?.Name;
-                case "[Assembly]":
-                    return element.Document.GetElement(element.AssemblyInstanceId)?.Name;
-                case "[Document]":
+                case TypeId:
+                    return IdOrNull(element.GetTypeId());
+                case Group:
+                    return IdOrNull(element.GroupId);
+                case Assembly:
+                    return IdOrNull(element.AssemblyInstanceId);
+                case Curtain:
+                    return element is FamilyInstance { Host: Wall { CurtainGrid: not null } wall } ? wall.Id.ToString() : null;
+                case Parent:
+                    return (element as FamilyInstance)?.SuperComponent?.Id.ToString();
+                case Nested:
+                    return element is FamilyInstance familyInstance && familyInstance.GetSubComponentIds() is { Count: > 0 } ids
+                        ? string.Join(", ", ids)
+                        : null;
+                case AreaScheme:
+                    return (element as Area)?.AreaScheme?.Name;
+                case BottomZ:
+                case TopZ:
+                    var box = element.get_BoundingBox(null);
+                    return box == null
+                        ? null
+                        : ((long)System.Math.Round((name == TopZ ? box.Max.Z : box.Min.Z).FtToMm())).ToString();
+                case InRebarSystem:
+                    return element is RebarInSystem rebarInSystem ? IdOrNull(rebarInSystem.SystemId) : null;
+                case InMepSystem:
+                    var systems = element.GetConnectorManager()?.Connectors.OfType<Connector>()
+                        .Where(c => c.MEPSystem != null)
+                        .Select(c => c.MEPSystem.Name)
+                        .Distinct()
+                        .ToList();
+                    return systems is { Count: > 0 } ? string.Join(", ", systems) : null;
+                case DocumentTitle:
                     return element.Document.Title;
                 default:
                     return null;
             }
         }
+
+        private static string IdOrNull(ElementId id) =>
+            id == null || id == ElementId.InvalidElementId ? null : id.ToString();
     }
 }

@@ -1,4 +1,6 @@
 using System.Windows;
+using RenbeRia.Models;
+using RenbeRia.ViewModels;
 
 namespace RenbeRia.View.Controls
 {
@@ -12,8 +14,15 @@ namespace RenbeRia.View.Controls
             InitializeComponent();
         }
 
+        private void ParameterName_OnSelected(object sender, SelectedParameterInfo e)
+        {
+            if (sender is FrameworkElement { DataContext: EqualityParameterValue value })
+                value.Name = e.IsKeySelected ? e.Key : e.Name;
+        }
+
         private void BtAccept_OnClick(object sender, RoutedEventArgs e)
         {
+            ((EqualityParametersEditViewModel)DataContext).Accept();
             DialogResult = true;
         }
     }

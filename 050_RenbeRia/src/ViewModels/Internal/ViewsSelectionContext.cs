@@ -63,6 +63,7 @@ internal class ViewsSelectionContext : ObservableObject
         _openedViewIds = GetOpenViewIds().ToList();
 
         BuildTree(includeViews, includeSchedules, includeSheets, includeDependedViews, onlyViewTypes);
+        Rows = GetRows(Items).ToList<object>();
 
         // The "check opened views" button is shown only if at least one open view is in the tree.
         IsVisibleCheckOpenedViewsButton = new HashSet<ElementId>(GetAllViews().Select(v => v.Id))
@@ -82,6 +83,11 @@ internal class ViewsSelectionContext : ObservableObject
     /// </summary>
     public List<BaseTreeItem> Items { get; private set; }
     
+    /// <summary>
+    /// Все строки дерева: группы, виды и зависимые виды
+    /// </summary>
+    public List<object> Rows { get; }
+
     /// <summary>
     /// Строка поиска
     /// </summary>
@@ -140,11 +146,11 @@ internal class ViewsSelectionContext : ObservableObject
     public ICommand BrowserViewCheckStatusChangedCommand => new RelayCommand<MultiBindingValues>(
         objects =>
         {
-            // Values[1] holds every tree row for the same view. A view can appear more than once,
-            // and all copies are kept in the same checked state.
+            // Values[1] holds every tree row. A view can appear more than once, and all its rows
+            // (those of the same id) are kept in the same checked state.
             var sourceItem = (TreeView)objects.Values[0];
             var items = ((IList<object>)objects.Values[1]).OfType<TreeView>();
-            foreach (var item in items.Where(i => i != sourceItem))
+            foreach (var item in items.Where(i => i != sourceItem && i.Id == sourceItem.Id))
             {
                 item.IsSelected = sourceItem.IsSelected;
             }
@@ -156,9 +162,13 @@ internal class ViewsSelectionContext : ObservableObject
     public ICommand BrowserGroupCheckStatusChangedCommand => new RelayCommand<MultiBindingValues>(
         objects =>
         {
+            // Values[1] holds every tree row. Rows of the same group have its name, parent and
+            // sheet collection.
             var sourceItem = (TreeGroup)objects.Values[0];
             var items = ((IList<object>)objects.Values[1]).OfType<TreeGroup>();
-            foreach (var item in items.Where(i => i != sourceItem))
+            foreach (var item in items.Where(i => i != sourceItem && i.Name == sourceItem.Name &&
+                                                  i.ParentGroup == sourceItem.ParentGroup &&
+                                                  i.SheetCollectionId == sourceItem.SheetCollectionId))
             {
                 item.IsSelected = sourceItem.IsSelected;
             }
@@ -323,6 +333,20 @@ internal class ViewsSelectionContext : ObservableObject
                 foreach (var dependedView in treeView.DependedViews)
                     yield return dependedView;
             }
+        }
+    }
+
+    /// <summary>
+    /// Yields every row of the given items and of their groups and dependent views, in tree order.
+    /// </summary>
+    private static IEnumerable<BaseTreeItem> GetRows(IEnumerable<BaseTreeItem> items)
+    {
+        foreach (var item in items)
+        {
+            yield return item;
+            IEnumerable<BaseTreeItem> children = item is TreeGroup group ? group.Children : ((TreeView)item).DependedViews;
+            foreach (var child in GetRows(children))
+                yield return child;
         }
     }
 
