@@ -12,6 +12,7 @@ namespace LanleTro.Tests.pelteTra
     using global::pelteTra.Model;
     using global::pelteTra.Utils;
     using LanleTro.Tests.ApiLibrary;
+    using ModPlusAPI.Services;
     using Xunit;
 
     /// <summary>
@@ -62,6 +63,52 @@ namespace LanleTro.Tests.pelteTra
             }
 
             Assert.Contains(doc.Editor.Messages, m => m.EndsWith(": 1"));
+        }
+
+        [Fact]
+        public void LeaderLineOfFiveSegmentsIsConvertedWhenTheSettingsAllowFive()
+        {
+            var doc = Application.DocumentManager.Add("pelteTra-five.dwg");
+            var db = doc.Database;
+            var ids = new List<ObjectId>
+            {
+                Add(db, new DBText { Position = new Point3d(10, 1, 0), Height = 2.5, TextString = "Z" }),
+                Add(db, new Line(new Point3d(5, 0, 0), new Point3d(20, 0, 0)))
+            };
+            var polyline = new Polyline();
+            var vertices = new[] { new Point2d(-40, -10), new Point2d(-30, -20), new Point2d(-20, -10), new Point2d(-10, -20), new Point2d(0, -10), new Point2d(5, 0) };
+            for (var i = 0; i < vertices.Length; i++)
+                polyline.AddVertexAt(i, vertices[i], 0, 0, 0);
+            ids.Add(Add(db, polyline));
+            var convert = typeof(PluginStarter).GetMethod("ConvertSelection", BindingFlags.NonPublic | BindingFlags.Instance);
+            var service = new UserSettingsService(ModPlusConnector.Instance.Name);
+            var saved = service.Get<UserSettings>();
+
+            // at most 4 segments by default: the leader stays as it is
+            convert.Invoke(new PluginStarter(), new object[] { ids.ToArray() });
+            Assert.EndsWith(": 0", doc.Editor.Messages[0]);
+
+            // the settings window's count, saved on Continue as ShowSettings does
+            var context = new SettingsContext(saved.Clone());
+            context.Settings.MaxSegmentsPerLine = 5;
+            service.Set(context.Settings);
+            try
+            {
+                doc.Editor.Messages.Clear();
+                convert.Invoke(new PluginStarter(), new object[] { ids.ToArray() });
+            }
+            finally
+            {
+                service.Set(saved);
+            }
+
+            Assert.EndsWith(": 1", doc.Editor.Messages[0]);
+            using (var tr = db.TransactionManager.StartTransaction())
+            {
+                var space = (BlockTableRecord)tr.GetObject(db.CurrentSpaceId, OpenMode.ForRead);
+                var mLeader = Assert.Single(space.Cast<ObjectId>().Select(id => tr.GetObject(id, OpenMode.ForRead)).OfType<MLeader>());
+                Assert.Equal(6, mLeader.VerticesCount(0));
+            }
         }
 
         [Fact]
