@@ -1,13 +1,19 @@
 namespace LanleTro.Tests.mpProductInsert
 {
+    using System;
+    using System.Collections.Generic;
     using System.IO;
     using System.Linq;
     using System.Xml.Linq;
     using Autodesk.AutoCAD.ApplicationServices.Core;
     using Autodesk.AutoCAD.DatabaseServices;
     using Autodesk.AutoCAD.Geometry;
+    using Autodesk.AutoCAD.Runtime;
+    using Autodesk.AutoCAD.Windows;
+    using global::mpProductInsert;
     using global::mpProductInsert.Models;
     using LanleTro.Tests.ApiLibrary;
+    using ModPlusAPI;
     using mpProductInt;
     using norbeRa;
     using Xunit;
@@ -56,6 +62,52 @@ namespace LanleTro.Tests.mpProductInsert
             Assert.Equal(1500, product.Length);
             Assert.Equal(8.58, product.Mass);
             Assert.Null(product.Width);
+        }
+
+        [Fact]
+        public void HostStartPutsTheProductItemIntoTheObjectMenuAndItsClickRunsMpProductInfo()
+        {
+            var source = Application.DocumentManager.Add("products-menu.dwg");
+            var handle = AddProduct(source.Database, "BaseName=mpMetall", "DocumentId=7", "ItemName=63x6").Handle.ToString();
+            var drawing = Path.Combine(Path.GetTempPath(), $"products-menu-{Guid.NewGuid():N}.json");
+            source.Database.SaveAs(drawing, DwgVersion.Current);
+            var lineClass = RXObject.GetClass(typeof(Line));
+            var items = new List<MenuItem>();
+
+            // when the host idles after its start, the product item is chosen from the objects' context menu
+            EventHandler onIdle = (_, _) =>
+            {
+                if (items.Count > 0)
+                    return;
+                items.AddRange(Application.GetObjectContextMenuExtensions(lineClass).SelectMany(m => m.MenuItems));
+                items.Single(i => i.Text == Language.GetItem("mpProductInsert", "msg9")).PerformClick();
+            };
+            var output = new StringWriter();
+            var (console, input) = (Console.Out, Console.In);
+            Console.SetOut(output);
+            Console.SetIn(new StringReader(string.Empty));
+            Application.Idle += onIdle;
+            try
+            {
+                CadHost.Program.Main(new[] { drawing, "mpProductInfo", typeof(App).Assembly.Location, "--select", handle });
+            }
+            finally
+            {
+                Application.Idle -= onIdle;
+                Console.SetOut(console);
+                Console.SetIn(input);
+                File.Delete(drawing);
+            }
+
+            Assert.Contains("Initialized mpProductInsert.App", output.ToString());
+            Assert.NotEmpty(items);
+
+            // the click sends the command that the host runs (up to its window, which can't open here)
+            var sent = Assert.Single(Application.DocumentManager.MdiActiveDocument.SentStrings).Trim().TrimStart('_', '.');
+            Assert.Contains($"Command {sent} (mpProductInsert.ShowProductDataContextMenu.ShowProductInfo)", output.ToString(), StringComparison.OrdinalIgnoreCase);
+
+            // the host's end detaches the item
+            Assert.DoesNotContain(Application.GetObjectContextMenuExtensions(lineClass).SelectMany(m => m.MenuItems), items.Contains);
         }
 
         [Fact]
