@@ -50,10 +50,9 @@ namespace solnoriaDimBreak
                                 if (jig.StartJig(dims, point).Status != PromptStatus.OK)
                                     break;
 
-                                // The jig hides the dimension under the cursor and fits its two halves to the point;
-                                // the halves are clones of the first dimension, so only one of its type is broken
+                                // The jig hides the dimension under the cursor and fits its two halves, its clones, to the point
                                 var current = jig.CurrentDimension;
-                                if (current.Visible || jig.ZeroState || current.GetType() != jig.LeftDimension.GetType())
+                                if (current.Visible || jig.ZeroState)
                                 {
                                     current.Visible = true;
                                     continue;
