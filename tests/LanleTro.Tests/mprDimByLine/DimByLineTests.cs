@@ -17,9 +17,8 @@ namespace LanleTro.Tests.mprDimByLine
     using Xunit;
 
     /// <summary>
-    /// The command's service (DimensionsByLineService.DoWork) calls the API library's message box, whose signature
-    /// takes a WPF window, so it can't be compiled here: the job runs as the service does it, through the geometry
-    /// service, with the work line picked in a plan and the settings the command reads.
+    /// The command's service (DimensionsByLineService.DoWork) with its picks, and its geometry service with the work
+    /// line picked in a plan and the settings the command reads.
     /// </summary>
     [Collection(RevitCollection.Name)]
     public class DimByLineTests
@@ -92,6 +91,36 @@ namespace LanleTro.Tests.mprDimByLine
                 Assert.Equal(
                     new[] { grid.Id, line.Id },
                     DimensionByLine(uiApp, new XYZ(-5, 5, 0), new XYZ(15, 5, 0), wall, grid, line).Select(r => r.ElementId).OrderBy(id => id.Value));
+            }
+            finally
+            {
+                File.Delete(SettingsFile);
+            }
+        }
+
+        /// <summary>
+        /// With work in a loop set, the command takes one work line after another until a pick is cancelled.
+        /// </summary>
+        [Theory]
+        [InlineData(false, 1)]
+        [InlineData(true, 2)]
+        public void LoopWorkTakesWorkLinesUntilThePickIsCancelled(bool loopWork, int dimensions)
+        {
+            File.Delete(SettingsFile);
+            var (uiApp, doc) = NewPlan();
+            var wallType = doc.AddElement(new WallType { Name = "200", Width = 200 / 304.8 });
+            WallWithSolid(doc, wallType, new XYZ(0, 0, 0), new XYZ(0, 20, 0));
+            WallWithSolid(doc, wallType, new XYZ(10, 0, 0), new XYZ(10, 20, 0));
+            var settings = new SettingsContext { PreviewLine = false, LoopWork = loopWork };
+            try
+            {
+                foreach (var point in new[] { new XYZ(-5, 5, 0), new XYZ(15, 5, 0), new XYZ(-5, 8, 0), new XYZ(15, 8, 0) })
+                    uiApp.ActiveUIDocument.Selection.Picks.Enqueue(point);
+
+                // an add-in not bought shows its advertisement after the work: a WPF window, which stops here
+                Assert.ThrowsAny<FileNotFoundException>(() => new DimensionsByLineService(uiApp, settings).DoWork());
+
+                Assert.Equal(dimensions, new FilteredElementCollector(doc).OfClass(typeof(Dimension)).Count());
             }
             finally
             {

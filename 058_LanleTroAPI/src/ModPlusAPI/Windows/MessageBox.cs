@@ -21,6 +21,14 @@ namespace ModPlusAPI.Windows
         public static void Show(string message, MessageBoxIcon icon) => ShowWindow(message, GetTitle(icon), icon, false);
 
         /// <summary>
+        /// Показать сообщение с заголовком над активным окном программы
+        /// </summary>
+        /// <param name="message">Текст сообщения</param>
+        /// <param name="title">Заголовок окна</param>
+        /// <param name="icon">Значок</param>
+        public static void Show(string message, string title, MessageBoxIcon icon) => ShowWindow(message, title, icon, false);
+
+        /// <summary>
         /// Показать сообщение
         /// </summary>
         /// <param name="message">Текст сообщения</param>
