@@ -16,6 +16,7 @@ namespace LanleTro.Tests.dalnoRex
     using LanleTro.Tests.Revit;
     using ModPlusAPI;
     using ModPlusAPI.Enums;
+    using ModPlusAPI.Mvvm;
     using ModPlusAPI.Services;
     using RenbeRia.Models;
     using Xunit;
@@ -184,6 +185,30 @@ namespace LanleTro.Tests.dalnoRex
                 File.Delete(organizationFile);
                 Directory.Delete(storage, true);
             }
+        }
+
+        /// <summary>
+        /// Choosing families from the project browser (its tree is WPF): a family checked among the families
+        /// selected in the tree checks the other selected ones, as the tree's check boxes run the context's command
+        /// with the row and the tree's selected items; a family out of the selection is left as it is.
+        /// </summary>
+        [Fact]
+        public void FamilyCheckedInTheProjectBrowserTreeChecksTheOtherSelectedFamilies()
+        {
+            var doc = ActivateNewDocument(false);
+            var category = doc.Settings.Categories.get_Item(BuiltInCategory.OST_GenericModel);
+            foreach (var name in new[] { "A", "B", "C" })
+                doc.AddElement(new Family { Name = name, FamilyCategory = category });
+            var categories = new FamilyCollectorService(RenbeRia.ModPlus.UiApplication).GetFamiliesForProjectBrwoser();
+            var context = new ProjectBrowserSelectFamiliesContext(() => { }, () => { }, categories);
+            var families = categories.Single().Families;
+            var selected = new List<object> { families[0], families[1] };
+
+            families[0].IsChecked = true;
+            context.TreeItemCheckStatusChangedCommand.Execute(new MultiBindingValues(new object[] { families[0], selected }));
+
+            Assert.Equal(new[] { true, true, false }, families.Select(f => f.IsChecked));
+            Assert.Equal(2, context.SelectedFamiliesCount);
         }
 
         private static global::dalnoRex.Models.ParameterModels.Create.CreateFamilyParameter Row(
