@@ -311,6 +311,23 @@ namespace LanleTro.Tests.belviRex
             Assert.ThrowsAny<FileNotFoundException>(SynchronizationService.AskAndSynchronize);
         }
 
+        /// <summary>
+        /// The export menu of the strategies (a popup of the window, WPF) opens from its button only when the
+        /// configuration has strategies to export; the button opens it and closes it again.
+        /// </summary>
+        [Fact]
+        public void TheStrategiesExportMenuOpensOnlyWhenThereAreStrategies()
+        {
+            var configuration = new Configuration();
+            Assert.False(configuration.SwitchIsOpenExportStrategiesPopupCommand.CanExecute(null));
+
+            configuration.Strategies.Add(new Strategy { StrategyType = StrategyType.Self });
+            configuration.SwitchIsOpenExportStrategiesPopupCommand.Execute(null);
+            Assert.True(configuration.IsOpenExportStrategiesPopup);
+            configuration.SwitchIsOpenExportStrategiesPopupCommand.Execute(null);
+            Assert.False(configuration.IsOpenExportStrategiesPopup);
+        }
+
         private global::belviRex.Models.Report.Report Run(Configuration configuration, bool check)
         {
             ConfigurationPrepareService.Prepare(configuration);

@@ -411,6 +411,7 @@ namespace belviRex.Models
         /// <summary>
         /// Whether the import popup is open.
         /// </summary>
+        [XmlIgnore]
         public bool IsOpenImportStrategiesPopup
         {
             get => _isOpenImportStrategiesPopup;
