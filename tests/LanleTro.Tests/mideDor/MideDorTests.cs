@@ -82,6 +82,20 @@ namespace LanleTro.Tests.mideDor
         }
 
         /// <summary>
+        /// The window's button that opens the export folder is enabled only while that folder exists.
+        /// </summary>
+        [Fact]
+        public void ExportFolderCanBeOpenedOnlyWhileItExists()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mideDor." + Path.GetRandomFileName())).FullName;
+            var configuration = new SettingsConfiguration { Path = folder };
+            Assert.True(configuration.OpenExportPathCommand.CanExecute(null));
+
+            configuration.Path = Path.Combine(folder, "missing");
+            Assert.False(configuration.OpenExportPathCommand.CanExecute(null));
+        }
+
+        /// <summary>
         /// A one-page PDF of the given page content, as a printer leaves it in a folder of its own
         /// </summary>
         private static string WritePdf(string pageContent)
