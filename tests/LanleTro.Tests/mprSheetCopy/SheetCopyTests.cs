@@ -85,6 +85,23 @@ namespace LanleTro.Tests.mprSheetCopy
             Assert.Equal(2, new FilteredElementCollector(doc).OfClass(typeof(SheetCollection)).Count());
         }
 
+        [Fact]
+        public void AnEmptyNewNameTakesTheSheetNameOnFocusAndAnEditedOneChecksTheSheet()
+        {
+            var sheet = ViewSheet.Create(new Document(new Application()), ElementId.InvalidElementId);
+            sheet.Name = "Plan";
+            var browserSheet = new BrowserSheet(sheet, null, new List<ScheduleSheetInstance>());
+
+            browserSheet.NewNameGotFocusCommand.Execute(null);
+            Assert.Equal("Plan", browserSheet.NewName);
+            Assert.False(browserSheet.IsChecked);
+
+            browserSheet.NewName = "Plan 2";
+            browserSheet.NewNameGotFocusCommand.Execute(null);
+            Assert.Equal("Plan 2", browserSheet.NewName);
+            Assert.True(browserSheet.IsChecked);
+        }
+
         /// <summary>
         /// The collection that the copying of a sheet (DuplicateSheet) gives its copy of the given number; the copying
         /// itself goes on to the views, whose copying reports its progress into the window, so it doesn't load here.
