@@ -37,15 +37,23 @@ namespace LanleTro.Tests.mpTableFromEntities
         [Fact]
         public void LineDrawnInPiecesAtNearlyOneHeightIsOneRowBorder()
         {
-            var lines = Grid().Where(l => l.StartPoint.Y != 10 || l.EndPoint.Y != 10).ToList();
-            lines.Add(new Line(new Point3d(0, 10, 0), new Point3d(30, 10, 0)));
-            lines.Add(new Line(new Point3d(30, 10.3, 0), new Point3d(60, 10.3, 0)));
-            var doc = NewDrawing(lines, Text("A", 13, 14), Text("D", 43, 4));
+            var doc = NewDrawing(GridWithMiddleBorderInPieces(), Text("A", 13, 14), Text("D", 43, 4));
 
             var table = MakeTable(doc);
 
             Assert.Equal(2, table.Rows.Count);
             Assert.Equal(new[] { "A", string.Empty, string.Empty, "D" }, Texts(table));
+        }
+
+        [Fact]
+        public void LinePiecesFartherApartThanTheSetToleranceAreTwoRowBorders()
+        {
+            var doc = NewDrawing(GridWithMiddleBorderInPieces(), Text("A", 13, 14), Text("D", 43, 4));
+            Settings().IntersectionTolerance = 0.1;
+
+            var table = MakeTable(doc);
+
+            Assert.Equal(3, table.Rows.Count);
         }
 
         [Fact]
@@ -128,6 +136,15 @@ namespace LanleTro.Tests.mpTableFromEntities
             new Line(new Point3d(60, 0, 0), new Point3d(60, 20, 0)),
         };
 
+        /// <summary>The grid with its middle row border drawn in two pieces, at Y 10 and 10.3.</summary>
+        private static List<Line> GridWithMiddleBorderInPieces()
+        {
+            var lines = Grid().Where(l => l.StartPoint.Y != 10 || l.EndPoint.Y != 10).ToList();
+            lines.Add(new Line(new Point3d(0, 10, 0), new Point3d(30, 10, 0)));
+            lines.Add(new Line(new Point3d(30, 10.3, 0), new Point3d(60, 10.3, 0)));
+            return lines;
+        }
+
         private static DBText Text(string text, double x, double y) =>
             new DBText { TextString = text, Position = new Point3d(x, y, 0), Height = 2.5 };
 
@@ -141,6 +158,7 @@ namespace LanleTro.Tests.mpTableFromEntities
             settings.IsDeleteonOnCreationNeeded = false;
             settings.IsTableStyleNeeded = false;
             settings.IsTextPositioningNeeded = false;
+            settings.IntersectionTolerance = 1;
             return settings;
         }
 
