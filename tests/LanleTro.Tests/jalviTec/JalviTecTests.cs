@@ -113,6 +113,24 @@ namespace LanleTro.Tests.jalviTec
             Assert.Empty(_results.Items);
         }
 
+        /// <summary>
+        /// The bar parameters under the vertical bar type of the wall's settings are written to the bars made with it.
+        /// </summary>
+        [Fact]
+        public void ParametersOfTheVerticalBarsAreWrittenToTheCreatedBars()
+        {
+            var categories = new CategorySet();
+            categories.Insert(_doc.Settings.Categories.get_Item(BuiltInCategory.OST_Rebar));
+            _doc.ParameterBindings.Insert(new InternalDefinition("Bar mark", SpecTypeId.String.Text), new InstanceBinding(categories));
+            var wall = Analysed(Wall(Mm(0, 0, 0), Mm(3000, 0, 0)));
+            wall.ReinforcementData.VerticalParameters.Values.Add(
+                new Reinforcement.Common.Models.RebarParameterValue { Name = "Bar mark", Value = "V1" });
+
+            Run("CreateWallBackgroundVerticalReinforcement", wall);
+            Assert.All(Rebars(wall.Wall), r => Assert.Equal("V1", r.LookupParameter("Bar mark").AsString()));
+            Assert.Empty(_results.Items);
+        }
+
         [Fact]
         public void TiedStirrupsAtTheFreeEndsWrapTheCoveredEndPairsAtEachHorizontalLevel()
         {
