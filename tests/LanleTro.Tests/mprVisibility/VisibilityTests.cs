@@ -183,6 +183,24 @@ namespace LanleTro.Tests.mprVisibility
             Assert.Equal(new[] { WorksetVisibility.UseGlobalSetting, WorksetVisibility.Visible }, items.Select(i => i.VisibilityOnCurrentView));
         });
 
+        /// <summary>
+        /// The search box of the worksets part keeps in the list the worksets whose name holds the text.
+        /// </summary>
+        [Fact]
+        public void SearchOfWorksetsKeepsTheMatchingOnes() => WithLanguage(() =>
+        {
+            var (_, doc, _) = NewModel();
+            doc.IsWorkshared = true;
+            var context = new WorksetsPartContext();
+            foreach (var workset in new[] { Workset.Create(doc, "Walls"), Workset.Create(doc, "Doors") })
+                context.Worksets.Add(new WorksetWrapper(workset));
+
+            context.SearchValue = "WAL";
+            Assert.Equal(new[] { true, false }, context.Worksets.Select(w => w.IsVisible));
+            context.SearchValue = string.Empty;
+            Assert.All(context.Worksets, w => Assert.True(w.IsVisible));
+        });
+
         [Fact]
         public void WithoutLicenceThePanelShowsTheNoLicenceMessage()
         {
