@@ -295,10 +295,11 @@ namespace selraLia.ViewModels
         private bool HasClosestLevelInSettings()
         {
             if (Configuration == null) return false;
-            // Top level counts only when the rule uses one.
+            // The top level is looked up by the name the window sets; a rule that leaves the top level as it is
+            // names the fake level, which is not a closest one.
             return Configuration.Settings.Any(s =>
                 IsClosestLevel(s.SelectedLevelName) ||
-                (s.IsSelectedTopLevelAvailable && IsClosestLevel(s.SelectedTopLevelName)));
+                IsClosestLevel(s.SelectedTopLevelName));
         }
 
         private bool IsClosestLevel(string levelName)
