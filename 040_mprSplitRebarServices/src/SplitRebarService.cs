@@ -374,7 +374,7 @@ namespace mprSplitRebar.Services
                                         previousRebar.Id.ToString(),
                                         ResultItemType.Error);
                                 }
-                                else
+                                else if (mechanicalConnect.CopySharedParameterValuesToCouplers)
                                 {
                                     CopyParameters(sourceRebar, coupler);
                                 }
