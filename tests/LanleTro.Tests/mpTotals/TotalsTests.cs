@@ -51,6 +51,34 @@ namespace LanleTro.Tests.mpTotals
         }
 
         [Fact]
+        public void OnlyTheKindsChosenToCollectAreCollected()
+        {
+            var doc = Application.DocumentManager.Add("kinds.dwg");
+            var db = doc.Database;
+            var paper = SymbolUtilityServices.GetBlockPaperSpaceId(db);
+            AddTable(db, paper, StampStyle, new Point3d(230, 60, 0), new[] { "КЖ-2" }, new[] { "Sections" });
+            AddTable(db, paper, TotalsService.SpecificationTableStyleName, new Point3d(20, 280, 0), new[] { "Rebar" });
+            AddTable(db, paper, TotalsService.RefDocsTableStyleName, new Point3d(20, 150, 0),
+                new[] { "Reference documents" }, new[] { "Number", "Name", "Note" }, new[] { "ГОСТ 21.101", "Design documents", "-" });
+            var settings = new CollectSettings(new UserConfigFileUtils(ModPlusConnector.Instance))
+            {
+                SearchInVariant = 1,
+                SearchInCurrentDrawing = true,
+                CollectSheets = false,
+                CollectSpecifications = false,
+                CollectRefDoc = true,
+            };
+            settings.Layouts.Single().Selected = true;
+
+            var entry = TotalsService.Collect(settings);
+
+            Assert.Empty(entry.Sheets);
+            Assert.Empty(entry.Specifications);
+            var refDoc = Assert.Single(entry.RefDocs);
+            Assert.Equal(("ГОСТ 21.101", "Design documents", "-"), (refDoc.DocNumber, refDoc.DocName, refDoc.DocNote));
+        }
+
+        [Fact]
         public void FormatBlocksInModelSpaceGiveSheetsInNumberOrderWithTheirSpecifications()
         {
             var doc = Application.DocumentManager.Add("formats.dwg");

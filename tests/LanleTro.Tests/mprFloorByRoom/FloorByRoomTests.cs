@@ -29,7 +29,11 @@ namespace LanleTro.Tests.mprFloorByRoom
         [InlineData(LeadIntoDoorType.Center, 100)]
         [InlineData(LeadIntoDoorType.Value, 50)]
         [InlineData(LeadIntoDoorType.None, 0)]
-        public void RoomsOfTheViewGetFloorsOfTheSetupThatGoIntoTheirDoors(LeadIntoDoorType leadIntoDoorType, double leadMm)
+        [InlineData(LeadIntoDoorType.FullWidth, 100, SpatialElementBoundaryLocation.Center)]
+        public void RoomsOfTheViewGetFloorsOfTheSetupThatGoIntoTheirDoors(
+            LeadIntoDoorType leadIntoDoorType,
+            double leadMm,
+            SpatialElementBoundaryLocation boundaryLocation = SpatialElementBoundaryLocation.Finish)
         {
             var uiApp = new UIApplication(new Application());
             var doc = new Document(uiApp.Application);
@@ -72,7 +76,7 @@ namespace LanleTro.Tests.mprFloorByRoom
             // "in active view": the rooms that the view shows
             var rooms = new FilteredElementCollector(doc, uiDoc.ActiveGraphicalView.Id)
                 .WhereElementIsNotElementType().OfCategory(BuiltInCategory.OST_Rooms).OfType<Room>().ToList();
-            new FloorCreateService().Create(new[] { setup }, new GeneralSettings(), rooms);
+            new FloorCreateService().Create(new[] { setup }, new GeneralSettings { BoundaryLocation = boundaryLocation }, rooms);
 
             var floor = new FilteredElementCollector(doc).OfClass(typeof(Floor)).Cast<Floor>().Single();
             Assert.Equal(floorType.Id, floor.GetTypeId());
@@ -81,7 +85,7 @@ namespace LanleTro.Tests.mprFloorByRoom
             Assert.Equal("Tiles", floor.LookupParameter("Finish").AsString());
 
             // the outline is the room's and the lead into the door's opening: 900 mm wide, through the 200 mm wall,
-            // to its middle or by the setup's value
+            // to its middle or by the setup's value (from a boundary on the wall's centre line, half the wall less)
             var points = floor.GetProfile().Single().Select(c => c.GetEndPoint(0)).ToList();
             Assert.Equal((20 * 10) + (900 / MmInFt * leadMm / MmInFt), Area(points), 6);
             Assert.Equal(-leadMm / MmInFt, points.Min(p => p.Y), 6);
