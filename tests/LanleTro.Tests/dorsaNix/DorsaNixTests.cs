@@ -3,9 +3,13 @@ namespace LanleTro.Tests.dorsaNix
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
+    using System.Reflection;
+    using System.Runtime.CompilerServices;
     using Autodesk.Revit.DB;
     using Autodesk.Revit.UI;
     using global::dorsaNix;
+    using global::dorsaNix.Contexts;
+    using global::dorsaNix.Contexts.Parts;
     using global::dorsaNix.DefinedData;
     using global::dorsaNix.Enums;
     using global::dorsaNix.Models;
@@ -13,6 +17,8 @@ namespace LanleTro.Tests.dorsaNix
     using global::dorsaNix.Utils;
     using LanleTro.Tests.ApiLibrary;
     using LanleTro.Tests.Revit;
+    using ModPlusAPI.Models.Excel;
+    using ModPlusAPI.Services;
     using Xunit;
 
     [Collection(RevitCollection.Name)]
@@ -342,6 +348,40 @@ namespace LanleTro.Tests.dorsaNix
             }
 
             return flat;
+        }
+
+        /// <summary>
+        /// The room matrix import of the sources reads the workbook through the API library's Excel service, whose
+        /// file and sheet pickers (WPF) can't open here: the test names the file and the sheet as the user picks
+        /// them in a workbook of two sheets, and hands the sheet to the import as its command does after the cell
+        /// address dialog (the sources read only the configuration of the window's context, which takes the window).
+        /// The matrix gets the chosen sheet's rows and, as the settings ask, its name.
+        /// </summary>
+        [Fact]
+        public void RoomMatrixIsImportedFromTheChosenSheetOfTheWorkbook()
+        {
+            _ = new FlatModel();
+            var file = Path.Combine(_fixture.Directory, "Sources.xlsx");
+            ExcelService.SaveData(file, new[] { Sheet("Section 1", "Кухня"), Sheet("Section 2", "Ванная", "Спальня") }, false);
+            var sources = new SourcesContext((MainContext)RuntimeHelpers.GetUninitializedObject(typeof(MainContext)));
+
+            var data = ExcelService.GetData(file, "Section 2");
+            typeof(SourcesContext).GetMethod("ImportCurrentRoomMatrix", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(sources, new object[] { data, true });
+
+            Assert.Equal(new[] { "Ванная", "Спальня" }, App.Configuration.CurrentRoomMatrix.Entries.Select(e => e.Name));
+            Assert.Equal("Section 2", App.Configuration.CurrentRoomMatrix.Name);
+        }
+
+        /// <summary>
+        /// A sheet as the sources export it: a header row, a row of column numbers, then a room name a row.
+        /// </summary>
+        private static ExcelSheetData Sheet(string name, params string[] rooms)
+        {
+            var sheet = new ExcelSheetData(name) { new List<string> { "Name" }, new List<string> { "1" } };
+            foreach (var room in rooms)
+                sheet.Add(new List<string> { room });
+            return sheet;
         }
     }
 }
