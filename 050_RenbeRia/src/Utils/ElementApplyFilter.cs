@@ -47,6 +47,7 @@ namespace RenbeRia.Utils
                 _categories.CollectionChanged += CategoriesOnCollectionChanged;
                 OnPropertyChanged();
                 OnPropertyChanged(nameof(CategoriesString));
+                OnPropertyChanged(nameof(IsEnabledParametersEdit));
             }
         }
 
@@ -113,6 +114,11 @@ namespace RenbeRia.Utils
         /// </summary>
         [System.Xml.Serialization.XmlIgnore]
         public bool DisableParametersEditIfNoCategories { get; set; }
+
+        /// <summary>
+        /// Условия по параметрам можно редактировать: категории выбраны или <see cref="DisableParametersEditIfNoCategories"/> не задано
+        /// </summary>
+        public bool IsEnabledParametersEdit => !DisableParametersEditIfNoCategories || Categories.Count > 0;
 
         /// <summary>
         /// Группы условий по параметрам не создаются
@@ -387,7 +393,10 @@ namespace RenbeRia.Utils
             };
         }
 
-        private void CategoriesOnCollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) =>
+        private void CategoriesOnCollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        {
             OnPropertyChanged(nameof(CategoriesString));
+            OnPropertyChanged(nameof(IsEnabledParametersEdit));
+        }
     }
 }

@@ -130,6 +130,11 @@ namespace RenbeRia.ViewModels
         public int MaximumCount { get; }
 
         /// <summary>
+        /// Можно добавлять группы условий (фильтр их не запрещает)
+        /// </summary>
+        public bool AllowGroups => !_filter.DisableGroupEqualityParameters;
+
+        /// <summary>
         /// Добавить условие (пока их меньше наибольшего числа)
         /// </summary>
         public ICommand AddConditionCommand => new RelayCommand(
@@ -137,14 +142,31 @@ namespace RenbeRia.ViewModels
             _ => MaximumCount <= 0 || EqualityParameterValues.Count < MaximumCount);
 
         /// <summary>
-        /// Удалить условие
+        /// Добавить группу условий (пока их меньше наибольшего числа)
+        /// </summary>
+        public ICommand AddGroupCommand => new RelayCommand(
+            () => EqualityParameterValues.Add(new EqualityParameterValue { IsGroup = true }),
+            _ => AllowGroups && (MaximumCount <= 0 || EqualityParameterValues.Count < MaximumCount));
+
+        /// <summary>
+        /// Добавить условие в группу
+        /// </summary>
+        public ICommand AddSubConditionCommand => new RelayCommand<EqualityParameterValue>(group =>
+            group.SubConditions.Add(new EqualityParameterValue()));
+
+        /// <summary>
+        /// Удалить условие или условие группы
         /// </summary>
         public ICommand RemoveConditionCommand => new RelayCommand<EqualityParameterValue>(value =>
-            EqualityParameterValues.Remove(value));
+        {
+            if (!EqualityParameterValues.Remove(value))
+                EqualityParameterValues.FirstOrDefault(g => g.SubConditions.Contains(value))?.SubConditions.Remove(value);
+        });
 
         /// <summary>
         /// Принять правки: фильтр сохраняет свои объекты условий (находит их по UniqName), поэтому правки копий
-        /// переносятся в них; новые и удаленные условия фильтр берет из <see cref="EqualityParameterValues"/>
+        /// (и условия группы с их сочетанием) переносятся в них; новые и удаленные условия фильтр берет из
+        /// <see cref="EqualityParameterValues"/>
         /// </summary>
         public void Accept()
         {
@@ -156,6 +178,8 @@ namespace RenbeRia.ViewModels
                 source.Name = value.Name;
                 source.EqualityType = value.EqualityType;
                 source.StringValues = value.StringValues;
+                source.SubConditions = value.SubConditions;
+                source.SubConditionsMatchType = value.SubConditionsMatchType;
             }
         }
     }

@@ -275,6 +275,83 @@ namespace LanleTro.Tests.mprNumbering
             Assert.True(filter.IsMatch(high));
         }
 
+        /// <summary>
+        /// The editor combines conditions: set to "any" (Or) the filter takes the elements that meet either of its two
+        /// conditions; a group added there and edited again (a second condition, Or) keeps its own object in the filter,
+        /// which takes what meets either of the group's conditions. Only the elements taken are numbered. A filter that
+        /// disables groups is offered none.
+        /// </summary>
+        [Fact]
+        public void AnyOfTheConditionsOrOfAGroupsConditionsTakesTheElementsToNumber()
+        {
+            var (uiApp, doc, plan) = NewModel();
+            var elements = new[] { "a", "b", "c" }.Select((comments, i) =>
+            {
+                var element = Instance(doc, new XYZ(i * 5, 0, 0));
+                element.LookupParameter("Comments").Set(comments);
+                return element;
+            }).ToList();
+            var context = new NumberingContext(uiApp, plan, new List<Element>());
+            context.OnLoadedCommand.Execute(null);
+            var inView = Assert.IsType<InViewContext>(context.CurrentContext);
+            var filter = inView.Configuration.ElementApplyFilter;
+            var prefix = inView.Configuration.Prefix;
+            void Edit(System.Action<EqualityParametersEditViewModel> edit)
+            {
+                var editor = Editor(filter);
+                edit(editor);
+                editor.Accept();
+                MergeAsTheFilterControlDoes(filter, editor);
+            }
+
+            IEnumerable<string> Numbered()
+            {
+                elements.ForEach(e => e.get_Parameter(BuiltInParameter.ALL_MODEL_MARK).Set(string.Empty));
+                uiApp.ActiveUIDocument.Selection.Picks.Enqueue(elements);
+                inView.SelectElementsCommand.Execute(null);
+                inView.NumerateCommand.Execute(null);
+                return elements.Select(Mark);
+            }
+
+            Edit(editor =>
+            {
+                foreach (var value in new[] { "a", "b" })
+                {
+                    editor.AddConditionCommand.Execute(null);
+                    editor.EqualityParameterValues.Last().Name = "Comments";
+                    editor.EqualityParameterValues.Last().StringValues = value;
+                }
+
+                editor.EqualityParametersMatchType = AndOr.Or;
+            });
+            Assert.Equal(new[] { prefix + "1", prefix + "2", string.Empty }, Numbered());
+
+            Edit(editor =>
+            {
+                editor.RemoveConditionCommand.Execute(editor.EqualityParameterValues[1]);
+                editor.RemoveConditionCommand.Execute(editor.EqualityParameterValues[0]);
+                editor.AddGroupCommand.Execute(null);
+                editor.AddSubConditionCommand.Execute(editor.EqualityParameterValues[0]);
+                editor.EqualityParameterValues[0].SubConditions[0].Name = "Comments";
+                editor.EqualityParameterValues[0].SubConditions[0].StringValues = "b";
+            });
+            var group = Assert.Single(filter.EqualityParameters);
+            Edit(editor =>
+            {
+                var editedGroup = editor.EqualityParameterValues[0];
+                editor.AddSubConditionCommand.Execute(editedGroup);
+                editedGroup.SubConditions[1].Name = "Comments";
+                editedGroup.SubConditions[1].StringValues = "c";
+                editedGroup.SubConditionsMatchType = AndOr.Or;
+            });
+            Assert.Same(group, Assert.Single(filter.EqualityParameters));
+            Assert.Equal("(Comments Equals b | Comments Equals c)", filter.EqualityParametersString);
+            Assert.Equal(new[] { string.Empty, prefix + "1", prefix + "2" }, Numbered());
+
+            filter.DisableGroupEqualityParameters = true;
+            Assert.False(Editor(filter).AddGroupCommand.CanExecute(null));
+        }
+
         private static (UIApplication UiApp, Document Doc, ViewPlan Plan) NewModel()
         {
             var uiApp = new UIApplication(new Application());
