@@ -96,6 +96,25 @@ namespace LanleTro.Tests.mideDor
         }
 
         /// <summary>
+        /// The excluded colours window's commands on the configuration: Add puts a new row in the list that
+        /// the PDF decolourization keeps in colour, and a row's Remove takes out that row alone.
+        /// </summary>
+        [Fact]
+        public void ExcludedColoursAreAddedAndRemovedByRow()
+        {
+            var configuration = new SettingsConfiguration();
+            configuration.AddColor.Execute(null);
+            configuration.AddColor.Execute(null);
+            configuration.ExcludeColors[0].Red = 255;
+            configuration.ExcludeColors[0].Blue = 0;
+
+            configuration.RemoveColor.Execute(configuration.ExcludeColors[1]);
+
+            var kept = Assert.Single(configuration.ExcludeColors);
+            Assert.Equal((255, 0, 0), (kept.Red, kept.Green, kept.Blue));
+        }
+
+        /// <summary>
         /// A one-page PDF of the given page content, as a printer leaves it in a folder of its own
         /// </summary>
         private static string WritePdf(string pageContent)
