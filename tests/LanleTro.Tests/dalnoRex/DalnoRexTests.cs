@@ -1,8 +1,12 @@
 namespace LanleTro.Tests.dalnoRex
 {
     using System.Collections.Generic;
+    using System.Collections.ObjectModel;
+    using System.Collections.Specialized;
     using System.IO;
     using System.Linq;
+    using System.Reflection;
+    using System.Runtime.CompilerServices;
     using Autodesk.Revit.ApplicationServices;
     using Autodesk.Revit.DB;
     using Autodesk.Revit.UI;
@@ -209,6 +213,46 @@ namespace LanleTro.Tests.dalnoRex
 
             Assert.Equal(new[] { true, true, false }, families.Select(f => f.IsChecked));
             Assert.Equal(2, context.SelectedFamiliesCount);
+        }
+
+        /// <summary>
+        /// The header filter of the "default value" column of "create parameters in the project" (its popup is WPF):
+        /// a value unticked and applied hides its rows from the section's view, whose filter reads the rows' visibility;
+        /// "check all" and applied shows them again. The section and the filter are built as their constructors build
+        /// them, but for their collection views (WPF).
+        /// </summary>
+        [Fact]
+        public void ValueUntickedInTheColumnHeaderFilterHidesItsRowsUntilAllAreTickedAgain()
+        {
+            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            var section = (CreateInProjectContext)RuntimeHelpers.GetUninitializedObject(typeof(CreateInProjectContext));
+            var rows = new ObservableCollection<global::dalnoRex.Models.ParameterModels.BaseTableParameter>();
+            typeof(BasePartContext).GetField("<Parameters>k__BackingField", flags).SetValue(section, rows);
+            var filter = (HeaderFilterContext)RuntimeHelpers.GetUninitializedObject(typeof(HeaderFilterContext));
+            typeof(HeaderFilterContext).GetField("_items", flags).SetValue(filter, new ObservableCollection<HeaderFilterItem>());
+            typeof(HeaderFilterContext).GetField("_valuePropertyName", flags).SetValue(filter, "DefaultValue");
+            typeof(HeaderFilterContext).GetField("_visiblePropertyName", flags).SetValue(filter, "IsVisibleByDefaultValue");
+            rows.CollectionChanged += (NotifyCollectionChangedEventHandler)typeof(HeaderFilterContext)
+                .GetMethod("SourceParameterModelCollectionOnCollectionChanged", flags).CreateDelegate(typeof(NotifyCollectionChangedEventHandler), filter);
+            typeof(CreateInProjectContext).GetField("<DefaultValueHeaderContext>k__BackingField", flags).SetValue(section, filter);
+            var factory = new ParameterFactory();
+            foreach (var value in new[] { "A", "B", "A" })
+            {
+                var row = factory.CreateProjectCustomParameter();
+                row.Name = "P" + rows.Count;
+                row.DefaultValue = value;
+                rows.Add(row);
+            }
+
+            var shown = () => rows.Select(r => (bool)typeof(CreateInProjectContext).GetMethod("SearchParameter", flags).Invoke(section, new object[] { r })).ToArray();
+            var items = (ObservableCollection<HeaderFilterItem>)typeof(HeaderFilterContext).GetField("_items", flags).GetValue(section.DefaultValueHeaderContext);
+            items.Single(i => i.DisplayName == "A").IsTempChecked = false;
+            section.DefaultValueHeaderContext.ApplyFilterCommand.Execute(null);
+            Assert.Equal(new[] { false, true, false }, shown());
+
+            section.DefaultValueHeaderContext.CheckAllCommand.Execute(null);
+            section.DefaultValueHeaderContext.ApplyFilterCommand.Execute(null);
+            Assert.Equal(new[] { true, true, true }, shown());
         }
 
         private static global::dalnoRex.Models.ParameterModels.Create.CreateFamilyParameter Row(
