@@ -51,6 +51,7 @@ namespace mprContextFilter.Models
                     return;
                 _description = value;
                 OnPropertyChanged("Description");
+                OnPropertyChanged("DescriptionVisibility");
             }
         }
 
