@@ -262,6 +262,53 @@ namespace LanleTro.Tests.belviRex
             Assert.Equal(chosen, SelectionService.LoadSavedLinkTypeIds(_doc));
         }
 
+        /// <summary>
+        /// The match key editor's preview (its window binds Groups, Summary, ErrorMessage, IsEmptyResult and the links
+        /// check box) over the context that the editor's factory builds: sources and targets grouped by key value,
+        /// unmatched groups first, and the links check box collects again with the linked model's elements.
+        /// </summary>
+        [Fact]
+        public void TheMatchPreviewGroupsElementsByKeyValueAndTakesLinkedFilesWhenAsked()
+        {
+            foreach (var mark in new[] { "A", "B", "A" })
+                Element(new Wall(), mark);
+            foreach (var mark in new[] { "A", "C" })
+                Element(new Floor(), mark);
+            var link = new Document(_uiApp.Application) { Title = "Arch", PathName = "/models/Arch.rvt" };
+            link.AddElement(new Floor()).AddParameter("Mark", StorageType.String, "B");
+            RevitLinkInstance.Create(_doc, RevitLinkType.Create(_doc, ModelPathUtils.ConvertUserVisiblePathToModelPath(link.PathName), null).ElementId);
+            var configuration = Configuration(StrategyType.ManyToMany, "$[Comments]=@[Mark]", BuiltInCategory.OST_Floors);
+            configuration.SelectionMode = SelectionMode.Document;
+            Interop.CurrentConfiguration = configuration;
+            var strategy = configuration.Strategies[0];
+            var rule = strategy.Rules[0];
+            rule.SourceElementFilter.Categories.Add(new RevitBuiltInCategory(BuiltInCategory.OST_Walls));
+            var matchKey = new MatchKey { Source = new GroupKey { Value = "@[Mark]" }, Target = new GroupKey { Value = "$[Mark]" } };
+
+            // the summary's text from the language file
+            File.WriteAllText(Path.Combine(ModPlusAPI.Constants.LanguagesDirectory, "bm-BM.xml"),
+                "<ModPlus><belviRex><t203>{0} groups, {1} matched, {2} sources, {3} targets</t203></belviRex></ModPlus>");
+            ModPlusAPI.Language.SetCurrentLanguage("bm-BM");
+            try
+            {
+                var context = new MatchPreviewContext(strategy, rule, matchKey);
+
+                string Groups() => string.Join(" ", context.Groups.Select(g => $"{g.DisplayValue}:{g.SourceCount}/{g.TargetCount}"));
+                Assert.Equal("B:1/0 C:0/1 A:2/1", Groups());
+                Assert.Equal("3 groups, 1 matched, 3 sources, 2 targets", context.Summary);
+                Assert.False(context.HasError, context.ErrorMessage);
+                Assert.False(context.IsEmptyResult);
+
+                context.IsCollectFromLinks = true;
+                Assert.Equal("C:0/1 A:2/1 B:1/1", Groups());
+                Assert.Equal("3 groups, 2 matched, 3 sources, 3 targets", context.Summary);
+            }
+            finally
+            {
+                ModPlusAPI.Language.SetCurrentLanguage(ModPlusAPI.Language.DefaultLanguageName);
+            }
+        }
+
         [Fact]
         public void FavoriteFieldsAreSavedOnClosingAndReadBack()
         {
