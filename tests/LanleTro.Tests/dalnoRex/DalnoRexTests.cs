@@ -228,8 +228,9 @@ namespace LanleTro.Tests.dalnoRex
             var section = (CreateInProjectContext)RuntimeHelpers.GetUninitializedObject(typeof(CreateInProjectContext));
             var rows = new ObservableCollection<global::dalnoRex.Models.ParameterModels.BaseTableParameter>();
             typeof(BasePartContext).GetField("<Parameters>k__BackingField", flags).SetValue(section, rows);
+            var items = new ObservableCollection<HeaderFilterItem>();
             var filter = (HeaderFilterContext)RuntimeHelpers.GetUninitializedObject(typeof(HeaderFilterContext));
-            typeof(HeaderFilterContext).GetField("_items", flags).SetValue(filter, new ObservableCollection<HeaderFilterItem>());
+            typeof(HeaderFilterContext).GetField("_items", flags).SetValue(filter, items);
             typeof(HeaderFilterContext).GetField("_valuePropertyName", flags).SetValue(filter, "DefaultValue");
             typeof(HeaderFilterContext).GetField("_visiblePropertyName", flags).SetValue(filter, "IsVisibleByDefaultValue");
             rows.CollectionChanged += (NotifyCollectionChangedEventHandler)typeof(HeaderFilterContext)
@@ -244,15 +245,15 @@ namespace LanleTro.Tests.dalnoRex
                 rows.Add(row);
             }
 
-            var shown = () => rows.Select(r => (bool)typeof(CreateInProjectContext).GetMethod("SearchParameter", flags).Invoke(section, new object[] { r })).ToArray();
-            var items = (ObservableCollection<HeaderFilterItem>)typeof(HeaderFilterContext).GetField("_items", flags).GetValue(section.DefaultValueHeaderContext);
+            var searchParameter = typeof(CreateInProjectContext).GetMethod("SearchParameter", flags);
+            bool[] Shown() => rows.Select(r => (bool)searchParameter.Invoke(section, new object[] { r })).ToArray();
             items.Single(i => i.DisplayName == "A").IsTempChecked = false;
-            section.DefaultValueHeaderContext.ApplyFilterCommand.Execute(null);
-            Assert.Equal(new[] { false, true, false }, shown());
+            filter.ApplyFilterCommand.Execute(null);
+            Assert.Equal(new[] { false, true, false }, Shown());
 
-            section.DefaultValueHeaderContext.CheckAllCommand.Execute(null);
-            section.DefaultValueHeaderContext.ApplyFilterCommand.Execute(null);
-            Assert.Equal(new[] { true, true, true }, shown());
+            filter.CheckAllCommand.Execute(null);
+            filter.ApplyFilterCommand.Execute(null);
+            Assert.Equal(new[] { true, true, true }, Shown());
         }
 
         private static global::dalnoRex.Models.ParameterModels.Create.CreateFamilyParameter Row(
