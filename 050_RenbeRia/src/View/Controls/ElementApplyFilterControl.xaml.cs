@@ -24,9 +24,9 @@ public partial class ElementApplyFilterControl
     #region Dependency properties
 
     /// <summary>
-    /// Horizontal is the default, but ChangePositionAndVisibility runs only on a change, so the
-    /// Grid keeps its markup layout until Orientation or Scope is set to a value other than its
-    /// default.
+    /// Horizontal is the default. ChangePositionAndVisibility runs only on a change, so the markup
+    /// gives the Grid the layout it computes for the defaults (Horizontal, CategoriesAndParameters,
+    /// IsEnabledAndOrSelection true) until Orientation or Scope is set to another value.
     /// </summary>
     public static readonly DependencyProperty OrientationProperty =
         DependencyProperty.Register(
