@@ -1,5 +1,5 @@
-// Stand-in of ModPlusStyle: holds the themes, the theme applied to each resource dictionary and the
-// compact mode, and raises the change of a theme.
+// Stand-in of ModPlusStyle: holds the themes, the theme applied to each resource dictionary (with the theme's
+// dictionary Themes/{name}.xaml merged into it) and the compact mode, and raises the change of a theme.
 namespace ModPlusStyle
 {
     using System;
@@ -16,6 +16,12 @@ namespace ModPlusStyle
         /// Key under which a resource dictionary keeps the theme applied to it
         /// </summary>
         private const string ThemeKey = "ModPlusStyle.Theme";
+
+        /// <summary>
+        /// Folder of the theme dictionaries in this library. The Uri is relative, so making it needs neither a
+        /// WPF Application nor the pack scheme registered; WPF resolves it against the application's pack base
+        /// </summary>
+        private const string ThemesFolder = "/ModPlusStyle;component/Themes/";
 
         private static readonly List<Theme> ThemesList = new List<Theme>
         {
@@ -74,9 +80,29 @@ namespace ModPlusStyle
         {
             if (resources == null || theme == null)
                 return;
-            resources[ThemeKey] = theme;
+            SetThemeDictionary(resources, theme);
             CurrentTheme = theme;
             IsThemeChanged?.Invoke(null, new OnThemeChangedEventArgs(resources, theme));
+        }
+
+        /// <summary>
+        /// Keeps the theme in the resource dictionary and merges the theme's dictionary into it, in place of
+        /// the theme dictionary merged before
+        /// </summary>
+        internal static void SetThemeDictionary(ResourceDictionary resources, Theme theme)
+        {
+            resources[ThemeKey] = theme;
+            var themeDictionary = new ResourceDictionary
+            {
+                Source = new Uri($"{ThemesFolder}{theme.Name}.xaml", UriKind.Relative)
+            };
+            var merged = resources.MergedDictionaries;
+            var previous = merged.FirstOrDefault(
+                d => d.Source != null && d.Source.OriginalString.StartsWith(ThemesFolder, StringComparison.Ordinal));
+            if (previous == null)
+                merged.Add(themeDictionary);
+            else
+                merged[merged.IndexOf(previous)] = themeDictionary;
         }
 
         private static Theme FindTheme(ResourceDictionary resources)

@@ -1,4 +1,5 @@
-// Stand-in of ModPlusStyle: the add-ins' window, a plain WPF window with the overlay and notice calls they use.
+// Stand-in of ModPlusStyle: the add-ins' window, a plain WPF window with the overlay and notice calls they use;
+// its resources hold the current theme from its construction.
 namespace ModPlusStyle.Controls
 {
     using System;
@@ -31,6 +32,7 @@ namespace ModPlusStyle.Controls
 
         public ModPlusWindow()
         {
+            ThemeManager.SetThemeDictionary(Resources, ThemeManager.CurrentTheme);
             KeyDown += (_, e) =>
             {
                 if (e.Key == Key.Escape && CloseByEscape && !e.Handled)

@@ -1,6 +1,7 @@
 namespace ModPlusAPI.Windows.Helpers
 {
     using System.Windows;
+    using ModPlusStyle;
 
     /// <summary>
     /// Помощники окон
@@ -9,29 +10,15 @@ namespace ModPlusAPI.Windows.Helpers
     {
         /// <summary>
         /// Применить к ресурсам окна или элемента выбранную пользователем тему оформления
-        /// (<see cref="Variables.PluginStyle"/>). Тема - словарь ресурсов
-        /// <c>Themes/{тема}.xaml</c> библиотеки стилей; если ее нет, ресурсы не меняются
+        /// (<see cref="Variables.PluginStyle"/>), а если она не выбрана или такой нет - текущую тему библиотеки стилей.
+        /// Тема - словарь ресурсов <c>Themes/{тема}.xaml</c> библиотеки стилей; он заменяет ранее примененный
         /// </summary>
         /// <param name="resourceDictionary">Ресурсы окна или элемента</param>
         public static void ChangeStyleForResourceDictionary(this ResourceDictionary resourceDictionary)
         {
             Language.AttachToMarkup();
-            var theme = Variables.PluginStyle;
-            if (string.IsNullOrEmpty(theme))
-                return;
-
-            try
-            {
-                var themeDictionary = new ResourceDictionary
-                {
-                    Source = new System.Uri($"pack://application:,,,/ModPlusStyle;component/Themes/{theme}.xaml")
-                };
-                resourceDictionary.MergedDictionaries.Add(themeDictionary);
-            }
-            catch (System.Exception)
-            {
-                // no such theme in the style library
-            }
+            var theme = ThemeManager.GetTheme(Variables.PluginStyle) ?? ThemeManager.CurrentTheme;
+            ThemeManager.ChangeTheme(resourceDictionary, theme);
         }
     }
 }
