@@ -302,8 +302,8 @@ namespace elmeVio.Models.WorkRebarsPosition
             // bars.
             WidthMaxCount = (int)((legenght - dbar) / (25 + (dbar / 2)));
             var rebarCount = 4;
-            // The count is set to 4 before the loop, so a count raised by the 400 mm rule does not
-            // reach WidthRebarsCount, even though the spaces use it.
+            // The count is set to 4 before the loop and updated again after the 400 mm rule, so
+            // WidthRebarsCount matches the spaces.
             WidthRebarsCount = rebarCount;
             var space = legenght / rebarCount;
             // Bars are added until the pitch is at most 400 mm. For example, a circumference of
@@ -313,6 +313,7 @@ namespace elmeVio.Models.WorkRebarsPosition
                 rebarCount++;
                 space = legenght / rebarCount;
             }
+            WidthRebarsCount = rebarCount;
             var j = rebarCount;
             var l = (int)Math.Round((legenght / j) - dbar);
 
