@@ -373,7 +373,7 @@ namespace mideDor.Model
         /// Порядок вложенности по типу
         /// </summary>
         [System.Xml.Serialization.XmlIgnore]
-        public ObservableCollection<FolderOrderItem> FolderOrderItems { get; }
+        public ObservableCollection<FolderOrderItem> FolderOrderItems { get; private set; }
 
         private void FolderOrderItemsOnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -833,10 +833,14 @@ namespace mideDor.Model
         /// <returns></returns>
         public SettingsConfiguration Clone()
         {
-            // MemberwiseClone shares reference members, so the collection and nested settings are
-            // rebuilt below to keep the copy independent; FolderOrderItems stays shared with the
-            // source.
+            // MemberwiseClone shares reference members, so the collections, filter, nested settings
+            // and own change handlers are rebuilt below to keep the copy independent.
             var result = (SettingsConfiguration)MemberwiseClone();
+            result.PropertyChanged -= OnPropertyChanged;
+            result.PropertyChanged += result.OnPropertyChanged;
+            result.FolderOrderItems = new ObservableCollection<FolderOrderItem>(FolderOrderItems);
+            result.FolderOrderItems.CollectionChanged += result.FolderOrderItemsOnCollectionChanged;
+            result.CheckSheetsFilter = CheckSheetsFilter.Clone();
             result.ExcludeColors = new ObservableCollection<ExcludeableColor>();
             foreach (var exludeableColor in ExcludeColors.Select(c => c.Clone()))
                 result.ExcludeColors.Add(exludeableColor);

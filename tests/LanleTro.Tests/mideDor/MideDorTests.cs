@@ -115,6 +115,30 @@ namespace LanleTro.Tests.mideDor
         }
 
         /// <summary>
+        /// The settings' Clone command makes a configuration of its own: the copy's folder order and sheet filter
+        /// change without the original's.
+        /// </summary>
+        [Fact]
+        public void AClonedConfigurationIsEditedWithoutItsOriginal()
+        {
+            var original = new SettingsConfiguration { Name = "Main" };
+            var settings = new GeneralSettings();
+            settings.Configurations.Add(original);
+            settings.CurrentConfiguration = original;
+            var order = original.FolderOrder;
+
+            settings.CloneCurrentConfiguration.Execute(null);
+            var copy = settings.CurrentConfiguration;
+            copy.FolderOrderItems.Move(0, 3);
+            copy.CheckSheetsFilter.Categories.Add(new RenbeRia.Models.RevitBuiltInCategory(BuiltInCategory.OST_Sheets));
+
+            Assert.NotSame(original, copy);
+            Assert.NotEqual(order, copy.FolderOrder);
+            Assert.Equal(order, original.FolderOrder);
+            Assert.Empty(original.CheckSheetsFilter.Categories);
+        }
+
+        /// <summary>
         /// A one-page PDF of the given page content, as a printer leaves it in a folder of its own
         /// </summary>
         private static string WritePdf(string pageContent)
