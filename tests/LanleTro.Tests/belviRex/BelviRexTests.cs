@@ -375,6 +375,20 @@ namespace LanleTro.Tests.belviRex
             Assert.False(configuration.IsOpenExportStrategiesPopup);
         }
 
+        /// <summary>
+        /// Elevations are measured from the project base point where it stands at each run, also after it was moved.
+        /// </summary>
+        [Fact]
+        public void ElevationsFollowTheProjectBasePointWhenItIsMoved()
+        {
+            var basePoint = BasePoint.GetProjectBasePoint(_doc);
+            basePoint.Position = new XYZ(0, 0, 1000 / 304.8);
+            Assert.Equal((-1000, 2048), global::belviRex.Models.Wrappers.GeometryHelper.GetZRangeInMm(new[] { 0.0, 10.0 }, "W-1"));
+
+            basePoint.Position = XYZ.Zero;
+            Assert.Equal((0, 3048), global::belviRex.Models.Wrappers.GeometryHelper.GetZRangeInMm(new[] { 0.0, 10.0 }, "W-1"));
+        }
+
         private global::belviRex.Models.Report.Report Run(Configuration configuration, bool check)
         {
             ConfigurationPrepareService.Prepare(configuration);

@@ -19,7 +19,6 @@ namespace belviRex.Models.Wrappers
         private static readonly Options OptionsInModel;
 
         private static readonly Options OptionsCurrentView;
-        private static readonly Dictionary<Document, double> ProjectBasePointZCache = new();
         static GeometryHelper()
         {
             OptionsInModel = new Options
@@ -54,18 +53,13 @@ namespace belviRex.Models.Wrappers
         }
 
         /// <summary>
-        /// Cached per document for the whole session, so a base point moved after the first call
-        /// keeps its old elevation here.
+        /// Read from the project base point on each call, so a base point moved after the first
+        /// call gives its current elevation here.
         /// </summary>
         public static double GetProjectBasePointZInMm()
         {
             var document = ModPlus.UiApplication.ActiveUIDocument.Document;
-            if (ProjectBasePointZCache.TryGetValue(document, out var cached))
-                return cached;
-
-            var value = Math.Round(BasePoint.GetProjectBasePoint(document).Position.Z.FtToMm(), 3);
-            ProjectBasePointZCache[document] = value;
-            return value;
+            return Math.Round(BasePoint.GetProjectBasePoint(document).Position.Z.FtToMm(), 3);
         }
 
         /// <summary>
