@@ -13,6 +13,7 @@ namespace LanleTro.Tests.belviRex
     using global::belviRex.Enums;
     using global::belviRex.Formula;
     using global::belviRex.Models;
+    using global::belviRex.Models.Wrappers;
     using global::belviRex.Services;
     using global::belviRex.View;
     using LanleTro.Tests.ApiLibrary;
@@ -383,10 +384,10 @@ namespace LanleTro.Tests.belviRex
         {
             var basePoint = BasePoint.GetProjectBasePoint(_doc);
             basePoint.Position = new XYZ(0, 0, 1000 / 304.8);
-            Assert.Equal((-1000, 2048), global::belviRex.Models.Wrappers.GeometryHelper.GetZRangeInMm(new[] { 0.0, 10.0 }, "W-1"));
+            Assert.Equal((-1000, 2048), GeometryHelper.GetZRangeInMm(new[] { 0.0, 10.0 }, "W-1"));
 
             basePoint.Position = XYZ.Zero;
-            Assert.Equal((0, 3048), global::belviRex.Models.Wrappers.GeometryHelper.GetZRangeInMm(new[] { 0.0, 10.0 }, "W-1"));
+            Assert.Equal((0, 3048), GeometryHelper.GetZRangeInMm(new[] { 0.0, 10.0 }, "W-1"));
         }
 
         private global::belviRex.Models.Report.Report Run(Configuration configuration, bool check)
