@@ -606,9 +606,9 @@ namespace mprMaterialManager.DataContexts
                     () => SafeExecute.Execute(() =>
                     {
                         AllMaterials.Clear();
-                        // The list is cleared at once and then rebuilt on a background task, so
-                        // the window stays responsive during the reload.
-                        Task.Run(UpdateData);
+                        // The list is cleared at once and then rebuilt asynchronously, so the
+                        // window stays responsive during the reload.
+                        SafeExecute.ExecuteAsync(UpdateData);
                     }));
             }
         }
@@ -679,7 +679,7 @@ namespace mprMaterialManager.DataContexts
                         newMaterial);
                     // The data is reloaded after the replacement because instance counts and
                     // usages have changed.
-                    Task.Run(UpdateData);
+                    SafeExecute.ExecuteAsync(UpdateData);
                     changeMaterialService.ResultService.Show(ModPlus.GetRevitWindowHandle());
                 })));
 
@@ -839,7 +839,7 @@ namespace mprMaterialManager.DataContexts
                 if (_docHash == docHash)
                     return;
                 _docHash = docHash;
-                Task.Run(UpdateData);
+                SafeExecute.ExecuteAsync(UpdateData);
             });
         }
 
