@@ -57,10 +57,10 @@ namespace mprContextFilter
                 var region = ScreenTotalSize();
                 Width = region.Width;
                 Height = region.Height;
-                // The top-left is pinned to 0,0 even if the union starts at negative coordinates,
+                // The top-left follows the union, which can start at negative coordinates,
                 // for example when a monitor sits to the left of the primary one.
-                Left = 0;
-                Top = 0;
+                Left = region.Left;
+                Top = region.Top;
             }
             else
             {
