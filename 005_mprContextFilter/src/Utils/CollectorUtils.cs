@@ -134,9 +134,12 @@ namespace mprContextFilter.Utils
             {
                 // Revit evaluates view filters through their element filter, limited to elements
                 // visible in viewId.
+                // A filter without rules selects every element of its categories.
+                ElementFilter elementFilter = pfe.GetElementFilter()
+                                              ?? new ElementMulticategoryFilter(pfe.GetCategories());
                 return new FilteredElementCollector(RevitInterop.Document, viewId)
                     .WhereElementIsNotElementType()
-                    .WherePasses(pfe.GetElementFilter());
+                    .WherePasses(elementFilter);
             }
 
             // фильтры
