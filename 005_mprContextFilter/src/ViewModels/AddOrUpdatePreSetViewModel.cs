@@ -20,6 +20,7 @@ namespace mprContextFilter.ViewModels
         private bool _saveAsNew;
         private bool _isEditPreSet;
         private bool _withoutParameterValues;
+        private string _editPreSetName;
 
         /// <summary>
         /// Closed event
@@ -134,8 +135,8 @@ namespace mprContextFilter.ViewModels
                             // list so keeping it unchanged is not a duplicate. Only one entry is
                             // removed, so a name held by two presets still counts as taken.
                             if (IsEditPreSet && !SaveAsNew)
-                                if (presetNames.Contains(PreSetName))
-                                    presetNames.Remove(PreSetName);
+                                if (presetNames.Contains(_editPreSetName))
+                                    presetNames.Remove(_editPreSetName);
                             // Names are compared with exact, case-sensitive matching, so "Walls"
                             // and "walls" can coexist.
                             if (presetNames.Contains(PreSetName))
@@ -186,6 +187,7 @@ namespace mprContextFilter.ViewModels
         {
             _allPresets = allPresets;
             IsEditPreSet = true;
+            _editPreSetName = existPreset.Name;
             PreSetName = existPreset.Name;
             PreSetDescription = existPreset.Description;
             WithoutParameterValues = existPreset.IsWithoutValues;
