@@ -627,9 +627,13 @@ namespace mprContextFilter.ViewModels
                             continue;
 
                         // These handlers are never detached, so applying a preset again to the
-                        // same category adds another handler and earlier ones still run.
+                        // same category adds another handler; earlier ones still run but do
+                        // nothing once their preset is no longer the applied one.
                         category.OnParametersFilled += (_, _) =>
                         {
+                            if (!ReferenceEquals(AppliedPreSet, set))
+                                return;
+
                             foreach (var preSetRevitParameter in preSetCategory.Parameters)
                             {
                                 var revitParameter = FindParameterForPreSet(category, preSetRevitParameter);
@@ -638,10 +642,12 @@ namespace mprContextFilter.ViewModels
 
                                 revitParameter.OnParameterValuesFilled += (_, _) =>
                                 {
-                                    // Reads AppliedPreSet when the values are filled, not when the
-                                    // preset is applied; if another preset is applied in the
-                                    // meantime, its IsWithoutValues is used.
-                                    if (AppliedPreSet.IsWithoutValues)
+                                    // Does nothing if another preset was applied, or none is
+                                    // applied, by the time the values are filled.
+                                    if (!ReferenceEquals(AppliedPreSet, set))
+                                        return;
+
+                                    if (set.IsWithoutValues)
                                     {
                                         // A preset saved without values ticks every value that a
                                         // parameter check affects.
@@ -749,6 +755,8 @@ namespace mprContextFilter.ViewModels
                 if (string.IsNullOrEmpty(transactionName))
                     transactionName = "IsolateCheckedElements";
 
+                var elementIds = GetElementIdsFromCheckedCategories();
+
                 // RevitEvent.Run queues the work to run in a Revit API context; the closing check
                 // below may run before that work does.
                 RevitInterop.RevitEvent.Run(() =>
@@ -762,10 +770,8 @@ namespace mprContextFilter.ViewModels
 
                         // Returning here disposes the transaction without Commit, which rolls it
                         // back.
-                        if (!CheckedDisplayCategories.Any())
+                        if (!elementIds.Any())
                             return;
-
-                        var elementIds = GetElementIdsFromCheckedCategories();
 
                         if (elementIds.Any())
                         {
@@ -794,6 +800,8 @@ namespace mprContextFilter.ViewModels
                 if (string.IsNullOrEmpty(transactionName))
                     transactionName = "IsolateCheckedElements";
 
+                var elementIds = GetElementIdsFromCheckedCategories();
+
                 RevitInterop.RevitEvent.Run(() =>
                 {
                     using (var t = new Transaction(RevitInterop.Document, transactionName))
@@ -801,10 +809,8 @@ namespace mprContextFilter.ViewModels
                         t.Start();
                         RenbeRia.Utils.WarningSwallower.Set(t);
 
-                        if (!CheckedDisplayCategories.Any())
+                        if (!elementIds.Any())
                             return;
-
-                        var elementIds = GetElementIdsFromCheckedCategories();
 
                         if (elementIds.Any())
                         {
@@ -1432,10 +1438,10 @@ namespace mprContextFilter.ViewModels
                 _foundInModelCategories.Clear();
                 _byViewFilterCategories.Clear();
 
-                // The apply filters are set to fresh empty objects; the saved ones are written
-                // back only by IsShowed becoming false.
-                _onViewElementApplyFilter = new ElementApplyFilter();
-                _inModElementApplyFilter = new ElementApplyFilter();
+                // The apply filters are reloaded from the saved settings; they are written back
+                // only by IsShowed becoming false.
+                _onViewElementApplyFilter = _userSettingsService.Get<ElementApplyFilter>("OnViewElementApplyFilter");
+                _inModElementApplyFilter = _userSettingsService.Get<ElementApplyFilter>("InModelElementApplyFilter");
 
                 foreach (var storage in _sameParametersStorages)
                 {
@@ -2037,7 +2043,7 @@ namespace mprContextFilter.ViewModels
                 displayCategories = DisplayCategories.Where(c => c.Visibility == Visibility.Visible).ToList();
             }
 
-            if (displayCategories.All(c => c.IsChecked.GetValueOrDefault() == isChecked))
+            if (displayCategories.All(c => c.IsChecked == isChecked))
                 return;
 
             var originalCursor = System.Windows.Input.Mouse.OverrideCursor;
