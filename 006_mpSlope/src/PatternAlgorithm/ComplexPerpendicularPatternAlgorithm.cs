@@ -283,9 +283,8 @@ public class ComplexPerpendicularPatternAlgorithm
 
         using Line boundarySegment = new(boundaryLine.TopPoint.Point, boundaryLine.BottomPoint.Point);
         var hitPoints = new Point3dCollection();
-        // OnBothOperands limits hits to the actual ray segment and the boundary segment, with no
-        // extension.
-        ray.IntersectWith(boundarySegment, Intersect.OnBothOperands, BasePlane, hitPoints, IntPtr.Zero, IntPtr.Zero);
+        // ExtendThis extends the ray but limits hits to the actual boundary segment.
+        ray.IntersectWith(boundarySegment, Intersect.ExtendThis, BasePlane, hitPoints, IntPtr.Zero, IntPtr.Zero);
 
         if (hitPoints.Count == 0)
             return false; // ray missed the boundary segment - stop here
@@ -467,7 +466,7 @@ public class ComplexPerpendicularPatternAlgorithm
             else
             {
                 // Interpolate all remaining segments to the end point
-                int gapCount = subSegmentsCount - i2 + 1;
+                int gapCount = subSegmentsCount - i2;
                 double bDist = lastAnchorBottomDist;
                 double bDistTo = bottomTo.DistOnCurve;
 
