@@ -274,10 +274,10 @@ namespace mpSlope
             var middleIndex = 1;
             if (_promptSettings.IsDotPreviewEditMode)
             {
-                // Dot mode widens the range by one line on each side. Picks at the first or last
-                // line would then give -1 or Count and break GetRange in DragPreviewJig.
-                firstIndex--;
-                secondIndex++;
+                // Dot mode widens the range by one line on each side, kept within the bounds of
+                // the preview list so GetRange in DragPreviewJig stays valid.
+                firstIndex = Math.Max(0, firstIndex - 1);
+                secondIndex = Math.Min(_drawnPreviewForEditLines.Count - 1, secondIndex + 1);
             }
             else
             {
