@@ -63,9 +63,9 @@ namespace mpSlope.Utils
                     var currParameter = pLine.GetParameterAtDistance(l);
                     // When the distance passes a polyline vertex, that vertex is added before the
                     // sampled point, so corners stay exact in the outline.
-                    if ((int)currParameter > lastVertexIndex)
+                    while ((int)currParameter > lastVertexIndex)
                     {
-                        lastVertexIndex = (int)currParameter;
+                        lastVertexIndex++;
                         points.Add(pLine.GetPoint2dAt(lastVertexIndex));
                     }
                     points.Add(currentPoint.ConvertTo2d());
