@@ -79,7 +79,7 @@ namespace fenlaLor.Model.ExcelToView
                     switch (i)
                     {
                         case 1:
-                            FileName = values[i];
+                            _fileName = values[i];
                             break;
                         case 2:
                             SourceSheet = values[i];
@@ -115,7 +115,7 @@ namespace fenlaLor.Model.ExcelToView
                             Name = values[i];
                             break;
                         case 1:
-                            FileName = values[i];
+                            _fileName = values[i];
                             break;
                         case 2:
                             SourceSheet = values[i];
@@ -183,7 +183,7 @@ namespace fenlaLor.Model.ExcelToView
             set
             {
                 // A path to a non-existent file is ignored and the previous value kept, yet change
-                // is still raised; on load a missing file leaves FileName null.
+                // is still raised; on load the stored path is kept even when the file is missing.
                 if (File.Exists(value))
                     _fileName = value;
                 OnPropertyChanged(nameof(FileName));
