@@ -90,7 +90,7 @@ namespace fenlaLor.Services
                     try
                     {
                         var fileInfo = new FileInfo(fileName);
-                        tempFileName = Path.Combine(Path.GetTempPath(), fileInfo.Name);
+                        tempFileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + fileInfo.Extension);
                         File.Copy(fileName, tempFileName);
                         excelReader = new ExcelReader(tempFileName, fileName);
                     }
