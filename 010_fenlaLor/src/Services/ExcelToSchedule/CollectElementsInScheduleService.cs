@@ -440,9 +440,10 @@ namespace fenlaLor.Services.ExcelToSchedule
                             // параметр не должен быть ему доступен в режиме "только чтение"
                             if (param is { IsReadOnly: true })
                             {
-                                // A read-only parameter skips only this element. The candidate can
-                                // still win if the other elements accept it.
-                                continue;
+                                // A read-only parameter on any element rules out this candidate
+                                // for all elements.
+                                result = null;
+                                break;
                             }
 
                             paramId = param?.Id;
