@@ -487,7 +487,7 @@ namespace fenlaLor.Services.ExcelToView
                         tableSectionData.SetColumnWidth(columnNumber,
                             UnitConverters.ConvertPxToFt_Horizontal(xCell.CellRectangle.Width));
                         tableSectionData.SetRowHeight(rowNumber,
-                            UnitConverters.ConvertPxToFt_Horizontal(xCell.CellRectangle.Height));
+                            xCell.CellRectangle.Height.ConvertPxToFt_Vertical());
                         if (xCell.IsMerged)
                         {
                             // The merge covers RowsCount by ColumnsCount cells starting at the
