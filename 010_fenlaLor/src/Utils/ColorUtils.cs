@@ -36,8 +36,7 @@ namespace fenlaLor.Utils
         }
 
         /// <summary>
-        /// Maps an indexed palette entry to a colour; unknown indexes, including 41, fall back to
-        /// black.
+        /// Maps an indexed palette entry to a colour; unknown indexes fall back to black.
         /// </summary>
         private static System.Drawing.Color GeByIndex(XLColor excelColor, bool transparentAsBlack)
         {
@@ -84,6 +83,7 @@ namespace fenlaLor.Utils
                 38 => System.Drawing.ColorTranslator.FromHtml("#FF008080"),
                 39 => System.Drawing.ColorTranslator.FromHtml("#FF0000FF"),
                 40 => System.Drawing.ColorTranslator.FromHtml("#FF00CCFF"),
+                41 => System.Drawing.ColorTranslator.FromHtml("#FFCCFFFF"),
                 42 => System.Drawing.ColorTranslator.FromHtml("#FFCCFFCC"),
                 43 => System.Drawing.ColorTranslator.FromHtml("#FFFFFF99"),
                 44 => System.Drawing.ColorTranslator.FromHtml("#FF99CCFF"),
