@@ -277,10 +277,10 @@ namespace fenlaLor.ViewModel.ExcelToSchedule
                 {
                     // Columns are labelled A, B, C … like the spreadsheet so users can match them
                     // visually.
-                    if (row.Count <= maxColumnNumber)
+                    if (iCell < row.Count)
                         dataTableRow[iCell + 1] = row[iCell].Value;
                     else
-                        // если в строке ячеек больше - вероятно, это заголовок со случайно объединёнными ячейками.
+                        // если в строке ячеек меньше, чем столбцов, - недостающие ячейки остаются пустыми.
                         dataTableRow[iCell + 1] = string.Empty;
                 }
 
