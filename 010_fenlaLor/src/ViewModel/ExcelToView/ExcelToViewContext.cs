@@ -456,7 +456,7 @@ namespace fenlaLor.ViewModel.ExcelToView
                 {
                     var resultService = new ResultService();
                     _parentWindow.SetFirstProgressMaximum(2d);
-                    var reader = ExcelReader.GetExcelReader(context.FileName);
+                    using var reader = ExcelReader.GetExcelReader(context.FileName);
                     // An unreadable file exits without showing the result service, but the final
                     // callback still clears IsInProgress.
                     if (reader is null)
