@@ -119,7 +119,7 @@ namespace elraBex.Application
                     using (var t = new Transaction(doc, ModPlusAPI.Language.GetItem("h143")))
                     {
                         t.Start();
-                        doc.Delete(HelpModelCurvesToDelete);
+                        doc.Delete(HelpModelCurvesToDelete.Where(id => doc.GetElement(id) != null).ToList());
                         HelpModelCurvesToDelete.Clear();
                         t.Commit();
                     }

@@ -119,10 +119,11 @@ namespace jalviTec.Application
                 // wall with the default 10 gives 10 + 5 = 15 ft around the midpoint.
                 var deltaValue = delta.Sum() / 2 + (Settings.Instance.ScaleFactor * 0.5);
                 var location = new XYZ(xs.Sum() / xs.Count, ys.Sum() / ys.Count, zs.Sum() / zs.Count);
-                // Zooms the first open UI view. Z is set to 0 because only the plan rectangle
-                // matters.
-                ModPlus.UiApplication.ActiveUIDocument.GetOpenUIViews()[0]
-                    .ZoomAndCenterRectangle(
+                // Zooms the open UI view of the active view. Z is set to 0 because only the plan
+                // rectangle matters.
+                var uiDoc = ModPlus.UiApplication.ActiveUIDocument;
+                uiDoc.GetOpenUIViews().FirstOrDefault(v => v.ViewId == uiDoc.ActiveView.Id)
+                    ?.ZoomAndCenterRectangle(
                         new XYZ(location.X - deltaValue, location.Y - deltaValue, 0),
                         new XYZ(location.X + deltaValue, location.Y + deltaValue, 0));
             });
@@ -163,7 +164,8 @@ namespace jalviTec.Application
                     // Чтобы не было краёв объекта, например, при зуме по границам града
                     var normalize = (maxZ - minZ).Normalize();
                     var length = maxZ.DistanceTo(minZ) * Settings.Instance.ScaleFactor / 100d;
-                    ModPlus.UiApplication.ActiveUIDocument.GetOpenUIViews()[0].ZoomAndCenterRectangle(
+                    var uiDoc = ModPlus.UiApplication.ActiveUIDocument;
+                    uiDoc.GetOpenUIViews().FirstOrDefault(v => v.ViewId == uiDoc.ActiveView.Id)?.ZoomAndCenterRectangle(
                         minZ - (normalize * length),
                         maxZ + (normalize * length));
                 }
@@ -256,8 +258,8 @@ namespace jalviTec.Application
                 // 10 gives 6.6 ft around the averaged intersection point.
                 var t2 = helpWalls.Max(w => w.Width) * Settings.Instance.ScaleFactor;
                 var insPoint = new XYZ(pX / intCount, pY / intCount, pZ / intCount);
-                var uiView = uiDoc.GetOpenUIViews()[0];
-                uiView.ZoomAndCenterRectangle(
+                var uiView = uiDoc.GetOpenUIViews().FirstOrDefault(v => v.ViewId == uiDoc.ActiveView.Id);
+                uiView?.ZoomAndCenterRectangle(
                     new XYZ(insPoint.X - t2, insPoint.Y - t2, 0),
                     new XYZ(insPoint.X + t2, insPoint.Y + t2, 0));
             });
@@ -274,7 +276,7 @@ namespace jalviTec.Application
                     using (var t3 = new Transaction(doc, ModPlusAPI.Language.GetItem("h143")))
                     {
                         t3.Start();
-                        doc.Delete(HelpModelCurvesToDelete);
+                        doc.Delete(HelpModelCurvesToDelete.Where(id => doc.GetElement(id) != null).ToList());
                         // The list is emptied after deletion so the same ids are not deleted
                         // twice.
                         HelpModelCurvesToDelete.Clear();
