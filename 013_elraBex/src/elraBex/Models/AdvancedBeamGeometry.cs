@@ -220,11 +220,9 @@ public class AdvancedBeamGeometry
             perpendicularCurves[0].GetEndPoint(0) + perpendicularCurves[0].Direction * projectDistance;
         _secondMiddleLine = Line.CreateBound(origin, centerPoint);
 
-        ProfileType = Math.Abs(_firstMiddleLine.Length - _secondMiddleLine.Length) < 0.01
+        return Math.Abs(_firstMiddleLine.Length - _secondMiddleLine.Length) < 0.01
             ? BeamProfileType.Square
             : BeamProfileType.Rectangle;
-
-        return BeamProfileType.Undefined;
     }
 
     private IEnumerable<Solid> GetAllSolids(bool useSymbolGeometry)
