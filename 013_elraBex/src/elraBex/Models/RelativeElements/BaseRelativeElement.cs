@@ -67,12 +67,27 @@ namespace elraBex.Models.RelativeElements
                 foreach (GeometryObject geomObject in geometryElement)
                 {
                     // Only the first solid with positive volume is kept; zero-volume solids and
-                    // any further solids are skipped, and a nested geometry instance is never
-                    // searched.
+                    // any further solids are skipped, and a nested geometry instance is searched
+                    // one level down.
                     if (geomObject is Solid sol && sol.Volume > 0)
                     {
                         Solid = sol;
                         break;
+                    }
+
+                    if (geomObject is GeometryInstance instance)
+                    {
+                        foreach (GeometryObject instObject in instance.GetInstanceGeometry())
+                        {
+                            if (instObject is Solid instSol && instSol.Volume > 0)
+                            {
+                                Solid = instSol;
+                                break;
+                            }
+                        }
+
+                        if (Solid != null)
+                            break;
                     }
                 }
             }
