@@ -48,9 +48,9 @@ namespace elraBex.Models.TransverseShapes
 
             ChangeRebarBarTypeWrapperByDefinition();
 
-            // Replaces any parameters copied from a matching shape above with the defaults; only
-            // the bar type copy lasts.
-            Parameters = shapesPosition.BeamReinforcementData.TransverseShapeDefaultParameters.Clone();
+            // Uses the default parameters when no matching shape was found above.
+            if (shape == null)
+                Parameters = shapesPosition.BeamReinforcementData.TransverseShapeDefaultParameters.Clone();
 
             // Created last because ShapeDrawingData reads Definition, the bar type and
             // ShapesPosition from this instance.
