@@ -153,9 +153,9 @@ public abstract class BaseWorkRebarsPosition : ObservableObject, IWorkRebarsPosi
         get => _widthMaxCount;
         set
         {
-            // Lowering the maximum clamps the current count down to it. Raising the maximum leaves
-            // the count alone.
-            var needSet = value < _widthMaxCount;
+            // Lowering the maximum below the current count clamps the count down to it. Otherwise
+            // the count is left alone.
+            var needSet = value < _widthRebarsCount;
             _widthMaxCount = value;
 
             OnPropertyChanged();
@@ -218,7 +218,7 @@ public abstract class BaseWorkRebarsPosition : ObservableObject, IWorkRebarsPosi
         get => _heightMaxCount;
         set
         {
-            var needSet = value < _heightMaxCount;
+            var needSet = value < _heightRebarsCount;
             _heightMaxCount = value;
 
             OnPropertyChanged();
@@ -330,14 +330,21 @@ public abstract class BaseWorkRebarsPosition : ObservableObject, IWorkRebarsPosi
         try
         {
             // Handlers are detached during the recalculation so that its own property changes do
-            // not re-enter it. They are attached again afterwards, but not if an exception is
+            // not re-enter it. They are attached again afterwards, even if an exception is
             // thrown first.
             Unsubscribe();
-            // Passing false keeps the user's edited spaces and only repositions the bars.
-            if (resetSpaces) CalculateSpacesByCount();
-            CalculateRebarsPosition();
-            BeamReinforcementData?.CalculateReinforcementPercentage();
-            Subscribe();
+            try
+            {
+                // Passing false keeps the user's edited spaces and only repositions the bars.
+                if (resetSpaces) CalculateSpacesByCount();
+                CalculateRebarsPosition();
+                BeamReinforcementData?.CalculateReinforcementPercentage();
+            }
+            finally
+            {
+                Subscribe();
+            }
+
             Recalculated?.Invoke(this, EventArgs.Empty);
         }
         catch (Exception exception)

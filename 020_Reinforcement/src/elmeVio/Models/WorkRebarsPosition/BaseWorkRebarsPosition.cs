@@ -144,9 +144,9 @@ namespace elmeVio.Models.WorkRebarsPosition
             get => _firstLineMaxCount;
             set
             {
-                // When the maximum is lowered, the current count is set to the new maximum, even
-                // if it was already below it. Raising the maximum leaves the count alone.
-                var needGoToMaxCount = value < _firstLineMaxCount;
+                // Lowering the maximum below the current count clamps the count down to it. Otherwise
+                // the count is left alone.
+                var needGoToMaxCount = value < _widthRebarsCount;
                 _firstLineMaxCount = value;
                 OnPropertyChanged("WidthMaxCount");
                 if (needGoToMaxCount)
@@ -212,9 +212,9 @@ namespace elmeVio.Models.WorkRebarsPosition
             get => _secondLineMaxCount;
             set
             {
-                // This follows the same rule as WidthMaxCount: when the maximum is lowered, the
-                // count is reset to the new maximum.
-                var needGoToMaxCount = value < _secondLineMaxCount;
+                // This follows the same rule as WidthMaxCount: the count is clamped only when the
+                // new maximum is below it.
+                var needGoToMaxCount = value < _heightRebarsCount;
                 _secondLineMaxCount = value;
                 OnPropertyChanged("HeightMaxCount");
                 if (needGoToMaxCount)
@@ -326,14 +326,20 @@ namespace elmeVio.Models.WorkRebarsPosition
                 // Handlers are detached during the calculation, so the property changes it makes
                 // do not start it again.
                 Unsubscribe();
-                if (resetSpaces)
-                    CalculateSpacesByCount();
-                CalculateRebarsPosition();
-                ColumnReinforcementData?.CalculateReinforcementPercentage();
-                Subscribe();
-                // Subscribe runs before the event, so handlers are attached again when listeners
-                // react. If an exception is thrown, Subscribe is skipped and the handlers stay
-                // detached.
+                try
+                {
+                    if (resetSpaces)
+                        CalculateSpacesByCount();
+                    CalculateRebarsPosition();
+                    ColumnReinforcementData?.CalculateReinforcementPercentage();
+                }
+                finally
+                {
+                    // Subscribe runs before the event, so handlers are attached again when listeners
+                    // react, and also when an exception is thrown.
+                    Subscribe();
+                }
+
                 Recalculated?.Invoke(this, EventArgs.Empty);
             }
             catch (Exception exception)
