@@ -350,6 +350,8 @@ namespace elraBex.Models.WorkRebarsPosition
             var result = new RectangularRebarsPosition();
             result.CopyCollectionValuesFrom(this);
             result.CopyValuePropertiesFrom(this);
+            result._horizontalLength = _horizontalLength;
+            result._verticalLength = _verticalLength;
             return result;
         }
 

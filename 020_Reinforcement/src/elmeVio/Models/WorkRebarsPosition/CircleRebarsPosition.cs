@@ -278,6 +278,7 @@ namespace elmeVio.Models.WorkRebarsPosition
             var clone = new CircleRebarsPosition();
             clone.CopyCollectionValuesFrom(this);
             clone.CopyValuePropertiesFrom(this);
+            clone._columnRadiusInMm = _columnRadiusInMm;
             return clone;
         }
         #endregion

@@ -363,6 +363,8 @@ namespace elmeVio.Models.WorkRebarsPosition
 
             newObj.CopyCollectionValuesFrom(this);
             newObj.CopyValuePropertiesFrom(this);
+            newObj._biggerLength = _biggerLength;
+            newObj._smallerLength = _smallerLength;
 
             return newObj;
         }
