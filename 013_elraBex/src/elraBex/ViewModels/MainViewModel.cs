@@ -719,6 +719,7 @@ namespace elraBex.ViewModels
                 AnalyzedAdvancedBeams.Clear();
                 BeamsGroups.Clear();
                 IntersectionGroups.Clear();
+                _beamsIntersections = null;
 
                 // Очищаем закешированные данные
                 RebarTypeService.Instance.ClearCache();
