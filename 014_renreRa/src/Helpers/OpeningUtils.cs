@@ -267,7 +267,16 @@ namespace renreRa.Helpers
             var processedIds = new HashSet<Autodesk.Revit.DB.ElementId>();
             foreach (var wallPlanarFace in wallSolid.Faces.OfType<Autodesk.Revit.DB.PlanarFace>())
             {
-                var ids = wall.Wall.GetGeneratingElementIds(wallPlanarFace);
+                ICollection<Autodesk.Revit.DB.ElementId> ids;
+                try
+                {
+                    ids = wall.Wall.GetGeneratingElementIds(wallPlanarFace);
+                }
+                catch (Autodesk.Revit.Exceptions.ArgumentException)
+                {
+                    continue;
+                }
+
                 foreach (var id in ids)
                 {
                     if (id == wall.Id)
