@@ -305,8 +305,8 @@ namespace renreRa.Models
             {
                 // A finishing group that is hidden does not count against validity.
                 var fl = !FloorGroupBoxVisible || FloorTypeItems.All(ft => ft.IsValid);
-                // rm is always true and does not affect the result.
-                bool rm = true;
+                // rm checks the ceiling types only while the ceiling group is shown.
+                bool rm = !CeilingGroupBoxVisible || CeilingTypeItems.All(ct => ct.IsValid);
                 var fw = !WallGroupBoxVisible || WallTypeBaseItems.All(wb =>
                 {
                     var validForSelectedMode = BaseSelectionMode == BaseSelectionMode.SelectBases
