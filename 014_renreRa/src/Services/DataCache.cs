@@ -240,12 +240,12 @@ namespace renreRa.Services
 
         public Transform GetTransformFromLink(RevitLinkInstance link)
         {
-            // The cache key is the linked document, not the link instance, so two instances of the
-            // same linked model share the first instance's total transform.
-            if (!_transformFromLinksCache.TryGetValue(link.GetLinkDocument().GetHashCode(), out var result))
+            // The cache key is the link instance, so each placement of the same linked model keeps
+            // its own total transform.
+            if (!_transformFromLinksCache.TryGetValue(link.UniqueId.GetHashCode(), out var result))
             {
                 result = link.GetTotalTransform();
-                _transformFromLinksCache[link.GetLinkDocument().GetHashCode()] = result;
+                _transformFromLinksCache[link.UniqueId.GetHashCode()] = result;
             }
 
             return result;
