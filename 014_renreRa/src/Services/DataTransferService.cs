@@ -38,7 +38,8 @@ namespace renreRa.Services
             // An empty room list reports an error and returns before any transaction is opened.
             if (roomsDictionary.Count == 0)
             {
-                resultService.Add(Language.GetItem("msg10"), ModPlusAPI.Enums.ResultItemType.Error);
+                resultService.Add(Language.GetItem("msg1"), ModPlusAPI.Enums.ResultItemType.Error);
+                resultService.Show(ModPlus.GetRevitWindowHandle(), null, "; ");
                 return;
             }
 
