@@ -466,9 +466,9 @@ namespace renreRa.Services
         }
 
         /// <summary>
-        /// Rooms from other documents are skipped. When removal is on, earlier steps that share any
-        /// finishing kind with the new step are dropped, so the history keeps only the steps whose
-        /// elements may still exist.
+        /// Rooms from other documents are skipped. When removal is on, earlier steps whose every
+        /// finishing kind is also built by the new step are dropped, so the history keeps only the
+        /// steps whose elements may still exist.
         /// </summary>
         private void UpdateBuildHistory(
             IDictionary<ElementId, List<FinishingBuildStepItem>> buildHistoryByRoom,
@@ -546,8 +546,8 @@ namespace renreRa.Services
         }
 
         /// <summary>
-        /// Two steps overlap when both have at least one finishing group of the same kind visible;
-        /// a step with no condition never overlaps.
+        /// An earlier step overlaps when every finishing group visible in it is also visible in the
+        /// new step; a step with no condition or no visible group never overlaps.
         /// </summary>
         private static bool IsOverlappingBuildStep(FinishingBuildStepItem existingStep, FinishingBuildStepItem newStep)
         {
@@ -556,10 +556,11 @@ namespace renreRa.Services
             if (existingCondition is null || newCondition is null)
                 return false;
 
-            return (newCondition.FloorGroupBoxVisible && existingCondition.FloorGroupBoxVisible) ||
-                   (newCondition.WallGroupBoxVisible && existingCondition.WallGroupBoxVisible) ||
-                   (newCondition.CeilingGroupBoxVisible && existingCondition.CeilingGroupBoxVisible) ||
-                   (newCondition.BaseboardGroupBoxVisible && existingCondition.BaseboardGroupBoxVisible);
+            return HasVisibleFinishingGroups(existingCondition) &&
+                   (!existingCondition.FloorGroupBoxVisible || newCondition.FloorGroupBoxVisible) &&
+                   (!existingCondition.WallGroupBoxVisible || newCondition.WallGroupBoxVisible) &&
+                   (!existingCondition.CeilingGroupBoxVisible || newCondition.CeilingGroupBoxVisible) &&
+                   (!existingCondition.BaseboardGroupBoxVisible || newCondition.BaseboardGroupBoxVisible);
         }
 
         /// <summary>
