@@ -598,9 +598,9 @@ namespace renreRa.Services
                                         configuration.WallJoinsType);
                                 }
 
-                                // Wall ends are trimmed once per layer, after its last part, so
+                                // Wall ends are trimmed once per layer, after its last valid part, so
                                 // later parts do not trim walls still being placed.
-                                if (ReferenceEquals(finishingPart, layer.Parts.Last()))
+                                if (ReferenceEquals(finishingPart, layer.Parts.Last(p => p.IsValidFinishingWallType)))
                                 {
                                     RevitUtils.TrimEndWalls(room, false, _doc);
                                 }
