@@ -1164,7 +1164,8 @@ namespace renreRa.ViewModels {
             try {
                  StorageFile.Save(Configurations.ToList(), "Configurations");
              }
-             catch {
+             catch (Exception e) {
+                 ExceptionBox.ShowInExceptionBox(e);
              }
         }
 
