@@ -140,7 +140,7 @@ public static class GeometryExtensions
         allSolids.AddRange(touching.SelectMany(
             e => GetSolidsFromElement(
                 element: e,
-                linkTransform: null,
+                linkTransform: linkTransform,
                 tryCalculateWallSolid: false)));
 
         // Объединяем все solids
