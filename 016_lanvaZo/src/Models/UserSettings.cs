@@ -168,8 +168,8 @@ namespace lanvaZo.Models
         /// </summary>
         [XmlIgnore]
         public bool IsNeedShowWarning => CreateElevation
-            ? !ElevationFamilyTypeModel.IsValid
-            : !SectionFamilyTypeModel.IsValid;
+            ? ElevationFamilyTypeModel?.IsValid != true
+            : SectionFamilyTypeModel?.IsValid != true;
 
         public WallOrientationModes WallOrientationMode
         {
