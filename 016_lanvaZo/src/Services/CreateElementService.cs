@@ -55,6 +55,7 @@ namespace lanvaZo.Services
                 t.Start();
                 try
                 {
+                    var errorsBefore = resultService.Count(ResultItemType.Error);
                     var bbResults = CreateBbResults(task, resultService);
 
                     // Returning without Commit lets the transaction roll back when disposed, so no
@@ -62,9 +63,8 @@ namespace lanvaZo.Services
                     if (!bbResults.Any())
                         return;
 
-                    // Errors collected by earlier tasks also stop this task, since the count is
-                    // shared across the run.
-                    if (resultService.Count(ResultItemType.Error) > 0)
+                    // Only errors added while building this task's boxes stop this task.
+                    if (resultService.Count(ResultItemType.Error) > errorsBefore)
                         return;
 
                     foreach (var bbResult in bbResults)
@@ -612,10 +612,10 @@ namespace lanvaZo.Services
             var minX = -halfLength;
             var maxX = halfLength;
 
-            // The Y range is always at or below zero at the bottom: a negative start height is
-            // kept and a positive one is mirrored below the origin.
-            var minY = p1.Z < 0 ? p1.Z : -p1.Z;
-            var maxY = top.Z;
+            // The Y range is measured from the base line at the box origin, extended by the down
+            // and top offsets like the crop corners.
+            var minY = -userSettings.DownOffSet.MmToFt();
+            var maxY = top.Z - p1.Z + userSettings.TopOffSet.MmToFt();
 
             // In the section box the view looks along BasisZ, so Max.Z of 10 mm is just in front
             // of the face and Min.Z, the negated inside offset, is the cut depth behind it.
@@ -643,10 +643,11 @@ namespace lanvaZo.Services
             var minPoint = new XYZ(minX, minY, maxZ);
             var maxPoint = new XYZ(maxX, maxY, minZ);
 
+            var errorsBefore = resultService.Count(ResultItemType.Error);
             var viewDirection = _geometryService.GetViewDirection(line, offsetPoint, resultService);
-            // The view direction is the only step here that can report an error; any error already
-            // in the service also stops this line and returns null.
-            if (resultService.Count(ResultItemType.Error) > 0)
+            // The view direction is the only step here that can report an error; an error it adds
+            // stops this line and returns null.
+            if (resultService.Count(ResultItemType.Error) > errorsBefore)
                 return null;
 
             var center = p1 + 0.5 * vector;
