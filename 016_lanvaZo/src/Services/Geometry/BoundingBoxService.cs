@@ -12,12 +12,15 @@ public class BoundingBoxService : IBoundingBoxService
 
         //точки линий нужны в видимых координатах,
         //поэтому, если элемент в ссылке, переходим в видимые координаты
-        Transform transform = revitLinkInstance?.GetTotalTransform();
+        // The element's own link transform takes the box into host coordinates, and the inverse
+        // transform of the searched link takes it from there into that link's coordinates; the
+        // result only stays axis-aligned when no link is rotated.
+        Transform transform = element.LinkTransform;
+        if (revitLinkInstance is not null)
+            transform = revitLinkInstance.GetTotalTransform().Inverse.Multiply(transform ?? Transform.Identity);
 
-        // Both corners go through the inverse link transform; the result only stays axis-aligned
-        // when the link is not rotated.
-        XYZ min = transform is null ? bb.Min : transform.Inverse.OfPoint(bb.Min);
-        XYZ max = transform is null ? bb.Max : transform.Inverse.OfPoint(bb.Max);
+        XYZ min = transform is null ? bb.Min : transform.OfPoint(bb.Min);
+        XYZ max = transform is null ? bb.Max : transform.OfPoint(bb.Max);
 
         Line line = GeometryUtils.GetExtended(Line.CreateBound(min, max), extraSize);
         return new Outline(line.GetEndPoint(0), line.GetEndPoint(1));
