@@ -46,7 +46,7 @@ public class FloorSearchService : IFloorSearchService
                 // When the first outside segment starts at the ray point, its length is the gap to
                 // the floor and the shortest gap wins; otherwise the ray starts inside the floor,
                 // so that floor is taken with distance zero and later floors cannot replace it.
-                if (cur.GetEndPoint(0).IsAlmostEqualTo(ptOnLine))
+                if (cur.GetEndPoint(0).IsAlmostEqualTo(ray.GetEndPoint(0)))
                 {
                     if (!(cur.ApproximateLength < minimalLength))
                     {
