@@ -18,10 +18,9 @@ public class GeometryCalculationService : IGeometryCalculationService
         // Z values are grouped at 5 decimals, so points differing by less than that count as one
         // level.
         List<IGrouping<double, XYZ>> pointRounded = points.GroupBy(p => Math.Round(p.Z, ToleranceSign)).ToList();
-        // Groups keep the input order, so first and last are the first and last points' levels,
-        // not the true min and max unless the input is sorted by Z. An empty list gives 0.
-        double? minZ = pointRounded.FirstOrDefault()?.Key;
-        double? maxZ = pointRounded.LastOrDefault()?.Key;
+        // The lowest and highest levels are taken whatever the input order. An empty list gives 0.
+        double? minZ = pointRounded.Min(g => (double?)g.Key);
+        double? maxZ = pointRounded.Max(g => (double?)g.Key);
 
         return !maxZ.HasValue || !minZ.HasValue ? 0 : maxZ.Value - minZ.Value;
     }
