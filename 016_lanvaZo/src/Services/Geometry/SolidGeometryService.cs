@@ -152,7 +152,7 @@ public class SolidGeometryService : ISolidGeometryService
             Line _ => Line.CreateBound(pt1, pt2),
             Arc _ =>
                 minZPoints.Where(p => p.DistanceTo(pt1) > 0.001 && p.DistanceTo(pt2) > 0.001)
-                      .OrderBy(p => Math.Abs((p - pt1).CrossProduct(pt2 - pt1).GetLength())).FirstOrDefault() is
+                      .OrderByDescending(p => Math.Abs((p - pt1).CrossProduct(pt2 - pt1).GetLength())).FirstOrDefault() is
                 { } midPoint
                     ? Arc.Create(pt1, pt2, midPoint)
                     : Line.CreateBound(pt1, pt2),
