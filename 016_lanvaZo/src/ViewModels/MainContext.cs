@@ -392,8 +392,10 @@ namespace lanvaZo.ViewModels
 
         private void UserSettingsOnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // Only a change of IsRoom clears the selection.
-            if (e.PropertyName == nameof(UserSettings.IsRoom))
+            // A change of any element kind flag clears the selection.
+            if (e.PropertyName == nameof(UserSettings.IsRoom)
+                || e.PropertyName == nameof(UserSettings.IsWall)
+                || e.PropertyName == nameof(UserSettings.IsColumn))
             {
                 _selectedElements.Clear();
                 UpdateSelectedElementsInfo();
