@@ -1770,12 +1770,11 @@ namespace calsaNex
             if (UseSwapRenumbering)
                 return;
 
-            // startIndex is -1 if the selected sheet is not in this group. The loops below then
-            // begin at -1, and the type check skips that index only if the item at -1 is not a
-            // sheet.
+            // If the selected sheet is not in this group, startIndex stays at 0 and the loops
+            // below begin at the first item.
             int startIndex = 0;
             if (SetRenumberingFromSelectedSheet && CurrentSelectedSheet != null)
-                startIndex = CurrentSelectedGroup.SubItems.IndexOf(CurrentSelectedSheet);
+                startIndex = Math.Max(0, CurrentSelectedGroup.SubItems.IndexOf(CurrentSelectedSheet));
 
             // Previews are always built from the original numbers, so repeated calls do not stack
             // changes.
