@@ -38,8 +38,11 @@ public class BullZipSettings
         }
 
         PrintCommand.Logger?.Debug("[Bullzip] config.exe " + args);
-        // Process.Start does not wait for config.exe to exit, so a setting applied here may not
-        // yet be in effect when the next call or print job runs.
-        Process.Start(SettingExePath, args);
+        // Process.Start does not wait for config.exe to exit, so wait here so that a setting applied
+        // is in effect before the next call or print job runs.
+        using (var process = Process.Start(SettingExePath, args))
+        {
+            process?.WaitForExit();
+        }
     }
 }

@@ -77,9 +77,11 @@ namespace mideDor.Services.Impl.Printer.Settings
             }
 
             PrintCommand.Logger?.Debug("[Bullzip] config.exe " + args, nameof(Execute));
-            // The process is started without waiting for it to finish, so a setting may not be
-            // applied yet when this returns.
-            Process.Start(SettingExePath, args);
+            // Waits for config.exe to exit, so a setting is applied when this returns.
+            using (var process = Process.Start(SettingExePath, args))
+            {
+                process?.WaitForExit();
+            }
         }
     }
 }
