@@ -132,7 +132,7 @@ namespace Reinforcement.Common.Models
         /// <summary>
         /// Grid column span
         /// </summary>
-        public int ShapeColumnSpan => HasHook ? 0 : 3;
+        public int ShapeColumnSpan => HasHook ? 1 : 3;
 
         /// <summary>
         /// has Hook
