@@ -1620,11 +1620,11 @@ namespace elmeVio.Models.ReinforcementAdvancedData
                         if (shape.SpiralRebarShapeParameters.Contains(transverseShapeSdo.SpiralRebarRadiusConstraintParameterName))
                             shape.SpiralRebarRadiusConstraintParameterName = transverseShapeSdo.SpiralRebarRadiusConstraintParameterName;
                         // The bar numbers chosen by AddShape are replaced with the restored ones,
-                        // and the curves are regenerated afterwards so the drawing matches the new
-                        // set.
+                        // and the shape is recalculated afterwards so the drawing, and a circular
+                        // girth's hook bars, match the new set.
                         shape.CoveredRodsNumbers.Clear();
                         rebarNumbers.ForEach(shape.CoveredRodsNumbers.Add);
-                        shape.DrawingData.GenerateCurves();
+                        shape.TryRecalculateConstraints();
                     }
                     else
                     {
