@@ -254,9 +254,10 @@ namespace Reinforcement.Common.Models.TransverseShapes
                 if (preferredPositions.Count == 1 && preferredPositions[0] == RelativeWorkRebarPosition.Undefined)
                     return false;
 
-                // Undefined stays in the list, so rods with an undefined position are also
-                // candidates. They come first, ahead of the corner and side rods.
+                // Undefined stays in the list only as a marker and is skipped here, so only the
+                // corner and side rods are candidates.
                 var availablePreferredPositions = preferredPositions
+                    .Where(p => p != RelativeWorkRebarPosition.Undefined)
                     .SelectMany(p => GetRebarNumbersOfPositionExcept(p, usedRebarNumbersOfSameDefinition)).ToList();
                 if (!availablePreferredPositions.Any())
                     return false;
