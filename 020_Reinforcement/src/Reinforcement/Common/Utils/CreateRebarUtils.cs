@@ -393,9 +393,8 @@ namespace Reinforcement.Common.Utils
 
         private static bool IsBecomeNearAfterMirror(Arc arc, Plane reflectionPlane, XYZ checkPoint)
         {
-            // The distance before mirroring is measured from the arc's center, but the distance
-            // after mirroring is measured to the arc itself.
-            var distance = arc.Center.DistanceTo(checkPoint);
+            // The distances before and after mirroring are both measured to the arc itself.
+            var distance = arc.Distance(checkPoint);
             arc = (Arc)arc.CreateTransformed(Transform.CreateReflection(reflectionPlane));
             var newDistance = arc.Distance(checkPoint);
 
