@@ -270,7 +270,7 @@ namespace Reinforcement.Common.Utils
                 // The loop leaves parameterSum at or past the end, so the end point is added only
                 // when the last step did not land on it within 0.0001; otherwise it would be
                 // emitted twice or lost.
-                if (Math.Abs(parameterSum - endParameter) > 0.0001)
+                if (Math.Abs(parameterSum - parameterStep - endParameter) > 0.0001)
                     yield return curve.GetEndPoint(1);
             }
             else
