@@ -209,6 +209,8 @@ namespace Reinforcement.Common.Utils
             var reinforcementData = data.Intersection.ReinforcementData;
             var angleInRad = data.Intersection.AdjacentAngleInDegrees.DegreeToRadian();
             var insidePoint = cornerData.InsidePoint;
+            if (insidePoint is null)
+                return;
             var firstPlane = Plane.CreateByNormalAndOrigin(
                 firstElement.LocationLine.Direction,
                 insidePoint + (cornerData.FirstElementLocationVector *
@@ -261,10 +263,10 @@ namespace Reinforcement.Common.Utils
                     xyz,
                     cornerData.SecondElementLocationVector,
                     secondDetailSecondEndLength,
-                    firstElement.GetIntersectionDetailsEndCover(),
+                    secondElement.GetIntersectionDetailsEndCover(),
                     cornerData.FirstElementLocationVector,
                     secondDetailFirstEndLength,
-                    secondElement.GetIntersectionDetailsEndCover(),
+                    firstElement.GetIntersectionDetailsEndCover(),
                     data.Intersection.UnionSolid)));
         }
 
@@ -492,7 +494,7 @@ namespace Reinforcement.Common.Utils
                     pointsForFirstDetail,
                     data.LayoutDirection,
                     data.FirstDetailVerticalDisplacement + data.FirstRebarBarType.GetDiameter(),
-                    firstElement.Element,
+                    secondElement.Element,
                     (xyz, i) => GetCurvesForUShapedRebar(
                         xyz,
                         cornerData.SecondElementLocationVector,
