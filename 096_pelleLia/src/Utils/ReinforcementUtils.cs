@@ -64,9 +64,8 @@ namespace pelleLia.Utils
                 if (tempCurve is null)
                     continue;
 
-                // Grouping starts only at index 0; if shape 0 is null, currentCurve stays null
-                // until a shape differs or the interval changes.
-                if (i == 0)
+                // Grouping starts at the first point that has a shape.
+                if (count == 0)
                 {
                     currentCurve = tempCurve;
                     previousBasePoint = thisEntrancePoint;

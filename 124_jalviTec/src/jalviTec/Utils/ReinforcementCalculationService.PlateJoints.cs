@@ -55,7 +55,7 @@ namespace jalviTec.Utils
                 if (curvesOfCurrentPoint is null)
                     continue;
 
-                if (i == 0)
+                if (count == 0)
                 {
                     curvesForRebar = curvesOfCurrentPoint;
                     count++;

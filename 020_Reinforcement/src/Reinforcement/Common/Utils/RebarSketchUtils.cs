@@ -201,6 +201,7 @@ namespace Reinforcement.Common.Utils
             int quantity = 0; // Количество стержней при создании позиции
             double position = 0; // Измерение при создании позиции
             bool isFirst = true;
+            XYZ lastShapedPoint = null;
 
             // The loop mirrors GetSpecifiedShapeRebarSortedDataFromPoints: a holder joins the
             // current set when its spacing matches and its shape, projected on the plane normal to
@@ -223,6 +224,7 @@ namespace Reinforcement.Common.Utils
                 {
                     isFirst = false;
                     previousCurves = curves;
+                    lastShapedPoint = samePoint;
 
                     // Задаем количество из 0 на 1
                     quantity++;
@@ -230,9 +232,9 @@ namespace Reinforcement.Common.Utils
                     continue;
                 }
 
-                // The spacing is measured to the holder just before in the sorted list, even if
-                // that holder was skipped for a null shape.
-                XYZ previousPoint = shapeHolders[index - 1].SamePoint;
+                // The spacing is measured to the last holder before this one that had a shape.
+                XYZ previousPoint = lastShapedPoint;
+                lastShapedPoint = samePoint;
 
                 // Задаем шаг
                 if (position < 0.01)
@@ -360,6 +362,7 @@ namespace Reinforcement.Common.Utils
             Func<XYZ, int, List<Curve>> shapeCreateFunc)
         {
             var rebarCreationDataList = new List<RebarCreationData>();
+            XYZ lastShapedPoint = null;
 
             // Проверяем геометрию (должна совпадать). Создаем вспомогательную плоскость
             var helpPlane = Plane.CreateByNormalAndOrigin(layoutDirection, XYZ.Zero);
@@ -382,17 +385,18 @@ namespace Reinforcement.Common.Utils
                 }
 
                 // Если первый, то запоминаем
-                if (index == 0)
+                if (quantity == 0)
                 {
                     previousCurves = curves;
+                    lastShapedPoint = samePoint;
 
                     // Задаем количество из 0 на 1
                     quantity++;
                     continue;
                 }
 
-                var previousPoint = points[index - 1];
-                previousPoint += layoutDirection * displacement;
+                var previousPoint = lastShapedPoint;
+                lastShapedPoint = samePoint;
 
                 // Задаем шаг
                 if (position < 0.01)
@@ -521,10 +525,10 @@ namespace Reinforcement.Common.Utils
                 }
             }
 
-            // This is one-way: each point of the first contour needs some point of the second
-            // within 0.01 ft, so extra points in the second contour, or several first points
-            // matching one second point, still give true.
-            return projectedPointsOfFirst.Count == equalsCount;
+            // Each point of the first contour needs some point of the second within 0.01 ft and
+            // both contours must have as many points; several first points matching one second
+            // point still give true.
+            return projectedPointsOfFirst.Count == equalsCount && projectedPointsOfFirst.Count == projectedPointsOfSecond.Count;
         }
 
         /// <summary>
