@@ -90,14 +90,15 @@ namespace Reinforcement.Common.Utils
 
                 if (list.Any())
                 {
-                    // This pass checks only each item's intersection with the group, not its bar
-                    // type, so a group can hold items of different types. Items are taken in one
+                    // This pass checks each item's bar type and its intersection with the group, so
+                    // a group holds items of one type only. Items are taken in one
                     // sweep, so an item that only touches a later addition is missed.
                     for (var j = 0; j < _unionRebarItems.Count; j++)
                     {
                         if (_unionRebarItems[j] == null)
                             continue;
-                        if (HasIntersection(list, _unionRebarItems[j]))
+                        if (list[0].RebarBarTypeId == _unionRebarItems[j].RebarBarTypeId
+                            && HasIntersection(list, _unionRebarItems[j]))
                         {
                             list.Add(_unionRebarItems[j]);
                             _unionRebarItems[j] = null;
