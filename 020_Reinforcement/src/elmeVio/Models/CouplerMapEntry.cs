@@ -106,7 +106,7 @@ namespace elmeVio.Models
             // matches any bar type.
             if (rebarTypeWrapper.RebarBarTypeName == thisRebarTypeName)
                 return true;
-            else if (rebarTypeWrapper.RebarBarTypeName.Contains(thisRebarTypeName))
+            else if (rebarTypeWrapper.RebarBarTypeName.Contains(thisRebarTypeName ?? string.Empty))
                 return true;
             else if (ModPlusAPI.IO.String.TryToDouble(thisRebarTypeName, out var doubleVal) &&
                      Math.Abs(rebarTypeWrapper.NominalDiameterMm - doubleVal) < 0.01)
