@@ -1461,7 +1461,7 @@ namespace elmeVio.Models.ReinforcementAdvancedData
 
                     case nameof(JointsMiddleLargeDifferenceAdditionalAnchoring): // lv = 20d
                     {
-                        var a = GetAnchoringAsLv(WorkingRebarBarType);
+                        var a = GetAnchoringAsLv(JointsMiddleLargeDifferenceAdditionalRebarBarType);
                         if (!double.IsNaN(a)) JointsMiddleLargeDifferenceAdditionalAnchoring = (int)a;
                         break;
                     }
