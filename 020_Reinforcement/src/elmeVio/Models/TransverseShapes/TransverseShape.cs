@@ -57,8 +57,9 @@ namespace elmeVio.Models.TransverseShapes
                 }
             };
 
-            // Replaces any parameters copied from a matching shape just above with the defaults.
-            Parameters = shapesPosition.ColumnReinforcementData.TransverseShapeDefaultParameters.Clone();
+            // Uses the default parameters when no matching shape was found above.
+            if (sameShape == null)
+                Parameters = shapesPosition.ColumnReinforcementData.TransverseShapeDefaultParameters.Clone();
 
             DrawingData = new ShapeDrawingData(this);
 
