@@ -203,9 +203,9 @@ namespace elraBex.Application
                 double widthForZoom = allBeams.Select(w => w.Width).Max() * Settings.Instance.ScaleFactor;
                 // The center is the average of all intersection points.
                 var center = new XYZ(allX / intersectionsCount, allY / intersectionsCount, allZ / intersectionsCount);
-                // The first open UI view is zoomed, which is not necessarily the active view. Z is
-                // set to 0 for both rectangle corners.
-                uiDoc.GetOpenUIViews()[0].ZoomAndCenterRectangle(
+                // The open UI view of the active view is zoomed. Z is set to 0 for both rectangle
+                // corners.
+                uiDoc.GetOpenUIViews().FirstOrDefault(v => v.ViewId == uiDoc.ActiveView.Id)?.ZoomAndCenterRectangle(
                     new XYZ(center.X - widthForZoom, center.Y - widthForZoom, 0),
                     new XYZ(center.X + widthForZoom, center.Y + widthForZoom, 0));
             });

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -187,10 +188,9 @@ namespace elraBex.Views
                 var first = boundingBox.Min - direction * change;
                 var second = boundingBox.Max + direction * change;
 
-                // Zooms the first open UI view of the active document, which is not necessarily
-                // the active view. GetOpenUIViews must return at least one view or indexing
-                // throws.
-                ModPlus.UiApplication.ActiveUIDocument.GetOpenUIViews()[0].ZoomAndCenterRectangle(first, second);
+                // Zooms the open UI view of the active view.
+                var uiDoc = ModPlus.UiApplication.ActiveUIDocument;
+                uiDoc.GetOpenUIViews().FirstOrDefault(v => v.ViewId == uiDoc.ActiveView.Id)?.ZoomAndCenterRectangle(first, second);
             }
         }
 

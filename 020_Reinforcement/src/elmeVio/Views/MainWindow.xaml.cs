@@ -201,9 +201,10 @@ namespace elmeVio.Views
                     var dir = (bb.Max - bb.Min).Normalize();
                     var p1 = bb.Min - (dir * overrideFactor);
                     var p2 = bb.Max + (dir * overrideFactor);
-                    // Only the first open UI view is zoomed, which need not be the active one.
-                    ModPlus.UiApplication.ActiveUIDocument.GetOpenUIViews()[0]
-                        .ZoomAndCenterRectangle(p1, p2);
+                    // Only the open UI view of the active view is zoomed.
+                    var uiDoc = ModPlus.UiApplication.ActiveUIDocument;
+                    uiDoc.GetOpenUIViews().FirstOrDefault(v => v.ViewId == uiDoc.ActiveView.Id)
+                        ?.ZoomAndCenterRectangle(p1, p2);
                 });
             }
         }

@@ -426,8 +426,9 @@ namespace jalviTec.Views
                     var sf = Settings.Instance.ScaleFactor;
                     // The zoom box is a cube of half-size ScaleFactor around that centre. For
                     // example, a centre of (10, 5, 0) with ScaleFactor 2 gives corners (8, 3, -2)
-                    // and (12, 7, 2). Only the first open UI view is zoomed.
-                    RenbeRia.ModPlus.UiApplication.ActiveUIDocument.GetOpenUIViews()[0].ZoomAndCenterRectangle(
+                    // and (12, 7, 2). Only the open UI view of the active view is zoomed.
+                    var uiDoc = RenbeRia.ModPlus.UiApplication.ActiveUIDocument;
+                    uiDoc.GetOpenUIViews().FirstOrDefault(v => v.ViewId == uiDoc.ActiveView.Id)?.ZoomAndCenterRectangle(
                         new XYZ(
                             centerPoint.X - sf,
                             centerPoint.Y - sf,
