@@ -9,9 +9,14 @@ namespace elmeVio.Views.Validations {
         public int MaxValue { get; set; }
 
         public override ValidationResult Validate(object value, CultureInfo cultureInfo) {
-            // Convert.ToInt32 throws on non-numeric text instead of returning an invalid result;
-            // null converts to 0.
-            int intValue = Convert.ToInt32(value);
+            // Non-numeric text fails like a value out of range; null converts to 0.
+            int intValue;
+            try {
+                intValue = Convert.ToInt32(value);
+            } catch (Exception ex) when (ex is FormatException || ex is OverflowException) {
+                intValue = MinValue - 1;
+            }
+
             // Both bounds are inclusive: with MinValue 10 and MaxValue 50, 10 and 50 pass while 9
             // fails.
             if (intValue < MinValue || intValue > MaxValue)

@@ -11,13 +11,22 @@ namespace elmeVio.Views.Validations
         public int MaxValue { get; set; }
 
         /// <summary>
-        /// Convert.ToInt32 throws on text that is not a number, so this rule only gives a message
-        /// for values out of range. Both bounds are inclusive; with Min 20 and Max 500, 20 and 500
+        /// Text that is not a number fails with the same message as values out of range.
+        /// Both bounds are inclusive; with Min 20 and Max 500, 20 and 500
         /// pass and 501 fails.
         /// </summary>
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
         {
-            var intValue = Convert.ToInt32(value);
+            int intValue;
+            try
+            {
+                intValue = Convert.ToInt32(value);
+            }
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+            {
+                return new ValidationResult(false, $"{Language.GetItem("m1")} {MinValue} {Language.GetItem("m2")} {MaxValue} {Language.GetCommonItem("mm")}");
+            }
+
             if (intValue < MinValue || intValue > MaxValue)
             {
                 return new ValidationResult(false, $"{Language.GetItem("m1")} {MinValue} {Language.GetItem("m2")} {MaxValue} {Language.GetCommonItem("mm")}");
