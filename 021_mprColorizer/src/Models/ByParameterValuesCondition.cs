@@ -313,10 +313,16 @@ namespace mprColorizer.Models
                 // A user-set colour becomes the new original, and the shown colour is that
                 // original at the current multiplier. For example, with 0.5 a chosen colour is
                 // stored as the original and displayed dimmed.
-                pv.OriginalColor = pv.Color;
-                pv.Color = pv.OriginalColor.ChangeBrightness(_brightnessMultiplier);
-                pv.OriginalColorEdges = pv.ColorEdges;
-                pv.ColorEdges = pv.OriginalColorEdges.ChangeBrightness(_brightnessMultiplier);
+                if (e.PropertyName == nameof(ParameterColor.Color))
+                {
+                    pv.OriginalColor = pv.Color;
+                    pv.Color = pv.OriginalColor.ChangeBrightness(_brightnessMultiplier);
+                }
+                else
+                {
+                    pv.OriginalColorEdges = pv.ColorEdges;
+                    pv.ColorEdges = pv.OriginalColorEdges.ChangeBrightness(_brightnessMultiplier);
+                }
                 _isUpdatingBrightness = false;
             }
         }
@@ -521,10 +527,14 @@ namespace mprColorizer.Models
                 var exist = parameterColors.FirstOrDefault(c => c.Value == parameterColor.Value);
                 if (exist != null)
                 {
-                    // Color is set through the property handler, so the kept colour becomes the
-                    // original and is dimmed again by the current multiplier.
+                    // Shown and original colours are copied as they are, with the property
+                    // handler bypassed, so kept colours are not dimmed again.
+                    _isUpdatingBrightness = true;
                     parameterColor.Color = exist.Color;
                     parameterColor.ColorEdges = exist.ColorEdges;
+                    parameterColor.OriginalColor = exist.OriginalColor;
+                    parameterColor.OriginalColorEdges = exist.OriginalColorEdges;
+                    _isUpdatingBrightness = false;
                     parameterColor.FillPattern = exist.FillPattern;
                     parameterColor.LinePattern = exist.LinePattern;
                     parameterColor.Transparency = exist.Transparency;
