@@ -167,8 +167,8 @@ namespace mprColorizer.Models
         /// <returns></returns>
         public Configuration Clone()
         {
-            // IsOverwriteExistingFilters and SelectionMode are not copied, so a clone gets their
-            // defaults.
+            // IsOverwriteExistingFilters and SelectionMode are copied along with the other
+            // settings.
             var cfg = new Configuration
             {
                 Id = Id,
@@ -177,7 +177,9 @@ namespace mprColorizer.Models
                 Conditions = new ObservableCollection<BaseCondition>(CloneConditions()),
                 TemplateMode = TemplateMode,
                 WorkMode = WorkMode,
-                ChangeViewDisplayStyle = ChangeViewDisplayStyle
+                ChangeViewDisplayStyle = ChangeViewDisplayStyle,
+                IsOverwriteExistingFilters = IsOverwriteExistingFilters,
+                SelectionMode = SelectionMode
             };
 
             // Parents are set again explicitly: the Conditions setter attaches the handler only
