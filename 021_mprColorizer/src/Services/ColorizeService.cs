@@ -118,7 +118,9 @@ namespace mprColorizer.Services
                                 element.Id,
                                 GetOverrideGraphicSettings(
                                     view.GetElementOverrides(element.Id),
-                                    standardCondition.FillPattern.ElementId,
+                                    standardCondition.FillPattern.IsEmpty
+                                        ? _firstPatternId
+                                        : standardCondition.FillPattern.ElementId,
                                     standardCondition.LinePattern.ElementId,
                                     standardCondition.Color.GetRevitColor(),
                                     standardCondition.ColorEdges.GetRevitColor(),
@@ -406,15 +408,14 @@ namespace mprColorizer.Services
                         }
                         else if (parameter.StorageType == StorageType.ElementId)
                         {
-                            // The element id is looked up from the first equality parameter's
-                            // StringValues. If no valid id is found, the rule falls back to
-                            // comparing the text value.
+                            // The element id is looked up from this row's value. If no valid id
+                            // is found, the rule falls back to comparing the text value.
                             var elementIdValue = _getElementService.GetParameterElementIdValue(
                                 conditionByParameter.ElementApplyFilter.Categories
                                     .Select(c => c.SourceBuiltInCategory)
                                     .ToList(),
                                 parameter.Definition.Name,
-                                conditionByParameter.ElementApplyFilter.EqualityParameters.First().StringValues);
+                                parameterColor.Value);
                             if (elementIdValue != null && elementIdValue != ElementId.InvalidElementId)
                             {
                                 rules.MainRules.Add(
