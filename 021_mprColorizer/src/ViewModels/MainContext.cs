@@ -328,8 +328,8 @@ namespace mprColorizer.ViewModels
                 {
                     IsFamilyDocument = false;
                     // The document hash only detects a switch to another document; on the same
-                    // document the pattern lists are kept and only the colorize service is
-                    // recreated, dropping its previous view list.
+                    // document the pattern lists are kept, the colorize service is recreated,
+                    // dropping its previous view list, and validation reruns for the new view.
                     var hash = doc.GetHashCode();
                     if (_docHash != hash)
                     {
@@ -344,6 +344,7 @@ namespace mprColorizer.ViewModels
                     else
                     {
                         _colorizeService = new ColorizeService(_resultService);
+                        ValidateCurrentConfiguration();
                     }
                 }
             });
