@@ -162,7 +162,7 @@ namespace mprColorizer.Views.Controls
                     
                     // Repeats the pattern until the width is filled. The inner break stops partway
                     // through a pass once the edge is reached.
-                    while (i < width)
+                    while (i < width && segments.Length > 0)
                     {
                         foreach (var segment in segments)
                         {
