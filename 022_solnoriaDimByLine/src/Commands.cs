@@ -26,7 +26,7 @@ namespace solnoriaDimByLine
                     window.SelectedConfiguration != null)
                     new CreateDimensionHandler().Execute(window.SelectedConfiguration);
             }
-            catch (Exception exception)
+            catch (System.Exception exception)
             {
                 ExceptionBox.Show(exception);
             }
