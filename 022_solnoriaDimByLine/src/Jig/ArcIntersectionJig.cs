@@ -95,10 +95,13 @@ namespace solnoriaDimByLine.Jig
                 StartPoint, _radius, StartPoint.GetVectorTo(_arcStartPoint).AngleOnPlane(plane),
                 StartPoint.GetVectorTo(_arcEndPoint).AngleOnPlane(plane));
 
-            // Sorting by polar angle orders the points along the arc from angle 0, which matches
-            // the arc direction only when the arc does not cross angle 0.
+            // Sorting by polar angle measured from the arc start orders the points along the arc,
+            // also when the arc crosses angle 0; a point at the start that rounding puts just
+            // before it still sorts first.
+            var startAngle = StartPoint.GetVectorTo(_arcStartPoint).AngleOnPlane(plane);
             _intersectionPoints = EntityUtils.FindIntersections(arcGeometric, Configuration)
-                .OrderBy(pt => StartPoint.GetVectorTo(pt).AngleOnPlane(plane))
+                .OrderBy(pt => (StartPoint.GetVectorTo(pt).AngleOnPlane(plane) - startAngle + 2 * System.Math.PI + 1e-9)
+                               % (2 * System.Math.PI))
                 .ToList();
         }
 
