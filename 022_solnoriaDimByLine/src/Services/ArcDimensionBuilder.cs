@@ -117,8 +117,8 @@ namespace solnoriaDimByLine.Services
 
         /// <summary>
         /// Places the dimension line at the mean of the two polar angles, at radius plus offset.
-        /// Averaging raw angles picks the opposite side when the span crosses angle zero, e.g. 350°
-        /// and 10° give 180°.
+        /// The span runs counter-clockwise from start to end, so when the end angle is below the start
+        /// angle the mean is turned by half a turn, e.g. 350° and 10° give 0°.
         /// </summary>
         private Point3d GetArcDimensionLinePoint(Point3d start, Point3d end)
         {
@@ -127,6 +127,8 @@ namespace solnoriaDimByLine.Services
             double angleEnd = _center.GetVectorTo(end).AngleOnPlane(plane);
 
             double midAngle = (angleStart + angleEnd) / 2.0;
+            if (angleEnd < angleStart)
+                midAngle += Math.PI;
 
             double radiusWithOffset = _radius + _offset;
             return _center + new Vector3d(
