@@ -39,8 +39,8 @@ namespace mpDimByLine.Utils
             // transaction.
             Database db = Application.DocumentManager.MdiActiveDocument.Database;
             Transaction tr = db.TransactionManager.TopTransaction;
-            if (tr == null)
-                tr = db.TransactionManager.StartOpenCloseTransaction();
+            using Transaction ownTr = tr == null ? db.TransactionManager.StartOpenCloseTransaction() : null;
+            tr ??= ownTr;
             foreach (var id in GetDimStyleIdsFromDocument())
             {
                 if (id.IsNull)
@@ -56,8 +56,8 @@ namespace mpDimByLine.Utils
         {
             var db = Application.DocumentManager.MdiActiveDocument.Database;
             var tr = db.TransactionManager.TopTransaction;
-            if (tr == null)
-                tr = db.TransactionManager.StartOpenCloseTransaction();
+            using Transaction ownTr = tr == null ? db.TransactionManager.StartOpenCloseTransaction() : null;
+            tr ??= ownTr;
             var dimStyleTable = (DimStyleTable)tr.GetObject(db.DimStyleTableId, OpenMode.ForRead);
 
             // A blank name or a name missing from this drawing falls through to the first style in
@@ -85,8 +85,8 @@ namespace mpDimByLine.Utils
         {
             Database db = Application.DocumentManager.MdiActiveDocument.Database;
             Transaction tr = db.TransactionManager.TopTransaction;
-            if (tr == null)
-                tr = db.TransactionManager.StartOpenCloseTransaction();
+            using Transaction ownTr = tr == null ? db.TransactionManager.StartOpenCloseTransaction() : null;
+            tr ??= ownTr;
             var dimStyleTable = (DimStyleTable)tr.GetObject(db.DimStyleTableId, OpenMode.ForRead);
 
             foreach (var id in dimStyleTable)
