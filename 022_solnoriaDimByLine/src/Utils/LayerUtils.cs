@@ -24,13 +24,25 @@ namespace mpDimByLine.Utils
             Document doc = Application.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
             Transaction tr = db.TransactionManager.TopTransaction;
-            if (tr == null)
+            bool ownTr = tr == null;
+            if (ownTr)
                 tr = db.TransactionManager.StartOpenCloseTransaction();
-            var lt = (LayerTable)tr.GetObject(db.LayerTableId, OpenMode.ForRead);
-            foreach (ObjectId layerId in lt)
+            try
             {
-                var layer = (LayerTableRecord)tr.GetObject(layerId, OpenMode.ForRead);
-                yield return layer.Name;
+                var lt = (LayerTable)tr.GetObject(db.LayerTableId, OpenMode.ForRead);
+                foreach (ObjectId layerId in lt)
+                {
+                    var layer = (LayerTableRecord)tr.GetObject(layerId, OpenMode.ForRead);
+                    yield return layer.Name;
+                }
+            }
+            finally
+            {
+                if (ownTr)
+                {
+                    tr.Commit();
+                    tr.Dispose();
+                }
             }
         }
     }
