@@ -57,15 +57,15 @@ namespace mprApartmentViews.Helpers
 
             // Parameter angle of the target point
             var delta = targetPoint - center;
-            // The target angle is not normalized against angle0/angle1, so the wrap check below
-            // has to repair the range after the chosen endpoint is replaced.
+            // The target angle is brought within ±π of the endpoint it replaces, and the wrap check
+            // below still keeps the range increasing after the chosen endpoint is replaced.
             var targetAngle = Math.Atan2(delta.DotProduct(yDir), delta.DotProduct(xDir));
 
             // Replace whichever endpoint is closer to the target with the target angle
             if (p0.DistanceTo(targetPoint) < p1.DistanceTo(targetPoint))
-                angle0 = targetAngle;
+                angle0 = targetAngle + (2 * Math.PI * Math.Round((angle0 - targetAngle) / (2 * Math.PI)));
             else
-                angle1 = targetAngle;
+                angle1 = targetAngle + (2 * Math.PI * Math.Round((angle1 - targetAngle) / (2 * Math.PI)));
 
             // Ensure the (possibly new) range is valid
             if (angle0 > angle1)
