@@ -34,7 +34,7 @@ namespace mprApartmentViews.Helpers
                     if (current.BoundaryElement is RevitLinkInstance rli)
                     {
                         var linkDoc = rli.GetLinkDocument();
-                        var linkedElement = linkDoc.GetElement(current.LinkElementId);
+                        var linkedElement = linkDoc?.GetElement(current.LinkElementId);
                         if (linkedElement is not Wall)
                             continue;
                     }
