@@ -582,9 +582,10 @@ namespace mprApartmentViews.ViewModels
             // The parameter name is wrapped in angle brackets, the token form the name mask uses;
             // e.g. parameter "Number" inserts "<Number>" at the caret.
             var parameterText = "<" + ViewNameSelectedRoomParameter + ">";
-            textBox.Text = textBox.Text.Insert(textBox.CaretIndex, parameterText);
+            var caretIndex = textBox.CaretIndex;
+            textBox.Text = textBox.Text.Insert(caretIndex, parameterText);
             // The caret is moved after the inserted token so repeated additions append in order.
-            textBox.CaretIndex += parameterText.Length;
+            textBox.CaretIndex = caretIndex + parameterText.Length;
         }
 
         private bool CanFindApartments()
