@@ -95,7 +95,7 @@ namespace mprExportToExcel.Model
             var nameWoutExt = Path.GetFileNameWithoutExtension(fileName);
             var ext = Path.GetExtension(fileName);
             var newName = string.Empty;
-            var existingFiles = new HashSet<string>(Directory.GetFiles(directory));
+            var existingFiles = new HashSet<string>(Directory.GetFiles(directory), StringComparer.OrdinalIgnoreCase);
             for (int i = 0; i < maxAttempts; i++)
             {
                 // The first try is the original path itself (Path.Combine returns it unchanged
