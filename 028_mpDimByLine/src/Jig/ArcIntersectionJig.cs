@@ -72,8 +72,8 @@ namespace mpDimByLine.Jig
             var result = ed.GetPoint(pPtOpts);
             if (result.Status != PromptStatus.OK)
             {
-                // If this prompt is cancelled, IsCanceledByUser stays false and the arc start
-                // keeps its default value.
+                // If this prompt is cancelled, the jig is marked as cancelled by the user.
+                IsCanceledByUser = true;
                 return;
             }
 
@@ -93,12 +93,14 @@ namespace mpDimByLine.Jig
                 StartPoint.GetVectorTo(_arcStartPoint).AngleOnPlane(plane),
                 StartPoint.GetVectorTo(_arcEndPoint).AngleOnPlane(plane)))
             {
-                // Points are ordered by their polar angle around the center, not by position along
-                // the arc; this matches arc order only when the sweep does not cross angle zero.
+                // Points are ordered by their angle measured from the arc start, that is by
+                // position along the arc, also when the sweep crosses angle zero; a point at the
+                // start that rounding puts just before it still sorts first.
+                var arcStartAngle = arc.StartAngle;
                 _intersectionPoints = EntityUtils.FindIntersections(arc, Configuration)
-                    .OrderBy(pt => StartPoint
+                    .OrderBy(pt => (StartPoint
                         .GetVectorTo(pt)
-                        .AngleOnPlane(plane))
+                        .AngleOnPlane(plane) - arcStartAngle + (2 * Math.PI) + 1e-9) % (2 * Math.PI))
                     .ToList();
             }
         }
