@@ -151,7 +151,10 @@ namespace mpDimByLine.Services
             var plane = new Plane(Point3d.Origin, Vector3d.ZAxis);
             double startAngle = _center.GetVectorTo(start).AngleOnPlane(plane);
             double endAngle = _center.GetVectorTo(end).AngleOnPlane(plane);
-            double midAngle = (startAngle + endAngle) / 2.0;
+            double angleDiff = endAngle - startAngle;
+            if (angleDiff < 0)
+                angleDiff += 2 * Math.PI;
+            double midAngle = startAngle + angleDiff / 2.0;
             
             double dimRadius = _radius + _offset;
             return _center + new Vector3d(Math.Cos(midAngle), Math.Sin(midAngle), 0) * dimRadius;
