@@ -43,7 +43,7 @@ public class ColorData : ObservableObject, ICloneable<ColorData>
         Green = color.Green;
         Blue = color.Blue;
         // For index colors, the stored RGB is replaced by the value looked up from the index.
-        if (color.IsByAci)
+        if (color.IsByAci && color.ColorIndex <= byte.MaxValue)
         {
             byte index = Convert.ToByte(color.ColorIndex);
             long rgb = EntityColor.LookUpRgb(index);

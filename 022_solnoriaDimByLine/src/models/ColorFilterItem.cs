@@ -134,7 +134,11 @@ namespace solnoriaDimByLine.models
                 };
 
             // An indexed colour is turned into RGB through the palette; LookUpRgb packs red in
-            // bits 16-23, green in 8-15 and blue in 0-7.
+            // bits 16-23, green in 8-15 and blue in 0-7. Index 256 (by layer) does not fit in a
+            // byte and has no RGB of its own.
+            if (color.ColorIndex > byte.MaxValue)
+                return null;
+
             byte index = Convert.ToByte(color.ColorIndex);
             int val = EntityColor.LookUpRgb(index);
             long b = val & 0xff;

@@ -144,7 +144,12 @@ namespace mpDimByLine.models
                 return new byte[] { color.Red, color.Green, color.Blue };
             }
 
-            // ACI indices are 0..256, so they fit in a byte.
+            // ACI indices are 0..256; 256 (by layer) does not fit in a byte and has no RGB of its own.
+            if (color.ColorIndex > byte.MaxValue)
+            {
+                return null;
+            }
+
             var aci = Convert.ToByte(color.ColorIndex);
             var rgb = EntityColor.LookUpRgb(aci);
             // LookUpRgb packs the color as 0xRRGGBB; each channel is taken out by mask and shift.

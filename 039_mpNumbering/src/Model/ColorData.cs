@@ -48,9 +48,9 @@ namespace mpNumbering.Model
             Blue = color.Blue;
             // ACI colours have no RGB of their own here, so the swatch takes its components from
             // the ACI lookup table instead of the Red/Green/Blue read above.
-            if (color.IsByAci)
+            // Index 256 (by layer) has no entry in the lookup table and keeps the components above.
+            if (color.IsByAci && color.ColorIndex <= byte.MaxValue)
             {
-                // Convert.ToByte throws OverflowException for indices outside 0-255.
                 byte colorIndex = Convert.ToByte(color.ColorIndex);
                 long colorsValue = EntityColor.LookUpRgb(colorIndex);
                 // LookUpRgb packs the colour as 0xRRGGBB; e.g. 0xFF8000 gives red 255, green 128,

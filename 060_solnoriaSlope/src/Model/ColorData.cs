@@ -39,9 +39,9 @@ public class ColorData : ObservableObject, ICloneable<ColorData>
 		Blue = color.Blue;
 		// For ACI colours the RGB fields are replaced by the index's palette value, so the preview
 		// brush shows the real colour.
-		if (color.IsByAci)
+		// Index 256 (by layer) has no entry in the lookup table and keeps the components above.
+		if (color.IsByAci && color.ColorIndex <= byte.MaxValue)
 		{
-			// Convert.ToByte throws for indices outside 0–255, such as 256 for ByLayer.
 			var index = Convert.ToByte(color.ColorIndex);
 			var rgb = EntityColor.LookUpRgb(index);
 			var blue = rgb & 0xff;

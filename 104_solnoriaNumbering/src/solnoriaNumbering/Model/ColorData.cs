@@ -42,7 +42,7 @@ public class ColorData : ObservableObject, IWindowData, ICloneable<ColorData>
 
         // An index colour keeps no RGB of its own: the swatch takes it from the index table,
         // packed as 0xRRGGBB.
-        if (color.IsByAci)
+        if (color.IsByAci && color.ColorIndex <= byte.MaxValue)
         {
             long colorsValue = EntityColor.LookUpRgb(Convert.ToByte(color.ColorIndex));
             Red = (byte)(colorsValue >> 16);
