@@ -566,6 +566,9 @@ public class SplitService
                                 {
                                     var intersectionAbove = splittedLine.GetLinePlaneIntersection(abovePlane, out _);
                                     intersectionAboveCurves.Add(intersectionAbove);
+                                    if (endPoint0.Z == aboveZ || endPoint1.Z == aboveZ)
+                                        continue;
+
                                     splittedLine = endPoint0.Z < aboveZ
                                         ? Line.CreateBound(endPoint0, intersectionAbove)
                                         : Line.CreateBound(endPoint1, intersectionAbove);
