@@ -47,7 +47,9 @@ public class RevitSelectionService
         try
         {
             var reference = onlyFamilies
-                ? uiDocument.Selection.PickObject(ObjectType.LinkedElement, new OnlyFamiliesSelectionFilter())
+                ? uiDocument.Selection.PickObject(
+                    ObjectType.LinkedElement,
+                    new LinkedSelectionFilter(uiDocument.Document, new OnlyFamiliesSelectionFilter()))
                 : uiDocument.Selection.PickObject(ObjectType.LinkedElement);
 
             // reference.ElementId refers to the link instance, while LinkedElementId refers to the
@@ -60,6 +62,30 @@ public class RevitSelectionService
         catch (Autodesk.Revit.Exceptions.OperationCanceledException)
         {
             return null;
+        }
+    }
+
+    /// <summary>
+    /// Passes link instances and applies the inner filter to the element inside the linked document.
+    /// </summary>
+    private class LinkedSelectionFilter : ISelectionFilter
+    {
+        private readonly Document _document;
+        private readonly ISelectionFilter _inner;
+
+        public LinkedSelectionFilter(Document document, ISelectionFilter inner)
+        {
+            _document = document;
+            _inner = inner;
+        }
+
+        public bool AllowElement(Element elem) => elem is RevitLinkInstance;
+
+        public bool AllowReference(Reference reference, XYZ position)
+        {
+            var linkedDoc = (_document.GetElement(reference.ElementId) as RevitLinkInstance)?.GetLinkDocument();
+            var linkedElement = linkedDoc?.GetElement(reference.LinkedElementId);
+            return linkedElement != null && _inner.AllowElement(linkedElement);
         }
     }
 }
