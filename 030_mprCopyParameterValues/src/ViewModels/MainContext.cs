@@ -356,10 +356,10 @@ namespace mprCopyParameterValues.ViewModels
             // nodes even if prefixes were to collide.
             foreach (var file in Directory.GetFiles(_configDirectory, SelectedProcessVariant.FilePrefix + "_*.xml", SearchOption.TopDirectoryOnly))
             {
-                // FileMode.Open with the default sharing locks the file while it is read. A
+                // The file is opened read-only and shared for reading while it is read. A
                 // malformed or locked file throws out of this method and out of the variant setter
                 // that called it.
-                using var stream = new FileStream(file, FileMode.Open);
+                using var stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read);
                 var xElement = XElement.Load(stream);
                 if (xElement.Name.LocalName == SelectedProcessVariant.XmlNodeName &&
                     xElement.Attribute("Name") is { } name)
