@@ -295,7 +295,7 @@ namespace norroLio.Services
                                 var prop =
                                     docFilter?.Overrides?.FirstOrDefault(o => o.NameProp == overrideProp);
                                 var active = prop?.IsOverride ?? false;
-                                var value = prop.Value;
+                                var value = prop?.Value;
 
                                 val[doc.GetHashCode()] = (value, active);
                             }
