@@ -146,9 +146,8 @@ namespace syriRix.Services
                                     pointOnDuctLocationCurve,
                                     flexDuctBegin));
                                 newDuct.SetSizeFrom(connector);
-                                duct.GetNearestUnusedConnector(pointOnDuctLocationCurve)
-                                    .ConnectTo(newDuct
-                                        .GetNearestUnusedConnector(pointOnDuctLocationCurve));
+                                NewElbowFitting(duct.GetNearestUnusedConnector(pointOnDuctLocationCurve),
+                                    newDuct.GetNearestUnusedConnector(pointOnDuctLocationCurve));
                                 var newFlexDuct = new FlexDuctWrapper(
                                     Document.Create.NewFlexDuct(
                                         newDuct.GetNearestUnusedConnector(pointOnDuctLocationCurve),
