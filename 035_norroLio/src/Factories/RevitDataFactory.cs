@@ -128,7 +128,7 @@ namespace norroLio.Factories
             // borrower; an empty string means none was found.
             foreach (Element element in fec)
             {
-                string name = element.get_Parameter(BuiltInParameter.ELEM_PARTITION_PARAM)?.AsString();
+                string name = element.get_Parameter(BuiltInParameter.EDITED_BY)?.AsString();
                 
                 if (!string.IsNullOrEmpty(name))
                 {
