@@ -10,10 +10,12 @@ namespace norroLio.Helpers
     public static class FilterRuleHelper
     {
         /// <summary>
-        /// Cache of unit type per parameter id, shared by every document and filter for the process
-        /// lifetime; the first resolved unit wins for that id.
+        /// Cache of unit type per parameter id, shared by every filter of the most recently used
+        /// document; the first resolved unit wins for that id.
         /// </summary>
         private static readonly Dictionary<long, ForgeTypeId> UnitTypeCache = new Dictionary<long, ForgeTypeId>();
+
+        private static Document _unitCacheDocument;
 
         public static IEnumerable<FilterRule> CollectRules(ParameterFilterElement pfe)
         {
@@ -198,6 +200,12 @@ namespace norroLio.Helpers
         private static bool TryGetUnitTypeId(Document doc, ElementId pid, ParameterFilterElement pfe, out ForgeTypeId unitTypeId)
         {
             long intVal = GetIdValue(pid);
+
+            if (!ReferenceEquals(_unitCacheDocument, doc))
+            {
+                UnitTypeCache.Clear();
+                _unitCacheDocument = doc;
+            }
 
             // Cached unit skips the element scans below, which can be costly on large models.
             if (UnitTypeCache.TryGetValue(intVal, out unitTypeId))
