@@ -48,6 +48,8 @@ namespace norroLio.ViewModels
         protected override void UpdateSerchName()
         {
             FilterItemSummary();
+            if (ItemsSummaries == null)
+                return;
             UpdateFilteredCount();
         }
         
