@@ -41,6 +41,8 @@ namespace mpNotes
             }
 
             var doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            if (doc == null)
+                return;
             var db = doc.Database;
             try
             {

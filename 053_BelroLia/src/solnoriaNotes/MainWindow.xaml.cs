@@ -43,6 +43,8 @@ namespace solnoriaNotes
                 return;
 
             var acDoc = Application.DocumentManager.MdiActiveDocument;
+            if (acDoc == null)
+                return;
             var acCurDb = acDoc.Database;
             try
             {
