@@ -163,9 +163,13 @@ namespace mpNumbering.Helpers
             
             PrepateMinMax(ref startValue, ref step, ref min, ref max);
             
-            // The start moves ahead by whole steps. For example, start 1, step 2 and currentStep 3
-            // give 7 before wrapping.
-            startValue += step * currentStep;
+            // The start moves ahead one step at a time and wraps as the sequence does. For example,
+            // start 1, step 2 and currentStep 3 give 7 when no wrapping applies.
+            for (int i = 0; i < currentStep; i++)
+            {
+                startValue += step;
+                CheckAndSetMinMax(ref startValue, min, max);
+            }
             
             CheckAndSetMinMax(ref startValue, min, max);
             
@@ -244,16 +248,11 @@ namespace mpNumbering.Helpers
                 if (maximum != 0d &&
                     startNumber > maximum)
                 {
-                    // The start is folded into the range by modulo the range size. With min 1 and
-                    // max 5, the interval is 5, so 12 becomes 2, and 10 gives 0, which then
-                    // becomes 5.
+                    // The start is folded into the range by modulo the range size, counted from
+                    // the minimum. With min 1 and max 5, the interval is 5, so 12 becomes 2 and
+                    // 10 becomes 5.
                     double interval = maximum - minimum + 1;
-                    startNumber = startNumber % interval;
-
-                    if (startNumber == 0d)
-                    {
-                        startNumber = maximum;
-                    }
+                    startNumber = (startNumber - minimum) % interval + minimum;
 
                     if (userConfig.NumberingMethod is not NumberingMethod.Number)
                     {

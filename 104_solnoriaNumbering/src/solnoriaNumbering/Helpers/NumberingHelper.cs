@@ -144,9 +144,14 @@ public class NumberingHelper
 
         PrepateMinMax(ref startNumber, ref step, ref minimum, ref maximum);
 
-        // Jump straight to the value for this step, then wrap once against the limits before
-        // formatting.
-        startNumber += step * currentStep;
+        // Move ahead one step at a time, wrapping as the sequence does, then check against the
+        // limits before formatting.
+        for (var i = 0; i < currentStep; i++)
+        {
+            startNumber += step;
+            CheckAndSetMinMax(ref startNumber, minimum, maximum);
+        }
+
         CheckAndSetMinMax(ref startNumber, minimum, maximum);
 
         var strings = IterateNumber(1, startNumber, step, minimum, maximum, decimalRank);
@@ -210,12 +215,10 @@ public class NumberingHelper
             if (maximum != 0 && startNumber > maximum)
             {
                 var fullIntervalRange = maximum - minimum + 1;
-                // Wrap the start value into the min..max range, counting both ends. With min 1,
-                // max 10 and start 23 the range is 10, so the start becomes 3; a start of 30 gives
-                // 0 and is then moved to max, 10.
-                startNumber %= fullIntervalRange;
-                if (startNumber == 0)
-                    startNumber = maximum;
+                // Wrap the start value into the min..max range, counting both ends from the
+                // minimum. With min 1, max 10 and start 23 the range is 10, so the start becomes 3,
+                // and a start of 30 becomes 10.
+                startNumber = (startNumber - minimum) % fullIntervalRange + minimum;
             }
         }
     }
