@@ -50,14 +50,17 @@ namespace mprSplitRebar.Services
                 // The progress window runs on a separate background STA thread, so it stays
                 // responsive while this thread holds the Revit transaction. It is only shown for
                 // more than one bar.
+                var windowCreated = new ManualResetEventSlim(false);
                 var thread = new Thread(() =>
                 {
                     progressWindowWindow = new ProgressWindow { ProgressBar = { Maximum = rebars.Count } };
+                    windowCreated.Set();
                     ModPlus.ShowModal(progressWindowWindow);
                 });
                 thread.SetApartmentState(ApartmentState.STA);
                 thread.IsBackground = true;
                 thread.Start();
+                windowCreated.Wait();
             }
 
             using (var t = new Transaction(doc, Language.GetPluginLocalName(ModPlusConnector.Instance)))
@@ -297,8 +300,8 @@ namespace mprSplitRebar.Services
                         Rebar GetNewRebar(Line rebarLine, int lineIndex)
                         {
                             Rebar createdRebar;
-                            // Every piece except the last is built as a bent bar and gets both
-                            // hooks. The last piece is a plain straight bar.
+                            // Every piece except the last is built as a bent bar; only the first
+                            // one gets the start hook. The last piece is a plain straight bar.
                             if (_connectMethod.ConnectMethod is CurvedRodsConnectMethod curvedRodsConnectMethod
                                 && lineIndex != splitLines.Count - 1)
                             {
@@ -306,8 +309,8 @@ namespace mprSplitRebar.Services
                                     doc,
                                     rebarShape.RebarStyle,
                                     rebarBarType,
-                                    startHook,
-                                    endHook,
+                                    lineIndex == 0 ? startHook : null,
+                                    null,
                                     host,
                                     normal,
                                     GetCurvedRodCurves(rebarLine, normal, diameter),
@@ -318,8 +321,8 @@ namespace mprSplitRebar.Services
 
                                 // Revit picks or creates a shape for the curves. When a named
                                 // shape is configured and differs, it is applied, and the
-                                // auto-created shape is deleted. Failures here are ignored, so the
-                                // bar keeps the automatic shape.
+                                // auto-created shape is deleted unless it was in the model before.
+                                // Failures here are ignored, so the bar keeps the automatic shape.
                                 if (!string.IsNullOrEmpty(curvedRodsConnectMethod.RebarShapeName))
                                 {
                                     var createdShapeId = createdRebar.GetShapeId();
@@ -331,7 +334,8 @@ namespace mprSplitRebar.Services
                                         try
                                         {
                                             createdRebar.GetShapeDrivenAccessor().SetRebarShapeId(requiredShape.Id);
-                                            doc.Delete(createdShapeId);
+                                            if (allRebarShapes.All(s => s.Id != createdShapeId))
+                                                doc.Delete(createdShapeId);
                                         }
                                         catch
                                         {
