@@ -152,6 +152,9 @@ public class FamilyWrapper : IEquatable<FamilyWrapper>
 		{
 			GetDocument().Close(false);
 			_doc = null;
+			_familyManagerService = null;
+			DocumentOpened = false;
+			_documentWasOpened = false;
 			RemoveBackups();
 		}
 	}
