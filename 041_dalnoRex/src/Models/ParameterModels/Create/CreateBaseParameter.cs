@@ -22,13 +22,25 @@ namespace dalnoRex.Models.ParameterModels.Create
         private ParameterDataTypeModel _dataType;
         private ExternalDefinition _externalDefinition;
         private string _description;
+        private static readonly object TimeCreateLock = new object();
+        private static DateTime _lastTimeCreate;
+
+        private static DateTime NextTimeCreate()
+        {
+            lock (TimeCreateLock)
+            {
+                var now = DateTime.Now;
+                _lastTimeCreate = now > _lastTimeCreate ? now : _lastTimeCreate.AddTicks(1);
+                return _lastTimeCreate;
+            }
+        }
 
         /// <inheritdoc />
         protected CreateBaseParameter()
         {
             // Equality and hashing rely on this timestamp, so two parameters with the same name
-            // and type still differ as long as they were created at different moments.
-            TimeCreate = DateTime.Now;
+            // and type still differ; every instance receives a distinct timestamp.
+            TimeCreate = NextTimeCreate();
             // Any change to Name, DataType, Group or IsCreateForInstance, including ones raised by
             // derived classes, re-runs the fill check through this handler.
             base.PropertyChanged += OnPropertyChanged;
