@@ -222,7 +222,14 @@ namespace dalnoRex.Models.ParameterModels.Edit
             // the data-type check.
             if (InstanceOrType == InstanceOrType.Type)
                 return false;
-            return RevitTypesGuessExtensions.GuessCanChangeVaryByGroup(InternalDefinition.GetDataType());
+            try
+            {
+                return RevitTypesGuessExtensions.GuessCanChangeVaryByGroup(InternalDefinition.GetDataType());
+            }
+            catch
+            {
+                return false;
+            }
         }
 
         protected override void UpdateVisibility()
