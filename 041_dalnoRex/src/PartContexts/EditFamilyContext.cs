@@ -1173,7 +1173,7 @@ namespace dalnoRex.PartContexts {
         }
 
         /// <summary>
-        /// Runs the action against a read-only copy of this family's own saved file. The finally
+        /// Runs the action against a read-only copy of a family file chosen by the user. The finally
         /// block reactivates the original document before closing the copy, so the active document
         /// is this one again. If the family has no file on disk, only a message is shown.
         /// </summary>
@@ -1188,7 +1188,10 @@ namespace dalnoRex.PartContexts {
             {
                 // A null result means the file could not be opened. In that case nothing runs and
                 // the overlay is not touched.
-                var source = new FamilyCollectorService(null).GetReadOnlyFamilyFromFile(filePath);
+                var openFileDialog = new Microsoft.Win32.OpenFileDialog { Filter = "*.rfa|*.rfa" };
+                if (openFileDialog.ShowDialog(Interop.GetCurrentWindow()) != true)
+                    return;
+                var source = new FamilyCollectorService(null).GetReadOnlyFamilyFromFile(openFileDialog.FileName);
                 if (source == null)
                     return;
                 try
