@@ -123,8 +123,8 @@ namespace dalnoRex.PartContexts
                 OnPropertyChanged(nameof(IsVisibleFileControls));
                 OnPropertyChanged(nameof(IsVisibleProjectBrowserControls));
                 // The families leaving the view are raised as removed before the clear, which also
-                // adds them to _familiesToClose; restoring them from the cache later does not take
-                // them back out of that set.
+                // adds them to _familiesToClose; restoring them from the cache later takes them
+                // back out of that set.
                 FamiliesRemoved?.Invoke(this, Families);
                 Families.Clear();
                 
@@ -133,6 +133,7 @@ namespace dalnoRex.PartContexts
                 {
                     foreach (var family in cachedFamilies)
                     {
+                        _familiesToClose.Remove(family);
                         Families.Add(family);
                     }
                     FamiliesAdded?.Invoke(this, Families);
