@@ -500,7 +500,7 @@ namespace dalnoRex.Services
                     new ElementIsElementTypeFilter());
                 var element = new FilteredElementCollector(doc)
                     .WherePasses(rareFilter).FirstElement();
-                return element.Category;
+                return element?.Category;
             }
 
             return Category.GetCategory(doc, category.SourceBuiltInCategory);
