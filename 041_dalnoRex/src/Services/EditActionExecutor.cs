@@ -414,7 +414,7 @@ public class EditActionExecutor
         });
 
     private ExecutionResult SetParameterIsLocked(FamilyParameter parameter, bool isLocked) => InvokeInTransaction(
-        () => { _familyManagerService.SetIsLocked(parameter, isLocked); });
+        () => { _familyManagerService.SetIsLocked(parameter, isLocked); return parameter; });
 
     private ExecutionResult ChangeDefinition(EditProjectParameter parameter, List<BaseEditAction> actions, ResultService resultService) => InvokeInTransaction(() =>
     {
