@@ -207,8 +207,8 @@ namespace dalnoRex.ViewModels
 
         /// <summary>
         /// On Add, empty items are pruned after every parameter, since one parameter may leave
-        /// behind items with no sources. On Remove, only the first item that contains the parameter
-        /// is updated, so a parameter listed under several values stays in the others.
+        /// behind items with no sources. On Remove, every item that contains the parameter is
+        /// updated, and items left without sources are dropped.
         /// </summary>
         private void SourceParameterModelCollectionOnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -249,10 +249,12 @@ namespace dalnoRex.ViewModels
                 var removed = e.OldItems.OfType<BaseTableParameter>();
                 foreach (var parameter in removed)
                 {
-                    var item = _items.FirstOrDefault(i => i.SourceCollection.Contains(parameter));
-                    item?.SourceCollection.Remove(parameter);
-                    if (item != null && !item.SourceCollection.Any())
-                        _items.Remove(item);
+                    foreach (var item in _items.Where(i => i.SourceCollection.Contains(parameter)).ToList())
+                    {
+                        item.SourceCollection.Remove(parameter);
+                        if (!item.SourceCollection.Any())
+                            _items.Remove(item);
+                    }
                 }
             }
         }
@@ -316,9 +318,15 @@ namespace dalnoRex.ViewModels
                 // Свойства стадия, группа и габаритный могут иметь несколько значений
                 if (_valueHasStringList && !string.IsNullOrEmpty(value))
                 {
-                    foreach (var valueItem in value.Split(';'))
+                    var values = value.Split(';').Select(v => v.Trim()).ToList();
+                    UpdateFilterItem(parameter, values[0]);
+                    foreach (var valueItem in values.Skip(1))
                     {
-                        UpdateFilterItem(parameter, valueItem.Trim());
+                        var finded = _items.FirstOrDefault(i => i.DisplayName == valueItem);
+                        if (finded == null)
+                            _items.Add(new HeaderFilterItem(valueItem, parameter));
+                        else if (!finded.SourceCollection.Contains(parameter))
+                            finded.SourceCollection.Add(parameter);
                     }
                 }
                 else
@@ -349,8 +357,8 @@ namespace dalnoRex.ViewModels
 
         /// <summary>
         /// The parameter is first removed from every item and then added to the item for its new
-        /// value. With a string list this runs once per part, so each pass removes the parts added
-        /// before it and only the last part survives.
+        /// value. With a string list this runs for the first part only; the caller adds the other
+        /// parts afterwards.
         /// </summary>
         private void UpdateFilterItem(BaseTableParameter newItem, string newItemValue)
         {
