@@ -59,6 +59,7 @@ namespace dalnoRex.ViewModels
             AcceptCommand = new RelayCommand(
                 () =>
                 {
+                    SpfContext.CurrentSpfChanged -= OnCurrentSpfChanged;
                     RestoreSpfVisibility();
                     acceptAction.Invoke(this);
                 },
@@ -66,6 +67,7 @@ namespace dalnoRex.ViewModels
             CancelCommand = new RelayCommand(
                 () =>
                 {
+                    SpfContext.CurrentSpfChanged -= OnCurrentSpfChanged;
                     RestoreSpfVisibility();
                     cancelAction.Invoke();
                 });
@@ -78,9 +80,9 @@ namespace dalnoRex.ViewModels
 
             SpfContext = spfContext;
             // Re-filter whenever another SPF is loaded, since the hidden and existing marks are
-            // stored per definition object. The handler is never removed, so the context stays
-            // reachable from spfContext.
-            spfContext.CurrentSpfChanged += (_, _) => FilterSpf();
+            // stored per definition object. The handler is removed when the dialog is accepted or
+            // cancelled.
+            spfContext.CurrentSpfChanged += OnCurrentSpfChanged;
 
             FilterSpf();
         }
@@ -193,6 +195,8 @@ namespace dalnoRex.ViewModels
                 for (var i = spfGroup.Definitions.Count - 1; i >= 0; i--)
                 {
                     var definition = spfGroup.Definitions[i];
+                    definition.Exists = false;
+                    definition.IsIndicationVisible = false;
                     
                     // A wrong data type hides the definition permanently for this dialog, and no
                     // later check runs for it.
@@ -223,6 +227,8 @@ namespace dalnoRex.ViewModels
             }
         }
         
+        private void OnCurrentSpfChanged(object sender, SpfFile e) => FilterSpf();
+
         /// <summary>
         /// Clears only visibility flags; Exists and IsIndicationVisible set by FilterSpf are left
         /// as they are.
