@@ -312,6 +312,10 @@ public class EditFormulaContext : ObservableObject
 
         ErrorMessage = exceptionMessage;
 
-        return string.IsNullOrEmpty(ErrorMessage);
+        var isValid = string.IsNullOrEmpty(ErrorMessage);
+        if (!isValid)
+            IsEnabledAcceptWithErrors = true;
+
+        return isValid;
     }
 }
