@@ -246,8 +246,14 @@ namespace dalnoRex.Views.Controls
                 return;
 
             // The category combo's handler is detached while Category follows the selected item,
-            // so choosing an item does not rerun Search and hide the list around it. Relies on the
-            // template being applied, since _categoryComboBox is null before that.
+            // so choosing an item does not rerun Search and hide the list around it. Before the
+            // template is applied _categoryComboBox is null, so only Category is updated.
+            if (comboBoxSearchControl._categoryComboBox == null)
+            {
+                comboBoxSearchControl.Category = comboBoxSearchControl.SelectedItem.Category;
+                return;
+            }
+
             comboBoxSearchControl._categoryComboBox.SelectionChanged -=
                 comboBoxSearchControl.CategoryComboBoxOnSelectionChanged;
             comboBoxSearchControl.Category = comboBoxSearchControl.SelectedItem.Category;
