@@ -700,13 +700,13 @@ namespace pelteTra.Utils
             {
                 leader.Attachment = candidate.Shelf == null
                     ? TextAttachmentType.AttachmentBottomOfTop
-                    : TextAttachmentType.AttachmentMiddleOfBottom;
+                    : TextAttachmentType.AttachmentBottomLine;
                 // \P is the MText paragraph break, so each source line becomes its own paragraph.
                 leader.Contents = string.Join("\\P", textGroup.Lines.Select(EscapeMText));
             }
             else
             {
-                leader.Attachment = TextAttachmentType.AttachmentBottomOfBottom;
+                leader.Attachment = TextAttachmentType.AttachmentBottomOfTopLine;
                 // The text above the shelf is joined into one paragraph with spaces. The text
                 // under the shelf keeps its own lines.
                 leader.Contents =

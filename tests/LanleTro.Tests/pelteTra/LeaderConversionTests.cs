@@ -59,7 +59,7 @@ namespace LanleTro.Tests.pelteTra
                 // a filled triangle pointing at the tip is the default arrow, sized by its length
                 Assert.True(mLeader.ArrowSymbolId.IsNull);
                 Assert.Equal(2.5, mLeader.ArrowSize, 9);
-                Assert.Equal(TextAttachmentType.AttachmentMiddleOfBottom, mLeader.TextAttachmentType);
+                Assert.Equal(TextAttachmentType.AttachmentBottomLine, mLeader.TextAttachmentType);
             }
 
             Assert.Contains(doc.Editor.Messages, m => m.EndsWith(": 1"));
@@ -125,7 +125,7 @@ namespace LanleTro.Tests.pelteTra
             var leader = Assert.Single(leaders);
             Assert.Empty(unrecognized);
             Assert.Equal("TOP\\PBOTTOM", leader.Contents);
-            Assert.Equal(TextAttachmentType.AttachmentBottomOfBottom, leader.Attachment);
+            Assert.Equal(TextAttachmentType.AttachmentBottomOfTopLine, leader.Attachment);
             Assert.Equal(4, leader.ReplacedEntities.Count);
 
             leader = Assert.Single(Recognize(db, new UserSettings { IsTextUnderShelfSearched = false }, out unrecognized));
