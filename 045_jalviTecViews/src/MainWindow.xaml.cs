@@ -424,10 +424,13 @@ namespace jalviTec.Views
                     var boundingBoxCenterPoint = points.GetCenterPoint();
 
                     // Zooms to a cube with half-side ScaleFactor around the centre. For example,
-                    // centre (10, 5, 3) and factor 2 give corners (8, 3, 1) and (12, 7, 5). Only
-                    // the first open UI view is zoomed.
+                    // centre (10, 5, 3) and factor 2 give corners (8, 3, 1) and (12, 7, 5). The
+                    // open UI view of the active view is zoomed.
                     var scaleFactor = jalviTec.Application.Settings.Instance.ScaleFactor;
-                    ModPlus.UiApplication.ActiveUIDocument.GetOpenUIViews()[0].ZoomAndCenterRectangle(
+                    var uiDoc = ModPlus.UiApplication.ActiveUIDocument;
+                    var activeUiView = uiDoc.GetOpenUIViews().FirstOrDefault(v => v.ViewId.Equals(uiDoc.ActiveView.Id))
+                                       ?? uiDoc.GetOpenUIViews()[0];
+                    activeUiView.ZoomAndCenterRectangle(
                         new XYZ(boundingBoxCenterPoint.X - scaleFactor, boundingBoxCenterPoint.Y - scaleFactor,
                             boundingBoxCenterPoint.Z - scaleFactor),
                         new XYZ(boundingBoxCenterPoint.X + scaleFactor, boundingBoxCenterPoint.Y + scaleFactor,
