@@ -1680,6 +1680,7 @@ namespace drasaTro
                 {
                     case BrowserView view:
                         viewIds.Add(view.ViewId);
+                        viewIds.AddRange(view.SubItems.OfType<BrowserView>().Select(v => v.ViewId));
                         break;
                     case BrowserGroup group:
                         viewIds.AddRange(GetAllViewIds(group));
