@@ -700,7 +700,7 @@ internal class TabsService : BaseTabsService
                                 var copyPathMenuItem = new MenuItem { Header = Language.GetItem(RevitDlls, "tcm6") };
                                 // Enabled state is rechecked each time the menu opens, because the
                                 // document may be saved to disk after the menu was built.
-                                tabItem.ContextMenuOpening += (_, _) =>
+                                contextMenu.Opened += (_, _) =>
                                     copyPathMenuItem.IsEnabled = File.Exists(document.PathName);
                                 copyPathMenuItem.Click += (_, _) =>
                                     SafeExecute.Execute(() => FileSystemHelper.OpenExplorerAndSelectFile(
@@ -708,7 +708,7 @@ internal class TabsService : BaseTabsService
                                 contextMenu.Items.Add(copyPathMenuItem);
 
                                 var copyCatalogMenuItem = new MenuItem { Header = Language.GetItem(RevitDlls, "tcm7") };
-                                tabItem.ContextMenuOpening += (_, _) =>
+                                contextMenu.Opened += (_, _) =>
                                     copyCatalogMenuItem.IsEnabled = File.Exists(document.PathName);
                                 copyCatalogMenuItem.Click += (_, _) =>
                                     SafeExecute.Execute(() => Clipboard.SetText(document.PathName));
@@ -785,7 +785,7 @@ internal class TabsService : BaseTabsService
                             try
                             {
                                 var closeOtherViewsMenuItem = new MenuItem { Header = Language.GetItem(RevitDlls, "tcm11") };
-                                tabItem.ContextMenuOpening += (_, _) =>
+                                contextMenu.Opened += (_, _) =>
                                 {
                                     closeOtherViewsMenuItem.IsEnabled =
                                         UiApplication.ActiveUIDocument.GetOpenUIViews().Count > 1;
@@ -818,7 +818,7 @@ internal class TabsService : BaseTabsService
                                 var closeAllExceptCurrentOneMenuItem = new MenuItem
                                     { Header = Language.GetItem(RevitDlls, "tcm10") };
                                 Button? closeButton = null;
-                                tabItem.ContextMenuOpening += (_, _) =>
+                                contextMenu.Opened += (_, _) =>
                                 {
                                     // The close button is looked up on first opening of the menu,
                                     // when the tab's visual tree exists, and is then kept for
@@ -874,7 +874,7 @@ internal class TabsService : BaseTabsService
                             try
                             {
                                 var saveOtherFilesMenuItem = new MenuItem { Header = Language.GetItem(RevitDlls, "tcm13") };
-                                tabItem.ContextMenuOpening += (_, _) =>
+                                contextMenu.Opened += (_, _) =>
                                 {
                                     saveOtherFilesMenuItem.IsEnabled = UiApplication.Application.Documents.Size > 1;
                                 };
@@ -926,7 +926,7 @@ internal class TabsService : BaseTabsService
                             {
                                 var closeOtherFilesMenuItem = new MenuItem
                                     { Header = Language.GetItem(RevitDlls, "tcm15") };
-                                tabItem.ContextMenuOpening += (_, _) =>
+                                contextMenu.Opened += (_, _) =>
                                 {
                                     closeOtherFilesMenuItem.IsEnabled = UiApplication.Application.Documents.Size > 1;
                                 };
