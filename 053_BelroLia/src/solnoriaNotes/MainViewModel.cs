@@ -218,7 +218,7 @@ namespace solnoriaNotes
                     using (var trans = acCurDb.TransactionManager.StartTransaction())
                     {
                         // The entity is opened for write because ConvertFieldToText changes the
-                        // MText. The change is kept by the commit.
+                        // MText. The transaction is aborted so the drawing keeps its fields.
                         var ent = (Entity)trans.GetObject(per.ObjectId, OpenMode.ForWrite);
                         // Exact type checks are used, so derived text types match neither branch
                         // and give an empty result.
@@ -238,7 +238,7 @@ namespace solnoriaNotes
                             result = dbText.Contents;
                         }
 
-                        trans.Commit();
+                        trans.Abort();
                     }
                 }
 

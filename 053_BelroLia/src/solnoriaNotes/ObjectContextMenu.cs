@@ -120,8 +120,8 @@ namespace solnoriaNotes
                 {
                     using (var tr = db.TransactionManager.StartTransaction())
                     {
-                        // Opened for write because field conversion modifies the MText; the commit
-                        // keeps fields replaced by their text in the drawing.
+                        // Opened for write because field conversion modifies the MText; the
+                        // transaction is aborted so the drawing keeps its fields.
                         var ent = (Entity)tr.GetObject(oid, OpenMode.ForWrite);
                         // Other entity types leave the value empty.
                         if (ent is DBText dbText) v += dbText.TextString + Environment.NewLine;
@@ -132,7 +132,7 @@ namespace solnoriaNotes
                             v += mText.Contents + Environment.NewLine;
                         }
 
-                        tr.Commit();
+                        tr.Abort();
                     }
                 }
 
