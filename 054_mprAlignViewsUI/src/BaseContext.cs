@@ -286,12 +286,12 @@ public class BaseContext : ObservableObject
         var box = viewport.GetBoxOutline();
         var sheetCenter = (box.MinimumPoint + box.MaximumPoint) / 2;
 
-        // Quarter-turn viewports are rotated by the opposite angle, and the origin maps the view
-        // outline centre onto the viewport box centre.
+        // Quarter-turn viewports are rotated by the same angle as on the sheet, and the origin maps
+        // the view outline centre onto the viewport box centre.
         var transformRotation = viewport.Rotation switch
         {
-            ViewportRotation.Counterclockwise => Transform.CreateRotation(XYZ.BasisZ, -Math.PI / 2),
-            ViewportRotation.Clockwise => Transform.CreateRotation(XYZ.BasisZ, Math.PI / 2),
+            ViewportRotation.Counterclockwise => Transform.CreateRotation(XYZ.BasisZ, Math.PI / 2),
+            ViewportRotation.Clockwise => Transform.CreateRotation(XYZ.BasisZ, -Math.PI / 2),
             _ => Transform.Identity
         };
 
