@@ -121,7 +121,8 @@ namespace ModPlusAPI.DrawingControl.Controls
             {
                 if (drawingControl.SwitchGridOnWhenAllowableScale)
                 {
-                    drawingControl.GridOn = true;
+                    drawingControl.SetValue(GridOnProperty, true);
+                    drawingControl.SwitchGridOnWhenAllowableScale = false;
                 }
             }
 
