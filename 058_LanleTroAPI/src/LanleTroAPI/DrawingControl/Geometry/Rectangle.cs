@@ -156,7 +156,7 @@ namespace ModPlusAPI.DrawingControl.Geometry
 
                 if (!value.Equals(topLeftPoint))
                 {
-                    _firstPoint = topLeftPoint;
+                    _firstPoint = value;
                     _secondPoint = botRightPoint;
                 }
             }
@@ -178,7 +178,7 @@ namespace ModPlusAPI.DrawingControl.Geometry
 
                 if (!value.Equals(topRightPoint))
                 {
-                    _firstPoint = topRightPoint;
+                    _firstPoint = value;
                     _secondPoint = botLeftPoint;
                 }
             }
@@ -200,7 +200,7 @@ namespace ModPlusAPI.DrawingControl.Geometry
 
                 if (!value.Equals(botRightPoint))
                 {
-                    _firstPoint = botRightPoint;
+                    _firstPoint = value;
                     _secondPoint = topLeftPoint;
                 }
             }
@@ -222,7 +222,7 @@ namespace ModPlusAPI.DrawingControl.Geometry
 
                 if (!value.Equals(botLeftPoint))
                 {
-                    _firstPoint = botLeftPoint;
+                    _firstPoint = value;
                     _secondPoint = topRightPoint;
                 }
             }
