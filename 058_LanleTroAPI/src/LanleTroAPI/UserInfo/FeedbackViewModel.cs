@@ -157,7 +157,7 @@ namespace ModPlusAPI.UserInfo
         private async Task SendEmail()
         {
             if (_emailSettings == null || !_emailSettings.IsAvailable())
-                return;
+                throw new InvalidOperationException("Email settings are not available.");
             var from = new MailAddress(_emailSettings.Address, "Feedback");
             var to = new MailAddress(_emailSettings.Address);
             using (var m = new MailMessage(from, to))
