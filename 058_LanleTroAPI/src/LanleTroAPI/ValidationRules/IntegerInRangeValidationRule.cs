@@ -21,7 +21,15 @@ namespace ModPlusAPI.ValidationRules
         /// <inheritdoc />
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
         {
-            var i = System.Convert.ToInt32(value);
+            int i;
+            try
+            {
+                i = System.Convert.ToInt32(value);
+            }
+            catch (System.FormatException)
+            {
+                return new ValidationResult(false, string.Format(Language.GetItem("LanleTroAPI", "m7"), MinValue, MaxValue));
+            }
             if (i < MinValue || i > MaxValue)
                 return new ValidationResult(false, string.Format(Language.GetItem("LanleTroAPI", "m7"), MinValue, MaxValue));
             
