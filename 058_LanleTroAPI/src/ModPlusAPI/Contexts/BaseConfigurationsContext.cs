@@ -354,11 +354,14 @@ namespace ModPlusAPI.Contexts {
                     var currentConfigurationIndex = 
                         Configurations.IndexOf(Configuration) - 1;
                     Configurations.Remove(Configuration);
-                    // When the last item is removed, Configuration keeps pointing at the removed
-                    // object. It is not set to null.
+                    // When the last item is removed, Configuration is set to null.
                     if (Configurations.Any())
                     {
                         Configuration = currentConfigurationIndex <= 0 ? Configurations.First() : Configurations[currentConfigurationIndex];
+                    }
+                    else
+                    {
+                        Configuration = null;
                     }
                 }));
 

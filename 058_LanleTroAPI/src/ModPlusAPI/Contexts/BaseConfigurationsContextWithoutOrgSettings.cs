@@ -385,12 +385,14 @@ namespace ModPlusAPI.Contexts
         {
             // The item just before the removed one is chosen. For the item at index 0 or 1 this
             // gives -1 or 0, and the first item is selected instead. If the list is left empty,
-            // the removed item stays selected.
+            // the selection is cleared.
             var index = Configurations.IndexOf(Configuration) - 1;
             Configurations.Remove(Configuration);
 
             if (Configurations.Any())
                 Configuration = index <= 0 ? Configurations.First() : Configurations[index];
+            else
+                Configuration = null;
         }));
 
         /// <summary>
