@@ -941,8 +941,12 @@ namespace ModPlusAPI.DrawingControl.Geometry
             // A(0,1), B(1,0), C(0,-1): tga = -1 and tgc = 1, so X = (-2 + 1 + 1) / 4 = 0. Then Y =
             // (0 - 0.5) + 0.5 = 0, which gives centre (0,0) and radius 1.
             centerPnt.X = ((tga * tgc * (dYa - dYc)) + (tgc * (dXa + dXb)) - (tga * (dXb + dXc))) / (2 * (tgc - tga));
-            centerPnt.Y = (-1 / tga * (centerPnt.X - ((dXa + dXb) / 2))) +
-                ((dYa + dYb) / 2);
+            if (tga != 0)
+                centerPnt.Y = (-1 / tga * (centerPnt.X - ((dXa + dXb) / 2))) +
+                    ((dYa + dYb) / 2);
+            else
+                centerPnt.Y = (-1 / tgc * (centerPnt.X - ((dXb + dXc) / 2))) +
+                    ((dYb + dYc) / 2);
 
             // Вычисление радиуса
             radius = (firstPnt - centerPnt).Length;
