@@ -170,9 +170,9 @@ public class CompositeGeometryImpl : BaseGeometry, ICompositeGeometry, INotifyPr
     {
         var centerPnt = CenterPnt;
         var dragOffsetVal = dragDropGlobalPoint - centerPnt;
-        // Only a positive offset on X or Y moves the group; an offset whose components are both
-        // zero or negative leaves it in place.
-        if (MathUtils.DGT(dragOffsetVal.X, 0) || MathUtils.DGT(dragOffsetVal.Y, 0))
+        // Any non-zero offset on X or Y moves the group; an offset whose components are both
+        // zero leaves it in place.
+        if (!MathUtils.DEQ(dragOffsetVal.X, 0) || !MathUtils.DEQ(dragOffsetVal.Y, 0))
         {
             Move(dragOffsetVal, drawingInfo, false);
         }
@@ -286,9 +286,9 @@ public class CompositeGeometryImpl : BaseGeometry, ICompositeGeometry, INotifyPr
         foreach (var child in Children)
         {
             if (child == null) continue;
-            // The short-circuit stops calling Move on the remaining children after the first one
-            // returns false, so those children keep their old position.
-            result = result && child.Move(moveOffset, drawingInfo, bRemoveDependencies);
+            // Every child is moved even after one returns false; the result reports whether all
+            // of them succeeded.
+            result = child.Move(moveOffset, drawingInfo, bRemoveDependencies) && result;
         }
 
         return result;
