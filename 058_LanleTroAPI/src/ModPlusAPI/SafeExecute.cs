@@ -83,7 +83,7 @@ namespace ModPlusAPI
             }
             catch (Exception exception)
             {
-                var callingAssembly = Assembly.GetCallingAssembly();
+                var callingAssembly = func?.Method.DeclaringType?.Assembly ?? Assembly.GetCallingAssembly();
                 ExceptionBox.ShowInExceptionBox(exception, callingAssembly, exceptionAdditionalMessage);
             }
         }
@@ -102,7 +102,7 @@ namespace ModPlusAPI
             }
             catch (Exception exception)
             {
-                var callingAssembly = Assembly.GetCallingAssembly();
+                var callingAssembly = action?.Method.DeclaringType?.Assembly ?? Assembly.GetCallingAssembly();
                 ExceptionBox.ShowInExceptionBox(exception, callingAssembly, exceptionAdditionalMessage);
                 catchAction?.Invoke();
             }
