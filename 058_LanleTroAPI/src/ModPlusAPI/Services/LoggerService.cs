@@ -558,9 +558,9 @@ namespace ModPlusAPI.Services
             {
                 try
                 {
-                    // This branch deletes any existing file, for both Session and Forever
-                    // lifetimes.
-                    if (File.Exists(filePath))
+                    // This branch deletes any existing file for the Session lifetime. Forever
+                    // files are kept.
+                    if (Lifetime != LogFileLifetime.Forever && File.Exists(filePath))
                         File.Delete(filePath);
                 }
                 catch (Exception)
