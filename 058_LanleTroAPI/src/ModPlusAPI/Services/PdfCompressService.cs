@@ -234,6 +234,10 @@ namespace ModPlusAPI.Services
                         }
                     }
                 }
+                catch (Exception)
+                {
+                    // Images that cannot be decoded or re-encoded are left as they are.
+                }
                 finally
                 {
                     // clean cached stuff
