@@ -152,7 +152,7 @@ public static class TableInsertionService
                 continue;
             }
 
-            if (mergeRange.TopRow > insertIndex)
+            if (mergeRange.BottomRow < insertIndex)
             {
                 continue;
             }
