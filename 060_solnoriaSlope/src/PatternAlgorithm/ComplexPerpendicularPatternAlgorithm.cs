@@ -259,7 +259,7 @@ public class ComplexPerpendicularPatternAlgorithm
 		using var boundaryLine2 = new Line(boundaryLine.TopPoint.Point, boundaryLine.BottomPoint.Point);
 		var intersectionPointsVertical = new Point3dCollection();
 
-		ray.IntersectWith(boundaryLine2, Intersect.OnBothOperands, BasePlane, intersectionPointsVertical, IntPtr.Zero, IntPtr.Zero);
+		ray.IntersectWith(boundaryLine2, Intersect.ExtendThis, BasePlane, intersectionPointsVertical, IntPtr.Zero, IntPtr.Zero);
 		if (intersectionPointsVertical.Count == 0)
 			return false;
 
@@ -452,9 +452,9 @@ public class ComplexPerpendicularPatternAlgorithm
 			else
 			{
 				// Without an anchor, the remaining nodes are spread evenly up to bottomTo and the
-				// loop ends. Because the divisor is one more than the node count, the last stroke
-				// stops short of bottomTo.
-				var remaining = segmentsCount - topIndex + 1;
+				// loop ends. The divisor equals the node count, so the last stroke ends at
+				// bottomTo.
+				var remaining = segmentsCount - topIndex;
 				var startDist = lastBottomDist;
 				var endDist = bottomTo.DistOnCurve;
 				for (var i = topIndex; i < segmentsCount; i++)
