@@ -55,9 +55,9 @@ public static class GeometryUtils
                     Point3d point = polyline.GetPointAtDist(d);
                     double paramAtDist = polyline.GetParameterAtDistance(d);
 
-                    if ((int)paramAtDist > lastSegmentIndex)
+                    while ((int)paramAtDist > lastSegmentIndex)
                     {
-                        lastSegmentIndex = (int)paramAtDist;
+                        lastSegmentIndex++;
                         pointsPath.Add(polyline.GetPoint2dAt(lastSegmentIndex));
                     }
 
