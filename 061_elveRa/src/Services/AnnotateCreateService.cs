@@ -125,8 +125,12 @@ namespace elveRa.Services
                                 CreateElevations(elevationConfiguration, elements, elevationCatConfigs)));
                             break;
                         case TagConfiguration tagConfiguration:
-                            SafeExecute.Execute(() => rebarTagsData.AddRange(
-                                CreateTags(tagConfiguration, elements, out allTagIds)));
+                            SafeExecute.Execute(() =>
+                            {
+                                rebarTagsData.AddRange(
+                                    CreateTags(tagConfiguration, elements, out var tagIds));
+                                allTagIds.AddRange(tagIds);
+                            });
                             break;
                     }
                 }
@@ -1250,15 +1254,10 @@ namespace elveRa.Services
             if (!elevationIds.Any())
                 return;
 
-            // Only the first processed elevation configuration supplies the minimum distances and
-            // the secondary types.
-            var configuration = configurations.FirstOrDefault(c => c.Proceed
-                && c is ElevationConfiguration) as ElevationConfiguration;
-
-            if (configuration is null)
-                return;
-
+            // Every processed elevation configuration supplies the minimum distances and the
+            // secondary types of its own categories.
             var minDistances = new Dictionary<ElevationCategoryConfiguration, (double, ElementType)>();
+            foreach (var configuration in configurations.Where(c => c.Proceed).OfType<ElevationConfiguration>())
             foreach (ElevationCategoryConfiguration catConfig in configuration.CategoryConfigurations)
             {
                 // A category may override the configuration's minimum vertical distance.
