@@ -625,9 +625,9 @@ namespace elveRa.Utils
                 edges.Sort((f, s) => f.AsCurve().GetEndPoint(0).Z.CompareTo(s.AsCurve().GetEndPoint(0).Z));
             else if (lineToCheck.IsParallelTo(_view.UpDirection))
             {
-                if (_view.RightDirection.IsAlmostEqualTo(XYZ.BasisX, 1e-05))
+                if (_view.RightDirection.IsAlmostEqualTo(XYZ.BasisX, 1e-05) || _view.RightDirection.IsAlmostEqualTo(-XYZ.BasisX, 1e-05))
                     edges.Sort((f, s) => f.AsCurve().GetEndPoint(0).X.CompareTo(s.AsCurve().GetEndPoint(0).X));
-                else if (_view.RightDirection.IsAlmostEqualTo(XYZ.BasisY, 1e-05))
+                else if (_view.RightDirection.IsAlmostEqualTo(XYZ.BasisY, 1e-05) || _view.RightDirection.IsAlmostEqualTo(-XYZ.BasisY, 1e-05))
                     edges.Sort((f, s) => f.AsCurve().GetEndPoint(0).Y.CompareTo(s.AsCurve().GetEndPoint(0).Y));
                 else
                     return outputEdges;
@@ -655,11 +655,11 @@ namespace elveRa.Utils
 
             // CropBox норально может быть не в плоскости секущего вида и в этому 
             // необходимо спроецировать угловые точки на эту плоскость
-            section.Project(cropBox.Min, out var minUv, out var _);
-            section.Project(new XYZ(cropBox.Max.X, cropBox.Min.Y, cropBox.Min.Z), out var uMaxVMinUv, out var _);
-            section.Project(new XYZ(cropBox.Min.X, cropBox.Max.Y, cropBox.Min.Z), out var uMinVMaxUv, out var _);
-            section.Project(new XYZ(cropBox.Max.X, cropBox.Max.Y, cropBox.Min.Z), out var uMaxVMaxUv, out var _);
-            section.Project(cropBox.Max, out var maxUv, out var _);
+            section.Project(cropBox.Transform.OfPoint(cropBox.Min), out var minUv, out var _);
+            section.Project(cropBox.Transform.OfPoint(new XYZ(cropBox.Max.X, cropBox.Min.Y, cropBox.Min.Z)), out var uMaxVMinUv, out var _);
+            section.Project(cropBox.Transform.OfPoint(new XYZ(cropBox.Min.X, cropBox.Max.Y, cropBox.Min.Z)), out var uMinVMaxUv, out var _);
+            section.Project(cropBox.Transform.OfPoint(new XYZ(cropBox.Max.X, cropBox.Max.Y, cropBox.Min.Z)), out var uMaxVMaxUv, out var _);
+            section.Project(cropBox.Transform.OfPoint(cropBox.Max), out var maxUv, out var _);
 
             // U bounds come from four bottom corners because a rotated box can put its extreme U
             // on any of them; V bounds use only the Min and Max corners.
