@@ -131,7 +131,7 @@ namespace elveRa.ViewModels.Configurations
             {
                 Proceed = Proceed,
                 OffsetFrom = OffsetFrom,
-                SelectedElementType = SelectedElementType.DisplayName,
+                SelectedElementType = SelectedElementType?.DisplayName ?? string.Empty,
                 CategoryConfigurationStates =
                     CategoryConfigurations.Select(c => c.GetState()).ToList(),
                 MergeDimension = MergeDimension
