@@ -96,7 +96,9 @@ namespace miveNix.Services.TreeBuilderService
             if (string.IsNullOrWhiteSpace(nextNodeName))
                 return;
 
-            var nextNode = parentNode.Children
+            var isLeaf = level == leaf.LeafPath.Count - 1;
+
+            var nextNode = isLeaf ? parentNode : parentNode.Children
                 .OfType<TreeNode>()
                 .FirstOrDefault(treeNode => treeNode.Name == nextNodeName);
 
@@ -109,7 +111,6 @@ namespace miveNix.Services.TreeBuilderService
             // For the path "Windows" - "210" - "Window_Type1", nodes are made for "Windows" and
             // "210", and the leaf is attached to the "210" node when level reaches 2, the last
             // index.
-            var isLeaf = level == leaf.LeafPath.Count - 1;
 
             if (isLeaf)
             {
