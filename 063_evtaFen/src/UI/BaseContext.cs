@@ -257,11 +257,16 @@ namespace evtaFen.UI
                         Configuration.SettingsContext.FormatVariableWidthLayer =
                             (string)structureSettings.Element("FormatVariableWidthLayer");
 
-                        // The file is deleted after the first section is migrated, so the import
-                        // runs at most once. The second section is still read from the XDocument
-                        // already loaded into memory. Deleting a file that is already gone throws
-                        // no error.
-                        File.Delete(StorageFile.GetFileName());
+                        // The migrated section is removed from the file, so it is imported at most
+                        // once. If a volume section remains that cannot be applied here, the file is
+                        // kept with only that section; otherwise it is deleted. The second section
+                        // is still read from the XDocument already loaded into memory. Deleting a
+                        // file that is already gone throws no error.
+                        structureSettings.Remove();
+                        if (volumeSettings != null && Configuration.VolumeSettingsContext == null)
+                            userSet.Save(StorageFile.GetFileName());
+                        else
+                            File.Delete(StorageFile.GetFileName());
                         SaveConfigurations();
                         RebuildTypeResults();
                     }
@@ -286,7 +291,11 @@ namespace evtaFen.UI
                                ? rt
                                : Enum.RoundType.HalfCentimeter;
 
-                        File.Delete(StorageFile.GetFileName());
+                        volumeSettings.Remove();
+                        if (structureSettings != null && Configuration.SettingsContext == null)
+                            userSet.Save(StorageFile.GetFileName());
+                        else
+                            File.Delete(StorageFile.GetFileName());
                         SaveConfigurations();
                         RebuildTypeResults();
                     }
