@@ -688,8 +688,9 @@ namespace renreRa.Services
                     buildHistoryByRoom[room.Id] = buildHistory;
                 }
 
-                // When a step removes earlier finishing, older steps sharing any visible element
-                // group are dropped from the room's history, since their elements are gone.
+                // When a step removes earlier finishing, older steps whose visible element groups
+                // are all visible in the new step are dropped from the room's history, since their
+                // elements are gone.
                 if (buildStep.Configuration.RemoveCreatedFinishingElements)
                 {
                     buildHistory.RemoveAll(existingStep => IsOverlappingBuildStep(existingStep, buildStep));
@@ -755,8 +756,8 @@ namespace renreRa.Services
         }
 
         /// <summary>
-        /// Two steps overlap when both have at least one of the same element group visible; a step
-        /// with no condition never overlaps.
+        /// An existing step is overlapped when every element group visible in it is also visible
+        /// in the new step; a step with no condition never overlaps.
         /// </summary>
         private static bool IsOverlappingBuildStep(FinishingBuildStepItem existingStep, FinishingBuildStepItem newStep)
         {
@@ -765,10 +766,10 @@ namespace renreRa.Services
             if (existingCondition == null || newCondition == null)
                 return false;
 
-            return (newCondition.FloorGroupBoxVisible && existingCondition.FloorGroupBoxVisible) ||
-                   (newCondition.WallGroupBoxVisible && existingCondition.WallGroupBoxVisible) ||
-                   (newCondition.CeilingGroupBoxVisible && existingCondition.CeilingGroupBoxVisible) ||
-                   (newCondition.BaseboardGroupBoxVisible && existingCondition.BaseboardGroupBoxVisible);
+            return (!existingCondition.FloorGroupBoxVisible || newCondition.FloorGroupBoxVisible) &&
+                   (!existingCondition.WallGroupBoxVisible || newCondition.WallGroupBoxVisible) &&
+                   (!existingCondition.CeilingGroupBoxVisible || newCondition.CeilingGroupBoxVisible) &&
+                   (!existingCondition.BaseboardGroupBoxVisible || newCondition.BaseboardGroupBoxVisible);
         }
 
         private static List<FinishingBuildStepItem> GetReplaySteps(
