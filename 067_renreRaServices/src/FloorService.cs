@@ -144,7 +144,9 @@ namespace renreRa.Services
                             // Offsets are compared in feet within _tolerance, so an existing floor
                             // is reused only if its stored height matches the requested offset.
                             // For example, 20 mm converts to about 0.0656 ft.
-                            if (Math.Abs(floor.get_Parameter(BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM).AsDouble() - floorTypeItem.LevelOffset.MmToFt()) >= _tolerance)
+                            if (Math.Abs(floor.get_Parameter(BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM).AsDouble() - (configurationItem.IsBottomOffsetRoomLevel
+                                    ? floorTypeItem.LevelOffset.MmToFt()
+                                    : floorTypeItem.LevelOffset.MmToFt() + roomWrapper.Room.BaseOffset)) >= _tolerance)
                                 continue;
 
                             // If the floor's sketch no longer exists, the floor is queued for
@@ -278,8 +280,8 @@ namespace renreRa.Services
                                 createdFloor.get_Parameter(BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM)
                                     .Set(levelOffset);
 
-                                // The core thickness is set to zero on every created floor.
-                                createdFloor.get_Parameter(BuiltInParameter.STRUCTURAL_FLOOR_CORE_THICKNESS).Set(0);
+                                // Every created floor is made non-structural.
+                                createdFloor.get_Parameter(BuiltInParameter.FLOOR_PARAM_IS_STRUCTURAL).Set(0);
 
                                 CopyParameterValueHelper.CopyParameterValues(roomWrapper.Room, createdFloor, conditionItem.FloorTypeParameterCopyRules, _resultService);
                                 CopyParameterValueHelper.SetParameterValues(createdFloor, conditionItem.FloorTypeParameterValueRules, _resultService);
