@@ -102,8 +102,8 @@ public class ExcelReader : IDisposable
                 try
                 {
                     var fileInfo = new FileInfo(fileName);
-                    // The copy goes to the temp folder under the original file name.
-                    copyFileName = Path.Combine(Path.GetTempPath(), fileInfo.Name);
+                    // The copy goes to the temp folder under a unique name with the file's extension.
+                    copyFileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + fileInfo.Extension);
                     File.Copy(fileName, copyFileName);
                     result = new ExcelReader(copyFileName, fileName);
                 }
@@ -153,7 +153,7 @@ public class ExcelReader : IDisposable
     {
         IXLWorksheet ws = _workbook.Worksheets.First(s => s.Name == sheetName);
 
-        return ws.RangeUsed()!.RangeAddress.ToString(XLReferenceStyle.A1);
+        return ws.RangeUsed()?.RangeAddress.ToString(XLReferenceStyle.A1) ?? string.Empty;
     }
 
     public void Convert(
@@ -168,7 +168,7 @@ public class ExcelReader : IDisposable
             IXLWorksheet workSheet = _workbook.Worksheet(worksheetName);
             // An empty address falls back to the used area whatever importRange says.
             IXLRange range = importRange == ImportRange.UsedArea || string.IsNullOrEmpty(importRangeAddress)
-                ? workSheet.RangeUsed()
+                ? workSheet.RangeUsed() ?? workSheet.Range("A1")
                 : workSheet.Range(importRangeAddress);
             Convert(workSheet, importRange, range, progressWindow, resultService);
         }
@@ -192,7 +192,7 @@ public class ExcelReader : IDisposable
                 IXLRange range;
                 if (excelTable.ImportRange == ImportRange.UsedArea)
                 {
-                    range = workSheet.RangeUsed();
+                    range = workSheet.RangeUsed() ?? workSheet.Range("A1");
                 }
                 else
                 {
@@ -200,7 +200,7 @@ public class ExcelReader : IDisposable
                     if (string.IsNullOrEmpty(excelTable.ImportRangeAddress))
                     {
                         excelTable.ImportRange = ImportRange.UsedArea;
-                        range = workSheet.RangeUsed();
+                        range = workSheet.RangeUsed() ?? workSheet.Range("A1");
                     }
                     else
                         range = workSheet.Range(excelTable.ImportRangeAddress);
@@ -242,7 +242,7 @@ public class ExcelReader : IDisposable
     {
         ExcelSheetData result = new ExcelSheetData(workSheet.Name);
 
-        IXLRange range = string.IsNullOrEmpty(importRange) ? workSheet.RangeUsed() : workSheet.Range(importRange);
+        IXLRange range = string.IsNullOrEmpty(importRange) ? workSheet.RangeUsed() ?? workSheet.Range("A1") : workSheet.Range(importRange);
         int firstRow = range.FirstRow().RowNumber();
         int lastRow = range.LastRow().RowNumber();
         int firstColumn = range.FirstColumn().ColumnNumber();
