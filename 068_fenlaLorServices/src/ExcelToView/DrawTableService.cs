@@ -579,7 +579,7 @@ public static class DrawTableService
         {
             try
             {
-                tableSectionData.SetRowHeight(i, rowsHeight[i].ConvertPxToFt_Horizontal());
+                tableSectionData.SetRowHeight(i, rowsHeight[i].ConvertPxToFt_Vertical());
             }
             catch (Exception ex)
             {
