@@ -25,7 +25,7 @@ namespace obmeRio.Converters
         {
             if (value is true && parameter != null)
             {
-                return Enum.Parse(targetType, parameter.ToString());
+                return Enum.Parse(targetType, parameter.ToString(), true);
             }
 
             // Unchecking a radio button leaves the source unchanged; only the checked button
