@@ -194,9 +194,9 @@ public class RevitLinkHandler : LinkHandlerBase
         if (filteredWorksetIds.Count == linkedWorksets.Count)
             return linkOptions;
 
-        // Starting from OpenLastViewed and then opening only the filtered ids makes the filtered
+        // Starting from CloseAllWorksets and then opening only the filtered ids makes the filtered
         // list the set of worksets that open.
-        var worksetConfig = new WorksetConfiguration(WorksetConfigurationOption.OpenLastViewed);
+        var worksetConfig = new WorksetConfiguration(WorksetConfigurationOption.CloseAllWorksets);
         worksetConfig.Open(filteredWorksetIds);
         return new RevitLinkOptions(false, worksetConfig);
     }
@@ -330,7 +330,7 @@ public class RevitLinkHandler : LinkHandlerBase
         {
             LinkPositioningType.SharedCoordinates => ImportPlacement.Shared,
             LinkPositioningType.OriginToOrigin => ImportPlacement.Origin,
-            LinkPositioningType.CenterToCenter => ImportPlacement.Origin,
+            LinkPositioningType.CenterToCenter => ImportPlacement.Centered,
             _ => ImportPlacement.Origin
         };
     }

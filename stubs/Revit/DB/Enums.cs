@@ -678,7 +678,8 @@ namespace Autodesk.Revit.DB
     public enum WorksetConfigurationOption
     {
         OpenAllWorksets,
-        OpenLastViewed
+        OpenLastViewed,
+        CloseAllWorksets
     }
 
     public enum WorksetKind
