@@ -103,11 +103,9 @@ namespace obmeRio.Services
                         // Если выброшено исключение, делаем откат транзакции
                         t.RollBack();
                         result.FailedCount++;
-                        // Errors is keyed by file path; the same path given twice may collide here
-                        // if both attempts fail.
-                        result.Errors.Add(
-                            file,
-                            GetLocalizedAddLinkErrorMessage(ex));
+                        // Errors is keyed by file path; the same path given twice keeps the last
+                        // error if both attempts fail.
+                        result.Errors[file] = GetLocalizedAddLinkErrorMessage(ex);
                     }
                 }
             }
@@ -126,9 +124,7 @@ namespace obmeRio.Services
                     // A link that was added but failed to unload is counted as failed too, so one
                     // file can add to both SuccessCount and FailedCount.
                     result.FailedCount++;
-                    result.Errors.Add(
-                        queued.FilePath,
-                        GetLocalizedAddLinkErrorMessage(ex));
+                    result.Errors[queued.FilePath] = GetLocalizedAddLinkErrorMessage(ex);
                 }
             }
 
