@@ -57,7 +57,7 @@ namespace obmeRio.Strategies
                 string pathWithoutPrefix = RevitServerPathHelper.ExtractPathWithoutPrefix(originalPath);
                 // Server paths are matched only against the part after the prefix, so text in the
                 // prefix never counts as a match.
-                return pathWithoutPrefix?.Contains(findValue) == true;
+                return pathWithoutPrefix?.Replace('\\', '/').Contains(findValue.Replace('\\', '/')) == true;
             }
             else
             {
