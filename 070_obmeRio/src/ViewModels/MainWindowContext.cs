@@ -633,9 +633,8 @@ namespace obmeRio.ViewModels
                     WorksetNamePrefix = _worksetNamePrefix
                 };
 
-                // The duplicate check compares file names only, so a file can be skipped just
-                // because its name appears inside an existing link's name, for example "A" inside
-                // "A_B".
+                // The duplicate check compares file names only, so a file is skipped when its name,
+                // with or without extension, equals an existing link's name, ignoring letter case.
                 var newFilePaths = filePaths
                     .Where(f => !IsLinkAlreadyExists(f))
                     .ToArray();
@@ -685,9 +684,11 @@ namespace obmeRio.ViewModels
         private bool IsLinkAlreadyExists(string filePath)
         {
             var fileName = Path.GetFileNameWithoutExtension(filePath);
-            // The match is case-sensitive, and it uses Contains, not equality; a link with a null
-            // Name would throw here, and the exception is caught in ConfirmAddLinks.
-            return Links.Any(link => link.Name.Contains(fileName));
+            var fullFileName = Path.GetFileName(filePath);
+            // The match ignores letter case and uses equality; a link with a null Name never matches.
+            return Links.Any(link => link.Name is not null &&
+                                     (string.Equals(link.Name, fileName, StringComparison.OrdinalIgnoreCase) ||
+                                      string.Equals(link.Name, fullFileName, StringComparison.OrdinalIgnoreCase)));
         }
 
         private void DeleteSelected()
