@@ -69,9 +69,9 @@ namespace ModPlus.Controls
 
         public EntityTypeAttributesItem Clone()
         {
-            // EntityType is cloned without a null check, so cloning the combined entry, whose type
-            // is null, throws.
-            var type = EntityType.Clone();
+            // EntityType is cloned only when set, so the combined entry, whose type is null,
+            // keeps a null type.
+            var type = EntityType?.Clone();
             var properties = Properties?.Select(p => p.Clone()).ToList();
             var parameters = Parameters?.Select(p => p.Clone()).ToList();
             var quantities = Quantities?.Select(p => p.Clone()).ToList();
