@@ -962,15 +962,22 @@ namespace ModPlus.Controls
                         break;
                     case ParameterEqualityType.Contains:
                         // A single "*" is treated as a literal. A leading "*" means "ends with"
-                        // and a trailing "*" means "starts with". The rest of the text is used as
-                        // a regular expression, not escaped, and the first such value decides the
-                        // result.
+                        // and a trailing "*" means "starts with". The rest of the text is matched
+                        // literally, and the remaining values are still checked.
                         if (val.Length > 1 && val.Contains("*"))
                         {
                             if (val.StartsWith("*"))
-                                return Regex.IsMatch(attributeValue, val.Substring(1) + "$");
+                            {
+                                if (Regex.IsMatch(attributeValue, Regex.Escape(val.Substring(1)) + "$"))
+                                    return true;
+                                break;
+                            }
                             if (val.EndsWith("*"))
-                                return Regex.IsMatch(attributeValue, "^" + val.Substring(0, val.Length - 1));
+                            {
+                                if (Regex.IsMatch(attributeValue, "^" + Regex.Escape(val.Substring(0, val.Length - 1))))
+                                    return true;
+                                break;
+                            }
                         }
                         // A "*" in the middle of a value is compared literally as a substring.
                         if (attributeValue.Contains(val))
@@ -980,9 +987,17 @@ namespace ModPlus.Controls
                         if (val.Length > 1 && val.Contains("*"))
                         {
                             if (val.StartsWith("*"))
-                                return !Regex.IsMatch(attributeValue, val.Substring(1) + "$");
+                            {
+                                if (!Regex.IsMatch(attributeValue, Regex.Escape(val.Substring(1)) + "$"))
+                                    return true;
+                                break;
+                            }
                             if (val.EndsWith("*"))
-                                return !Regex.IsMatch(attributeValue, "^" + val.Substring(0, val.Length - 1));
+                            {
+                                if (!Regex.IsMatch(attributeValue, "^" + Regex.Escape(val.Substring(0, val.Length - 1))))
+                                    return true;
+                                break;
+                            }
                         }
                         if (!attributeValue.Contains(val))
                             return true;
@@ -1211,9 +1226,9 @@ namespace ModPlus.Controls
             {
                 if (_attributes == null)
                 {
-                    // The attributes are built on first use. ToDictionary throws if a property,
-                    // parameter and quantity share the same name.
-                    _attributes = GetAttributes(_modelObject).ToDictionary(a => a.Name, a => a);
+                    // The attributes are built on first use. When several attributes share the
+                    // same name, the first one is kept.
+                    _attributes = GetAttributes(_modelObject).GroupBy(a => a.Name).ToDictionary(g => g.Key, g => g.First());
                 }
 
                 return _attributes.TryGetValue(identifier, out AttributeInfo attr) ? attr : null;
