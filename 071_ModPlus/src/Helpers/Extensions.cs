@@ -119,7 +119,7 @@ namespace ModPlus.Helpers
                     }
                     else
                     {
-                        var modelEntity = project.Assemblies.GetById(modelView.RepresentedEntityId);
+                        var modelEntity = project.Assemblies?.GetById(modelView.RepresentedEntityId);
                         if (modelEntity is IModel assemblyModel)
                         {
                             objects = assemblyModel.GetObjects();
