@@ -134,8 +134,8 @@ namespace dorsaNix.Contexts.Parts
                     NegativeButtonText = Language.GetCommonItem("no")
                 });
 
-            // Only an explicit "no" cancels; any other dialog result clears all tables.
-            if (dialogResult == MessageDialogResult.Negative)
+            // Only an explicit "yes" clears all tables; any other dialog result cancels.
+            if (dialogResult != MessageDialogResult.Affirmative)
                 return;
 
             MainContext.Configuration.ConditionTables.Clear();
