@@ -336,7 +336,11 @@ namespace dorsaNix.Contexts.Parts
                 // Only rooms with at least one message are listed. Each check builds fresh
                 // wrappers, so messages never pile up across runs.
                 if (room.ProblemMessages.Any())
+                {
+                    room.IsVisible = string.IsNullOrWhiteSpace(_searchUnfilledRoomsValue) ||
+                                     room.Name.IndexOf(_searchUnfilledRoomsValue, StringComparison.CurrentCultureIgnoreCase) >= 0;
                     InvalidRooms.Add(room);
+                }
             }
         }
     }
