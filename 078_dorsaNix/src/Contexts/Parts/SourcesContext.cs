@@ -90,7 +90,7 @@ namespace dorsaNix.Contexts.Parts
                                 AffirmativeButtonText = Language.GetCommonItem("yes"),
                                 NegativeButtonText = Language.GetCommonItem("no")
                             });
-                        if (result == MessageDialogResult.Negative)
+                        if (result != MessageDialogResult.Affirmative)
                             return;
 
                         // The index is taken before removal so the neighbour can be selected
@@ -165,7 +165,7 @@ namespace dorsaNix.Contexts.Parts
                                 AffirmativeButtonText = Language.GetCommonItem("yes"),
                                 NegativeButtonText = Language.GetCommonItem("no")
                             });
-                        if (result == MessageDialogResult.Negative)
+                        if (result != MessageDialogResult.Affirmative)
                             return;
 
                         // The index is read before removal; the previous table is chosen, or the
@@ -234,7 +234,7 @@ namespace dorsaNix.Contexts.Parts
                                 AffirmativeButtonText = Language.GetCommonItem("yes"),
                                 NegativeButtonText = Language.GetCommonItem("no")
                             });
-                        if (result == MessageDialogResult.Negative)
+                        if (result != MessageDialogResult.Affirmative)
                             return;
 
                         // The index is read before removal; the previous table is chosen, or the
@@ -709,11 +709,11 @@ namespace dorsaNix.Contexts.Parts
                 if (saveFileDialog.ShowDialog() != true)
                     return;
 
-                // Each kind keeps its own list of used sheet names, so names are made unique only
-                // among tables of the same kind.
+                // All kinds share one list of used sheet names, so names are made unique across
+                // all tables in the workbook.
                 var matrixNames = new List<string>();
-                var flatTypesNames = new List<string>();
-                var floorNames = new List<string>();
+                var flatTypesNames = matrixNames;
+                var floorNames = matrixNames;
                 var forExcel = new List<ExcelSheetData>();
 
                 foreach (var matrix in MainContext.Configuration.RoomMatrices)
