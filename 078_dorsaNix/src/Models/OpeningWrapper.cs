@@ -244,10 +244,10 @@ namespace dorsaNix.Models
 		/// <inheritdoc/>
 		public override int GetHashCode()
 		{
-			// Dereferences Host.Id, so an opening with a null host throws here when it is hashed.
+			// Built from the element id and the link instance id, the same values Equals compares.
 			if (RevitLinkInstance != null)
-				return Id.GetHashCode() * Host.Id.GetHashCode() ^ RevitLinkInstance.Id.GetHashCode();
-			return Id.GetHashCode() * Host.Id.GetHashCode();
+				return Id.GetHashCode() ^ RevitLinkInstance.Id.GetHashCode();
+			return Id.GetHashCode();
 		}
 
 		/// <inheritdoc/>
@@ -380,16 +380,19 @@ namespace dorsaNix.Models
 						// width, 200 mm if the width is unknown. For example, a 900 mm opening
 						// gives 225 mm.
 						var offset = double.IsNaN(Width) ? 200.0.MmToFt() : Width / 4.0;
+						var wallDirection = wallLine.Direction;
+						if (IsFromLink)
+							wallDirection = RevitLinkInstance.GetTotalTransform().OfVector(wallDirection);
 
 						if (wallTranslatedHelpLine.CreateTransformed(
-							    Transform.CreateTranslation(wallLine.Direction * offset)) is Line lineA)
+							    Transform.CreateTranslation(wallDirection * offset)) is Line lineA)
 						{
 							yield return lineA;
 							yield return (Line)lineA.CreateTransformed(tr);
 						}
 
 						if (wallTranslatedHelpLine.CreateTransformed(
-							    Transform.CreateTranslation(wallLine.Direction.Negate() * offset)) is Line lineB)
+							    Transform.CreateTranslation(wallDirection.Negate() * offset)) is Line lineB)
 						{
 							yield return lineB;
 							yield return (Line)lineB.CreateTransformed(tr);
