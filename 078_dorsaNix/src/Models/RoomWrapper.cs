@@ -24,8 +24,8 @@ namespace dorsaNix.Models
             = new List<(FamilyInstance NestedFamilyInstance, FamilyInstance BoundaryFamilyInstance, RevitLinkInstance RevitLinkInstance)>();
         
         /// <summary>
-        /// These cached values are not reset by RetrieveRoomData, so they keep their values across
-        /// it.
+        /// The room type and area factor caches are not reset by RetrieveRoomData, so they keep
+        /// their values across it.
         /// </summary>
         private RoomType? _roomType;
         private double _areaFactor = double.NaN;
@@ -122,9 +122,8 @@ namespace dorsaNix.Models
             set
             {
                 _roomType = value;
-                // This writes the localized name of the getter's value. After the assignment
-                // above, that is the new value.
-                SetParameterValue(ParameterKeyName.RoomType, RoomTypeUtils.GetLocalized(RoomType));
+                // This writes the localized name of the assigned value.
+                SetParameterValue(ParameterKeyName.RoomType, RoomTypeUtils.GetLocalized(value));
             }
         }
 
@@ -489,9 +488,9 @@ namespace dorsaNix.Models
             InternalBoundaryLoops.Clear();
             RoomSeparators.Clear();
             BoundaryElements.Clear();
-            // Clearing these does not reset the cached opening set, so GetBoundaryOpenings keeps
-            // returning the earlier result.
+            // The cached opening set is reset, so GetBoundaryOpenings recomputes it.
             _nestedBoundaryOpenings.Clear();
+            _boundaryOpenings = null;
             ProblemMessages.Clear();
         }
 
