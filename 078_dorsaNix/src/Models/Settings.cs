@@ -477,7 +477,7 @@ namespace dorsaNix.Models
         /// <inheritdoc />
         public Settings Clone()
         {
-            // Nested settings, the allowable values and the editor filter are cloned rather than
+            // Nested settings, the allowable values and the room filters are cloned rather than
             // shared, so editing the copy does not change the original.
             return new Settings
             {
@@ -500,7 +500,22 @@ namespace dorsaNix.Models
                 FlatTagSetConditionRoomType = FlatTagSetConditionRoomType,
                 ClearFlatParametersVariant = ClearFlatParametersVariant,
                 TakeIntoAccountTypicalFloors = TakeIntoAccountTypicalFloors,
-                FlatEditorRoomParameterFilter = FlatEditorRoomParameterFilter.Clone()
+                FlatEditorRoomParameterFilter = FlatEditorRoomParameterFilter.Clone(),
+                PerformTypification = PerformTypification,
+                ComputeAreasOfLockedFlats = ComputeAreasOfLockedFlats,
+                FlatAreaTypeToDeterminateType = FlatAreaTypeToDeterminateType,
+                UseFilterInFlatsCollector = UseFilterInFlatsCollector,
+                FlatsCollectorRoomParameterFilter = FlatsCollectorRoomParameterFilter.Clone(),
+                UseFilterInFlatsCompute = UseFilterInFlatsCompute,
+                FlatsComputeRoomParameterFilter = FlatsComputeRoomParameterFilter.Clone(),
+                UseFilterInRoundedAreaCalculation = UseFilterInRoundedAreaCalculation,
+                RoundedAreaCalculationRoomParameterFilter = RoundedAreaCalculationRoomParameterFilter.Clone(),
+                UseFilterInNumerate = UseFilterInNumerate,
+                NumerateRoomParameterFilter = NumerateRoomParameterFilter.Clone(),
+                RoundedAreaIgnoreCurrentFunctionalPurpose = RoundedAreaIgnoreCurrentFunctionalPurpose,
+                ClassificateLockedFlats = ClassificateLockedFlats,
+                ClassificateAllFunctionalPurpose = ClassificateAllFunctionalPurpose,
+                SelectFlatsBuiltInCommand = SelectFlatsBuiltInCommand
             };
         }
     }
