@@ -21,7 +21,7 @@ namespace dorsaNix.Models
         {
             Entries = new ObservableCollection<TypicalFloorEntry>();
             // The handler is attached to the collection created here. Entries passed to the
-            // constructor of a replacement collection are never subscribed, as happens in Clone.
+            // constructor of a replacement collection are not subscribed here, so Clone subscribes them.
             Entries.CollectionChanged += EntriesOnCollectionChanged;
         }
 
@@ -112,12 +112,16 @@ namespace dorsaNix.Models
         /// <inheritdoc />
         public TypicalFloorTable Clone()
         {
-            return new TypicalFloorTable
+            var table = new TypicalFloorTable
             {
                 Name = Name,
                 IsCurrent = IsCurrent,
                 Entries = new ObservableCollection<TypicalFloorEntry>(Entries.Select(e => e.Clone()))
             };
+            table.Entries.CollectionChanged += table.EntriesOnCollectionChanged;
+            foreach (TypicalFloorEntry entry in table.Entries)
+                entry.PropertyChanged += table.TypicalFloorEntryOnPropertyChanged;
+            return table;
         }
     }
 }
