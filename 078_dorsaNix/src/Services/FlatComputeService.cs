@@ -694,15 +694,16 @@ namespace dorsaNix.Services
 
         private void ClearByLevelData(Flat flat, ByLevelRoomData byLevelRoomData, FlatByLevelParametersSettings settings)
         {
+            var levelIds = flat.GetRooms().Select(r => r.Level).GroupBy(l => l.Id).Select(g => g.First())
+                .OrderBy(l => l.Elevation).Select(l => l.Id).ToList();
             foreach (var parameterPair in byLevelRoomData.GetData())
             {
-                var level = 0;
                 // Levels are numbered 1, 2, … by ascending elevation within the flat, and that
                 // ordinal is matched to the configured by-level parameter, not the model level
                 // itself.
                 foreach (var keyValuePair in parameterPair.Value.OrderBy(l => l.Key.Elevation))
                 {
-                    level++;
+                    var level = levelIds.IndexOf(keyValuePair.Key.Id) + 1;
                     var flatByLevelParameters = settings.FlatByLevelParameters.FirstOrDefault(p => p.Level == level);
                     var flatByLevelParameter = flatByLevelParameters?.Parameters.FirstOrDefault(p =>
                         p.SourceParameterKeyName == parameterPair.Key);
@@ -735,12 +736,13 @@ namespace dorsaNix.Services
 
         private void FillByLevelData(Flat flat, ByLevelRoomData byLevelRoomData, FlatByLevelParametersSettings settings)
         {
+            var levelIds = flat.GetRooms().Select(r => r.Level).GroupBy(l => l.Id).Select(g => g.First())
+                .OrderBy(l => l.Elevation).Select(l => l.Id).ToList();
             foreach (var parameterPair in byLevelRoomData.GetData())
             {
-                var level = 0;
                 foreach (var keyValuePair in parameterPair.Value.OrderBy(l => l.Key.Elevation))
                 {
-                    level++;
+                    var level = levelIds.IndexOf(keyValuePair.Key.Id) + 1;
                     var flatByLevelParameters = settings.FlatByLevelParameters.FirstOrDefault(p => p.Level == level);
                     var flatByLevelParameter = flatByLevelParameters?.Parameters.FirstOrDefault(p =>
                         p.SourceParameterKeyName == parameterPair.Key);
