@@ -41,12 +41,12 @@ public static class RoomTypeUtils
         var nonLiving = Language.GetItem("rtm2").Split(',').Select(s => s.Trim()).ToList();
         var unheated = Language.GetItem("rtm3").Split(',').Select(s => s.Trim()).ToList();
 
-        // The input is lowercased but its tokens are not trimmed, so "a, b" yields " b", which
-        // will not match.
+        // The input is lowercased and its tokens are trimmed, so "a, b" yields "b", which
+        // can match.
         value = value.ToLower();
         // Tokens are checked in order and the first match wins; within one token Living beats
         // NonLiving, which beats Unheated.
-        foreach (var s in value.Split('/', '\\', ',', '|'))
+        foreach (var s in value.Split('/', '\\', ',', '|').Select(t => t.Trim()))
         {
             if (living.Contains(s))
                 return RoomType.Living;
