@@ -404,9 +404,9 @@ namespace mprViewTemplateManager.DataContexts
                 _docHash = actualDocHash;
                 Clipboard.SetActiveDocument(actualDocHash);
 
-                // The reload runs through Task.Run and is not awaited, so the event handler
-                // returns at once.
-                Task.Run(UpdateData);
+                // The reload is queued on the window's dispatcher and is not awaited, so the event
+                // handler returns at once.
+                _selectionTimer.Dispatcher.InvokeAsync(() => SafeExecute.ExecuteAsync(UpdateData));
             });
 
         private void ProcessSelectionChange(IList<object> objects)
