@@ -159,10 +159,11 @@ namespace mprElevations.Services
                             // right direction are kept, so sloped or vertical segments give no
                             // mark.
                             foreach (var geometryObject in mepCurve.get_Geometry(elementOptions))
-                                if (geometryObject is Line line && line.Reference != null &&
+                                if (geometryObject is Line sourceLine && sourceLine.Reference != null &&
+                                    sourceLine.CreateTransformed(elementWrapper.LinkInstance?.GetTotalTransform() ?? Transform.Identity) is Line line &&
                                     line.IsParallelTo(_rightDirection))
                                 {
-                                    geometryObjects.Add(new GeometryObjectWrapper(line, line.Reference));
+                                    geometryObjects.Add(new GeometryObjectWrapper(line, ProcessReference(sourceLine.Reference, elementWrapper.LinkInstance)));
                                 }
                         }
                         else
@@ -468,6 +469,10 @@ namespace mprElevations.Services
             {
                 if (geometryObject is Solid solid && solid.HasVolume())
                     yield return solid;
+                else if (geometryObject is GeometryInstance geometryInstance)
+                    foreach (GeometryObject instanceObject in geometryInstance.GetInstanceGeometry())
+                        if (instanceObject is Solid instanceSolid && instanceSolid.HasVolume())
+                            yield return instanceSolid;
             }
         }
 
