@@ -52,5 +52,19 @@ namespace LanleTro.Tests.ApiLibrary
                 Thread.CurrentThread.CurrentCulture = culture;
             }
         }
+
+        [Fact]
+        public void ForeverLogKeepsItsRecordsInTheNextSession()
+        {
+            var first = new ModPlusAPI.Services.LoggerService("mpTestForever", LogFileLifetime.Forever);
+            first.LogInfo("first session");
+
+            var second = new ModPlusAPI.Services.LoggerService("mpTestForever", LogFileLifetime.Forever);
+            second.LogInfo("second session");
+
+            var text = File.ReadAllText(second.LogFilePath);
+            Assert.Contains("first session", text);
+            Assert.Contains("second session", text);
+        }
     }
 }

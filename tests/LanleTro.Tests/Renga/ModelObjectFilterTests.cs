@@ -95,6 +95,19 @@ namespace LanleTro.Tests.RengaPlugins
             Assert.Equal(new[] { 3 }, Matching(project, filter));
         }
 
+        [Fact]
+        public void AContainsConditionMatchesAnyOfItsWildcardValues()
+        {
+            var project = TestModel.Open(Model);
+            var filter = new ModelObjectFilter { AndOr = AndOr.And };
+            filter.Types.Add(new RengaEntityType(EntityTypes.Wall));
+
+            filter.SetEqualityAttributesFromStringRepresentation("Mark~*-9|W-*", out var errors);
+
+            Assert.Empty(errors);
+            Assert.Equal(new[] { 2, 3 }, Matching(project, filter));
+        }
+
         private static int[] Matching(Renga.Host.Project project, ModelObjectFilter filter) =>
             project.Model.Objects.Where(filter.IsMatch).Select(o => o.Id).ToArray();
     }

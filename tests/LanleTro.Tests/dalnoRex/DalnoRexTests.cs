@@ -132,6 +132,30 @@ namespace LanleTro.Tests.dalnoRex
         }
 
         /// <summary>
+        /// A lock queued before another action on the same family parameter: the parameter is locked and the
+        /// following action still finds it.
+        /// </summary>
+        [Fact]
+        public void ActionQueuedAfterALockIsAppliedToTheSameParameter()
+        {
+            var doc = ActivateNewDocument(true);
+            doc.FamilyManager.NewType("Type 1");
+            var depth = doc.FamilyManager.AddParameter("Depth", GroupTypeId.Geometry, SpecTypeId.Length, false);
+            var resultService = new ResultService();
+
+            new EditActionExecutor(new FamilyWrapper(doc).GetFamilyManagerService()).Execute(
+                depth,
+                new List<BaseEditAction> { new LockAction(), new ChangeFormulaAction("1000 mm") },
+                "Family",
+                null,
+                resultService);
+
+            Assert.DoesNotContain(resultService.Items, i => i.Type == ResultItemType.Error);
+            Assert.True(depth.IsLocked);
+            Assert.Equal("1000 mm", depth.Formula);
+        }
+
+        /// <summary>
         /// The main command runs with no document too (families from files), the family editor sub-command only in a
         /// family document; its window's context works through the family manager service, whose changes go through
         /// transactions that report a failure in a WPF message (so they are not reached here).

@@ -103,6 +103,31 @@ namespace LanleTro.Tests.dorsaNix
         }
 
         /// <summary>
+        /// A two-level flat whose only living room is on the upper level: its living area goes to the by-level
+        /// parameter of level 2, and level 1's stays empty.
+        /// </summary>
+        [Fact]
+        public void ByLevelValuesGoToTheLevelTheyAreOn()
+        {
+            var model = new FlatModel();
+            var upper = model.Doc.AddElement(new Level { Name = "L2", Elevation = 3000 / FlatModel.MmInFt });
+            var (living, kitchen, loggia) = AddFlat(model);
+            living.LevelId = upper.Id;
+            foreach (var room in new[] { living, kitchen, loggia })
+            {
+                room.AddParameter("Living 1", StorageType.Double, 0d);
+                room.AddParameter("Living 2", StorageType.Double, 0d);
+            }
+
+            App.Configuration.Settings.FlatByLevelParametersSettings.SaveData = "1$LivingArea@Living 1|2$LivingArea@Living 2";
+            var types = new FlatTypeTable();
+            types.Entries.Add(new FlatTypeEntry { FlatType = "1К", LivingRoomCount = 1 });
+            Compute(model, living, kitchen, loggia, types);
+
+            Assert.Equal((0d, 20d), (kitchen.LookupParameter("Living 1").AsDouble(), kitchen.LookupParameter("Living 2").AsDouble()));
+        }
+
+        /// <summary>
         /// The area settings' area to determine the flat type (bound in the compute part's area settings): the flat
         /// (flat area 32, living area 20) is of the type whose limits hold its flat area by default, and of the other
         /// type by its living area.

@@ -170,6 +170,29 @@ namespace LanleTro.Tests.elmeVio
             Assert.False(entry.IsMatch(new RebarBarTypeWrapper("16 A500", 16), new RebarBarTypeWrapper("16 A500", 16)));
         }
 
+        [Fact]
+        public void ACouplerEntryWithOneBarSideLeftBlankMatchesWithoutFailing()
+        {
+            var entry = new CouplerMapEntry { FirstRebarBarType = "12", CouplerType = "Coupler. M12" };
+
+            Assert.True(entry.IsMatch(new RebarBarTypeWrapper("12 A500", 12), new RebarBarTypeWrapper("16 A500", 16)));
+        }
+
+        [Fact]
+        public void BarsAlongPointsWithAShapelessPointBetweenMakeTwoSetsThatLeaveItsPlaceFree()
+        {
+            // points 1 ft apart; the middle one gets no shape, so no bar may stand there
+            var points = Enumerable.Range(0, 5).Select(z => new XYZ(0, 0, z)).ToList();
+
+            var sets = Reinforcement.Common.Utils.RebarSketchUtils.GetSpecifiedShapeRebarSortedDataFromPoints(
+                points, XYZ.BasisZ, 0, null,
+                (p, i) => i == 2 ? null : new List<Curve> { Line.CreateBound(p, p + XYZ.BasisX) });
+
+            Assert.Equal(new[] { 2, 2 }, sets.Select(s => s.Count));
+            Assert.All(sets, s => Assert.Equal(1, s.Step, 6));
+            Assert.Equal(new[] { 0.0, 3.0 }, sets.Select(s => s.Sketch[0].GetEndPoint(0).Z));
+        }
+
         private FamilyInstance Column(double x, double y, double width, double depth, double bottom, double top,
             BuiltInCategory category = BuiltInCategory.OST_StructuralColumns)
         {

@@ -115,6 +115,53 @@ namespace LanleTro.Tests.elraBex
         }
 
         [Fact]
+        public void BeamWithChamferedEdgesIsAnalysedAsRectangle()
+        {
+            // 300 x 500 mm with 20 mm chamfers: not a plain rectangle, but two pairs of parallel sides
+            var beam = Beam(Mm(0, 0, 3000), Mm(6000, 0, 3000), 20);
+
+            var advancedBeam = Analysed(beam);
+
+            Assert.Equal(BeamProfileType.Rectangle, advancedBeam.Geometry.ProfileType);
+            Assert.Equal("300x500", advancedBeam.Geometry.DisplaySize);
+        }
+
+        [Fact]
+        public void MarkersUndoneByTheUserAreForgottenAndTheNextOnesAreRemoved()
+        {
+            var first = Analysed(Beam(Mm(0, 0, 3000), Mm(5850, 0, 3000)));
+            var second = Analysed(Beam(Mm(5850, 0, 3000), Mm(5850, 4000, 3000)));
+            var intersection = new BeamsIntersection(new[] { first, second }, Mm(5850, 0, 0));
+            intersection.InitializeIntersectionPolygon();
+            intersection.InitializeIntersectionType();
+            File.WriteAllText(Path.Combine(Constants.LanguagesDirectory, "be-BE.xml"),
+                "<ModPlus><elraBex><h142>Show</h142><h143>Hide</h143></elraBex></ModPlus>");
+            Language.SetCurrentLanguage("be-BE");
+            try
+            {
+                Command.ShowIntersections(new List<BeamsIntersection> { intersection });
+
+                // the user undoes the markers' transaction: the lines are gone before the add-in removes them
+                using (var undo = new Transaction(_doc, "Undo"))
+                {
+                    undo.Start();
+                    _doc.Delete(new FilteredElementCollector(_doc).OfClass(typeof(DetailCurve)).ToElementIds());
+                    undo.Commit();
+                }
+
+                Command.RemoveModelLines();
+                Command.ShowIntersections(new List<BeamsIntersection> { intersection });
+                Assert.Equal(4, new FilteredElementCollector(_doc).OfClass(typeof(DetailCurve)).ToElementIds().Count);
+                Command.RemoveModelLines();
+                Assert.Empty(new FilteredElementCollector(_doc).OfClass(typeof(DetailCurve)).ToElementIds());
+            }
+            finally
+            {
+                Language.SetCurrentLanguage(Language.DefaultLanguageName);
+            }
+        }
+
+        [Fact]
         public void BarsAreMadeOfATypeWithTheNormativeBendAndOnlyTheNewShapesTheyDontUseAreCleanedAway()
         {
             var beam = Beam(Mm(0, 0, 3000), Mm(6000, 0, 3000));
@@ -191,12 +238,12 @@ namespace LanleTro.Tests.elraBex
             Assert.Equal(250, calculation.OverlapLength);
         }
 
-        private FamilyInstance Beam(XYZ start, XYZ end)
+        private FamilyInstance Beam(XYZ start, XYZ end, double chamferMm = 0)
         {
             // the symbol's geometry is a box along X under its axis; the instance shows it through its transform and has
             // its own solid (the same box placed in the model)
             var length = start.DistanceTo(end);
-            var symbolSolid = Box(new XYZ(0, -150 / 304.8, -500 / 304.8), new XYZ(length, 150 / 304.8, 0));
+            var symbolSolid = Box(new XYZ(0, -150 / 304.8, -500 / 304.8), new XYZ(length, 150 / 304.8, 0), chamferMm / 304.8);
             var beam = _doc.Create.NewFamilyInstance(Line.CreateBound(start, end), _symbol, _level, StructuralType.Beam);
             var transform = beam.GetTransform();
             beam.ModelGeometry.Add(SolidUtils.CreateTransformed(symbolSolid, transform));
@@ -215,15 +262,25 @@ namespace LanleTro.Tests.elraBex
 
         private static XYZ Mm(double x, double y, double z) => new XYZ(x / 304.8, y / 304.8, z / 304.8);
 
-        private static Solid Box(XYZ min, XYZ max)
+        private static Solid Box(XYZ min, XYZ max, double chamfer = 0)
         {
-            var loop = CurveLoop.Create(new List<Curve>
+            var corners = new[] { (min.Y, min.Z), (max.Y, min.Z), (max.Y, max.Z), (min.Y, max.Z) };
+            var points = new List<XYZ>();
+            for (var i = 0; i < 4; i++)
             {
-                Line.CreateBound(new XYZ(min.X, min.Y, min.Z), new XYZ(min.X, max.Y, min.Z)),
-                Line.CreateBound(new XYZ(min.X, max.Y, min.Z), new XYZ(min.X, max.Y, max.Z)),
-                Line.CreateBound(new XYZ(min.X, max.Y, max.Z), new XYZ(min.X, min.Y, max.Z)),
-                Line.CreateBound(new XYZ(min.X, min.Y, max.Z), new XYZ(min.X, min.Y, min.Z)),
-            });
+                // a chamfer cuts each corner by the given length along both sides
+                var (y, z) = corners[i];
+                if (chamfer == 0)
+                {
+                    points.Add(new XYZ(min.X, y, z));
+                    continue;
+                }
+
+                foreach (var (oy, oz) in new[] { corners[(i + 3) % 4], corners[(i + 1) % 4] })
+                    points.Add(new XYZ(min.X, y + (System.Math.Sign(oy - y) * chamfer), z + (System.Math.Sign(oz - z) * chamfer)));
+            }
+
+            var loop = CurveLoop.Create(points.Select((p, i) => (Curve)Line.CreateBound(p, points[(i + 1) % points.Count])).ToList());
             return GeometryCreationUtilities.CreateExtrusionGeometry(new List<CurveLoop> { loop }, XYZ.BasisX, max.X - min.X);
         }
     }

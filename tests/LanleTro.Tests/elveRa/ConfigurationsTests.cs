@@ -52,5 +52,15 @@ namespace LanleTro.Tests.elveRa
 
             Assert.Equal(("Plans", "Tags of the plans"), (configuration.Name, configuration.Description));
         }
+
+        [Fact]
+        public void DimensionStateIsSavedWhenTheDocumentHasNoDimensionTypes()
+        {
+            var doc = new Autodesk.Revit.DB.Document(new Autodesk.Revit.ApplicationServices.Application());
+
+            var state = new global::elveRa.ViewModels.Configurations.DimensionConfiguration("Dimensions", doc).GetState();
+
+            Assert.Equal(string.Empty, Assert.IsType<DimensionConfigurationState>(state).SelectedElementType);
+        }
     }
 }

@@ -49,5 +49,31 @@ namespace LanleTro.Tests.fenlaLor
 
             File.Delete(file);
         }
+
+        /// <summary>
+        /// A table read while its file is missing keeps the file in its record (written again, as a change of the
+        /// scale option writes it), so once the file is back the table finds it.
+        /// </summary>
+        [Fact]
+        public void StoredTableKeepsItsFileWhileTheFileIsMissing()
+        {
+            var doc = new Document(new Application());
+            var viewFamilyType = doc.AddElement(new ViewFamilyType { Name = "Drafting", ViewFamily = ViewFamily.Drafting });
+            var view = ViewDrafting.Create(doc, viewFamilyType.Id);
+            var file = Path.Combine(Path.GetTempPath(), $"fenlaLor-{Guid.NewGuid():N}.xlsx");
+            File.WriteAllText(file, string.Empty);
+
+            string record;
+            using (var table = new ExcelTable(view, "Table 1", file, "Sheet 1", ImportRange.UsedArea, "A1:C5", true))
+                record = table.GetStringForExtensibleStorage();
+            File.Delete(file);
+            using (var missing = new ExcelTable(record, view))
+                record = missing.GetStringForExtensibleStorage();
+            File.WriteAllText(file, string.Empty);
+
+            using (var read = new ExcelTable(record, view))
+                Assert.Equal(file, read.FileName);
+            File.Delete(file);
+        }
     }
 }

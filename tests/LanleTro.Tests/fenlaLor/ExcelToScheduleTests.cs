@@ -99,5 +99,26 @@ namespace LanleTro.Tests.fenlaLor
                 walls.Select(w => w.get_Parameter(BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS).AsString()));
             File.Delete(file);
         }
+
+        /// <summary>
+        /// A sheet holding only a picture is offered for import; choosing it gives an empty used range address.
+        /// </summary>
+        [Fact]
+        public void SheetWithOnlyAPictureIsListedWithAnEmptyUsedRange()
+        {
+            var file = Path.Combine(Path.GetTempPath(), $"fenlaLor-{System.Guid.NewGuid():N}.xlsx");
+            using (var workbook = new XLWorkbook())
+            {
+                var png = System.Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
+                workbook.AddWorksheet("Logo").AddPicture(new MemoryStream(png)).MoveTo(workbook.Worksheet("Logo").Cell(2, 2));
+                workbook.SaveAs(file);
+            }
+
+            var reader = ExcelReader.GetExcelReader(file);
+
+            Assert.Equal(new[] { "Logo" }, reader.GetWorksheetsNames());
+            Assert.Equal(string.Empty, reader.GetUsedRangeAddress("Logo"));
+            File.Delete(file);
+        }
     }
 }

@@ -218,6 +218,41 @@ namespace LanleTro.Tests.jalviTec
         }
 
         [Fact]
+        public void MarkersUndoneByTheUserAreForgottenAndTheNextOnesAreRemoved()
+        {
+            var first = Analysed(Wall(Mm(0, 0, 0), Mm(3000, 0, 0), endJoinMm: 100));
+            var second = Analysed(Wall(Mm(3000, 0, 0), Mm(3000, 2000, 0), startJoinMm: 100));
+            Set("<SelectedAdvancedWalls>k__BackingField", new ObservableCollection<AdvancedWall> { first, second });
+            Set("_unprocessedAdvancedWalls", new List<AdvancedWall>());
+            var intersection = Assert.Single(_viewModel.WallsIntersections.Value);
+            File.WriteAllText(Path.Combine(ModPlusAPI.Constants.LanguagesDirectory, "ja-JA.xml"),
+                "<ModPlus><jalviTec><h142>Show</h142><h143>Hide</h143></jalviTec></ModPlus>");
+            ModPlusAPI.Language.SetCurrentLanguage("ja-JA");
+            try
+            {
+                Command.ShowIntersections(new List<WallsIntersection> { intersection });
+
+                // the user undoes the markers' transaction: the lines are gone before the add-in removes them
+                using (var undo = new Transaction(_doc, "Undo"))
+                {
+                    undo.Start();
+                    _doc.Delete(new FilteredElementCollector(_doc).OfClass(typeof(DetailCurve)).ToElementIds());
+                    undo.Commit();
+                }
+
+                Command.RemoveModelLines();
+                Command.ShowIntersections(new List<WallsIntersection> { intersection });
+                Assert.Equal(4, new FilteredElementCollector(_doc).OfClass(typeof(DetailCurve)).ToElementIds().Count);
+                Command.RemoveModelLines();
+                Assert.Empty(new FilteredElementCollector(_doc).OfClass(typeof(DetailCurve)).ToElementIds());
+            }
+            finally
+            {
+                ModPlusAPI.Language.SetCurrentLanguage(ModPlusAPI.Language.DefaultLanguageName);
+            }
+        }
+
+        [Fact]
         public void OnlyStructuralSlabsUnderTheWallsTakeJointBars()
         {
             var wall = Analysed(Wall(Mm(0, 0, 0), Mm(3000, 0, 0)));

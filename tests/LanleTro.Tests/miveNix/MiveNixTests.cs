@@ -199,6 +199,19 @@ namespace LanleTro.Tests.miveNix
         }
 
         /// <summary>
+        /// The general wipe's tree holds each option directly under its group, one level deep.
+        /// </summary>
+        [Fact]
+        public void WipeOptionsTreeHoldsTheOptionsDirectlyUnderTheirGroups()
+        {
+            var (doc, _) = NewDocument();
+            var context = new MainContext(doc);
+
+            Assert.All(context.WipeOptionsTree, group =>
+                Assert.All(Assert.IsType<TreeNode>(group).Children, option => Assert.Same(group, Assert.IsAssignableFrom<WipeOption>(option).Parent)));
+        }
+
+        /// <summary>
         /// Instances of chosen types go over to the default type; a type reset to default takes the name and values
         /// of the default type of a new project.
         /// </summary>

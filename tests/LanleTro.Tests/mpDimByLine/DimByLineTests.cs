@@ -86,6 +86,21 @@ namespace LanleTro.Tests.mpDimByLine
             Assert.Equal("3x26.18", grouped.DimensionText);
         }
 
+        [Fact]
+        public void ArcThroughTheZeroAngleIsDimensionedAlongTheArc()
+        {
+            // Rays at -30°, 0°, 30° and 60°; the arc of radius 50 runs from -60° to 80°
+            var rays = new[] { -30.0, 0, 30, 60 }
+                .Select(a => new Line(Point3d.Origin, new Point3d(100 * Math.Cos(a * Math.PI / 180), 100 * Math.Sin(a * Math.PI / 180), 0)))
+                .ToList();
+            var doc = NewDrawing(rays);
+            var configuration = Loaded(doc, new Configuration { DimensionTool = DimensionTool.Arc });
+
+            Run(doc, configuration, "0,0", Polar(50, -60), Polar(50, 80), string.Empty);
+
+            Assert.Equal(new[] { 26.18, 26.18, 26.18 }, Dimensions(doc).Select(d => Math.Round(d.Measurement, 2)));
+        }
+
         private static string Polar(double radius, double degrees) =>
             FormattableString.Invariant($"{radius * Math.Cos(degrees * Math.PI / 180)},{radius * Math.Sin(degrees * Math.PI / 180)}");
 

@@ -82,6 +82,42 @@ namespace LanleTro.Tests.mpNumbering
         }
 
         [Fact]
+        public void StartAboveTheMaximumIsFoldedIntoTheLimits()
+        {
+            Assert.Equal("4\n5\n3", Preview(3, c =>
+            {
+                c.StartValue = "7";
+                c.IsMinMaxNeeded = true;
+                c.MinValue = 3;
+                c.MaxValue = 5;
+            }));
+            Assert.Equal("0\n1", Preview(2, c =>
+            {
+                c.StartValue = "10";
+                c.IsMinMaxNeeded = true;
+                c.MinValue = 0;
+                c.MaxValue = 9;
+            }));
+        }
+
+        [Fact]
+        public void CellFarInTheSequenceGetsTheWrappedNumber()
+        {
+            var cell = string.Empty;
+            Application.DocumentManager.Add("cell.dwg");
+            RunCommand(
+                c =>
+                {
+                    c.IsMinMaxNeeded = true;
+                    c.MinValue = 1;
+                    c.MaxValue = 5;
+                },
+                () => cell = NumberingHelper.GetSignleNumberedString(7));
+
+            Assert.Equal("3", cell);
+        }
+
+        [Fact]
         public void LettersFollowTheAlphabetOfTheStartValuePastItsEnd()
         {
             Assert.Equal("Y\nZ\nAA\nAB", Preview(4, c => c.StartValue = "Y"));

@@ -96,6 +96,17 @@ namespace LanleTro.Tests.mpSlope
                 Assert.Equal((t.Bottom - t.Stroke.StartPoint.X) / 20, (t.Stroke.EndPoint.X - t.Stroke.StartPoint.X) / -t.Stroke.EndPoint.Y, 6));
         }
 
+        [Fact]
+        public void TurningToDotModeAfterPickingTheFirstLineTakesTheLinesInsideToThePoint()
+        {
+            // Line 1 picked in middle line mode, then the dot mode keyword and line 3: lines 2 and 3 go to x = 25.
+            var strokes = Draw(PatternType.Cliff, out _, out _, "11.111111,-10", "D", "33.333333,-10", "25,-20");
+
+            var x = Enumerable.Range(1, 9).Select(i => i * 100.0 / 9).ToArray();
+            var bottoms = new[] { x[0], 25, 25, x[3], x[4], x[5], x[6], x[7], x[8] };
+            Assert.Equal(bottoms.Select(b => Math.Round(b, 6)), strokes.Select(s => Math.Round(s.StartPoint.X + ((s.EndPoint.X - s.StartPoint.X) * 20 / -s.EndPoint.Y), 6)));
+        }
+
         /// <summary>
         /// The colours that the settings window picks (stored as new colour data, which makes its view model
         /// refresh the swatches' brushes) colour the strokes: the long ones in the main lines' colour, the short ones

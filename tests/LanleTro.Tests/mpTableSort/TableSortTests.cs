@@ -80,6 +80,30 @@ namespace LanleTro.Tests.mpTableSort
         }
 
         [Fact]
+        public void MoveRowPutsTheSelectedRowsBelowAMergedTitleRow()
+        {
+            var (doc, tableId) = MakeDrawing(
+                new[] { "Title", string.Empty },
+                new[] { "a", "1" },
+                new[] { "b", "2" },
+                new[] { "c", "3" });
+            var titled = (Table)tableId.Open(OpenMode.ForWrite);
+            titled.MergeCells(CellRange.Create(titled, 0, 0, 0, 1));
+            doc.Editor.Answers.Enqueue(tableId);
+            doc.Editor.Answers.Enqueue(CellPoint(3, 0));
+            doc.Editor.Answers.Enqueue(CellPoint(3, 1));
+
+            // the bottom border of the title row
+            doc.Editor.Answers.Enqueue(new Point3d(5, -RowHeight + 1, 0));
+
+            TableCommandExecutor.Execute(InsertionCommandHandler.MoveRow);
+
+            var table = (Table)tableId.Open(OpenMode.ForRead);
+            Assert.Equal(4, table.Rows.Count);
+            Assert.Equal(new[] { "Title", "c", "a", "b" }, Enumerable.Range(0, 4).Select(r => table.Cells[r, 0].TextString));
+        }
+
+        [Fact]
         public void SortColumnsFromTheTitleRowTakesTheKeyFromTheFirstDataRow()
         {
             var (doc, tableId) = MakeDrawing(

@@ -67,6 +67,21 @@ namespace LanleTro.Tests.mprApartmentViews
             Assert.All(apartments, a => Assert.Equal(ApartmentViewPresence.Updated, a.Presence));
         }
 
+        [Fact]
+        public void AnArcAcrossTheHalfTurnTrimmedAtItsStartKeepsTheShortSpan()
+        {
+            // an arc from 175 to 200 degrees, its start moved to 182 degrees, past the half turn
+            const double degree = System.Math.PI / 180;
+            var arc = Arc.Create(XYZ.Zero, 1, 175 * degree, 200 * degree, XYZ.BasisX, XYZ.BasisY);
+            var target = new XYZ(System.Math.Cos(182 * degree), System.Math.Sin(182 * degree), 0);
+
+            var trimmed = global::mprApartmentViews.Helpers.GeometryHelper.GetArcTrimmedOrExtended(arc, target);
+
+            Assert.Equal(18 * degree, trimmed.Length, 6);
+            Assert.True(trimmed.GetEndPoint(0).IsAlmostEqualTo(target));
+            Assert.True(trimmed.GetEndPoint(1).IsAlmostEqualTo(arc.GetEndPoint(1)));
+        }
+
         private static void AssertBox(View view, XYZ min, XYZ max)
         {
             var points = view.GetCropRegionShapeManager().GetCropShape().Single().SelectMany(c => c.Tessellate()).ToList();

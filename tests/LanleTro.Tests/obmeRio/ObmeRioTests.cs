@@ -144,6 +144,20 @@ namespace LanleTro.Tests.obmeRio
             Assert.Single(new FilteredElementCollector(doc).OfClass(typeof(RevitLinkInstance)));
         }
 
+        /// <summary>A file picked twice that can't be linked is reported once, and the add goes on to the next file.</summary>
+        [Fact]
+        public void AFilePickedTwiceThatFailsIsReportedAndTheOthersAreAdded()
+        {
+            var doc = new Document(_app);
+            var service = new LinkOperationsService(doc, new LinkHandlerFactory());
+            var missing = Path.Combine(_folder, "Missing.rvt");
+
+            var result = service.AddLinks(new[] { missing, missing, LinkedModel("Annex.rvt") }, new LinkOptions());
+
+            Assert.Equal((1, 2), (result.SuccessCount, result.FailedCount));
+            Assert.Equal(new[] { missing }, result.Errors.Keys);
+        }
+
         /// <summary>
         /// The worksets dialog lists the linked model's worksets; the ones left open there are the ones the link
         /// opens after it is reloaded.

@@ -195,6 +195,20 @@ namespace LanleTro.Tests.pelleLia
             }
         }
 
+        [Fact]
+        public void UShapedBarsOnEndsStartTheirSetAtTheFirstPointThatHasAShape()
+        {
+            // four crossings 200 mm apart; the first gives no bar (e.g. shorter than the minimum length)
+            var points = Enumerable.Range(0, 4).Select(i => new BoundaryRebarIntersection(Mm(i * 200, 0), XYZ.BasisY)
+                { BasePointForUShapedRebarOnSlabEnds = Mm(i * 200, 0) }).ToList();
+            var data = ReinforcementUtils.GetSpecifiedShapeRebarSortedDataFromPoints(points, 1, XYZ.BasisX, 0, null,
+                (p, i) => i == 0 ? null : new List<Curve> { Line.CreateBound(p, p + XYZ.BasisY) });
+
+            var set = Assert.Single(data);
+            Assert.Equal(3, set.Count);
+            Assert.Equal(200, set.Step * 304.8, 6);
+        }
+
         private static int[] Layers(AreaReinforcement area) => new[]
         {
             BuiltInParameter.REBAR_SYSTEM_ACTIVE_TOP_DIR_1, BuiltInParameter.REBAR_SYSTEM_ACTIVE_TOP_DIR_2,

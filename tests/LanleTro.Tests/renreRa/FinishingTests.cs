@@ -51,6 +51,31 @@ namespace LanleTro.Tests.renreRa
         }
 
         /// <summary>
+        /// A room raised above its level gets its floor at the offset plus the room's base offset; building again
+        /// finds that floor and keeps it, instead of adding a second one.
+        /// </summary>
+        [Fact]
+        public void FloorOfARaisedRoomIsReusedWhenBuiltAgain()
+        {
+            var (doc, room) = Model();
+            room.BaseOffset = 0.5;
+            var condition = new ConditionItem { FloorGroupBoxVisible = true };
+            condition.FloorTypeItems.Add(new FloorTypeItem { FloorTypeName = new TypeNameItem { DisplayName = "Finish 40" }, LevelOffset = 40 });
+            var step = Step(condition);
+            var rooms = new List<RoomWrapper> { new RoomWrapper(room) };
+            var results = new ResultService();
+            var progress = new BuildProgressService();
+            progress.Start(2, 1);
+
+            new FloorService(results, progress).Create(step, condition.GetFloorTypeItemsUnderWalls(), rooms, rooms, new DataCache(), true);
+            new FloorService(results, progress).Create(step, condition.GetFloorTypeItemsUnderWalls(), rooms, rooms, new DataCache(), true, true);
+
+            var floor = new FilteredElementCollector(doc).OfClass(typeof(Floor)).Cast<Floor>().Single();
+            Assert.Equal((40 / MmInFt) + 0.5, floor.get_Parameter(BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM).AsDouble(), 6);
+            Assert.Equal(new[] { floor.Id }, room.GetElementIdsInExtStorage(BuildingElementType.FloorUnderWalls));
+        }
+
+        /// <summary>
         /// "Create" of the finishing service builds the floors of a default floor item (under walls) in every room
         /// and keeps them: the floors of the two modes are stored apart, so the stage without above-walls types
         /// removes none of them.
@@ -212,6 +237,25 @@ namespace LanleTro.Tests.renreRa
             Assert.Equal(("Name", "Comments"), (readCondition.FloorTypeParameterCopyRules.Single().From, readCondition.FloorTypeParameterCopyRules.Single().To));
             // a group that is off is not kept
             Assert.Empty(readCondition.CeilingTypeItems);
+        }
+
+        /// <summary>
+        /// Walls of a linked model are placed by the transform of the link instance that bounds the room: two placements
+        /// of the same linked model keep their own transforms.
+        /// </summary>
+        [Fact]
+        public void EachPlacementOfALinkedModelKeepsItsOwnTransform()
+        {
+            var (doc, _) = Model();
+            var link = new Document(doc.Application) { Title = "Flat", PathName = "/models/Flat.rvt" };
+            var linkType = RevitLinkType.Create(doc, ModelPathUtils.ConvertUserVisiblePathToModelPath(link.PathName), null);
+            var first = RevitLinkInstance.Create(doc, linkType.ElementId);
+            var second = RevitLinkInstance.Create(doc, linkType.ElementId);
+            second.Transform = Transform.CreateTranslation(new XYZ(30, 0, 0));
+            var dataCache = new DataCache();
+
+            Assert.True(dataCache.GetTransformFromLink(first).IsIdentity);
+            Assert.True(dataCache.GetTransformFromLink(second).Origin.IsAlmostEqualTo(new XYZ(30, 0, 0)));
         }
 
         private static FinishingBuildStepItem Step(ConditionItem condition)

@@ -77,6 +77,28 @@ namespace LanleTro.Tests.solnoriaDimByLine
             Assert.Contains(configuration.ColorFilters, c => c.Name == Color().ColorNameForDisplay);
         }
 
+        [Fact]
+        public void ArcAcrossAngleZeroGetsADimensionBetweenEachTwoCrossingsAlongIt()
+        {
+            // radial lines crossing the circle of radius 10 at 300°, 320°, 10° and 200°
+            var doc = NewDrawing(new[] { 300.0, 320, 10, 200 }.Select(a => new Line(Polar(a, 5), Polar(a, 15))).ToList());
+            var configuration = Loaded(doc, new Configuration { DimensionTool = DimensionTool.Arc });
+
+            // centre, arc start at 300° on the first line, then counter-clockwise through 0° to 250°
+            Run(doc, configuration, "0,0", Answer(Polar(300, 10)), Answer(Polar(250, 10)), string.Empty);
+
+            var dims = Dimensions(doc).Cast<ArcDimension>().ToList();
+            Assert.Equal(
+                new[] { 20.0, 50.0, 190.0 }.Select(d => Math.Round(10 * d * Math.PI / 180, 6)),
+                dims.Select(d => Math.Round(d.Measurement, 6)).OrderBy(m => m));
+        }
+
+        private static Point3d Polar(double degrees, double radius) =>
+            new Point3d(radius * Math.Cos(degrees * Math.PI / 180), radius * Math.Sin(degrees * Math.PI / 180), 0);
+
+        private static string Answer(Point3d point) =>
+            string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:R},{1:R}", point.X, point.Y);
+
         private static Teigha.Colors.Color Color() => Teigha.Colors.Color.FromColorIndex(Teigha.Colors.ColorMethod.ByLayer, 256);
 
         private static List<Line> VerticalLines(params double[] xs) =>

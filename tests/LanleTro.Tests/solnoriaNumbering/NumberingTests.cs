@@ -63,6 +63,23 @@ namespace LanleTro.Tests.solnoriaNumbering
         }
 
         [Fact]
+        public void CellFarInTheSequenceGetsTheWrappedNumber()
+        {
+            var cell = string.Empty;
+            Application.DocumentManager.Add("cell.dwg");
+            RunCommand(
+                c =>
+                {
+                    c.IsMinMaxNeeded = true;
+                    c.MinValue = 1;
+                    c.MaxValue = 5;
+                },
+                () => cell = NumberingHelper.GetSignleNumberedString(7));
+
+            Assert.Equal("3", cell);
+        }
+
+        [Fact]
         public void ForcedCustomAlphabetCountsOnWithTwoLettersAfterItsLast()
         {
             Assert.Equal("y\nz\nxx\nxy", Preview(4, c =>
