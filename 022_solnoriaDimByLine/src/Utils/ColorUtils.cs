@@ -30,25 +30,21 @@ namespace mpDimByLine.Utils
             Document doc = Application.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
             Transaction tr = db.TransactionManager.TopTransaction;
-            Transaction ownTr = null;
-            if (tr == null)
-                tr = ownTr = db.TransactionManager.StartOpenCloseTransaction();
-            using (ownTr)
+            using Transaction ownTr = tr == null ? db.TransactionManager.StartOpenCloseTransaction() : null;
+            tr ??= ownTr;
+            BlockTableRecord btr = (BlockTableRecord)tr.GetObject(doc.Database.CurrentSpaceId, OpenMode.ForRead);
+            HashSet<string> colors = new HashSet<string>();
+            foreach (ObjectId entityId in btr)
             {
-                BlockTableRecord btr = (BlockTableRecord)tr.GetObject(doc.Database.CurrentSpaceId, OpenMode.ForRead);
-                HashSet<string> colors = new HashSet<string>();
-                foreach (ObjectId entityId in btr)
-                {
-                    var ent = (Entity)tr.GetObject(entityId, OpenMode.ForRead);
-                    Color color = ent.Color;
-                    // Commas are turned into dots so the key matches the colour names compared in
-                    // EntityUtils.FilterEntity.
-                    string colorName = color.ColorNameForDisplay.Replace(',', '.');
-                    // Each display name is returned once; later entities with the same colour are
-                    // skipped.
-                    if (colors.Add(colorName))
-                        yield return color;
-                }
+                var ent = (Entity)tr.GetObject(entityId, OpenMode.ForRead);
+                Color color = ent.Color;
+                // Commas are turned into dots so the key matches the colour names compared in
+                // EntityUtils.FilterEntity.
+                string colorName = color.ColorNameForDisplay.Replace(',', '.');
+                // Each display name is returned once; later entities with the same colour are
+                // skipped.
+                if (colors.Add(colorName))
+                    yield return color;
             }
         }
     }

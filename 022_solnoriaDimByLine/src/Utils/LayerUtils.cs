@@ -24,25 +24,13 @@ namespace mpDimByLine.Utils
             Document doc = Application.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
             Transaction tr = db.TransactionManager.TopTransaction;
-            bool ownTr = tr == null;
-            if (ownTr)
-                tr = db.TransactionManager.StartOpenCloseTransaction();
-            try
+            using Transaction ownTr = tr == null ? db.TransactionManager.StartOpenCloseTransaction() : null;
+            tr ??= ownTr;
+            var lt = (LayerTable)tr.GetObject(db.LayerTableId, OpenMode.ForRead);
+            foreach (ObjectId layerId in lt)
             {
-                var lt = (LayerTable)tr.GetObject(db.LayerTableId, OpenMode.ForRead);
-                foreach (ObjectId layerId in lt)
-                {
-                    var layer = (LayerTableRecord)tr.GetObject(layerId, OpenMode.ForRead);
-                    yield return layer.Name;
-                }
-            }
-            finally
-            {
-                if (ownTr)
-                {
-                    tr.Commit();
-                    tr.Dispose();
-                }
+                var layer = (LayerTableRecord)tr.GetObject(layerId, OpenMode.ForRead);
+                yield return layer.Name;
             }
         }
     }

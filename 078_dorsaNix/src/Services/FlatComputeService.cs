@@ -694,8 +694,7 @@ namespace dorsaNix.Services
 
         private void ClearByLevelData(Flat flat, ByLevelRoomData byLevelRoomData, FlatByLevelParametersSettings settings)
         {
-            var levelIds = flat.GetRooms().Select(r => r.Level).GroupBy(l => l.Id).Select(g => g.First())
-                .OrderBy(l => l.Elevation).Select(l => l.Id).ToList();
+            var levelIds = GetLevelIdsByElevation(flat);
             foreach (var parameterPair in byLevelRoomData.GetData())
             {
                 // Levels are numbered 1, 2, … by ascending elevation within the flat, and that
@@ -734,10 +733,18 @@ namespace dorsaNix.Services
             }
         }
 
+        /// <summary>
+        /// Ids of the flat's levels by ascending elevation; a level's by-level ordinal is its index plus one.
+        /// </summary>
+        private static List<ElementId> GetLevelIdsByElevation(Flat flat)
+        {
+            return flat.GetRooms().Select(r => r.Level).GroupBy(l => l.Id).Select(g => g.First())
+                .OrderBy(l => l.Elevation).Select(l => l.Id).ToList();
+        }
+
         private void FillByLevelData(Flat flat, ByLevelRoomData byLevelRoomData, FlatByLevelParametersSettings settings)
         {
-            var levelIds = flat.GetRooms().Select(r => r.Level).GroupBy(l => l.Id).Select(g => g.First())
-                .OrderBy(l => l.Elevation).Select(l => l.Id).ToList();
+            var levelIds = GetLevelIdsByElevation(flat);
             foreach (var parameterPair in byLevelRoomData.GetData())
             {
                 foreach (var keyValuePair in parameterPair.Value.OrderBy(l => l.Key.Elevation))
