@@ -114,6 +114,7 @@ namespace mpMultiCopy
                         entity.TransformBy(tm);
 
                         draw.Geometry.Draw(entity);
+                        entity.Dispose();
                     }
                 }
             }
