@@ -191,7 +191,7 @@ namespace mprMEPAlign.Services
             // Проекция на горизонтальную плоскость XY
             supportOrigin = new XYZ(supportOrigin.X, supportOrigin.Y, 0);
             alignableOrigin = new XYZ(alignableOrigin.X, alignableOrigin.Y, 0);
-            supportDirection2D = new XYZ(supportDirection2D.X, supportDirection2D.Y, 0);
+            supportDirection2D = new XYZ(supportDirection2D.X, supportDirection2D.Y, 0).Normalize();
 
             var vectorToAlignable = alignableOrigin - supportOrigin;
 
