@@ -401,7 +401,7 @@ namespace mprMEPAlign.Services
 
         /// <summary>
         /// Orders curves across the run so that each neighbour pair is adjacent. The horizontal
-        /// mode sorts by the absolute XY offset of the axis from the origin, then by Z. The
+        /// mode sorts by the signed XY offset of the axis from the origin, then by Z. The
         /// vertical mode sorts by descending Z, rounded to 4 places so near-equal heights tie, then
         /// by the axis intercept.
         /// </summary>
@@ -424,7 +424,7 @@ namespace mprMEPAlign.Services
                     }
 
                     double intercept = CalculatePerpendicularOffsetInXy(normalize, connector.Origin);
-                    sortedMepCurvesElements[mepCurveElWrapper] = (Math.Abs(intercept), connector.Origin.Z);
+                    sortedMepCurvesElements[mepCurveElWrapper] = (intercept, connector.Origin.Z);
                 }
 
                 // if relative vertical
