@@ -465,13 +465,12 @@ namespace mprColorizer.Services
                                 paramValue,
                                 0.001));
                         }
-                        else if (parameter.StorageType == StorageType.Double
+                        else if (parameter.StorageType == StorageType.Integer
                                  && int.TryParse(parameterColor.Value, out int i))
                         {
                             rulesResult.MainRules.Add(ParameterFilterRuleFactory.CreateEqualsRule(
                                 parameterIdInt,
-                                i,
-                                1.0));
+                                i));
                         }
                         else if (parameter.StorageType == StorageType.ElementId &&
                                  _getElementService.GetParameterElementIdValue(
@@ -479,7 +478,7 @@ namespace mprColorizer.Services
                                          .Select(c => c.SourceBuiltInCategory)
                                          .ToList(),
                                      parameter.Definition.Name,
-                                     byParameterValuesCondition.ElementApplyFilter.EqualityParameters.First().StringValues) is { } id
+                                     parameterColor.Value) is { } id
                                  && id != ElementId.InvalidElementId)
                         {
                             rulesResult.MainRules.Add(ParameterFilterRuleFactory.CreateEqualsRule(
