@@ -13,9 +13,9 @@ namespace mprTagless
     [Transaction(TransactionMode.Manual)]
     public class Command : IExternalCommand
     {
-        private MainWindow? _mainWindow;
-        private MainContext? _mainContext;
-        private ResultService? _resultService;
+        private static MainWindow? _mainWindow;
+        private static MainContext? _mainContext;
+        private static ResultService? _resultService;
 
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
