@@ -36,11 +36,11 @@ namespace mprInteriorPlanDimensions.Models
         /// <returns>Напрвление или null</returns>
         public XYZ GetUpDirection(XYZ viewUpDirection)
         {
-            // Keeps faces that are perpendicular to their first neighbour, with a tolerance of
-            // 0.0001 on the dot product. Every face needs at least one neighbour for this check.
+            // Keeps faces that are perpendicular to their first two neighbours (or to the only one),
+            // with a tolerance of 0.0001 on the dot product. Every face needs at least one neighbour for this check.
             var wallFaces = Faces.Where(f =>
                     Math.Abs(f.Normal.DotProduct(f.Neighbours[0].Normal)) <= 0.0001 &&
-                    Math.Abs(f.Normal.DotProduct(f.Neighbours[0].Normal)) <= 0.0001)
+                    (f.Neighbours.Count < 2 || Math.Abs(f.Normal.DotProduct(f.Neighbours[1].Normal)) <= 0.0001))
                 .ToList();
             // If no perpendicular pair is found, all faces are used. Ascending order followed by
             // Last gives the normal with the largest dot product, which is the one closest to the
@@ -61,7 +61,7 @@ namespace mprInteriorPlanDimensions.Models
             // right direction.
             var wallFaces = Faces.Where(f =>
                     Math.Abs(f.Normal.DotProduct(f.Neighbours[0].Normal)) <= 0.0001 &&
-                    Math.Abs(f.Normal.DotProduct(f.Neighbours[0].Normal)) <= 0.0001)
+                    (f.Neighbours.Count < 2 || Math.Abs(f.Normal.DotProduct(f.Neighbours[1].Normal)) <= 0.0001))
                 .ToList();
             if (wallFaces.Count == 0)
                 return Faces.Select(f => f.Normal).OrderBy(n => n.DotProduct(viewRightDirection)).Last();
