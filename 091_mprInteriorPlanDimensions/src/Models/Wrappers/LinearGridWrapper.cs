@@ -21,7 +21,7 @@ namespace mprInteriorPlanDimensions.Models.Wrappers
 
         public bool IsParallelTo(XYZ vector)
         {
-            return Curve is Line line && line.IsParallelTo(vector);
+            return Curve is Line && Direction.IsParallelTo(vector);
         }
 
         public double GetNearestDistanceTo(XYZ pt)
@@ -41,12 +41,13 @@ namespace mprInteriorPlanDimensions.Models.Wrappers
                 return;
             }
 
-            Direction = line.Direction;
+            var origin = SelectedElement.TransformXyz(line.GetEndPoint(0));
+            Direction = (SelectedElement.TransformXyz(line.GetEndPoint(0) + line.Direction) - origin).Normalize();
             // The normal is the line direction crossed with Z, a horizontal vector across the
             // grid, so the plane stands upright along the grid line.
             Plane = Plane.CreateByNormalAndOrigin(
-                line.Direction.CrossProduct(XYZ.BasisZ),
-                SelectedElement.TransformXyz(line.GetEndPoint(0)));
+                Direction.CrossProduct(XYZ.BasisZ),
+                origin);
         }
     }
 }
