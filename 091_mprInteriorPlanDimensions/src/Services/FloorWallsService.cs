@@ -81,9 +81,11 @@ namespace mprInteriorPlanDimensions.Services
                 loaderThread.SetApartmentState(ApartmentState.STA);
                 loaderThread.IsBackground = true;
                 loaderThread.Start();
+                while (progressWindow == null)
+                    Thread.Sleep(10);
 
-                // The window is assigned inside the thread delegate, so it may not exist yet when
-                // this line runs right after Start(). Every later call goes through the same
+                // The window is assigned inside the thread delegate, so this thread waits above
+                // until it exists. Every later call goes through the same
                 // field.
                 progressWindow.SetStep("1/11", Language.GetItem("s1"), 1);
                 progressWindow.SetSubProgressMaximum(selectedElements.Count);
@@ -209,7 +211,7 @@ namespace mprInteriorPlanDimensions.Services
             }
             catch
             {
-                progressWindow.CloseIt();
+                progressWindow?.CloseIt();
                 throw;
             }
         }
@@ -570,8 +572,8 @@ namespace mprInteriorPlanDimensions.Services
                 var layer = cs?.GetLayers()?.FirstOrDefault(l => l.Function == MaterialFunctionAssignment.Structure);
                 if (layer is not null)
                 {
-                    Element material = doc.GetElement(layer.MaterialId);
-                    var materialName = material.get_Parameter(BuiltInParameter.MATERIAL_NAME).AsString();
+                    Element? material = doc.GetElement(layer.MaterialId);
+                    var materialName = material?.get_Parameter(BuiltInParameter.MATERIAL_NAME)?.AsString() ?? string.Empty;
                     foreach (string exclusionsName in exclusionsNames)
                     {
                         if (materialName.ToLower().Contains(exclusionsName.ToLower()))
