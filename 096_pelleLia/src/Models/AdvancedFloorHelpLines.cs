@@ -96,12 +96,10 @@ namespace pelleLia.Models
             foreach (var line in BackgroundTopMeshLongitudinalLines)
             {
                 // Both ends are projected onto the slab's top face, so a bar drawn at any level
-                // ends up on the top plane. Project can return null when a point has no projection
-                // onto the face, and this code does not check for that.
-                var projectedFrom =
-                    _advancedFloor.Geometry.TopFace.Project(line.End0).XYZPoint;
-                var projectedTo =
-                    _advancedFloor.Geometry.TopFace.Project(line.End1).XYZPoint;
+                // ends up on the top plane. A point that has no projection onto the face is
+                // projected onto the face plane instead.
+                var projectedFrom = ProjectOnTopFace(line.End0);
+                var projectedTo = ProjectOnTopFace(line.End1);
                 // The result is a new HelpLine built from the two projected ends. The source line
                 // is left unchanged.
                 _topLongitudinalProjectedOnTopPlane.Add(HelpLine.CreateBound(projectedFrom, projectedTo));
@@ -121,10 +119,8 @@ namespace pelleLia.Models
 
             foreach (var line in BackgroundTopMeshTransverseLines)
             {
-                var projectedFrom =
-                    _advancedFloor.Geometry.TopFace.Project(line.End0).XYZPoint;
-                var projectedTo =
-                    _advancedFloor.Geometry.TopFace.Project(line.End1).XYZPoint;
+                var projectedFrom = ProjectOnTopFace(line.End0);
+                var projectedTo = ProjectOnTopFace(line.End1);
                 _topTransverseProjectedOnTopPlane.Add(HelpLine.CreateBound(projectedFrom, projectedTo));
             }
 
@@ -143,10 +139,8 @@ namespace pelleLia.Models
 
             foreach (var line in BackgroundBottomMeshLongitudinalLines)
             {
-                var projectedFrom =
-                    _advancedFloor.Geometry.TopFace.Project(line.End0).XYZPoint;
-                var projectedTo =
-                    _advancedFloor.Geometry.TopFace.Project(line.End1).XYZPoint;
+                var projectedFrom = ProjectOnTopFace(line.End0);
+                var projectedTo = ProjectOnTopFace(line.End1);
                 _bottomLongitudinalProjectedOnTopPlane.Add(HelpLine.CreateBound(projectedFrom, projectedTo));
             }
 
@@ -164,14 +158,21 @@ namespace pelleLia.Models
 
             foreach (var line in BackgroundBottomMeshTransverseLines)
             {
-                var projectedFrom =
-                    _advancedFloor.Geometry.TopFace.Project(line.End0).XYZPoint;
-                var projectedTo =
-                    _advancedFloor.Geometry.TopFace.Project(line.End1).XYZPoint;
+                var projectedFrom = ProjectOnTopFace(line.End0);
+                var projectedTo = ProjectOnTopFace(line.End1);
                 _bottomTransverseProjectedOnTopPlane.Add(HelpLine.CreateBound(projectedFrom, projectedTo));
             }
 
             return _bottomTransverseProjectedOnTopPlane;
+        }
+
+        private XYZ ProjectOnTopFace(XYZ point)
+        {
+            // A point outside the face bounds has no projection onto the face, so it is projected
+            // onto the face plane.
+            var face = _advancedFloor.Geometry.TopFace;
+            return face.Project(point)?.XYZPoint
+                   ?? point - (face.FaceNormal * face.FaceNormal.DotProduct(point - face.Origin));
         }
     }
 }
