@@ -374,7 +374,7 @@ namespace pelleLia.Utils
             // loose boundary may be ordered oddly.
             while (curvesArray.Any(c => c != null))
             {
-                var end = current.Curve.GetEndPoint(1);
+                var end = returnList[returnList.Count - 1].Item1.GetEndPoint(1);
                 int index = -1;
                 double minDistance = double.NaN;
                 for (int i = 0; i < curvesArray.Count; i++)
