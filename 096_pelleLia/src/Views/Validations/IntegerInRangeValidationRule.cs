@@ -18,7 +18,16 @@ namespace pelleLia.Views.Validations
         {
             // Convert.ToInt32 throws on text that is not a number and rounds fractional values, so
             // 2.5 becomes 2.
-            var intValue = Convert.ToInt32(value);
+            int intValue;
+            try
+            {
+                intValue = Convert.ToInt32(value);
+            }
+            catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException)
+            {
+                return new ValidationResult(false, $"{Language.GetItem("m1")} {MinValue} {Language.GetItem("m2")} " +
+                                                   $"{MaxValue} {Language.GetCommonItem("mm")}");
+            }
 
             if (intValue < MinValue || intValue > MaxValue)
             {
