@@ -313,9 +313,14 @@ namespace mrFindAndReplace
             SearchInSelectedElements = SearchInSelectedElements,
             ModelFilter = ModelFilter.Clone(),
             CheckedSearchScopes = CheckedSearchScopes,
-            SearchReplacePairs = SearchReplacePairs,
+            SearchReplacePairs = ClonePairs(),
             AttributeName = AttributeName
         };
+
+        private ObservableCollection<SearchReplacePair> ClonePairs() => SearchReplacePairs == null
+            ? null
+            : new ObservableCollection<SearchReplacePair>(SearchReplacePairs
+                .Select(p => new SearchReplacePair { ToFind = p.ToFind, ToReplace = p.ToReplace }));
 
         /// <inheritdoc />
         public SearchSettings Clone(string newCurrentSearchValue) => new SearchSettings
@@ -329,7 +334,7 @@ namespace mrFindAndReplace
             SearchInSelectedElements = SearchInSelectedElements,
             ModelFilter = ModelFilter.Clone(),
             CheckedSearchScopes = CheckedSearchScopes,
-            SearchReplacePairs = SearchReplacePairs,
+            SearchReplacePairs = ClonePairs(),
             AttributeName = AttributeName
         };
 
