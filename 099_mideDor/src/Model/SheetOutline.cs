@@ -97,12 +97,13 @@ namespace mideDor.Model
         /// </summary>
         private void DefineByAllTitleBlocks()
         {
-            // A single title block sets only the size and keeps the current corner; multiple
-            // blocks also move the corner to their shared minimum.
+            // A single title block sets the size and corner from that block; multiple
+            // blocks move the corner to their shared minimum.
             if (_titleBlocks.Count == 1)
             {
                 WidthFt = _titleBlocks[0].WidthFt;
                 HeightFt = _titleBlocks[0].HeightFt;
+                _leftBottomCorner = _titleBlocks[0].GetLeftBottomCorner();
             }
             else
             {
