@@ -59,6 +59,11 @@ namespace mideDor.Model
                 if (_formats != null)
                 {
                     _formats.CollectionChanged += FormatsOnCollectionChanged;
+                    foreach (var format in _formats)
+                    {
+                        format.PropertyChanged -= FormatOnPropertyChanged;
+                        format.PropertyChanged += FormatOnPropertyChanged;
+                    }
                 }
             }
         }
