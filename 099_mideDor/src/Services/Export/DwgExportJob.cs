@@ -33,7 +33,6 @@ namespace mideDor.Services.Export
 			else
 			{
 				_dwgOptions = new DWGExportOptions();
-				_dwgOptions.LinetypesFileName = setupName;
 			}
 
 			// Views exported as external references mean views are not merged.
