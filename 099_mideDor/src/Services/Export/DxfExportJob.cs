@@ -53,8 +53,6 @@ namespace mideDor.Services.Export
                     DwgFileFormat.A2018 => ACADVersion.R2018,
                     _ => _dxfOptions.FileVersion
                 };
-                // With no matching setup, the configured setup name is put into LinetypesFileName.
-                _dxfOptions.LinetypesFileName = setupName;
             }
         }
 
