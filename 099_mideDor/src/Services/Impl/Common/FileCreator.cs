@@ -116,7 +116,7 @@ namespace mideDor.Services.Impl.Common
             string ext = Path.GetExtension(fileName);
 
             string res = string.Empty;
-            var files = new HashSet<string>(Directory.GetFiles(folder));
+            var files = new HashSet<string>(Directory.GetFiles(folder), StringComparer.OrdinalIgnoreCase);
 
             for (int i = 0; i < maxAttempts; i++)
             {
