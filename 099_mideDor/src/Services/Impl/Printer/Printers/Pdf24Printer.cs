@@ -26,6 +26,7 @@ namespace mideDor.Services.Impl.Printer.Printers
         private bool _initialized;
         private bool _registryPathCreatedByPlugin;
         private List<RegistryValue> _registryValuesToRestore;
+        private string[] _registryValueNamesBeforePrint;
 
         public Pdf24Printer(WindowsRegistryManager registryManager) => RegistryManager = registryManager;
 
@@ -74,6 +75,8 @@ namespace mideDor.Services.Impl.Printer.Printers
                 // Snapshot is taken only once, so a second call cannot capture the plugin's own
                 // values as the originals.
                 _registryValuesToRestore = RegistryManager.GetCurrentUserValues(BaseRegistryPath).ToList();
+                using (var key = Registry.CurrentUser.OpenSubKey(BaseRegistryPath))
+                    _registryValueNamesBeforePrint = key?.GetValueNames() ?? new string[0];
             }
 
             foreach (var registryValue in MainRegistryValues)
@@ -126,9 +129,21 @@ namespace mideDor.Services.Impl.Printer.Printers
             }
             else if (_registryValuesToRestore != null)
             {
-                // Writes back the snapshot values; values the plugin added that were not in the
-                // snapshot stay as they are.
+                // Writes back the snapshot values; values that were not in the snapshot are
+                // removed.
                 RegistryManager.SetCurrentUserValues(BaseRegistryPath, _registryValuesToRestore);
+                if (_registryValueNamesBeforePrint != null)
+                {
+                    using (var key = Registry.CurrentUser.OpenSubKey(BaseRegistryPath, true))
+                    {
+                        if (key != null)
+                        {
+                            foreach (var name in key.GetValueNames()
+                                         .Except(_registryValueNamesBeforePrint, StringComparer.OrdinalIgnoreCase))
+                                key.DeleteValue(name, false);
+                        }
+                    }
+                }
             }
         }
 
