@@ -76,7 +76,7 @@ namespace mideDor.Services.PdfActions
             {
                 // For 90 degrees the horizontal axis runs from the page top, so offsets are
                 // subtracted from pageHeight.
-                arrayt.Add(new PdfNumber(cropBox.GetLeft(pageHeight - scalingHeight)));
+                arrayt.Add(new PdfNumber(cropBox.GetLeft(pageHeight - y - scalingHeight)));
                 arrayt.Add(new PdfNumber(cropBox.GetBottom(x)));
                 arrayt.Add(new PdfNumber(cropBox.GetLeft(pageHeight - y)));
                 arrayt.Add(new PdfNumber(cropBox.GetBottom(x) + scalingWidth));
