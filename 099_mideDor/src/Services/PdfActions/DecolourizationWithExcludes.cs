@@ -47,7 +47,7 @@ namespace mideDor.Services.PdfActions
             _modifier.RegisterOperator("K", SetStrokingCMYK);
             _modifier.RegisterOperator("k", SetNonStrokingCMYK);
 
-            // Colour-space and generic colour operators are all reset to zero components, with no
+            // Colour-space names are kept and numeric colour components are reset to zero, with no
             // exclude check.
             _modifier.RegisterOperator("CS", SetStrokingGeneral);
             _modifier.RegisterOperator("cs", SetNonStrokingGeneral);
@@ -390,28 +390,24 @@ namespace mideDor.Services.PdfActions
             // The last operand is the operator literal itself and must stay last so the operator
             // is preserved.
             var endOperands = (PdfLiteral)_operands[_operands.Count - 1];
-            // Exactly three zeros are written whatever the original operand count, so the
-            // component count depends on the current colour space.
-            return new List<PdfObject>(4)
-            {
-                new PdfNumber(0),
-                new PdfNumber(0),
-                new PdfNumber(0),
-                endOperands
-            };
+            // Each numeric component is written as zero and name operands are kept, so the
+            // operand count still matches the current colour space.
+            var result = new List<PdfObject>(_operands.Count);
+            for (int i = 0; i < _operands.Count - 1; i++)
+                result.Add(_operands[i] is PdfNumber ? new PdfNumber(0) : _operands[i]);
+            result.Add(endOperands);
+            return result;
         }
 
         private List<PdfObject> SetNonStrokingGeneral(PdfLiteral oper, List<PdfObject> operands)
         {
             var _operands = operands;
             var endOperands = (PdfLiteral)_operands[_operands.Count - 1];
-            return new List<PdfObject>(4)
-            {
-                new PdfNumber(0),
-                new PdfNumber(0),
-                new PdfNumber(0),
-                endOperands
-            };
+            var result = new List<PdfObject>(_operands.Count);
+            for (int i = 0; i < _operands.Count - 1; i++)
+                result.Add(_operands[i] is PdfNumber ? new PdfNumber(0) : _operands[i]);
+            result.Add(endOperands);
+            return result;
         }
 
         private void Do_Form(PdfStream stream)
