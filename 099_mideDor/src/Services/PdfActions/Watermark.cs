@@ -61,9 +61,9 @@ namespace mideDor.Services.PdfActions
                     nameof(CustomAction));
             }
             // RightOffset and BottomOffset are in title-block millimetres and are scaled to points
-            // by the page size divided by the title block height. A HeightMm of 0 gives Infinity
-            // or NaN here instead of an exception.
-            float x = mediabox.Right - mediabox.Width / sheet.TitleBlock.HeightMm * rule.RightOffset;
+            // by the page width or height divided by the matching title block dimension. A zero
+            // dimension gives Infinity or NaN here instead of an exception.
+            float x = mediabox.Right - mediabox.Width / sheet.TitleBlock.WidthMm * rule.RightOffset;
             float y = mediabox.Bottom + mediabox.Height / sheet.TitleBlock.HeightMm * rule.BottomOffset; // Смещение вверх
             // The font size uses the same millimetre-to-point scaling. For example, a page height
             // of 841.9 pt with HeightMm 297 gives about 2.835 pt per mm, so FontSize 5 becomes
