@@ -1110,7 +1110,9 @@ namespace mideDor.UI.ViewModels
                 {
                     // обработка на случай, если активный вид - лист, но он пустой
 
-                    var viewSheet = (ViewSheet)_uiApplication.ActiveUIDocument.ActiveGraphicalView;
+                    var viewSheet = _uiApplication.ActiveUIDocument.ActiveGraphicalView as ViewSheet;
+                    if (viewSheet == null)
+                        return;
                     // A sheet with no title block instance has no format to print, so the user is
                     // told and the export does not start.
                     var familyInstances =
@@ -1164,9 +1166,13 @@ namespace mideDor.UI.ViewModels
                 OpenedDocuments.RemoveAt(i);
             }
 
-            // A remaining count mismatch means a document was opened, so everything is read again;
+            // A document that should be read but is missing means one was opened, so everything is read again;
             // otherwise only the bold mark of the active view is moved.
-            if (activeDocuments.Count != OpenedDocuments.Count)
+            var expectedDocuments = GeneralSettings.ProcessAllOpenedFiles
+                ? ModPlus.UiApplication.Application.Documents.OfType<Document>()
+                    .Where(d => !string.IsNullOrEmpty(d.Title) && !d.IsLinked).ToList()
+                : new List<Document> { ModPlus.UiApplication.ActiveUIDocument.Document };
+            if (expectedDocuments.Any(d => OpenedDocuments.All(p => p.DocumentHashCode != d.GetHashCode())))
             {
                 ReadDocuments();
             }
@@ -1830,7 +1836,11 @@ namespace mideDor.UI.ViewModels
         private void ExportCurrentWorker(object sender, DoWorkEventArgs e)
         {
             List<PrintDocument> printDocuments;
-            bool dwf, dwfx, dwg, pdf, mergedPdf;
+            bool dwf = GeneralSettings.CurrentConfiguration.IsDwf,
+                dwfx = GeneralSettings.CurrentConfiguration.IsDwfx,
+                dwg = GeneralSettings.CurrentConfiguration.IsDwg,
+                pdf = GeneralSettings.CurrentConfiguration.IsPdf,
+                mergedPdf = GeneralSettings.CurrentConfiguration.IsMergedPdf;
             try
             {
                 var revitDoc = _uiApplication.ActiveUIDocument.Document;
@@ -1872,8 +1882,13 @@ namespace mideDor.UI.ViewModels
             }
             catch (Exception exception)
             {
-                // An exception here returns before the flags are restored, so any flags already
-                // overwritten stay changed in the configuration.
+                // An exception here restores the flags before returning, so the configuration
+                // keeps the user's formats.
+                GeneralSettings.CurrentConfiguration.IsDwf = dwf;
+                GeneralSettings.CurrentConfiguration.IsDwfx = dwfx;
+                GeneralSettings.CurrentConfiguration.IsDwg = dwg;
+                GeneralSettings.CurrentConfiguration.IsPdf = pdf;
+                GeneralSettings.CurrentConfiguration.IsMergedPdf = mergedPdf;
                 ExceptionBox.ShowInExceptionBox(exception);
                 return;
             }
