@@ -73,20 +73,20 @@ public class Command
                     Point3d minPoint = extents.MinPoint;
                     Point3d maxPoint = extents.MaxPoint;
 
-                    // Corner and side points take Z = 0, not the extents' Z, so an object lying
-                    // off the XY plane also moves along Z when scaled. Example: extents
+                    // Corner and side points take the lower Z of the extents, so an object lying
+                    // off the XY plane stays at its elevation when scaled. Example: extents
                     // (0,0)-(10,4), TopMiddle gives (5,4,0).
                     var basePoint = settings.BasePoint switch
                     {
                         BasePoint.Center => new Point3d((minPoint.X + maxPoint.X) / 2, (minPoint.Y + maxPoint.Y) / 2, (minPoint.Z + maxPoint.Z) / 2),
                         BasePoint.BottomLeft => minPoint,
-                        BasePoint.TopLeft => new Point3d(minPoint.X, maxPoint.Y, 0),
+                        BasePoint.TopLeft => new Point3d(minPoint.X, maxPoint.Y, minPoint.Z),
                         BasePoint.TopRight => maxPoint,
-                        BasePoint.BottomRight => new Point3d(maxPoint.X, minPoint.Y, 0),
-                        BasePoint.BottomMiddle => new Point3d((minPoint.X + maxPoint.X) / 2, minPoint.Y, 0),
-                        BasePoint.TopMiddle => new Point3d((minPoint.X + maxPoint.X) / 2, maxPoint.Y, 0),
-                        BasePoint.LeftMiddle => new Point3d(minPoint.X, (minPoint.Y + maxPoint.Y) / 2, 0),
-                        BasePoint.RightMiddle => new Point3d(maxPoint.X, (minPoint.Y + maxPoint.Y) / 2, 0),
+                        BasePoint.BottomRight => new Point3d(maxPoint.X, minPoint.Y, minPoint.Z),
+                        BasePoint.BottomMiddle => new Point3d((minPoint.X + maxPoint.X) / 2, minPoint.Y, minPoint.Z),
+                        BasePoint.TopMiddle => new Point3d((minPoint.X + maxPoint.X) / 2, maxPoint.Y, minPoint.Z),
+                        BasePoint.LeftMiddle => new Point3d(minPoint.X, (minPoint.Y + maxPoint.Y) / 2, minPoint.Z),
+                        BasePoint.RightMiddle => new Point3d(maxPoint.X, (minPoint.Y + maxPoint.Y) / 2, minPoint.Z),
                         BasePoint.CenterOrBlockInsertion => ent is BlockReference br
                             ? br.Position
                             : new Point3d((minPoint.X + maxPoint.X) / 2, (minPoint.Y + maxPoint.Y) / 2, (minPoint.Z + maxPoint.Z) / 2),
