@@ -168,12 +168,12 @@ namespace mprDimByLine.Models
                     BuiltInCategory.OST_StructuralFoundation,
                     true),
                 CategoryHandlerName.Duct => new CategoryHandlerDefinition(
-                    new[] { CategoryFilter.Piping },
+                    new[] { CategoryFilter.Mechanical },
                     BuiltInCategory.OST_DuctCurves,
                     true,
                     Language.GetItem("e10")),
                 CategoryHandlerName.RoundDuct => new CategoryHandlerDefinition(
-                    new[] { CategoryFilter.Piping },
+                    new[] { CategoryFilter.Mechanical },
                     BuiltInCategory.OST_DuctCurves,
                     true,
                     Language.GetItem("e11")),
