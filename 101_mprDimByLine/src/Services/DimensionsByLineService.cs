@@ -229,7 +229,8 @@ namespace mprDimByLine.Services
                         // the host view's id does not apply inside the link.
                         var elements = new FilteredElementCollector(linkedDoc)
                             .WherePasses(multiCategoryFilter)
-                            .Where(IsValidElementByVisibility)
+                            .Where(e => e is Grid || e is Level || e is ReferencePlane ||
+                                        e.get_Geometry(new Options { ComputeReferences = false, IncludeNonVisibleObjects = false }) != null)
                             .ToList();
 
                         result.Add(new Tuple<RevitLinkInstance, List<Element>>(revitLinkInstance, elements));
