@@ -1089,7 +1089,7 @@ namespace mprDimByLine.Services
                 {
                     // The reference plane is treated as a bounded line from bubble end to free end
                     // for crossing and parallel checks.
-                    var refLine = Line.CreateBound(referencePlane.BubbleEnd, referencePlane.FreeEnd);
+                    var refLine = Line.CreateBound(transform.OfPoint(referencePlane.BubbleEnd), transform.OfPoint(referencePlane.FreeEnd));
                     if (Utils.IntersectOnPlane(_workLine, refLine, _plane) &&
                         IsParallelToBase(refLine, element, revitLinkInstance))
                     {
