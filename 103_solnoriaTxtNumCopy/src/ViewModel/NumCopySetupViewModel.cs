@@ -182,9 +182,11 @@ namespace solnoriaTxtNumCopy.ViewModel
 
         private static string SuppressionTailingZeros(string num)
         {
-            // Removes every trailing '0' character, so with no separator present "10" becomes "1"
-            // and "1.0" becomes "1.".
-            return num.TrimEnd('0');
+            // Removes trailing '0' characters only after a separator, and then a dangling
+            // separator, so "10" stays "10" and "1.0" becomes "1".
+            if (num.IndexOf('.') < 0 && num.IndexOf(',') < 0)
+                return num;
+            return num.TrimEnd('0').TrimEnd('.', ',');
         }
 
         /// <summary>
