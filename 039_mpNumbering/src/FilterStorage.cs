@@ -25,7 +25,11 @@ namespace mpNumbering
                 CheckIfDocumentEqual();
                 return _colorData;
             }
-            set => _colorData = value;
+            set
+            {
+                CheckIfDocumentEqual();
+                _colorData = value;
+            }
         }
 
         /// <summary>
@@ -38,7 +42,11 @@ namespace mpNumbering
                 CheckIfDocumentEqual();
                 return _layerData;
             }
-            set => _layerData = value;
+            set
+            {
+                CheckIfDocumentEqual();
+                _layerData = value;
+            }
         }
         
         /// <summary>
@@ -51,7 +59,11 @@ namespace mpNumbering
                 CheckIfDocumentEqual();
                 return _layoutData;
             }
-            set => _layoutData = value;
+            set
+            {
+                CheckIfDocumentEqual();
+                _layoutData = value;
+            }
         }
 
         /// <summary>
@@ -64,7 +76,11 @@ namespace mpNumbering
                 CheckIfDocumentEqual();
                 return _blockData;
             }
-            set => _blockData = value;
+            set
+            {
+                CheckIfDocumentEqual();
+                _blockData = value;
+            }
         }
         
         /// <summary>

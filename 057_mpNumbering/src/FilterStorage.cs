@@ -32,7 +32,11 @@ public static class FilterStorage
             CheckIfDocumentEqual();
             return _colorData;
         }
-        set => _colorData = value;
+        set
+        {
+            CheckIfDocumentEqual();
+            _colorData = value;
+        }
     }
 
     public static List<Model.LayerData> LayerData
@@ -42,7 +46,11 @@ public static class FilterStorage
             CheckIfDocumentEqual();
             return _layerData;
         }
-        set => _layerData = value;
+        set
+        {
+            CheckIfDocumentEqual();
+            _layerData = value;
+        }
     }
 
     public static List<Model.LayoutData> LayoutData
@@ -52,7 +60,11 @@ public static class FilterStorage
             CheckIfDocumentEqual();
             return _layoutData;
         }
-        set => _layoutData = value;
+        set
+        {
+            CheckIfDocumentEqual();
+            _layoutData = value;
+        }
     }
 
     public static List<Model.BlockData> BlockData
@@ -62,7 +74,11 @@ public static class FilterStorage
             CheckIfDocumentEqual();
             return _blockData;
         }
-        set => _blockData = value;
+        set
+        {
+            CheckIfDocumentEqual();
+            _blockData = value;
+        }
     }
     #endregion
 
@@ -72,8 +88,8 @@ public static class FilterStorage
     {
         var document = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
         var database = document.Database;
-        // On any change all four lists are cleared together; setters do not check, so a list
-        // assigned here can be cleared on the next read if the active drawing differs.
+        // On any change all four lists are cleared together; setters check first, so a list
+        // assigned here is kept until the active drawing differs.
         if (_currentDatabase is null || _currentDatabase != database)
         {
             _currentDatabase = database;

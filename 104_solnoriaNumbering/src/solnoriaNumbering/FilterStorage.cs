@@ -25,9 +25,13 @@ namespace solnoriaNumbering
                 CheckIfDocumentEqual();
                 return _colorData;
             }
-            // Setters replace the list without the document check, so a list set here is kept only
+            // Setters run the document check before replacing the list, so a list set here is kept only
             // until a getter sees a different database.
-            set => _colorData = value;
+            set
+            {
+                CheckIfDocumentEqual();
+                _colorData = value;
+            }
         }
 
         public static List<LayerData> LayerData
@@ -37,7 +41,11 @@ namespace solnoriaNumbering
                 CheckIfDocumentEqual();
                 return _layerData;
             }
-            set => _layerData = value;
+            set
+            {
+                CheckIfDocumentEqual();
+                _layerData = value;
+            }
         }
 
         public static List<LayoutData> LayoutData
@@ -47,7 +55,11 @@ namespace solnoriaNumbering
                 CheckIfDocumentEqual();
                 return _layoutData;
             }
-            set => _layoutData = value;
+            set
+            {
+                CheckIfDocumentEqual();
+                _layoutData = value;
+            }
         }
 
         public static List<BlockData> BlockData
@@ -57,7 +69,11 @@ namespace solnoriaNumbering
                 CheckIfDocumentEqual();
                 return _blockData;
             }
-            set => _blockData = value;
+            set
+            {
+                CheckIfDocumentEqual();
+                _blockData = value;
+            }
         }
 
         /// <summary>
