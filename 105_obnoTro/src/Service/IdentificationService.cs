@@ -104,7 +104,7 @@ public class IdentificationService
                 // in each document is taken.
                 ElementFilter ifcGuidFilter = new ElementParameterFilter(new FilterStringRule(new ParameterValueProvider(new ElementId(BuiltInParameter.IFC_GUID)), new FilterStringEquals(), nameAttributeValue));
                 candidateElements.Add((null, new FilteredElementCollector(_doc).WherePasses(ifcGuidFilter).FirstOrDefault()));
-                _links.ForEach(l => candidateElements.Add((l, new FilteredElementCollector(l.GetLinkDocument()).WherePasses(ifcGuidFilter).FirstOrDefault())));
+                _links.Where(l => l.GetLinkDocument() != null).ToList().ForEach(l => candidateElements.Add((l, new FilteredElementCollector(l.GetLinkDocument()).WherePasses(ifcGuidFilter).FirstOrDefault())));
             }
 
             // Ids or GUIDs that resolved to nothing are dropped before remembered references are
