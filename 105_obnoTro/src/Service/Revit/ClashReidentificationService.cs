@@ -95,7 +95,9 @@ namespace obnoTro.Service.Revit
                 var resolvedDocument = _documentResolver.ResolveDocument(linkRef.LinkInstanceId);
                 if (resolvedDocument != null &&
                     _documentResolver.IsSameDocument(resolvedDocument, changedDocument) &&
-                    changedIds.Contains(linkRef.HostElementId))
+                    changedIds.Contains(linkRef.LinkedElementId != ElementId.InvalidElementId
+                        ? linkRef.LinkedElementId
+                        : linkRef.HostElementId))
                 {
                     return true;
                 }
