@@ -175,7 +175,7 @@ public class View3DHolder : ObservableObject
             // Measured before the rebuild, which keeps the current id when still listed; a deleted
             // current view then gets an empty slot to move to.
             var wasCurrentDeleted = CurrentView3DWrapper?.View3DId is { } currentId && deleted.Contains(currentId);
-            UpdateView3DWrappers(wasCurrentDeleted);
+            UpdateView3DWrappers(wasCurrentDeleted || CurrentView3DWrapper is { View3D: null });
         }
 
         if (CurrentView3DWrapper?.View3DId is { } currentViewId && deleted.Contains(currentViewId))
