@@ -143,7 +143,7 @@ namespace galraRio.Wrappers
             // instead of the level difference.
             if (Math.Abs(TopConstraint.Z - BottomConstraint.Z) < Constants.HeightTolerance)
             {
-                return Math.Abs(TopOffset + BottomOffset) - bottomOffset + topOffset > Constants.HeightTolerance;
+                return TopOffset - BottomOffset - bottomOffset + topOffset > Constants.HeightTolerance;
             }
 
             return TopConstraint.Plane.Origin.Z - BottomConstraint.Plane.Origin.Z - bottomOffset + topOffset > Constants.HeightTolerance;
