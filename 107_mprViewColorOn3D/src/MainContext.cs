@@ -317,6 +317,8 @@ public class MainContext : ObservableObject
                             }
                             catch (InvalidObjectException)
                             { }
+                            catch (Autodesk.Revit.Exceptions.ArgumentException)
+                            { }
 
                             viewItem.ShapeId = null;
                             t.Commit();
@@ -369,11 +371,9 @@ public class MainContext : ObservableObject
                             var midY = bbXyz.Min.Y + (bbXyz.Max.Y - bbXyz.Min.Y) / 2;
                             var midZ = bbXyz.Min.Z + (bbXyz.Max.Z - bbXyz.Min.Z) / 2;
 
-                            // Y and Z half-extents are swapped when building the box, so the
-                            // section box covers the section's width and height turned to fit the
-                            // 3D view.
-                            bb.Max = new XYZ(bbXyz.Max.X, midY + resultZ, midZ + resultY);
-                            bb.Min = new XYZ(bbXyz.Min.X, midY - resultZ, midZ - resultY);
+                            // Each half-extent is applied on its own axis around the centre.
+                            bb.Max = new XYZ(bbXyz.Max.X, midY + resultY, midZ + resultZ);
+                            bb.Min = new XYZ(bbXyz.Min.X, midY - resultY, midZ - resultZ);
 
                             bb.Transform = bbXyz.Transform;
                         }
@@ -499,7 +499,7 @@ public class MainContext : ObservableObject
         var trans = bb3d.Transform;
         // Both section box and crop box corners are taken through their transforms into model
         // coordinates before comparing; a rotated box yields an outline from just two corners.
-        var outline3d = new Outline(trans.OfPoint(bb3d.Min), trans.OfPoint(bb3d.Max));
+        var outline3d = GetOutline(trans.OfPoint(bb3d.Min), trans.OfPoint(bb3d.Max));
 
         foreach (var view in viewCol)
         {
@@ -516,7 +516,7 @@ public class MainContext : ObservableObject
             }
             var bb = view.CropBox;
             var trs = bb.Transform;
-            var outline = new Outline(trs.OfPoint(bb.Min), trs.OfPoint(bb.Max));
+            var outline = GetOutline(trs.OfPoint(bb.Min), trs.OfPoint(bb.Max));
             
             if (IntersectsOutLines(outline3d, outline))
                 lstViewTarget.Add(new ViewItem(view));
@@ -566,6 +566,11 @@ public class MainContext : ObservableObject
             ? new ObservableCollection<ViewItem>(_viewItems)
             : new ObservableCollection<ViewItem>(ViewItems.Where(person => person.Title.ToLower().Contains(SearchTextFiltersView.ToLower())));
     }
+
+    // A transform that turns or mirrors an axis swaps the corners on it, so each axis is ordered.
+    private static Outline GetOutline(XYZ p1, XYZ p2) => new Outline(
+        new XYZ(Math.Min(p1.X, p2.X), Math.Min(p1.Y, p2.Y), Math.Min(p1.Z, p2.Z)),
+        new XYZ(Math.Max(p1.X, p2.X), Math.Max(p1.Y, p2.Y), Math.Max(p1.Z, p2.Z)));
 
     private bool IntersectsOutLines(Outline main, Outline other)
     {
