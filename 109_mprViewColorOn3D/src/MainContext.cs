@@ -337,6 +337,9 @@ public class MainContext : ObservableObject
                     catch (InvalidObjectException)
                     {
                     }
+                    catch (Autodesk.Revit.Exceptions.ArgumentException)
+                    {
+                    }
 
                     viewItem.ShapeId = null;
                     transaction.Commit();
@@ -382,10 +385,9 @@ public class MainContext : ObservableObject
                     // get center of current view
                     var centerY = viewBb.Min.Y + (viewBb.Max.Y - viewBb.Min.Y) / 2;
                     var centerZ = viewBb.Min.Z + (viewBb.Max.Z - viewBb.Min.Z) / 2;
-                    // Width is applied on Z and height on Y, so the section box is swapped against
-                    // the crop box around its centre.
-                    bb.Max = new XYZ(viewBb.Max.X, centerY + height, centerZ + width);
-                    bb.Min = new XYZ(viewBb.Min.X, centerY - height, centerZ - width);
+                    // Width is applied on Y and height on Z, around the centre of the crop box.
+                    bb.Max = new XYZ(viewBb.Max.X, centerY + width, centerZ + height);
+                    bb.Min = new XYZ(viewBb.Min.X, centerY - width, centerZ - height);
                     // Apply current view transformation
                     bb.Transform = viewBb.Transform;
                     break;
@@ -525,7 +527,7 @@ public class MainContext : ObservableObject
             var boxTransform = box.Transform;
             // Both boxes are converted to model coordinates before the overlap test. Only the two
             // transformed corners are used, so a rotated box gives an approximate outline.
-            var sectionBoxAbsolute = new Outline(boxTransform.OfPoint(box.Min), boxTransform.OfPoint(box.Max));
+            var sectionBoxAbsolute = GetOutline(boxTransform.OfPoint(box.Min), boxTransform.OfPoint(box.Max));
 
             foreach (var view in viewsInProject)
             {
@@ -548,7 +550,7 @@ public class MainContext : ObservableObject
 
                 var viewBoundingBox = view.CropBox;
                 var viewTransform = viewBoundingBox.Transform;
-                var viewPlanAbsolute = new Outline(viewTransform.OfPoint(viewBoundingBox.Min),
+                var viewPlanAbsolute = GetOutline(viewTransform.OfPoint(viewBoundingBox.Min),
                     viewTransform.OfPoint(viewBoundingBox.Max));
 
                 if (IntersectsOutLines(sectionBoxAbsolute, viewPlanAbsolute))
@@ -606,6 +608,11 @@ public class MainContext : ObservableObject
                     SearchTextFiltersView.ToLower())));
     }
     
+    // A transform that turns or mirrors an axis swaps the corners on it, so each axis is ordered.
+    private static Outline GetOutline(XYZ p1, XYZ p2) => new(
+        new XYZ(Math.Min(p1.X, p2.X), Math.Min(p1.Y, p2.Y), Math.Min(p1.Z, p2.Z)),
+        new XYZ(Math.Max(p1.X, p2.X), Math.Max(p1.Y, p2.Y), Math.Max(p1.Z, p2.Z)));
+
     /// <summary>
     /// Сравнение Outline
     /// </summary>
