@@ -133,6 +133,8 @@ public class CopyService
         using var transactionGroup = new TransactionGroup(targetDocument.Document, Language.GetItem("m27"));
 
         transactionGroup.Start();
+        var passedBefore = passed;
+        var loggedBefore = Logger.Instance.GetErrorsCount() + Logger.Instance.GetWarningsCount();
 
         try
         {
@@ -145,9 +147,14 @@ public class CopyService
             // Merges the inner transactions into one undo step.
             transactionGroup.Assimilate();
         }
-        catch
+        catch (Exception exception)
         {
-            // ignored
+            // Everything copied into this target is undone, so its passes count as skipped; passes
+            // already logged as errors or warnings stay, as the totals move those at the end.
+            Logger.Instance.AddInfo(exception.Message);
+            var logged = Logger.Instance.GetErrorsCount() + Logger.Instance.GetWarningsCount() - loggedBefore;
+            skipped += passed - passedBefore - logged;
+            passed = passedBefore + logged;
             if (transactionGroup.HasStarted())
                 transactionGroup.RollBack();
         }
