@@ -39,11 +39,12 @@ namespace belviRex.View.Controls
             if (position >= text.Length || !IsIdentifierChar(text[position]))
             {
                 // Если курсор на открывающей скобке — берем имя функции перед скобкой
-                if (position > 0
-                    && (position == text.Length ? text[position - 1] : text[position]) == '('
-                    && IsIdentifierChar(text[position - 1]))
+                var parenPosition = position == text.Length ? position - 1 : position;
+                if (parenPosition > 0
+                    && text[parenPosition] == '('
+                    && IsIdentifierChar(text[parenPosition - 1]))
                 {
-                    position--;
+                    position = parenPosition - 1;
                 }
                 else
                 {

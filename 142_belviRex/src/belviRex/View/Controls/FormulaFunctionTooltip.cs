@@ -50,12 +50,13 @@ namespace belviRex.View.Controls
             // follows a name; it then steps back one into the name.
             if (offset >= text.Length || !IsIdentifierChar(text[offset]))
             {
-                var isAtOpenParen = offset > 0 && offset <= text.Length
-                    && (offset == text.Length ? text[offset - 1] : text[offset]) == '('
-                    && IsIdentifierChar(text[offset - 1]);
+                var parenOffset = offset == text.Length ? offset - 1 : offset;
+                var isAtOpenParen = parenOffset > 0
+                    && text[parenOffset] == '('
+                    && IsIdentifierChar(text[parenOffset - 1]);
 
                 if (isAtOpenParen)
-                    offset--;
+                    offset = parenOffset - 1;
                 else
                     return null;
             }
