@@ -767,8 +767,9 @@ public partial class FormulaInstructionWindow
 
                 case TocKind.FunctionGroup:
                     // Sets the state for the following functions. Group visibility itself comes
-                    // from its own match or from the first pass.
+                    // from its own match, its section's match or from the first pass.
                     isGroupMatched = selfMatches[i] || isSectionMatched;
+                    if (isSectionMatched) keepByDescendant[i] = true;
                     break;
 
                 case TocKind.Function:
