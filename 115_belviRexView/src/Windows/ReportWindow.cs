@@ -32,6 +32,7 @@ namespace belviRex.View.Windows
             // are compared against; it is read once.
             _docHash = ModPlus.UiApplication.ActiveUIDocument.Document.GetHashCode();
             ModPlus.UiApplication.ViewActivated += UiApplicationOnViewActivated;
+            Closed += (sender, args) => ModPlus.UiApplication.ViewActivated -= UiApplicationOnViewActivated;
         }
 
         private void UiApplicationOnViewActivated(object sender, ViewActivatedEventArgs e)

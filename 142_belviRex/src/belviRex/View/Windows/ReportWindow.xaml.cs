@@ -25,9 +25,8 @@ public partial class ReportWindow
         // The hash code of the document that was active when the report opened identifies it in
         // later view changes.
         _docHash = ModPlus.UiApplication.ActiveUIDocument.Document.GetHashCode();
-        // The handler is never removed here, so it stays attached for as long as the application
-        // holds it.
         ModPlus.UiApplication.ViewActivated += UiApplicationOnViewActivated;
+        Closed += (sender, args) => ModPlus.UiApplication.ViewActivated -= UiApplicationOnViewActivated;
     }
 
     private void UiApplicationOnViewActivated(object sender, Autodesk.Revit.UI.Events.ViewActivatedEventArgs e)
