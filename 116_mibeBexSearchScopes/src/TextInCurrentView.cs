@@ -30,8 +30,9 @@ public class TextInCurrentView : SearchScope
                      .OfType<TextNote>())
         {
             // Matching runs on the trimmed text, so match indexes are offsets into the trimmed
-            // string, not the raw note text.
+            // string; the replace action shifts them past the note's leading blanks.
             string originalText = textNote.Text.Trim();
+            int leadingOffset = textNote.Text.Length - textNote.Text.TrimStart().Length;
             string? isMatch = IsMatchSearchCriteria(originalText, searchSettings, out var matches);
             if (string.IsNullOrEmpty(isMatch))
                 continue;
@@ -46,7 +47,7 @@ public class TextInCurrentView : SearchScope
                     textNote.Text,
                     isMatch,
                     DisplayName,
-                    ReplaceAction,
+                    (element, newValue, range) => ReplaceAction(element, newValue, new TextRange(range.Start + leadingOffset, range.Length)),
                     textRange,
                     match.Index);
             }
