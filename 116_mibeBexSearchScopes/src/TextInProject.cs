@@ -29,8 +29,10 @@ public class TextInProject : SearchScope
                      .OfCategory(BuiltInCategory.OST_TextNotes)
                      .OfType<TextNote>())
         {
-            // Match indexes refer to the trimmed text, not to the raw note text.
+            // Match indexes refer to the trimmed text; the replace action shifts them past the
+            // note's leading blanks.
             string originalText = textNote.Text.Trim();
+            int leadingOffset = textNote.Text.Length - textNote.Text.TrimStart().Length;
             string? isMatch = IsMatchSearchCriteria(originalText, searchSettings, out var matches);
             if (string.IsNullOrEmpty(isMatch))
                 continue;
@@ -45,7 +47,7 @@ public class TextInProject : SearchScope
                     $"Id: {textNote.Id}",
                     isMatch,
                     DisplayName,
-                    ReplaceAction,
+                    (element, newValue, range) => ReplaceAction(element, newValue, new TextRange(range.Start + leadingOffset, range.Length)),
                     textRange,
                     match.Index);
             }
