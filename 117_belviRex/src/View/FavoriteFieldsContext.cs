@@ -245,7 +245,7 @@ namespace belviRex.View
                         if (leftField.Key.Equals(rightField.Key))
                         {
                             leftField.Duplicate = true;
-                            rightField.Duplicate = false;
+                            rightField.Duplicate = true;
                         }
                     }
                 }
