@@ -92,6 +92,7 @@ namespace mprViewSync
             // Temporary view properties mode is switched off while the crop is edited and switched
             // back on in the last transaction.
             var temporaryViewModes = targetView.IsTemporaryViewPropertiesModeEnabled();
+            var temporaryTemplateId = targetView.GetTemporaryViewPropertiesId();
             using (var tx = new Transaction(doc, "Modify target view crop box"))
             {
                 tx.Start();
@@ -107,9 +108,9 @@ namespace mprViewSync
 
             // Plan views whose right direction is not world X have a rotated crop; the target crop
             // element is rotated by that angle about a vertical axis through its crop centre
-            // before extents are copied. AngleTo gives an unsigned angle between 0 and pi.
+            // before extents are copied. AngleOnPlaneTo gives a counterclockwise angle between 0 and 2 pi.
             if (sourceView.ViewType.ToString().Contains("Plan")
-                && sourceView.RightDirection.AngleTo(XYZ.BasisX) is var angle
+                && XYZ.BasisX.AngleOnPlaneTo(sourceView.RightDirection, XYZ.BasisZ) is var angle
                 && angle != 0)
             {
                 var cropBoxElement = GetCropBoxElement(targetView);
@@ -169,7 +170,7 @@ namespace mprViewSync
                 }
 
                 if (temporaryViewModes)
-                    targetView.EnableTemporaryViewPropertiesMode(targetView.Id);
+                    targetView.EnableTemporaryViewPropertiesMode(temporaryTemplateId);
                 tx.Commit();
             }
         }

@@ -164,8 +164,13 @@ namespace Autodesk.Revit.DB
         public bool EnableTemporaryViewPropertiesMode(ElementId viewTemplateId)
         {
             TemporaryModes.Add(TemporaryViewMode.TemporaryViewProperties);
+            TemporaryViewPropertiesId = viewTemplateId;
             return true;
         }
+
+        internal ElementId TemporaryViewPropertiesId = ElementId.InvalidElementId;
+
+        public ElementId GetTemporaryViewPropertiesId() => TemporaryViewPropertiesId;
 
         public bool GetCategoryHidden(ElementId categoryId) => HiddenCategories.Contains(categoryId.Value);
 
