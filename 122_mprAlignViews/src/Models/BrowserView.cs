@@ -29,7 +29,7 @@ namespace mprAlignViews.Models
             _viewportTypeId = viewport.GetTypeId();
             IsChecked = true;
             IsVisible = true;
-            IsTitleBlockOffOrigin = CheckSourceTitleBlockOrigin(viewport);
+            IsTitleBlockOffOrigin = !CheckSourceTitleBlockOrigin(viewport);
             var paramWidth = sheet.get_Parameter(BuiltInParameter.SHEET_WIDTH);
             var paramHeight = sheet.get_Parameter(BuiltInParameter.SHEET_HEIGHT);
             // Sheet size is taken from the sheet parameters when both exist; otherwise the title
