@@ -54,11 +54,12 @@ namespace mprTypeManager.Services
             // open a transaction itself.
             RenbeRia.RenbeRiaEvent.Run(() => ModPlusAPI.SafeExecute.Execute(() =>
             {
-                // The query is lazy and runs inside the transaction; only edited items are written
+                // The query runs once before the transaction; only edited items are written
                 // back.
                 var paramItemsChanded = _dsTypeItems
                     .Values.SelectMany(t => t.ParamItems)
-                    .Where(p => p.IsChanged);
+                    .Where(p => p.IsChanged)
+                    .ToList();
 
                 using (Transaction t = new Transaction(RenbeRia.ModPlus.UiApplication.ActiveUIDocument.Document))
                 {
@@ -102,12 +103,15 @@ namespace mprTypeManager.Services
                                 break;
                         }
 
-                        // The snapshot clears IsChanged, so a second save does not write the item
-                        // again.
-                        paramItem.TakeSnapshot();
                     }
 
-                    t.Commit();
+                    // The snapshot clears IsChanged, so a second save does not write the item
+                    // again; it is taken only once the whole save is committed.
+                    if (t.Commit() == TransactionStatus.Committed)
+                    {
+                        foreach (ParamItem paramItem in paramItemsChanded)
+                            paramItem.TakeSnapshot();
+                    }
                 }
             }));
         }
