@@ -145,11 +145,12 @@ namespace jalviTec.Models.ReinforcementAdvancedData
             // CalculateAnchoring, which picks the field to fill. An unknown tag does nothing.
             CalculateAnchoringCommand =
                 new RelayCommand<string>(CalculateAnchoring);
-            // Both step lists start empty. They are filled only when VerticalStep, HorizontalStep
-            // or StirrupLayoutType is set, because the constructor sets the backing fields
-            // directly and never calls those setters.
+            // Both step lists are filled here from the default steps and layout, and are refilled
+            // whenever VerticalStep, HorizontalStep or StirrupLayoutType is set.
             StirrupVerticalSteps = new ObservableCollection<int>();
             StirrupHorizontalSteps = new ObservableCollection<int>();
+            FillStirrupVerticalSteps();
+            FillStirrupHorizontalSteps();
             // Each bar type gets HasShape set only for the shape families that setting can
             // produce. Here vertical bars may be straight, bottle-shaped or L-shaped, depending on
             // the joint type chosen.
