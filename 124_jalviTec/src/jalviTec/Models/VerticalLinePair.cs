@@ -252,7 +252,10 @@ namespace jalviTec.Models
                 Type,
                 ModelRebarDiameter,
                 IsBottom,
-                CanProcessedForJoints);
+                CanProcessedForJoints)
+            {
+                LayoutDirection = LayoutDirection
+            };
         }
     }
 }
