@@ -260,10 +260,9 @@ public class WallsIntersection : BaseIntersection
                         var intersectDirection = (findDepth.XYZPoint - helperPointForCheck).Normalize();
                         var intersectionAngle = Math.Abs(intersectDirection.DotProduct(advancedWall.Wall.Orientation));
 
-                        // Only projections along the wall's orientation are meant to count. Note
-                        // that the condition as written skips a face unless the angle is near both
-                        // 0 and 1, which cannot happen at once.
-                        if (Math.Abs(intersectionAngle) > tolerance || Math.Abs(intersectionAngle - 1) > tolerance)
+                        // Only projections along or across the wall's orientation count. A face is
+                        // skipped when the angle is near neither 0 nor 1.
+                        if (Math.Abs(intersectionAngle) > tolerance && Math.Abs(intersectionAngle - 1) > tolerance)
                             continue;
 
                         // The distance is rounded to whole millimetres before comparing it with
