@@ -170,7 +170,10 @@ namespace jalviTec.Utils
                 }
             }
 
-            return RenbeRia.Utils.GeometryUtils.TryCreateLine(points.First(), points.Last());
+            if (points.Count == 0)
+                return null;
+            var ordered = points.OrderBy(p => (p - line.Origin).DotProduct(line.Direction)).ToList();
+            return RenbeRia.Utils.GeometryUtils.TryCreateLine(ordered.First(), ordered.Last());
         }
 
         /// <summary>
