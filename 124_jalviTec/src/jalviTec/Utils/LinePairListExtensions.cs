@@ -458,10 +458,10 @@ namespace jalviTec.Utils
             // Sorts by lower end, so pieces i-1 and i are vertically adjacent.
             lines.Sort(
                 (l1, l2) => l1.GetEndPoint(0).Z.CompareTo(l2.GetEndPoint(0).Z));
-            var result = new List<Line>();
+            var result = new List<Line> { lines[0] };
             for (int i = 1; i < lines.Count; i++)
             {
-                var firstLine = lines[i - 1];
+                var firstLine = result[result.Count - 1];
                 var secondLine = lines[i];
 
                 // The gap height is the distance from the top of the lower piece to the bottom of
@@ -474,14 +474,20 @@ namespace jalviTec.Utils
                     var firstL = RenbeRia.Utils.GeometryUtils.TryCreateLine(
                         firstLine.GetEndPoint(1), secondLine.GetEndPoint(0));
                     if (firstL == null)
+                    {
+                        result.Add(secondLine);
                         continue;
+                    }
                     // The probe runs horizontally through the gap centre, extending the wall
                     // length both ways, so it reaches across the whole wall.
                     var l = RenbeRia.Utils.GeometryUtils.TryCreateLine(
                         centerPoint - advancedWall.LocationLine.Direction * advancedWall.LocationLine.Length,
                         centerPoint + advancedWall.LocationLine.Direction * advancedWall.LocationLine.Length);
                     if (l == null)
+                    {
+                        result.Add(secondLine);
                         continue;
+                    }
                     // Segments outside the solid are the voids along the probe; the one crossing
                     // the gap is the opening.
                     var intersections = GeometryUtils.GetResultOfIntersectionWithSolid(
@@ -510,18 +516,16 @@ namespace jalviTec.Utils
                     // lower piece to the top of the upper piece.
                     if (left != null && left.Length <= maxWidth)
                     {
-                        result.Add(Line.CreateBound(firstLine.GetEndPoint(0),
-                            secondLine.GetEndPoint(1)));
+                        result[result.Count - 1] = Line.CreateBound(firstLine.GetEndPoint(0),
+                            secondLine.GetEndPoint(1));
                     }
                     else
                     {
-                        result.Add(firstLine);
                         result.Add(secondLine);
                     }
                 }
                 else
                 {
-                    result.Add(firstLine);
                     result.Add(secondLine);
                 }
             }
