@@ -45,13 +45,14 @@ namespace jalviTec.Utils.ReinforcementCalculation
             var pt1 = advancedWall.LocationLine.GetEndPoint(1);
             var wallPlane = Plane.CreateByNormalAndOrigin(advancedWall.Wall.Orientation, pt0);
             // offsetFt is declared outside the loop and is set only when a part starts at a free
-            // end. Any value it takes is carried into every later part.
+            // end. It is reset at the start of every part.
             var offsetFt = 0.0; // смещение вертикального участка стержня начала, в случае поднятия фона из-за угловых У-образных стержней
             // Each part runs between two neighbouring entries of allIntersections: first the end-0
             // junction, then the cross junctions sorted along the wall, then the end-1 junction. N
             // entries give N-1 parts. A null entry stands for a free wall end.
             for (int i = 1; i < allIntersections.Count; i++)
             {
+                offsetFt = 0.0;
                 // определение позиций вертикальных стержней
                 Autodesk.Revit.DB.XYZ startPosition;
                 if (allIntersections[i - 1] == null)
@@ -1240,7 +1241,14 @@ namespace jalviTec.Utils.ReinforcementCalculation
                             if (needToCheckHeightLine != null && needToCheckHeightLine.Length <= maxHeightInFt)
                             {
                                 // объединение
-                                result.Add(Line.CreateBound(prevLine.GetEndPoint(0), currentLine.GetEndPoint(1)));
+                                var joinStart = prevLine.GetEndPoint(0);
+                                if (result.Count > 0 && result[result.Count - 1].GetEndPoint(1).IsAlmostEqualTo(prevLine.GetEndPoint(1)))
+                                {
+                                    joinStart = result[result.Count - 1].GetEndPoint(0);
+                                    result.RemoveAt(result.Count - 1);
+                                }
+
+                                result.Add(Line.CreateBound(joinStart, currentLine.GetEndPoint(1)));
                             }
                             else
                             {
