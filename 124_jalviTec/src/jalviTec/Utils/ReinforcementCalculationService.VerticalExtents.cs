@@ -55,9 +55,9 @@ namespace jalviTec.Utils
                 Line segment = context.advancedWall.GetFirstInnerIntersectSegment(line, false);
                 if (segment != null)
                 {
-                  // Picks the intersection segment end nearer to the top of the bar, so the
-                  // extension is measured from the wall boundary closest to the bar end.
-                  XYZ xyz = line.GetEndPoint(1).DistanceTo(segment.GetEndPoint(0)) < line.GetEndPoint(1).DistanceTo(segment.GetEndPoint(1)) ? segment.GetEndPoint(0) : segment.GetEndPoint(1);
+                  // Picks the intersection segment end nearer to the bottom of the bar, so the
+                  // extension is measured from the wall boundary closest to the bar start.
+                  XYZ xyz = line.GetEndPoint(0).DistanceTo(segment.GetEndPoint(0)) < line.GetEndPoint(0).DistanceTo(segment.GetEndPoint(1)) ? segment.GetEndPoint(0) : segment.GetEndPoint(1);
                     // Moving against UpDirection pushes the start point below the wall, for
                     // example 200 mm under the boundary when the thickness is 200 mm.
                     XYZ xyz2 = xyz - context.advancedWall.UpDirection * considerFloorThickness;
