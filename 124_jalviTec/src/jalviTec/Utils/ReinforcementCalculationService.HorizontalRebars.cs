@@ -33,12 +33,14 @@ namespace jalviTec.Utils
             var pairType = VerticalLinePairType.EndAdditional;
             var diameterFt = data.EndVerticalAdditionalBarRebarBarType.ModelDiameterFt;
             var usedHelpLinePoints = advancedWall.LinesOfBackgroundVerticalRebars.Select(l => l.MiddlePoint).ToList();
+            if (usedHelpLinePoints.Count == 0)
+                return;
             usedHelpLinePoints.Sort((p1, p2) =>
                 p1.DistanceTo(wallEndPoint).CompareTo(p2.DistanceTo(wallEndPoint)));
             // The wall end is snapped to the background vertical line nearest to it, so additional
             // pairs are counted from the outermost existing vertical rebar rather than from the
-            // raw wall end. This needs at least two background lines, because index 1 is read
-            // later.
+            // raw wall end. The 50 mm check below needs a second background line and is skipped
+            // without one.
             wallEndPoint = usedHelpLinePoints.First();
             wallEndPoint += layoutDirection * data.EndVerticalAdditionalBarExtremeRebarIndent.MmToFt();
             var step = data.EndVerticalAdditionalBarStep.MmToFt();
@@ -60,7 +62,7 @@ namespace jalviTec.Utils
                     pair.LayoutDirection = layoutDirection;
                     
                     // Сдвиг при пороге в 50 мм, если ближайший шаг все-таки меньше 50
-                    var dist = usedHelpLinePoints[1].DistanceTo(wallEndPoint).FtToMm();
+                    var dist = usedHelpLinePoints.Count > 1 ? usedHelpLinePoints[1].DistanceTo(wallEndPoint).FtToMm() : 50;
                     if (dist < 50)
                     {
                         pair.Move(layoutDirection, (50 - dist).MmToFt());
