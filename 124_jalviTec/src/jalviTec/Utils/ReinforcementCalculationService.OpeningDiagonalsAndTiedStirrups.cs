@@ -90,7 +90,8 @@ namespace jalviTec.Utils
                                           + bhOffset + rebarD / 2;
                         else
                             alongOffset = backVerticalBinding
-                                          + backHorizontalR / 2
+                                          + backVerticalR / 2
+                                          + backHorizontalR
                                           + bhOffset + rebarD / 2;
                     }
 
@@ -240,7 +241,7 @@ namespace jalviTec.Utils
                      && reinforcementData.NeedBottomUShapedHorizontalRebars
                      && (!(step != reinforcementData.BottomUShapedHorizontalRebarStep
                           || layout != OpeningTiedStirrupLayout.Parallel)
-                         || (reinforcementData.TopUShapedUseStepOfBackgroundReinforcement && useStepOfBackgroundReinforcement)))
+                         || (reinforcementData.BottomUShapedUseStepOfBackgroundReinforcement && useStepOfBackgroundReinforcement)))
             {
                 backURebarD = reinforcementData.BottomUShapedHorizontalRebarBarType.ModelDiameterFt;
             }
