@@ -274,7 +274,7 @@ namespace jalviTec.Utils
 
             var stirrupPlane = Plane.CreateByNormalAndOrigin(layoutDirection, XYZ.Zero);
 
-            List<Curve> previousCurves = new List<Curve>();
+            List<Curve> previousCurves = null;
             // number of bars with same curves
             var iteration = 0;
             var spacingInFt = 0.0;
@@ -285,9 +285,9 @@ namespace jalviTec.Utils
                 var curves = pointsWithCurves.Values.ElementAt(i);
                 if (curves == null)
                     continue;
-                // The first entry only opens a group. If it has null curves, i == 0 is skipped and
-                // the group starts empty.
-                if (i == 0)
+                // The first entry with curves only opens a group. Entries with null curves before it
+                // are skipped.
+                if (previousCurves == null)
                 {
                     previousCurves = curves;
                     iteration++;
