@@ -90,12 +90,12 @@ namespace jalviTec.ViewModels
                                 if (reinType == BackgroundVerticalSingleUShapedJoints && reinforcementData.VerticalCreate || removeAll)
                                     rebarIdsToRemove.Add(exRebar.Id);
 
-                                // The horizontal grid bars and the U-shaped end bars are both
-                                // removed under HorizontalCreate.
+                                // The horizontal grid bars are removed under HorizontalCreate and
+                                // the U-shaped end bars under UshapedVerticalCreate.
                                 if ((reinType == BackgroundHorizontal && reinforcementData.HorizontalCreate) || removeAll)
                                     rebarIdsToRemove.Add(exRebar.Id);
 
-                                if ((reinType == BackgroundUshapedOnEnds && reinforcementData.HorizontalCreate) || removeAll)
+                                if ((reinType == BackgroundUshapedOnEnds && reinforcementData.UshapedVerticalCreate) || removeAll)
                                     rebarIdsToRemove.Add(exRebar.Id);
 
                                 // The top and bottom end U-shaped bars each have their own
