@@ -148,9 +148,10 @@ namespace jalviTec.ViewModels
                                     // along the wall orientation. The factor 100 only gives the
                                     // bound line a non-zero length, and the axis direction is what
                                     // matters for the rotation.
+                                    var detailBasePoint = data.BasePoint + (data.LayoutDirection * data.Step * i);
                                     var axis = Autodesk.Revit.DB.Line.CreateBound(
-                                        data.BasePoint,
-                                        data.BasePoint + (advancedWall.Wall.Orientation * 100));
+                                        detailBasePoint,
+                                        detailBasePoint + (advancedWall.Wall.Orientation * 100));
                                     // For a flipped wall the orientation vector points the other
                                     // way, so the angle sign is reversed to tilt the stirrup to
                                     // the same side in the model: +45 degrees when flipped, -45
