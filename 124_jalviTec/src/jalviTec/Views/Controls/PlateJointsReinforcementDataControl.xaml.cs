@@ -289,16 +289,16 @@ namespace jalviTec.Views.Controls
             {
                 try
                 {
-                    // This mirrors the middle-wall calculation but uses the bar type's
-                    // NominalDiameterMm, where the middle-wall calculation uses ModelDiameterMm.
+                    // This mirrors the middle-wall calculation and, like it, uses the bar type's
+                    // ModelDiameterMm.
                     var l1 = data.ParentAdvancedPlate.Thickness -
                              data.ByOuterWallsFromPlateBottomOffset -
-                             data.ByOuterWallsRebarBarType.NominalDiameterMm / 2;
-                    var r = (10 * data.ByOuterWallsRebarBarType.NominalDiameterMm * (data.ByOuterWallsInPlateAnchoring - l1)) /
-                            (data.ByOuterWallsInPlateAnchoring - 10 * data.ByOuterWallsRebarBarType.NominalDiameterMm);
+                             data.ByOuterWallsRebarBarType.ModelDiameterMm / 2;
+                    var r = (10 * data.ByOuterWallsRebarBarType.ModelDiameterMm * (data.ByOuterWallsInPlateAnchoring - l1)) /
+                            (data.ByOuterWallsInPlateAnchoring - 10 * data.ByOuterWallsRebarBarType.ModelDiameterMm);
                     if (r > 0)
                     {
-                        var realR = r - data.ByOuterWallsRebarBarType.NominalDiameterMm / 2;
+                        var realR = r - data.ByOuterWallsRebarBarType.ModelDiameterMm / 2;
                         if (realR < RebarBendRuleService.Instance.GetNormativeBendRadiusInMm(
                                 data.ByOuterWallsRebarBarType, RebarDeformationType.Deformed))
                         {
