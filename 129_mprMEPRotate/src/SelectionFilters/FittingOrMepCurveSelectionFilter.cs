@@ -15,7 +15,7 @@ namespace mprMEPRotate.SelectionFilters
             switch (elem)
             {
                 // Only elements that have a connection and a free end
-                case FamilyInstance { MEPModel: not null } fi:
+                case FamilyInstance { MEPModel: { ConnectorManager: not null } } fi:
                     return fi.MEPModel.ConnectorManager.Connectors.OfType<Connector>().Count(c => c.IsConnected) != 0 // There must be at least one connected
                            && fi.MEPModel.ConnectorManager.Connectors.OfType<Connector>().Count(c => !c.IsConnected) != 0; // There must be at least one free end
 
