@@ -181,6 +181,11 @@ namespace mprMEPRotate.Services
 
             // The fitting centre is where the two connector axes cross.
             var centralPointFitting = GetCentralPointFitting(connector1, connector2);
+            if (centralPointFitting == null)
+            {
+                axis = null!;
+                return null;
+            }
 
             var line = Line.CreateBound(centralPointFitting, centralPointFitting + connector2Normal);
             
