@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml.Linq;
 
 using Teigha.Colors;
@@ -253,28 +254,28 @@ public static class DimensionService
 
         // Double defaults follow the same rule. For example, a text height of 2.5, arrow size 2.5,
         // and baseline spacing 3.75.
-        dimStyleData.Dimfxlen = double.TryParse(element.Attribute("Dimfxlen")?.Value, out var dimfxlen) ? dimfxlen : 1;
-        dimStyleData.Dimtxt = double.TryParse(element.Attribute("Dimtxt")?.Value, out var dimtxt) ? dimtxt : 2.5;
-        dimStyleData.Dimtvp = double.TryParse(element.Attribute("Dimtvp")?.Value, out var dimtvp) ? dimtvp : 0;
-        dimStyleData.Dimtsz = double.TryParse(element.Attribute("Dimtsz")?.Value, out var dimtsz) ? dimtsz : 0;
-        dimStyleData.Dimtp = double.TryParse(element.Attribute("Dimtp")?.Value, out var dimtp) ? dimtp : 0;
-        dimStyleData.Dimtm = double.TryParse(element.Attribute("Dimtm")?.Value, out var dimtm) ? dimtm : 0;
-        dimStyleData.Dimdli = double.TryParse(element.Attribute("Dimdli")?.Value, out var dimdli) ? dimdli : 3.75;
-        dimStyleData.Dimscale = double.TryParse(element.Attribute("Dimscale")?.Value, out var dimscale) ? dimscale : 0;
-        dimStyleData.Dimdle = double.TryParse(element.Attribute("Dimdle")?.Value, out var dimdle) ? dimdle : 0;
-        dimStyleData.Dimrnd = double.TryParse(element.Attribute("Dimrnd")?.Value, out var dimrnd) ? dimrnd : 0;
-        dimStyleData.Dimlfac = double.TryParse(element.Attribute("Dimlfac")?.Value, out var dimlfac) ? dimlfac : 1;
-        dimStyleData.Dimgap = double.TryParse(element.Attribute("Dimgap")?.Value, out var dimgap) ? dimgap : 0.625;
+        dimStyleData.Dimfxlen = double.TryParse(element.Attribute("Dimfxlen")?.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var dimfxlen) ? dimfxlen : 1;
+        dimStyleData.Dimtxt = double.TryParse(element.Attribute("Dimtxt")?.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var dimtxt) ? dimtxt : 2.5;
+        dimStyleData.Dimtvp = double.TryParse(element.Attribute("Dimtvp")?.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var dimtvp) ? dimtvp : 0;
+        dimStyleData.Dimtsz = double.TryParse(element.Attribute("Dimtsz")?.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var dimtsz) ? dimtsz : 0;
+        dimStyleData.Dimtp = double.TryParse(element.Attribute("Dimtp")?.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var dimtp) ? dimtp : 0;
+        dimStyleData.Dimtm = double.TryParse(element.Attribute("Dimtm")?.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var dimtm) ? dimtm : 0;
+        dimStyleData.Dimdli = double.TryParse(element.Attribute("Dimdli")?.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var dimdli) ? dimdli : 3.75;
+        dimStyleData.Dimscale = double.TryParse(element.Attribute("Dimscale")?.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var dimscale) ? dimscale : 0;
+        dimStyleData.Dimdle = double.TryParse(element.Attribute("Dimdle")?.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var dimdle) ? dimdle : 0;
+        dimStyleData.Dimrnd = double.TryParse(element.Attribute("Dimrnd")?.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var dimrnd) ? dimrnd : 0;
+        dimStyleData.Dimlfac = double.TryParse(element.Attribute("Dimlfac")?.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var dimlfac) ? dimlfac : 1;
+        dimStyleData.Dimgap = double.TryParse(element.Attribute("Dimgap")?.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var dimgap) ? dimgap : 0.625;
         // The default jog angle is given in radians. For example, PI / 4 ≈ 0.7854, which is 45
         // degrees.
-        dimStyleData.Dimjogang = double.TryParse(element.Attribute("Dimjogang")?.Value, out var dimjogang) ? dimjogang : Math.PI / 4;
-        dimStyleData.Dimexo = double.TryParse(element.Attribute("Dimexo")?.Value, out var dimexo) ? dimexo : 0.625;
-        dimStyleData.Dimexe = double.TryParse(element.Attribute("Dimexe")?.Value, out var dimexe) ? dimexe : 1.25;
-        dimStyleData.Dimtfac = double.TryParse(element.Attribute("Dimtfac")?.Value, out var dimtfac) ? dimtfac : 0;
-        dimStyleData.Dimcen = double.TryParse(element.Attribute("Dimcen")?.Value, out var dimcen) ? dimcen : 2.5;
-        dimStyleData.Dimasz = double.TryParse(element.Attribute("Dimasz")?.Value, out var dimasz) ? dimasz : 2.5;
-        dimStyleData.Dimaltrnd = double.TryParse(element.Attribute("Dimaltrnd")?.Value, out var dimaltrnd) ? dimaltrnd : 0;
-        dimStyleData.Dimaltf = double.TryParse(element.Attribute("Dimaltf")?.Value, out var dimaltf) ? dimaltf : 0.03937007874016;
+        dimStyleData.Dimjogang = double.TryParse(element.Attribute("Dimjogang")?.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var dimjogang) ? dimjogang : Math.PI / 4;
+        dimStyleData.Dimexo = double.TryParse(element.Attribute("Dimexo")?.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var dimexo) ? dimexo : 0.625;
+        dimStyleData.Dimexe = double.TryParse(element.Attribute("Dimexe")?.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var dimexe) ? dimexe : 1.25;
+        dimStyleData.Dimtfac = double.TryParse(element.Attribute("Dimtfac")?.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var dimtfac) ? dimtfac : 0;
+        dimStyleData.Dimcen = double.TryParse(element.Attribute("Dimcen")?.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var dimcen) ? dimcen : 2.5;
+        dimStyleData.Dimasz = double.TryParse(element.Attribute("Dimasz")?.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var dimasz) ? dimasz : 2.5;
+        dimStyleData.Dimaltrnd = double.TryParse(element.Attribute("Dimaltrnd")?.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var dimaltrnd) ? dimaltrnd : 0;
+        dimStyleData.Dimaltf = double.TryParse(element.Attribute("Dimaltf")?.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var dimaltf) ? dimaltf : 0.03937007874016;
 
         // Booleans are parsed with bool.TryParse, which accepts "True"/"False" in any letter case,
         // the form XElement writes for a bool.
