@@ -5,6 +5,7 @@ using Standards;
 using Teigha.Colors;
 using Teigha.DatabaseServices;
 using System.Xml.Linq;
+using System.Globalization;
 using Teigha.Geometry;
 
 /// <summary>
@@ -88,7 +89,7 @@ public static class MultiLeaderService
         element.SetAttributeValue("EnableBlockScale", mLeaderStyleData.EnableBlockScale);
         // The scale is written as "X,Y,Z", for example "1,1,1". GetMLeaderStyleData splits it on
         // commas and reads positions 0, 1 and 2.
-        element.SetAttributeValue("BlockScale", $"{mLeaderStyleData.BlockScale.X},{mLeaderStyleData.BlockScale.Y},{mLeaderStyleData.BlockScale.Z}");
+        element.SetAttributeValue("BlockScale", FormattableString.Invariant($"{mLeaderStyleData.BlockScale.X},{mLeaderStyleData.BlockScale.Y},{mLeaderStyleData.BlockScale.Z}"));
         // Only the ACI index is written for the block, text and leader-line colors. On reading
         // they are rebuilt with ColorMethod.ByAci.
         element.SetAttributeValue("BlockColor", mLeaderStyleData.BlockColor.ColorIndex);
@@ -149,13 +150,13 @@ public static class MultiLeaderService
         // Each missing or unparsable number falls back to a fixed default: 2 points, break 3.75,
         // scale 1, rotation 0, text height 2.5, arrow 4, dogleg 8, landing gap 2.
         data.MaxLeaderSegmentsPoints = int.TryParse(element.Attribute("MaxLeaderSegmentsPoints")?.Value, out int n) ? n : 2;
-        data.BreakSize = double.TryParse(element.Attribute("BreakSize")?.Value, out double d) ? d : 3.75;
-        data.Scale = double.TryParse(element.Attribute("Scale")?.Value, out d) ? d : 1.0;
-        data.BlockRotation = double.TryParse(element.Attribute("BlockRotation")?.Value, out d) ? d : 0.0;
-        data.TextHeight = double.TryParse(element.Attribute("TextHeight")?.Value, out d) ? d : 2.5;
-        data.ArrowSize = double.TryParse(element.Attribute("ArrowSize")?.Value, out d) ? d : 4;
-        data.DoglegLength = double.TryParse(element.Attribute("DoglegLength")?.Value, out d) ? d : 8;
-        data.LandingGap = double.TryParse(element.Attribute("LandingGap")?.Value, out d) ? d : 2;
+        data.BreakSize = double.TryParse(element.Attribute("BreakSize")?.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double d) ? d : 3.75;
+        data.Scale = double.TryParse(element.Attribute("Scale")?.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d) ? d : 1.0;
+        data.BlockRotation = double.TryParse(element.Attribute("BlockRotation")?.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d) ? d : 0.0;
+        data.TextHeight = double.TryParse(element.Attribute("TextHeight")?.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d) ? d : 2.5;
+        data.ArrowSize = double.TryParse(element.Attribute("ArrowSize")?.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d) ? d : 4;
+        data.DoglegLength = double.TryParse(element.Attribute("DoglegLength")?.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d) ? d : 8;
+        data.LandingGap = double.TryParse(element.Attribute("LandingGap")?.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d) ? d : 2;
 
         // The boolean defaults differ by flag. Block rotation, block scale, dogleg and landing
         // default to true when missing. Frame text, always-left alignment and the save-version
@@ -218,9 +219,9 @@ public static class MultiLeaderService
         // unparsable does not reset the others.
         var bs = element.Attribute("BlockScale");
         data.BlockScale = new Scale3d(
-            double.TryParse(bs?.Value.Split(',')[0], out var xs) ? xs : 1.0,
-            double.TryParse(bs?.Value.Split(',')[1], out xs) ? xs : 1.0,
-            double.TryParse(bs?.Value.Split(',')[2], out xs) ? xs : 1.0);
+            double.TryParse(bs?.Value.Split(',')[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var xs) ? xs : 1.0,
+            double.TryParse(bs?.Value.Split(',')[1], NumberStyles.Float, CultureInfo.InvariantCulture, out xs) ? xs : 1.0,
+            double.TryParse(bs?.Value.Split(',')[2], NumberStyles.Float, CultureInfo.InvariantCulture, out xs) ? xs : 1.0);
 
         // When the MText element is absent, both values stay null. When it is present but has no
         // height, the height becomes 2.5.
@@ -232,7 +233,7 @@ public static class MultiLeaderService
         }
         else
         {
-            data.DefaultMTextHeight = double.TryParse(mText.Attribute("TextHeight")?.Value, out xs) ? xs : 2.5;
+            data.DefaultMTextHeight = double.TryParse(mText.Attribute("TextHeight")?.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out xs) ? xs : 2.5;
             data.DefaultMTextContents = mText.Attribute("Contents")?.Value;
         }
 
