@@ -1,6 +1,7 @@
 namespace peldeNia.Services
 {
     using System;
+    using System.Globalization;
     using System.Xml.Linq;
     using Models;
     using Teigha.DatabaseServices;
@@ -39,7 +40,7 @@ namespace peldeNia.Services
                 XScale = textStyleTableRecord.XScale,
                 Annotative = textStyleTableRecord.Annotative,
                 HasSaveVersionOverride = textStyleTableRecord.HasSaveVersionOverride,
-                PaperOrientation = textStyleTableRecord.PaperOrientation == PaperOrientationStates.False,
+                PaperOrientation = textStyleTableRecord.PaperOrientation == PaperOrientationStates.True,
                 FontTypeFace = font.TypeFace,
                 FontBold = font.Bold,
                 FontItalic = font.Italic,
@@ -105,10 +106,10 @@ namespace peldeNia.Services
             data.FlagBits = byte.TryParse(element.Attribute("FlagBits")?.Value, out var by) ? by : ToByte(0);
             // The default oblique angle is given in radians. For example, 10 degrees gives 10 /
             // 180 * π ≈ 0.1745.
-            data.ObliquingAngle = double.TryParse(element.Attribute("ObliquingAngle")?.Value, out var d) ? d : 10.0 / 180.0 * Math.PI;
-            data.PriorSize = double.TryParse(element.Attribute("PriorSize")?.Value, out d) ? d : 2.5;
-            data.TextSize = double.TryParse(element.Attribute("TextSize")?.Value, out d) ? d : 2.5;
-            data.XScale = double.TryParse(element.Attribute("XScale")?.Value, out d) ? d : 0.8;
+            data.ObliquingAngle = double.TryParse(element.Attribute("ObliquingAngle")?.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var d) ? d : 10.0 / 180.0 * Math.PI;
+            data.PriorSize = double.TryParse(element.Attribute("PriorSize")?.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d) ? d : 2.5;
+            data.TextSize = double.TryParse(element.Attribute("TextSize")?.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d) ? d : 2.5;
+            data.XScale = double.TryParse(element.Attribute("XScale")?.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d) ? d : 0.8;
             // An absent or unknown Annotative value defaults to True rather than False.
             data.Annotative = Enum.TryParse<AnnotativeStates>(element.Attribute("Annotative")?.Value, out var state) ? state : AnnotativeStates.True;
             data.HasSaveVersionOverride = bool.TryParse(element.Attribute("HasSaveVersionOverride")?.Value, out b) && b;
