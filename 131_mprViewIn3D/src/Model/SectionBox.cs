@@ -113,6 +113,7 @@ namespace mprViewIn3D.Model
                 // A new box starts at scale 0, so later resizes count their offset from these
                 // fresh bounds.
                 BoxScale = 0;
+                _oldValueScroller = 0;
 
                 HostView3D = View3DService.Get3DView();
                 // Stops if a 3D view could not be made active, because the section box can only be
