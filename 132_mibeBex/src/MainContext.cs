@@ -788,7 +788,7 @@ public class MainContext : ConfigurationsContext<SearchSettings>
         if (failuresAccessor == null)
             return;
 
-        using FailuresAccessor fa = failuresAccessor;
+        FailuresAccessor fa = failuresAccessor;
         foreach (FailureMessageAccessor failure in fa.GetFailureMessages())
         {
             // Warnings are skipped. Only errors and worse mark element ids as failed.
