@@ -138,7 +138,7 @@ namespace mibeBex
 
         /// <summary>
         /// Computed lazily on first read. A null new value shows no preview. If computing throws,
-        /// nothing is cached, so the next read tries again.
+        /// no preview is cached until the pair changes or the preview is invalidated.
         /// </summary>
         public string ReplacePreview
         {
@@ -157,7 +157,7 @@ namespace mibeBex
                 catch
                 {
                     _replacePreview = null;
-                    _replacePreviewCalculated = false;
+                    _replacePreviewCalculated = true;
                 }
 
                 OnPropertyChanged(nameof(ReplacePreview));
