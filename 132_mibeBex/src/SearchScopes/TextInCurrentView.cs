@@ -36,8 +36,9 @@ namespace mibeBex.SearchScopes
             foreach (TextNote textNote in notes)
             {
                 // Matching runs on the trimmed text, so match indexes count from the first
-                // non-blank character, while the result item still receives the untrimmed text.
+                // non-blank character; the replace action shifts them past the note's leading blanks.
                 string originalText = textNote.Text.Trim();
+                int leadingOffset = textNote.Text.Length - textNote.Text.TrimStart().Length;
 
                 // An empty result means no match; otherwise one result item is yielded per match,
                 // so a note with three hits gives three items.
@@ -57,7 +58,7 @@ namespace mibeBex.SearchScopes
                         textNote.Text,
                         result,
                         DisplayName,
-                        ReplaceAction,
+                        (element, newValue, range) => ReplaceAction(element, newValue, new TextRange(range.Start + leadingOffset, range.Length)),
                         textRange,
                         match.Index);
                 }
