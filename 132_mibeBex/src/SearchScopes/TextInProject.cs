@@ -34,9 +34,10 @@ namespace mibeBex.SearchScopes
                     .OfType<TextNote>();
             foreach (TextNote textNote in notes)
             {
-                // Indexes come from the trimmed text, so leading whitespace in the note shifts
-                // them relative to the stored text.
+                // Indexes come from the trimmed text; the replace action shifts them past the
+                // note's leading blanks.
                 string originalText = textNote.Text.Trim();
+                int leadingOffset = textNote.Text.Length - textNote.Text.TrimStart().Length;
 
                 // Each match becomes a separate result item, so one note can appear several times.
                 string result = IsMatchSearchCriteria(originalText, searchSettings, out var matches);
@@ -55,7 +56,7 @@ namespace mibeBex.SearchScopes
                         $"Id: {textNote.Id}",
                         result,
                         DisplayName,
-                        ReplaceAction,
+                        (element, newValue, range) => ReplaceAction(element, newValue, new TextRange(range.Start + leadingOffset, range.Length)),
                         textRange,
                         match.Index);
                 }
