@@ -267,6 +267,31 @@ namespace belviRex.Models.Wrappers
         {
             try
             {
+                var builtInParameterName = BuiltInParameter.ToString();
+                if (builtInParameterName.StartsWith("STEEL_ELEM"))
+                {
+                    ForgeTypeId? steelUnitTypeId = null;
+                    if (builtInParameterName.Contains("VOLUME"))
+                        steelUnitTypeId = UnitTypeId.CubicMeters;
+                    else if (builtInParameterName.Contains("AREA"))
+                        steelUnitTypeId = UnitTypeId.SquareMeters;
+                    else if (builtInParameterName.Contains("LENGTH") ||
+                             builtInParameterName.Contains("WIDTH") ||
+                             builtInParameterName.Contains("THICKNESS") ||
+                             builtInParameterName.Contains("DIST") ||
+                             builtInParameterName.Contains("RADIUS") ||
+                             builtInParameterName.Contains("DIAMETER"))
+                        steelUnitTypeId = UnitTypeId.Millimeters;
+
+                    if (steelUnitTypeId != null)
+                    {
+                        _subelementWrapper.SubElement.SetParameterValue(
+                            _id,
+                            new DoubleParameterValue(UnitUtils.ConvertToInternalUnits(value, steelUnitTypeId)));
+                        return true;
+                    }
+                }
+
                 var doc = _subelementWrapper.Connection.Document;
                 if (doc.GetElement(_id) is ParameterElement parameterElement)
                 {
