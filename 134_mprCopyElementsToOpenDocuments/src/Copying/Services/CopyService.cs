@@ -165,6 +165,8 @@ namespace mprCopyElementsToOpenDocuments.Copying.Services
             if (isModelElements) LogInsertionReference(originalDocument, targetDocument, settings);
             
             // Everything copied into this target is gathered into one group of transactions.
+            var passedBefore = passed;
+            var loggedBefore = Logger.Instance.GetErrorsCount() + Logger.Instance.GetWarningsCount();
             using (var transactionGroup = new TransactionGroup(targetDocument.Document, Language.GetItem("m27")))
             {
                 transactionGroup.Start();
@@ -184,12 +186,17 @@ namespace mprCopyElementsToOpenDocuments.Copying.Services
                     // Assimilate merges the inner transactions into a single undo entry.
                     transactionGroup.Assimilate();
                 }
-                catch
+                catch (Exception exception)
                 {
                     // On any failure the whole group is rolled back, undoing worksets and batches
-                    // already copied into this target. The passed and skipped counts keep what was
-                    // added.
+                    // already copied into this target. What was counted as passed for this target
+                    // is moved to skipped; passes already logged as errors or warnings stay, as the
+                    // totals move those at the end.
                     if (transactionGroup.HasStarted()) transactionGroup.RollBack();
+                    var logged = Logger.Instance.GetErrorsCount() + Logger.Instance.GetWarningsCount() - loggedBefore;
+                    skipped += passed - passedBefore - logged;
+                    passed = passedBefore + logged;
+                    Logger.Instance.AddInfo(exception.Message);
                 }
             }
         }
