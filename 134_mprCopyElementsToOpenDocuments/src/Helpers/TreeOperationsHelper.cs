@@ -66,7 +66,7 @@ namespace mprCopyElementsToOpenDocuments.Helpers
                 // Both the displayed and the full child lists are searched, so items hidden by an
                 // earlier search can match again.
                 var items = item.DisplayItems.ToList();
-                items.AddRange(item.AllItems);
+                items.AddRange(item.AllItems.Except(items).ToList());
                 foreach (var browserItem in GetMatchSearchBrowserItems(items, isMatch))
                 {
                     yield return browserItem;
