@@ -43,6 +43,7 @@ namespace mprCopyElementsToOpenDocuments.ViewModels
         private readonly CopyService _copyService;
         private readonly ModPlusAPI.Services.UserSettingsService _userSettingsService;
         private readonly Views.MainView _mainView;
+        private readonly UIApplication _uiApplication;
 
         private Set _selectedSet;
 
@@ -70,6 +71,7 @@ namespace mprCopyElementsToOpenDocuments.ViewModels
             _elementsTabSettings = _userSettingsService.Get<TabSettings>("GeneralTabSettings") ?? new TabSettings();
             _modelElementsTabSettings = _userSettingsService.Get<TabSettings>("ModelElementsTabSettings") ?? new TabSettings();
             _mainView = mainView;
+            _uiApplication = uiApplication;
             _readService = new ReadService(uiApplication);
             _copyService = new CopyService();
             _copyService.CopyingFinished += OnCopyingFinished;
@@ -112,8 +114,8 @@ namespace mprCopyElementsToOpenDocuments.ViewModels
             // found invalid are also pruned.
             ShowHideLinkedFiles();
 
-            // The handlers are subscribed on the Revit application and are never removed in this
-            // class.
+            // The handlers are subscribed on the Revit application and are removed when the view
+            // closes.
             uiApplication.Application.DocumentClosed += OnDocumentClosed;
             uiApplication.Application.DocumentOpened += OnDocumentOpened;
         }
@@ -415,6 +417,9 @@ namespace mprCopyElementsToOpenDocuments.ViewModels
                 _userSettingsService.Set(ModelElementsTabSettings, "ModelElementsTabSettings");
 
                 _userSettingsService.Set(Sets.ToList(), "Sets");
+
+                _uiApplication.Application.DocumentClosed -= OnDocumentClosed;
+                _uiApplication.Application.DocumentOpened -= OnDocumentOpened;
             });
         });
 
@@ -849,16 +854,15 @@ namespace mprCopyElementsToOpenDocuments.ViewModels
 
         /// <summary>
         /// Activates the document that hosts the link instance and selects the instance there. The
-        /// UIDocument is read before activation, so the selection goes to the document that was
-        /// active when the command ran.
+        /// UIDocument is read after activation, so the selection goes to the host document.
         /// </summary>
         private void SelectLinkInstance()
         {
             if (SelectedLinkInstance is null)
                 return;
-            var uiDoc = _readService.ActiveUiDocument;
             var uiApp = ModPlus.UiApplication;
             uiApp.OpenAndActivateDocument(SelectedLinkInstance.Instance.Document.PathName);
+            var uiDoc = _readService.ActiveUiDocument;
             var elIds = new List<ElementId> { SelectedLinkInstance.Instance.Id };
             uiDoc.Selection.SetElementIds(elIds);
         }
@@ -896,9 +900,9 @@ namespace mprCopyElementsToOpenDocuments.ViewModels
         {
             if (SelectedLinkInstanceGeneral is null)
                 return;
-            var uiDoc = _readService.ActiveUiDocument;
             var uiApp = ModPlus.UiApplication;
             uiApp.OpenAndActivateDocument(SelectedLinkInstanceGeneral.Instance.Document.PathName);
+            var uiDoc = _readService.ActiveUiDocument;
             var elIds = new List<ElementId> { SelectedLinkInstanceGeneral.Instance.Id };
             uiDoc.Selection.SetElementIds(elIds);
         }
