@@ -90,5 +90,6 @@ public class ByReferencePlanesContext : ObservableObject, ISplitMethodContext
         // belong to the previous context.
         ReferencePlanes.Clear();
         OnPropertyChanged(nameof(ReferencePlanes));
+        OnPropertyChanged(nameof(CanProcess));
     }
 }
