@@ -28,7 +28,7 @@ namespace mprNumbering.Services
             return xRank switch
             {
                 1 => ((double)x).CompareTo((double)y),
-                2 => _stringComparer.Compare((string)x, (string)y),
+                2 => _stringComparer.Compare(x.ToString(), y.ToString()),
                 _ => 0
             };
         }
