@@ -89,6 +89,8 @@ public class FindAndReplaceParameter : ObservableObject, ICloneable<FindAndRepla
     /// </summary>
     public FindAndReplaceParameter Clone() => new()
     {
+        ParameterKey = ParameterKey,
+        ParameterName = ParameterName,
         Parameter = Parameter?.Clone(),
         ToFind = ToFind,
         ToReplace = ToReplace
