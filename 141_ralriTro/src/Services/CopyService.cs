@@ -221,11 +221,11 @@ namespace ralriTro.Services
                                                 {
                                                     CheckViewCanDuplicate(existView, viewDuplicateOption);
                                                     viewTypeId = existView.Duplicate(viewDuplicateOption);
-                                                    // Only a view made by Duplicate with the configured
+                                                    // Only a view made by Duplicate with the dependent
                                                     // option is marked, so dependent crop settings are
                                                     // applied only to that path and never to level
                                                     // copies or drafting views.
-                                                    duplicatedAsDependent = true;
+                                                    duplicatedAsDependent = viewDuplicateOption == ViewDuplicateOption.AsDependent;
                                                 }
                                         }
                                         catch
@@ -286,7 +286,9 @@ namespace ralriTro.Services
 
                                             // Annotation crop view parameter
                                             /* -1005094 ANNOTATION_CROP_ACTIVE - Обрезка для аннотирования видимой области */
-                                            newView.get_Parameter((BuiltInParameter)(-1005094)).Set(existView.get_Parameter((BuiltInParameter)(-1005094)).AsInteger());
+                                            var existAnnotationCrop = existView.get_Parameter((BuiltInParameter)(-1005094));
+                                            if (existAnnotationCrop != null)
+                                                newView.get_Parameter((BuiltInParameter)(-1005094))?.Set(existAnnotationCrop.AsInteger());
 
                                             if (duplicatedAsDependent)
                                             ChangeDependentViewParameters(newView);

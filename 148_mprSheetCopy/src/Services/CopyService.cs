@@ -266,10 +266,10 @@ namespace mprSheetCopy.Services
                                 {
                                     CheckViewCanDuplicate(existView, duplicateOption);
                                     newViewId = existView.Duplicate(duplicateOption);
-                                    // Only this path marks the view as duplicated with the
-                                    // configured option, and only then are the dependent-view
-                                    // settings applied below.
-                                    viewDuplicated = true;
+                                    // Only a view made here with the dependent option is
+                                    // marked, and only then are the dependent-view settings
+                                    // applied below.
+                                    viewDuplicated = duplicateOption == ViewDuplicateOption.AsDependent;
                                 }
                             }
                             catch
