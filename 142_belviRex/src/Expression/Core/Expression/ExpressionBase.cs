@@ -173,6 +173,7 @@ namespace Expression.Core.Expression
 
             _readers = readers;
             _groupScope = groupScope;
+            _exceptionMessage = null;
             WritePlayResults(string.Empty);
             WritePlayResults("--> " + Options.LanguageProvider.GetItem("t113") + ":");
 
