@@ -623,12 +623,15 @@ namespace Expression.Core.Expression
                 left1 = left1.GetWithoutEncloseDoubleQuotes();
                 right1 = right1.GetWithoutEncloseDoubleQuotes();
 
-                // Only a leading or a trailing '*' is honoured, and the rest is passed to the
+                // Only a leading and/or a trailing '*' is honoured, and the rest is passed to the
                 // regex as is, so ".", "(" and the like keep their regex meaning. A lone "*" or a
                 // '*' in the middle falls through to a plain substring test.
                 if (right1.Length > 1 && right1.Contains("*"))
                 {
                     // Contains a wildcard -> use regex
+                    if (right1.StartsWith("*") && right1.EndsWith("*"))
+                        return IsMatch(left1, right1.Substring(1, right1.Length - 2), expressionOptions, throwException);
+
                     if (right1.StartsWith("*"))
                         return IsMatch(left1, right1.Substring(1) + "$", expressionOptions, throwException);
 
@@ -651,6 +654,9 @@ namespace Expression.Core.Expression
                 if (right1.Length > 1 && right1.Contains("*"))
                 {
                     // Contains a wildcard -> use regex
+                    if (right1.StartsWith("*") && right1.EndsWith("*"))
+                        return !IsMatch(left1, right1.Substring(1, right1.Length - 2), expressionOptions, throwException);
+
                     if (right1.StartsWith("*"))
                         return !IsMatch(left1, right1.Substring(1) + "$", expressionOptions, throwException);
 
@@ -752,15 +758,15 @@ namespace Expression.Core.Expression
                     var c2 = expressionOptions.CaseSensitive
                         ? !string.Equals(left1, right1)
                         : !string.Equals(left1, right1, StringComparison.CurrentCultureIgnoreCase);
-                    if (!c2 && !leftAndRightValueIsInDoubleQuote)
+                    if (c2 && !leftAndRightValueIsInDoubleQuote)
                     {
-                        // Inside this block the strings are already equal, so the difference is 0
-                        // and this always returns false.
+                        // The strings differ here, so numerically equal values still count as
+                        // equal, matching the "=" rules.
                         if ((left1.TryToDouble(out var leftNumber) && right1.TryGetNumericValue(out var rightNumber)) ||
                             (left1.TryGetNumericValue(out leftNumber) && right1.TryToDouble(out rightNumber)))
-                            return Math.Abs(leftNumber - rightNumber) > expressionOptions.NumericMatchTolerance;
+                            return Math.Abs(leftNumber - rightNumber) >= expressionOptions.NumericMatchTolerance;
 
-                        return false;
+                        return true;
                     }
 
                     return c2;
