@@ -35,8 +35,8 @@ namespace Expression.Core.Functions
 
         /// <summary>
         /// Splits on the separator, then rejoins pieces whose brackets are unbalanced, so
-        /// "Max(1,2),3" stays two arguments. Pieces are always rejoined with ',', whatever split
-        /// character was used.
+        /// "Max(1,2),3" stays two arguments. Pieces are rejoined with the split character that
+        /// was used.
         /// </summary>
         protected List<string> SplitArguments(string body, char splitChar = ',')
         {
@@ -53,7 +53,7 @@ namespace Expression.Core.Functions
                     {
                         // After merging, scanning restarts from the first piece until every piece
                         // except the last is balanced.
-                        arguments[i + 1] = combinedArgs + "," + arguments[i + 1];
+                        arguments[i + 1] = combinedArgs + splitChar + arguments[i + 1];
                         arguments.RemoveAt(i);
                         needRepeat = true;
                         break;
