@@ -27,9 +27,9 @@ internal class RStr : FunctionBase
             var count = ExtractDouble(GetArgumentValue(arguments[1], processor).Trim());
             if (count < 1)
                 throw new Exception(Options.LanguageProvider.GetItem("err46"));
-            // A count larger than the string length makes the start index negative, and Substring
-            // throws.
-            return stringValue.Substring(stringValue.Length - (int)count);
+            // A count larger than the string length returns the whole string.
+            var take = count >= stringValue.Length ? stringValue.Length : (int)count;
+            return stringValue.Substring(stringValue.Length - take);
         }
 
         throw new Exception(Options.LanguageProvider.GetItem("err49"));
