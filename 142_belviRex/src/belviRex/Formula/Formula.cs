@@ -476,16 +476,24 @@ public class Formula : ObservableObject, ICloneable<Formula>
     /// Копия экземпляра
     /// </summary>
     /// <returns></returns>
-    public Formula Clone() => new()
+    public Formula Clone()
     {
-        Value = Value,
-        Fields = new(Fields.Select(f => f.Clone())),
-        EditFields = new(EditFields.Select(f => f.Clone())),
-        NumericMatchTolerance = NumericMatchTolerance,
-        CaseSensitive = CaseSensitive,
-        WriteEmpty = WriteEmpty,
-        Diassociate = Diassociate
-    };
+        var clone = new Formula
+        {
+            Value = Value,
+            Fields = new(Fields.Select(f => f.Clone())),
+            NumericMatchTolerance = NumericMatchTolerance,
+            CaseSensitive = CaseSensitive,
+            WriteEmpty = WriteEmpty,
+            Diassociate = Diassociate
+        };
+        foreach (var f in EditFields)
+        {
+            clone.EditFields.Add(f.Clone());
+        }
+
+        return clone;
+    }
 
     internal void RaiseValueChanged()
     {
