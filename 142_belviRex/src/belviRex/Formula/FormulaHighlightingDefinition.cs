@@ -146,22 +146,22 @@ namespace belviRex.Formula
         public void AddFormulaField(string fieldName)
         {
             // Fields are identified by the exact pattern text "<name>", so adding the same name
-            // twice adds only one rule; the name goes into the regex unescaped, so regex
-            // metacharacters in it change what is matched.
-            if (MainRuleSet.Rules.FirstOrDefault(f => f.Regex.ToString() == $"<{fieldName}>") is null)
+            // twice adds only one rule; the name is escaped, so regex metacharacters in it are
+            // matched literally.
+            if (MainRuleSet.Rules.FirstOrDefault(f => f.Regex.ToString() == $"<{Regex.Escape(fieldName)}>") is null)
             {
                 MainRuleSet.Rules.Add(
                     new HighlightingRule
                     {
                         Color = GetNamedColor("Field"),
-                        Regex = new Regex($"<{fieldName}>")
+                        Regex = new Regex($"<{Regex.Escape(fieldName)}>")
                     });
             }
         }
 
         public void RemoveFormulaField(string fieldName)
         {
-            var rule = MainRuleSet.Rules.FirstOrDefault(f => f.Regex.ToString() == $"<{fieldName}>");
+            var rule = MainRuleSet.Rules.FirstOrDefault(f => f.Regex.ToString() == $"<{Regex.Escape(fieldName)}>");
             if (rule is not null)
                 MainRuleSet.Rules.Remove(rule);
         }
