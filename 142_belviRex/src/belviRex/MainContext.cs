@@ -463,6 +463,7 @@ namespace belviRex
                 SetGroupFilterSilently(null);
                 ClearGroups();
                 Configurations.Clear();
+                CurrentConfiguration = null;
                 // The palette reads this value, so it must be written on every load, including a
                 // file switch, to keep the palette pointing at the same file.
                 var selectedFileName = StorageFile.GetFileName();
@@ -1042,6 +1043,10 @@ namespace belviRex
                         configuration = Configurations.FirstOrDefault(MatchesGroupFilter)
                                         ?? Configurations.First();
                     SetCurrentConfiguration(configuration);
+                }
+                else
+                {
+                    CurrentConfiguration = null;
                 }
             }));
 
