@@ -65,8 +65,8 @@ namespace belviRex.Models
 
             DataSourceSheets = new ObservableCollection<string>();
             Rules = new ObservableCollection<Rule>();
-            // Hooked here for the initial collection only; assigning a new Rules collection, as
-            // Clone does, skips this handler.
+            // Hooked here for the initial collection only; assigning a new Rules collection
+            // skips this handler.
             Rules.CollectionChanged += RulesOnCollectionChanged;
 
             Problems = new ObservableCollection<string>();
@@ -1179,12 +1179,11 @@ namespace belviRex.Models
         {
             // The copy has a new Id and starts unchecked; Definition is set before StrategyType,
             // whose setter rebuilds it anyway.
-            return new Strategy
+            var clone = new Strategy
             {
                 Id = Guid.NewGuid(),
                 Name = Name,
                 Definition = Definition.Clone(),
-                Rules = new ObservableCollection<Rule>(Rules.Select(r => r.Clone())),
                 IsChecked = false,
                 StrategyType = StrategyType,
                 SourceElementFilter = SourceElementFilter.Clone(),
@@ -1196,6 +1195,9 @@ namespace belviRex.Models
                 DataSourceFile = DataSourceFile?.Clone(),
                 SelectedDataSourceSheet = SelectedDataSourceSheet
             };
+            foreach (var rule in Rules)
+                clone.Rules.Add(rule.Clone());
+            return clone;
         }
 
         private void SourceFilterCategoriesOnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
