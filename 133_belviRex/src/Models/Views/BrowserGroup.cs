@@ -107,6 +107,9 @@ namespace belviRex.Models.Views
                     SubItems = new ObservableCollection<IBrowserItem>(
                         list.OrderBy(g => g.Name, new OrdinalStringComparer()));
                 }
+
+                SubItems.CollectionChanged += SubItemsOnCollectionChanged;
+                OnPropertyChanged(nameof(SubItems));
             }
         }
 

@@ -116,8 +116,8 @@ namespace belviRex.Models.Views
             {
                 if (SubItems.First() is BrowserView)
                 {
-                    // Replacing the collection does not attach the change handler to the new
-                    // collection, so later additions are not tracked.
+                    // The collection is replaced, so the change handler is attached to the new
+                    // collection below.
                     SubItems = sortOrder == SortOrder.Ascending ?
                         new ObservableCollection<IBrowserItem>(SubItems
                             .OfType<BrowserView>()
@@ -138,6 +138,9 @@ namespace belviRex.Models.Views
                         .OrderBy(g => g.Name,
                             new OrdinalStringComparer()));
                 }
+
+                SubItems.CollectionChanged += SubItemsOnCollectionChanged;
+                OnPropertyChanged(nameof(SubItems));
             }
         }
 
