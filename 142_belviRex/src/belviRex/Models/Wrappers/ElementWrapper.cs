@@ -1028,19 +1028,19 @@ namespace belviRex.Models.Wrappers {
         /// </summary>
         /// <returns>BoundingBoxWrapper</returns>
         private BoundingBoxWrapper GetBoundingBox() {
-            // Linked elements get no bounding box, so the link transform below is never applied.
-            if (_sourceRevitLinkInstance != null) {
-                return null;
-            }
-
             var box = Element.get_BoundingBox(null);
 
             if (box != null) {
                 var transform = _sourceRevitLinkInstance != null
                     ? _transform
                     : Transform.Identity;
-                var min = transform.OfPoint(box.Min);
-                var max = transform.OfPoint(box.Max);
+                // A rotated link turns the box, so the moved box bounds all eight moved corners.
+                var corners = new[] { box.Min.X, box.Max.X }
+                    .SelectMany(x => new[] { box.Min.Y, box.Max.Y }.SelectMany(y => new[] { box.Min.Z, box.Max.Z }
+                        .Select(z => transform.OfPoint(new XYZ(x, y, z)))))
+                    .ToList();
+                var min = new XYZ(corners.Min(p => p.X), corners.Min(p => p.Y), corners.Min(p => p.Z));
+                var max = new XYZ(corners.Max(p => p.X), corners.Max(p => p.Y), corners.Max(p => p.Z));
                 // Each corner is pushed 1 ft outward along the diagonal, so the box grows by 2 ft
                 // along that diagonal in all.
                 var direction = (max - min).Normalize();
