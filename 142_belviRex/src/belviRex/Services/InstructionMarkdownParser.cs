@@ -21,7 +21,7 @@ namespace belviRex.Services
     {
         private static readonly FontFamily MonoFont = new FontFamily("Consolas, Cascadia Mono, Courier New");
         private static readonly Regex HeadingAttrsRegex =
-            new Regex(@"^(?<text>.*?)\s*\{(?<attrs>#[^}]*)\}\s*$", RegexOptions.Compiled);
+            new Regex(@"^(?<text>.*?)\s*\{(?<attrs>[#.][^}]*)\}\s*$", RegexOptions.Compiled);
         private static readonly Regex TableSeparatorRegex = new Regex(@"^\s*:?-{3,}:?\s*$", RegexOptions.Compiled);
 
         public static InstructionDocument Parse(string markdown, string writeBackGroupTitle)
