@@ -61,11 +61,12 @@ namespace belviRex.Services
 
             try
             {
-                // Elements outside any design option compare as InvalidElementId, so they match
-                // when no option is active. Note that an element in the main option is compared by
+                // Elements outside any design option compare as InvalidElementId and always match.
+                // Note that an element in the main option is compared by
                 // its own option id, not treated as unassigned.
                 var elementDesignOptionId = element.DesignOption?.Id ?? ElementId.InvalidElementId;
-                return elementDesignOptionId.Equals(GetActiveDesignOptionId(element.Document));
+                return elementDesignOptionId.Equals(ElementId.InvalidElementId)
+                       || elementDesignOptionId.Equals(GetActiveDesignOptionId(element.Document));
             }
             catch (Exception)
             {
