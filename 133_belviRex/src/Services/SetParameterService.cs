@@ -469,16 +469,16 @@ internal class SetParameterService
         switch (parameter.StorageType)
         {
             case StorageType.Integer:
-                if (valueToSet.ToUpper().Equals(Utils.No.ToUpper()) || valueToSet.ToUpper().Equals("FALSE")
-                                                                    || valueToSet.Equals("FALSE_VALUE"))
+                if (valueToSet != null && (valueToSet.ToUpper().Equals(Utils.No.ToUpper()) || valueToSet.ToUpper().Equals("FALSE")
+                                                                    || valueToSet.Equals("FALSE_VALUE")))
                 {
                     return parameter.GetIntegerValue() == 0
                         ? ProcessResultType.CheckSuccess
                         : ProcessResultType.CheckFailed;
                 }
 
-                if (valueToSet.ToUpper().Equals(Utils.Yes.ToUpper()) || valueToSet.ToUpper().Equals("TRUE")
-                                                                     || valueToSet.Equals("TRUE_VALUE"))
+                if (valueToSet != null && (valueToSet.ToUpper().Equals(Utils.Yes.ToUpper()) || valueToSet.ToUpper().Equals("TRUE")
+                                                                     || valueToSet.Equals("TRUE_VALUE")))
                 {
                     return parameter.GetIntegerValue() == 1
                         ? ProcessResultType.CheckSuccess

@@ -356,17 +356,19 @@ namespace belviRex.Services
                 case StorageType.Integer:
                     // Unlike a write, an empty expected value falls to the integer-text comparison
                     // and is never treated as 0.
-                    if (valueToSet.ToUpper().Equals(Utils.No.ToUpper()) ||
-                        valueToSet.ToUpper().Equals("FALSE") ||
-                        valueToSet.Equals("FALSE_VALUE"))
+                    if (valueToSet != null &&
+                        (valueToSet.ToUpper().Equals(Utils.No.ToUpper()) ||
+                         valueToSet.ToUpper().Equals("FALSE") ||
+                         valueToSet.Equals("FALSE_VALUE")))
                     {
                         result = parameter.GetIntegerValue() == 0
                             ? ProcessResultType.SkipSameValue
                             : ProcessResultType.SkipDifferentValue;
                     }
-                    else if (valueToSet.ToUpper().Equals(Utils.Yes.ToUpper()) ||
-                             valueToSet.ToUpper().Equals("TRUE") ||
-                             valueToSet.Equals("TRUE_VALUE"))
+                    else if (valueToSet != null &&
+                             (valueToSet.ToUpper().Equals(Utils.Yes.ToUpper()) ||
+                              valueToSet.ToUpper().Equals("TRUE") ||
+                              valueToSet.Equals("TRUE_VALUE")))
                     {
                         result = parameter.GetIntegerValue() == 1
                             ? ProcessResultType.SkipSameValue
