@@ -685,7 +685,7 @@ namespace belviRex.Services
             if (!PassSourcePreFilter(connection.Element))
                 return;
 
-            if (_isEmptySourceFilter || !_sourceElementFilter.IsMatch(connection.Element))
+            if (!_isEmptySourceFilter && !_sourceElementFilter.IsMatch(connection.Element))
                 return;
 
             foreach (var subelement in connection.SubElements.Where(s => s.SubElement != null))
