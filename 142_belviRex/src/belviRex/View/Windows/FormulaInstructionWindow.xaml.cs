@@ -732,6 +732,7 @@ namespace belviRex.View.Windows
                         // A matching section expands every group inside it, and through those
                         // groups every function inside it.
                         groupExpanded = directMatch[i] || sectionExpanded;
+                        if (sectionExpanded) ancestorHasFunction[i] = true;
                         break;
                     case TocKind.Function:
                         if (sectionExpanded || groupExpanded)
