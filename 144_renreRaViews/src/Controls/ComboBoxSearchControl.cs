@@ -218,11 +218,13 @@ public class ComboBoxSearchControl : System.Windows.Controls.Control, INotifyPro
 
     private void Search()
     {
+        if (this.SourceCollection is null)
+            return;
+
         // Items marked IsNotFound are always hidden, whatever the search string is.
         if (string.IsNullOrEmpty(this.SearchString))
         {
-            // SourceCollection must not be null here; the setter path calls Search without
-            // checking it.
+            // A null SourceCollection has already returned above.
             foreach (var parameter in this.SourceCollection)
             {
                 parameter.IsVisible = !parameter.IsNotFound;
