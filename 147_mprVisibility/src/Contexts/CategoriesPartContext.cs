@@ -389,6 +389,8 @@ namespace mprVisibility.Contexts
                         }
 
                         categoryWrapper.IsExpanded = categoryWrapper.SubCategories.Any(sc => sc.IsVisible);
+                        if (categoryWrapper.IsExpanded)
+                            categoryWrapper.IsVisible = true;
                     }
 
                     // A group only ever expands here; a group with no match keeps its earlier
