@@ -317,11 +317,11 @@ namespace mprVisibility.Contexts
         private void SetWorksetVisibility(View view, WorksetWrapper workset, bool isVisible)
         {
             // A hide is skipped when the workset is already hidden on the current view, and a show
-            // when it is already visible; the check reads the current-view state even when the
-            // target is another view.
-            if (workset.VisibilityOnCurrentView == WorksetVisibility.Visible & isVisible)
+            // when it is already visible; the check reads the state on the target view.
+            var targetVisibility = view.GetWorksetVisibility(workset.Id);
+            if (targetVisibility == WorksetVisibility.Visible & isVisible)
                 return;
-            if (workset.VisibilityOnCurrentView == WorksetVisibility.Hidden & !isVisible)
+            if (targetVisibility == WorksetVisibility.Hidden & !isVisible)
                 return;
             var currentView = RenbeRia.ModPlus.UiApplication.ActiveUIDocument.ActiveGraphicalView.Id;
             if (isVisible)
