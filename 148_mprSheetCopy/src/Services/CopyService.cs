@@ -313,12 +313,13 @@ namespace mprSheetCopy.Services
                             // The template is applied after renaming. The crop-annotation flag is
                             // copied afterwards so that it wins over the template's values.
                             ApplyTemplate(newView);
-                            newView.get_Parameter(
-                                    BuiltInParameter.VIEWER_ANNOTATION_CROP_ACTIVE)
-                                .Set(existView
-                                    .get_Parameter(
+                            Parameter existAnnotationCrop = existView
+                                .get_Parameter(
+                                    BuiltInParameter.VIEWER_ANNOTATION_CROP_ACTIVE);
+                            if (existAnnotationCrop != null)
+                                newView.get_Parameter(
                                         BuiltInParameter.VIEWER_ANNOTATION_CROP_ACTIVE)
-                                    .AsInteger());
+                                    ?.Set(existAnnotationCrop.AsInteger());
 
                             // Изменение свойств видимости зависимого вида
                             if (viewDuplicated)
