@@ -216,7 +216,13 @@ namespace mprToposolidFloorConverter
                     {
                         if (withHost)
                         {
+                            var floorCountBefore = new FilteredElementCollector(_doc).OfClass(typeof(Floor)).GetElementCount();
                             BuildFloorFromSolidGeometry(toposolid, floorLevelId, _floorType);
+                            if (new FilteredElementCollector(_doc).OfClass(typeof(Floor)).GetElementCount() == floorCountBefore)
+                            {
+                                resultService.Add(Language.GetItem("h4"), toposolid.Id.ToString(), ResultItemType.Error);
+                                return;
+                            }
                         }
                         else
                         {
@@ -248,7 +254,7 @@ namespace mprToposolidFloorConverter
                     }
 
                     // Toposolids handled through BuildFloorFromSolidGeometry are marked as
-                    // converted even if it created nothing.
+                    // converted only when it created at least one floor.
                     successfullyHandledElements.Add(toposolid.Id);
                 }
 
