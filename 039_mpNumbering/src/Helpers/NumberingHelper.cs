@@ -200,9 +200,8 @@ namespace mpNumbering.Helpers
                 value = min;
             }
 
-            // A negative value below min wraps to max, the mirror of the rule above.
-            if (value < 0 &&
-                value < min &&
+            // A value below min wraps to max, which keeps descending sequences cycling.
+            if (value < min &&
                 userConfig.IsMinMaxNeeded &&
                 userConfig.NumberingMethod is NumberingMethod.Number)
             {

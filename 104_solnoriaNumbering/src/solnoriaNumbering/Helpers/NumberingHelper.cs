@@ -175,9 +175,9 @@ public class NumberingHelper
             value = min;
         }
 
-        // A negative value below the minimum jumps back to the maximum, which keeps descending
-        // sequences cycling.
-        if (value < 0 && value < min && config.IsMinMaxNeeded && config.NumberingMethod == NumberingMethod.Number)
+        // A value below the minimum jumps back to the maximum, which keeps descending sequences
+        // cycling.
+        if (value < min && config.IsMinMaxNeeded && config.NumberingMethod == NumberingMethod.Number)
         {
             value = max;
         }
