@@ -73,6 +73,11 @@ namespace elraBex.Application
         private static readonly List<ElementId> HelpModelCurvesToDelete = [];
 
         /// <summary>
+        /// Document the helper curves were drawn in; it need not be the active one when they are removed.
+        /// </summary>
+        private static Document HelpModelCurvesDocument;
+
+        /// <summary>
         /// Задание длины выпуска в диалоговом окне
         /// </summary>
         /// <param name="includeAnchoring">Включать анкеровку в расчет</param>
@@ -111,9 +116,11 @@ namespace elraBex.Application
         {
             ModPlusAPI.SafeExecute.Execute(() =>
             {
-                var doc = ModPlus.UiApplication.ActiveUIDocument.Document;
-                // When there is nothing to delete, no transaction is started, so no empty undo
-                // entry is created.
+                var doc = HelpModelCurvesDocument;
+                // The ids of a closed document are dropped. When there is nothing to delete, no
+                // transaction is started, so no empty undo entry is created.
+                if (doc?.IsValidObject != true)
+                    HelpModelCurvesToDelete.Clear();
                 if (HelpModelCurvesToDelete.Any())
                 {
                     using (var t = new Transaction(doc, ModPlusAPI.Language.GetItem("h143")))
@@ -147,6 +154,7 @@ namespace elraBex.Application
                 RemoveModelLines();
 
                 var doc = uiDoc.Document;
+                HelpModelCurvesDocument = doc;
                 double allX = 0;
                 double allY = 0;
                 double allZ = 0;

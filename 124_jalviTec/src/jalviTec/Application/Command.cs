@@ -32,6 +32,11 @@ namespace jalviTec.Application
         /// </summary>
         private static List<ElementId> HelpModelCurvesToDelete { get; } = new List<ElementId>();
 
+        /// <summary>
+        /// Document the helper curves were drawn in; it need not be the active one when they are removed.
+        /// </summary>
+        private static Document HelpModelCurvesDocument { get; set; }
+
         public Autodesk.Revit.UI.Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
             try
@@ -190,6 +195,7 @@ namespace jalviTec.Application
                 RemoveModelLines();
 
                 var doc = uiDoc.Document;
+                HelpModelCurvesDocument = doc;
 
                 double pX = 0;
                 double pY = 0;
@@ -269,8 +275,11 @@ namespace jalviTec.Application
         {
             ModPlusAPI.SafeExecute.Execute(() =>
             {
-                var doc = ModPlus.UiApplication.ActiveUIDocument.Document;
-                // With nothing recorded, no transaction is opened.
+                var doc = HelpModelCurvesDocument;
+                // The ids of a closed document are dropped. With nothing recorded, no transaction
+                // is opened.
+                if (doc?.IsValidObject != true)
+                    HelpModelCurvesToDelete.Clear();
                 if (HelpModelCurvesToDelete.Any())
                 {
                     using (var t3 = new Transaction(doc, ModPlusAPI.Language.GetItem("h143")))
