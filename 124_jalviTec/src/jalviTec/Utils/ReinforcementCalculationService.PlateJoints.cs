@@ -295,7 +295,7 @@ namespace jalviTec.Utils
                     ? displacementPoint - advancedWall.Wall.Orientation * widthInFt.GetHalf()
                     : displacementPoint + advancedWall.Wall.Orientation * widthInFt.GetHalf();
                 p1 = p0 + XYZ.BasisZ * height;
-                // This can return null, in which case the set of curves holds a null line.
+                // This can return null; the caller then skips the point.
                 Line resultLine = RenbeRia.Utils.GeometryUtils.TryCreateLine(p0, p1);
                 if (resultLine != null)
                 {
@@ -756,7 +756,7 @@ namespace jalviTec.Utils
                                 trimByWallSolid,
                                 endsCoverInMm,
                                 out XYZ p1);
-                            return new Tuple<XYZ, List<Curve>>(p1, new List<Curve>() { line });
+                            return new Tuple<XYZ, List<Curve>>(p1, line == null ? null : new List<Curve>() { line });
                         }));
                     secondDetailRebarData.AddRange(ProcessCurvesInPoint(
                         advancedPoints,
@@ -778,7 +778,7 @@ namespace jalviTec.Utils
                                 trimByWallSolid,
                                 endsCoverInMm,
                                 out XYZ p1);
-                            return new Tuple<XYZ, List<Curve>>(p1, new List<Curve>() { line });
+                            return new Tuple<XYZ, List<Curve>>(p1, line == null ? null : new List<Curve>() { line });
                         }));
                 }
             }
