@@ -71,10 +71,40 @@ namespace LanleTro.Tests.ExpressionCore
             Assert.Equal("1-3,5-8,a", new Line("$[Mark]=Ranges(\"1,2,3,5,a,7,6,8\",\",\")").GetResult(Readers));
         }
 
+        [Fact]
+        public void ComparisonsTreatEqualNumbersAsEqualAndStarsOnBothEndsAsContains()
+        {
+            // "2.5" and "2.50" differ as text but are the same number within the tolerance, as "=" says
+            Assert.Equal("same", new Line("$[Mark]=If(@[Width]!=2.50,\"diff\",\"same\")", tolerance: 0.001).GetResult(Readers));
+            Assert.Equal("diff", new Line("$[Mark]=If(@[Width]!=2.6,\"diff\",\"same\")", tolerance: 0.001).GetResult(Readers));
+            Assert.Equal("yes", new Line("$[Mark]=If(@[Name]~\"*ndo*\",\"yes\",\"no\")").GetResult(Readers));
+            Assert.Equal("no", new Line("$[Mark]=If(@[Name]!~\"*ndo*\",\"yes\",\"no\")").GetResult(Readers));
+        }
+
+        [Fact]
+        public void TextFunctionsTakeTheirArgumentsWhole()
+        {
+            // more characters than the text has give the whole text
+            Assert.Equal("Window", new Line("$[Mark]=RStr(@[Name],10)").GetResult(Readers));
+            // a nested FirstTrue keeps its own ';' separated pairs
+            Assert.Equal("mid", new Line(
+                "$[Mark]=FirstTrue(@[Width]>3:\"big\";FirstTrue(@[Width]>2:\"mid\";\"small\"))").GetResult(Readers));
+        }
+
+        [Fact]
+        public void AFailureReportsItsOwnErrorNotThatOfAnEarlierRun()
+        {
+            var line = new Line("$[Mark]=LStr(@[Name],@[Width])");
+            Readers Failing(string message) => new Readers { SourceParameterValueReader = (_, _) => throw new Exception(message) };
+
+            Assert.Contains("first", Assert.Throws<Exception>(() => line.GetResult(Failing("first"))).Message);
+            Assert.Contains("second", Assert.Throws<Exception>(() => line.GetResult(Failing("second"))).Message);
+        }
+
         private sealed class Line : ExpressionBase
         {
-            public Line(string value, bool hasSource = true, params IFunctionNameMapEntry[] names)
-                : base(value, new ExpressionOptions(0, false, NumberSeparator.Dot, names.ToList(), new Texts()), hasSource, false)
+            public Line(string value, bool hasSource = true, double tolerance = 0, params IFunctionNameMapEntry[] names)
+                : base(value, new ExpressionOptions(tolerance, false, NumberSeparator.Dot, names.ToList(), new Texts()), hasSource, false)
             {
                 BaseInitialize();
             }

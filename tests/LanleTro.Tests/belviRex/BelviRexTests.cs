@@ -263,6 +263,34 @@ namespace LanleTro.Tests.belviRex
             Assert.Equal(chosen, SelectionService.LoadSavedLinkTypeIds(_doc));
         }
 
+        [Fact]
+        public void ALinkOutsideAnyDesignOptionGivesItsElementsWhileAnOptionIsActive()
+        {
+            _doc.AddElement(new DesignOption { Name = "Option 1", IsActive = true });
+            var link = new Document(_uiApp.Application) { Title = "Arch", PathName = "/models/Arch.rvt" };
+            link.AddElement(new Wall());
+            RevitLinkInstance.Create(_doc, RevitLinkType.Create(_doc, ModelPathUtils.ConvertUserVisiblePathToModelPath(link.PathName), null).ElementId);
+
+            var elements = SelectionService.GetElementsFromLinks(new List<BuiltInCategory> { BuiltInCategory.OST_Walls }, null);
+
+            Assert.Equal(new[] { "Arch" }, elements.Select(e => e.Document.Title));
+        }
+
+        [Fact]
+        public void AnElementOfATurnedLinkIsBoxedWhereTheLinkPutsIt()
+        {
+            var link = new Document(_uiApp.Application) { Title = "Arch", PathName = "/models/Arch.rvt" };
+            var wall = link.AddElement(new Wall { ModelBoundingBox = new BoundingBoxXYZ { Min = XYZ.Zero, Max = new XYZ(10, 1, 3) } });
+            var instance = RevitLinkInstance.Create(_doc, RevitLinkType.Create(_doc, ModelPathUtils.ConvertUserVisiblePathToModelPath(link.PathName), null).ElementId);
+            instance.Transform = Transform.CreateRotation(XYZ.BasisZ, System.Math.PI / 2);
+
+            // turned a quarter round the origin, the wall runs along Y on the negative side of X
+            var box = new ElementWrapper(wall, instance).BoundingBox;
+
+            Assert.True(box.Intersects(new BoundingBoxWrapper(new XYZ(-0.6, 4, 1), new XYZ(-0.4, 6, 2))));
+            Assert.False(box.Intersects(new BoundingBoxWrapper(new XYZ(4, -0.6, 1), new XYZ(6, -0.4, 2))));
+        }
+
         /// <summary>
         /// The match key editor's preview (its window binds Groups, Summary, ErrorMessage, IsEmptyResult and the links
         /// check box) over the context that the editor's factory builds: sources and targets grouped by key value,

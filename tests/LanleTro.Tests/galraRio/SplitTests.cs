@@ -8,6 +8,7 @@ namespace LanleTro.Tests.galraRio
     using Autodesk.Revit.UI;
     using global::galraRio.Context;
     using global::galraRio.Enums;
+    using global::galraRio.Wrappers;
     using LanleTro.Tests.Revit;
     using Xunit;
 
@@ -39,6 +40,27 @@ namespace LanleTro.Tests.galraRio
             var upper = walls.Single(w => w.Id != wall.Id);
             Assert.Equal(l2.Id, upper.get_Parameter(BuiltInParameter.WALL_BASE_CONSTRAINT).AsElementId());
             Assert.Equal(l3.Id, upper.get_Parameter(BuiltInParameter.WALL_HEIGHT_TYPE).AsElementId());
+        }
+
+        /// <summary>
+        /// A wall with both ends on one level is as high as its top offset above its base offset: 4 - 1 = 3 ft, so
+        /// the offsets of a split may take away less than 3 ft of it, not more.
+        /// </summary>
+        [Fact]
+        public void OffsetsMayNotCollapseAWallBetweenOffsetsOfOneLevel()
+        {
+            var (_, doc) = Model();
+            var l1 = doc.AddElement(new Level { Name = "L1", Elevation = 0 });
+            var wall = Wall.Create(doc, Line.CreateBound(XYZ.Zero, new XYZ(20, 0, 0)), l1.Id, false);
+            wall.get_Parameter(BuiltInParameter.WALL_HEIGHT_TYPE).Set(l1.Id);
+            wall.get_Parameter(BuiltInParameter.WALL_BASE_OFFSET).Set(1.0);
+            wall.get_Parameter(BuiltInParameter.WALL_TOP_OFFSET).Set(4.0);
+
+            var wrapper = new WallWrapper(wall);
+
+            Assert.True(wrapper.CanIncreaseOffsets(-2, 0));
+            Assert.False(wrapper.CanIncreaseOffsets(-4, 0));
+            Assert.False(wrapper.CanIncreaseOffsets(0, 3));
         }
 
         /// <summary>

@@ -217,8 +217,72 @@ namespace LanleTro.Tests.jalviTec
             Assert.Empty(_results.Items);
         }
 
+        /// <summary>
+        /// A low window: the anchoring of the bars at its sides reaches under the wall, so they are cut at the wall's
+        /// bottom and keep their part in the wall, up to the anchoring over the window.
+        /// </summary>
         [Fact]
-        public void MarkersUndoneByTheUserAreForgottenAndTheNextOnesAreRemoved()
+        public void TheBarsBesideALowWindowAreCutAtTheBottomOfTheWall()
+        {
+            var wall = Wall(Mm(0, 0, 0), Mm(4000, 0, 0));
+            var hole = Box(Mm(1500, -100, 300), Mm(2500, 100, 1500));
+            var solid = (Solid)wall.ModelGeometry[0];
+            wall.ModelGeometry.Clear();
+            wall.ModelGeometry.Add(BooleanOperationsUtils.ExecuteBooleanOperation(solid, hole, BooleanOperationsType.Difference));
+            var opening = Assert.Single(Analysed(wall).WallOpenings.Value);
+            opening.ReinforcementData = new WallOpeningReinforcementData();
+
+            var vertical = ReinforcementCalculationService.CalculationDataForOpeningVerticalRebars(opening);
+            Assert.Equal(4, vertical.Count);
+            var zs = vertical.Select(d => d.Sketch[0]).SelectMany(c => new[] { Round(c.GetEndPoint(0).Z), Round(c.GetEndPoint(1).Z) }).ToList();
+            Assert.All(zs, z => Assert.True(z >= 0));
+            Assert.Equal(1500 + 600, zs.Max());
+        }
+
+        /// <summary>
+        /// Two small holes side by side: the horizontal bars at their height are not cut by them, so each layer there is
+        /// one bar along the whole wall, not overlapping pieces.
+        /// </summary>
+        [Fact]
+        public void HorizontalBarsRunOnceAcrossSmallHolesSideBySide()
+        {
+            var wall = Wall(Mm(0, 0, 0), Mm(4000, 0, 0));
+            var solid = (Solid)wall.ModelGeometry[0];
+            foreach (var x in new[] { 1000, 2000 })
+                solid = BooleanOperationsUtils.ExecuteBooleanOperation(solid, Box(Mm(x, -100, 1000), Mm(x + 200, 100, 1200)), BooleanOperationsType.Difference);
+            wall.ModelGeometry.Clear();
+            wall.ModelGeometry.Add(solid);
+            var advancedWall = new AdvancedWall(wall, true, _viewModel, new WallReinforcementData { HorizontalNotCutBySmallOpenings = true });
+            advancedWall.InitializationAdvancedWall();
+
+            var atHoles = advancedWall.LinesOfBackgroundHorizontalRebars.Where(l => Round(l.Origin.Z) == 1050).ToList();
+            Assert.Equal(2, atHoles.Count);
+            Assert.All(atHoles, l => Assert.True(Round(l.Length) > 3900));
+        }
+
+        /// <summary>
+        /// Two small holes one over the other: the vertical bars through them are not cut, so each face there has one bar
+        /// over the whole height, not overlapping pieces.
+        /// </summary>
+        [Fact]
+        public void VerticalBarsRunOnceThroughSmallHolesOneOverTheOther()
+        {
+            var wall = Wall(Mm(0, 0, 0), Mm(3000, 0, 0));
+            var solid = (Solid)wall.ModelGeometry[0];
+            foreach (var z in new[] { 1000, 1400 })
+                solid = BooleanOperationsUtils.ExecuteBooleanOperation(solid, Box(Mm(1000, -100, z), Mm(1200, 100, z + 200)), BooleanOperationsType.Difference);
+            wall.ModelGeometry.Clear();
+            wall.ModelGeometry.Add(solid);
+            var advancedWall = new AdvancedWall(wall, true, _viewModel, new WallReinforcementData { VerticalNotCutBySmallOpenings = true });
+            advancedWall.InitializationAdvancedWall();
+
+            var atHoles = advancedWall.LinesOfBackgroundVerticalRebars.Where(p => Round(p.MiddlePoint.X) == 1050)
+                .SelectMany(p => new[] { p.FirstLine, p.SecondLine }).Where(l => l != null).ToList();
+            Assert.Equal(2, atHoles.Count);
+            Assert.All(atHoles, l => Assert.True(Round(l.Length) > 2900));
+        }
+
+        private WallsIntersection JointOfTwoWallsWithMarkerTexts()
         {
             var first = Analysed(Wall(Mm(0, 0, 0), Mm(3000, 0, 0), endJoinMm: 100));
             var second = Analysed(Wall(Mm(3000, 0, 0), Mm(3000, 2000, 0), startJoinMm: 100));
@@ -228,6 +292,13 @@ namespace LanleTro.Tests.jalviTec
             File.WriteAllText(Path.Combine(ModPlusAPI.Constants.LanguagesDirectory, "ja-JA.xml"),
                 "<ModPlus><jalviTec><h142>Show</h142><h143>Hide</h143></jalviTec></ModPlus>");
             ModPlusAPI.Language.SetCurrentLanguage("ja-JA");
+            return intersection;
+        }
+
+        [Fact]
+        public void MarkersUndoneByTheUserAreForgottenAndTheNextOnesAreRemoved()
+        {
+            var intersection = JointOfTwoWallsWithMarkerTexts();
             try
             {
                 Command.ShowIntersections(new List<WallsIntersection> { intersection });
@@ -244,6 +315,36 @@ namespace LanleTro.Tests.jalviTec
                 Command.ShowIntersections(new List<WallsIntersection> { intersection });
                 Assert.Equal(4, new FilteredElementCollector(_doc).OfClass(typeof(DetailCurve)).ToElementIds().Count);
                 Command.RemoveModelLines();
+                Assert.Empty(new FilteredElementCollector(_doc).OfClass(typeof(DetailCurve)).ToElementIds());
+            }
+            finally
+            {
+                ModPlusAPI.Language.SetCurrentLanguage(ModPlusAPI.Language.DefaultLanguageName);
+            }
+        }
+
+        /// <summary>
+        /// The window is modeless: with another document active, the markers' clean-up removes them from the document they
+        /// were drawn in and leaves the active one's elements alone, even those that have the markers' ids there.
+        /// </summary>
+        [Fact]
+        public void TheMarkersCleanUpLeavesAnotherActiveDocumentAlone()
+        {
+            var intersection = JointOfTwoWallsWithMarkerTexts();
+            try
+            {
+                Command.ShowIntersections(new List<WallsIntersection> { intersection });
+                var markers = new FilteredElementCollector(_doc).OfClass(typeof(DetailCurve)).ToElementIds();
+                Assert.NotEmpty(markers);
+
+                // another document, whose levels take the markers' ids, is made active
+                var other = new Document(_uiApp.Application) { Title = "Other" };
+                var levels = new List<Level>();
+                while (levels.Count == 0 || levels.Last().Id.Value < markers.Max(id => id.Value))
+                    levels.Add(other.AddElement(new Level { Name = "L" + levels.Count }));
+                _uiApp.SetActiveDocument(other);
+                Command.RemoveModelLines();
+                Assert.All(levels, l => Assert.Same(l, other.GetElement(l.Id)));
                 Assert.Empty(new FilteredElementCollector(_doc).OfClass(typeof(DetailCurve)).ToElementIds());
             }
             finally
@@ -309,6 +410,43 @@ namespace LanleTro.Tests.jalviTec
 
             Assert.Equal(wall.Id, Assert.Single(_viewModel.SelectedAdvancedWalls).Wall.Id);
             Assert.True(_viewModel.IsEnableAnalysis);
+        }
+
+        /// <summary>
+        /// U-shaped bars at the wall ends are made under their own option; a new run removes the old ones under that
+        /// option, also when the horizontal grid is not made again.
+        /// </summary>
+        [Fact]
+        public void ANewRunReplacesTheUShapedBarsAtTheWallEnds()
+        {
+            var wall = Analysed(Wall(Mm(0, 0, 0), Mm(3000, 0, 0)));
+            var group = new GroupOfAdvancedWalls(new WallReinforcementData());
+            group.AddAdvancedWall(wall);
+            group.ReinforcementData.UshapedVerticalCreate = true;
+            group.ReinforcementData.HorizontalCreate = false;
+            wall.ReinforcementData.UshapedVerticalCreate = true;
+            // the horizontal levels at the free ends, as a first run that made the horizontal grid left them
+            ReinforcementCalculationService.CalculateDataForBackgroundHorizontalRebars(wall);
+            Run("CreateWallUShapedDetailsOnEnds", wall);
+            var made = Rebars(wall.Wall).Count;
+            Assert.True(made > 0);
+            Assert.All(Rebars(wall.Wall), r => Assert.Equal("BackgroundUshapedOnEnds", r.GetExtParameter("ModPlus_ReinforcementType")));
+
+            var settings = global::jalviTec.Application.Settings.Instance;
+            var createBackground = settings.CreateBackgroundReinforcement;
+            settings.CreateBackgroundReinforcement = true;
+            try
+            {
+                Run("RemoveOldReinforcement", new[] { group }, new IntersectionsGroup[0], new GroupOfWallOpenings[0], new AdvancedPlate[0]);
+                Run("CreateWallUShapedDetailsOnEnds", wall);
+            }
+            finally
+            {
+                settings.CreateBackgroundReinforcement = createBackground;
+            }
+
+            Assert.Equal(made, Rebars(wall.Wall).Count);
+            Assert.Empty(_results.Items);
         }
 
         private AdvancedWall Analysed(Wall wall)

@@ -81,6 +81,27 @@ namespace LanleTro.Tests.mibeBex
         }
 
         [Fact]
+        public void MatchesInANoteThatStartsWithBlanksAreReplacedWhereTheyStand()
+        {
+            var inView = Note("  Axis W-1, W-2");
+            var settings = Settings(new SearchReplacePair("W-", "B-"));
+
+            SearchAndReplaceAll(settings, new ResultService(), new TextInCurrentView());
+
+            Assert.Equal("  Axis B-1, B-2", inView.Text);
+
+            var inProject = Note("\tGrid W-3\r");
+            var masked = Note("  Axis 1");
+            SearchAndReplaceAll(settings, new ResultService(), new TextInProject());
+            settings = Settings(new SearchReplacePair("Axis*", "Grid"));
+            settings.ComparisonMode = ComparisonMode.Masks;
+            SearchAndReplaceAll(settings, new ResultService(), new TextInProject());
+
+            Assert.Equal("\tGrid B-3\r", inProject.Text);
+            Assert.Equal("  Grid", masked.Text);
+        }
+
+        [Fact]
         public void CountersNumberTheResultsInTheOrderOfTheirNamesAndMatchesOfOneElementShareTheirNumber()
         {
             var second = _doc.AddElement(new WallType { Name = "W-B" });

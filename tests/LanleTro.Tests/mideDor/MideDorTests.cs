@@ -3,6 +3,7 @@ namespace LanleTro.Tests.mideDor
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
+    using System.Reflection;
     using System.Text;
     using Autodesk.Revit.ApplicationServices;
     using Autodesk.Revit.DB;
@@ -10,6 +11,8 @@ namespace LanleTro.Tests.mideDor
     using global::mideDor.Commands;
     using global::mideDor.Model;
     using global::mideDor.Services;
+    using global::mideDor.Services.PdfActions;
+    using global::mideDor.Services.PdfActions.Utils;
     using iTextSharp.text.pdf;
     using LanleTro.Tests.Revit;
     using Xunit;
@@ -136,6 +139,25 @@ namespace LanleTro.Tests.mideDor
             Assert.NotEqual(order, copy.FolderOrder);
             Assert.Equal(order, original.FolderOrder);
             Assert.Empty(original.CheckSheetsFilter.Categories);
+        }
+
+        /// <summary>
+        /// Monochrome decolourization of page content that sets its fill through a colour space: the colour space name
+        /// stays before cs, and the colour given to sc becomes black. (The sheet row that the action's Execute takes
+        /// needs WPF, so the action's content modifier is run on the content.)
+        /// </summary>
+        [Fact]
+        public void DecolourizationKeepsTheColourSpaceNameOfCs()
+        {
+            var action = new DecolourizationWithExcludes(false);
+            var modifier = (PdfContentModifier)typeof(DecolourizationWithExcludes)
+                .GetField("_modifier", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(action);
+
+            var content = Encoding.ASCII.GetString(
+                modifier.Modify(Encoding.ASCII.GetBytes("/DeviceRGB cs 1 0 0 sc 0 0 10 10 re f"), new PdfDictionary()));
+
+            Assert.Contains("/DeviceRGB cs", content);
+            Assert.Contains("0 0 0 sc", content);
         }
 
         /// <summary>

@@ -194,6 +194,28 @@ namespace LanleTro.Tests.mprDimByLine
         }
 
         /// <summary>
+        /// A reference plane of a link moved 20 ft along X is checked against the work line where the link puts it:
+        /// at x = 5 in the host it crosses the line and becomes the dimension's base.
+        /// </summary>
+        [Fact]
+        public void ReferencePlaneOfAMovedLinkIsCheckedWhereTheLinkPutsIt()
+        {
+            File.Delete(SettingsFile);
+            var (uiApp, doc) = NewPlan();
+            var linkDoc = new Document(uiApp.Application) { Title = "Link" };
+            var plane = linkDoc.AddElement(new ReferencePlane { BubbleEnd = new XYZ(-15, 0, 0), FreeEnd = new XYZ(-15, 20, 0), Normal = XYZ.BasisX });
+            var link = doc.AddElement(new RevitLinkInstance { Transform = Transform.CreateTranslation(new XYZ(20, 0, 0)) });
+            var workPlane = Plane.CreateByNormalAndOrigin(XYZ.BasisZ, new XYZ(0, 0, 4));
+            var service = new SummaryGeometryService(uiApp, Line.CreateBound(new XYZ(-5, 5, 4), new XYZ(15, 5, 4)), workPlane);
+
+            var handlers = new SettingsContext().CurrentConfiguration.CategoryHandlers
+                .Where(h => plane.Category.Is(h.Definition.BuiltInCategory)).ToList();
+            service.ProcessElement(plane, handlers, link.GetTransform(), link);
+
+            Assert.NotNull(service.GetImprovedWorkLine());
+        }
+
+        /// <summary>
         /// What the service does with the two picked points: the work line on the plan's cut plane, each element with
         /// the handlers of its category from the current settings, then the references of the dimension.
         /// </summary>

@@ -39,6 +39,22 @@ namespace LanleTro.Tests.mprMEPAlign
         }
 
         [Fact]
+        public void PickedRiserIsMovedInPlanOntoTheAxisOfASlopedSupport()
+        {
+            var model = new MepModel();
+            var support = model.Duct(P(0, 0, 0), P(10, 0, 10), 200);
+            var riser = model.Duct(P(3, 4, 0), P(3, 4, 5), 200);
+            model.UiDoc.Selection.Picks.Enqueue(model.Pick(support));
+            model.UiDoc.Selection.Picks.Enqueue(model.Pick(riser));
+
+            Assert.Equal(Result.Succeeded, model.Run(new AlignMepCurvesCommand()));
+
+            // straight across onto the support's axis in plan, the height kept
+            Assert.True(End(riser, 0).IsAlmostEqualTo(P(3, 0, 0)));
+            Assert.True(End(riser, 1).IsAlmostEqualTo(P(3, 0, 5)));
+        }
+
+        [Fact]
         public void DuctsAreAlignedByElevationAndSetPlumb()
         {
             var model = new MepModel();
@@ -56,11 +72,13 @@ namespace LanleTro.Tests.mprMEPAlign
             Assert.True(End(riser, 1).IsAlmostEqualTo(P(20, 0, 10)));
         }
 
-        [Fact]
-        public void ParallelDuctsAreSetAtTheDistanceFromTheSupportOnBothSides()
+        [Theory]
+        [InlineData(0.0, 1, 5)]
+        [InlineData(-2.0, 1, 3)] // on both sides of the origin, the ducts keep their order
+        public void ParallelDuctsAreSetAtTheDistanceFromTheSupportOnBothSides(double y1, double y2, double y3)
         {
             var model = new MepModel();
-            var ducts = new[] { 0.0, 1, 5 }.Select(y => model.Duct(P(0, y), P(10, y), 200)).ToList();
+            var ducts = new[] { y1, y2, y3 }.Select(y => model.Duct(P(0, y), P(10, y), 200)).ToList();
             model.UiDoc.Selection.SetElementIds(ducts.Select(d => d.Id).ToList());
             model.UiDoc.Selection.Picks.Enqueue(model.Pick(ducts[1]));
             var context = new DistanceBetweenMepCurvesContext();

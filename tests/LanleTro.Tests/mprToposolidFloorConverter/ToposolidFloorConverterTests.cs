@@ -65,12 +65,50 @@ namespace LanleTro.Tests.mprToposolidFloorConverter
             Assert.Equal(20, Outline(doc, newFloor.SketchId).Min(p => p.X));
         }
 
-        private static CurveLoop Square(double x) => CurveLoop.Create(new List<Curve>
+        /// <summary>
+        /// A toposolid on a host whose geometry gives no floor (its edges are all shorter than the short curve
+        /// tolerance) is reported (in the results window, which doesn't load here) and isn't deleted.
+        /// </summary>
+        [Fact]
+        public void AToposolidThatGivesNoFloorIsKept()
         {
-            Line.CreateBound(new XYZ(x, x, 0), new XYZ(x + 10, x, 0)),
-            Line.CreateBound(new XYZ(x + 10, x, 0), new XYZ(x + 10, x + 10, 0)),
-            Line.CreateBound(new XYZ(x + 10, x + 10, 0), new XYZ(x, x + 10, 0)),
-            Line.CreateBound(new XYZ(x, x + 10, 0), new XYZ(x, x, 0)),
+            var uiApp = new UIApplication(new Application());
+            var doc = new Document(uiApp.Application);
+            var level = doc.AddElement(new Level { Name = "L1", Elevation = 0 });
+            var floorType = doc.AddElement(new FloorType { Name = "Floor" });
+            var topoType = doc.AddElement(new HostObjAttributes { Name = "Topo", Category = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Toposolid) });
+            uiApp.SetActiveDocument(doc).ActiveView = doc.AddElement(new ViewPlan { Name = "Plan" });
+            RenbeRia.ModPlus.UiApplication = uiApp;
+
+            Toposolid topo;
+            using (var t = new Transaction(doc, "Model"))
+            {
+                t.Start();
+                var host = Toposolid.Create(doc, new List<CurveLoop> { Square(0) }, topoType.Id, level.Id);
+                topo = Toposolid.Create(doc, new List<CurveLoop> { Square(20) }, topoType.Id, level.Id);
+                topo.HostTopoId = host.Id;
+                topo.ModelGeometry.Add(GeometryCreationUtilities.CreateExtrusionGeometry(new List<CurveLoop> { Square(20, 0.001) }, XYZ.BasisZ, 1));
+                t.Commit();
+            }
+
+            var command = new Command { ShortCurveTolerance = uiApp.Application.ShortCurveTolerance };
+            Set(command, "_doc", doc);
+            Set(command, "_floorType", floorType.Id);
+            Set(command, "_toposolidType", topoType);
+            Set(command, "_deleteSource", true);
+            var convert = typeof(Command).GetMethod("ConvertElements", BindingFlags.Instance | BindingFlags.NonPublic);
+            Assert.Throws<TargetInvocationException>(() => convert.Invoke(command, new object[] { new List<Floor>(), new List<Toposolid> { topo } }));
+
+            Assert.True(topo.IsValidObject);
+            Assert.Empty(new FilteredElementCollector(doc).OfClass(typeof(Floor)));
+        }
+
+        private static CurveLoop Square(double x, double size = 10) => CurveLoop.Create(new List<Curve>
+        {
+            Line.CreateBound(new XYZ(x, x, 0), new XYZ(x + size, x, 0)),
+            Line.CreateBound(new XYZ(x + size, x, 0), new XYZ(x + size, x + size, 0)),
+            Line.CreateBound(new XYZ(x + size, x + size, 0), new XYZ(x, x + size, 0)),
+            Line.CreateBound(new XYZ(x, x + size, 0), new XYZ(x, x, 0)),
         });
 
         private static IEnumerable<XYZ> Outline(Document doc, ElementId sketchId) =>

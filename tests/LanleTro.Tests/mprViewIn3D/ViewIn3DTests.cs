@@ -79,6 +79,13 @@ namespace LanleTro.Tests.mprViewIn3D
                 Assert.True(view.IsSectionBoxActive);
                 box = view.GetSectionBox();
                 AssertPoint(new XYZ(13, 3.25, 13), box.Transform.OfPoint(box.Max));
+
+                // a new box puts the slider back at 0: one step out then grows the new box by 1 foot
+                sectionBox.CreateSectionBox(selectionService.SelectedElements, selectionService.OrientElement);
+                sectionBox.BoxScale = 1;
+                sectionBox.ResizeSectionBox();
+                box = view.GetSectionBox();
+                AssertPoint(new XYZ(-2, -2.25, -2), box.Transform.OfPoint(box.Min));
             }
             finally
             {

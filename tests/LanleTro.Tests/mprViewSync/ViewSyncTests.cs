@@ -27,6 +27,8 @@ namespace LanleTro.Tests.mprViewSync
             var source = Plan(doc, "Source", 1);
             var target = Plan(doc, "Target", 0);
             target.CropBoxVisible = false;
+            var template = doc.AddElement(new ViewPlan { Name = "Template", IsTemplate = true });
+            target.EnableTemporaryViewPropertiesMode(template.Id);
             var shape = CurveLoop.Create(new List<Curve>
             {
                 Line.CreateBound(new XYZ(0, 0, 0), new XYZ(30, 0, 0)),
@@ -49,6 +51,9 @@ namespace LanleTro.Tests.mprViewSync
             Assert.Equal(0.5, targetShape.TopAnnotationCropOffset);
             Assert.False(target.CropBoxVisible);
             Assert.Equal(0, target.get_Parameter(BuiltInParameter.VIEWER_ANNOTATION_CROP_ACTIVE).AsInteger());
+            // the temporary view properties come back with the template they had
+            Assert.True(target.IsTemporaryViewPropertiesModeEnabled());
+            Assert.Equal(template.Id.Value, target.GetTemporaryViewPropertiesId().Value);
 
             // the section box transaction is named from the language file
             File.WriteAllText(Path.Combine(Constants.LanguagesDirectory, "vs-VS.xml"),

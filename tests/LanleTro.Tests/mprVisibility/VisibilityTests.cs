@@ -201,6 +201,26 @@ namespace LanleTro.Tests.mprVisibility
             Assert.All(context.Worksets, w => Assert.True(w.IsVisible));
         });
 
+        /// <summary>
+        /// A subcategory that matches the search is shown under its category, which stays in the tree.
+        /// </summary>
+        [Fact]
+        public void SearchOfCategoriesShowsAMatchingSubcategoryWithItsCategory()
+        {
+            var (_, doc, _) = NewModel();
+            var doors = Category.GetCategory(doc, BuiltInCategory.OST_Doors);
+            doc.Settings.Categories.NewSubcategory(doors, "Frames");
+            var context = new CategoriesPartContext();
+            context.Categories.Add(ModelCategories(Category.GetCategory(doc, BuiltInCategory.OST_Walls), doors));
+
+            context.SearchValue = "fram";
+
+            var categories = context.Categories.Single().Categories.ToList();
+            Assert.False(categories[0].IsVisible);
+            Assert.True(categories[1].IsVisible);
+            Assert.True(categories[1].SubCategories.Single().IsVisible);
+        }
+
         [Fact]
         public void WithoutLicenceThePanelShowsTheNoLicenceMessage()
         {

@@ -123,6 +123,38 @@ namespace LanleTro.Tests.obnoTro
             }
         }
 
+        /// <summary>
+        /// A clash element found in a linked model and then deleted there is looked up again, so the clash no longer
+        /// points to it.
+        /// </summary>
+        [Fact]
+        public void ClashOfAnElementDeletedInALinkedModelIsLookedUpAgain()
+        {
+            var uiApp = new UIApplication(new Application());
+            var doc = new Document(uiApp.Application) { Title = "Model", PathName = "/models/Model.rvt" };
+            var linkDoc = new Document(uiApp.Application) { Title = "Link", PathName = "/models/Link.rvt" };
+            var wall = Box(linkDoc, new Wall(), 0);
+            var linkType = RevitLinkType.Create(doc, ModelPathUtils.ConvertUserVisiblePathToModelPath(linkDoc.PathName), null);
+            var link = RevitLinkInstance.Create(doc, linkType.ElementId);
+            uiApp.SetActiveDocument(doc).ActiveView = doc.AddElement(new View3D { Name = "3D" });
+            RenbeRia.ModPlus.UiApplication = uiApp;
+
+            var clash = new ClashResult
+            {
+                PointInternalUnits = new XYZ(1, 1, 1),
+                ClashObjects = new[] { new ClashObject { ObjectAttribute = new ObjectAttribute { Value = wall.Id.Value.ToString() }, SmartTags = new SmartTag[0] } },
+            };
+            var identification = new IdentificationService(doc, "ft");
+            identification.FindElementsInDocument(clash);
+            Assert.Equal(new[] { new LinkElementId(link.Id, wall.Id) }, clash.LeftClashObject.LinkElementIds);
+
+            linkDoc.Delete(wall.Id);
+            new ClashReidentificationService(new DocumentResolver(doc))
+                .ReidentifyAffected(identification, new[] { clash }, linkDoc, new[] { wall.Id });
+
+            Assert.Empty(clash.LeftClashObject.LinkElementIds);
+        }
+
         private static Element Box(Document doc, Element element, double x)
         {
             doc.AddElement(element);

@@ -2,6 +2,7 @@ namespace LanleTro.Tests.peldeNia
 {
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.IO;
     using System.Linq;
     using System.Reflection;
@@ -13,6 +14,7 @@ namespace LanleTro.Tests.peldeNia
     using LanleTro.Tests.ApiLibrary;
     using Teigha.Colors;
     using Teigha.DatabaseServices;
+    using Teigha.Geometry;
     using Teigha.LayerManager;
     using Teigha.Runtime;
     using Xunit;
@@ -132,6 +134,34 @@ namespace LanleTro.Tests.peldeNia
             Assert.True(read.Selected);
             Assert.True(read.CanDelete);
             Assert.Empty(read.Layers);
+        }
+
+        [Fact]
+        public void StylesSavedUnderACommaDecimalCultureReadBackAsTheyWere()
+        {
+            Application.DocumentManager.MdiActiveDocument = Application.DocumentManager.Add("culture.dwg");
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var source = new TextStyleTableRecord { Name = "GOST", FileName = "isocpeur.shx", XScale = 0.8, TextSize = 2.5 };
+                source.SetPaperOrientation(true);
+                var text = source.ToData().ToXml().GetTextStyleData().CreateRecord();
+                Assert.Equal(PaperOrientationStates.True, text.PaperOrientation);
+                Assert.Equal(0.8, text.XScale, 9);
+                Assert.Equal(2.5, text.TextSize, 9);
+
+                var dim = new DimStyleTableRecord { Name = "GOST-DIM", Dimtxt = 3.5 }.ToData().ToXml(null).GetDimStyleData();
+                Assert.Equal(3.5, dim.Dimtxt, 9);
+
+                var mLeader = new MLeaderStyle { BlockScale = new Scale3d(0.5), ArrowSize = 2.5 }.ToData().ToXml(null).GetMLeaderStyleData();
+                Assert.Equal(new[] { 0.5, 0.5, 0.5 }, new[] { mLeader.BlockScale.X, mLeader.BlockScale.Y, mLeader.BlockScale.Z });
+                Assert.Equal(2.5, mLeader.ArrowSize, 9);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         private static void SaveStandardsOfASourceDrawing()

@@ -209,6 +209,19 @@ namespace LanleTro.Tests.pelleLia
             Assert.Equal(200, set.Step * 304.8, 6);
         }
 
+        [Fact]
+        public void BackgroundBarsRunningPastTheSlabEdgesAreProjectedOntoTheTopPlane()
+        {
+            var floor = Analysed(Slab(true, Rect(0, 0, 6000, 4000)));
+            var top = floor.Geometry.TopFace.Origin.Z;
+            floor.HelpLines.BackgroundTopMeshLongitudinalLines.Add(HelpLine.CreateBound(Mm(-500, 1000, -100), Mm(6500, 1000, -100)));
+
+            var projected = Assert.Single(floor.HelpLines.GetTopLongitudinalLinesProjectedOnTopPlane());
+
+            Assert.True(projected.End0.IsAlmostEqualTo(new XYZ(-500 / 304.8, 1000 / 304.8, top)));
+            Assert.True(projected.End1.IsAlmostEqualTo(new XYZ(6500 / 304.8, 1000 / 304.8, top)));
+        }
+
         private static int[] Layers(AreaReinforcement area) => new[]
         {
             BuiltInParameter.REBAR_SYSTEM_ACTIVE_TOP_DIR_1, BuiltInParameter.REBAR_SYSTEM_ACTIVE_TOP_DIR_2,

@@ -138,6 +138,22 @@ namespace LanleTro.Tests.ralriTro
             Assert.Equal("P-Level 21", NewName(doc, configuration, "Level 1", "P-", string.Empty, false));
         }
 
+        /// <summary>
+        /// A copy of a configuration keeps the parameters of its find-and-replace items.
+        /// </summary>
+        [Fact]
+        public void CopyOfAConfigurationKeepsTheParametersOfItsItems()
+        {
+            var parameter = new ViewParameter { Name = "Comments", BuiltInParameter = BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS, Exists = true };
+            var configuration = new Configuration();
+            configuration.ViewParameterFindAndReplaceParameterItems.Add(new FindAndReplaceParameter { Parameter = parameter, ToFind = "A", ToReplace = "B" });
+
+            var item = configuration.Clone().ViewParameterFindAndReplaceParameterItems.Single();
+
+            Assert.Equal(parameter.Key, item.ParameterKey);
+            Assert.Equal("Comments", item.ParameterName);
+        }
+
         [Fact]
         public void AViewThatCantBeDuplicatedIsReportedWithTheNameOfTheOption()
         {

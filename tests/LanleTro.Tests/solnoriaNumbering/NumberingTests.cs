@@ -80,6 +80,39 @@ namespace LanleTro.Tests.solnoriaNumbering
         }
 
         [Fact]
+        public void DescendingNumbersWrapFromTheMinimumToTheMaximum()
+        {
+            Assert.Equal("6\n5\n10\n9", Preview(4, c =>
+            {
+                c.IsMinMaxNeeded = true;
+                c.MinValue = 5;
+                c.MaxValue = 10;
+                c.Step = -1;
+                c.StartValue = "6";
+            }));
+        }
+
+        [Fact]
+        public void CopyOfAConfigurationKeepsItsForcedAlphabetAndFilters()
+        {
+            var configuration = new UserConfiguration
+            {
+                AlphabetString = "xyz",
+                ForcedNumberingMethod = NumberingMethod.AlphabetCustom,
+                TableNumerationMethod = TableNumerationMethod.RangeHorizontalFirst,
+                LayoutFilterNeeded = true,
+                IsReverseSorting = true,
+            };
+
+            var copy = configuration.Clone();
+
+            Assert.Equal(NumberingMethod.AlphabetCustom, copy.NumberingMethod);
+            Assert.Equal(TableNumerationMethod.RangeHorizontalFirst, copy.TableNumerationMethod);
+            Assert.True(copy.LayoutFilterNeeded);
+            Assert.True(copy.IsReverseSorting);
+        }
+
+        [Fact]
         public void ForcedCustomAlphabetCountsOnWithTwoLettersAfterItsLast()
         {
             Assert.Equal("y\nz\nxx\nxy", Preview(4, c =>
