@@ -1673,22 +1673,7 @@ namespace drasaTro
 
         private List<long> GetAllViewIds(BrowserGroup browserGroup)
         {
-            var viewIds = new List<long>();
-            foreach (var item in browserGroup.SubItems)
-            {
-                switch (item)
-                {
-                    case BrowserView view:
-                        viewIds.Add(view.ViewId);
-                        viewIds.AddRange(view.SubItems.OfType<BrowserView>().Select(v => v.ViewId));
-                        break;
-                    case BrowserGroup group:
-                        viewIds.AddRange(GetAllViewIds(group));
-                        break;
-                }
-            }
-
-            return viewIds;
+            return browserGroup.GetAllBrowserViews().Select(v => v.ViewId).ToList();
         }
 
         private void RemoveFromFavoriteViews(ObservableCollection<BrowserGroup> favoriteViews, IBrowserItem target)

@@ -144,9 +144,7 @@ namespace renreRa.Services
                             // Offsets are compared in feet within _tolerance, so an existing floor
                             // is reused only if its stored height matches the requested offset.
                             // For example, 20 mm converts to about 0.0656 ft.
-                            if (Math.Abs(floor.get_Parameter(BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM).AsDouble() - (configurationItem.IsBottomOffsetRoomLevel
-                                    ? floorTypeItem.LevelOffset.MmToFt()
-                                    : floorTypeItem.LevelOffset.MmToFt() + roomWrapper.Room.BaseOffset)) >= _tolerance)
+                            if (Math.Abs(floor.get_Parameter(BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM).AsDouble() - GetLevelOffset(configurationItem, roomWrapper, floorTypeItem)) >= _tolerance)
                                 continue;
 
                             // If the floor's sketch no longer exists, the floor is queued for
@@ -271,12 +269,7 @@ namespace renreRa.Services
                                     "ModPlus_renreRa_StepId",
                                     finishingBuildStep.StepId);
 
-                                // When the offset is not from the room level, the room's base
-                                // offset is added. For example, 20 mm with a 0.5 ft base offset
-                                // gives about 0.5656 ft.
-                                var levelOffset = configurationItem.IsBottomOffsetRoomLevel
-                                    ? floorTypeItem.LevelOffset.MmToFt()
-                                    : floorTypeItem.LevelOffset.MmToFt() + roomWrapper.Room.BaseOffset;
+                                var levelOffset = GetLevelOffset(configurationItem, roomWrapper, floorTypeItem);
                                 createdFloor.get_Parameter(BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM)
                                     .Set(levelOffset);
 
@@ -391,6 +384,17 @@ namespace renreRa.Services
 
                 t.Commit();
             }
+        }
+
+        /// <summary>
+        /// Floor height above the level. When the offset is not from the room level, the room's base
+        /// offset is added. For example, 20 mm with a 0.5 ft base offset gives about 0.5656 ft.
+        /// </summary>
+        private static double GetLevelOffset(ConfigurationItem configurationItem, RoomWrapper roomWrapper, FloorTypeItem floorTypeItem)
+        {
+            return configurationItem.IsBottomOffsetRoomLevel
+                ? floorTypeItem.LevelOffset.MmToFt()
+                : floorTypeItem.LevelOffset.MmToFt() + roomWrapper.Room.BaseOffset;
         }
 
         /// <summary>

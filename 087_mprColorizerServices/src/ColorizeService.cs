@@ -453,9 +453,9 @@ namespace mprColorizer.Services
                         var rulesResult = new RulesResult();
 
                         // Double parameters are compared after conversion with ToInternal, with a
-                        // tolerance of 0.001. An ElementId parameter falls back to a string rule
-                        // when its id cannot be resolved. Every other case becomes a string
-                        // equality rule on the raw value.
+                        // tolerance of 0.001, and integer parameters as whole numbers. An ElementId
+                        // parameter falls back to a string rule when its id cannot be resolved.
+                        // Every other case becomes a string equality rule on the raw value.
                         if (parameter.StorageType == StorageType.Double
                             && String.TryToDouble(parameterColor.Value, out double d))
                         {

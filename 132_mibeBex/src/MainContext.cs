@@ -788,8 +788,7 @@ public class MainContext : ConfigurationsContext<SearchSettings>
         if (failuresAccessor == null)
             return;
 
-        FailuresAccessor fa = failuresAccessor;
-        foreach (FailureMessageAccessor failure in fa.GetFailureMessages())
+        foreach (FailureMessageAccessor failure in failuresAccessor.GetFailureMessages())
         {
             // Warnings are skipped. Only errors and worse mark element ids as failed.
             if (failure.GetSeverity() == FailureSeverity.Warning)

@@ -216,9 +216,7 @@ namespace mprToposolidFloorConverter
                     {
                         if (withHost)
                         {
-                            var floorCountBefore = new FilteredElementCollector(_doc).OfClass(typeof(Floor)).GetElementCount();
-                            BuildFloorFromSolidGeometry(toposolid, floorLevelId, _floorType);
-                            if (new FilteredElementCollector(_doc).OfClass(typeof(Floor)).GetElementCount() == floorCountBefore)
+                            if (!BuildFloorFromSolidGeometry(toposolid, floorLevelId, _floorType))
                             {
                                 resultService.Add(Language.GetItem("h4"), toposolid.Id.ToString(), ResultItemType.Error);
                                 return;
@@ -333,8 +331,9 @@ namespace mprToposolidFloorConverter
             }
         }
 
-        private void BuildFloorFromSolidGeometry(Toposolid toposolid, ElementId levelId, ElementId floorType)
+        private bool BuildFloorFromSolidGeometry(Toposolid toposolid, ElementId levelId, ElementId floorType)
         {
+            var created = false;
             var floorSolids = toposolid.get_Geometry(new Options()).GetTransformed(Transform.Identity)
                 .OfType<Solid>()
                 .Where(s => s.HasVolume())
@@ -364,6 +363,7 @@ namespace mprToposolidFloorConverter
                     return;
 
                 var floor = Floor.Create(_doc, curveLoops, floorType, levelId);
+                created = true;
                 var slabShapeEditor = floor.GetSlabShapeEditor();
 
                 ApplyPoints(slabShapeEditor, reliefPoints);
@@ -389,6 +389,8 @@ namespace mprToposolidFloorConverter
                     slabShapeEditor.DrawSplitLine(slabShapeVertices[0], slabShapeVertices[1]);
                 }
             });
+
+            return created;
         }
 
         private List<CurveLoop> BuildCurveLoop(List<Edge> edges, out List<XYZ> reliefPoints)

@@ -773,11 +773,8 @@ namespace mprContextFilter.ViewModels
                         if (!elementIds.Any())
                             return;
 
-                        if (elementIds.Any())
-                        {
-                            // Temporary isolation still has to run inside an open transaction.
-                            RevitInterop.ActiveGraphicalView.IsolateElementsTemporary(elementIds);
-                        }
+                        // Temporary isolation still has to run inside an open transaction.
+                        RevitInterop.ActiveGraphicalView.IsolateElementsTemporary(elementIds);
 
                         t.Commit();
                     }
@@ -812,13 +809,10 @@ namespace mprContextFilter.ViewModels
                         if (!elementIds.Any())
                             return;
 
-                        if (elementIds.Any())
-                        {
-                            // Isolates every element on the view except the checked ones, which
-                            // hides the checked ones.
-                            var allElementsIdsOnView = CollectorUtils.GetAllElementsIds(RevitInterop.ActiveGraphicalView.Id);
-                            RevitInterop.ActiveGraphicalView.IsolateElementsTemporary(allElementsIdsOnView.Except(elementIds).ToList());
-                        }
+                        // Isolates every element on the view except the checked ones, which
+                        // hides the checked ones.
+                        var allElementsIdsOnView = CollectorUtils.GetAllElementsIds(RevitInterop.ActiveGraphicalView.Id);
+                        RevitInterop.ActiveGraphicalView.IsolateElementsTemporary(allElementsIdsOnView.Except(elementIds).ToList());
 
                         t.Commit();
                     }

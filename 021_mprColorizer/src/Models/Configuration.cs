@@ -167,8 +167,6 @@ namespace mprColorizer.Models
         /// <returns></returns>
         public Configuration Clone()
         {
-            // IsOverwriteExistingFilters and SelectionMode are copied along with the other
-            // settings.
             var cfg = new Configuration
             {
                 Id = Id,

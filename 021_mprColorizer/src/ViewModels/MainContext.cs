@@ -339,13 +339,13 @@ namespace mprColorizer.ViewModels
                         // configuration, not just the current one, so saved configurations resolve
                         // against the same document.
                         _patternUtils.FillIntoConfigurations(doc, Configurations);
-                        ValidateCurrentConfiguration();
                     }
                     else
                     {
                         _colorizeService = new ColorizeService(_resultService);
-                        ValidateCurrentConfiguration();
                     }
+
+                    ValidateCurrentConfiguration();
                 }
             });
         }

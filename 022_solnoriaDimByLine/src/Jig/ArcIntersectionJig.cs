@@ -98,7 +98,7 @@ namespace solnoriaDimByLine.Jig
             // Sorting by polar angle measured from the arc start orders the points along the arc,
             // also when the arc crosses angle 0; a point at the start that rounding puts just
             // before it still sorts first.
-            var startAngle = StartPoint.GetVectorTo(_arcStartPoint).AngleOnPlane(plane);
+            var startAngle = arcGeometric.StartAngle;
             _intersectionPoints = EntityUtils.FindIntersections(arcGeometric, Configuration)
                 .OrderBy(pt => (StartPoint.GetVectorTo(pt).AngleOnPlane(plane) - startAngle + 2 * System.Math.PI + 1e-9)
                                % (2 * System.Math.PI))

@@ -72,7 +72,6 @@ namespace mpDimByLine.Jig
             var result = ed.GetPoint(pPtOpts);
             if (result.Status != PromptStatus.OK)
             {
-                // If this prompt is cancelled, the jig is marked as cancelled by the user.
                 IsCanceledByUser = true;
                 return;
             }

@@ -48,8 +48,6 @@ namespace norroLio.ViewModels
         protected override void UpdateSerchName()
         {
             FilterItemSummary();
-            if (ItemsSummaries == null)
-                return;
             UpdateFilteredCount();
         }
         
@@ -83,6 +81,9 @@ namespace norroLio.ViewModels
 
         protected void UpdateFilteredCount()
         {
+            if (ItemsSummaries == null)
+                return;
+
             CountItems = ItemsSummaries.Count;
             // Summaries are already one per name, so this equals the number of filtered summaries.
             CounItemsByFilter = FilteredItemsSummaries

@@ -1186,11 +1186,11 @@ namespace dalnoRex.PartContexts {
             }
             else
             {
-                // A null result means the file could not be opened. In that case nothing runs and
-                // the overlay is not touched.
                 var openFileDialog = new Microsoft.Win32.OpenFileDialog { Filter = "*.rfa|*.rfa" };
                 if (openFileDialog.ShowDialog(Interop.GetCurrentWindow()) != true)
                     return;
+                // A null result means the file could not be opened. In that case nothing runs and
+                // the overlay is not touched.
                 var source = new FamilyCollectorService(null).GetReadOnlyFamilyFromFile(openFileDialog.FileName);
                 if (source == null)
                     return;

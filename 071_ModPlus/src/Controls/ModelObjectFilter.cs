@@ -1228,7 +1228,7 @@ namespace ModPlus.Controls
                 {
                     // The attributes are built on first use. When several attributes share the
                     // same name, the first one is kept.
-                    _attributes = GetAttributes(_modelObject).GroupBy(a => a.Name).ToDictionary(g => g.Key, g => g.First());
+                    _attributes = GetAttributes(_modelObject).DistinctBy(a => a.Name).ToDictionary(a => a.Name);
                 }
 
                 return _attributes.TryGetValue(identifier, out AttributeInfo attr) ? attr : null;

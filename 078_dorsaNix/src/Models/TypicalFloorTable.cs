@@ -20,8 +20,8 @@ namespace dorsaNix.Models
         public TypicalFloorTable()
         {
             Entries = new ObservableCollection<TypicalFloorEntry>();
-            // The handler is attached to the collection created here. Entries passed to the
-            // constructor of a replacement collection are not subscribed here, so Clone subscribes them.
+            // The handler is attached to the collection created here, so Clone adds its copies to
+            // this collection rather than replacing it.
             Entries.CollectionChanged += EntriesOnCollectionChanged;
         }
 
@@ -115,12 +115,10 @@ namespace dorsaNix.Models
             var table = new TypicalFloorTable
             {
                 Name = Name,
-                IsCurrent = IsCurrent,
-                Entries = new ObservableCollection<TypicalFloorEntry>(Entries.Select(e => e.Clone()))
+                IsCurrent = IsCurrent
             };
-            table.Entries.CollectionChanged += table.EntriesOnCollectionChanged;
-            foreach (TypicalFloorEntry entry in table.Entries)
-                entry.PropertyChanged += table.TypicalFloorEntryOnPropertyChanged;
+            foreach (TypicalFloorEntry entry in Entries)
+                table.Entries.Add(entry.Clone());
             return table;
         }
     }

@@ -738,7 +738,7 @@ namespace dorsaNix.Services
         /// </summary>
         private static List<ElementId> GetLevelIdsByElevation(Flat flat)
         {
-            return flat.GetRooms().Select(r => r.Level).GroupBy(l => l.Id).Select(g => g.First())
+            return flat.GetRooms().Select(r => r.Level).DistinctBy(l => l.Id)
                 .OrderBy(l => l.Elevation).Select(l => l.Id).ToList();
         }
 

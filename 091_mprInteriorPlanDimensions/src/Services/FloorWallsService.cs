@@ -81,12 +81,12 @@ namespace mprInteriorPlanDimensions.Services
                 loaderThread.SetApartmentState(ApartmentState.STA);
                 loaderThread.IsBackground = true;
                 loaderThread.Start();
+
+                // The window is assigned inside the thread delegate, so this thread waits until it
+                // exists. Every later call goes through the same variable.
                 while (progressWindow == null)
                     Thread.Sleep(10);
 
-                // The window is assigned inside the thread delegate, so this thread waits above
-                // until it exists. Every later call goes through the same
-                // field.
                 progressWindow.SetStep("1/11", Language.GetItem("s1"), 1);
                 progressWindow.SetSubProgressMaximum(selectedElements.Count);
                 List<FamilyInstance> doors = new List<FamilyInstance>();

@@ -404,7 +404,6 @@ namespace pelleLia.Utils
                         new Tuple<Curve, CurveInBoundaryData>(
                             curveToAdd.Curve.GetEndPoint(0).DistanceTo(end) < curveToAdd.Curve.GetEndPoint(1).DistanceTo(end) ? curveToAdd.Curve : curveToAdd.Curve.GetSwapped(), 
                             curvesArray[index]));
-                    current = curvesArray[index];
                     curvesArray[index] = null;
                 }
             }

@@ -173,7 +173,7 @@ public class View3DHolder : ObservableObject
         if (needRebuild)
         {
             // Measured before the rebuild, which keeps the current id when still listed; a deleted
-            // current view then gets an empty slot to move to.
+            // current view then gets an empty slot to move to, and a current empty slot is kept.
             var wasCurrentDeleted = CurrentView3DWrapper?.View3DId is { } currentId && deleted.Contains(currentId);
             UpdateView3DWrappers(wasCurrentDeleted || CurrentView3DWrapper is { View3D: null });
         }

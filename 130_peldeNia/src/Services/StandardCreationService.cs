@@ -464,7 +464,7 @@ namespace peldeNia.Services
                 nf.Add(lg);
                 db.LayerFilters = lft;
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 // Errors are shown to the user instead of rethrown, so the caller's transaction
                 // still commits the layers themselves.

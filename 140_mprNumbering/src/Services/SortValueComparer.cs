@@ -6,7 +6,7 @@ namespace mprNumbering.Services
 {
     /// <summary>
     /// Orders nulls and empty strings first, doubles next, and every other value last; doubles
-    /// compare numerically and strings by ordinal string comparison.
+    /// compare numerically and other values by ordinal comparison of their text.
     /// </summary>
     internal sealed class SortValueComparer : IComparer<object>
     {

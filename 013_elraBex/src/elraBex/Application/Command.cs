@@ -67,8 +67,8 @@ namespace elraBex.Application
         }
 
         /// <summary>
-        /// Ids of the temporary detail curves drawn by ShowIntersections. The list is emptied only
-        /// after they are deleted inside a committed transaction.
+        /// Ids of the temporary detail curves drawn by ShowIntersections. The list is emptied after
+        /// they are deleted inside a committed transaction, or when their document is closed.
         /// </summary>
         private static readonly List<ElementId> HelpModelCurvesToDelete = [];
 

@@ -102,8 +102,8 @@ namespace elmeVio.Models
         /// </summary>
         private bool MatchOrContains(RebarBarTypeWrapper rebarTypeWrapper, string thisRebarTypeName)
         {
-            // An empty stored name is contained in every string, so an empty side of the entry
-            // matches any bar type.
+            // An empty or missing stored name is contained in every string, so an empty side of
+            // the entry matches any bar type.
             if (rebarTypeWrapper.RebarBarTypeName == thisRebarTypeName)
                 return true;
             else if (rebarTypeWrapper.RebarBarTypeName.Contains(thisRebarTypeName ?? string.Empty))

@@ -96,9 +96,17 @@ namespace miveNix.Services.TreeBuilderService
             if (string.IsNullOrWhiteSpace(nextNodeName))
                 return;
 
-            var isLeaf = level == leaf.LeafPath.Count - 1;
+            // For the path "Windows" - "210" - "Window_Type1", nodes are made for "Windows" and
+            // "210", and the leaf is attached to the "210" node when level reaches 2, the last
+            // index.
+            if (level == leaf.LeafPath.Count - 1)
+            {
+                leaf.Parent = parentNode;
+                parentNode.Children.Add((TreeItem)leaf);
+                return;
+            }
 
-            var nextNode = isLeaf ? parentNode : parentNode.Children
+            var nextNode = parentNode.Children
                 .OfType<TreeNode>()
                 .FirstOrDefault(treeNode => treeNode.Name == nextNodeName);
 
@@ -108,19 +116,7 @@ namespace miveNix.Services.TreeBuilderService
                 parentNode.Children.Add(nextNode);
             }
 
-            // For the path "Windows" - "210" - "Window_Type1", nodes are made for "Windows" and
-            // "210", and the leaf is attached to the "210" node when level reaches 2, the last
-            // index.
-
-            if (isLeaf)
-            {
-                leaf.Parent = nextNode;
-                nextNode.Children.Add((TreeItem)leaf);
-            }
-            else
-            {
-                AddLeafToParent(nextNode, leaf, level + 1);
-            }
+            AddLeafToParent(nextNode, leaf, level + 1);
         }
     }
 

@@ -711,9 +711,7 @@ namespace dorsaNix.Contexts.Parts
 
                 // All kinds share one list of used sheet names, so names are made unique across
                 // all tables in the workbook.
-                var matrixNames = new List<string>();
-                var flatTypesNames = matrixNames;
-                var floorNames = matrixNames;
+                var sheetNames = new List<string>();
                 var forExcel = new List<ExcelSheetData>();
 
                 foreach (var matrix in MainContext.Configuration.RoomMatrices)
@@ -723,13 +721,13 @@ namespace dorsaNix.Contexts.Parts
                     // past any name already taken.
                     var sheetName = matrix.Name;
                     var ind = 1;
-                    while (string.IsNullOrEmpty(sheetName) || matrixNames.Contains(sheetName))
+                    while (string.IsNullOrEmpty(sheetName) || sheetNames.Contains(sheetName))
                     {
                         sheetName = $"{Language.GetItem("h14")} {ind}";
                         ind++;
                     }
 
-                    matrixNames.Add(sheetName);
+                    sheetNames.Add(sheetName);
 
                     forExcel.Add(GetRoomMatrixForExcel(matrix, sheetName));
                 }
@@ -740,13 +738,13 @@ namespace dorsaNix.Contexts.Parts
                     // base.
                     var sheetName = flatTypeTable.Name;
                     var ind = 1;
-                    while (string.IsNullOrEmpty(sheetName) || flatTypesNames.Contains(sheetName))
+                    while (string.IsNullOrEmpty(sheetName) || sheetNames.Contains(sheetName))
                     {
                         sheetName = $"{Language.GetItem("h15")} {ind}";
                         ind++;
                     }
 
-                    flatTypesNames.Add(sheetName);
+                    sheetNames.Add(sheetName);
 
                     forExcel.Add(GetFlatTypeTableForExcel(flatTypeTable, sheetName));
                 }
@@ -757,13 +755,13 @@ namespace dorsaNix.Contexts.Parts
                     // base.
                     var sheetName = floorTable.Name;
                     var ind = 1;
-                    while (string.IsNullOrEmpty(sheetName) || floorNames.Contains(sheetName))
+                    while (string.IsNullOrEmpty(sheetName) || sheetNames.Contains(sheetName))
                     {
                         sheetName = $"{Language.GetItem("h175")} {ind}";
                         ind++;
                     }
 
-                    floorNames.Add(sheetName);
+                    sheetNames.Add(sheetName);
 
                     forExcel.Add(GetTypicalFloorTableForExcel(floorTable, sheetName));
                 }

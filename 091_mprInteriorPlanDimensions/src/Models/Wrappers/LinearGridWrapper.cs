@@ -41,13 +41,12 @@ namespace mprInteriorPlanDimensions.Models.Wrappers
                 return;
             }
 
-            var origin = SelectedElement.TransformXyz(line.GetEndPoint(0));
-            Direction = (SelectedElement.TransformXyz(line.GetEndPoint(0) + line.Direction) - origin).Normalize();
+            Direction = (SelectedElement.TransformXyz(line.GetEndPoint(0) + line.Direction) - StartPoint).Normalize();
             // The normal is the line direction crossed with Z, a horizontal vector across the
             // grid, so the plane stands upright along the grid line.
             Plane = Plane.CreateByNormalAndOrigin(
                 Direction.CrossProduct(XYZ.BasisZ),
-                origin);
+                StartPoint);
         }
     }
 }

@@ -399,16 +399,8 @@ namespace mideDor.Services.PdfActions
             return result;
         }
 
-        private List<PdfObject> SetNonStrokingGeneral(PdfLiteral oper, List<PdfObject> operands)
-        {
-            var _operands = operands;
-            var endOperands = (PdfLiteral)_operands[_operands.Count - 1];
-            var result = new List<PdfObject>(_operands.Count);
-            for (int i = 0; i < _operands.Count - 1; i++)
-                result.Add(_operands[i] is PdfNumber ? new PdfNumber(0) : _operands[i]);
-            result.Add(endOperands);
-            return result;
-        }
+        private List<PdfObject> SetNonStrokingGeneral(PdfLiteral oper, List<PdfObject> operands) =>
+            SetStrokingGeneral(oper, operands);
 
         private void Do_Form(PdfStream stream)
         {

@@ -1844,18 +1844,13 @@ namespace mideDor.UI.ViewModels
             try
             {
                 var revitDoc = _uiApplication.ActiveUIDocument.Document;
-                // Each format flag is saved and then forced so that exporting the current sheet
+                // Each format flag, saved above, is forced so that exporting the current sheet
                 // always produces a single plain PDF, whatever the configuration says; the saved
                 // values are written back below.
-                dwf = GeneralSettings.CurrentConfiguration.IsDwf;
                 GeneralSettings.CurrentConfiguration.IsDwf = false;
-                dwfx = GeneralSettings.CurrentConfiguration.IsDwfx;
                 GeneralSettings.CurrentConfiguration.IsDwfx = false;
-                dwg = GeneralSettings.CurrentConfiguration.IsDwg;
                 GeneralSettings.CurrentConfiguration.IsDwg = false;
-                pdf = GeneralSettings.CurrentConfiguration.IsPdf;
                 GeneralSettings.CurrentConfiguration.IsPdf = true;
-                mergedPdf = GeneralSettings.CurrentConfiguration.IsMergedPdf;
                 GeneralSettings.CurrentConfiguration.IsMergedPdf = false;
 
                 printDocuments = new List<PrintDocument>(1)
@@ -1884,11 +1879,7 @@ namespace mideDor.UI.ViewModels
             {
                 // An exception here restores the flags before returning, so the configuration
                 // keeps the user's formats.
-                GeneralSettings.CurrentConfiguration.IsDwf = dwf;
-                GeneralSettings.CurrentConfiguration.IsDwfx = dwfx;
-                GeneralSettings.CurrentConfiguration.IsDwg = dwg;
-                GeneralSettings.CurrentConfiguration.IsPdf = pdf;
-                GeneralSettings.CurrentConfiguration.IsMergedPdf = mergedPdf;
+                RestoreFormatFlags();
                 ExceptionBox.ShowInExceptionBox(exception);
                 return;
             }
@@ -1903,15 +1894,20 @@ namespace mideDor.UI.ViewModels
             // flags; the shown code does not prove otherwise.
             try
             {
+                RestoreFormatFlags();
+            }
+            catch (Exception exception)
+            {
+                ExceptionBox.ShowInExceptionBox(exception);
+            }
+
+            void RestoreFormatFlags()
+            {
                 GeneralSettings.CurrentConfiguration.IsDwf = dwf;
                 GeneralSettings.CurrentConfiguration.IsDwfx = dwfx;
                 GeneralSettings.CurrentConfiguration.IsDwg = dwg;
                 GeneralSettings.CurrentConfiguration.IsPdf = pdf;
                 GeneralSettings.CurrentConfiguration.IsMergedPdf = mergedPdf;
-            }
-            catch (Exception exception)
-            {
-                ExceptionBox.ShowInExceptionBox(exception);
             }
         }
 

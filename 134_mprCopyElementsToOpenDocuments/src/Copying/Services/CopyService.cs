@@ -164,9 +164,9 @@ namespace mprCopyElementsToOpenDocuments.Copying.Services
             // there is ignored.
             if (isModelElements) LogInsertionReference(originalDocument, targetDocument, settings);
             
-            // Everything copied into this target is gathered into one group of transactions.
             var passedBefore = passed;
             var loggedBefore = Logger.Instance.GetErrorsCount() + Logger.Instance.GetWarningsCount();
+            // Everything copied into this target is gathered into one group of transactions.
             using (var transactionGroup = new TransactionGroup(targetDocument.Document, Language.GetItem("m27")))
             {
                 transactionGroup.Start();

@@ -148,13 +148,14 @@ namespace belviRex.Formula
             // Fields are identified by the exact pattern text "<name>", so adding the same name
             // twice adds only one rule; the name is escaped, so regex metacharacters in it are
             // matched literally.
-            if (MainRuleSet.Rules.FirstOrDefault(f => f.Regex.ToString() == $"<{Regex.Escape(fieldName)}>") is null)
+            var pattern = $"<{Regex.Escape(fieldName)}>";
+            if (MainRuleSet.Rules.FirstOrDefault(f => f.Regex.ToString() == pattern) is null)
             {
                 MainRuleSet.Rules.Add(
                     new HighlightingRule
                     {
                         Color = GetNamedColor("Field"),
-                        Regex = new Regex($"<{Regex.Escape(fieldName)}>")
+                        Regex = new Regex(pattern)
                     });
             }
         }

@@ -90,8 +90,6 @@ namespace Autodesk.Revit.DB
 
         public ElementId FirstElementId() => FirstElement()?.Id ?? ElementId.InvalidElementId;
 
-        public int GetElementCount() => this.Count();
-
         public IEnumerator<Element> GetEnumerator() =>
             _source().Where(e => _filters.All(f => f(e))).ToList().GetEnumerator();
 

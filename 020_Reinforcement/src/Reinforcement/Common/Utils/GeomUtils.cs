@@ -267,9 +267,9 @@ namespace Reinforcement.Common.Utils
                     parameterSum += parameterStep;
                 }
                 while (parameterSum < endParameter);
-                // The loop leaves parameterSum at or past the end, so the end point is added only
-                // when the last step did not land on it within 0.0001; otherwise it would be
-                // emitted twice or lost.
+                // The loop leaves parameterSum one step past the last emitted point, so the end
+                // point is added only when that point is not on it within 0.0001; otherwise it
+                // would be emitted twice or lost.
                 if (Math.Abs(parameterSum - parameterStep - endParameter) > 0.0001)
                     yield return curve.GetEndPoint(1);
             }

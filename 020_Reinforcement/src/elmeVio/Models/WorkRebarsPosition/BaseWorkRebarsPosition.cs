@@ -492,8 +492,8 @@ namespace elmeVio.Models.WorkRebarsPosition
         /// <param name="other"></param>
         public void CopyValuePropertiesFrom(BaseWorkRebarsPosition other)
         {
-            // The count is set before the maximum. A lower incoming maximum then resets the count
-            // to that maximum through the WidthMaxCount setter.
+            // The count is set before the maximum. An incoming maximum below that count then clamps
+            // it through the WidthMaxCount setter.
             WidthRebarsCount = other.WidthRebarsCount;
             WidthMinCount = other.WidthMinCount;
             WidthMaxCount = other.WidthMaxCount;

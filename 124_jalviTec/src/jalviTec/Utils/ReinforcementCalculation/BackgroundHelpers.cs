@@ -44,15 +44,13 @@ namespace jalviTec.Utils.ReinforcementCalculation
             var pt0 = advancedWall.LocationLine.GetEndPoint(0);
             var pt1 = advancedWall.LocationLine.GetEndPoint(1);
             var wallPlane = Plane.CreateByNormalAndOrigin(advancedWall.Wall.Orientation, pt0);
-            // offsetFt is declared outside the loop and is set only when a part starts at a free
-            // end. It is reset at the start of every part.
-            var offsetFt = 0.0; // смещение вертикального участка стержня начала, в случае поднятия фона из-за угловых У-образных стержней
             // Each part runs between two neighbouring entries of allIntersections: first the end-0
             // junction, then the cross junctions sorted along the wall, then the end-1 junction. N
             // entries give N-1 parts. A null entry stands for a free wall end.
             for (int i = 1; i < allIntersections.Count; i++)
             {
-                offsetFt = 0.0;
+                // Set only when the part starts at a free end; every other part keeps 0.
+                var offsetFt = 0.0; // смещение вертикального участка стержня начала, в случае поднятия фона из-за угловых У-образных стержней
                 // определение позиций вертикальных стержней
                 Autodesk.Revit.DB.XYZ startPosition;
                 if (allIntersections[i - 1] == null)

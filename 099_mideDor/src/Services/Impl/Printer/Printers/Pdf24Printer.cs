@@ -26,7 +26,6 @@ namespace mideDor.Services.Impl.Printer.Printers
         private bool _initialized;
         private bool _registryPathCreatedByPlugin;
         private List<RegistryValue> _registryValuesToRestore;
-        private string[] _registryValueNamesBeforePrint;
 
         public Pdf24Printer(WindowsRegistryManager registryManager) => RegistryManager = registryManager;
 
@@ -75,8 +74,6 @@ namespace mideDor.Services.Impl.Printer.Printers
                 // Snapshot is taken only once, so a second call cannot capture the plugin's own
                 // values as the originals.
                 _registryValuesToRestore = RegistryManager.GetCurrentUserValues(BaseRegistryPath).ToList();
-                using (var key = Registry.CurrentUser.OpenSubKey(BaseRegistryPath))
-                    _registryValueNamesBeforePrint = key?.GetValueNames() ?? new string[0];
             }
 
             foreach (var registryValue in MainRegistryValues)
@@ -132,16 +129,13 @@ namespace mideDor.Services.Impl.Printer.Printers
                 // Writes back the snapshot values; values that were not in the snapshot are
                 // removed.
                 RegistryManager.SetCurrentUserValues(BaseRegistryPath, _registryValuesToRestore);
-                if (_registryValueNamesBeforePrint != null)
+                using (var key = Registry.CurrentUser.OpenSubKey(BaseRegistryPath, true))
                 {
-                    using (var key = Registry.CurrentUser.OpenSubKey(BaseRegistryPath, true))
+                    if (key != null)
                     {
-                        if (key != null)
-                        {
-                            foreach (var name in key.GetValueNames()
-                                         .Except(_registryValueNamesBeforePrint, StringComparer.OrdinalIgnoreCase))
-                                key.DeleteValue(name, false);
-                        }
+                        foreach (var name in key.GetValueNames()
+                                     .Except(_registryValuesToRestore.Select(v => v.Property), StringComparer.OrdinalIgnoreCase))
+                            key.DeleteValue(name, false);
                     }
                 }
             }
