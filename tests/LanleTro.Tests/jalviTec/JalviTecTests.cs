@@ -183,11 +183,7 @@ namespace LanleTro.Tests.jalviTec
         [Fact]
         public void AWindowInAWallIsFoundAndFramedByItsBars()
         {
-            var wall = Wall(Mm(0, 0, 0), Mm(4000, 0, 0));
-            var hole = Box(Mm(1500, -100, 900), Mm(2500, 100, 2100));
-            var solid = (Solid)wall.ModelGeometry[0];
-            wall.ModelGeometry.Clear();
-            wall.ModelGeometry.Add(BooleanOperationsUtils.ExecuteBooleanOperation(solid, hole, BooleanOperationsType.Difference));
+            var wall = Cut(Wall(Mm(0, 0, 0), Mm(4000, 0, 0)), Box(Mm(1500, -100, 900), Mm(2500, 100, 2100)));
             var advancedWall = Analysed(wall);
 
             var opening = Assert.Single(advancedWall.WallOpenings.Value);
@@ -224,11 +220,7 @@ namespace LanleTro.Tests.jalviTec
         [Fact]
         public void TheBarsBesideALowWindowAreCutAtTheBottomOfTheWall()
         {
-            var wall = Wall(Mm(0, 0, 0), Mm(4000, 0, 0));
-            var hole = Box(Mm(1500, -100, 300), Mm(2500, 100, 1500));
-            var solid = (Solid)wall.ModelGeometry[0];
-            wall.ModelGeometry.Clear();
-            wall.ModelGeometry.Add(BooleanOperationsUtils.ExecuteBooleanOperation(solid, hole, BooleanOperationsType.Difference));
+            var wall = Cut(Wall(Mm(0, 0, 0), Mm(4000, 0, 0)), Box(Mm(1500, -100, 300), Mm(2500, 100, 1500)));
             var opening = Assert.Single(Analysed(wall).WallOpenings.Value);
             opening.ReinforcementData = new WallOpeningReinforcementData();
 
@@ -246,14 +238,8 @@ namespace LanleTro.Tests.jalviTec
         [Fact]
         public void HorizontalBarsRunOnceAcrossSmallHolesSideBySide()
         {
-            var wall = Wall(Mm(0, 0, 0), Mm(4000, 0, 0));
-            var solid = (Solid)wall.ModelGeometry[0];
-            foreach (var x in new[] { 1000, 2000 })
-                solid = BooleanOperationsUtils.ExecuteBooleanOperation(solid, Box(Mm(x, -100, 1000), Mm(x + 200, 100, 1200)), BooleanOperationsType.Difference);
-            wall.ModelGeometry.Clear();
-            wall.ModelGeometry.Add(solid);
-            var advancedWall = new AdvancedWall(wall, true, _viewModel, new WallReinforcementData { HorizontalNotCutBySmallOpenings = true });
-            advancedWall.InitializationAdvancedWall();
+            var wall = Cut(Wall(Mm(0, 0, 0), Mm(4000, 0, 0)), new[] { 1000, 2000 }.Select(x => Box(Mm(x, -100, 1000), Mm(x + 200, 100, 1200))).ToArray());
+            var advancedWall = Analysed(wall, new WallReinforcementData { HorizontalNotCutBySmallOpenings = true });
 
             var atHoles = advancedWall.LinesOfBackgroundHorizontalRebars.Where(l => Round(l.Origin.Z) == 1050).ToList();
             Assert.Equal(2, atHoles.Count);
@@ -267,14 +253,8 @@ namespace LanleTro.Tests.jalviTec
         [Fact]
         public void VerticalBarsRunOnceThroughSmallHolesOneOverTheOther()
         {
-            var wall = Wall(Mm(0, 0, 0), Mm(3000, 0, 0));
-            var solid = (Solid)wall.ModelGeometry[0];
-            foreach (var z in new[] { 1000, 1400 })
-                solid = BooleanOperationsUtils.ExecuteBooleanOperation(solid, Box(Mm(1000, -100, z), Mm(1200, 100, z + 200)), BooleanOperationsType.Difference);
-            wall.ModelGeometry.Clear();
-            wall.ModelGeometry.Add(solid);
-            var advancedWall = new AdvancedWall(wall, true, _viewModel, new WallReinforcementData { VerticalNotCutBySmallOpenings = true });
-            advancedWall.InitializationAdvancedWall();
+            var wall = Cut(Wall(Mm(0, 0, 0), Mm(3000, 0, 0)), new[] { 1000, 1400 }.Select(z => Box(Mm(1000, -100, z), Mm(1200, 100, z + 200))).ToArray());
+            var advancedWall = Analysed(wall, new WallReinforcementData { VerticalNotCutBySmallOpenings = true });
 
             var atHoles = advancedWall.LinesOfBackgroundVerticalRebars.Where(p => Round(p.MiddlePoint.X) == 1050)
                 .SelectMany(p => new[] { p.FirstLine, p.SecondLine }).Where(l => l != null).ToList();
@@ -449,9 +429,9 @@ namespace LanleTro.Tests.jalviTec
             Assert.Empty(_results.Items);
         }
 
-        private AdvancedWall Analysed(Wall wall)
+        private AdvancedWall Analysed(Wall wall, WallReinforcementData data = null)
         {
-            var advancedWall = new AdvancedWall(wall, true, _viewModel, new WallReinforcementData());
+            var advancedWall = new AdvancedWall(wall, true, _viewModel, data ?? new WallReinforcementData());
             advancedWall.InitializationAdvancedWall();
             return advancedWall;
         }
@@ -467,6 +447,17 @@ namespace LanleTro.Tests.jalviTec
             start -= direction * (startJoinMm / 304.8);
             end += direction * (endJoinMm / 304.8);
             wall.ModelGeometry.Add(Extrusion(new[] { start - side, end - side, end + side, start + side }, 0, 3000));
+            return wall;
+        }
+
+        /// <summary>The wall with the holes cut out of its body.</summary>
+        private static Wall Cut(Wall wall, params Solid[] holes)
+        {
+            var solid = (Solid)wall.ModelGeometry[0];
+            foreach (var hole in holes)
+                solid = BooleanOperationsUtils.ExecuteBooleanOperation(solid, hole, BooleanOperationsType.Difference);
+            wall.ModelGeometry.Clear();
+            wall.ModelGeometry.Add(solid);
             return wall;
         }
 

@@ -117,14 +117,7 @@ namespace LanleTro.Tests.lanvaZo
             var wall = Wall.Create(doc, Line.CreateBound(new XYZ(0, 0, 0), new XYZ(20, 0, 0)), level.Id, false);
             wall.ModelGeometry.Add(Solid(((LocationCurve)wall.Location).Curve, 10));
             // two slabs over the wall: the one just above its top, then one a storey higher
-            var slabs = new[] { 10.0, 20.0 }.Select(z =>
-            {
-                var floor = doc.AddElement(new Floor());
-                var footprint = new[] { new XYZ(-5, -5, z), new XYZ(25, -5, z), new XYZ(25, 5, z), new XYZ(-5, 5, z) };
-                var outline = CurveLoop.Create(footprint.Select((c, i) => (Curve)Line.CreateBound(c, footprint[(i + 1) % 4])).ToList());
-                floor.ModelGeometry.Add(GeometryCreationUtilities.CreateExtrusionGeometry(new List<CurveLoop> { outline }, XYZ.BasisZ, 1));
-                return floor;
-            }).ToList();
+            var slabs = new[] { 10.0, 20.0 }.Select(z => Slab(doc, -5, 25, z)).ToList();
             var uiDoc = uiApp.SetActiveDocument(doc);
 
             var wrapper = WrapperFactory.CreateWrapper(wall);
@@ -146,10 +139,7 @@ namespace LanleTro.Tests.lanvaZo
             var instance = RevitLinkInstance.Create(doc, linkType.ElementId);
             instance.Transform = Transform.CreateTranslation(new XYZ(500, 0, 0));
             // the host's slab over the wall where the link shows it
-            var slab = doc.AddElement(new Floor());
-            var footprint = new[] { new XYZ(495, -5, 10), new XYZ(525, -5, 10), new XYZ(525, 5, 10), new XYZ(495, 5, 10) };
-            var outline = CurveLoop.Create(footprint.Select((c, i) => (Curve)Line.CreateBound(c, footprint[(i + 1) % 4])).ToList());
-            slab.ModelGeometry.Add(GeometryCreationUtilities.CreateExtrusionGeometry(new List<CurveLoop> { outline }, XYZ.BasisZ, 1));
+            var slab = Slab(doc, 495, 525, 10);
             var uiDoc = uiApp.SetActiveDocument(doc);
 
             var wrapper = WrapperFactory.CreateWrapper(wall, instance);
@@ -158,7 +148,6 @@ namespace LanleTro.Tests.lanvaZo
             Assert.Equal(slab.Id, wrapper.TopFloor?.RevitElement.Id);
         }
 
-        /// <summary>The wall's body: its location line widened by 0.25 ft to each side, up to the height.</summary>
         /// <summary>A 20 x 10 ft room "Hall" bounded by four walls 10 ft high, with a section view type.</summary>
         private static Room HallOfFourWalls(Document doc)
         {
@@ -175,6 +164,17 @@ namespace LanleTro.Tests.lanvaZo
             return room;
         }
 
+        /// <summary>A slab 1 ft thick from x = minX to maxX and y = -5 to 5 ft, its bottom at z.</summary>
+        private static Floor Slab(Document doc, double minX, double maxX, double z)
+        {
+            var floor = doc.AddElement(new Floor());
+            var footprint = new[] { new XYZ(minX, -5, z), new XYZ(maxX, -5, z), new XYZ(maxX, 5, z), new XYZ(minX, 5, z) };
+            var outline = CurveLoop.Create(footprint.Select((c, i) => (Curve)Line.CreateBound(c, footprint[(i + 1) % 4])).ToList());
+            floor.ModelGeometry.Add(GeometryCreationUtilities.CreateExtrusionGeometry(new List<CurveLoop> { outline }, XYZ.BasisZ, 1));
+            return floor;
+        }
+
+        /// <summary>The wall's body: its location line widened by 0.25 ft to each side, up to the height.</summary>
         private static Solid Solid(Curve axis, double height)
         {
             var start = axis.GetEndPoint(0);

@@ -81,22 +81,17 @@ namespace LanleTro.Tests.mpNumbering
             }));
         }
 
-        [Fact]
-        public void StartAboveTheMaximumIsFoldedIntoTheLimits()
+        [Theory]
+        [InlineData("7", 3, 5, 3, "4\n5\n3")]
+        [InlineData("10", 0, 9, 2, "0\n1")]
+        public void StartAboveTheMaximumIsFoldedIntoTheLimits(string start, double min, double max, int count, string expected)
         {
-            Assert.Equal("4\n5\n3", Preview(3, c =>
+            Assert.Equal(expected, Preview(count, c =>
             {
-                c.StartValue = "7";
+                c.StartValue = start;
                 c.IsMinMaxNeeded = true;
-                c.MinValue = 3;
-                c.MaxValue = 5;
-            }));
-            Assert.Equal("0\n1", Preview(2, c =>
-            {
-                c.StartValue = "10";
-                c.IsMinMaxNeeded = true;
-                c.MinValue = 0;
-                c.MaxValue = 9;
+                c.MinValue = min;
+                c.MaxValue = max;
             }));
         }
 

@@ -45,13 +45,7 @@ namespace LanleTro.Tests.mprToposolidFloorConverter
                 t.Commit();
             }
 
-            var command = new Command { ShortCurveTolerance = uiApp.Application.ShortCurveTolerance };
-            Set(command, "_doc", doc);
-            Set(command, "_floorType", floorType.Id);
-            Set(command, "_toposolidType", topoType);
-            Set(command, "_deleteSource", true);
-            typeof(Command).GetMethod("ConvertElements", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(command, new object[] { new List<Floor> { floor }, new List<Toposolid> { topo } });
+            Convert(doc, floorType, topoType, new List<Floor> { floor }, new List<Toposolid> { topo });
 
             Assert.False(floor.IsValidObject);
             Assert.False(topo.IsValidObject);
@@ -91,13 +85,7 @@ namespace LanleTro.Tests.mprToposolidFloorConverter
                 t.Commit();
             }
 
-            var command = new Command { ShortCurveTolerance = uiApp.Application.ShortCurveTolerance };
-            Set(command, "_doc", doc);
-            Set(command, "_floorType", floorType.Id);
-            Set(command, "_toposolidType", topoType);
-            Set(command, "_deleteSource", true);
-            var convert = typeof(Command).GetMethod("ConvertElements", BindingFlags.Instance | BindingFlags.NonPublic);
-            Assert.Throws<TargetInvocationException>(() => convert.Invoke(command, new object[] { new List<Floor>(), new List<Toposolid> { topo } }));
+            Assert.Throws<TargetInvocationException>(() => Convert(doc, floorType, topoType, new List<Floor>(), new List<Toposolid> { topo }));
 
             Assert.True(topo.IsValidObject);
             Assert.Empty(new FilteredElementCollector(doc).OfClass(typeof(Floor)));
@@ -113,6 +101,21 @@ namespace LanleTro.Tests.mprToposolidFloorConverter
 
         private static IEnumerable<XYZ> Outline(Document doc, ElementId sketchId) =>
             ((Sketch)doc.GetElement(sketchId)).Profile.OfType<CurveArray>().SelectMany(a => a.OfType<Curve>()).Select(c => c.GetEndPoint(0));
+
+        /// <summary>
+        /// The command's private conversion, with the command's state set as its start sets it and the answer "yes"
+        /// to deleting the sources.
+        /// </summary>
+        private static void Convert(Document doc, FloorType floorType, HostObjAttributes topoType, List<Floor> floors, List<Toposolid> toposolids)
+        {
+            var command = new Command { ShortCurveTolerance = doc.Application.ShortCurveTolerance };
+            Set(command, "_doc", doc);
+            Set(command, "_floorType", floorType.Id);
+            Set(command, "_toposolidType", topoType);
+            Set(command, "_deleteSource", true);
+            typeof(Command).GetMethod("ConvertElements", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(command, new object[] { floors, toposolids });
+        }
 
         private static void Set(Command command, string field, object value) =>
             typeof(Command).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(command, value);
