@@ -90,13 +90,11 @@ namespace elraBex.Application
             Reinforcement.Common.Models.RebarBarTypeWrapper rebarBarTypeWrapper)
         {
             // Shows the anchorage dialog and returns its value unchanged.
-            double result = ModPlusAPI.Calculations.ReinforcementOverlapBox.Show(
+            return ModPlusAPI.Calculations.ReinforcementOverlapBox.Show(
                 includeAnchoring,
                 includeOverlap,
                 rebarBarTypeWrapper.NominalDiameterMm,
                 rebarBarTypeWrapper.RebarBarTypeName);
-
-            return result;
         }
 
         /// <summary>

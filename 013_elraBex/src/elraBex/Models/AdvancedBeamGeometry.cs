@@ -411,9 +411,7 @@ public class AdvancedBeamGeometry
         var curveLoopByAreaDesc = curveLoops.OrderByDescending(GetCurveLoopAreaSafe)
             .ThenBy(l => l.GetExactLength());
 
-        var curveLoop = curveLoopByAreaDesc.FirstOrDefault();
-
-        return curveLoop;
+        return curveLoopByAreaDesc.FirstOrDefault();
     }
 
     private double GetCurveLoopAreaSafe(CurveLoop curveLoop)

@@ -562,8 +562,7 @@ namespace elraBex.Models
 
         private static Point SumPoint(Point p1, Point p2)
         {
-            var p3 = new Point(p1.X + p2.X, p1.Y + p2.Y);
-            return p3;
+            return new Point(p1.X + p2.X, p1.Y + p2.Y);
         }
 
         private bool IsDarkTheme()

@@ -112,10 +112,8 @@ public class BeamsIntersection : BaseIntersection
             usedAdvancedBeam.LocationLine.Origin);
         // Only positions whose enum name contains "Left" are kept. The query is deferred, so it
         // runs when the caller enumerates it, against the rebar data as it is at that moment.
-        IEnumerable<XYZ> result = usedAdvancedBeam.ReinforcementData.WorkRebarsPosition.RebarsData
+        return usedAdvancedBeam.ReinforcementData.WorkRebarsPosition.RebarsData
             .Where(d => d.RelativeWorkRebarPosition.ToString().Contains("Left"))
             .Select(r => plane.ProjectOnto(r.GetModelPosition(centerPoint, profileHorizontalVector, profileVerticalVector)));
-
-        return result;
     }
 }

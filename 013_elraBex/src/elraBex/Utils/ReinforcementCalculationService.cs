@@ -914,11 +914,10 @@ public static class ReinforcementCalculationService
             ConvertToRevitCurves(drawingItems, p, profileHorizontalVector, profileVerticalVector).ToList(),
             p)));
 
-        List<RebarCreationData> result = RebarSketchUtils.CreateReinforcementDataFromShapeLists(
+        return RebarSketchUtils.CreateReinforcementDataFromShapeLists(
             shapes,
             advancedBeam.Geometry.LongitudinalCentroidLine.Direction,
             advancedBeam.Beam);
-        return result;
     }
 
     public static bool IsIntersectShapeGeometry(

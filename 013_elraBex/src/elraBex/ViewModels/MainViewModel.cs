@@ -1334,14 +1334,14 @@ namespace elraBex.ViewModels
             {
                 result.Add(new BeamsIntersection(
                     [advancedBeam, (AdvancedBeam)baseLinearAdvancedElement],
-                    ((Curve)advancedBeam.LocationLine).GetEndPoint(0)));
+                    advancedBeam.LocationLine.GetEndPoint(0)));
             }
 
             foreach (var baseLinearAdvancedElement in intersectedByEnd)
             {
                 result.Add(new BeamsIntersection(
                     [advancedBeam, (AdvancedBeam)baseLinearAdvancedElement],
-                    ((Curve)advancedBeam.LocationLine).GetEndPoint(1)));
+                    advancedBeam.LocationLine.GetEndPoint(1)));
             }
 
             return result;
@@ -1944,7 +1944,7 @@ namespace elraBex.ViewModels
                     var namedShape = TransverseShapeUtils.ToNamedShape(shape.Definition.ImageName, shape.HookType);
 
                     // A rhombus shape that is rectangular is created as a girth.
-                    if (namedShape == RebarNamedShape.Rhombus && shape.IsRectangualarGirth())
+                    if (namedShape == RebarNamedShape.Rhombus && shape.IsRectangularGirth())
                         namedShape = RebarNamedShape.Girth;
 
                     var firstIterationTransverseRebarsData =

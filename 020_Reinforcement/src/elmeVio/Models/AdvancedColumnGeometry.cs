@@ -628,8 +628,7 @@ namespace elmeVio.Models
                 zCoordinates.AddRange(solidFace.GetEdgesAsCurveLoops().SelectMany(c => c.SelectMany(x => x.Tessellate())).Select(xyz => xyz.Z));
             }
 
-            var hgt = (int)Math.Round((zCoordinates.Max() - zCoordinates.Min()).FtToMm(), MidpointRounding.ToEven);
-            return hgt;
+            return (int)Math.Round((zCoordinates.Max() - zCoordinates.Min()).FtToMm(), MidpointRounding.ToEven);
         }
 
         private string GetProfileDisplaySizeAndCrossSectionArea()

@@ -602,8 +602,7 @@ namespace elmeVio.Models
 
         private static Point SumPoint(Point p1, Point p2)
         {
-            var res = new Point(p1.X + p2.X, p1.Y + p2.Y);
-            return res;
+            return new Point(p1.X + p2.X, p1.Y + p2.Y);
         }
 
         private bool IsDarkTheme()

@@ -75,18 +75,18 @@ namespace elmeVio.Models
         /// <summary>
         /// Проверить - может ли тип муфты быть применён к данным типам арматуры
         /// </summary>
-        /// <param name="firsTypeWrapper">Первый тип стержня</param>
+        /// <param name="firstTypeWrapper">Первый тип стержня</param>
         /// <param name="secondTypeWrapper">Второй тип стержня</param>
-        public bool IsMatch(RebarBarTypeWrapper firsTypeWrapper, RebarBarTypeWrapper secondTypeWrapper)
+        public bool IsMatch(RebarBarTypeWrapper firstTypeWrapper, RebarBarTypeWrapper secondTypeWrapper)
         {
             // The order of the two types does not matter: the pair matches if either type fits
             // either side of the entry.
-            if (MatchOrContains(firsTypeWrapper, FirstRebarBarType) &&
+            if (MatchOrContains(firstTypeWrapper, FirstRebarBarType) &&
                 MatchOrContains(secondTypeWrapper, SecondRebarBarType))
             {
                 return true;
             }
-            else if (MatchOrContains(firsTypeWrapper, SecondRebarBarType) &&
+            else if (MatchOrContains(firstTypeWrapper, SecondRebarBarType) &&
                      MatchOrContains(secondTypeWrapper, FirstRebarBarType))
             {
                 return true;

@@ -1054,8 +1054,7 @@ namespace elmeVio.Services
             var shapes = new List<BaseShapeHolder>();
             shapes.AddRange(points.Select(p =>
                 new ShapeHolder(ConvertToRevitCurves(drawingItems, p, biggerSideVector, smallerSideVector).ToList(), p)));
-            var result = RebarSketchUtils.CreateReinforcementDataFromShapeLists(shapes, XYZ.BasisZ, advancedColumn.Column);
-            return result;
+            return RebarSketchUtils.CreateReinforcementDataFromShapeLists(shapes, XYZ.BasisZ, advancedColumn.Column);
         }
 
         /// <summary>

@@ -30,23 +30,21 @@ namespace elmeVio.Utils
         /// </summary>
         public static List<Element> GetAllColumnsInView()
         {
-            var collector = new FilteredElementCollector(
+            return new FilteredElementCollector(
                     UiApplication.ActiveUIDocument.Document,
                     UiApplication.ActiveUIDocument.ActiveGraphicalView.Id)
                 .WhereElementIsNotElementType()
                 .Where(ColumnsSelectionFilter.IsAllowableElement)
                 .ToList();
-            return collector;
         }
 
         public static List<Element> GetAllColumnsInModel()
         {
-            var collector = new FilteredElementCollector(
+            return new FilteredElementCollector(
                     UiApplication.ActiveUIDocument.Document)
                 .WhereElementIsNotElementType()
                 .Where(ColumnsSelectionFilter.IsAllowableElement)
                 .ToList();
-            return collector;
         }
 
         /// <summary>

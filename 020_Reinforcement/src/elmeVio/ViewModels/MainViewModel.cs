@@ -1162,10 +1162,10 @@ namespace elmeVio.ViewModels
                                                 // the thickest qualifying transverse bar. For
                                                 // example, a 40 mm cover with 10 mm ties gives 30
                                                 // mm.
-                                                var coverAtThteTopAndBottom = advancedColumn.ReinforcementData.WorkingRebarCover;
+                                                var coverAtTheTopAndBottom = advancedColumn.ReinforcementData.WorkingRebarCover;
                                                 if (!double.IsNaN(mostDiameterTransverseShape))
-                                                    coverAtThteTopAndBottom -= mostDiameterTransverseShape;
-                                                RebarCoverUtils.SetRebarCover(advancedColumn.Column, coverAtThteTopAndBottom, false,
+                                                    coverAtTheTopAndBottom -= mostDiameterTransverseShape;
+                                                RebarCoverUtils.SetRebarCover(advancedColumn.Column, coverAtTheTopAndBottom, false,
                                                     false, true);
                                                 RebarCoverUtils.SetRebarCover(advancedColumn.Column,
                                                     advancedColumn.ReinforcementData.JointsTopEndsCover, true, false, false);
@@ -1682,7 +1682,7 @@ namespace elmeVio.ViewModels
                     RebarNamedShape namedShape =
                         transverseShape.Definition.ImageName.ToNamedShape(transverseShape.HookType);
 
-                    if (namedShape == RebarNamedShape.Rhombus && transverseShape.IsRectangualarGirth())
+                    if (namedShape == RebarNamedShape.Rhombus && transverseShape.IsRectangularGirth())
                         namedShape = RebarNamedShape.Girth;
 
                     var transverseRebarCreationDatas =

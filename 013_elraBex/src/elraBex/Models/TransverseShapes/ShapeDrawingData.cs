@@ -35,11 +35,11 @@ namespace elraBex.Models.TransverseShapes
 
         /// <inheritdoc />
         protected override double RectangularProfileFirstLength =>
-            ((Curve)TransverseShape.ShapesPosition.BeamReinforcementData.BeamGeometry.RectangularProfile.HorizontalLine).Length;
+            TransverseShape.ShapesPosition.BeamReinforcementData.BeamGeometry.RectangularProfile.HorizontalLine.Length;
 
         /// <inheritdoc />
         protected override double RectangularProfileSecondLength =>
-            ((Curve)TransverseShape.ShapesPosition.BeamReinforcementData.BeamGeometry.RectangularProfile.VerticalLine).Length;
+            TransverseShape.ShapesPosition.BeamReinforcementData.BeamGeometry.RectangularProfile.VerticalLine.Length;
 
         /// <inheritdoc />
         protected override double WorkingRebarCover =>

@@ -57,8 +57,8 @@ namespace elraBex.Models.WorkRebarsPosition
                 var b = BeamReinforcementData;
                 // Revit curve lengths are in feet; converting here keeps all later arithmetic,
                 // covers and diameters included, in millimetres.
-                _horizontalLength = ((Curve)b.BeamGeometry.RectangularProfile.HorizontalLine).Length.FtToMm();
-                _verticalLength = ((Curve)b.BeamGeometry.RectangularProfile.VerticalLine).Length.FtToMm();
+                _horizontalLength = b.BeamGeometry.RectangularProfile.HorizontalLine.Length.FtToMm();
+                _verticalLength = b.BeamGeometry.RectangularProfile.VerticalLine.Length.FtToMm();
 
                 IsValid = true;
 

@@ -377,9 +377,7 @@ namespace Reinforcement.Common.Utils
             }
 
             // Throws when arcs is empty; callers return early unless there are at least two arcs.
-            var result = distances.OrderBy(i => i.Item1).First().Item2;
-
-            return result;
+            return distances.OrderBy(i => i.Item1).First().Item2;
         }
 
         private static Line GetSimilarLine(IList<Curve> curves, Line line)

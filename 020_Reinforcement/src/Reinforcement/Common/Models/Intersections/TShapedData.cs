@@ -121,11 +121,11 @@ namespace Reinforcement.Common.Models.Intersections
         public Plane GetInWebElementDetailEndPlane(RebarBarType rebarBarType)
         {
             var baseOutsidePoint = GetOutsideBasePoint(rebarBarType);
-            var isnWebElementLength = GetCenterDetailLengthInWebWall(rebarBarType);
+            var inWebElementLength = GetCenterDetailLengthInWebWall(rebarBarType);
 
             // The end plane sits at the detail length from the outside base point, with its normal
             // along the web, so bars are cut square to the web direction.
-            var center = baseOutsidePoint + WebElementLocationVector * isnWebElementLength;
+            var center = baseOutsidePoint + WebElementLocationVector * inWebElementLength;
             return Plane.CreateByNormalAndOrigin(WebElementLocationVector, center);
         }
 
@@ -203,8 +203,7 @@ namespace Reinforcement.Common.Models.Intersections
                 nearestPlanePointLength /= Math.Cos(_intersection.AdjacentAngleInDegrees.DegreeToRadian());
             }
 
-            var result = OutsideCenterPoint + WebElementLocationVector * nearestPlanePointLength;
-            return result;
+            return OutsideCenterPoint + WebElementLocationVector * nearestPlanePointLength;
         }
 
         /// <summary>
@@ -290,8 +289,7 @@ namespace Reinforcement.Common.Models.Intersections
             // closest one is taken. First throws if all were removed.
             planes.Sort((p1, p2) => p1.ProjectOnto(furthestPoint).DistanceTo(furthestPoint)
                 .CompareTo(p2.ProjectOnto(furthestPoint).DistanceTo(furthestPoint)));
-            var result = planes.First();
-            return result;
+            return planes.First();
         }
     }
 }

@@ -416,7 +416,7 @@ namespace Reinforcement.Common.Models.TransverseShapes
             var t = tops.ElementAt(tops.Count / 2);
             var tPair = GetPairCoveredRebarNumber(t);
 
-            // The order left, top, left pair, top pair is what IsRectangualarGirth relies on: it
+            // The order left, top, left pair, top pair is what IsRectangularGirth relies on: it
             // compares the diagonal 0–2 with the diagonal 1–3.
             CoveredRodsNumbers.Add(left);
             CoveredRodsNumbers.Add(t);
@@ -827,7 +827,7 @@ namespace Reinforcement.Common.Models.TransverseShapes
         /// <summary>
         /// Признак является ли четыре позиции прямоугольным обхватом
         /// </summary>
-        public bool IsRectangualarGirth()
+        public bool IsRectangularGirth()
         {
             // Only a 45° girth with four rods is checked. It counts as rectangular when its two
             // diagonals differ by less than 0.1.
