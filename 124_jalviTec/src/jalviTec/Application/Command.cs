@@ -100,12 +100,11 @@ namespace jalviTec.Application
         {
             // Passes the wrapper's nominal diameter and type name to the overlap box and returns
             // its length unchanged.
-            double length = ModPlusAPI.Calculations.ReinforcementOverlapBox.Show(
+            return ModPlusAPI.Calculations.ReinforcementOverlapBox.Show(
                                 includeAnchoring,
                                 includeOverlap,
                                 rebarBarTypeWrapper.NominalDiameterMm,
                                 rebarBarTypeWrapper.RebarBarTypeName);
-            return length;
         }
 
         public static void ShowWall(AdvancedWall advancedWall)

@@ -273,23 +273,23 @@ namespace jalviTec.Models
             get
             {
                 double binding = ReinforcementData.VerticalBinding.MmToFt();
-                var curve = LocationLine.GetEndPoint(0);
-                var curveFin = LocationLine.GetEndPoint(1);
+                var startPoint = LocationLine.GetEndPoint(0);
+                var endPoint = LocationLine.GetEndPoint(1);
 
                 // Both ends are pushed 1000 ft outward along the wall direction, so the lines
                 // overrun the wall and later cutting by the solid decides their real extent.
-                var directionBindingPoints = (curveFin - curve).Normalize();
-                curve -= directionBindingPoints * 1000;
-                curveFin += directionBindingPoints * 1000;
+                var directionBindingPoints = (endPoint - startPoint).Normalize();
+                startPoint -= directionBindingPoints * 1000;
+                endPoint += directionBindingPoints * 1000;
 
                 // The offset puts each line at the vertical-bar binding distance in from each wall
                 // face. For example, a 200 mm wall with 40 mm binding gives lines 60 mm either
                 // side of the axis.
-                var ofset = Wall.Width / 2 - binding;
+                var offset = Wall.Width / 2 - binding;
                 var lines = new List<Line>
                 {
-                    Line.CreateBound(curve + Wall.Orientation * ofset, curveFin + Wall.Orientation * ofset),
-                    Line.CreateBound(curve - Wall.Orientation * ofset, curveFin - Wall.Orientation * ofset),
+                    Line.CreateBound(startPoint + Wall.Orientation * offset, endPoint + Wall.Orientation * offset),
+                    Line.CreateBound(startPoint - Wall.Orientation * offset, endPoint - Wall.Orientation * offset),
                 };
                 return lines;
             }

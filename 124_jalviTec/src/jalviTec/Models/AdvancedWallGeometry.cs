@@ -215,7 +215,7 @@ namespace jalviTec.Models
         {
             // Tolerance for the checks below: a normal counts as parallel when |dot| is within
             // 0.01 of 1.
-            var ten = 0.01;
+            var tolerance = 0.01;
             TopFaces = new List<PlanarFace>();
             BottomFaces = new List<PlanarFace>();
             OtherHorizontalFaces = new List<PlanarFace>();
@@ -285,14 +285,14 @@ namespace jalviTec.Models
                 }
 
                 // TransverseVertical face
-                if (System.Math.Abs(System.Math.Abs(pg.FaceNormal.DotProduct(wallVector)) - 1) < ten)
+                if (System.Math.Abs(System.Math.Abs(pg.FaceNormal.DotProduct(wallVector)) - 1) < tolerance)
                 {
                     TransverseVerticalFaces.Add(pg);
                     continue;
                 }
 
                 // AlongFace
-                if (System.Math.Abs(System.Math.Abs(pg.FaceNormal.DotProduct(_advancedWall.Wall.Orientation)) - 1) < ten)
+                if (System.Math.Abs(System.Math.Abs(pg.FaceNormal.DotProduct(_advancedWall.Wall.Orientation)) - 1) < tolerance)
                 {
                     AlongFaces.Add(pg);
                     continue;

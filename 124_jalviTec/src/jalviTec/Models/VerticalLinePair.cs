@@ -32,12 +32,12 @@ namespace jalviTec.Models
             ModelRebarDiameter = modelRebarDiameter;
             IsBottom = isBottom;
 
-            WallReinforcementData reinformentData = advancedWall.ReinforcementData;
-            var bindind = reinformentData.VerticalBinding.MmToFt();
+            WallReinforcementData reinforcementData = advancedWall.ReinforcementData;
+            var binding = reinforcementData.VerticalBinding.MmToFt();
             // The offset from the axis to each line is half the wall width minus the cover. For
             // example, a wall 0.8 ft wide with 50 mm of cover (about 0.164 ft) gives about 0.236
             // ft to each side.
-            var delta = advancedWall.Wall.Width / 2 - bindind;
+            var delta = advancedWall.Wall.Width / 2 - binding;
             var height = advancedWall.GetFullHeightOfWall();
 
             // The line is offset along the wall orientation, so it sits on the side the
@@ -209,11 +209,11 @@ namespace jalviTec.Models
         /// </summary>
         public bool IsMatch(VerticalLinePair otherPair)
         {
-            const double comparinsionAccuracy = 0.01;
+            const double comparisonAccuracy = 0.01;
 
             // Pairs whose middle points differ by 0.01 ft or more never match, and their end
             // points are not checked.
-            if (MiddlePoint.DistanceTo(otherPair.MiddlePoint) < comparinsionAccuracy)
+            if (MiddlePoint.DistanceTo(otherPair.MiddlePoint) < comparisonAccuracy)
             {
                 var points = GetLineEndPoints().ToList();
                 var otherPoints = otherPair.GetLineEndPoints().ToList();
@@ -229,7 +229,7 @@ namespace jalviTec.Models
                 {
                     foreach (var oep in otherPoints)
                     {
-                        if (ep.DistanceTo(oep) < comparinsionAccuracy)
+                        if (ep.DistanceTo(oep) < comparisonAccuracy)
                             matchCount++;
                     }
                 }

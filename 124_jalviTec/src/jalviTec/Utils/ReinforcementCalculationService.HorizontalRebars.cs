@@ -259,7 +259,7 @@ namespace jalviTec.Utils
                     Transform.CreateTranslation(upDirection * 1.MmToFt()));
 
             // Удаляем линии, лежащие на горизонтальных гранях
-            BackgroundHelpers.RemoveHorizontalLinesThatLieOnHorisontalFaces(helpLines, advancedWall);
+            BackgroundHelpers.RemoveHorizontalLinesThatLieOnHorizontalFaces(helpLines, advancedWall);
 
             ReinforcementUtils.RemoveHelpLinesThatTooSmall(helpLines);
 
@@ -304,7 +304,7 @@ namespace jalviTec.Utils
 
             // Данный код нужен для линий полученных из обрезки (BackgroundHelpers.TryGetShortenLinesForAloneBackgroundVerticalRebars)
             // A так как они разбросаны(по историческим причинам), то нужна сортировка
-            var sortPt = ((Curve)advancedWall.LocationLine).GetEndPoint(0) - advancedWall.LocationLine.Direction * 100;
+            var sortPt = advancedWall.LocationLine.GetEndPoint(0) - advancedWall.LocationLine.Direction * 100;
             pairs.Sort((p1, p2) => 
                 p1.MiddlePoint.DistanceTo(sortPt).CompareTo(p2.MiddlePoint.DistanceTo(sortPt)));
 
@@ -349,11 +349,11 @@ namespace jalviTec.Utils
             {
                 // Each set starts at the location line endpoint nearest to its end pair and is
                 // moved inward by the end cover plus the bar radius.
-                var start = ((Curve)advancedWall.LocationLine).GetEndPoint(0)
+                var start = advancedWall.LocationLine.GetEndPoint(0)
                     .DistanceTo(firstPair.ZeroZMiddlePoint) <
-                    ((Curve)advancedWall.LocationLine).GetEndPoint(1).DistanceTo(firstPair.ZeroZMiddlePoint)
-                    ? ((Curve)advancedWall.LocationLine).GetEndPoint(0)
-                    : ((Curve)advancedWall.LocationLine).GetEndPoint(1);
+                    advancedWall.LocationLine.GetEndPoint(1).DistanceTo(firstPair.ZeroZMiddlePoint)
+                    ? advancedWall.LocationLine.GetEndPoint(0)
+                    : advancedWall.LocationLine.GetEndPoint(1);
 
                 start += (data.HorizontalEndCover.MmToFt() + horizontalDiameter.GetHalf()) * locationDirection;
 
@@ -405,11 +405,11 @@ namespace jalviTec.Utils
                 }, start));
                 
                 // Вторая пара линий
-                start = ((Curve)advancedWall.LocationLine).GetEndPoint(0)
+                start = advancedWall.LocationLine.GetEndPoint(0)
                     .DistanceTo(lastPair.ZeroZMiddlePoint) <
-                        ((Curve)advancedWall.LocationLine).GetEndPoint(1).DistanceTo(lastPair.ZeroZMiddlePoint)
-                        ? ((Curve)advancedWall.LocationLine).GetEndPoint(0)
-                        : ((Curve)advancedWall.LocationLine).GetEndPoint(1);
+                        advancedWall.LocationLine.GetEndPoint(1).DistanceTo(lastPair.ZeroZMiddlePoint)
+                        ? advancedWall.LocationLine.GetEndPoint(0)
+                        : advancedWall.LocationLine.GetEndPoint(1);
 
                 start -= (data.HorizontalEndCover.MmToFt() + horizontalDiameter.GetHalf()) * locationDirection;
 

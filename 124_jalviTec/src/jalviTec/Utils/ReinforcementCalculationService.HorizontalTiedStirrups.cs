@@ -29,7 +29,7 @@ namespace jalviTec.Utils
             var pairs = advancedWall.LinesOfBackgroundVerticalRebars.ToList();
             if (pairs.Count < 2)
                 return result;
-            var sortPt = ((Curve)advancedWall.LocationLine).GetEndPoint(0) - advancedWall.LocationLine.Direction * 100;
+            var sortPt = advancedWall.LocationLine.GetEndPoint(0) - advancedWall.LocationLine.Direction * 100;
             pairs.Sort((p1, p2) => p1.MiddlePoint.DistanceTo(sortPt).CompareTo(p2.MiddlePoint.DistanceTo(sortPt)));
 
             var coveredPairs = Math.Min(Math.Max(data.HorizontalTiedStirrupsNumberOfCoveredRodPairs, 2), pairs.Count);

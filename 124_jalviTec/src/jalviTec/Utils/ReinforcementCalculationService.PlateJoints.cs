@@ -331,7 +331,7 @@ namespace jalviTec.Utils
         /// <param name="secondAnchoring">Second anchoring</param>
         /// <param name="inPlateAnchoring">In plate anchoring</param>
         /// <param name="widthInFt">Width for L rebar calculation</param>
-        /// <param name="trimByWallSolis">=ByMiddleWallsTrimJointsByWallSolid</param>
+        /// <param name="trimByWallSolid">=ByMiddleWallsTrimJointsByWallSolid</param>
         /// <param name="endsCover">End cover in mm</param>
         /// <param name="displacementBasePoint">Base point of the detail</param>
         /// <returns>L-shaped curves for one detail</returns>
@@ -349,7 +349,7 @@ namespace jalviTec.Utils
             double secondAnchoring,
             double inPlateAnchoring,
             double widthInFt,
-            bool trimByWallSolis,
+            bool trimByWallSolid,
             int endsCover,
             out XYZ displacementBasePoint)
         {
@@ -396,7 +396,7 @@ namespace jalviTec.Utils
                         advancedWall,
                         rebarBarType,
                         endsCover,
-                        trimByWallSolis);
+                        trimByWallSolid);
                 }
 
                 // The vertical leg covers the plate thickness less the offset, plus the side's
@@ -413,7 +413,7 @@ namespace jalviTec.Utils
                     advancedWall,
                     rebarBarType,
                     endsCover,
-                    trimByWallSolis);
+                    trimByWallSolid);
             }
 
             displacementBasePoint = null;

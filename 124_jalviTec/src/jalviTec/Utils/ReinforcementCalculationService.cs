@@ -116,7 +116,7 @@ namespace jalviTec.Utils
             }
             else
             {
-                var breakingInBotum = rData.BackgroundVerticalJointsBreakingIn;
+                var breakingInBottom = rData.BackgroundVerticalJointsBreakingIn;
                 var breakingInByOffset = rData.BackgroundVerticalJointsBreakingInByOffset;
 
                 var firstAnchoring = rData.BackgroundVerticalJointsFirstAnchoring.MmToFt();
@@ -153,7 +153,7 @@ namespace jalviTec.Utils
                             var linePair = group[i];
                             var firstLine = linePair.FirstLine;
                             var secondLine = linePair.SecondLine;
-                            if (breakingInBotum && breakingInByOffset)
+                            if (breakingInBottom && breakingInByOffset)
                             {
                                 if (i % 2 != 0)
                                 {
@@ -210,7 +210,7 @@ namespace jalviTec.Utils
                                     // breaking-in is on, otherwise the first. Combined with the
                                     // raised start of odd bars, this keeps the joint tops offset
                                     // from one another.
-                                    var firstAnchoringCurrent = breakingInBotum && i % 2 == 0
+                                    var firstAnchoringCurrent = breakingInBottom && i % 2 == 0
                                         ? secondAnchoring
                                         : firstAnchoring;
 
@@ -268,7 +268,7 @@ namespace jalviTec.Utils
                     extData = "LShapedBend";
                     // The joint distance is the larger of the two anchorings, so neither bar's
                     // tail falls short of the straight joint.
-                    var fistDistance = firstAnchoring > secondAnchoring ? firstAnchoring : secondAnchoring;
+                    var firstDistance = firstAnchoring > secondAnchoring ? firstAnchoring : secondAnchoring;
                     var sideAlternate = rData.BackgroundVerticalStraightDifferentJointsSideAlternate;
 
                     var groupsByPointCheck = new List<List<VerticalLinePair>>
@@ -363,7 +363,7 @@ namespace jalviTec.Utils
                                             a, b, c,
                                             aboveFloor,
                                             firstTop,
-                                            fistDistance);
+                                            firstDistance);
 
                                         CalculateBackgroundVerticalStraightJoint(
                                             lines,
@@ -374,7 +374,7 @@ namespace jalviTec.Utils
                                             b, a, c,
                                             aboveFloor,
                                             secondTop,
-                                            fistDistance);
+                                            firstDistance);
                                     }
 
                                     if (rData.BackgroundVerticalStraightJointsAdditionalLShapedBar)

@@ -33,7 +33,7 @@ namespace jalviTec.ViewModels
                 AllAdvancedWalls,
                 1);
 
-            var locationCurve = (LocationCurve)((Element)advancedWall.Wall).Location;
+            var locationCurve = (LocationCurve)advancedWall.Wall.Location;
 
             // End index 0 is the start of the location curve and 1 is its end. A join pairing is
             // placed at that end point of the curve.
@@ -41,7 +41,7 @@ namespace jalviTec.ViewModels
             foreach (var element in joinedElementsByBeginPoint.OfType<Element>()
                          .Where(WallsSelectionFilter.IsAllowableElement))
             {
-                if (element.Id == ((Element)advancedWall.Wall).Id)
+                if (element.Id == advancedWall.Wall.Id)
                 {
                     continue;
                 }
@@ -58,7 +58,7 @@ namespace jalviTec.ViewModels
 
                 intersections.Add(
                     new WallsIntersection(
-                        new[] { advancedWall, AllAdvancedWalls.First(aw => ((Element)aw.Wall).Id == element.Id) },
+                        new[] { advancedWall, AllAdvancedWalls.First(aw => aw.Wall.Id == element.Id) },
                         locationCurve.Curve.GetEndPoint(0)));
                 // Removing the wall here stops the loop at the bottom from adding a duplicate
                 // pairing at the start point.
@@ -71,7 +71,7 @@ namespace jalviTec.ViewModels
             foreach (var element in joinedElementsByEndPoint.OfType<Element>()
                          .Where(WallsSelectionFilter.IsAllowableElement))
             {
-                if (element.Id == ((Element)advancedWall.Wall).Id)
+                if (element.Id == advancedWall.Wall.Id)
                 {
                     continue;
                 }
@@ -88,7 +88,7 @@ namespace jalviTec.ViewModels
 
                 intersections.Add(
                     new WallsIntersection(
-                        new[] { advancedWall, AllAdvancedWalls.First(aw => ((Element)aw.Wall).Id == element.Id) },
+                        new[] { advancedWall, AllAdvancedWalls.First(aw => aw.Wall.Id == element.Id) },
                         locationCurve.Curve.GetEndPoint(1)));
                 if (wallsMaxIntersectedByEndPoint.Any(w => w.Id == element.Id))
                     wallsMaxIntersectedByEndPoint.Remove(
@@ -99,7 +99,7 @@ namespace jalviTec.ViewModels
             // location lines. A pair whose lines give no intersection point is skipped.
             var joinedElementIds = JoinGeometryUtils.GetJoinedElements(
                 ModPlus.UiApplication.ActiveUIDocument.Document,
-                (Element)advancedWall.Wall);
+                advancedWall.Wall);
             foreach (var elementId in joinedElementIds)
             {
                 var element = ModPlus.UiApplication.ActiveUIDocument.Document.GetElement(elementId);
@@ -108,7 +108,7 @@ namespace jalviTec.ViewModels
                     continue;
                 }
 
-                if (element.Id == ((Element)advancedWall.Wall).Id)
+                if (element.Id == advancedWall.Wall.Id)
                 {
                     continue;
                 }
@@ -123,7 +123,7 @@ namespace jalviTec.ViewModels
                     continue;
                 }
 
-                var joinedAw = AllAdvancedWalls.FirstOrDefault(aw => ((Element)aw.Wall).Id == element.Id);
+                var joinedAw = AllAdvancedWalls.FirstOrDefault(aw => aw.Wall.Id == element.Id);
                 if (joinedAw is null)
                 {
                     continue;
@@ -285,7 +285,7 @@ namespace jalviTec.ViewModels
                         continue;
                     }
 
-                    var hasParralellElements = 0;
+                    var parallelElementsCount = 0;
                     foreach (var wall in intersection.Elements)
                     {
                         foreach (var sWall in secondIntersection.Elements)
@@ -296,14 +296,14 @@ namespace jalviTec.ViewModels
                             }
 
                             if (wall.IsParallelTo(sWall))
-                                hasParralellElements++;
+                                parallelElementsCount++;
                         }
                     }
 
                     // Each wall of the first group is compared with each wall of the second,
                     // skipping identical ids. If the parallel count equals the first group's size,
                     // the groups are not merged.
-                    if (intersection.Elements.Count == hasParralellElements)
+                    if (intersection.Elements.Count == parallelElementsCount)
                     {
                         continue;
                     }

@@ -368,7 +368,7 @@ namespace jalviTec.Utils.ReinforcementCalculation
         /// <summary>Удаление горизонтальных линий, которые лежат в плоске горизонтальной грани этой же стены</summary>
         /// <param name="helpLines">Информация по служебным прямым, которые необходимо просмотреть и удалить ненужные</param>
         /// <param name="advancedWall">Расширенная стена, проверяются пересечения стержней со гранями этой стены</param>
-        public static void RemoveHorizontalLinesThatLieOnHorisontalFaces(this List<Line> helpLines, AdvancedWall advancedWall)
+        public static void RemoveHorizontalLinesThatLieOnHorizontalFaces(this List<Line> helpLines, AdvancedWall advancedWall)
         {
             var allHorizontalFaces = new List<PlanarFace>();
             allHorizontalFaces.AddRange(advancedWall.Geometry.TopFaces);
