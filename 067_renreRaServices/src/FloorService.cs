@@ -809,10 +809,10 @@ namespace renreRa.Services
                                 // обрезка под ближайшую стену
                                 var boundaryLinesInside = openingCurveLoop.OfType<Line>().ToList();
 
-                                if (GeometryHelper.TryGetClosestParallelLine(plInside, boundaryLinesInside, out var closesLine))
+                                if (GeometryHelper.TryGetClosestParallelLine(plInside, boundaryLinesInside, out var closestLine))
                                 {
                                     var pointConnect = new List<XYZ>();
-                                    var connectedLines = GeometryHelper.GetConnectedLines(closesLine, boundaryLinesInside);
+                                    var connectedLines = GeometryHelper.GetConnectedLines(closestLine, boundaryLinesInside);
 
                                     foreach (var line in connectedLines)
                                     {
@@ -880,10 +880,10 @@ namespace renreRa.Services
                                     openingFaceOrt.Negate(),
                                     openingPoint2 + openingFaceOrt * wallInsideWidth);
 
-                                if (GeometryHelper.TryGetClosestParallelLine(plInside, boundaryLinesInside, out var closesLine))
+                                if (GeometryHelper.TryGetClosestParallelLine(plInside, boundaryLinesInside, out var closestLine))
                                 {
                                     var pointConnect = new List<XYZ>();
-                                    var connectedLines = GeometryHelper.GetConnectedLines(closesLine, boundaryLinesInside);
+                                    var connectedLines = GeometryHelper.GetConnectedLines(closestLine, boundaryLinesInside);
 
                                     foreach (var line in connectedLines)
                                     {

@@ -160,12 +160,12 @@ namespace renreRa.Models
 
         /// <summary>Линии расположения стен имеют общую конечную точку</summary>
         /// <param name="other">Другая стена</param>
-        public bool HasSomeEndPoint(WallWrapper other) =>
+        public bool HasSameEndPoint(WallWrapper other) =>
             Curve != null && other.Curve != null && Curve.HasSameEndPoint(other.Curve, 0.0001);
 
         /// <summary>Стены направлены вдоль одной прямой (параллельны)</summary>
         /// <param name="other">Другая стена</param>
-        public bool HasSomeDirection(WallWrapper other) =>
+        public bool HasSameDirection(WallWrapper other) =>
             Curve is Line line && other.Curve is Line otherLine && line.Direction.IsParallelTo(otherLine.Direction);
 
         /// <summary>

@@ -21,10 +21,10 @@ public class JoinWallsService
 		List<FinishingWallWrapper> finishingWalls = roomWrapperBoundarySegments.SelectMany((BoundarySegmentWrapper segment) => segment.CreateBaseboards).ToList();
 		foreach (List<FinishingWallWrapper> item in GetChainHorizontalWalls(finishingWalls))
 		{
-			List<XYZ> points = item.Select((FinishingWallWrapper w) => w.Curve.GetEndPoint(0)).ToList();
-			List<XYZ> list = item.Select((FinishingWallWrapper w) => w.Curve.GetEndPoint(1)).ToList();
-			List<XYZ> points2 = points.Concat(list).ToList();
-			Tuple<XYZ, XYZ> furthestPoints = GeometryUtils.GetFurthestPoints(points2);
+			List<XYZ> startPoints = item.Select((FinishingWallWrapper w) => w.Curve.GetEndPoint(0)).ToList();
+			List<XYZ> endPoints = item.Select((FinishingWallWrapper w) => w.Curve.GetEndPoint(1)).ToList();
+			List<XYZ> allPoints = startPoints.Concat(endPoints).ToList();
+			Tuple<XYZ, XYZ> furthestPoints = GeometryUtils.GetFurthestPoints(allPoints);
 			LocationCurve locationCurve = item.First().WallWrapper.Wall.Location as LocationCurve;
 			using (Transaction transaction = new Transaction(_doc, "Joins horizontal walls"))
 			{
@@ -61,10 +61,10 @@ public class JoinWallsService
 		List<FinishingWallWrapper> finishingWalls = roomWrapperBoundarySegments.SelectMany((BoundarySegmentWrapper segment) => segment.CreateWalls).ToList();
 		foreach (List<FinishingWallWrapper> item2 in GetChainHorizontalWalls(finishingWalls))
 		{
-			List<XYZ> points = item2.Select((FinishingWallWrapper w) => w.Curve.GetEndPoint(0)).ToList();
-			List<XYZ> list = item2.Select((FinishingWallWrapper w) => w.Curve.GetEndPoint(1)).ToList();
-			List<XYZ> points2 = points.Concat(list).ToList();
-			Tuple<XYZ, XYZ> furthestPoints = GeometryUtils.GetFurthestPoints(points2);
+			List<XYZ> startPoints = item2.Select((FinishingWallWrapper w) => w.Curve.GetEndPoint(0)).ToList();
+			List<XYZ> endPoints = item2.Select((FinishingWallWrapper w) => w.Curve.GetEndPoint(1)).ToList();
+			List<XYZ> allPoints = startPoints.Concat(endPoints).ToList();
+			Tuple<XYZ, XYZ> furthestPoints = GeometryUtils.GetFurthestPoints(allPoints);
 			LocationCurve locationCurve = item2.First().WallWrapper.Wall.Location as LocationCurve;
 			using (Transaction transaction = new Transaction(_doc, "Joins horizontal walls"))
 			{
@@ -98,20 +98,20 @@ public class JoinWallsService
 
 	private List<List<FinishingWallWrapper>> GetChainHorizontalWalls(List<FinishingWallWrapper> finishingWalls)
 	{
-		List<List<FinishingWallWrapper>> list = new List<List<FinishingWallWrapper>>();
+		List<List<FinishingWallWrapper>> chains = new List<List<FinishingWallWrapper>>();
 		// Only valid, straight walls with an unmodified sketch are considered, because the merged
 		// wall is rebuilt as a single line.
-		List<FinishingWallWrapper> list2 = (from w in finishingWalls
+		List<FinishingWallWrapper> candidateWalls = (from w in finishingWalls
 			where w.WallWrapper.Wall.IsValidObject && w.Curve is Line && !w.WallWrapper.IsModifiedSketch
 			select w).ToList();
 		HashSet<FinishingWallWrapper> hashSet = new HashSet<FinishingWallWrapper>();
-		foreach (FinishingWallWrapper item in list2)
+		foreach (FinishingWallWrapper item in candidateWalls)
 		{
 			if (hashSet.Contains(item))
 			{
 				continue;
 			}
-			List<FinishingWallWrapper> list3 = new List<FinishingWallWrapper>();
+			List<FinishingWallWrapper> chain = new List<FinishingWallWrapper>();
 			Queue<FinishingWallWrapper> queue = new Queue<FinishingWallWrapper>();
 			queue.Enqueue(item);
 			while (queue.Count > 0)
@@ -121,11 +121,11 @@ public class JoinWallsService
 				{
 					continue;
 				}
-				list3.Add(current);
+				chain.Add(current);
 				// Walls chain only when they share the type, an end point, the direction, the
 				// bottom offset and the height, so the merged line keeps one cross-section.
-				foreach (FinishingWallWrapper item2 in from other in list2
-					where other != current && current.WallWrapper.WallType.Id == other.WallWrapper.WallType.Id && current.WallWrapper.HasSomeEndPoint(other.WallWrapper) && current.WallWrapper.HasSomeDirection(other.WallWrapper) && Math.Abs(current.WallWrapper.BottomOffset - other.WallWrapper.BottomOffset) < 0.0001 && Math.Abs(current.Height - other.Height) < 0.0001
+				foreach (FinishingWallWrapper item2 in from other in candidateWalls
+					where other != current && current.WallWrapper.WallType.Id == other.WallWrapper.WallType.Id && current.WallWrapper.HasSameEndPoint(other.WallWrapper) && current.WallWrapper.HasSameDirection(other.WallWrapper) && Math.Abs(current.WallWrapper.BottomOffset - other.WallWrapper.BottomOffset) < 0.0001 && Math.Abs(current.Height - other.Height) < 0.0001
 					select other)
 				{
 					if (!hashSet.Contains(item2))
@@ -135,12 +135,12 @@ public class JoinWallsService
 				}
 			}
 			// A lone wall has nothing to join and is left out.
-			if (list3.Count > 1)
+			if (chain.Count > 1)
 			{
-				list.Add(list3);
+				chains.Add(chain);
 			}
 		}
-		return list;
+		return chains;
 	}
 
 	private void JoinVerticalWalls(BoundarySegmentWrapper boundarySegmentWrapper)
@@ -156,21 +156,21 @@ public class JoinWallsService
 			{
 				continue;
 			}
-			List<FinishingWallWrapper> list = new List<FinishingWallWrapper>();
+			List<FinishingWallWrapper> stack = new List<FinishingWallWrapper>();
 			Queue<FinishingWallWrapper> queue = new Queue<FinishingWallWrapper>();
 			queue.Enqueue(item);
 			while (queue.Count > 0)
 			{
-				FinishingWallWrapper current2 = queue.Dequeue();
-				if (!hashSet.Add(current2))
+				FinishingWallWrapper current = queue.Dequeue();
+				if (!hashSet.Add(current))
 				{
 					continue;
 				}
-				list.Add(current2);
+				stack.Add(current);
 				// Two walls are neighbours when one's top meets the other's bottom within 0.0001,
 				// so a stack is grown in both directions.
 				IEnumerable<FinishingWallWrapper> enumerable2 = from w in boundarySegmentWrapper.CreateWalls
-					where w != current2 && !w.WallWrapper.IsModifiedSketch && w.WallWrapper.WallType.Id == current2.WallWrapper.WallType.Id && (Math.Abs(current2.WallTop - w.BottomOffset) < 0.0001 || Math.Abs(w.WallTop - current2.BottomOffset) < 0.0001)
+					where w != current && !w.WallWrapper.IsModifiedSketch && w.WallWrapper.WallType.Id == current.WallWrapper.WallType.Id && (Math.Abs(current.WallTop - w.BottomOffset) < 0.0001 || Math.Abs(w.WallTop - current.BottomOffset) < 0.0001)
 					select w;
 				foreach (FinishingWallWrapper item2 in enumerable2)
 				{
@@ -180,16 +180,16 @@ public class JoinWallsService
 					}
 				}
 			}
-			if (list.Count <= 1)
+			if (stack.Count <= 1)
 			{
 				continue;
 			}
 			using Transaction transaction = new Transaction(_doc, "Joins vertical walls");
 			transaction.Start();
-			FinishingWallWrapper finishingWallWrapper = list.First();
-			double num = finishingWallWrapper.Height;
-			double num2 = 0.0;
-			foreach (FinishingWallWrapper currentFinishingWallWrapper in list)
+			FinishingWallWrapper finishingWallWrapper = stack.First();
+			double totalHeight = finishingWallWrapper.Height;
+			double previousBottomOffset = 0.0;
+			foreach (FinishingWallWrapper currentFinishingWallWrapper in stack)
 			{
 				if (currentFinishingWallWrapper.WallWrapper.Id == finishingWallWrapper.WallWrapper.Id)
 				{
@@ -198,11 +198,11 @@ public class JoinWallsService
 				// A wall whose bottom offset repeats the previous one adds no height, so walls
 				// sharing a base are counted once. The first comparison is against 0, so a second
 				// wall at offset 0 is also skipped.
-				if (Math.Abs(num2 - currentFinishingWallWrapper.BottomOffset) > 0.0001)
+				if (Math.Abs(previousBottomOffset - currentFinishingWallWrapper.BottomOffset) > 0.0001)
 				{
-					num += currentFinishingWallWrapper.Height;
+					totalHeight += currentFinishingWallWrapper.Height;
 				}
-				num2 = currentFinishingWallWrapper.BottomOffset;
+				previousBottomOffset = currentFinishingWallWrapper.BottomOffset;
 				_doc.Delete(currentFinishingWallWrapper.WallWrapper.Id);
 				// Removing the deleted wall from CreateWalls keeps the horizontal pass in
 				// JoinWalls from touching a deleted element.
@@ -210,7 +210,7 @@ public class JoinWallsService
 			}
 			// Example: first wall 1.0 high, then walls at offsets 1.0 and 2.0, each 1.0 high, give
 			// a height of 3.0 on the kept wall.
-			finishingWallWrapper.WallWrapper.Wall.get_Parameter(BuiltInParameter.WALL_USER_HEIGHT_PARAM).Set(num);
+			finishingWallWrapper.WallWrapper.Wall.get_Parameter(BuiltInParameter.WALL_USER_HEIGHT_PARAM).Set(totalHeight);
 			transaction.Commit();
 		}
 	}

@@ -144,7 +144,7 @@ namespace renreRa.ViewModels {
         public bool IsVisibleConfigurationContent => CurrentConfiguration != null;
 
         /// <summary>Отображать ли создание потолков</summary>
-        public bool IsVisibileCreationCeilings => false;
+        public bool IsVisibleCreationCeilings => false;
 
         /// <summary>Конфигурации</summary>
         public ObservableCollection<ConfigurationItem> Configurations {
