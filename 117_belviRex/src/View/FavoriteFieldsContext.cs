@@ -99,7 +99,7 @@ namespace belviRex.View
 
                         // The main window's DataContext is cast directly to MainContext. The
                         // update walks every configuration, strategy and rule of that context.
-                        var mainContext = (MainContext)((FrameworkElement)Command.MainWindow).DataContext;
+                        var mainContext = (MainContext)Command.MainWindow.DataContext;
                         var resultService = new ResultService();
 
                         // This stays false when no rule has a field with this key, and in that
@@ -115,11 +115,11 @@ namespace belviRex.View
                                 foreach (var rule in strategy.Rules)
                                 {
                                     // FormulaFields
-                                    foreach (var formulaFild in rule.Formula.Fields)
+                                    foreach (var formulaField in rule.Formula.Fields)
                                     {
-                                        if (formulaFild.Key == field.Key)
+                                        if (formulaField.Key == field.Key)
                                         {
-                                            formulaFild.Value = field.Value;
+                                            formulaField.Value = field.Value;
                                             fieldCorrect = true;
                                             resultService.Add(string.Format(Language.GetItem("msg23"), field.Key,
                                                 configuration.DisplayName, strategy.GetDisplayName(), rule.Id));
@@ -127,11 +127,11 @@ namespace belviRex.View
                                     }
 
                                     // EditFormulaFields
-                                    foreach (var formulaFild in rule.Formula.EditFields)
+                                    foreach (var formulaField in rule.Formula.EditFields)
                                     {
-                                        if (formulaFild.Key == field.Key)
+                                        if (formulaField.Key == field.Key)
                                         {
-                                            formulaFild.Value = field.Value;
+                                            formulaField.Value = field.Value;
                                             fieldCorrect = true;
                                             resultService.Add(string.Format(Language.GetItem("msg23"), field.Key,
                                                 configuration.DisplayName, strategy.GetDisplayName(), rule.Id));

@@ -84,8 +84,7 @@ namespace belviRex.Models.Wrappers
                     }
                 }
 
-                List<CurveWrapper> tmp = _edges;
-                return tmp;
+                return _edges;
             }
         }
 

@@ -32,7 +32,7 @@ namespace belviRex.Models.Wrappers
         {
             // A null project info or parameter set yields an empty collection instead of failing.
             _projectParameters = new Lazy<ParameterCollection>(() =>
-                new ParameterCollection(((Element)projectInfo)?.Parameters?.OfType<Parameter>() ?? Array.Empty<Parameter>()));
+                new ParameterCollection(projectInfo?.Parameters?.OfType<Parameter>() ?? Array.Empty<Parameter>()));
 
             // Enumerated immediately, so globalParameters must not be null here.
             _globalParameters = new ParameterCollection(
