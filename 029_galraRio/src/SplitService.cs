@@ -355,7 +355,7 @@ public class SplitService
                 // does not stop the transaction.
                 WarningSwallower.Set(t);
                 wall.RemoveProfileSketch();
-                result = wall.Dublicate();
+                result = wall.Duplicate();
                 if (splitByElement is LevelWrapper levelWrapper)
                 {
                     result.SetBottomConstraint(levelWrapper);

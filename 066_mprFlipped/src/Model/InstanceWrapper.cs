@@ -67,9 +67,9 @@ public class InstanceWrapper : ObservableObject
         Name = familyInstance.Name;
         // An instance outside any group has GroupId equal to InvalidElementId.
         IsInGroup = groupId != ElementId.InvalidElementId;
-        var messageWaring = Language.GetItem("msg3");
+        var messageWarning = Language.GetItem("msg3");
         WarningMessage = IsInGroup
-            ? string.Format(messageWaring, ModPlus.UiApplication.ActiveUIDocument.Document.GetElement(groupId)?.Name)
+            ? string.Format(messageWarning, ModPlus.UiApplication.ActiveUIDocument.Document.GetElement(groupId)?.Name)
             : string.Empty;
     }
 }

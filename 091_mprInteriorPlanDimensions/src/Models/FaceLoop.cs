@@ -72,9 +72,9 @@ namespace mprInteriorPlanDimensions.Models
         /// <summary>
         /// Inner loop check
         /// </summary>
-        /// <param name="parenElementSolid">Тело родительского элемента</param>
+        /// <param name="parentElementSolid">Тело родительского элемента</param>
         /// <returns>true - для внутреннего цикла</returns>
-        public bool IsOpeningLoop(Solid parenElementSolid)
+        public bool IsOpeningLoop(Solid parentElementSolid)
         {
             // если для каждой грани в контуре линию по нормали можно провести через родителя, то считаем что это контур отверстия,
             // т.к. у внешнего контура будут выступающие грани
@@ -88,7 +88,7 @@ namespace mprInteriorPlanDimensions.Models
                 // A ray of length 1000 internal units along the face normal. A face counts as
                 // inner only if this ray passes through the parent solid.
                 Line line = Line.CreateBound(midPointOfBbuv, midPointOfBbuv + (face.Normal * 1000));
-                if (parenElementSolid.GetInsideLine(line) == null)
+                if (parentElementSolid.GetInsideLine(line) == null)
                 {
                     // Если для грани не получается найти отрезок внутри родительского элемента, то она - внешняя
                     // Любая внешняя грань в контуре решает вопрос - контур внешний

@@ -31,8 +31,7 @@ namespace galraRio.Wrappers
 
         public List<List<Curve>> GetCopySketchProfile()
         {
-            var result = new List<List<Curve>>();
-            return result;
+            return new List<List<Curve>>();
         }
 
         public void RemoveProfileSketch()
@@ -119,7 +118,7 @@ namespace galraRio.Wrappers
             return BottomConstraint.Z + BottomOffset;
         }
 
-        public WallWrapper Dublicate()
+        public WallWrapper Duplicate()
         {
             // Copying with a zero offset puts the duplicate exactly on the original; the first
             // copied id is taken as the wall.

@@ -83,12 +83,12 @@ namespace mprCommands.Models
 
         public void RegisterCommandRun(CommandInfo command)
         {
-            if (!AddRecenetCommand(command))
+            if (!AddRecentCommand(command))
                 return;
             IncreaseWeight(command);
         }
 
-        public bool AddRecenetCommand(CommandInfo command)
+        public bool AddRecentCommand(CommandInfo command)
         {
             if (!(command != null && command.IsPostable))
                 return false;

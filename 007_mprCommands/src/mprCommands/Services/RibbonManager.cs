@@ -42,9 +42,9 @@ public class RibbonManager : IDisposable
             var cmd = AllCommands.FirstOrDefault(c => c.Button.Id == id);
             if (cmd is not null)
             {
-                // The cache is saved only when AddRecenetCommand reports a change, so repeated
+                // The cache is saved only when AddRecentCommand reports a change, so repeated
                 // runs of an unchanged list do not rewrite the file.
-                if (App.CommandsCache.AddRecenetCommand(cmd)) 
+                if (App.CommandsCache.AddRecentCommand(cmd)) 
                     App.CommandsCache.Save();
             }
         }

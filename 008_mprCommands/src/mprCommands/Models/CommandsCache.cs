@@ -88,7 +88,7 @@ namespace mprCommands.Models
         public void RegisterCommandRun(CommandInfo command)
         {
             // Commands that cannot be posted are neither recorded nor weighted.
-            if (!AddRecenetCommand(command))
+            if (!AddRecentCommand(command))
                 return;
 
             IncreaseWeight(command);
@@ -98,7 +98,7 @@ namespace mprCommands.Models
         /// Добавляет команду в список недавно выполненных
         /// </summary>
         /// <param name="command">Команда</param>
-        public bool AddRecenetCommand(CommandInfo command)
+        public bool AddRecentCommand(CommandInfo command)
         {
             if (command is not { IsPostable: true })
                 return false;

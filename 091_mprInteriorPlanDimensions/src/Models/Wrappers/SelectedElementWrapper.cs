@@ -246,8 +246,7 @@ namespace mprInteriorPlanDimensions.Models.Wrappers
             // When no branch matched, the input reference is returned as it is.
             if (refStr != null)
             {
-                var convertedReference = Reference.ParseFromStableRepresentation(_doc, refStr);
-                return convertedReference;
+                return Reference.ParseFromStableRepresentation(_doc, refStr);
             }
             else
                 return reference;
@@ -271,8 +270,7 @@ namespace mprInteriorPlanDimensions.Models.Wrappers
 
                 var stableRef = FormatLinkReferenceString(uniqueId, elementId, subId);
 
-                var convertedReference = Reference.ParseFromStableRepresentation(_doc, stableRef);
-                return convertedReference;
+                return Reference.ParseFromStableRepresentation(_doc, stableRef);
             }
 
             return _reference;
