@@ -259,13 +259,13 @@ namespace dalnoRex.PartContexts
                         {
                             foreach (var actionDto in presetItem.ActionDtos)
                             {
-                                var taar = EditActionsContext.TryAddAction(parameter, actionDto, parameterGroups);
-                                if (taar == TryAddActionResult.RecognizedNotAdded)
+                                var tryAddResult = EditActionsContext.TryAddAction(parameter, actionDto, parameterGroups);
+                                if (tryAddResult == TryAddActionResult.RecognizedNotAdded)
                                 {
                                     resultService.Add(string.Format(
                                         Language.GetItem("t146"), actionDto.FullTitle, parameter.Name));
                                 }
-                                else if (taar == TryAddActionResult.GroupNotRecognized)
+                                else if (tryAddResult == TryAddActionResult.GroupNotRecognized)
                                 {
                                     resultService.Add(string.Format(
                                         Language.GetItem("t147"), actionDto.FullTitle));

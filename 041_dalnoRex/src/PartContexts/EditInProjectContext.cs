@@ -178,10 +178,10 @@ namespace dalnoRex.PartContexts
         /// </summary>
         private void ReadParameters()
         {
-            Dictionary<ElementId, List<BaseEditAction>> baks = new Dictionary<ElementId, List<BaseEditAction>>();
+            Dictionary<ElementId, List<BaseEditAction>> stashedActions = new Dictionary<ElementId, List<BaseEditAction>>();
             foreach (var editProjectParameter in Parameters.OfType<EditProjectParameter>().Where(p => p.Actions.Any()))
             {
-                baks[editProjectParameter.Id] = editProjectParameter.Actions.ToList();
+                stashedActions[editProjectParameter.Id] = editProjectParameter.Actions.ToList();
             }
 
             ClearParameters();
@@ -215,11 +215,11 @@ namespace dalnoRex.PartContexts
                              .OrderBy(p => p.CreationType)
                              .ThenBy(p => p.Name, new OrdinalStringComparer()))
                 {
-                    if (baks.TryGetValue(projectParameter.Id, out List<BaseEditAction> baes1))
+                    if (stashedActions.TryGetValue(projectParameter.Id, out List<BaseEditAction> parameterActions))
                     {
-                        foreach (var bae in baes1)
+                        foreach (var action in parameterActions)
                         {
-                            projectParameter.Actions.Add(bae);
+                            projectParameter.Actions.Add(action);
                         }
                     }
 

@@ -267,11 +267,11 @@ namespace dalnoRex.PartContexts
                     ff.Add(f);
                 }
 
-                foreach (var octet in values.Values.OfType<IList<object>>())
+                foreach (var selectedList in values.Values.OfType<IList<object>>())
                 {
-                    foreach (var local in octet.OfType<FamilyWrapper>())
+                    foreach (var wrapper in selectedList.OfType<FamilyWrapper>())
                     {
-                        ff.Add(local);
+                        ff.Add(wrapper);
                     }
                 }
 

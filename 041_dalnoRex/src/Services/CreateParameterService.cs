@@ -38,10 +38,9 @@ namespace dalnoRex.Services
                 {
                     t.Start();
 
-                    // Maps true to result value 1 and false to result value 2, which relies on the
-                    // numeric values of CreateParameterResult.
+                    // Maps true to Updated and false to UpdateSkipped.
                     var result =
-                        (CreateParameterResult) (this.UpdateProjectParameter(parameter, doc) ? 1 : 2);
+                        this.UpdateProjectParameter(parameter, doc) ? CreateParameterResult.Updated : CreateParameterResult.UpdateSkipped;
 
                     t.Commit();
                     return result;

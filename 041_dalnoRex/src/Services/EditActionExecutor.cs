@@ -215,18 +215,18 @@ public class EditActionExecutor
                         break;
 
                     case ChangeGroupAction changeParameterGroupAction:
-                        var cahngeGroupResult = ChangeGroup(parameter, changeParameterGroupAction.Group);
-                        if (cahngeGroupResult.Success)
+                        var changeGroupResult = ChangeGroup(parameter, changeParameterGroupAction.Group);
+                        if (changeGroupResult.Success)
                         {
                             resultService.Add(
                                 string.Format(Language.GetItem("msg25"), changeParameterGroupAction.Group.DisplayName),
                                 name,
                                 ResultItemType.Success);
-                            parameter = cahngeGroupResult.FamilyParameter;
+                            parameter = changeGroupResult.FamilyParameter;
                         }
                         else
                         {
-                            WriteFailedResult(action, resultService, cahngeGroupResult, familyName);
+                            WriteFailedResult(action, resultService, changeGroupResult, familyName);
                         }
 
                         break;

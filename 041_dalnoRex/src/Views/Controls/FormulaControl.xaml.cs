@@ -63,7 +63,7 @@ namespace dalnoRex.Views.Controls
                 Formula = TbEditor.Text;
                 TextChanged?.Invoke(this, e);
             };
-            SubscribeEditableEvenets();
+            SubscribeEditableEvents();
         }
 
         /// <summary>The text changed event</summary>
@@ -192,7 +192,7 @@ namespace dalnoRex.Views.Controls
             }
         }
 
-        private void SubscribeEditableEvenets()
+        private void SubscribeEditableEvents()
         {
             TbEditor.TextArea.Caret.PositionChanged += CaretOnPositionChanged;
             TbEditor.TextArea.SelectionChanged += TextAreaOnSelectionChanged;

@@ -43,7 +43,7 @@ public partial class FormulaControl
             Formula = TbEditor.Text;
             TextChanged?.Invoke(this, e);
         };
-        SubscribeEditableEvenets();
+        SubscribeEditableEvents();
     }
     /// <summary>Строка формулы</summary>
     public static readonly DependencyProperty FormulaProperty =
@@ -161,7 +161,7 @@ public partial class FormulaControl
     }
     
     #region Correct editable
-    private void SubscribeEditableEvenets()
+    private void SubscribeEditableEvents()
     {
         TbEditor.TextArea.Caret.PositionChanged += CaretOnPositionChanged;
         TbEditor.TextArea.SelectionChanged += TextAreaOnSelectionChanged;
