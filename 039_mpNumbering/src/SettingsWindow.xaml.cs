@@ -86,7 +86,7 @@ namespace mpNumbering
         /// </summary>
         private ContextMenu CreateLanguageChoiceContextMenuForButton(System.Action<NumberingMethod> action, bool withAuto, bool withUserAlphabet)
         {
-            List<(NumberingMethod LanguageType, string LocalizationSting)> languages =
+            List<(NumberingMethod LanguageType, string LocalizationString)> languages =
                 [
                     (NumberingMethod.AlphabetRus,
                         AlphabetHelper.GetLocalizationForNumberingMethod(NumberingMethod.AlphabetRus)),
@@ -121,7 +121,7 @@ namespace mpNumbering
                 {
                     Name = languageType.LanguageType.ToString(),
                     IsCheckable = false,
-                    Header = languageType.LocalizationSting
+                    Header = languageType.LocalizationString
                 };
                 languageItem.Click += (_, _) =>
                 {

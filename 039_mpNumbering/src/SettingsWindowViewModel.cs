@@ -233,17 +233,17 @@ namespace mpNumbering
                 var isVisibleBlock = false;
                 // Each attribute is judged on its own name. One match is enough to keep the parent
                 // block visible, even when the block name does not match.
-                foreach (var atributeData in atts)
+                foreach (var attributeData in atts)
                 {
                     if (string.IsNullOrWhiteSpace(stringForFilter) ||
-                        atributeData.Name.IndexOf(BlockSearchString, StringComparison.InvariantCultureIgnoreCase) >= 0)
+                        attributeData.Name.IndexOf(BlockSearchString, StringComparison.InvariantCultureIgnoreCase) >= 0)
                     {
                         blockData.IsVisible = true;
-                        atributeData.IsVisible = true;
+                        attributeData.IsVisible = true;
                         isVisibleBlock = true;
                     }
                     else
-                        atributeData.IsVisible = false;
+                        attributeData.IsVisible = false;
                 }
 
                 // A match on the block name shows the block and all of its attributes, and

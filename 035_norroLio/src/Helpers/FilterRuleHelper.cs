@@ -153,7 +153,7 @@ namespace norroLio.Helpers
         private static long GetIdValue(ElementId id)
         {
             // IntegerValue is widened to long so cache keys and comparisons stay the same type.
-            return (long)id.IntegerValue;
+            return id.IntegerValue;
         }
 
 

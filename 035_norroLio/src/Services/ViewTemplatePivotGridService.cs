@@ -450,8 +450,7 @@ namespace norroLio.Services
                 .Where(g => g.Count(r => r.IsDiff) > 0)
                 .SelectMany(g => g)
                 .ToList();
-            var result = new PivotGridResult(columns, diffRows);
-            return result;
+            return new PivotGridResult(columns, diffRows);
         }
 
         /// <summary>

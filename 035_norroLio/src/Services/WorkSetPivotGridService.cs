@@ -76,8 +76,7 @@ namespace norroLio.Services
                     rows.Add(new PivotRow(name, wsProp.GetLocalizedName(), values, isDifferent));
                 }
 
-            var result = new PivotGridResult(columns, rows);
-            return result;
+            return new PivotGridResult(columns, rows);
         }
 
         private static Dictionary<WorkSetProp, string> ToMap(

@@ -442,8 +442,7 @@ namespace mpNumbering.Helpers
             // Objects inside block definitions rather than in model or paper space return null.
             if (ownerBtr == null || !ownerBtr.IsLayout)
                 return null;
-            var layout = tr.GetObject(ownerBtr.LayoutId, OpenMode.ForRead) as Layout;
-            return layout;
+            return tr.GetObject(ownerBtr.LayoutId, OpenMode.ForRead) as Layout;
         }
     }
 }

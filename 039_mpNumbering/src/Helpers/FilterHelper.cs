@@ -291,8 +291,7 @@ namespace mpNumbering.Helpers
                 }
             }
 
-            var filter = new SelectionFilter(typedValues.ToArray());
-            return filter;
+            return new SelectionFilter(typedValues.ToArray());
         }
 
         public static SelectionFilter GetFilterForTables()
@@ -302,8 +301,7 @@ namespace mpNumbering.Helpers
             var typeFilterString = GetTypeFilterString(allowedTypes);
             typedValues.Add(new TypedValue((int)DxfCode.Start, typeFilterString));
 
-            var filter = new SelectionFilter(typedValues.ToArray());
-            return filter;
+            return new SelectionFilter(typedValues.ToArray());
         }
 
         /// <summary>

@@ -289,16 +289,16 @@ namespace mpNumbering.Helpers
                     userConfig.NumberingMethod is NumberingMethod.Number &&
                     AlphabetHelper.TryParseToDoubleWithCommaChange(numberAsString, out double number))
                 {
-                    char suppresionSymbol = '0';
+                    char suppressionSymbol = '0';
                     // The '#' format hides trailing zeros. Start 1.5 with step 0.25 shows "1.50"
                     // by default and "1.5" with suppression.
                     if (userConfig.IsTailingZeroSupressionNeeded)
                     {
-                        suppresionSymbol = '#';
+                        suppressionSymbol = '#';
                     }
 
                     int rank = stepDecimalRank > decimalRank ? stepDecimalRank : decimalRank;
-                    numberAsString = $"{number.ToString("0." + new string(suppresionSymbol, rank))}";
+                    numberAsString = $"{number.ToString("0." + new string(suppressionSymbol, rank))}";
 
                     // The decimal separator follows the start value: if the user typed a comma,
                     // the output uses a comma.

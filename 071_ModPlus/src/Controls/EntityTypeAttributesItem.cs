@@ -43,7 +43,7 @@ namespace ModPlus.Controls
             RengaEntityType entityType, 
             List<DisplayAttribute> properties, 
             List<DisplayAttribute> parameters,
-            List<DisplayAttribute> quontities) : this()
+            List<DisplayAttribute> quantities) : this()
         {
             EntityType = entityType;
             var comparer = new OrdinalStringComparer();
@@ -51,7 +51,7 @@ namespace ModPlus.Controls
             // unwanted.
             Properties = properties.OrderBy(s => s.Name, comparer).ToList();
             Parameters = parameters.OrderBy(s => s.Name, comparer).ToList();
-            Quantities = quontities.OrderBy(s => s.Name, comparer).ToList();
+            Quantities = quantities.OrderBy(s => s.Name, comparer).ToList();
         }
 
         /// <summary>

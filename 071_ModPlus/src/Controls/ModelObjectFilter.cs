@@ -39,7 +39,7 @@ namespace ModPlus.Controls
         private ObservableCollection<EqualityAttribute> _equalityAttributes;
         private AndOr _andOr;
         private bool _disableAttributesEditIfNoTypes;
-        private Application _rengApplication;
+        private Application _rengaApplication;
         private static readonly string _yesString;
         private static readonly string _noString;
         private static readonly string _mString;
@@ -84,7 +84,7 @@ namespace ModPlus.Controls
             EqualityAttributes = new ObservableCollection<EqualityAttribute>();
             // Each filter, including every clone, creates its own application object for reading
             // attributes and object names.
-            _rengApplication = new ApplicationClass();
+            _rengaApplication = new ApplicationClass();
         }
 
         /// <summary>
@@ -376,7 +376,7 @@ namespace ModPlus.Controls
             var allByType = IsValidByType(modelObject, typeIds);
             
             // The wrapper reads attributes lazily, once for each IsMatch call.
-            var wr = new ModelObjectWrapper(modelObject, _rengApplication);
+            var wr = new ModelObjectWrapper(modelObject, _rengaApplication);
 
             if (myAndOr == AndOr.And)
             {
@@ -804,7 +804,7 @@ namespace ModPlus.Controls
         private List<EntityTypeAttributesItem> GetEntityTypeAttributeItemsByTypes()
         {
             return new RengaEntityTypeFactory()
-                .SearchEntityTypeAttributesItems(_rengApplication, Types.Select(t => t.TypeId)).ToList();
+                .SearchEntityTypeAttributesItems(_rengaApplication, Types.Select(t => t.TypeId)).ToList();
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace mprMEPAlign.Commands
         /// One service instance is kept for the whole command so that state from earlier steps,
         /// such as the previous wrappers, stays available for rollback recovery.
         /// </summary>
-        private readonly MultiAlignMepCurvecesService _multiAliginService = new MultiAlignMepCurvecesService();
+        private readonly MultiAlignMepCurvecesService _multiAlignService = new MultiAlignMepCurvecesService();
         private UIDocument _uiDoc;
         private Document _doc;
         private View _activeView;
@@ -59,7 +59,7 @@ namespace mprMEPAlign.Commands
                 // In a section view every run must be parallel to the section plane, or picked
                 // points cannot be related to the runs.
                 if (_activeView is ViewSection)
-                    if (!_multiAliginService.IsAllCurvesParallelToSection(_mepCurveElWrappers))
+                    if (!_multiAlignService.IsAllCurvesParallelToSection(_mepCurveElWrappers))
                         return Result.Cancelled;
                 var viewModel = new MultiAlignMepCurvesContext();
                 var win = new MultiAlignMepCurvesWindow { DataContext = viewModel };
@@ -171,14 +171,14 @@ namespace mprMEPAlign.Commands
                     trans.Start();
                     // Depending on the picked point, the runs either get new segments created
                     // toward it or have their ends aligned to it.
-                    if (_multiAliginService.IsAlignEnds(_mepCurveElWrappers, basePoint))
+                    if (_multiAlignService.IsAlignEnds(_mepCurveElWrappers, basePoint))
                     {
                         // A non-null result replaces the current wrappers and support curve
                         // instead of creating or aligning anything.
-                        var (newMepCurveWrappers, newSupportCurveItem) = _multiAliginService.CheckAngleAndCheckCancellation(_mepCurveElWrappers, basePoint);
+                        var (newMepCurveWrappers, newSupportCurveItem) = _multiAlignService.CheckAngleAndCheckCancellation(_mepCurveElWrappers, basePoint);
                         if (newMepCurveWrappers == null)
                         {
-                            _mepCurveElWrappers = _multiAliginService.CreateMepCurves(_mepCurveElWrappers, ref supportCurve, basePoint, userAngles);
+                            _mepCurveElWrappers = _multiAlignService.CreateMepCurves(_mepCurveElWrappers, ref supportCurve, basePoint, userAngles);
                         }
                         else
                         {
@@ -188,10 +188,10 @@ namespace mprMEPAlign.Commands
                     }
                     else
                     {
-                        var (newMepCurveWrappers, newSupportCurveItem) = _multiAliginService.CheckAngleAndCheckCancellation(_mepCurveElWrappers, basePoint);
+                        var (newMepCurveWrappers, newSupportCurveItem) = _multiAlignService.CheckAngleAndCheckCancellation(_mepCurveElWrappers, basePoint);
                         if (newMepCurveWrappers == null)
                         {
-                            _multiAliginService.EndAlign(_mepCurveElWrappers, basePoint);
+                            _multiAlignService.EndAlign(_mepCurveElWrappers, basePoint);
                         }
                         else
                         {
@@ -206,7 +206,7 @@ namespace mprMEPAlign.Commands
                     // match the model again.
                     if (trans.GetStatus() == TransactionStatus.RolledBack)
                     {
-                        var (newMepCurveWrappers, newSupportCurveItem) = _multiAliginService.GetOldMepCurveWrappers();
+                        var (newMepCurveWrappers, newSupportCurveItem) = _multiAlignService.GetOldMepCurveWrappers();
                         _mepCurveElWrappers = newMepCurveWrappers;
                         supportCurve = newSupportCurveItem;
                     }

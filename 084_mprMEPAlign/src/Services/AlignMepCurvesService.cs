@@ -155,8 +155,7 @@ namespace mprMEPAlign.Services
         public MepCurveElWrapper GetAlignableMepCurve()
         {
             Reference reference = UiDocument.Selection.PickObject(ObjectType.Element, SelectionFilter, Language.GetItem("t2"));
-            MepCurveElWrapper result = new MepCurveElWrapper(Document.GetElement(reference));
-            return result;
+            return new MepCurveElWrapper(Document.GetElement(reference));
         }
 
         /// <summary>
