@@ -77,9 +77,9 @@ namespace dorsaNix.Models
                 OnPropertyChanged();
                 // The IsCurrent flag is cleared on every item and set on the chosen one, so only
                 // one item is marked current; that flag is saved while this property is not.
-                foreach (var teamMatrix in RoomMatrices)
+                foreach (var roomMatrix in RoomMatrices)
                 {
-                    teamMatrix.IsCurrent = false;
+                    roomMatrix.IsCurrent = false;
                 }
 
                 // Assigning null here would throw after the field has already been changed.

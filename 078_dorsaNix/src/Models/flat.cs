@@ -468,7 +468,7 @@ namespace dorsaNix.Models
         {
             foreach (var room in _rooms)
             {
-                room.SetParameterValue(keyName, (double)value);
+                room.SetParameterValue(keyName, value);
             }
         }
 

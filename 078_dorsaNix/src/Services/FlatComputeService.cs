@@ -147,7 +147,7 @@ namespace dorsaNix.Services
                 // groups rooms by priority first, then by name. It is compared ordinally, so
                 // priority 10 sorts before 2.
                 room.RoomNumberOrderValue = $"{matrixEntry.NumberingPriority}{room.Name}";
-                room.SetParameterValue(ParameterKeyName.FinishingThickness, (double)matrixEntry.FinishingThickness);
+                room.SetParameterValue(ParameterKeyName.FinishingThickness, matrixEntry.FinishingThickness);
 
                 room.RoomType = matrixEntry.RoomType;
                 room.AreaFactor = matrixEntry.AreaFactor;
@@ -232,7 +232,7 @@ namespace dorsaNix.Services
             {
                 // Every room carries the flat-wide living room count; rooms skipped above for a
                 // missing or invalid matrix entry are not counted.
-                room.SetParameterValue(ParameterKeyName.LivingRoomsCount, (double)livingRoomsCount);
+                room.SetParameterValue(ParameterKeyName.LivingRoomsCount, livingRoomsCount);
             }
 
             // Параметры по уровням

@@ -71,7 +71,7 @@ namespace mprSheetCopy.Services
             {
                 // The sheet's Views become its children, so the snapshot mirrors the group to
                 // sheet to view nesting.
-                var bfso = new BrowserSheetInfo
+                var browserSheetInfo = new BrowserSheetInfo
                 {
                     Id = browserSheet.Id,
                     IsChecked = browserSheet.IsChecked,
@@ -81,21 +81,19 @@ namespace mprSheetCopy.Services
                 };
                 foreach (var view in browserSheet.Views)
                 {
-                    bfso.Children.Add(BuildBrowserItemInfo(view));
+                    browserSheetInfo.Children.Add(BuildBrowserItemInfo(view));
                 }
 
-                return bfso;
+                return browserSheetInfo;
             }
 
             if (browserItem is BrowserSheetView browserSheetView)
             {
-                var bft = new BrowserSheetViewInfo
+                return new BrowserSheetViewInfo
                 {
                     Id = browserSheetView.Id, 
                     IsChecked = browserSheetView.IsChecked
                 };
-
-                return bft;
             }
 
             // Any new IBrowserItem type needs a branch both here and in MatchAndRestore.

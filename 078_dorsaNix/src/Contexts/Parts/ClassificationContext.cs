@@ -436,8 +436,8 @@ namespace dorsaNix.Contexts.Parts
                 if (rp.Definition is InternalDefinition id && id.BuiltInParameter == BuiltInParameter.ELEM_PARTITION_PARAM)
                 {
                     var worksetId = new WorksetId(rp.AsInteger());
-                    var winstName = rp.Element.Document.GetWorksetTable().GetWorkset(worksetId).Name;
-                    return winstName.Equals(value.ToString(), StringComparison.OrdinalIgnoreCase);
+                    var worksetName = rp.Element.Document.GetWorksetTable().GetWorkset(worksetId).Name;
+                    return worksetName.Equals(value.ToString(), StringComparison.OrdinalIgnoreCase);
                 }
 
                 // Integer cells are compared numerically; text that is not an integer falls back

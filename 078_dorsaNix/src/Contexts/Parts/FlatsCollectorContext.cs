@@ -428,7 +428,7 @@ namespace dorsaNix.Contexts.Parts
                     // Only counts above 1 are decreased, so a count never drops below 1. For
                     // example, a two-level flat that loses one of its levels goes from 2 to 1.
                     if (levelsCount > 1)
-                        room.SetParameterValue(Enums.ParameterKeyName.LevelsCount, (double)((int)levelsCount - 1));
+                        room.SetParameterValue(Enums.ParameterKeyName.LevelsCount, (int)levelsCount - 1);
                 }
             }
 
