@@ -430,8 +430,8 @@ namespace solnoriaDimBreak
 
         private (int, int) GetClosestLeftAndRightPoints(List<Point3d> points, Point3d center, Vector3d dirVector)
         {
-            var minAngle = -20.0;
-            var maxAngle = 20.0;
+            var maxAngle = -20.0;
+            var minAngle = 20.0;
             
             var maxAngleIndex = 0;
             var minAngleIndex = 1;
@@ -451,19 +451,19 @@ namespace solnoriaDimBreak
 
                 // This starts from -20 and takes the largest angleBetween, which is the point
                 // reached first when turning clockwise from the cursor. It is returned second.
-                if (minAngle < angleBetween)
+                if (maxAngle < angleBetween)
                 {
                     maxAngleIndex = i;
-                    minAngle = angleBetween;
+                    maxAngle = angleBetween;
                 }
 
                 // This starts from 20 and takes the smallest angleBetween, which is the first
                 // point counterclockwise of the cursor. It is returned first. The seeds 0 and 1
                 // apply only if no comparison ever succeeds.
-                if (maxAngle > angleBetween)
+                if (minAngle > angleBetween)
                 {
                     minAngleIndex = i;
-                    maxAngle = angleBetween;
+                    minAngle = angleBetween;
                 }
             }
 

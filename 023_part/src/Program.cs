@@ -20,8 +20,8 @@ internal class Program
 
         // Plugin builds and per-version support libraries are expected under Extensions next to
         // this executable.
-        var extensionDi = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Extensions");
-        if (!Directory.Exists(extensionDi))
+        var extensionsDirectory = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Extensions");
+        if (!Directory.Exists(extensionsDirectory))
         {
             // Strange case
             return -1;
@@ -56,7 +56,7 @@ internal class Program
         deletePluginUtilityFiles.Add("Interop.Renga.dll");
         foreach (var deletePluginUtilityFile in deletePluginUtilityFiles)
         {
-            var deletePluginUtilityPath = Path.Combine(extensionDi, deletePluginUtilityFile);
+            var deletePluginUtilityPath = Path.Combine(extensionsDirectory, deletePluginUtilityFile);
             if (File.Exists(deletePluginUtilityPath))
             {
                 try
@@ -81,14 +81,14 @@ internal class Program
             var rndescFile = Path.Combine(lanletroSettingsDirectory, "LanleTro.rndesc");
 
             // find compatible LanleTro library
-            var compatibleRengaVersion = FindCompatibleRengaVersion(externalVersion, extensionDi);
-            var pluginFilename = Path.Combine(extensionDi, "LanleTro_Renga_" + compatibleRengaVersion + ".dll");
+            var compatibleRengaVersion = FindCompatibleRengaVersion(externalVersion, extensionsDirectory);
+            var pluginFilename = Path.Combine(extensionsDirectory, "LanleTro_Renga_" + compatibleRengaVersion + ".dll");
             if (File.Exists(pluginFilename))
             {
                 var sourcePluginUtilityPath = string.Empty;
                 var sourceInteropRengaPath = string.Empty;
 
-                var compatibleRengaDirectory = Path.Combine(extensionDi, "Renga", compatibleRengaVersion);
+                var compatibleRengaDirectory = Path.Combine(extensionsDirectory, "Renga", compatibleRengaVersion);
                 if (Directory.Exists(compatibleRengaDirectory))
                 {
                     // The .NET Framework utility wins when both are present. Its file name later
@@ -113,8 +113,8 @@ internal class Program
                     return -3;
                 }
 
-                File.Copy(sourcePluginUtilityPath, Path.Combine(extensionDi, Path.GetFileName(sourcePluginUtilityPath)), true);
-                File.Copy(sourceInteropRengaPath, Path.Combine(extensionDi, Path.GetFileName(sourceInteropRengaPath)), true);
+                File.Copy(sourcePluginUtilityPath, Path.Combine(extensionsDirectory, Path.GetFileName(sourcePluginUtilityPath)), true);
+                File.Copy(sourceInteropRengaPath, Path.Combine(extensionsDirectory, Path.GetFileName(sourceInteropRengaPath)), true);
 
                 // create .rndesc file
                 var rndescXml = new XElement("RengaPlugin");
@@ -129,8 +129,8 @@ internal class Program
                 // RequiredAPIVersion comes from the copied utility library's file version, not
                 // from the host's reported version, so the two can differ when an older minor was
                 // chosen.
-                var rengaApiVersionFileInfo = Version.Parse(FileVersionInfo.GetVersionInfo(sourcePluginUtilityPath).FileVersion);
-                rndescXml.SetElementValue("RequiredAPIVersion", $"{rengaApiVersionFileInfo.Major}.{rengaApiVersionFileInfo.Minor}");
+                var rengaApiVersion = Version.Parse(FileVersionInfo.GetVersionInfo(sourcePluginUtilityPath).FileVersion);
+                rndescXml.SetElementValue("RequiredAPIVersion", $"{rengaApiVersion.Major}.{rengaApiVersion.Minor}");
                 rndescXml.SetElementValue("Vendor", "Example Vendor Ltd.");
                 rndescXml.SetElementValue("Copyright", "vendor.example");
                 rndescXml.SetElementValue("PluginFilename", pluginFilename);

@@ -284,9 +284,9 @@ public class ProcessingContext : IDropTarget
         var sourceItem = dropInfo.Data;
         var targetItem = dropInfo.TargetItem;
 
-        if (sourceItem is List<ProcessingWorkset> sourceList && targetItem is ProcessingWorkset targetItem1)
+        if (sourceItem is List<ProcessingWorkset> sourceList && targetItem is ProcessingWorkset targetWorkset)
         {
-            if (sourceList.Count == 1 && sourceList.First() == targetItem1)
+            if (sourceList.Count == 1 && sourceList.First() == targetWorkset)
                 return;
 
             dropInfo.DropTargetAdorner = DropTargetAdorners.Highlight;

@@ -25,8 +25,7 @@ namespace mpTableFromEntities.Utils
             Matrix3d ucsMatrix = acDocEd.CurrentUserCoordinateSystem;
 
             // Only the rotation part applies to vectors; the UCS origin does not shift them.
-            var vectorCopy = vector.TransformBy(ucsMatrix);
-            return vectorCopy;
+            return vector.TransformBy(ucsMatrix);
         }
 
         public static void TransformByUCS(Entity entity, bool reverse = false)

@@ -130,9 +130,9 @@ namespace mpTableFromEntities.Utils
         public static Point3d GetTextEntityCenter(Entity textEntity)
         {
             var textExtents = GetTextEntityExtents(textEntity);
-            var minPoint = textExtents.MaxPoint;
-            var maxPoint = textExtents.MinPoint;
-            return maxPoint + (minPoint - maxPoint) / 2;
+            var maxPoint = textExtents.MaxPoint;
+            var minPoint = textExtents.MinPoint;
+            return minPoint + (maxPoint - minPoint) / 2;
         }
         
         public static Extents3d GetTextEntityExtents(Entity textEntity)
@@ -252,7 +252,7 @@ namespace mpTableFromEntities.Utils
 
             // Style and height come from the first entity as given, not the first after sorting.
             // An empty list returns an empty MText, so index 0 is always present here.
-            var resMtext = new MText()
+            return new MText()
             {
                 Contents = text,
                 Rotation = commonRotation,
@@ -260,8 +260,6 @@ namespace mpTableFromEntities.Utils
                 Attachment = AttachmentPoint.MiddleCenter,
                 TextHeight = GetTextEntityTextHeight(textEntities[0])
             };
-            
-            return resMtext;
         }
 
         public static bool IsTextEntitiesIntersectInX(Entity textEntity1, Entity textEntity2)

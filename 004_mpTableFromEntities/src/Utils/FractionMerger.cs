@@ -116,8 +116,8 @@ public class FractionMerger
                         };
                         // The fraction is centred on the midpoint of the line, at the line's
                         // height.
-                        var minPointX = rowXMinimum + (rowXMaximum - rowXMinimum) / 2;
-                        mTextFractional.Location = new Point3d(minPointX, rowY, 0);
+                        var centerX = rowXMinimum + (rowXMaximum - rowXMinimum) / 2;
+                        mTextFractional.Location = new Point3d(centerX, rowY, 0);
 
                         Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
                         Database db = doc.Database; 

@@ -186,14 +186,14 @@ namespace mpTableFromEntities.Utils
             double cellHeight = (maxPoint.Y - minPoint.Y);
             double halfCellLength = cellLength / 2;
             double halfCellHeight = cellHeight / 2;
-            var centerRow = new Point3d(minPoint.X, maxPoint.Y, 0);
+            var topLeftPoint = new Point3d(minPoint.X, maxPoint.Y, 0);
             int resultAlignment = 0;
             // The top-left point is the starting candidate at index 0, giving alignment 1.
-            double minDistance = textCenter.DistanceTo(centerRow);
+            double minDistance = textCenter.DistanceTo(topLeftPoint);
             int offsetByY = 0;
             for (int i = 1; i < 3; i++)
             {
-                Point3d point = centerRow;
+                Point3d point = topLeftPoint;
                 if (i == 1)
                 {
                     point += Vector3d.XAxis * halfCellLength;
