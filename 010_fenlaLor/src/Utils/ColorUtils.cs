@@ -21,7 +21,7 @@ namespace fenlaLor.Utils
             return excelColor.ColorType switch
             {
                 XLColorType.Color => excelColor.Color,
-                XLColorType.Indexed => GeByIndex(excelColor, transparentAsBlack),
+                XLColorType.Indexed => GetByIndex(excelColor, transparentAsBlack),
                 _ => GetByTheme(excelColor, xTable) // ThemeColor
             };
         }
@@ -38,7 +38,7 @@ namespace fenlaLor.Utils
         /// <summary>
         /// Maps an indexed palette entry to a colour; unknown indexes fall back to black.
         /// </summary>
-        private static System.Drawing.Color GeByIndex(XLColor excelColor, bool transparentAsBlack)
+        private static System.Drawing.Color GetByIndex(XLColor excelColor, bool transparentAsBlack)
         {
             return excelColor.Indexed switch
             {

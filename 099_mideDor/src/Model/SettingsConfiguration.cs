@@ -842,8 +842,8 @@ namespace mideDor.Model
             result.FolderOrderItems.CollectionChanged += result.FolderOrderItemsOnCollectionChanged;
             result.CheckSheetsFilter = CheckSheetsFilter.Clone();
             result.ExcludeColors = new ObservableCollection<ExcludeableColor>();
-            foreach (var exludeableColor in ExcludeColors.Select(c => c.Clone()))
-                result.ExcludeColors.Add(exludeableColor);
+            foreach (var excludeColor in ExcludeColors.Select(c => c.Clone()))
+                result.ExcludeColors.Add(excludeColor);
 
             result.DwfExportSettings = DwfExportSettings.Clone();
             result.DwgDefaultExportSettings = DwgDefaultExportSettings.Clone();

@@ -59,7 +59,7 @@ namespace fenlaLor.Model.ExcelToView
 		/// </summary>
 		private double CalculateFontHeightInPixels()
 		{
-			var emHeigth = XFont.Font.FontFamily.GetEmHeight(XFont.Font.Style);
+			var emHeight = XFont.Font.FontFamily.GetEmHeight(XFont.Font.Style);
 			var fontFamily = new FontFamily(XFont.Font.Name);
 			var fontStyle = FontStyles.Normal;
 			if(XFont.Font.Italic)
@@ -75,13 +75,13 @@ namespace fenlaLor.Model.ExcelToView
 				CultureInfo.GetCultureInfo("en-us"),
 				FlowDirection.LeftToRight,
 				typeface,
-				emHeigth,
+				emHeight,
 				Brushes.Black);
 			var baseLine = formattedText.Baseline;
-			var bottomOfCapsRelativeToTop = baseLine + typeface.CapsHeight * emHeigth;
+			var bottomOfCapsRelativeToTop = baseLine + typeface.CapsHeight * emHeight;
 			var capsHeight = bottomOfCapsRelativeToTop - baseLine;
 			// Example: a 20 px font with a cap ratio of 0.7 gives 14 px.
-			var fontHeight = XFont.Font.Size * capsHeight / emHeigth;
+			var fontHeight = XFont.Font.Size * capsHeight / emHeight;
 			return fontHeight;
 		}
 	}

@@ -102,7 +102,7 @@ namespace miveNix.Services.TreeBuilderService
             if (level == leaf.LeafPath.Count - 1)
             {
                 leaf.Parent = parentNode;
-                parentNode.Children.Add((TreeItem)leaf);
+                parentNode.Children.Add(leaf);
                 return;
             }
 

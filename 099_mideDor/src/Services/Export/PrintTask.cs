@@ -222,7 +222,6 @@ namespace mideDor.Services.Export
                         continue;
                     }
 
-                    // #665
                     if (GeneralSettings.CurrentConfiguration.ExportToDocumentLocationDirectory &&
                         !Directory.Exists(printDocument.ParentFolder) &&
                         !GeneralSettings.CurrentConfiguration.IsExportPathExists)
@@ -345,7 +344,6 @@ namespace mideDor.Services.Export
         /// </summary>
         private static void FinishOpenedDocuments(PrintDocument openedDocument, string currentOpenedDocumentPath)
         {
-            // #175
             if (openedDocument.IsLinked && File.Exists(currentOpenedDocumentPath))
             {
                 RenbeRia.ModPlus.UiApplication.OpenAndActivateDocument(currentOpenedDocumentPath);

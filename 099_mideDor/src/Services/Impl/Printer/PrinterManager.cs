@@ -33,7 +33,7 @@ namespace mideDor.Services.Impl.Printer
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private readonly FormatManager _formatManager;
 
-        private readonly List<IVirtualPrinter> _initilizedPrinters;
+        private readonly List<IVirtualPrinter> _initializedPrinters;
 
         private List<string> _installedPrinters;
 
@@ -48,7 +48,7 @@ namespace mideDor.Services.Impl.Printer
         {
             _registryManager = registryManager;
             _formatManager = formatManager;
-            _initilizedPrinters = new List<IVirtualPrinter>();
+            _initializedPrinters = new List<IVirtualPrinter>();
             // These names are matched exactly, with case-sensitive comparison, in
             // IsPrinterSupported and in the switch in InitPdfPrinter.
             _supportedPrinters = new List<string>
@@ -100,7 +100,7 @@ namespace mideDor.Services.Impl.Printer
 
                 // A printer is recorded only after every earlier step succeeds, so
                 // RestorePrinterSettings never touches a printer that failed to initialise.
-                _initilizedPrinters.Add(pdfPrinter);
+                _initializedPrinters.Add(pdfPrinter);
 
                 PrintCommand.Logger?.Info(
                     "Принтер инициализирован: " + pdfPrinter.GetType().Name,
@@ -195,7 +195,7 @@ namespace mideDor.Services.Impl.Printer
         {
             // Each printer is restored on its own; a failure is logged and the loop moves on to
             // the next printer.
-            foreach (var virtualPrinter in _initilizedPrinters)
+            foreach (var virtualPrinter in _initializedPrinters)
             {
                 try
                 {

@@ -71,8 +71,7 @@ namespace mideDor.Services.Impl.Windows
                 var titleBuffer = new StringBuilder(titleLength + 1);
                 NativeMethods.GetWindowText(windowHandle.RawPtr, titleBuffer, titleBuffer.Capacity);
 
-                var result = titleBuffer.ToString();
-                return result;
+                return titleBuffer.ToString();
             }
 
             return string.Empty;
