@@ -46,11 +46,11 @@ namespace solnoriaTableFromEntities
                     select p)
                 .ToList();
             var geometryTypes = SelectionUtils.GetAllowedGeometryEntityTypes();
-            var geometriEntities = (from p in entities
+            var geometryEntities = (from p in entities
                     where geometryTypes.Contains(p.GetType())
                     select p)
                 .ToList();
-            var lines = GeometryUtils.BreakGeometryEntitiesIntoLines(geometriEntities);
+            var lines = GeometryUtils.BreakGeometryEntitiesIntoLines(geometryEntities);
             // Lines are moved into UCS space so rows and columns are axis-aligned there; the
             // finished table is moved back by TransformByUCS.
             CoordinateSystemUtils.TransformLinesToUCS(lines, true);
@@ -71,7 +71,7 @@ namespace solnoriaTableFromEntities
             if (settings.IsDeleteonOnCreationNeeded)
             {
                 DeleteUnusedTextObjects(textEntities);
-                DeleteUnusedGeometryObjects(geometriEntities, lines);
+                DeleteUnusedGeometryObjects(geometryEntities, lines);
             }
 
             return true;

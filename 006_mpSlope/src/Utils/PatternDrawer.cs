@@ -277,8 +277,7 @@ namespace mpSlope.Utils
             polyline.SetEndWidthAt(1, 0);
             List<Entity> result = [polyline];
             SetPropertiesToMainLines(result);
-            List<Entity> result2 = [polyline];
-            return result2;
+            return [polyline];
         }
 
         /// <summary>
@@ -354,8 +353,7 @@ namespace mpSlope.Utils
             line.EndPoint = endPoint;
             result.Add(line);
             SetPropertiesToMainLines(result);
-            List<Entity> result2 = [line];
-            return result2;
+            return [line];
         }
 
         /// <summary>

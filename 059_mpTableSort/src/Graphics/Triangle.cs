@@ -125,8 +125,7 @@ namespace mpTableSort.Graphics
         private static double GetViewScale()
         {
             // VIEWSIZE is the view height in drawing units, read again on every redraw.
-            var result = (double)Application.GetSystemVariable(ViewSize);
-            return result;
+            return (double)Application.GetSystemVariable(ViewSize);
         }
     }
 }

@@ -177,8 +177,7 @@ namespace solnoriaTableFromEntities.Utils
             var max = extents.MaxPoint;
             var min = extents.MinPoint;
             // Midpoint of the box; min (0,0) and max (10,4) give the centre (5,2).
-            var result = min + (max - min) / 2;
-            return result;
+            return min + (max - min) / 2;
         }
 
         /// <summary> Получение экстентов текстового объекта</summary>
@@ -349,10 +348,10 @@ namespace solnoriaTableFromEntities.Utils
         public static Extents3d GetActualGeometricExtents(MText mtext)
         {
             var textLocation = mtext.Location;
-            var atualWidth = mtext.ActualWidth;
+            var actualWidth = mtext.ActualWidth;
             var actualHeight = mtext.ActualHeight;
 
-            var finalXWidth = atualWidth;
+            var finalXWidth = actualWidth;
             double left = 0; // default for left, bottom, middle
             double bottom = 0;
             var middle = 0d;

@@ -55,15 +55,15 @@ namespace solnoriaTableFromEntities.Utils
                         var row = rows[k];
                         var rowY = row.StartPoint.Y;
                         // Жесткое условие на вхождение линии в пределах высот строк
-                        var spaceBeetweenFirstAndSecondText = Math.Abs(firstMin.Y - rowY);
-                        var spaceBeetweenSecondAndLastText = Math.Abs(rowY - lastMax.Y);
-                        var firstTexHeight = EntityUtils.GetTextEntityHeight(firstEntity);
+                        var spaceBetweenFirstAndSecondText = Math.Abs(firstMin.Y - rowY);
+                        var spaceBetweenSecondAndLastText = Math.Abs(rowY - lastMax.Y);
+                        var firstTextHeight = EntityUtils.GetTextEntityHeight(firstEntity);
                         var secondTextHeight = EntityUtils.GetTextEntityHeight(secondEntity);
 
                         // A zero text height gives an infinite or NaN ratio, so such a text never
                         // matches.
-                        var mulOne = spaceBeetweenFirstAndSecondText / firstTexHeight;
-                        var mulTwo = spaceBeetweenSecondAndLastText / secondTextHeight;
+                        var mulOne = spaceBetweenFirstAndSecondText / firstTextHeight;
+                        var mulTwo = spaceBetweenSecondAndLastText / secondTextHeight;
                         var maxMul = 0.5;
                         // Если отступ текста сверху больше половины высоты текстовой строки или больше половины от высоты нижней текстовой строки, то пропускается
                         if (mulOne > maxMul || mulTwo > maxMul)

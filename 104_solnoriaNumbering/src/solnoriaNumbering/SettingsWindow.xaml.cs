@@ -26,7 +26,7 @@ namespace solnoriaNumbering
             // applied.
             ContentRendered += (_, _) =>
             {
-                // strange cornerRadius setter for PrefixTextBox and SuffixTextBox (#101)
+                // strange cornerRadius setter for PrefixTextBox and SuffixTextBox
                 var prefixTextBoxCornerRadius = (CornerRadius) PrefixTextBox.GetValue(
                     ModPlusStyle.Controls.ControlsAssist.CornerRadiusProperty);
                 prefixTextBoxCornerRadius.BottomRight = 0;

@@ -801,19 +801,19 @@ public class UserConfiguration : ObservableObject, ICloneable<UserConfiguration>
             var attributes = EntityHelper.GetValidBlockAttributes(block);
             foreach (var attributeName in attributes)
             {
-                var attrubuteData = new AttributeData(attributeName.Tag, false);
-                blockData.Attributes.Add(attrubuteData);
+                var attributeData = new AttributeData(attributeName.Tag, false);
+                blockData.Attributes.Add(attributeData);
                 // ParentBlock is set after the attribute is created unchecked, so setting the
                 // saved state below updates the block's combined state.
-                attrubuteData.ParentBlock = blockData;
+                attributeData.ParentBlock = blockData;
                 // Saved states match by block name then attribute tag; attributes without a saved
                 // entry stay unchecked.
                 var bd = slfInConfig.FirstOrDefault(b => b.Name == block.Name);
                 if (bd is not null)
                 {
                     var attr = bd.Attributes;
-                    var bd2 = attr.FirstOrDefault(l => l.Name == attrubuteData.Name);
-                    if (bd2 is not null) attrubuteData.IsChecked = bd2.IsChecked;
+                    var savedAttribute = attr.FirstOrDefault(l => l.Name == attributeData.Name);
+                    if (savedAttribute is not null) attributeData.IsChecked = savedAttribute.IsChecked;
                 }
             }
 

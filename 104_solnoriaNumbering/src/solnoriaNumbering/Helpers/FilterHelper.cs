@@ -318,8 +318,7 @@ public static class FilterHelper
             }
         }
 
-        var sFilter = new SelectionFilter(tvsFilter.ToArray());
-        return sFilter;
+        return new SelectionFilter(tvsFilter.ToArray());
     }
 
     public static SelectionFilter GetFilterForTables()
@@ -334,8 +333,7 @@ public static class FilterHelper
         string dxfNames = GetTypeFilterString(allowedTypes);
         tvsFilter.Add(new TypedValue((int)DxfCode.Start, dxfNames));
         
-        var sFilter = new SelectionFilter(tvsFilter.ToArray());
-        return sFilter;
+        return new SelectionFilter(tvsFilter.ToArray());
     }
     
     /// <summary>

@@ -72,11 +72,11 @@ public class AttributeData : ObservableObject, IWindowData, ICloneable<Attribute
 
     public AttributeData Clone()
     {
-        var retbd = new AttributeData();
-        retbd.Name = Name;
+        var clone = new AttributeData();
+        clone.Name = Name;
         // The field is set directly so the clone does not touch a parent; BlockData.Clone sets
         // ParentBlock afterwards.
-        retbd._isChecked = IsChecked;
-        return retbd;
+        clone._isChecked = IsChecked;
+        return clone;
     }
 }
