@@ -149,7 +149,6 @@ namespace belviRex.Models.Wrappers
         /// </summary>
         public ProcessResultType ClearReference()
         {
-            // #576
             if (this.BuiltInParameter == BuiltInParameter.ELEM_TYPE_PARAM)
                 // невозможно очистить параметр типа - семейства
                 return ProcessResultType.NotFoundValidType;
