@@ -369,9 +369,7 @@ namespace mprElevations.Services
                 result += ":" + splitString[index];
             }
 
-            Reference newReference = Reference.ParseFromStableRepresentation(_doc, result);
-
-            return newReference;
+            return Reference.ParseFromStableRepresentation(_doc, result);
         }
 
 

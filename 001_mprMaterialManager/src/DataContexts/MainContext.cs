@@ -206,8 +206,7 @@ namespace mprMaterialManager.DataContexts
             get => _selectMaterial;
             set
             {
-                var mater = AllMaterials.FirstOrDefault(t => t.Id == value.Id);
-                _selectMaterial = mater;
+                _selectMaterial = AllMaterials.FirstOrDefault(t => t.Id == value.Id);
                 OnPropertyChanged(nameof(SelectMaterial));
             }
         }

@@ -24,7 +24,7 @@ namespace mprMaterialManager.Models
         /// </summary>
         public FillPatternElementWrapper()
         {
-            IsEmty = true;
+            IsEmpty = true;
             ElementId = ElementId.InvalidElementId;
             Name = Language.GetItem("t5");
         }
@@ -45,7 +45,7 @@ namespace mprMaterialManager.Models
         public bool IsSolid { get; }
 
         /// <summary>Является элементом "Нет изображения"</summary>
-        public bool IsEmty { get; }
+        public bool IsEmpty { get; }
 
         /// <summary>Проверка эквивалентности</summary>
         /// <param name="fillPatternElementWrapper">Элемент</param>
@@ -53,10 +53,10 @@ namespace mprMaterialManager.Models
         public bool IsEqual(FillPatternElementWrapper fillPatternElementWrapper)
         {
             // Two "no pattern" entries are equal; one of them against a real pattern never is.
-            if (fillPatternElementWrapper.IsEmty && IsEmty)
+            if (fillPatternElementWrapper.IsEmpty && IsEmpty)
                 return true;
 
-            if (fillPatternElementWrapper.IsEmty || IsEmty)
+            if (fillPatternElementWrapper.IsEmpty || IsEmpty)
                 return false;
 
             // The pattern definitions are compared, not element ids, so distinct elements with the

@@ -1774,9 +1774,7 @@ namespace mprContextFilter.ViewModels
                 }
             }
 
-            var res = elementIds.Distinct().ToList();
-
-            return res;
+            return elementIds.Distinct().ToList();
         }
 
         /// <summary>

@@ -264,8 +264,7 @@ namespace syriRix.Commands
                 new FittingConnectSelectionFilter(),
                 promptMessage);
             pickedPoint = selectedObject.GlobalPoint;
-            var element = uiDoc.Document.GetElement(selectedObject);
-            return element;
+            return uiDoc.Document.GetElement(selectedObject);
         }
 
         private MepSystem GetMepSystem(Element element)

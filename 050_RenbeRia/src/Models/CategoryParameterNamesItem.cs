@@ -81,10 +81,10 @@ namespace RenbeRia.Models
         {
             // Calls Clone on Category with no null check, so a null Category throws here. A null
             // list passes null on, and the constructor then throws on it.
-            var buitInCategory = Category.Clone();
+            var builtInCategory = Category.Clone();
             var instanceParameters = InstanceParameters?.Select(p => p.Clone()).ToList();
             var typeParameters = TypeParameters?.Select(p => p.Clone()).ToList();
-            return new CategoryParameterNamesItem(buitInCategory, instanceParameters, typeParameters);
+            return new CategoryParameterNamesItem(builtInCategory, instanceParameters, typeParameters);
         }
     }
 }

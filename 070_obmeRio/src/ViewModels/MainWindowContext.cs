@@ -586,7 +586,7 @@ namespace obmeRio.ViewModels
                 // each other in the list.
                 var worksetWrapper = new WorksetWrapper(workset.Id, workset.Name);
                 WorksetOptions.Add(worksetWrapper);
-                if (IsEqualsWorsketIds(workset.Id, activeWorksetId))
+                if (IsEqualsWorksetIds(workset.Id, activeWorksetId))
                     SelectedWorkset = worksetWrapper;
             }
 
@@ -599,7 +599,7 @@ namespace obmeRio.ViewModels
             OnPropertyChanged(nameof(CanSelectWorkset));
         }
 
-        private static bool IsEqualsWorsketIds(WorksetId? first, WorksetId? second)
+        private static bool IsEqualsWorksetIds(WorksetId? first, WorksetId? second)
         {
             // Two null ids count as different, so a missing active workset never matches.
             return first is not null && second is not null && first.IntegerValue == second.IntegerValue;

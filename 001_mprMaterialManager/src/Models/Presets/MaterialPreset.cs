@@ -247,7 +247,7 @@ namespace mprMaterialManager.Models.Presets
         /// </summary>
         private static string GetPatternName(FillPatternElementWrapper fillPatternElement)
         {
-            return fillPatternElement == null || fillPatternElement.IsEmty
+            return fillPatternElement == null || fillPatternElement.IsEmpty
                 ? string.Empty
                 : fillPatternElement.Name;
         }
@@ -279,7 +279,7 @@ namespace mprMaterialManager.Models.Presets
             // Name comparison is exact and case sensitive. The first match wins if several
             // patterns qualify.
             var match = fillPatternElements.FirstOrDefault(p =>
-                !p.IsEmty
+                !p.IsEmpty
                 && p.Name == name
                 && p.FillPattern?.Target == target);
             if (match != null)

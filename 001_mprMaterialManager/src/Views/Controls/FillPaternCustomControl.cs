@@ -74,7 +74,7 @@ namespace mprMaterialManager.Views.Controls
             var rect = new Rect(RenderSize);
             drawingContext.DrawRectangle(Brushes.Transparent, null, rect);
             var pattern = FillPattern;
-            if (pattern == null || pattern.IsEmty)
+            if (pattern == null || pattern.IsEmpty)
                 return;
             var brush = new SolidColorBrush(Color);
             if (pattern.IsSolid)

@@ -91,9 +91,9 @@ namespace mprMaterialManager.Views.Controls
                 // A fresh CollectionViewSource gives this control its own view, so its sort does
                 // not reorder the default view other controls bind to.
                 ICollectionView view = new CollectionViewSource() { Source = collection }.View;
-                // Descending on IsEmty puts entries where it is true ahead of the rest; names then
+                // Descending on IsEmpty puts entries where it is true ahead of the rest; names then
                 // sort A to Z within each group.
-                view.SortDescriptions.Add(new SortDescription(nameof(FillPatternElementWrapper.IsEmty), ListSortDirection.Descending));
+                view.SortDescriptions.Add(new SortDescription(nameof(FillPatternElementWrapper.IsEmpty), ListSortDirection.Descending));
                 view.SortDescriptions.Add(new SortDescription(nameof(FillPatternElementWrapper.Name), ListSortDirection.Ascending));
 
                 SetValue(FillPatternsViewPropertyKey, view);

@@ -678,7 +678,7 @@ internal class TabsService : BaseTabsService
                                         foreach (var sheetId in sheetIds)
                                         {
                                             UiApplication.ActiveUIDocument!.ActiveView =
-                                                (View)(ViewSheet)document.GetElement(sheetId);
+                                                (ViewSheet)document.GetElement(sheetId);
                                         }
                                     });
                                 }
