@@ -125,13 +125,13 @@ public class BaseContext : ObservableObject
     public static ICommand BrowserItemCheckStatusChangedCommand => new RelayCommand<MultiBindingValues>(
         objects =>
         {
-            object eventSource = ((List<object>)objects.Values)[0];
+            object eventSource = objects.Values[0];
             if (eventSource is BrowserView browserView)
             {
                 // The second bound value holds the current selection; only a view that is itself
                 // in the selection pushes its state to the others, so a single click changes just
                 // one row.
-                List<BrowserView> items = ((IList<object>)((List<object>)objects.Values)[1])
+                List<BrowserView> items = ((IList<object>)objects.Values[1])
                     .OfType<BrowserView>().ToList();
                 if (items.Contains(browserView))
                 {
@@ -149,10 +149,10 @@ public class BaseContext : ObservableObject
     public static ICommand BrowserItemViewportTypeChangedCommand => new RelayCommand<MultiBindingValues>(
         objects =>
         {
-            object eventSource = ((List<object>)objects.Values)[0];
+            object eventSource = objects.Values[0];
             if (eventSource is BrowserView browserView)
             {
-                List<BrowserView> items = ((IList<object>)((List<object>)objects.Values)[1])
+                List<BrowserView> items = ((IList<object>)objects.Values[1])
                     .OfType<BrowserView>().ToList();
                 if (items.Contains(browserView))
                 {

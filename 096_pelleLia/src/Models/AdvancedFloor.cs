@@ -171,7 +171,7 @@ namespace pelleLia.Models
                 try
                 {
                     // Openings fit for reinforcement come first. If building the openings fails,
-                    // only an error box is shown and Openings stays null, which ClearCahcedData
+                    // only an error box is shown and Openings stays null, which ClearCachedData
                     // would then hit.
                     Openings = GetOpenings().OrderBy(o => !o.IsValidForCreateReinforcement).ToList();
                 }
@@ -196,7 +196,7 @@ namespace pelleLia.Models
         /// <summary>
         /// Очистка закешированных данных
         /// </summary>
-        public void ClearCahcedData()
+        public void ClearCachedData()
         {
             HelpLines.Clear();
 

@@ -26,11 +26,11 @@ namespace pelleLia.Models
         /// </summary>
         /// <param name="advancedFloor">AdvancedFloor</param>
         /// <param name="floorOpeningGeometry">FloorOpeningGeometry</param>
-        /// <param name="defultReinforcementData">ReinforcementData</param>
+        /// <param name="defaultReinforcementData">ReinforcementData</param>
         public FloorOpening(
             AdvancedFloor advancedFloor,
             FloorOpeningGeometry floorOpeningGeometry,
-            FloorOpeningReinforcementData defultReinforcementData)
+            FloorOpeningReinforcementData defaultReinforcementData)
         {
             // A single geometry gives exactly one size entry, so DisplaySize and CheckIsSelected
             // use that outline's own length and height.
@@ -53,7 +53,7 @@ namespace pelleLia.Models
                 ReinforcementData = new FloorOpeningReinforcementData();
                 // The defaults are copied into a fresh instance so that each opening can change
                 // its own settings.
-                ReinforcementData.SetFrom(defultReinforcementData);
+                ReinforcementData.SetFrom(defaultReinforcementData);
             }
         }
 
@@ -62,11 +62,11 @@ namespace pelleLia.Models
         /// </summary>
         /// <param name="advancedFloor">AdvancedFloor</param>
         /// <param name="groupOfFloorOpeningGeometries">Группа геометрий</param>
-        /// <param name="defultReinforcementData">ReinforcementData</param>
+        /// <param name="defaultReinforcementData">ReinforcementData</param>
         public FloorOpening(
             AdvancedFloor advancedFloor,
             IReadOnlyCollection<FloorOpeningGeometry> groupOfFloorOpeningGeometries,
-            FloorOpeningReinforcementData defultReinforcementData)
+            FloorOpeningReinforcementData defaultReinforcementData)
         {
             // Every member of the group adds a size, so with the "any side" rule one small member
             // is enough to deselect the merged opening.
@@ -92,7 +92,7 @@ namespace pelleLia.Models
             {
                 Selected = CheckIsSelected();
                 ReinforcementData = new FloorOpeningReinforcementData();
-                ReinforcementData.SetFrom(defultReinforcementData);
+                ReinforcementData.SetFrom(defaultReinforcementData);
             }
         }
 

@@ -31,9 +31,8 @@ namespace pelleLia.Models
                 {
                     if (!double.IsNaN(Length))
                     {
-                        var lengthTmp = Length.FtToMm();
                         // Example: 1.5 ft converts to 457.2 mm and rounds to 457.
-                        _lengthInMm = (int)Math.Round(lengthTmp);
+                        _lengthInMm = (int)Math.Round(Length.FtToMm());
                     }
                     else
                         _lengthInMm = 0;
@@ -52,8 +51,7 @@ namespace pelleLia.Models
                 {
                     if (!double.IsNaN(Height))
                     {
-                        var heightTmp = Height.FtToMm();
-                        _heightInMm = (int)Math.Round(heightTmp);
+                        _heightInMm = (int)Math.Round(Height.FtToMm());
                     }
                     else
                         _heightInMm = 0;

@@ -756,7 +756,7 @@ public partial class MainViewModel : ObservableObject
                         // from them.
                         rd.ChangeReinforcementDataByMeshCount();
                         rd.ClearBackgroundTopAndBottomCoverCachedValue();
-                        advancedFloor.ClearCahcedData();
+                        advancedFloor.ClearCachedData();
 
                         // calculate help lines
                         try
@@ -1180,9 +1180,7 @@ public partial class MainViewModel : ObservableObject
                 dictionary.Add(advancedFloor.Floor.Id, advancedFloor.Floor);
         }
 
-        var result = dictionary.Select(p => p.Value);
-
-        return result;
+        return dictionary.Select(p => p.Value);
     }
 
     private void RemoveOldReinforcement(IEnumerable<AdvancedFloor> selectedAdvancedFloors)
@@ -1271,16 +1269,16 @@ public partial class MainViewModel : ObservableObject
                     {
                         // A BuiltInParameter value of -1 marks a non-built-in parameter. Those are
                         // matched on the rebar by name instead.
-                        var sistemParameter = (long)bip != -1
+                        var systemParameter = (long)bip != -1
                             ? rebarInSystem.get_Parameter(bip)
                             : rebarInSystem.LookupParameter(pName);
-                        if (sistemParameter == null)
+                        if (systemParameter == null)
                             continue;
                         try
                         {
                             // A read-only or otherwise rejected parameter is skipped, so one
                             // failure does not stop the rest.
-                            sistemParameter.Set(parameter.AsString());
+                            systemParameter.Set(parameter.AsString());
                         }
                         catch
                         {

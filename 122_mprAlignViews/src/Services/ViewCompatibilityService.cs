@@ -225,8 +225,7 @@ namespace mprAlignViews.Services
 
             var matchBottomLeft = Math.Abs(sMin.X - tMin.X) <= tolX && Math.Abs(sMin.Y - tMin.Y) <= tolY;
             var matchTopRight = Math.Abs(sMax.X - tMax.X) <= tolX && Math.Abs(sMax.Y - tMax.Y) <= tolY;
-            var result = matchBottomLeft && matchTopRight;
-            return result;
+            return matchBottomLeft && matchTopRight;
         }
 
         /// <summary>

@@ -1525,7 +1525,7 @@ namespace pelleLia.Utils.ReinforcementCalculation
             var endCover = data.RebarsEndCover.MmToFt();
             // Cached data is cleared because intersection data is set again below from the area
             // reinforcement bars.
-            advancedFloor.ClearCahcedData();
+            advancedFloor.ClearCachedData();
             foreach (var areaReinforcement in areaReinforcements)
             {
                 foreach (var rebarInSystemId in areaReinforcement.GetRebarInSystemIds())
@@ -2028,8 +2028,7 @@ namespace pelleLia.Utils.ReinforcementCalculation
                 }
             }
 
-            var res = lst.OrderBy(t => t.Item1).Last().Item2;
-            return res;
+            return lst.OrderBy(t => t.Item1).Last().Item2;
         }
 
         /// <summary>
