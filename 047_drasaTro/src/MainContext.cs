@@ -432,7 +432,7 @@ namespace drasaTro
         {
             get => new RelayCommand<MultiBindingValues>(objects =>
             {
-                var values = (List<object>)objects.Values;
+                var values = objects.Values;
                 if (values[0] is BrowserGroup browserGroup)
                 {
                     // A group click checks or unchecks its whole visible subtree. The

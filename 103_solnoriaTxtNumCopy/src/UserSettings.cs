@@ -31,7 +31,7 @@ namespace solnoriaTxtNumCopy
         #region Private
 
         private bool _curvePasteAmountMode;
-        private bool _curvePasteVertexOnlyMoe;
+        private bool _curvePasteVertexOnlyMode;
         private bool _curveDivisionPasteMode;
         private bool _leadingZeroesNeeded;
         private bool _curvePasteMode;
@@ -141,10 +141,10 @@ namespace solnoriaTxtNumCopy
         /// </summary>
         public bool CurvePasteVertexOnlyMode
         {
-            get => _curvePasteVertexOnlyMoe;
+            get => _curvePasteVertexOnlyMode;
             set
             {
-                _curvePasteVertexOnlyMoe = value;
+                _curvePasteVertexOnlyMode = value;
                 OnPropertyChanged(nameof(CurvePasteVertexOnlyMode));
                 OnPropertyChanged(nameof(IsEnabledCurvePasteDistance));
             }

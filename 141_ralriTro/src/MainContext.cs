@@ -548,11 +548,11 @@ namespace ralriTro
                 if (!keyValuePairs.ContainsKey(0))
                     keyValuePairs.Add(0, new List<BrowserGroup>());
 
-                var notOrgLlist = Language.GetItem(@"notOrganized");
+                var notOrganizedName = Language.GetItem(@"notOrganized");
                 // This fallback is used when the localization key returns no text.
-                if (string.IsNullOrEmpty(notOrgLlist))
-                    notOrgLlist = @"!Not organized";
-                var otherGroup = new BrowserGroup(notOrgLlist);
+                if (string.IsNullOrEmpty(notOrganizedName))
+                    notOrganizedName = @"!Not organized";
+                var otherGroup = new BrowserGroup(notOrganizedName);
 
                 foreach (var view in notOrganized)
                 {

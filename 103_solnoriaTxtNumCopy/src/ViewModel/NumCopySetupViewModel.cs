@@ -122,7 +122,7 @@ namespace solnoriaTxtNumCopy.ViewModel
             // shown to the same precision.
             var format = TextFormatHelper.GetFormat(NumberToIncrement.Number, Settings.Increment);
             // Computed once from the first value only, and then used for all four lines.
-            bool? textExceeds100Onit = null;
+            bool? isTextShorterThan100 = null;
             // The preview shows the next four values. Example: 5 with step 2 gives 7, 9, 11, 13.
             for (var i = 1; i <= 4; i++)
             {
@@ -134,17 +134,17 @@ namespace solnoriaTxtNumCopy.ViewModel
 
                 if (Settings.SaveOriginalText)
                 {
-                    if (!textExceeds100Onit.HasValue)
+                    if (!isTextShorterThan100.HasValue)
                     {
-                        // The name is misleading: true means the rebuilt text is shorter than 100
-                        // characters, and only then is the full text shown.
-                        textExceeds100Onit = OriginalText
+                        // True means the rebuilt text is shorter than 100 characters, and only
+                        // then is the full text shown.
+                        isTextShorterThan100 = OriginalText
                             .Remove(NumberToIncrement.Position, NumberToIncrement.NumberString.Length)
                             .Insert(NumberToIncrement.Position, validValue)
                             .Length < 100;
                     }
 
-                    if (textExceeds100Onit.HasValue && textExceeds100Onit.Value)
+                    if (isTextShorterThan100.HasValue && isTextShorterThan100.Value)
                     {
                         IteratedString += OriginalText
                               .Remove(NumberToIncrement.Position, NumberToIncrement.NumberString.Length)

@@ -254,7 +254,7 @@ namespace mprTypeManager.DataContexts
                 // then refilters and rebuilds ParamItems, so columns are applied a second time
                 // afterwards against the new ParamItems.
                 AddColumnsFromUserConfig();
-                // CategoryItems stays null until UpdadeData has run, so during construction the
+                // CategoryItems stays null until UpdateData has run, so during construction the
                 // category step is skipped.
                 if (CategoryItems != null)
                 {
@@ -462,7 +462,7 @@ namespace mprTypeManager.DataContexts
                 if (!_isPopupSelectCategoriesOpen)
                 {
                     UpdateLinks();
-                    UpdateSelectedCategoty();
+                    UpdateSelectedCategory();
                 }
             }
         }
@@ -529,7 +529,7 @@ namespace mprTypeManager.DataContexts
         /// Команда, которая выполняется при загрузке окна
         /// </summary>
         public ICommand LoadedWindowCommand => new RelayCommand(() =>
-            Execute(UpdadeData));
+            Execute(UpdateData));
 
         /// <summary>
         /// Команда выполняется при изменении ListView для семейств
@@ -599,7 +599,7 @@ namespace mprTypeManager.DataContexts
         public ICommand EditParametersFromRevitCommand => new RelayCommand<MainWindow>(win =>
             Execute(() =>
             {
-                if (_revitService.OpenEditParamertersDialog(SelectedTypeItem.Id))
+                if (_revitService.OpenEditParametersDialog(SelectedTypeItem.Id))
                 {
                     DialogManager.ShowMessageAsync(win,
                         Language.GetItem("msg3"));
@@ -635,10 +635,10 @@ namespace mprTypeManager.DataContexts
         public ICommand UpdateAllCommand => new RelayCommand(() =>
             Execute(() =>
             {
-                // TypeItems is cleared before reloading. UpdadeData assigns a new list, and the
+                // TypeItems is cleared before reloading. UpdateData assigns a new list, and the
                 // old selection is re-resolved by Id through SelectTypeItem.
                 TypeItems.Clear();
-                UpdadeData();
+                UpdateData();
                 if (SelectedTypeItem != null)
                     SelectTypeItem = SelectedTypeItem;
             }));
@@ -656,7 +656,7 @@ namespace mprTypeManager.DataContexts
             _revitService.DeleteTypes(SelectedTypeItems, () =>
             {
                 TypeItems.Clear();
-                UpdadeData();
+                UpdateData();
             });
         }), _ => CanDeleteSelectedTypes());
 
@@ -947,7 +947,7 @@ namespace mprTypeManager.DataContexts
             {
                 SelectedTypeItem = typeItem;
                 ShowDataGridInstances = typeItem.CountInstance > 0;
-                UpdateDataGridIntancesColumns(typeItem);
+                UpdateDataGridInstancesColumns(typeItem);
             }
 
             OnPropertyChanged(nameof(ShowDataGridInstances));
@@ -985,7 +985,7 @@ namespace mprTypeManager.DataContexts
             return false;
         }
 
-        private void UpdateDataGridIntancesColumns(TypeItem typeItem)
+        private void UpdateDataGridInstancesColumns(TypeItem typeItem)
         {
             SelectedFamilyInstanceItems = typeItem.FamilyInstances;
             // Only the columns this class added are removed, so any static columns in the grid
@@ -1100,7 +1100,7 @@ namespace mprTypeManager.DataContexts
         /// <summary>
         /// Обновление данных при запуске плагина
         /// </summary>
-        private void UpdadeData()
+        private void UpdateData()
         {
             // For a family document, only the filtered list is emptied. TypeItems, the categories,
             // and the columns are left as they were.
@@ -1152,11 +1152,11 @@ namespace mprTypeManager.DataContexts
                 // Activating another view of the same document does not reload.
                 if (_docHash == docHash) return;
                 _docHash = docHash;
-                UpdadeData();
+                UpdateData();
             });
         }
 
-        private void UpdateSelectedCategoty()
+        private void UpdateSelectedCategory()
         {
             if (CurrentConfigurationItem != null)
             {

@@ -56,7 +56,7 @@ namespace mprTypeManager.Services
             {
                 // The query runs once before the transaction; only edited items are written
                 // back.
-                var paramItemsChanded = _dsTypeItems
+                var paramItemsChanged = _dsTypeItems
                     .Values.SelectMany(t => t.ParamItems)
                     .Where(p => p.IsChanged)
                     .ToList();
@@ -64,7 +64,7 @@ namespace mprTypeManager.Services
                 using (Transaction t = new Transaction(RenbeRia.ModPlus.UiApplication.ActiveUIDocument.Document))
                 {
                     t.Start(Language.GetItem("tr1"));
-                    foreach (ParamItem paramItem in paramItemsChanded)
+                    foreach (ParamItem paramItem in paramItemsChanged)
                     {
                         Parameter parameter = paramItem.Parameter;
                         object value = paramItem.Value;
@@ -109,7 +109,7 @@ namespace mprTypeManager.Services
                     // again; it is taken only once the whole save is committed.
                     if (t.Commit() == TransactionStatus.Committed)
                     {
-                        foreach (ParamItem paramItem in paramItemsChanded)
+                        foreach (ParamItem paramItem in paramItemsChanged)
                             paramItem.TakeSnapshot();
                     }
                 }
@@ -166,7 +166,7 @@ namespace mprTypeManager.Services
         /// Returns true only when PostCommand throws InvalidOperationException; the dialog opens
         /// after this method ends, once the command runs.
         /// </summary>
-        public bool OpenEditParamertersDialog(ElementId typeId)
+        public bool OpenEditParametersDialog(ElementId typeId)
         {
             var ids = new List<ElementId> { typeId };
             var uiDoc = RenbeRia.ModPlus.UiApplication;

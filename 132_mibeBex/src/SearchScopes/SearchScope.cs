@@ -81,8 +81,7 @@ namespace mibeBex.SearchScopes
             // A strategy is built on every call from the current settings. A null or empty return
             // means no match.
             var strategy = FindAndReplacementStrategyFactory.CreateStrategy(searchSettings);
-            var result = strategy.IsMatch(value, searchSettings, out matches);
-            return result;
+            return strategy.IsMatch(value, searchSettings, out matches);
         }
     }
 }

@@ -487,13 +487,12 @@ namespace ixriDor.DataContexts
         private List<MepCurveWrapper> GetMepCurvsFromCondition(Condition condition)
         {
             var doc = RenbeRia.ModPlus.UiApplication.ActiveUIDocument.Document;
-            var list = new FilteredElementCollector(doc)
+            return new FilteredElementCollector(doc)
                 .WhereElementIsNotElementType()
                 .Where(condition.ElementApplyFilter.IsMatch)
                 .OfType<MEPCurve>()
                 .Select(e => new MepCurveWrapper(e))
                 .ToList();
-            return list;
         }
 
         /// <summary>
