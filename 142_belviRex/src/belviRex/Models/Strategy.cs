@@ -1139,8 +1139,7 @@ namespace belviRex.Models
             if (targetTypeParameters is not null && targetTypeParameters.Count > 0)
                 return targetTypeParameters;
 
-            var elementParameters = ElementApplyFilter.SearchParameterNamesFromInstancesInCurrentDocument(targetCategories).ToList();
-            return elementParameters;
+            return ElementApplyFilter.SearchParameterNamesFromInstancesInCurrentDocument(targetCategories).ToList();
         }
 
         private List<RevitBuiltInCategory> GetTargetCategoriesForParameterSearch(Rule rule,

@@ -78,8 +78,7 @@ namespace Expression.Core.Expression
             }
 
             result.AddRange(nonNumbers);
-            var joined = string.Join(separator, result);
-            return joined;
+            return string.Join(separator, result);
         }
 
         private sealed class NumberItem

@@ -709,20 +709,16 @@ namespace belviRex.Models.Wrappers {
         private ElementId ComputeHostId() {
             switch (Element) {
                 case Rebar rebar: {
-                    var result = rebar.GetHostId();
-                    return result;
+                    return rebar.GetHostId();
                 }
                 case AreaReinforcement areaReinforcement: {
-                    var result = areaReinforcement.GetHostId();
-                    return result;
+                    return areaReinforcement.GetHostId();
                 }
                 case PathReinforcement pathReinforcement: {
-                    var result = pathReinforcement.GetHostId();
-                    return result;
+                    return pathReinforcement.GetHostId();
                 }
                 case RebarContainer rebarContainer: {
-                    var result = rebarContainer.GetHostId();
-                    return result;
+                    return rebarContainer.GetHostId();
                 }
                 case FamilyInstance {Host: not null} familyInstance:
                     return familyInstance.Host.Id;

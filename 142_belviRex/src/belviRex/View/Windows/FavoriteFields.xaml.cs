@@ -12,12 +12,12 @@ namespace belviRex.View.Windows
         /// <summary>
         /// Initializes a new instance of the <see cref="FavoriteFields"/> class.
         /// </summary>
-        /// <param name="isInFormulaEdiror">A value indicating whether the window is opened from the formula editor.</param>
-        public FavoriteFields(bool isInFormulaEdiror = false)
+        /// <param name="isInFormulaEditor">A value indicating whether the window is opened from the formula editor.</param>
+        public FavoriteFields(bool isInFormulaEditor = false)
         {
             InitializeComponent();
             // Accepting is disabled when opened from the formula editor until a field is selected.
-            BtAccept.IsEnabled = !isInFormulaEdiror;
+            BtAccept.IsEnabled = !isInFormulaEditor;
             Title = Language.GetItem("t49");
             // The context saves the list on closing, or cancels the closing while keys clash.
             Closing += (_, e) => ((FavoriteFieldsContext)DataContext).OnClosingCommand.Execute(e);

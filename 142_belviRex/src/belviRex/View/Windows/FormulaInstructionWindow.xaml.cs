@@ -672,10 +672,10 @@ namespace belviRex.View.Windows
                 directMatch[i] = _tocEntries[i].Title.IndexOf(query, StringComparison.OrdinalIgnoreCase) >= 0;
             }
 
-            // Despite its name, this array ends up meaning "kept visible because of a relative".
+            // This array means "kept visible because of a relative".
             // It is filled by the upward pass and then the downward pass, and step 2 ORs it with
             // directMatch.
-            var ancestorHasFunction = new bool[n];
+            var visibleByRelative = new bool[n];
             // upward propagation: for each matching Function, mark its containing Section / FunctionGroup
             {
                 // This relies on _tocEntries being in document order: Section, then its
@@ -702,8 +702,8 @@ namespace belviRex.View.Windows
                             {
                                 // Functions that appear before any group header still reach their
                                 // section, because only the index that is set gets marked.
-                                if (curGroup >= 0) ancestorHasFunction[curGroup] = true;
-                                if (curSection >= 0) ancestorHasFunction[curSection] = true;
+                                if (curGroup >= 0) visibleByRelative[curGroup] = true;
+                                if (curSection >= 0) visibleByRelative[curSection] = true;
                             }
                             break;
                     }
@@ -711,7 +711,7 @@ namespace belviRex.View.Windows
                     // a matching FunctionGroup keeps its Section visible
                     if (entry.Kind == TocKind.FunctionGroup && directMatch[i] && curSection >= 0)
                     {
-                        ancestorHasFunction[curSection] = true;
+                        visibleByRelative[curSection] = true;
                     }
                 }
             }
@@ -732,12 +732,12 @@ namespace belviRex.View.Windows
                         // A matching section expands every group inside it, and through those
                         // groups every function inside it.
                         groupExpanded = directMatch[i] || sectionExpanded;
-                        if (sectionExpanded) ancestorHasFunction[i] = true;
+                        if (sectionExpanded) visibleByRelative[i] = true;
                         break;
                     case TocKind.Function:
                         if (sectionExpanded || groupExpanded)
                         {
-                            ancestorHasFunction[i] = true;
+                            visibleByRelative[i] = true;
                         }
                         break;
                 }
@@ -748,7 +748,7 @@ namespace belviRex.View.Windows
             {
                 // An empty or whitespace query never reaches here. The text is trimmed and the
                 // empty case returns early with every item made visible.
-                var visible = directMatch[i] || ancestorHasFunction[i];
+                var visible = directMatch[i] || visibleByRelative[i];
                 var element = _tocEntries[i].Element;
                 if (element is not null)
                 {
