@@ -241,13 +241,13 @@ namespace ModPlusAPI.DrawingControl.Controls
         /// </summary>
         private static object CoerceSelectedGeometryBorderThickness(DependencyObject d, object value)
         {
-            double newThinkness = (double)value;
-            if (double.IsNaN(newThinkness))
+            double newThickness = (double)value;
+            if (double.IsNaN(newThickness))
                 return 1;
             double minValue = 0.01;
-            if (MathUtils.DLE(newThinkness, minValue))
+            if (MathUtils.DLE(newThickness, minValue))
                 return minValue;
-            return newThinkness;
+            return newThickness;
         }
 
         /// <summary>Цвет грани геометрии при наведении на нее курсором мыши.</summary>
@@ -273,13 +273,13 @@ namespace ModPlusAPI.DrawingControl.Controls
         /// </summary>
         private static object CoerceMouseHoverGeometryBorderThickness(DependencyObject d, object value)
         {
-            double newThinkness = (double)value;
-            if (double.IsNaN(newThinkness))
+            double newThickness = (double)value;
+            if (double.IsNaN(newThickness))
                 return 1;
             double minValue = 0.01;
-            if (MathUtils.DLE(newThinkness, minValue))
+            if (MathUtils.DLE(newThickness, minValue))
                 return minValue;
-            return newThinkness;
+            return newThickness;
         }
 
         /// <summary>Расстояние в пикселах для выделения геометрии при наведении на нее курсором мыши.</summary>
@@ -361,13 +361,13 @@ namespace ModPlusAPI.DrawingControl.Controls
         /// </summary>
         private static object CoerceGripBorderThickness(DependencyObject d, object value)
         {
-            double newThinkness = (double)value;
-            if (double.IsNaN(newThinkness))
+            double newThickness = (double)value;
+            if (double.IsNaN(newThickness))
                 return 1;
             double minValue = 0.01;
-            if (MathUtils.DLE(newThinkness, minValue))
+            if (MathUtils.DLE(newThickness, minValue))
                 return minValue;
-            return newThinkness;
+            return newThickness;
         }
 
         /// <summary>Разрешить привязку к разметке.</summary>
@@ -437,13 +437,13 @@ namespace ModPlusAPI.DrawingControl.Controls
         /// </summary>
         private static object CoerceSnapDisplayThickness(DependencyObject d, object value)
         {
-            double newThinkness = (double)value;
-            if (double.IsNaN(newThinkness))
+            double newThickness = (double)value;
+            if (double.IsNaN(newThickness))
                 return 1;
             double minValue = 0.1;
-            if (MathUtils.DLE(newThinkness, minValue))
+            if (MathUtils.DLE(newThickness, minValue))
                 return minValue;
-            return newThinkness;
+            return newThickness;
         }
 
         /// <summary>Размер отображаемой привязки.</summary>
@@ -720,7 +720,7 @@ namespace ModPlusAPI.DrawingControl.Controls
             if (this._mouseHoverGeometry != null)
             {
                 this._mouseHoverGeometry.IsMouseHover = false;
-                this._mouseHoverGeometry = (IGeometry)null;
+                this._mouseHoverGeometry = null;
                 needRedraw = true;
             }
 
@@ -770,7 +770,7 @@ namespace ModPlusAPI.DrawingControl.Controls
                     if (this.IsReadOnly)
                         return;
 
-                    IGeometry nonInitGeom = (IGeometry)null;
+                    IGeometry nonInitGeom = null;
                     if (drawingDoc.NonIntializedSelectionGeom.Count > 0)
                         nonInitGeom = drawingDoc.NonIntializedSelectionGeom[0];
                     if (nonInitGeom != null)
@@ -779,14 +779,14 @@ namespace ModPlusAPI.DrawingControl.Controls
                         {
                             // false passes a preview point only. The shape stays unfinished until
                             // a click sends true.
-                            nonInitGeom.SetPoint(onDisplayPoint, false, drawingDoc, (IGeometry)null);
+                            nonInitGeom.SetPoint(onDisplayPoint, false, drawingDoc, null);
                             needRedraw = true;
                         }
                     }
 
                     if (this._selectedGripPoint != null)
                     {
-                        this._selectedGripPoint.SetGripPoint(onDisplayPoint, (IGeometry)null);
+                        this._selectedGripPoint.SetGripPoint(onDisplayPoint, null);
                         needRedraw = true;
                     }
 
@@ -906,7 +906,7 @@ namespace ModPlusAPI.DrawingControl.Controls
                 // Формируем новую геометрию
                 //
 
-                IGeometry nonInitGeom = (IGeometry)null;
+                IGeometry nonInitGeom = null;
                 if (drawingDoc.NonIntializedSelectionGeom.Count > 0)
                     nonInitGeom = drawingDoc.NonIntializedSelectionGeom[0];
 
@@ -939,7 +939,7 @@ namespace ModPlusAPI.DrawingControl.Controls
                         rectangle1.DontChangeFirstPoint = false;
                     }
 
-                    this._selectedGripPoint = (GripVisualWrapper)null;
+                    this._selectedGripPoint = null;
                     drawingDoc.IsInCommand = false;
 
                     this.InvalidateVisual();
@@ -1113,7 +1113,7 @@ namespace ModPlusAPI.DrawingControl.Controls
             // Не заполняем фон  (за исключением фона чертежа - свойство Background)
             //
 
-            dc.DrawRectangle(this.Background, (Pen)null, new Rect(0.0, 0.0, actSize.Width, actSize.Height));
+            dc.DrawRectangle(this.Background, null, new Rect(0.0, 0.0, actSize.Width, actSize.Height));
 
             DrawingDocument drawingDoc = Document;
             if (drawingDoc == null)
@@ -1347,7 +1347,7 @@ namespace ModPlusAPI.DrawingControl.Controls
                 if (drawingDoc.IsLimited)
                 {
                     // Any grip drag in progress is abandoned before the view changes.
-                    this._selectedGripPoint = (GripVisualWrapper)null;
+                    this._selectedGripPoint = null;
                     this.PlaceLimitedDrawingInTheCenter();
                 }
             }
@@ -1749,7 +1749,7 @@ namespace ModPlusAPI.DrawingControl.Controls
         /// </summary>
         private void BeforeCommandStart()
         {
-            this.RunningCommand = (ICommand)null;
+            this.RunningCommand = null;
             this._inSelectionMove = false;
             this._isPrevMovePointSet = false;
 
@@ -1771,7 +1771,7 @@ namespace ModPlusAPI.DrawingControl.Controls
                 drawingDoc.DeleteNonInitializedGeometry();
             }
 
-            this.RunningCommand = (ICommand)null;
+            this.RunningCommand = null;
             this._inSelectionMove = false;
             this._isPrevMovePointSet = false;
         }
@@ -1806,7 +1806,7 @@ namespace ModPlusAPI.DrawingControl.Controls
             {
                 GripVisualWrapper gripVisualWrapper = visual as GripVisualWrapper;
                 if (gripVisualWrapper != null)
-                    return (DrawingVisual)gripVisualWrapper;
+                    return gripVisualWrapper;
                 GeometryVisualWrapper geometryVisualWrapper = visual as GeometryVisualWrapper;
                 if (geometryVisualWrapper == null)
                 {
@@ -1818,7 +1818,7 @@ namespace ModPlusAPI.DrawingControl.Controls
                     continue;
                 }
 
-                return (DrawingVisual)geometryVisualWrapper;
+                return geometryVisualWrapper;
             }
 
             return null;

@@ -241,8 +241,8 @@ namespace ModPlusAPI.DrawingControl.Geometry
             // hover distance either side.
             if (selectionParameters != null && MathUtils.DGT(selectionParameters.MouseHoverDistance, 0))
             {
-                Pen thicknessPan = new Pen(new SolidColorBrush(Colors.Transparent), BorderThickness + selectionParameters.MouseHoverDistance);
-                dc.DrawEllipse(null, thicknessPan, centerPnt, dbRadius, dbRadius);
+                Pen thicknessPen = new Pen(new SolidColorBrush(Colors.Transparent), BorderThickness + selectionParameters.MouseHoverDistance);
+                dc.DrawEllipse(null, thicknessPen, centerPnt, dbRadius, dbRadius);
             }
         }
 
@@ -388,9 +388,7 @@ namespace ModPlusAPI.DrawingControl.Geometry
         public override List<string> GetDisplayGeometryProperties()
         {
             // Только свойства самого объекта, а не базового
-            var lPropNames = new List<string>{PropCenterPointX, PropCenterPointY, PropRadius };
-            
-            return lPropNames;
+            return new List<string>{PropCenterPointX, PropCenterPointY, PropRadius };
         }
 
         /// <summary>
@@ -511,10 +509,10 @@ namespace ModPlusAPI.DrawingControl.Geometry
 
             // The keys are copied into a list because SetPropertyValue may change Dependencies
             // while they are being iterated.
-            var lDependecyIndexes = Dependencies.Keys.ToList();
-            foreach (var dependecyIndex in lDependecyIndexes)
+            var lDependencyIndexes = Dependencies.Keys.ToList();
+            foreach (var dependencyIndex in lDependencyIndexes)
             {
-                var lRelations = Dependencies[dependecyIndex];
+                var lRelations = Dependencies[dependencyIndex];
                 if (lRelations == null)
                     continue;
                 foreach (var relation in lRelations)
@@ -528,9 +526,9 @@ namespace ModPlusAPI.DrawingControl.Geometry
                     if (!geom.GetPointOnGeometry(relation, out var pointOnGeom))
                         continue;
                     var propName = string.Empty;
-                    if (dependecyIndex == (int)GripIndexes.CenterPoint)
+                    if (dependencyIndex == (int)GripIndexes.CenterPoint)
                         propName = PropCenterPoint;
-                    else if (dependecyIndex == (int)GripIndexes.RadiusPoint)
+                    else if (dependencyIndex == (int)GripIndexes.RadiusPoint)
                         propName = PropRadiusPoint;
                     if (string.IsNullOrEmpty(propName))
                         continue;

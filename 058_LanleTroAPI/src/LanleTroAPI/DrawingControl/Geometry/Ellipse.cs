@@ -648,10 +648,8 @@ namespace ModPlusAPI.DrawingControl.Geometry
             var newCenter = CenterPoint + moveOffset;
             // bRemoveDependencies controls whether the centre relation is rebuilt; with no related
             // geometry a rebuild clears it. No change notification is raised.
-            bool result = SetProperty(
+            return SetProperty(
                 PropCenterPoint, newCenter, drawingInfo, null, bRemoveDependencies);
-
-            return result;
         }
 
         /// <summary>
@@ -687,8 +685,8 @@ namespace ModPlusAPI.DrawingControl.Geometry
 
             // Works on a copy of the keys because SetPropertyValue below calls SetRelation, which
             // may change Dependencies during enumeration.
-            var dependennciesIndexes = Dependencies.Keys.ToList();
-            foreach (int index in dependennciesIndexes)
+            var dependenciesIndexes = Dependencies.Keys.ToList();
+            foreach (int index in dependenciesIndexes)
             {
                 var relations = Dependencies[index];
                 if (relations == null)

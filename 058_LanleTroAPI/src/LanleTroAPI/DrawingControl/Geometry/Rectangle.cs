@@ -520,8 +520,7 @@ namespace ModPlusAPI.DrawingControl.Geometry
         /// <returns></returns>
         public override List<string> GetDisplayGeometryProperties()
         {
-            var lstRet = new List<string> { PropTopLeftPointX, PropTopLeftPointY, PropBotRightPointX, PropBotRightPointY };
-            return lstRet;
+            return new List<string> { PropTopLeftPointX, PropTopLeftPointY, PropBotRightPointX, PropBotRightPointY };
         }
         
         /// <summary>Получить значение свойства по его системному имени</summary>

@@ -2343,7 +2343,7 @@ namespace ModPlusAPI.DrawingControl.Geometry
                         // Координаты точек дуги, если она будет сдвинута
                         Point shiftFirst = _firstPnt + offsetVector;
                         Point shiftSecond = _secondPnt + offsetVector;
-                        Point shifttThird = _thirdPnt + offsetVector;
+                        Point shiftThird = _thirdPnt + offsetVector;
 
                         // Задаем координаты сдвигаемой дуги и проверяем ее крайние точки,
                         // при выходе за границы изменяем координаты, чтобы дуга была полностью видна
@@ -2354,25 +2354,25 @@ namespace ModPlusAPI.DrawingControl.Geometry
                             // centre X becomes 5. This uses the full radius even when the arc's
                             // extreme on that side is an endpoint.
                             if (!double.IsNaN(drawingInfo.BotLeftDrawingPoint.X) &&
-                                MathUtils.DLT(CalculateLeftPoint(shiftFirst, shiftSecond, shifttThird).X, drawingInfo.BotLeftDrawingPoint.X))
+                                MathUtils.DLT(CalculateLeftPoint(shiftFirst, shiftSecond, shiftThird).X, drawingInfo.BotLeftDrawingPoint.X))
                             {
                                 pnt.X = drawingInfo.BotLeftDrawingPoint.X + dRadius;
                             }
 
                             if (!double.IsNaN(drawingInfo.BotLeftDrawingPoint.Y) &&
-                                MathUtils.DLT(CalculateBotPoint(shiftFirst, shiftSecond, shifttThird).Y, drawingInfo.BotLeftDrawingPoint.Y))
+                                MathUtils.DLT(CalculateBotPoint(shiftFirst, shiftSecond, shiftThird).Y, drawingInfo.BotLeftDrawingPoint.Y))
                             {
                                 pnt.Y = drawingInfo.BotLeftDrawingPoint.Y + dRadius;
                             }
 
                             if (!double.IsNaN(drawingInfo.TopRightDrawingPoint.X) &&
-                                MathUtils.DGT(CalculateRightPoint(shiftFirst, shiftSecond, shifttThird).X, drawingInfo.TopRightDrawingPoint.X))
+                                MathUtils.DGT(CalculateRightPoint(shiftFirst, shiftSecond, shiftThird).X, drawingInfo.TopRightDrawingPoint.X))
                             {
                                 pnt.X = drawingInfo.TopRightDrawingPoint.X - dRadius;
                             }
 
                             if (!double.IsNaN(drawingInfo.TopRightDrawingPoint.Y) &&
-                                MathUtils.DGT(CalculateTopPoint(shiftFirst, shiftSecond, shifttThird).Y, drawingInfo.TopRightDrawingPoint.Y))
+                                MathUtils.DGT(CalculateTopPoint(shiftFirst, shiftSecond, shiftThird).Y, drawingInfo.TopRightDrawingPoint.Y))
                             {
                                 pnt.Y = drawingInfo.TopRightDrawingPoint.Y - dRadius;
                             }
