@@ -113,14 +113,14 @@ public static class LayerWindowHelpers
     /// <summary>
     /// Получает строку с рудиментарной формой названи веса линии
     /// </summary>
-    /// <param name="lineWeght">Вес линии из Params</param>
+    /// <param name="lineWeight">Вес линии из Params</param>
     /// <returns>Строка с рудиментарной формой названи веса линии</returns>
-    public static string LineWeightToLocalName(string lineWeght)
+    public static string LineWeightToLocalName(string lineWeight)
     {
         // The input is the LineWeight enum name from ToString(). Any value without a millimetre
         // case (ByLayer, ByBlock, the default) is shown as the localized "h14" item, and on the
         // way back it turns into ByLineWeightDefault.
-        return lineWeght switch
+        return lineWeight switch
         {
             "LineWeight000" => "0.00 мм",
             "LineWeight005" => "0.05 мм",

@@ -396,8 +396,7 @@ namespace peldeNia
                         // throw on ts.Name.
                         var names = dimStyleTable.Cast<ObjectId>().Select(objid =>
                         {
-                            var psdimStyle = objid.GetObject(OpenMode.ForRead) as DimStyleTableRecord;
-                            return psdimStyle;
+                            return objid.GetObject(OpenMode.ForRead) as DimStyleTableRecord;
                         }).Select(ts => ts.Name).ToList();
                         var sl = new SelectionList { LvList = { ItemsSource = names }, Title = Language.GetItem("cb5") };
                         if (sl.ShowDialog() == true)

@@ -109,12 +109,10 @@ namespace lanvaZo.Services
 
             var viewSectionType = task.UserSettings.CreateElevation ? ViewFamily.Elevation : ViewFamily.Section;
 
-            var viewFamilyType = new FilteredElementCollector(_doc).WhereElementIsElementType()
+            return new FilteredElementCollector(_doc).WhereElementIsElementType()
                 .OfClass(typeof(ViewFamilyType))
                 .OfType<ViewFamilyType>()
                 .FirstOrDefault(x => x.ViewFamily == viewSectionType);
-
-            return viewFamilyType;
         }
 
         private ViewSheet GetOrCreateViewSheet(TaskData task)
@@ -371,9 +369,8 @@ namespace lanvaZo.Services
                 throw new Exception(Language.GetItem("e9"));
             }
             var wallLines = _geometryService.GetLines(locationCurve, userSettings.CurveSplitNumber);
-            var result = wallLines
+            return wallLines
                 .Select(line => GetBbResult(line, wallWrapper, userSettings, locationPoint, resultService)).ToList();
-            return result;
         }
 
         private List<BbResult> GetBoundingBoxesFromColumn(ColumnWrapper columnWrapper, UserSettings userSettings, ResultService resultService)

@@ -24,8 +24,7 @@ public class UserInputService : IUserInputService
         // The picked point is projected onto the horizontal plane through the wall's start point,
         // so the result always has the wall base Z.
         XYZ pickPoint = _uiDocument.Selection.PickPoint(Language.GetItem("m2"));
-        XYZ projPt = p.ProjectOnto(pickPoint);
-        return projPt;
+        return p.ProjectOnto(pickPoint);
     }
 
     public XYZ GetOffsetPoint(Line line, RoomWrapper roomWrapper)

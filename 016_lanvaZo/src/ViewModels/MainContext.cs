@@ -321,9 +321,9 @@ namespace lanvaZo.ViewModels
                     else
                     {
                         // Matched by name, not by id; if names repeat, the first match wins.
-                        var finded = targetCollection.FirstOrDefault(i => i.Name == name);
-                        if (finded != null)
-                            setUserSetting(finded);
+                        var found = targetCollection.FirstOrDefault(i => i.Name == name);
+                        if (found != null)
+                            setUserSetting(found);
                         else
                         {
                             // A saved name absent from the document is kept as an invalid entry so

@@ -185,9 +185,7 @@ namespace lanvaZo.Wrappers
             }
 
             // Returns null when the room has no solid with positive volume.
-            var sld = !solids.Any() ? null : solids.OrderBy(i => i.Volume).Last();
-
-            return sld;
+            return !solids.Any() ? null : solids.OrderBy(i => i.Volume).Last();
         }
 
         /// <inheritdoc />

@@ -53,7 +53,7 @@ public class MainContext : ObservableObject
         SettingsStorage.MainWindow = window;
         SettingsStorage.SelectedSettings = SettingsStorage.AllSettings.FirstOrDefault(s => s.Id == SettingsStorage.SelectedSettingsId)
                                            ?? SettingsStorage.AllSettings.FirstOrDefault();
-        SettingsStorage.CheckCanExportEvenet += (_, _) => OnPropertyChanged(nameof(CanExport));
+        SettingsStorage.CheckCanExportEvent += (_, _) => OnPropertyChanged(nameof(CanExport));
     }
 
     /// <summary>

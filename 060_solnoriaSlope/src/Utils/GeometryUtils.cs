@@ -90,9 +90,7 @@ public static class GeometryUtils
 
     public static double GetCurveLength(Curve curve)
     {
-        double curveLength =
-            curve.GetDistanceAtParameter(curve.EndParam) - curve.GetDistanceAtParameter(curve.StartParam);
-        return curveLength;
+        return curve.GetDistanceAtParameter(curve.EndParam) - curve.GetDistanceAtParameter(curve.StartParam);
     }
 
     /// <summary>

@@ -179,8 +179,7 @@ namespace solnoriaSlope.Utils
         private static List<Entity> CreateCliffPattern(LineData lineData, int index, bool reverse)
         {
             var line = lineData.CreateLine(reverse);
-            var entities = SetBigMarkLength(line);
-            return entities;
+            return SetBigMarkLength(line);
         }
 
         /// <summary>
@@ -235,8 +234,7 @@ namespace solnoriaSlope.Utils
             bool reverse)
         {
             var line = lineData.CreatePolyline(reverse);
-            var entities = SetRetainingLine(line, lineData);
-            return entities;
+            return SetRetainingLine(line, lineData);
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace mprNumbering.View
         /// </summary>
         private void TbStartValue_OnPreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            var tb = (string)((System.Windows.Controls.TextBox)sender).Text + e.Text;
+            var tb = ((System.Windows.Controls.TextBox)sender).Text + e.Text;
             e.Handled = !IsValidStartValue(tb);
         }
 

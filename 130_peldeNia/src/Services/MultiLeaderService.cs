@@ -255,47 +255,47 @@ public static class MultiLeaderService
     /// <summary>
     /// Применить данные выноски к стилю
     /// </summary>
-    public static void ApplyTo(this MLeaderStyleData mLeaderStyleData, MLeaderStyle destintaionStyle)
+    public static void ApplyTo(this MLeaderStyleData mLeaderStyleData, MLeaderStyle destinationStyle)
     {
-        destintaionStyle.TextAttachmentDirection = mLeaderStyleData.TextAttachmentDirection;
-        destintaionStyle.BreakSize = mLeaderStyleData.BreakSize;
-        destintaionStyle.Scale = mLeaderStyleData.Scale;
-        destintaionStyle.BlockConnectionType = mLeaderStyleData.BlockConnectionType;
-        destintaionStyle.EnableBlockRotation = mLeaderStyleData.EnableBlockRotation;
-        destintaionStyle.BlockRotation = mLeaderStyleData.BlockRotation;
-        destintaionStyle.EnableBlockScale = mLeaderStyleData.EnableBlockScale;
-        destintaionStyle.BlockScale = mLeaderStyleData.BlockScale;
-        destintaionStyle.BlockColor = mLeaderStyleData.BlockColor;
-        destintaionStyle.EnableFrameText = mLeaderStyleData.EnableFrameText;
-        destintaionStyle.TextHeight = mLeaderStyleData.TextHeight;
-        destintaionStyle.TextColor = mLeaderStyleData.TextColor;
-        destintaionStyle.ContentType = mLeaderStyleData.ContentType;
-        destintaionStyle.TextAlignAlwaysLeft = mLeaderStyleData.TextAlignAlwaysLeft;
-        destintaionStyle.TextAlignmentType = mLeaderStyleData.TextAlignmentType;
-        destintaionStyle.TextAngleType = mLeaderStyleData.TextAngleType;
-        destintaionStyle.TextAttachmentType = mLeaderStyleData.TextAttachmentType;
+        destinationStyle.TextAttachmentDirection = mLeaderStyleData.TextAttachmentDirection;
+        destinationStyle.BreakSize = mLeaderStyleData.BreakSize;
+        destinationStyle.Scale = mLeaderStyleData.Scale;
+        destinationStyle.BlockConnectionType = mLeaderStyleData.BlockConnectionType;
+        destinationStyle.EnableBlockRotation = mLeaderStyleData.EnableBlockRotation;
+        destinationStyle.BlockRotation = mLeaderStyleData.BlockRotation;
+        destinationStyle.EnableBlockScale = mLeaderStyleData.EnableBlockScale;
+        destinationStyle.BlockScale = mLeaderStyleData.BlockScale;
+        destinationStyle.BlockColor = mLeaderStyleData.BlockColor;
+        destinationStyle.EnableFrameText = mLeaderStyleData.EnableFrameText;
+        destinationStyle.TextHeight = mLeaderStyleData.TextHeight;
+        destinationStyle.TextColor = mLeaderStyleData.TextColor;
+        destinationStyle.ContentType = mLeaderStyleData.ContentType;
+        destinationStyle.TextAlignAlwaysLeft = mLeaderStyleData.TextAlignAlwaysLeft;
+        destinationStyle.TextAlignmentType = mLeaderStyleData.TextAlignmentType;
+        destinationStyle.TextAngleType = mLeaderStyleData.TextAngleType;
+        destinationStyle.TextAttachmentType = mLeaderStyleData.TextAttachmentType;
         // The default MText is always replaced with a new object, even when the data holds no
         // height or contents.
-        destintaionStyle.DefaultMText = mLeaderStyleData.CreateDefaultMText();
+        destinationStyle.DefaultMText = mLeaderStyleData.CreateDefaultMText();
 
-        destintaionStyle.ArrowSize = mLeaderStyleData.ArrowSize;
-        destintaionStyle.ArrowSymbolId = mLeaderStyleData.ArrowSymbolId;
-        destintaionStyle.DoglegLength = mLeaderStyleData.DoglegLength;
-        destintaionStyle.EnableDogleg = mLeaderStyleData.EnableDogleg;
-        destintaionStyle.LandingGap = mLeaderStyleData.LandingGap;
-        destintaionStyle.EnableLanding = mLeaderStyleData.EnableLanding;
-        destintaionStyle.LeaderLineWeight = mLeaderStyleData.LeaderLineWeight;
-        destintaionStyle.LeaderLineTypeId = mLeaderStyleData.LeaderLineTypeId;
-        destintaionStyle.LeaderLineColor = mLeaderStyleData.LeaderLineColor;
-        destintaionStyle.LeaderLineType = mLeaderStyleData.LeaderLineType;
-        destintaionStyle.SecondSegmentAngleConstraint = mLeaderStyleData.SecondSegmentAngleConstraint;
-        destintaionStyle.FirstSegmentAngleConstraint = mLeaderStyleData.FirstSegmentAngleConstraint;
-        destintaionStyle.MaxLeaderSegmentsPoints = mLeaderStyleData.MaxLeaderSegmentsPoints;
-        destintaionStyle.DrawLeaderOrderType = mLeaderStyleData.DrawLeaderOrderType;
-        destintaionStyle.DrawMLeaderOrderType = mLeaderStyleData.DrawMLeaderOrderType;
-        destintaionStyle.Annotative = mLeaderStyleData.Annotative;
-        destintaionStyle.HasSaveVersionOverride = mLeaderStyleData.HasSaveVersionOverride;
-        destintaionStyle.TextStyleId = mLeaderStyleData.TextStyleId;
+        destinationStyle.ArrowSize = mLeaderStyleData.ArrowSize;
+        destinationStyle.ArrowSymbolId = mLeaderStyleData.ArrowSymbolId;
+        destinationStyle.DoglegLength = mLeaderStyleData.DoglegLength;
+        destinationStyle.EnableDogleg = mLeaderStyleData.EnableDogleg;
+        destinationStyle.LandingGap = mLeaderStyleData.LandingGap;
+        destinationStyle.EnableLanding = mLeaderStyleData.EnableLanding;
+        destinationStyle.LeaderLineWeight = mLeaderStyleData.LeaderLineWeight;
+        destinationStyle.LeaderLineTypeId = mLeaderStyleData.LeaderLineTypeId;
+        destinationStyle.LeaderLineColor = mLeaderStyleData.LeaderLineColor;
+        destinationStyle.LeaderLineType = mLeaderStyleData.LeaderLineType;
+        destinationStyle.SecondSegmentAngleConstraint = mLeaderStyleData.SecondSegmentAngleConstraint;
+        destinationStyle.FirstSegmentAngleConstraint = mLeaderStyleData.FirstSegmentAngleConstraint;
+        destinationStyle.MaxLeaderSegmentsPoints = mLeaderStyleData.MaxLeaderSegmentsPoints;
+        destinationStyle.DrawLeaderOrderType = mLeaderStyleData.DrawLeaderOrderType;
+        destinationStyle.DrawMLeaderOrderType = mLeaderStyleData.DrawMLeaderOrderType;
+        destinationStyle.Annotative = mLeaderStyleData.Annotative;
+        destinationStyle.HasSaveVersionOverride = mLeaderStyleData.HasSaveVersionOverride;
+        destinationStyle.TextStyleId = mLeaderStyleData.TextStyleId;
     }
 
     /// <summary>

@@ -116,7 +116,6 @@ public class SolidGeometryService : ISolidGeometryService
             throw new Exception(Language.GetItem("e5"));
         }
 
-        // 2021-11-25, #720
         List<XYZ> points = wallSolid.GetPointsFromSolid();
         if (!points.Any())
         {
@@ -137,7 +136,6 @@ public class SolidGeometryService : ISolidGeometryService
         var (pt1, pt2) = minZPoints.GetFurthestPoints();
         Line line = Line.CreateBound(pt1, pt2);
 
-        // 2023-30-10, #763
         XYZ lineProjPoint = line.Project(locationPoint).XYZPoint;
         XYZ dirPoint = (lineProjPoint - locationPoint).Normalize();
         // Endpoints are swapped so that the location point lies on the same side of the curve for

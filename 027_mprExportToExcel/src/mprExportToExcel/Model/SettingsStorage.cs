@@ -56,7 +56,7 @@ namespace mprExportToExcel.Model
                 OnPropertyChanged(nameof(IsEnabledEditSettings));
                 // Changing the selection changes what can be exported, so the check is raised
                 // here.
-                CheckCanExportEvenet?.Invoke(this, EventArgs.Empty);
+                CheckCanExportEvent?.Invoke(this, EventArgs.Empty);
             }
         }
 
@@ -142,7 +142,7 @@ namespace mprExportToExcel.Model
         /// <summary>
         /// Raised when the export button's state should be checked again.
         /// </summary>
-        public event EventHandler CheckCanExportEvenet;
+        public event EventHandler CheckCanExportEvent;
 
         private void SettingsOnPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
@@ -151,7 +151,7 @@ namespace mprExportToExcel.Model
             if (e.PropertyName == nameof(GeneralSettings.ExportPath) 
                 || e.PropertyName == nameof(GeneralSettings.IsSeparate)
                 || e.PropertyName == nameof(GeneralSettings.FileName))
-                CheckCanExportEvenet?.Invoke(this, EventArgs.Empty);
+                CheckCanExportEvent?.Invoke(this, EventArgs.Empty);
         }
     }
 }
