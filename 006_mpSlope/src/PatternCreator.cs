@@ -345,7 +345,7 @@ namespace mpSlope
             foreach (var id in ids)
             {
                 // Opening through the id relies on the top transaction from CreateSlopePattern.
-                using (var entity = (DBObject)id.GetObject(OpenMode.ForWrite))
+                using (var entity = id.GetObject(OpenMode.ForWrite))
                 {
                     entity.Erase();
                 }

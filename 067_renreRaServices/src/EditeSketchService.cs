@@ -277,7 +277,7 @@ namespace renreRa.Services
                             sketch
                                 .Profile
                                 .OfType<CurveArray>()
-                                .SelectMany((Func<CurveArray, IEnumerable<Curve>>)(ca => ca.OfType<Curve>())))
+                                .SelectMany(ca => ca.OfType<Curve>()))
                         {
                             _doc.Delete(curve.Reference.ElementId);
                         }

@@ -153,9 +153,9 @@ namespace LanleTro.Tests.mpSlope
             {
                 var space = (BlockTableRecord)tr.GetObject(db.CurrentSpaceId, OpenMode.ForWrite);
                 top = space.AppendEntity(new Line(new Point3d(0, 0, 0), new Point3d(100, 0, 0)));
-                tr.AddNewlyCreatedDBObject((DBObject)top.GetObject(OpenMode.ForRead), true);
+                tr.AddNewlyCreatedDBObject(top.GetObject(OpenMode.ForRead), true);
                 bottom = space.AppendEntity(new Line(new Point3d(0, -20, 0), new Point3d(100, -20, 0)));
-                tr.AddNewlyCreatedDBObject((DBObject)bottom.GetObject(OpenMode.ForRead), true);
+                tr.AddNewlyCreatedDBObject(bottom.GetObject(OpenMode.ForRead), true);
                 tr.Commit();
             }
 

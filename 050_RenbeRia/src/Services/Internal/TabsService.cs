@@ -91,7 +91,7 @@ internal class TabsService : BaseTabsService
             _userSettingsService = new UserSettingsService("RevitTabsSettings");
             // Work is posted to the dispatcher of Revit's main window. The current thread's
             // dispatcher is used only when no HwndSource is found for that window.
-            _dispatcher = (HwndSource.FromHwnd(Autodesk.Windows.ComponentManager.ApplicationWindow) as HwndSource)
+            _dispatcher = HwndSource.FromHwnd(Autodesk.Windows.ComponentManager.ApplicationWindow)
                 ?.Dispatcher ?? Dispatcher.FromThread(Thread.CurrentThread);
             _dockingManager = GetDockingManager();
             _documentPaneControlSourceStyle = _dockingManager.DocumentPaneControlStyle;
