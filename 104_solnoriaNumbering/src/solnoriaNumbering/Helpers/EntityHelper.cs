@@ -468,9 +468,7 @@ namespace solnoriaNumbering.Helpers
             if (owner == null || !owner.IsLayout)
                 return null;
 
-            var layout = tr.GetObject(owner.LayoutId, OpenMode.ForRead) as Layout;
-
-            return layout;
+            return tr.GetObject(owner.LayoutId, OpenMode.ForRead) as Layout;
         }
     }
 
