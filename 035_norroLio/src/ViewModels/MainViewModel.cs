@@ -317,7 +317,7 @@ namespace norroLio.ViewModels
 
                         // Child view models are created only after the tab is restored, and only
                         // when the active document is not a family document.
-                        UpdadeData();
+                        UpdateData();
 
                         IsLoadedWindow = true;
                     });
@@ -565,11 +565,11 @@ namespace norroLio.ViewModels
                 if (_docHash == hash)
                     return;
                 _docHash = hash;
-                UpdadeData();
+                UpdateData();
             });
         }
 
-        private void UpdadeData()
+        private void UpdateData()
         {
             // Reads the application's current active document, not the document from the event. A
             // family document only sets the flag and leaves the existing child view models as they
