@@ -97,6 +97,20 @@ namespace LanleTro.Tests.elmeVio
             Assert.Equal(ColumnRelationType.Top, upper.GetColumnRelationType());
         }
 
+        [Fact]
+        public void AFloorOfALinkTurnedAndRaisedGivesItsTopPlaneAndSpanInTheHostsCoordinates()
+        {
+            // the link is turned 90° about the origin and raised 1000 mm: the floor's top at 3000 mm stands at 4000 mm
+            var transform = Transform.CreateRotation(XYZ.BasisZ, System.Math.PI / 2);
+            transform.Origin = Mm(0, 0, 1000);
+            var link = _doc.AddElement(new RevitLinkInstance { Transform = transform });
+
+            var floor = new RelativeFloor(Floor(3000, 200), link);
+
+            Assert.Equal(4000, floor.GetTopPlane().Origin.Z * 304.8, 6);
+            Assert.True(floor.LongitudinalDirection.IsAlmostEqualTo(XYZ.BasisY));
+        }
+
         [Theory]
         [InlineData(600, 400, ColumnRelationType.MiddleLargeDifference)]
         [InlineData(598, 400, ColumnRelationType.MiddleSmallDifference)]

@@ -9,12 +9,14 @@ namespace elmeVio.Models.RelativeElements
     {
         private XYZ _spanDirection;
         private XYZ _perpendicularSpanDirection;
+        private readonly Transform _transform;
 
         /// <inheritdoc />
         public RelativeFloor(Floor floor, RevitLinkInstance revitLinkInstance = null)
             : base(floor, revitLinkInstance)
         {
             Floor = floor;
+            _transform = revitLinkInstance?.GetTotalTransform() ?? Transform.Identity;
             GetFaces();
             GetDataFromParameters();
             IsFoundationPlate = floor.Category.Is(BuiltInCategory.OST_StructuralFoundation);
@@ -41,8 +43,8 @@ namespace elmeVio.Models.RelativeElements
                     Transform rotation =
                         Transform.CreateRotationAtPoint(XYZ.BasisZ, SpanDirectionAngle, XYZ.Zero);
                     // Rotating the X axis by the span angle around Z at the origin; e.g. π/2 gives
-                    // (0,1,0).
-                    _spanDirection = rotation.OfPoint(new XYZ(1, 0, 0)).Normalize();
+                    // (0,1,0) in the floor's model, then turned with the link into host coordinates.
+                    _spanDirection = _transform.OfVector(rotation.OfPoint(new XYZ(1, 0, 0))).Normalize();
                 }
 
                 return _spanDirection;
@@ -81,8 +83,9 @@ namespace elmeVio.Models.RelativeElements
         /// </summary>
         public Plane GetTopPlane()
         {
-            // Throws when TopFace is null, i.e. when no planar top face was found.
-            return Plane.CreateByNormalAndOrigin(TopFace.FaceNormal, TopFace.Origin);
+            // Throws when TopFace is null, i.e. when no planar top face was found. The face is in the
+            // floor's own model, so the plane is moved with the link into host coordinates.
+            return Plane.CreateByNormalAndOrigin(_transform.OfVector(TopFace.FaceNormal), _transform.OfPoint(TopFace.Origin));
         }
 
         private void GetDataFromParameters()
@@ -95,8 +98,9 @@ namespace elmeVio.Models.RelativeElements
 
         private void GetFaces()
         {
-            // Only the first top or bottom face is used, and faces are read from the floor itself
-            // without the link transform; non-planar faces leave the property null.
+            // Only the first top or bottom face is used, and faces are read from the floor itself,
+            // in the coordinates of its own (linked) model; GetTopPlane moves the top one into
+            // host coordinates. Non-planar faces leave the property null.
             Reference reference = HostObjectUtils.GetTopFaces(Floor).FirstOrDefault();
 
             if (reference != null)
