@@ -56,7 +56,7 @@ namespace syriRix.Utils
 
         /// <summary>
         /// Throws when the two curves are of different classes; ducts and pipes of differing shapes
-        /// count as the same size.
+        /// never count as the same size.
         /// </summary>
         public static bool HasSameSize(MepCurveWrapper mepCurve1, MepCurveWrapper mepCurve2)
         {
@@ -73,8 +73,7 @@ namespace syriRix.Utils
                     duct2.DuctType.Shape == ConnectorProfileType.Oval)
                     return Math.Abs(duct1.Width - duct2.Width) < 0.0001 &&
                            Math.Abs(duct1.Height - duct2.Height) < 0.0001;
-                // Reached when the two shapes differ, and the result is then true.
-                return true;
+                return false;
             }
 
             if (mepCurve1.MepCurve is Pipe pipe1 && mepCurve2.MepCurve is Pipe pipe2)
@@ -90,7 +89,7 @@ namespace syriRix.Utils
                     pipe2.PipeType.Shape == ConnectorProfileType.Oval)
                     return Math.Abs(pipe1.Width - pipe2.Width) < 0.0001 &&
                            Math.Abs(pipe1.Height - pipe2.Height) < 0.0001;
-                return true;
+                return false;
             }
 
             if (mepCurve1.MepCurve is Wire wire1 && mepCurve2.MepCurve is Wire wire2)

@@ -78,6 +78,24 @@ namespace LanleTro.Tests.syriRix
         }
 
         [Fact]
+        public void ConnectStraightJoinsARoundAndARectangularDuctWithATransition()
+        {
+            var first = _model.Duct(P(0, 0, 3), P(4, 0, 3), 200);
+            var rectangular = _model.Doc.AddElement(new DuctType { Name = "Rectangular", Shape = ConnectorProfileType.Rectangular });
+            var second = Duct.Create(_model.Doc, _model.SystemType.Id, rectangular.Id, _model.Level.Id, P(6, 0, 3), P(10, 0, 3));
+            second.Width = second.Height = 200 / 304.8;
+            _model.UiDoc.Selection.Picks.Enqueue(_model.Pick(first));
+            _model.UiDoc.Selection.Picks.Enqueue(_model.Pick(second));
+
+            Assert.Equal(Result.Succeeded, _model.Run(new ConnectStraightCommand()));
+
+            Assert.NotNull(_model.Doc.GetElement(second.Id));
+            Assert.Equal(
+                first.ConnectorManager.Lookup(1).AllRefs.Single().Owner.Id,
+                second.ConnectorManager.Lookup(0).AllRefs.Single().Owner.Id);
+        }
+
+        [Fact]
         public void DisconnectBreaksTheJoinsOfThePickedElement()
         {
             var first = _model.Duct(P(0, 0, 3), P(4, 0, 3), 200);
