@@ -79,9 +79,9 @@ namespace belviRex.View.Controls
         }
 
         /// <summary>
-        /// Each line is scanned on its own. A newline resets both stacks, the quote state and the
-        /// bracket depth, so a folding never spans two lines. Closers without a matching opener are
-        /// ignored, and openers that are never closed produce no folding.
+        /// A newline resets the quote state and the bracket depth; both stacks carry on to the next
+        /// line, so a call or array that runs over several lines folds as a whole. Closers without
+        /// a matching opener are ignored, and openers that are never closed produce no folding.
         /// </summary>
         private static IEnumerable<NewFolding> CreateNewFoldings(TextDocument document)
         {
@@ -100,8 +100,6 @@ namespace belviRex.View.Controls
 
                 if (c == '\n')
                 {
-                    functionStack.Clear();
-                    braceStack.Clear();
                     inQuotes = false;
                     bracketDepth = 0;
                     continue;

@@ -16,6 +16,9 @@ namespace LanleTro.Tests.belviRex
     using global::belviRex.Models.Wrappers;
     using global::belviRex.Services;
     using global::belviRex.View;
+    using global::belviRex.View.Controls;
+    using ICSharpCode.AvalonEdit.Document;
+    using ICSharpCode.AvalonEdit.Folding;
     using LanleTro.Tests.ApiLibrary;
     using LanleTro.Tests.Revit;
     using ModPlusAPI.Services;
@@ -45,6 +48,17 @@ namespace LanleTro.Tests.belviRex
             RenbeRia.ModPlus.UiApplication = _uiApp;
             Interop.CommonSettings = new CommonSettings();
             Interop.FunctionNameMapEntries = new List<FunctionNameMapEntry>();
+        }
+
+        [Fact]
+        public void FormulaEditorFoldsACallAndAnArrayThatRunOverSeveralLines()
+        {
+            var document = new TextDocument("$[A]=Join(\n{1,\n2})");
+            var manager = new FoldingManager(document);
+
+            new FormulaFoldingStrategy().UpdateFoldings(manager, document);
+
+            Assert.Equal(new[] { (9, 18), (11, 17) }, manager.AllFoldings.Select(f => (f.StartOffset, f.EndOffset)));
         }
 
         [Fact]

@@ -11,8 +11,8 @@ namespace belviRex.View.Controls
     /// A callable is a name followed directly by an opening parenthesis. Array literals in
     /// braces are folded as well. Any "(" that doesn't open a call is not folded. Quoted strings
     /// and [parameter] references are skipped, where a stray parenthesis would throw the pair
-    /// counting off; literal strings in a formula can't span lines, so each counter resets at
-    /// the end of a line.
+    /// counting off; literal strings in a formula can't span lines, so the string and bracket
+    /// state resets at the end of a line, while open calls and arrays carry on to the next.
     /// </summary>
     internal class FormulaFoldingStrategy
     {
@@ -82,12 +82,10 @@ namespace belviRex.View.Controls
             {
                 var c = text[i];
 
-                // A newline resets all state: pairs, strings and brackets never fold across lines,
-                // and an unclosed opening on one line can't pair with a closer on the next.
+                // A newline resets the string and bracket state; open calls and arrays stay open,
+                // so a call or array that runs over several lines folds as a whole.
                 if (c == '\n')
                 {
-                    openings.Clear();
-                    arrayOffsets.Clear();
                     insideString = false;
                     bracketDepth = 0;
                     continue;
