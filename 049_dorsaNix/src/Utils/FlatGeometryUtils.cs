@@ -133,10 +133,9 @@ namespace dorsaNix.Utils
             // so only other elements are returned.
             var result = new HashSet<ElementId>();
             var hostId = hostObject.Id;
-            // Faces are read from the geometry after the transform has been applied.
+            // Faces are read from the element's own geometry, not from a transformed copy: only
+            // model faces give their generating elements, and the ids do not depend on the transform.
             var geometry = hostObject.get_Geometry(Constants.GetOptions(false, false));
-            if (geometry is not null)
-                geometry = geometry.GetTransformed(transform);
             if (geometry is not null)
             {
                 foreach (var geometryObject in geometry)
@@ -159,7 +158,6 @@ namespace dorsaNix.Utils
                         {
                             // не для всех граней может возвращать значение
                             // Для перекрытий ошибка "Element does not present in the model"
-                            // Для остальных ошибка "Faces from the model only are accepted."
                         }
                     }
                 }

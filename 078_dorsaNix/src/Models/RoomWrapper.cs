@@ -255,8 +255,7 @@ namespace dorsaNix.Models
                                 }
                             }
 
-                            // The link's total transform is passed so the geometry is taken in
-                            // host model coordinates.
+                            // The ids are those of the link's document, whatever the link's transform.
                             foreach (var insertId in FlatGeometryUtils.GetGeometryGeneratingElementIds(hostObject, boundaryElementExt.RevitLinkInstance.GetTotalTransform()))
                             {
                                 if (boundaryElementExt.LinkDocument.GetElement(insertId) is FamilyInstance doorWindowFamilyInstance

@@ -135,12 +135,9 @@ namespace dorsaNix.Utils
             // The set drops ids repeated across several faces.
             var result = new HashSet<ElementId>();
             var thisId = hostObject.Id;
+            // Faces are read from the element's own geometry, not from a transformed copy: only
+            // model faces give their generating elements, and the ids do not depend on the transform.
             var geometryElement = hostObject.get_Geometry(Constants.GetOptions(false, false));
-
-            // The transform is applied before faces are read, so the faces come from the
-            // transformed geometry.
-            if (geometryElement != null)
-                geometryElement = geometryElement.GetTransformed(transform);
 
             if (geometryElement != null)
             {
