@@ -186,8 +186,9 @@ namespace mprFilterSelection.Contexts
 
             }
 
-            // When nothing matches, the current selection is left unchanged rather than cleared.
-            if (selectedIds.Any())
+            // When nothing matches, the current selection is left unchanged rather than cleared,
+            // except in Exclude mode, where nothing left means the selection is cleared.
+            if (selectedIds.Any() || selectionMode == SelectionMode.ExcludeFromCurrentSelection)
             {
                 // Add mode merges the existing selection in. The HashSet drops duplicates.
                 if (selectionMode == SelectionMode.AddToCurrentSelection)

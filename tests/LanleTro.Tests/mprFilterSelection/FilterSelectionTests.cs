@@ -71,6 +71,25 @@ namespace LanleTro.Tests.mprFilterSelection
         }
 
         /// <summary>
+        /// Leaving out of the selection what all matches leaves nothing selected.
+        /// </summary>
+        [Fact]
+        public void ExcludeWhenEverySelectedElementMatchesClearsTheSelection()
+        {
+            var (uiApp, doc, _) = NewModel();
+            var walls = new Element[] { doc.AddElement(new Wall()), doc.AddElement(new Wall()) };
+            SaveConfigurations(new Configuration { Name = "Any", Filters = { Filter("Walls", BuiltInCategory.OST_Walls) } });
+            var selection = uiApp.ActiveUIDocument.Selection;
+            selection.SetElementIds(walls.Select(w => w.Id).ToList());
+
+            var context = new PanelContext { SelectionMode = SelectionMode.ExcludeFromCurrentSelection };
+            context.InvokeFilterOnActiveViewCommand.Execute(context.Configuration.Filters.Single());
+
+            Assert.Empty(selection.GetElementIds());
+            context.Dispose();
+        }
+
+        /// <summary>
         /// Without a bought licence a configuration keeps three filters; the others are kept aside and written back.
         /// </summary>
         [Fact]
