@@ -429,6 +429,50 @@ namespace LanleTro.Tests.jalviTec
             Assert.Empty(_results.Items);
         }
 
+        /// <summary>
+        /// Joint bars at points along the wall where the first point gives no bar (the probe misses the slab): the set
+        /// starts at the first point that has one.
+        /// </summary>
+        [Fact]
+        public void JointBarsStartTheirSetAtTheFirstPointThatHasABar()
+        {
+            var points = Enumerable.Range(0, 4).Select(i => new ReinforcementCalculationService.AdvancedPointForJoints(Mm(i * 200, 0, 0), null)).ToList();
+            System.Func<ReinforcementCalculationService.AdvancedPointForJoints, System.Tuple<XYZ, List<Curve>>> curves = p =>
+                System.Tuple.Create(p.Point, p.Point.X < 0.001 ? null : new List<Curve> { Line.CreateBound(p.Point, p.Point + XYZ.BasisZ) });
+
+            var sets = (IEnumerable<Reinforcement.Common.Models.RebarCreationData>)typeof(ReinforcementCalculationService).GetMethod("ProcessCurvesInPoint", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { points, Plane.CreateByNormalAndOrigin(XYZ.BasisX, XYZ.Zero), null, XYZ.BasisX, curves });
+
+            var set = Assert.Single(sets.ToList());
+            Assert.Equal(3, set.Count);
+            Assert.Equal(200, Round(set.Step));
+        }
+
+        /// <summary>
+        /// The bottom tied stirrups of a window on the background step move past the bottom U-shaped bars by the bottom
+        /// U-bars' own option; the top U-bars' option does not move them.
+        /// </summary>
+        [Fact]
+        public void BottomTiedStirrupsOnTheBackgroundStepKeepClearOfTheBottomUShapedBarsByTheirOwnOption()
+        {
+            var wall = Cut(Wall(Mm(0, 0, 0), Mm(4000, 0, 0)), Box(Mm(1500, -100, 900), Mm(2500, 100, 2100)));
+            var opening = Assert.Single(Analysed(wall).WallOpenings.Value);
+            var data = opening.ReinforcementData = new WallOpeningReinforcementData();
+            data.BottomTiedStirrupsUseStepOfBackgroundReinforcement = true;
+            data.BottomUShapedUseStepOfBackgroundReinforcement = true;
+            List<double> StirrupXs(bool topUShapedOnBackgroundStep)
+            {
+                data.TopUShapedUseStepOfBackgroundReinforcement = topUShapedOnBackgroundStep;
+                var stirrups = (List<Reinforcement.Common.Models.RebarCreationData>)typeof(ReinforcementCalculationService).GetMethod("CalculateDataForOpeningHorizontalTiedStirrups", BindingFlags.NonPublic | BindingFlags.Static)
+                    .Invoke(null, new object[] { opening, OpeningTiedStirrupPosition.Bottom });
+                return stirrups.Select(d => Round(d.Sketch.Min(c => System.Math.Min(c.GetEndPoint(0).X, c.GetEndPoint(1).X)))).ToList();
+            }
+
+            var clear = StirrupXs(true);
+            Assert.NotEmpty(clear);
+            Assert.Equal(clear, StirrupXs(false));
+        }
+
         private AdvancedWall Analysed(Wall wall, WallReinforcementData data = null)
         {
             var advancedWall = new AdvancedWall(wall, true, _viewModel, data ?? new WallReinforcementData());

@@ -110,8 +110,8 @@ namespace jalviTec.Utils
                         }
                         else
                         {
-                            // The guard covers the case where the previous points all returned
-                            // null and no set has been started yet.
+                            // The spacing changed, so the open set goes out and the current bar
+                            // starts a new one.
                             if (curvesForRebar != null)
                                 yield return new RebarCreationData(curvesForRebar, wallVector, count, host, dist);
                             dist = 0d;
