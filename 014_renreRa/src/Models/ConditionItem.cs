@@ -286,6 +286,8 @@ namespace renreRa.Models
                 var summary = new System.Collections.Generic.List<string>();
                 if (FloorGroupBoxVisible)
                     summary.Add(Language.GetItem("t2"));
+                if (CeilingGroupBoxVisible)
+                    summary.Add(Language.GetItem("t9"));
                 if (WallGroupBoxVisible)
                     summary.Add(Language.GetItem("t10"));
                 if (BaseboardGroupBoxVisible)

@@ -258,6 +258,27 @@ namespace LanleTro.Tests.renreRa
             Assert.True(dataCache.GetTransformFromLink(second).Origin.IsAlmostEqualTo(new XYZ(30, 0, 0)));
         }
 
+        /// <summary>
+        /// The summary of a condition names every finishing group turned on, ceilings among them.
+        /// </summary>
+        [Fact]
+        public void SummaryOfAConditionNamesItsCeilings()
+        {
+            System.IO.File.WriteAllText(System.IO.Path.Combine(ModPlusAPI.Constants.LanguagesDirectory, "rr-RR.xml"),
+                "<ModPlus><renreRa><t2>Floors</t2><t9>Ceilings</t9><t10>Walls</t10><t54>Baseboards</t54></renreRa></ModPlus>");
+            ModPlusAPI.Language.SetCurrentLanguage("rr-RR");
+            try
+            {
+                var condition = new ConditionItem { FloorGroupBoxVisible = true, CeilingGroupBoxVisible = true, WallGroupBoxVisible = true };
+
+                Assert.Equal("Floors | Ceilings | Walls", condition.FinishingGroupsSummary);
+            }
+            finally
+            {
+                ModPlusAPI.Language.SetCurrentLanguage(ModPlusAPI.Language.DefaultLanguageName);
+            }
+        }
+
         private static FinishingBuildStepItem Step(ConditionItem condition)
         {
             var configuration = new ConfigurationItem { Name = "Flats" };
