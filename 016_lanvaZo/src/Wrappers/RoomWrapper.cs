@@ -155,10 +155,8 @@ namespace lanvaZo.Wrappers
                     GeometryUtils.Orient(lines, 1e-09);
 
                     var loop = CurveLoop.Create(lines);
-                    // The repaired loop is flipped to restore the orientation the first pass
-                    // produces; it is transformed into host coordinates only after it has been
-                    // built.
-                    loop.Flip();
+                    // The repaired loop keeps the orientation the first pass produces; it is
+                    // transformed into host coordinates only after it has been built.
                     if (LinkTransform != null)
                         loop.Transform(LinkTransform);
                     curves.Add(loop);
