@@ -85,6 +85,33 @@ namespace LanleTro.Tests.selraLia
             Assert.Equal(17, high.get_Parameter(BuiltInParameter.WALL_USER_HEIGHT_PARAM).AsDouble(), 6);
         }
 
+        /// <summary>
+        /// A window moved to the closest level keeps its height through its sill height.
+        /// </summary>
+        [Fact]
+        public void AWindowMovedToAnotherLevelKeepsItsHeightBySillHeight()
+        {
+            var doc = Model(out var l1, out var l2, out _);
+            var windowType = doc.AddElement(new FamilySymbol
+            {
+                Name = "1200", FamilyId = doc.AddElement(new Family { Name = "Window" }).Id,
+                Category = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Windows),
+            });
+            var window = doc.Create.NewFamilyInstance(XYZ.Zero, windowType, l1, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+            window.AddParameter(BuiltInParameter.FAMILY_LEVEL_PARAM, StorageType.ElementId, l1.Id);
+            window.AddParameter(BuiltInParameter.INSTANCE_SILL_HEIGHT_PARAM, StorageType.Double, 12.0, SpecTypeId.Length);
+            window.ModelBoundingBox = new BoundingBoxXYZ { Min = new XYZ(0, 0, 12), Max = new XYZ(4, 1, 16) };
+            var service = new GetElementService();
+            var results = new ResultService();
+
+            var changed = Run(results, service.GetClosestLevelModel(), service.GetFakeLevelModel());
+
+            Assert.Equal(new[] { window.Id }, changed.Item1);
+            Assert.Empty(results.Items);
+            Assert.Equal(l2.Id, window.get_Parameter(BuiltInParameter.FAMILY_LEVEL_PARAM).AsElementId());
+            Assert.Equal(2, window.get_Parameter(BuiltInParameter.INSTANCE_SILL_HEIGHT_PARAM).AsDouble(), 6);
+        }
+
         private static System.Tuple<List<ElementId>, List<ElementId>> Run(ResultService results, LevelModel level, LevelModel topLevel)
         {
             // the names of the options come from the language file, which the tests don't have

@@ -6,12 +6,12 @@ using ModPlusAPI.Services;
 namespace selraLia.Services.SetLevelStrategies
 {
     /// <summary>
-    /// Openings: the family level and the host offset are changed together so the opening keeps its
+    /// Openings: the family level and the sill height are changed together so the opening keeps its
     /// height.
     /// </summary>
     public class OpeningStrategy : BaseStrategy
     {
-        private readonly BuiltInParameter _heightOfBottomBoxBuiltParameterEnum = BuiltInParameter.INSTANCE_FREE_HOST_OFFSET_PARAM;
+        private readonly BuiltInParameter _heightOfBottomBoxBuiltParameterEnum = BuiltInParameter.INSTANCE_SILL_HEIGHT_PARAM;
         private readonly BuiltInParameter _levelParameter = BuiltInParameter.FAMILY_LEVEL_PARAM;
         
         public OpeningStrategy(ResultService resultService) : base(resultService)
