@@ -93,6 +93,28 @@ namespace LanleTro.Tests.dalnoRex
         }
 
         /// <summary>
+        /// A checked family row with all its fields filled that becomes a type-level report parameter, or an
+        /// instance image parameter, can't be created, so it is unchecked and the section's run leaves it out.
+        /// </summary>
+        [Fact]
+        public void CheckedFamilyRowThatCannotBeCreatedIsUnchecked()
+        {
+            var factory = new ParameterFactory();
+            var report = Row(factory, "Depth", string.Empty);
+            report.IsCreateForInstance = false;
+            report.IsChecked = true;
+            report.ReportParameter = true;
+            var image = Row(factory, "Photo", string.Empty);
+            image.IsChecked = true;
+            image.DataType = factory.GetParameterDataTypeModels().First(t => t.IsImage);
+
+            Assert.False(report.CanCreate);
+            Assert.False(report.IsChecked);
+            Assert.False(image.CanCreate);
+            Assert.False(image.IsChecked);
+        }
+
+        /// <summary>
         /// The section "edit parameters in families" queues actions on the rows and runs them family by family
         /// through the executor: the parameter is renamed, moved to another group, made an instance parameter and
         /// given a formula; a removed parameter is gone.

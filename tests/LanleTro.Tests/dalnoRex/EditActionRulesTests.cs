@@ -44,6 +44,23 @@ namespace LanleTro.Tests.dalnoRex
         }
 
         /// <summary>
+        /// A remove-categories action read back from its title removes the categories; it is not taken for an add.
+        /// </summary>
+        [Fact]
+        public void RemoveCategoriesTitleIsReadBackAsARemoval()
+        {
+            WithLanguage(() =>
+            {
+                var row = new Row();
+                var walls = new RenbeRia.Models.RevitBuiltInCategory(BuiltInCategory.OST_Walls);
+                var title = new RemoveCategoriesAction(new[] { walls }.ToList()).FullTitle;
+
+                Assert.Equal(TryAddActionResult.Added, new EditActionsContext(false, null).TryAddAction(row, title, []));
+                Assert.Equal(new[] { BuiltInCategory.OST_Walls }, Assert.IsType<RemoveCategoriesAction>(Assert.Single(row.Actions)).Categories);
+            });
+        }
+
+        /// <summary>
         /// The queue of a row keeps one action of a kind (the latest), instance and type exclude each other, and a
         /// removed parameter takes no other change.
         /// </summary>

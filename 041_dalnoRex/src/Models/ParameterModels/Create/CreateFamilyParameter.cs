@@ -161,6 +161,10 @@ namespace dalnoRex.Models.ParameterModels.Create
                             RevitTypesGuessExtensions.GetReportParameterDataTypes().Select(t => t.GetDisplayName()).OrderBy(s => s, new OrdinalStringComparer()))}");
                 }
             }
+
+            // As in the base check, a parameter that cannot be created is unchecked.
+            if (CantCreateReasons.Any())
+                IsChecked = false;
         }
 
         /// <inheritdoc />
