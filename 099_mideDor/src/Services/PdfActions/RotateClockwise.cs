@@ -7,9 +7,9 @@ namespace mideDor.Services.PdfActions
         protected override void CustomAction(PdfReader reader, PdfStamper stamper, int pageNumber, Model.SheetRowItem sheet)
         {
             var pd = reader.GetPageN(pageNumber);
-            // -90 is set as an absolute value and replaces any existing /Rotate instead of adding
-            // to it.
-            pd.Put(PdfName.Rotate, new PdfNumber(-90));
+            // 90 (PDF turns pages clockwise by /Rotate) is set as an absolute value and replaces
+            // any existing /Rotate instead of adding to it.
+            pd.Put(PdfName.Rotate, new PdfNumber(90));
         }
     }
 }

@@ -29,6 +29,7 @@ namespace mideDor.Services.Impl.Printer.Printers
     {
         private const string BaseRegistryPathAfterInstall = @"Software\pdfforge";
         private const string BaseRegistryPath = @"Software\pdfforge\PDFCreator\Settings\ConversionProfiles\0";
+        private const int WindowTimeOutMs = 60000;
         private bool _initialized;
         private List<RegistryValue> _registryValuesToRestore;
 
@@ -173,9 +174,9 @@ namespace mideDor.Services.Impl.Printer.Printers
             
             sampleDocument.Print();
 
-            // There is no timeout: if no matching window ever shows up, this loop keeps polling
-            // every 100 ms forever.
-            while (true)
+            // Polls every 100 ms; if no matching window shows up within WindowTimeOutMs, the wait
+            // ends without closing anything.
+            for (var waitedMs = 0; waitedMs < WindowTimeOutMs; waitedMs += 100)
             {
                 // Windows whose titles contain "Microsoft" are skipped so that a title such as a
                 // Microsoft print window is not closed by mistake.
