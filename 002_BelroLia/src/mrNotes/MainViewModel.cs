@@ -211,10 +211,6 @@ namespace mrNotes
                 var noteLines = note
                     .Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
-                // Lines are reversed before appending, so the snippet's last line becomes the
-                // first appended paragraph.
-                noteLines.Reverse();
-
                 var tokens = new List<RichTextToken>();
                 var existTextParagraphs = richText.ParagraphCount;
                 // With no existing first token there is nothing to copy the formatting from, so
