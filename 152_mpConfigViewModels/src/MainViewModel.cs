@@ -1839,10 +1839,10 @@ namespace mpConfig.ViewModels
                         if (isOk)
                         {
                             CuiMenu[0].ClearWithoutSaving();
-                            await ParseCuiFromXElement(xml);
-
                             _autodeskProductForMenu = product.Value;
                             OnPropertyChanged(nameof(AutodeskProductForMenu));
+
+                            await ParseCuiFromXElement(xml);
 
                             SaveCuiToRegistry();
                         }
