@@ -325,11 +325,12 @@ namespace norroLio.Extensions
         public static string GetLocalizedName(this WorksetVisibility value)
         {
             // WorksetVisibility is Revit's own enum, not one of the add-in's. Keys t101 and t102
-            // are the same ones used by ScheduleProp.ShowTitle and ShowHeaders.
+            // are the same ones used by ScheduleProp.ShowTitle and ShowHeaders; the global setting
+            // is shown as the common "default" label.
             switch (value)
             {
                 case WorksetVisibility.UseGlobalSetting:
-                    return Language.GetItem("t102");
+                    return Language.GetCommonItem("default");
                 case WorksetVisibility.Visible:
                     return Language.GetItem("t102");
                 case WorksetVisibility.Hidden:

@@ -1,6 +1,8 @@
 namespace LanleTro.Tests.norroLio
 {
+    using System;
     using System.Collections.Generic;
+    using System.IO;
     using System.Linq;
     using Autodesk.Revit.ApplicationServices;
     using Autodesk.Revit.DB;
@@ -8,6 +10,7 @@ namespace LanleTro.Tests.norroLio
     using global::norroLio.Services;
     using global::norroLio.ViewModels;
     using LanleTro.Tests.Revit;
+    using ModPlusAPI;
     using Xunit;
 
     /// <summary>
@@ -59,6 +62,33 @@ namespace LanleTro.Tests.norroLio
             var width = Assert.Single(w1.CompareParameters, p => p.IsDifferent);
             Assert.Equal("Width", width.Name);
             Assert.False(w1.CompareParameters.Single(p => p.Name == "Mark").IsDifferent);
+        }
+
+        [Fact]
+        public void ViewTemplatesDifferWhenAWorksetUsesTheGlobalSettingInOneAndIsVisibleInTheOther()
+        {
+            // the language file that ships with the API library names the workset visibilities
+            var languageFile = Path.Combine(Constants.LanguagesDirectory, Language.DefaultLanguageName + ".xml");
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "Languages", Language.DefaultLanguageName + ".xml"), languageFile, true);
+            try
+            {
+                var app = new Application();
+                var docs = new List<Document> { new Document(app) { IsWorkshared = true }, new Document(app) { IsWorkshared = true } };
+                var visibilities = new[] { WorksetVisibility.UseGlobalSetting, WorksetVisibility.Visible };
+                for (var i = 0; i < docs.Count; i++)
+                {
+                    var workset = Workset.Create(docs[i], "Walls");
+                    docs[i].AddElement(new ViewPlan { Name = "Plan template", IsTemplate = true }).SetWorksetVisibility(workset.Id, visibilities[i]);
+                }
+
+                var pivot = new ViewTemplatePivotGridService().Build(docs, new DataCache());
+
+                Assert.True(Assert.Single(pivot.Rows, r => r.RowsFilter == RowsFilter.WorksetVisibility).IsDiff);
+            }
+            finally
+            {
+                File.Delete(languageFile);
+            }
         }
 
         private static void WallType(Document doc, string name, double width, string mark)
