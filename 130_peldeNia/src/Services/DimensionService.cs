@@ -309,11 +309,12 @@ public static class DimensionService
         dimStyleData.Dimlwe = Enum.TryParse(element.Attribute("Dimlwe")?.Value, out LineWeight lineWeight) ? lineWeight : LineWeight.ByBlock;
         dimStyleData.Dimlwd = Enum.TryParse(element.Attribute("Dimlwd")?.Value, out lineWeight) ? lineWeight : LineWeight.ByBlock;
 
-        // A non-empty shared "Dimblk" wins over the per-end attributes. Its name is resolved three
-        // times so Dimblk, Dimblk1 and Dimblk2 all hold the same arrow, and Dimsah is forced off.
-        // Any Dimblk1/Dimblk2 attributes in the same element are then ignored.
+        // The written "Dimsah" decides between the shared and the per-end arrows; an element
+        // without a usable "Dimsah" takes the shared arrow when "Dimblk" is non-empty. With the
+        // shared arrow its name is resolved three times so Dimblk, Dimblk1 and Dimblk2 all hold
+        // the same arrow, Dimsah is off and any Dimblk1/Dimblk2 attributes are ignored.
         var dimblk = element.Attribute("Dimblk")?.Value;
-        if (!string.IsNullOrEmpty(dimblk))
+        if (bool.TryParse(element.Attribute("Dimsah")?.Value, out var dimsah) ? !dimsah : !string.IsNullOrEmpty(dimblk))
         {
             dimStyleData.Dimsah = false;
             dimStyleData.Dimblk = StandardHelpers.GetArrowObjectId(dimblk, "Dimblk");
@@ -322,9 +323,8 @@ public static class DimensionService
         }
         else
         {
-            // With no shared arrow, Dimsah is forced on and each end is read separately. Dimblk
-            // stays at whatever the new DimStyleData holds, so Dimsah comes from which attributes
-            // are present, never from a "Dimsah" attribute.
+            // With separate arrows, Dimsah is on and each end is read separately. Dimblk stays at
+            // whatever the new DimStyleData holds.
             dimStyleData.Dimsah = true;
             dimStyleData.Dimblk1 = StandardHelpers.GetArrowObjectId(element.Attribute("Dimblk1")?.Value, "Dimblk1");
             dimStyleData.Dimblk2 = StandardHelpers.GetArrowObjectId(element.Attribute("Dimblk2")?.Value, "Dimblk2");

@@ -164,6 +164,24 @@ namespace LanleTro.Tests.peldeNia
             }
         }
 
+        [Fact]
+        public void SeparateArrowsOfADimStyleReadBackBesideItsSharedArrow()
+        {
+            Application.DocumentManager.MdiActiveDocument = Application.DocumentManager.Add("arrows.dwg");
+            var source = new DimStyleTableRecord
+            {
+                Name = "GOST-DIM",
+                Dimsah = true,
+                Dimblk = StandardHelpers.GetArrowObjectId("_Oblique", "Dimblk"),
+                Dimblk1 = StandardHelpers.GetArrowObjectId("_Dot", "Dimblk1"),
+                Dimblk2 = StandardHelpers.GetArrowObjectId("_ArchTick", "Dimblk2")
+            };
+
+            var dim = source.ToData().ToXml(null).GetDimStyleData();
+            Assert.True(dim.Dimsah);
+            Assert.Equal(new[] { source.Dimblk1, source.Dimblk2 }, new[] { dim.Dimblk1, dim.Dimblk2 });
+        }
+
         private static void SaveStandardsOfASourceDrawing()
         {
             var doc = Application.DocumentManager.Add("source.dwg");
