@@ -481,11 +481,11 @@ namespace solnoriaDimBreak
             v2 = v2.GetNormal();
 
             var v1Angle = Math.Atan2(v1.Y, v1.X);
-            var angleBetween = v1.GetAngleTo(v2);
+            var angleBetween = FormatAngle(Math.Atan2(v2.Y, v2.X) - v1Angle);
 
-            // GetAngleTo is unsigned and lies in [0, π], so this always turns counterclockwise
-            // from v1. For example, with v1 at 0 rad, v2 at π/2 and part 0.3, the result is at
-            // 0.3·π/2 ≈ 0.47 rad. If v2 is clockwise of v1, the result falls on the other side.
+            // angleBetween is the counterclockwise turn from v1 to v2 in [0, 2π), so the result
+            // lies on that turn. For example, with v1 at 0 rad, v2 at π/2 and part 0.3, the
+            // result is at 0.3·π/2 ≈ 0.47 rad; with v2 at 3π/2 it is at 0.3·3π/2 ≈ 1.41 rad.
             var midAngle = v1Angle + angleBetween * part;
 
             return new Vector3d(Math.Cos(midAngle), Math.Sin(midAngle), 0);

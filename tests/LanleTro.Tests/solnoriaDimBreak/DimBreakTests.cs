@@ -68,6 +68,20 @@ namespace LanleTro.Tests.solnoriaDimBreak
         }
 
         [Fact]
+        public void AngularDimensionOverHalfATurnKeepsItsArcPointOnTheTurn()
+        {
+            // 270° from the X axis round to the -Y axis, split 30° off the X axis: the 240° half's arc point is
+            // 0.3 of the way round from the pick, at 30° + 72° = 102°
+            var doc = NewDrawing(out var id, new Point3AngularDimension(
+                Point3d.Origin, new Point3d(100, 0, 0), new Point3d(0, -100, 0), new Point3d(-70.710678, 70.710678, 0), string.Empty, ObjectId.Null));
+
+            Run(doc, id, "51.961524,30");
+
+            var wide = Dimensions(doc).Cast<Point3AngularDimension>().Single(d => Math.Round(d.Measurement * 180 / Math.PI, 4) == 240);
+            Assert.Equal(102, Math.Atan2(wide.ArcPoint.Y, wide.ArcPoint.X) * 180 / Math.PI, 4);
+        }
+
+        [Fact]
         public void PickAtThePreviousPointDoesNotSplitAgain()
         {
             var doc = NewDrawing(out var id, new RotatedDimension(0, new Point3d(0, 0, 0), new Point3d(100, 0, 0), new Point3d(50, 20, 0), string.Empty, ObjectId.Null));
