@@ -222,6 +222,25 @@ namespace LanleTro.Tests.pelleLia
             Assert.True(projected.End1.IsAlmostEqualTo(new XYZ(6500 / 304.8, 1000 / 304.8, top)));
         }
 
+        [Fact]
+        public void MirroredBottomMeshOfItsOwnHasTheLongitudinalLayerOutermost()
+        {
+            _doc.AddElement(new RebarBarType { Name = "16 A400", BarNominalDiameter = 16 / 304.8, BarModelDiameter = 18 / 304.8 });
+            var floor = Analysed(Slab(true, Rect(0, 0, 6000, 4000)));
+            var rd = floor.ReinforcementData;
+            rd.BackgroundMeshCount = 2;
+            rd.BackgroundBottomMeshSameReinforcementAsTop = false;
+            rd.BottomMeshOrientation = BottomMeshOrientation.Mirrored;
+            rd.BackgroundBottomMeshTransverseWorkingRebarBarType = new Reinforcement.Common.Models.RebarBarTypeWrapper("16 A400", 16);
+
+            ReinforcementCalculationService.CalculateBackgroundHelpLines(floor);
+
+            // 12 mm longitudinal bars (13,5 mm) at the bottom cover, the 16 mm transverse bars (18 mm) above them
+            var bottom = floor.Geometry.TopFace.Origin.Z * 304.8 - 200 + rd.GetBottomCoverForBackgroundReinforcementFt() * 304.8;
+            Assert.Equal(bottom + 6.75, floor.HelpLines.BackgroundBottomMeshLongitudinalLines.First().Origin.Z * 304.8, 6);
+            Assert.Equal(bottom + 13.5 + 9, floor.HelpLines.BackgroundBottomMeshTransverseLines.First().Origin.Z * 304.8, 6);
+        }
+
         private static int[] Layers(AreaReinforcement area) => new[]
         {
             BuiltInParameter.REBAR_SYSTEM_ACTIVE_TOP_DIR_1, BuiltInParameter.REBAR_SYSTEM_ACTIVE_TOP_DIR_2,

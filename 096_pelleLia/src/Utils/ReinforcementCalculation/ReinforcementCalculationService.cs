@@ -1698,7 +1698,7 @@ namespace pelleLia.Utils.ReinforcementCalculation
             else
             {
                 // A co-directed bottom mesh has its transverse layer outermost. Otherwise the
-                // formulas swap roles, so the layer order is mirrored.
+                // longitudinal layer is outermost, so the layer order is mirrored.
                 if (advancedFloor.ReinforcementData.BottomMeshOrientation == BottomMeshOrientation.CoDirected)
                 {
                     llOffSet = coverBottomBase + transDiameter + longDiameter / 2d;
@@ -1706,8 +1706,8 @@ namespace pelleLia.Utils.ReinforcementCalculation
                 }
                 else
                 {
-                    ltOffSet = coverBottomBase + transDiameter + longDiameter / 2d;
-                    llOffSet = coverBottomBase + transDiameter / 2d;
+                    ltOffSet = coverBottomBase + longDiameter + transDiameter / 2d;
+                    llOffSet = coverBottomBase + longDiameter / 2d;
                 }
             }
 
