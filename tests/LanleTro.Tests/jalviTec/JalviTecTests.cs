@@ -473,6 +473,24 @@ namespace LanleTro.Tests.jalviTec
             Assert.Equal(clear, StirrupXs(false));
         }
 
+        /// <summary>
+        /// The diagonal bars over a window without opening vertical bars, the background horizontals inside: from each
+        /// face 45 mm binding, half a vertical, a background horizontal, a top horizontal and half a diagonal
+        /// (45 + 6.75 + 13.5 + 16 + 5 = 86.25 mm), 13.75 mm from the axis.
+        /// </summary>
+        [Fact]
+        public void DiagonalBarsWithoutOpeningVerticalsClearTheBackgroundHorizontalsInside()
+        {
+            var wall = Cut(Wall(Mm(0, 0, 0), Mm(4000, 0, 0)), Box(Mm(1500, -100, 900), Mm(2500, 100, 2100)));
+            var opening = Assert.Single(Analysed(wall, new WallReinforcementData { HorizontalLocation = BackgroundHorizontalRebarsLocation.Inside }).WallOpenings.Value);
+            opening.ReinforcementData = new WallOpeningReinforcementData { NeedVerticalRebars = false };
+
+            var diagonals = ReinforcementCalculationService.CalculateDataForOpeningDiagonalRebars(opening, true);
+
+            Assert.NotEmpty(diagonals);
+            Assert.All(diagonals, d => Assert.Equal(13.75, System.Math.Abs(Round(d.Sketch[0].GetEndPoint(0).Y))));
+        }
+
         private AdvancedWall Analysed(Wall wall, WallReinforcementData data = null)
         {
             var advancedWall = new AdvancedWall(wall, true, _viewModel, data ?? new WallReinforcementData());
