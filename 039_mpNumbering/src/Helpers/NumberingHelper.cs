@@ -191,8 +191,10 @@ namespace mpNumbering.Helpers
             UserConfiguration userConfig = SettingsWindowViewModel.Instance.CurrentConfiguration;
             
             // This applies only to the Number method with limits enabled. A non-negative value
-            // above max wraps to min: with min 1 and max 5, the value 6 becomes 1.
+            // above max wraps to min: with min 1 and max 5, the value 6 becomes 1. A zero max is
+            // no upper limit, as in PrepateMinMax.
             if (value >= 0 &&
+                max != 0d &&
                 value > max &&
                 userConfig.IsMinMaxNeeded &&
                 userConfig.NumberingMethod is NumberingMethod.Number)

@@ -81,6 +81,18 @@ namespace LanleTro.Tests.mpNumbering
             }));
         }
 
+        [Fact]
+        public void ZeroMaximumLeavesTheNumbersWithoutAnUpperLimit()
+        {
+            Assert.Equal("2\n3\n4", Preview(3, c =>
+            {
+                c.StartValue = "2";
+                c.IsMinMaxNeeded = true;
+                c.MinValue = 1;
+                c.MaxValue = 0;
+            }));
+        }
+
         [Theory]
         [InlineData("7", 3, 5, 3, "4\n5\n3")]
         [InlineData("10", 0, 9, 2, "0\n1")]

@@ -93,6 +93,17 @@ namespace LanleTro.Tests.solnoriaNumbering
         }
 
         [Fact]
+        public void ZeroMaximumLeavesTheNumbersWithoutAnUpperLimit()
+        {
+            Assert.Equal("1\n2\n3", Preview(3, c =>
+            {
+                c.IsMinMaxNeeded = true;
+                c.MinValue = 1;
+                c.MaxValue = 0;
+            }));
+        }
+
+        [Fact]
         public void CopyOfAConfigurationKeepsItsForcedAlphabetAndFilters()
         {
             var configuration = new UserConfiguration

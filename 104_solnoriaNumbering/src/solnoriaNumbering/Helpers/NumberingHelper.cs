@@ -169,8 +169,9 @@ public class NumberingHelper
         var config = SettingsWindowViewModel.Instance.CurrentConfiguration;
 
         // A non-negative value past the maximum restarts at the minimum, so with min 1 and max 10
-        // the value after 10 is 1. This happens only for plain numbers when min/max is enabled.
-        if (value >= 0 && value > max && config.IsMinMaxNeeded && config.NumberingMethod == NumberingMethod.Number)
+        // the value after 10 is 1. This happens only for plain numbers when min/max is enabled; a
+        // maximum of zero means no upper limit, as in PrepateMinMax.
+        if (value >= 0 && max != 0 && value > max && config.IsMinMaxNeeded && config.NumberingMethod == NumberingMethod.Number)
         {
             value = min;
         }
