@@ -207,6 +207,22 @@ namespace LanleTro.Tests.elmeVio
             Assert.Equal(new[] { 0.0, 3.0 }, sets.Select(s => s.Sketch[0].GetEndPoint(0).Z));
         }
 
+        [Fact]
+        public void TiesWithNoIndentsOrZonesGoAtTheMainStepAndNoneStandsAtOrAboveTheColumnTop()
+        {
+            // a 3000 mm column, ties every 250 mm: from 250 mm up to 2750 mm
+            var column = Analysed(Column(0, 0, 400, 400, 0, 3000));
+            column.ReinforcementData = new ColumnReinforcementData
+            {
+                TransverseLayoutBottomZoneThickening = false,
+                TransverseLayoutConsiderIndentFromColumnTop = false,
+            };
+
+            var points = global::elmeVio.Services.ReinforcementCalculationService.GetTransverseLayoutPoints(column);
+
+            Assert.Equal(Enumerable.Range(1, 11).Select(i => i * 250.0), points.Select(p => System.Math.Round(p.Z * 304.8, 6)));
+        }
+
         private FamilyInstance Column(double x, double y, double width, double depth, double bottom, double top,
             BuiltInCategory category = BuiltInCategory.OST_StructuralColumns)
         {

@@ -796,10 +796,13 @@ namespace Reinforcement.Common.Utils
                 else
                 {
                     // With no last offset set, one extra bar goes a full main step above the last
-                    // one, even if that passes the element height.
-                    z += mainStepInFt;
-                    currentDistanceFromOrigin += mainStepInFt;
-                    processZAction(z);
+                    // one, only if it stays over 0.01 ft below the top of the element.
+                    if (elementFullHeight - currentDistanceFromOrigin - mainStepInFt > 0.01)
+                    {
+                        z += mainStepInFt;
+                        currentDistanceFromOrigin += mainStepInFt;
+                        processZAction(z);
+                    }
                 }
             }
         }
