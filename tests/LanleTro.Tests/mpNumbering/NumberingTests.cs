@@ -69,27 +69,20 @@ namespace LanleTro.Tests.mpNumbering
             }));
         }
 
-        [Fact]
-        public void NumbersWrapFromMaximumToMinimum()
+        /// <summary>
+        /// Numbers wrap from the maximum to the minimum; a zero maximum leaves them without an upper limit.
+        /// </summary>
+        [Theory]
+        [InlineData(3, 4, "2\n3\n1\n2")]
+        [InlineData(0, 3, "2\n3\n4")]
+        public void NumbersWrapFromMaximumToMinimumUnlessTheMaximumIsZero(double max, int count, string expected)
         {
-            Assert.Equal("2\n3\n1\n2", Preview(4, c =>
+            Assert.Equal(expected, Preview(count, c =>
             {
                 c.StartValue = "2";
                 c.IsMinMaxNeeded = true;
                 c.MinValue = 1;
-                c.MaxValue = 3;
-            }));
-        }
-
-        [Fact]
-        public void ZeroMaximumLeavesTheNumbersWithoutAnUpperLimit()
-        {
-            Assert.Equal("2\n3\n4", Preview(3, c =>
-            {
-                c.StartValue = "2";
-                c.IsMinMaxNeeded = true;
-                c.MinValue = 1;
-                c.MaxValue = 0;
+                c.MaxValue = max;
             }));
         }
 
